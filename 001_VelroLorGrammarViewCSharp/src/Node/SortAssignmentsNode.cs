@@ -1,0 +1,9 @@
+namespace VelroLor.Grammar.View.CSharp.Node
+{
+    /// <summary>
+    /// Adds no C# output of its own to the base node.
+    /// </summary>
+    public class SortAssignmentsNode : VelroLor.Grammar.View.Node.SortAssignmentsNode
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace VelroLor.Grammar.View.CSharp.Node
+{
+    public class ViewAnnotationsNode : VelroLor.Grammar.View.Node.ViewAnnotationsNode
+    {
+    }
+}

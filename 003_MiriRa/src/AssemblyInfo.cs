@@ -1,0 +1,5 @@
+using MiriRa.Properties;
+using System.Reflection;
+
+[assembly: AssemblyCompany(SharedInfo.CompanyName)]
+[assembly: AssemblyCopyright(SharedInfo.CopyrightNotation)]

@@ -1,0 +1,15 @@
+namespace MiriRa.Events
+{
+    /// <summary>
+    /// Outcome of opening a project; None is 0.
+    /// </summary>
+    public enum ProjectOpenedStatus
+    {
+        /// <summary>
+        /// None means no result is available yet.
+        /// </summary>
+        None = 0,
+        Success = 1,
+        Fail = 2
+    }
+}

@@ -1,0 +1,65 @@
+using System;
+using System.Xml.Linq;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using Renravel.Common;
+using Mindscape.WpfDiagramming;
+using Mindscape.WpfDiagramming.Foundation;
+
+namespace MiriRa.Process
+{
+  public class BooleanDecisionProcessNodeConnectionXmlSerializer : IProcessNodeConnectionXmlSerializer
+  {
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public IProcessNodeConnection Deserialize(XElement serializedElement, DiagramConnectionPoint source, DiagramConnectionPoint destination, IList<DiagramConnectionSegment> segments)
+    {
+      try
+      {
+        BooleanDecisionProcessNodeConnection processNodeConnection = segments == null ? new BooleanDecisionProcessNodeConnection(source, destination) : new BooleanDecisionProcessNodeConnection(source, destination, segments);
+        // Compared against the enum's ToString text, matching how Serialize writes the attribute;
+        // any other value, including an unknown one, loads as ElseBranch. A missing attribute
+        // fails in RequiredAttribute.
+        if (serializedElement.RequiredAttribute<string>((XName) "BranchType") == Convert.ToString((object) BooleanDecisionBranchType.IfBranch))
+          processNodeConnection.BranchType = BooleanDecisionBranchType.IfBranch;
+        else
+          processNodeConnection.BranchType = BooleanDecisionBranchType.ElseBranch;
+        return (IProcessNodeConnection) processNodeConnection;
+      }
+      catch (Exception ex)
+      {
+        // Both node lookups go through Try so the log keeps the original exception even when a
+        // connection point is broken.
+        IProcessNode node1 = ExceptionLogger.Try<IProcessNode>(() => source.Connectable as IProcessNode);
+        IProcessNode node2 = ExceptionLogger.Try<IProcessNode>(() => destination.Connectable as IProcessNode);
+        ExceptionLogger.LogException(ex, "deserializing boolean decision connection between source node [{0}] and destination node [{1}]", new object[2]
+        {
+          (object) node1,
+          (object) node2
+        });
+        throw;
+      }
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public XElement Serialize(IProcessNodeConnection processNodeConnection)
+    {
+      try
+      {
+        // The cast throws for any other connection type; that failure is logged and rethrown.
+        BooleanDecisionProcessNodeConnection processNodeConnection1 = (BooleanDecisionProcessNodeConnection) processNodeConnection;
+        XElement xelement = new XElement((XName) processNodeConnection.Name);
+        // The enum is written as its name, the form Deserialize compares against.
+        xelement.SetAttributeValue((XName) "BranchType", (object) processNodeConnection1.BranchType);
+        return xelement;
+      }
+      catch (Exception ex)
+      {
+        ExceptionLogger.LogException(ex, "serializing connection [{0}]", new object[1]
+        {
+          (object) processNodeConnection
+        });
+        throw;
+      }
+    }
+  }
+}

@@ -1,0 +1,23 @@
+#region
+
+using MiriRa.Expression;
+using MiriRa.ExpressionVariableProvider;
+
+#endregion
+
+namespace MiriRa.Process
+{
+    /// <summary>
+    /// Applies ListActionType to DestinationListVariable, using ListModifierItem.
+    /// </summary>
+    public interface IListManagementInstructionNode : IInstructionNode
+    {
+        IExpression DestinationListVariable { get; set; }
+
+        ListActionType ListActionType { get; set; }
+
+        IExpression ListModifierItem { get; set; }
+
+        NamedExpression UiParameter { get; set; }
+    }
+}

@@ -1,0 +1,24 @@
+using System;
+
+namespace MiriRa.Process
+{
+    /// <summary>
+    /// Flags: values can combine, e.g. Entity | EventHandler = 65. Unknown (0) is the empty set, so
+    /// test with HasFlag or a mask, not equality.
+    /// </summary>
+    [Flags]
+    public enum ProcessClassificationType
+    {
+        Unknown = 0,
+        Entity = 1,
+        View = 2,
+        ViewElement = 4,
+        ViewElementPack = 8,
+        Redo = 16,
+        Reversal = 32,
+        EventHandler = 64,
+        Upload = 128,
+        Initialization = 256,
+        DataTransfer = 512
+    }
+}

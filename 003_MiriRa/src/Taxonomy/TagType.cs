@@ -1,0 +1,8 @@
+namespace MiriRa.Taxonomy
+{
+    public enum TagType
+    {
+        Default,
+        Category
+    }
+}

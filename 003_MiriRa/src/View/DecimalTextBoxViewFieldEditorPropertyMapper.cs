@@ -1,0 +1,10 @@
+namespace MiriRa.View
+{
+    /// <summary>
+    /// Provides support for managing a decimal text box control view field editor property mapping between a field and property.
+    /// </summary>
+    public class DecimalTextBoxViewFieldEditorPropertyMapper
+        : TextBoxViewFieldEditorPropertyMapper
+    {
+    }
+}

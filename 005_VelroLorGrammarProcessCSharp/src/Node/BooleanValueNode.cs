@@ -1,0 +1,79 @@
+using System.IO;
+using VelroLor.Core.Grammar.Visitor;
+using VelroLor.Grammar.Common.CodeContext;
+
+namespace VelroLor.Grammar.Process.CSharp.Node
+{
+    /// <summary>
+    /// Picks the first non-null child, in the order expression, test call, method call, then name,
+    /// and applies process-name replacement to the result.
+    /// </summary>
+    public class BooleanValueNode : Grammar.Process.Node.BooleanValueNode
+    {
+        public override string GenerateSource(SourceCodeContext sourceCodeContext)
+        {
+            var Source = new StringWriter();
+            if (BooleanExpressionNode != null)
+            {
+                Source.Write(BooleanExpressionNode.GenerateSource(sourceCodeContext));
+            }
+            else if (TestMethodCallNode != null)
+            {
+                Source.Write(TestMethodCallNode.GenerateSource(sourceCodeContext));
+            }
+            else if (BooleanMethodCallNode != null)
+            {
+                Source.Write(BooleanMethodCallNode.GenerateSource(sourceCodeContext));
+            }
+            else if (QualifiedNameNode != null)
+            {
+                Source.Write(QualifiedNameNode.FullyQualifiedName);
+            }
+            // Replacement runs on the combined text, so names produced by any child branch are
+            // rewritten.
+            return SyntaxReplacer.PerformProcessNameReplacement(Source.ToString(), sourceCodeContext.ProcessNameReplacementList);
+        }
+
+        /// <summary>
+        /// TestMethodCallNode is not consulted here, so an expression holding only a test call
+        /// renders as empty.
+        /// </summary>
+        public override string RetreiveIl(SourceCodeContext sourceCodeContext)
+        {
+            var Source = new StringWriter();
+            if (BooleanExpressionNode != null)
+            {
+                Source.Write(BooleanExpressionNode.RetreiveIl(sourceCodeContext));
+            }
+            else if (BooleanMethodCallNode != null)
+            {
+                Source.Write(BooleanMethodCallNode.RetreiveIl(sourceCodeContext));
+            }
+            else if (QualifiedNameNode != null)
+            {
+                Source.Write(QualifiedNameNode.FullyQualifiedName);
+            }
+            return Source.ToString();
+        }
+
+        public override string GenerateSourceStringValue(SourceCodeContext sourceCodeContext)
+        {
+            var Source = new StringWriter();
+            if (BooleanExpressionNode != null)
+            {
+                Source.Write(BooleanExpressionNode.GenerateSourceStringValue(sourceCodeContext));
+            }
+            else if (BooleanMethodCallNode != null)
+            {
+                Source.Write(BooleanMethodCallNode.GenerateSourceStringValue(sourceCodeContext));
+            }
+            else if (QualifiedNameNode != null)
+            {
+                Source.Write(QualifiedNameNode.FullyQualifiedName);
+            }
+            // Same replacement list as GenerateSource keeps the description consistent with the
+            // generated code.
+            return SyntaxReplacer.PerformProcessNameReplacement(Source.ToString(), sourceCodeContext.ProcessNameReplacementList);
+        }
+    }
+}

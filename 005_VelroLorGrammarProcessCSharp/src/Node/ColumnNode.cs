@@ -1,0 +1,11 @@
+using VelroLor.Grammar.Common.CodeContext;
+
+namespace VelroLor.Grammar.Process.CSharp.Node
+{
+    /// <summary>
+    /// Adds nothing to the base grammar node.
+    /// </summary>
+    public class ColumnNode : Grammar.Process.Node.ColumnNode
+    {
+    }
+}

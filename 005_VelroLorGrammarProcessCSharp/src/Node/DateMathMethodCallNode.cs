@@ -1,0 +1,49 @@
+using VelroLor.Grammar.Common.CodeContext;
+using VelroLor.Grammar.Process.Node;
+
+namespace VelroLor.Grammar.Process.CSharp.Node
+{
+	/// <summary>
+	/// Emits date arithmetic between two generated date expressions; an unknown operation yields an
+	/// empty string.
+	/// </summary>
+	public class DateMathMethodCallNode : Process.Node.DateMathMethodCallNode
+	{
+		public override string GenerateSource( SourceCodeContext sourceCodeContext )
+		{
+			switch ( MathOperation )
+			{
+				case "MinutesBetween":
+					// TimeSpan.Minutes, Hours and Days are components, not totals: 90 minutes
+					// apart gives Minutes 30, Hours 1.
+					return $"( {FirstParameterValueNode.GenerateSource( sourceCodeContext )} - {SecondParameterValueNode.GenerateSource( sourceCodeContext )} ).Minutes";
+
+				case "HoursBetween":
+					return $"( {FirstParameterValueNode.GenerateSource( sourceCodeContext )} - {SecondParameterValueNode.GenerateSource( sourceCodeContext )} ).Hours";
+
+				case "DaysBetween":
+					return $"( {FirstParameterValueNode.GenerateSource( sourceCodeContext )} - {SecondParameterValueNode.GenerateSource( sourceCodeContext )} ).Days";
+
+				case "WeeksBetween":
+					// Whole weeks, always non-negative: 15 days apart in either order gives 2.
+					return $"Math.Abs( ( {FirstParameterValueNode.GenerateSource( sourceCodeContext )} - {SecondParameterValueNode.GenerateSource( sourceCodeContext )} ).Days / 7 )";
+
+				case "MonthsBetween":
+					// Months and years come from DateDifference rather than TimeSpan, which has no
+					// month or year parts.
+					return $"new DateDifference( {FirstParameterValueNode.GenerateSource( sourceCodeContext )}, {SecondParameterValueNode.GenerateSource( sourceCodeContext )} ).Months";
+
+				case "YearsBetween":
+					return $"new DateDifference( {FirstParameterValueNode.GenerateSource( sourceCodeContext )}, {SecondParameterValueNode.GenerateSource( sourceCodeContext )} ).Years";
+
+				case "MaximumOf":
+					return $"DateMath.Maximum( {FirstParameterValueNode.GenerateSource( sourceCodeContext )}, {SecondParameterValueNode.GenerateSource( sourceCodeContext )} )";
+
+				case "MinimumOf":
+					return $"DateMath.Minimum( {FirstParameterValueNode.GenerateSource( sourceCodeContext )}, {SecondParameterValueNode.GenerateSource( sourceCodeContext )} )";
+			}
+
+			return string.Empty;
+		}
+	}
+}

@@ -1,0 +1,20 @@
+using VelroLor.Grammar.Common;
+using VelroLor.Grammar.Common.Attribute;
+using VelroLor.Grammar.Common.Extensions;
+using VelroLor.Grammar.Process.CSharp.CodeContext;
+using VelroLor.Grammar.Process.CSharp.Writer;
+
+namespace VelroLor.Grammar.Process.CSharp.Node
+{
+    /// <summary>
+    /// SOAP service calls share the generic service-call writer and differ only in the referenced
+    /// service name.
+    /// </summary>
+    public class ExecuteSoapServiceProcessCallNode : Process.Node.ExecuteSoapServiceProcessCallNode
+    {
+        public override string GenerateSource(SourceCodeContext sourceCodeContext)
+        {
+            return ExecuteServiceProcessCallWriter.GenerateSource(sourceCodeContext, this, QualifiedNameNode.SoapServiceReferenceQualifiedName);
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using VelroLor.Grammar.Common;
+using VelroLor.Grammar.Common.Attribute;
+using VelroLor.Grammar.Common.Node;
+using VelroLor.Grammar.Process.CSharp.CodeContext;
+
+namespace VelroLor.Grammar.Process.CSharp.Node
+{
+    /// <summary>
+    /// Only carries the endpoint settings read by the service writers.
+    /// </summary>
+    public class GrpcServiceEndpointNode : Process.Node.GrpcServiceEndpointNode
+    {
+    }
+}

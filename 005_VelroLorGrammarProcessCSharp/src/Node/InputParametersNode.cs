@@ -1,0 +1,6 @@
+namespace VelroLor.Grammar.Process.CSharp.Node
+{
+	public class InputParametersNode : Process.Node.InputParametersNode
+	{
+	}
+}

@@ -1,0 +1,11 @@
+using VelroLor.Grammar.Common.CodeContext;
+
+namespace VelroLor.Grammar.Process.CSharp.Node
+{
+    /// <summary>
+    /// Adds no behaviour to the base node.
+    /// </summary>
+    public class ParameterSegmentNode : Process.Node.ParameterSegmentNode
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace VelroLor.Core.CustomException
+{
+    /// <summary>
+    /// Base ALDENOR exception class
+    /// </summary>
+    public class ALDENORException : ApplicationException
+    {
+    }
+}

@@ -1,0 +1,52 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace EvneVex.UI.Controls
+{
+    /// <summary>
+    /// Separator line with a text header; how it looks depends only on the default template and the
+    /// two style properties.
+    /// </summary>
+    public class HeaderedSeparator : Control
+    {
+        /// <summary>
+        /// These fields are not readonly, so later code can reassign them.
+        /// </summary>
+        public static DependencyProperty HeaderProperty;
+        public static DependencyProperty HeaderStyleProperty;
+        public static DependencyProperty LineStyleProperty;
+
+        static HeaderedSeparator()
+        {
+            HeaderProperty = DependencyProperty.Register(nameof(Header), typeof(String), typeof(HeaderedSeparator));
+            HeaderStyleProperty = DependencyProperty.Register(nameof(HeaderStyle), typeof(Style), typeof(HeaderedSeparator));
+            LineStyleProperty = DependencyProperty.Register(nameof(LineStyle), typeof(Style), typeof(HeaderedSeparator));
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(HeaderedSeparator),
+                new FrameworkPropertyMetadata(typeof(HeaderedSeparator)));
+        }
+
+        public String Header
+        {
+            get { return (String)GetValue(HeaderProperty); }
+            set { SetValue(HeaderProperty, value); }
+        }
+
+        /// <summary>
+        /// Registered with type Style while this wrapper casts to String, so getting or setting a
+        /// Style through it throws; XAML that sets the dependency property directly is not
+        /// affected.
+        /// </summary>
+        public String HeaderStyle
+        {
+            get { return (String)GetValue(HeaderStyleProperty); }
+            set { SetValue(HeaderStyleProperty, value); }
+        }
+
+        public String LineStyle
+        {
+            get { return (String)GetValue(LineStyleProperty); }
+            set { SetValue(LineStyleProperty, value); }
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using VelroLor.Grammar.DataTransfer.Node;
+
+namespace VelroLor.Grammar.DataTransfer.CSharp.Node
+{
+	/// <summary>
+	/// Binds the shared node to the C# grammar; it adds no behaviour.
+	/// </summary>
+	public class VariableDeclarationNode : DataTransfer.Node.VariableDeclarationNode
+	{
+	}
+}

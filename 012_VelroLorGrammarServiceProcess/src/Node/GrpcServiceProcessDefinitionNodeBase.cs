@@ -1,0 +1,27 @@
+using VelroLor.Grammar.Common.Node;
+using Irony.Ast;
+using Irony.Parsing;
+
+namespace VelroLor.Grammar.ServiceProcess.Node;
+
+/// <summary>
+/// Definition layout: child 0 is the declaration, 1 the inputs, 2 the outputs.
+/// </summary>
+public abstract class GrpcServiceProcessDefinitionNodeBase : AstNodeBase<SourceCodeContext>
+{
+    public GrpcServiceProcessDeclarationNode GrpcServiceProcessDeclarationNode { get; set; }
+    public ServiceProcessInputsNode ServiceProcessInputsNode { get; set; }
+    public ServiceProcessOutputsNode ServiceProcessOutputsNode { get; set; }
+
+    public override void Init(AstContext context, ParseTreeNode treeNode)
+    {
+        base.Init(context, treeNode);
+
+        // Each cast throws if the grammar maps that child to a different node type.
+        this.GrpcServiceProcessDeclarationNode = (GrpcServiceProcessDeclarationNode)AddChild("Grpc Service Process Declaration", treeNode.ChildNodes[0]);
+        this.ServiceProcessInputsNode = (ServiceProcessInputsNode)AddChild("Service Process Inputs", treeNode.ChildNodes[1]);
+        this.ServiceProcessOutputsNode = (ServiceProcessOutputsNode)AddChild("Service Process Outputs", treeNode.ChildNodes[2]);
+
+        this.AsString = "Service Process Definition";
+    }
+}

@@ -1,0 +1,30 @@
+using System;
+using System.Globalization;
+using System.Windows.Data;
+using MiriRa;
+
+namespace Renravel.UI.Common.UserControls.ProcessInputOutputVariablesEditor
+{
+    public class VariableTypeConverter : IValueConverter
+    {
+        public Object Convert(Object value, Type targetType, Object parameter, CultureInfo culture)
+        {
+            switch ((VariableDefinition.VariableType)value)
+            {
+                case VariableDefinition.VariableType.In:
+                    return "Receive";
+                case VariableDefinition.VariableType.Out:
+                    return "Return";
+                case VariableDefinition.VariableType.InOut:
+                    return "Receive / Return";
+                default:
+                    throw new ArgumentOutOfRangeException("Unsupported variable type, " + value);
+            }
+        }
+
+        public Object ConvertBack(Object value, Type targetType, Object parameter, CultureInfo culture)
+        {
+            return value;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Renravel.UI.Common.UserControls.Refactoring
+{
+	/// <summary>
+	/// Whether a refactoring can be applied automatically.
+	/// </summary>
+	public enum RefactoringAvailabilityType
+	{
+		Automatic,
+		Unavailable
+	}
+}

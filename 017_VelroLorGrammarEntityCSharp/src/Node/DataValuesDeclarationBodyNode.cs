@@ -1,0 +1,9 @@
+namespace VelroLor.Grammar.Entity.CSharp.Node
+{
+    /// <summary>
+    /// C# form of the base node, adding nothing to it.
+    /// </summary>
+    public class DataValuesDeclarationBodyNode : Entity.Node.DataValuesDeclarationBodyNode
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace VelroLor.Grammar.Entity.CSharp.Node
+{
+    public class EnumerationEntityMapNode : VelroLor.Grammar.Entity.Node.EnumerationEntityMapNode
+    {
+    }
+}

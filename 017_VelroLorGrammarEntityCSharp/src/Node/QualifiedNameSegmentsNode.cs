@@ -1,0 +1,6 @@
+namespace VelroLor.Grammar.Entity.CSharp.Node
+{
+    public class QualifiedNameSegmentsNode : VelroLor.Grammar.Entity.Node.QualifiedNameSegmentsNode
+    {
+    }
+}

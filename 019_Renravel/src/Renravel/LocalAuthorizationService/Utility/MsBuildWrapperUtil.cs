@@ -1,0 +1,41 @@
+using System;
+using System.Linq;
+using Renravel.LocalAuthorizationService.Api;
+using Microsoft.Build.Execution;
+using Microsoft.Build.Locator;
+
+namespace Renravel.LocalAuthorizationService.Utility
+{
+    public static class MsBuildWrapperUtil
+    {
+        public static ProjectBuildResult BuildProject(string projectFile, string target, string configuration)
+        {
+            try
+            {
+                return MsBuildProxy.BuildProject(projectFile, target, configuration);
+            }
+            finally
+            {
+                BuildManager.DefaultBuildManager.ResetCaches();
+            }
+        }
+
+        public static void RegisterMsBuild()
+        {
+            if (MSBuildLocator.IsRegistered)
+            {
+                return;
+            }
+
+            var instance = MSBuildLocator.QueryVisualStudioInstances().FirstOrDefault(studioInstance => studioInstance.Name.Contains("Visual Studio Build Tools"));
+            if (instance != null)
+            {
+                MSBuildLocator.RegisterInstance(instance);
+            }
+            else
+            {
+                MSBuildLocator.RegisterDefaults();
+            }
+        }
+    }
+}

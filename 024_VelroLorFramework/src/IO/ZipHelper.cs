@@ -1,0 +1,34 @@
+using System;
+using System.Runtime.InteropServices;
+using Shell32;
+
+namespace VelroLor.Framework.IO
+{
+    public static class ZipHelper
+    {
+        public static void Zip(string sourceFolderPath, string destinationZipFilePath)
+        {
+            Execute(sourceFolderPath, destinationZipFilePath);
+        }
+
+        public static void Unzip(string sourceZipFilePath, string destinationFolderPath)
+        {
+            Execute(sourceZipFilePath, destinationFolderPath);
+        }
+
+        /// <summary>
+        /// Zip and Unzip perform the same copy. The shell opens a zip file as a folder, so the
+        /// source items are copied into the destination namespace in either direction.
+        /// </summary>
+        private static void Execute(string sourcePath, string destinationPath)
+        {
+            Type shellAppType = Type.GetTypeFromCLSID(new Guid("13709620-C279-11CE-A49E-444553540000"));
+            Shell shellApp = (Shell)Activator.CreateInstance(shellAppType);
+
+            Folder sourceDestinationFolder = shellApp.NameSpace(sourcePath);
+            Folder destinationDestinationFolder = shellApp.NameSpace(destinationPath);
+
+            destinationDestinationFolder.CopyHere(sourceDestinationFolder.Items(), 4);
+        }
+    }
+}

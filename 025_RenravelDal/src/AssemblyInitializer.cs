@@ -1,0 +1,44 @@
+using Renravel.Common;
+using Renravel.Common.Extension;
+using System;
+using System.Runtime.CompilerServices;
+using Unity;
+
+namespace Renravel.Dal
+{
+    /// <summary>
+    /// Performing assembly initialization work such as registering inversion of control type mappings.
+    /// </summary>
+    public class AssemblyInitializer : IAssemblyInitializer
+    {
+        /// <summary>
+        /// Set once by the constructor; Initialize maps types through this container, so it must be
+        /// live when Initialize runs.
+        /// </summary>
+        private readonly IUnityContainer _unityContainer;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public AssemblyInitializer(IUnityContainer unityContainer)
+        {
+            _unityContainer = unityContainer;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Initialize()
+        {
+            try
+            {
+                // Auto-maps unregistered types from both this assembly and the assembly that
+                // defines IAssemblyInitializer.
+                _unityContainer.AutoMapUnregisteredTypes(typeof(AssemblyInitializer).Assembly, typeof(IAssemblyInitializer).Assembly);
+            }
+            catch (Exception ex)
+            {
+                ex.LogException("initializing assemblies");
+                // Rethrown after logging so a failed registration stops startup instead of leaving
+                // a half-built container.
+                throw;
+            }
+        }
+    }
+}

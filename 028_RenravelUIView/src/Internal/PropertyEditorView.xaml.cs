@@ -1,0 +1,15 @@
+using MiriRa.Entity;
+using Renravel.UI.View.EntityEditor;
+
+namespace Renravel.UI.View.Internal
+{
+    /// <summary>
+    /// Property editor view model for definitions that provide properties.
+    /// </summary>
+    internal abstract class PropertiesProviderPropertyEditorViewModelBase : PropertyEditorViewModel<IPropertiesProviderModelDefinition>
+    {
+        private PropertiesProviderPropertyEditorViewModelBase(IPropertyEditorView view) : base(view)
+        {
+        }
+    }
+}

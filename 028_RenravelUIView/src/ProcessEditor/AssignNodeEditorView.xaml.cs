@@ -1,0 +1,41 @@
+namespace Renravel.UI.View.ProcessEditor
+{
+    using System.Windows.Controls;
+    using Renravel.Infrastructure.Composition;
+
+    /// <summary>
+    ///     Interaction logic for AssignNodeEditorView.xaml.
+    /// </summary>
+    public partial class AssignNodeEditorView : ViewUserControlBase, IAssignNodeEditorView
+    {
+        /// <summary>
+        ///     Initializes a new instance of the <see cref="AssignNodeEditorView" /> class.
+        /// </summary>
+        public AssignNodeEditorView()
+        {
+            this.InitializeComponent();
+        }
+
+        /// <summary>
+        ///     Gets or sets the view model.
+        /// </summary>
+        public IAssignNodeEditorViewModel ViewModel
+        {
+            // The view model lives in DataContext, so bindings in the XAML resolve against it and
+            // this getter reflects any DataContext set elsewhere.
+            get => (IAssignNodeEditorViewModel) this.DataContext;
+            set
+            {
+                // Skipping an unchanged value avoids resetting DataContext, which would make WPF
+                // re-evaluate every binding in the view.
+                if (Equals(this.ViewModel, value))
+                {
+                    return;
+                }
+
+                this.DataContext = value;
+                this.NotifyOfPropertyChange(() => this.ViewModel);
+            }
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using Renravel.Infrastructure;
+using Renravel.Infrastructure.Composition;
+
+namespace Renravel.UI.View.ProcessEditor
+{
+    public partial class DeleteNodeEditorView : ViewUserControlBase, IDeleteNodeEditorView
+    {
+        public IDeleteNodeEditorViewModel ViewModel
+        {
+            // The view model lives only in DataContext; any other DataContext makes this cast
+            // throw.
+            get => (IDeleteNodeEditorViewModel) DataContext;
+            set
+            {
+                // Skips resetting DataContext and raising the notification when the same instance
+                // is assigned again.
+                if (Equals(ViewModel, value)) return;
+
+                DataContext = value;
+
+                Raise_PropertyChanged(() => ViewModel);
+            }
+        }
+
+        public DeleteNodeEditorView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,29 @@
+namespace Renravel.UI.View.ProcessEditor
+{
+    using System.Collections.ObjectModel;
+
+    using MiriRa.Expression;
+
+    using Prism.Commands;
+
+    /// <summary>
+    /// Defines the view model for the save node editor
+    /// </summary>
+    public interface ISaveNodeEditorViewModel : IProcessNodeViewModel
+    {
+        /// <summary>
+        /// Gets or sets the entity expression string
+        /// </summary>
+        string EntityExpressionString { get; set; }
+
+        /// <summary>
+        /// Gets the entity expressions
+        /// </summary>
+        ObservableCollection<IExpression> EntityExpressions { get; }
+
+        /// <summary>
+        /// Gets the remove entity command
+        /// </summary>
+        DelegateCommand<IExpression> RemoveEntityCommand { get; }
+    }
+}

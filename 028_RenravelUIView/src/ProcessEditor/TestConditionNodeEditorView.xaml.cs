@@ -1,0 +1,48 @@
+using System.Runtime.CompilerServices;
+
+using Renravel.Infrastructure.Composition;
+
+using JetBrains.Annotations;
+
+namespace Renravel.UI.View.ProcessEditor
+{
+  /// <summary>
+  /// Interaction logic for TestConditionEditorView.xaml
+  /// </summary>
+  [ProvidesView(typeof(LayoutContainerName), "TestConditionNodeEditor")]
+  public partial class TestConditionNodeEditorView : ViewUserControlBase, ITestConditionNodeEditorView
+  {
+    /// <inheritdoc />
+    /// <exception cref="T:System.InvalidOperationException">Occurs if an attempt is made to cast the view model to an incorrect type.</exception>
+    public new ITestConditionNodeEditorViewModel ViewModel
+    {
+      // The view model lives in DataContext, so bindings and this property always agree; a
+      // DataContext of another type makes the cast throw.
+      get => (ITestConditionNodeEditorViewModel) DataContext;
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      set
+      {
+        // Skipping an unchanged value avoids resetting DataContext, which would rebind every
+        // binding in the view.
+        if (Equals(ViewModel, value))
+        {
+          return;
+        }
+
+        DataContext = value;
+        // DataContext changes are not reported under the ViewModel name, so listeners to this
+        // property are told explicitly.
+        OnPropertyChanged(nameof(ViewModel));
+      }
+    }
+
+    /// <summary>Initializes a new instance of the <see cref="TestConditionNodeEditorView" /> class.</summary>
+    /// <exception cref="System.Collections.Generic.KeyNotFoundException">Occurs if the provides details have not been registered with MEF.</exception>
+    /// <exception cref="System.InvalidOperationException">Occurs if there is a problem setting up the registered view.</exception>
+    public TestConditionNodeEditorView()
+    {
+      // Loads the XAML; the ProvidesView registration must exist or construction fails.
+      InitializeComponent();
+    }
+  }
+}

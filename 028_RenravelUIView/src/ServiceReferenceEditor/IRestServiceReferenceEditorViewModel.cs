@@ -1,0 +1,17 @@
+using Renravel.Infrastructure.Composition;
+using Renravel.Infrastructure.Navigation;
+using Microsoft.Practices.SharedExtensions.ComponentModel.DataAnnotations;
+using System.Windows.Threading;
+
+namespace Renravel.UI.View.ServiceReferenceEditor
+{
+    public interface IRestServiceReferenceEditorViewModel 
+        : IServiceReferenceEditorViewModel
+    {
+        /// <summary>
+        /// Exposed so that callers can marshal work onto the thread that owns the view's UI
+        /// objects.
+        /// </summary>
+        Dispatcher Dispatcher { get; }
+    }
+}

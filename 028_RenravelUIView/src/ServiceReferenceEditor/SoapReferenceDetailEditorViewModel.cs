@@ -1,0 +1,34 @@
+namespace Renravel.UI.View.ServiceReferenceEditor
+{
+    using Renravel.Common;
+    using Renravel.Common.DesignPattern;
+    using Renravel.Infrastructure;
+    using Renravel.Infrastructure.Composition;
+    using Renravel.Infrastructure.UserInterface;
+    using MiriRa.WebService;
+    using Renravel.Units;
+
+    public class SoapReferenceDetailEditorViewModel : ServiceReferenceDetailEditorViewModel<ISoapServiceReferenceDefinition>, ISoapReferenceDetailEditorViewModel
+    {
+        public SoapReferenceDetailEditorViewModel(IServiceReferenceDetailEditorView view)
+            : base(view)
+        {
+        }
+
+        /// <summary>
+        /// OK needs a name, an address and an unlocked editor. When an existing address is being
+        /// edited its Id is passed so that it does not count as a duplicate of itself.
+        /// </summary>
+        protected override bool CanExecuteOkCommand()
+        {
+            if (Name.IsEmpty() || Address.IsEmpty() || SourceEditor.IsLocked)
+            {
+                return false;
+            }
+
+            return ServiceAddress != null
+                ? !SoapServiceReferenceDefinitionService.Current.IsDuplicateServiceAddressName(ModelDefinition.ServiceAddresses, Name, ServiceAddress.Id)
+                : !SoapServiceReferenceDefinitionService.Current.IsDuplicateServiceAddressName(ModelDefinition.ServiceAddresses, Name);
+        }
+    }
+}

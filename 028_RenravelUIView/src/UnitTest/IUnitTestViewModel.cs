@@ -1,0 +1,17 @@
+using Renravel.Infrastructure.Composition;
+using Renravel.UI.View.EntityEditorCommon;
+using Microsoft.Practices.SharedExtensions.ComponentModel.DataAnnotations;
+
+
+namespace Renravel.UI.View.UnitTest
+{
+    /// <summary>
+    /// Unit test screen. The view passes tab changes in through the handler.
+    /// </summary>
+    public interface IUnitTestViewModel : 
+        IViewModel,
+        IProjectProviderViewModel
+    {
+        void HandleUnitTestTabControlOnSelectionChanged(ModelEditorTabItem selectedEntityEditorTabItem);
+    }
+}

@@ -1,0 +1,30 @@
+using Renravel.Infrastructure.Composition;
+using MiriRa.Entity;
+using MiriRa.Property;
+using MiriRa.Validation;
+using MiriRa.Workflow;
+using System.Collections.ObjectModel;
+using Microsoft.Practices.SharedExtensions.ComponentModel.DataAnnotations;
+using Prism.Commands;
+
+namespace Renravel.UI.View.Validation
+{
+    /// <summary>
+    /// Validation results screen with severity filtering.
+    /// </summary>
+    public interface IValidationViewModel : IViewModel, IProjectProviderViewModel
+    {
+        DelegateCommand EditCommand { get; set; }
+        DelegateCommand<ValidationResult> IgnoreCheckedCommand { get; }
+        bool IsImplementationProject { get; }
+        SeverityFilterOption SeverityFilterOption { get; set; }
+        /// <summary>
+        /// Get-only. The selected SeverityFilterOption should be one of these entries.
+        /// </summary>
+        ObservableCollection<SeverityFilterOption> SeverityFilterOptions { get; }
+		/// <summary>
+		/// Sets the filter from a severity value, not from an option object.
+		/// </summary>
+		void SetFilterOption(ValidationSeverity validationSeverity);
+    }
+}

@@ -1,0 +1,34 @@
+using System;
+using System.ComponentModel;
+using System.Windows.Controls;
+using Renravel.Infrastructure.Composition;
+
+namespace Renravel.UI.View.ViewElementEditor
+{
+  public partial class ScriptEditorView : ViewUserControlBase, IScriptEditorView, IView, INotifyPropertyChanged, IDisposable
+  {
+    /// <summary>
+    /// The view model is the DataContext itself, so setting it rebinds the whole view.
+    /// </summary>
+    public IScriptEditorViewModel ViewModel
+    {
+      get
+      {
+        return (IScriptEditorViewModel) this.DataContext;
+      }
+      set
+      {
+        // Skips reassigning the same view model, which would otherwise make WPF re-evaluate every
+        // binding.
+        if (object.Equals((object) this.ViewModel, (object) value))
+          return;
+        this.DataContext = (object) value;
+      }
+    }
+
+    public ScriptEditorView()
+    {
+      this.InitializeComponent();
+    }
+  }
+}
