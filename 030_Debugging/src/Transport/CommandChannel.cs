@@ -25,6 +25,8 @@ namespace Transport
 
         public event EventHandler<CommandEventArgs> CommandReceived;
 
+        public event EventHandler ProtocolError;
+
         public bool IsDisposed
         {
             get { return disposed; }
@@ -50,6 +52,7 @@ namespace Transport
             }
 
             Initialize(client);
+            BeginReadFromStream();
         }
 
         private CommandChannel(TcpClient client)
@@ -110,9 +113,42 @@ namespace Transport
             lastCommandTime = DateTime.Now;
         }
 
-        internal static CommandChannel Wrap(TcpClient tcpClient)
+        internal static CommandChannel Create(TcpClient tcpClient)
         {
             return new CommandChannel(tcpClient);
+        }
+
+        public void OnDisconnected(EventHandler handler)
+        {
+            Disconnected += handler;
+        }
+
+        public void OnProtocolError(EventHandler handler)
+        {
+            ProtocolError += handler;
+        }
+
+        /// <summary>
+        /// A channel made by Create reads only from here on, so handlers are in place before the
+        /// first command arrives.
+        /// </summary>
+        public void ListenDetached()
+        {
+            BeginReadFromStream();
+        }
+
+        internal void SendCommand(ICommand command)
+        {
+            Send(command);
+        }
+
+        /// <summary>
+        /// Answers the remote keep-alive, which also counts as its activity.
+        /// </summary>
+        public void SendKeepAlive()
+        {
+            RecordActivity();
+            Send(new KeepAliveCommand());
         }
 
         internal void Send(ICommand command)
@@ -178,8 +214,6 @@ namespace Transport
             lastCommandTime = DateTime.Now;
 
             timer = new Timer(TimerCallback, null, TimeSpan.FromSeconds(3), TimeSpan.FromSeconds(3));
-
-            BeginReadFromStream();
         }
 
         private void BeginReadFromStream()
@@ -230,6 +264,13 @@ namespace Transport
             {
                 stream.EndRead(ar);
 
+                // the empty read also ends when the remote end has closed: then nothing is left to read
+                if (!stream.DataAvailable)
+                {
+                    NotifyClientDisconnected();
+                    return;
+                }
+
                 // parse command from data and invoke event if succesful
                 while (stream.DataAvailable)
                 {
@@ -255,6 +296,12 @@ namespace Transport
             catch (IOException)
             {
                 NotifyClientDisconnected();
+            }
+            catch (Exception e) when (e is XmlException || e is ArgumentException || e is FormatException || e is InvalidCastException)
+            {
+                // the remote end sent a frame that is no command: the stream can't be followed any further
+                ProtocolError?.Invoke(this, EventArgs.Empty);
+                Close();
             }
         }
     }

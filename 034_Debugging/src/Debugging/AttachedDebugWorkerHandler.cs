@@ -1,7 +1,7 @@
 namespace Debugging {
     using System.Linq;
     using Debugging.Frames;
-    using Twsu9QTRyVmWYHW12E;
+    using Events;
 
     /// <summary>
     /// Defines the <see cref="AttachedDebugWorkerHandler" />.
@@ -473,22 +473,22 @@ namespace Debugging {
         [System.Runtime.CompilerServices.MethodImpl(
             System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnCommandReceived(object sender, CommandEventArgs receiveMessageArgs) {
-            switch (receiveMessageArgs.MnRIzjsXIj().CommandType) {
+            switch (receiveMessageArgs.GetCommand().CommandType) {
                 case CommandType.Continue:
                     this.breakOnNextInstruction = false;
                     this.hitBreakpoint = null;
                     this.Resume();
                     break;
                 case CommandType.GetMemberValue:
-                    GetMemberValueCommand getMemberValue = (GetMemberValueCommand)receiveMessageArgs.MnRIzjsXIj();
+                    GetMemberValueCommand getMemberValue = (GetMemberValueCommand)receiveMessageArgs.GetCommand();
                     this.GetMemberValue(getMemberValue);
                     break;
                 case CommandType.RemoveBreakpoints:
-                    RemoveBreakpointsCommand removeBreakpoints = (RemoveBreakpointsCommand)receiveMessageArgs.MnRIzjsXIj();
+                    RemoveBreakpointsCommand removeBreakpoints = (RemoveBreakpointsCommand)receiveMessageArgs.GetCommand();
                     this.RemoveBreakpoints(removeBreakpoints);
                     break;
                 case CommandType.SetBreakpoints:
-                    SetBreakpointsCommand setBreakpoint = (SetBreakpointsCommand)receiveMessageArgs.MnRIzjsXIj();
+                    SetBreakpointsCommand setBreakpoint = (SetBreakpointsCommand)receiveMessageArgs.GetCommand();
                     this.SetBreakpoints(setBreakpoint);
                     break;
                 case CommandType.StepForward:
@@ -498,15 +498,15 @@ namespace Debugging {
                     this.StepOut();
                     break;
                 case CommandType.InspectObject:
-                    InspectObjectCommand inspectObject = (InspectObjectCommand)receiveMessageArgs.MnRIzjsXIj();
+                    InspectObjectCommand inspectObject = (InspectObjectCommand)receiveMessageArgs.GetCommand();
                     this.InspectObject(inspectObject);
                     break;
                 case CommandType.GetScopeVariables:
-                    GetScopeVariablesCommand getScopeVariables = (GetScopeVariablesCommand)receiveMessageArgs.MnRIzjsXIj();
+                    GetScopeVariablesCommand getScopeVariables = (GetScopeVariablesCommand)receiveMessageArgs.GetCommand();
                     this.GetScopeVariables(getScopeVariables);
                     break;
                 case CommandType.RunToInstruction:
-                    RunToInstructionCommand runToInstruction = (RunToInstructionCommand)receiveMessageArgs.MnRIzjsXIj();
+                    RunToInstructionCommand runToInstruction = (RunToInstructionCommand)receiveMessageArgs.GetCommand();
                     this.RunToInstruction(runToInstruction);
                     break;
                 case CommandType.Shutdown:

@@ -4,8 +4,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
-using q7ag4EsJa2Q7y6Ha2g;
-using Twsu9QTRyVmWYHW12E;
+using MessageChannel = Transport.CommandChannel;
+using Events;
 
 namespace Debugging
 {
@@ -278,13 +278,19 @@ namespace Debugging
         private void OnClientConnected(object a)
         {
             this.Client = MessageChannel.Create((TcpClient)a);
-            this.Client.CommandReceived(this.OnClientCommandReceived);
+            this.Client.CommandReceived += this.OnClientCommandReceived;
             this.Client.ListenDetached();
         }
 
         private void OnClientCommandReceived(object sender, CommandEventArgs e)
         {
             OnCommandReceived(e);
+
+            // A newer instance that could not bind the port (see StartListener) asks this one to stop.
+            if (e.GetCommand().CommandType == CommandType.Shutdown)
+            {
+                Stop();
+            }
         }
 
         private void OnClientDisconnected(object sender, EventArgs e)

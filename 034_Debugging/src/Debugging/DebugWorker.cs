@@ -1,7 +1,7 @@
 using System;
 using System.Net.Sockets;
 using NullDebugging;
-using Twsu9QTRyVmWYHW12E;
+using Events;
 
 namespace Debugging
 {
@@ -136,10 +136,10 @@ namespace Debugging
 
         private void OnServerCommandReceived(object sender, CommandEventArgs e)
         {
-            switch (e.Command.CommandType)
+            switch (e.GetCommand().CommandType)
             {
                 case CommandType.Attach:
-                    AttachCommand attachCommand = (AttachCommand)e.Command;
+                    AttachCommand attachCommand = (AttachCommand)e.GetCommand();
                     HandleAttachCommand(attachCommand);
                     break;
                 case CommandType.Detach:

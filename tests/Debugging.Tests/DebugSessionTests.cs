@@ -1,0 +1,129 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Debugging;
+using Xunit;
+
+namespace Debugging.Tests
+{
+    // DebugServer is one per process, so these run one after another in one class.
+    public class DebugSessionTests : IDisposable
+    {
+        static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
+        readonly int port = FreePort();
+        readonly DebugController controller = new DebugController();
+        readonly AutoResetEvent stopped = new AutoResetEvent(false);
+        Instruction current;
+
+        public DebugSessionTests()
+        {
+            controller.CurrentInstructionCommandReceived += (s, e) => { current = e.CurrentInstruction; stopped.Set(); };
+        }
+
+        public void Dispose()
+        {
+            controller.Dispose();
+            DebugWorker.Current.Dispose();
+        }
+
+        static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        static bool Until(Func<bool> condition)
+        {
+            var end = DateTime.Now + Wait;
+            while (!condition() && DateTime.Now < end) Thread.Sleep(50);
+            return condition();
+        }
+
+        // A generated process: one variable, then instructions i1 and i2 (the breakpoint).
+        static Thread RunProcess()
+        {
+            var thread = new Thread(() =>
+            {
+                var worker = DebugWorker.Current;
+                worker.BeginProcess();
+                worker.SetVariableValue("count", 3);
+                worker.BeginInstruction("p1", "i1");
+                worker.BeginInstruction("p1", "i2");
+                worker.EndProcess();
+            }) { IsBackground = true };
+            thread.Start();
+            return thread;
+        }
+
+        bool Attach() => controller.AttachToDebugWorker("127.0.0.1", port, new[] { new Instruction("p1", "i2") });
+
+        [Fact]
+        public void ClientAttachesStopsAtBreakpointContinuesAndDetaches()
+        {
+            DebugWorker.InitializeServer(port, "runtime-1");
+            Assert.True(Attach());
+            Assert.Equal("runtime-1", controller.ServerRuntimeChecksum);
+            Assert.True(Until(() => DebugWorker.Current.ClientAttached));
+
+            var process = RunProcess();
+            Assert.True(stopped.WaitOne(Wait));
+            Assert.Equal(new Instruction("p1", "i2"), current);
+            Assert.False(process.Join(300));
+
+            Variable[] variables = null;
+            controller.GetAvailableVariables(v => variables = v.ToArray(), true);
+            Assert.Equal(3, Convert.ToInt32(variables.Single(v => v.Name == "count").Value));
+
+            controller.Continue();
+            Assert.True(process.Join(Wait));
+
+            controller.Detach();
+            Assert.False(controller.IsAttachedToWorker);
+            Assert.True(Until(() => !DebugWorker.Current.ClientAttached));
+        }
+
+        [Fact]
+        public void DroppedClientReturnsServerToDetachedAndResumesRuntime()
+        {
+            DebugWorker.InitializeServer(port, "runtime-1");
+            Assert.True(Attach());
+            var process = RunProcess();
+            Assert.True(stopped.WaitOne(Wait));
+
+            controller.Dispose();
+
+            Assert.True(Until(() => !DebugWorker.Current.ClientAttached));
+            Assert.True(process.Join(Wait));
+        }
+
+        [Fact]
+        public void SecondServerOnTakenPortAsksOldOneToShutDown()
+        {
+            var old = AppDomain.CreateDomain("old app", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                old.SetData("port", port);
+                old.DoCallBack(StartOldServer);
+
+                DebugWorker.InitializeServer(port, "runtime-2");
+
+                Assert.True(Attach());
+                Assert.Equal("runtime-2", controller.ServerRuntimeChecksum);
+            }
+            finally
+            {
+                AppDomain.Unload(old);
+            }
+        }
+
+        static void StartOldServer()
+        {
+            DebugWorker.InitializeServer((int)AppDomain.CurrentDomain.GetData("port"), "runtime-1");
+        }
+    }
+}
