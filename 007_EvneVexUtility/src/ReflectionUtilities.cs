@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Security;
-using Microsoft.VisualStudio.Validation;
+using Microsoft;
 
 namespace EvneVex.Utility
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Text;
-using Microsoft.VisualStudio.Validation;
+using Microsoft;
 
 namespace EvneVex.Utility
 {

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
-using Microsoft.VisualStudio.Validation;
+using Microsoft;
 
 namespace EvneVex.Utility
 {

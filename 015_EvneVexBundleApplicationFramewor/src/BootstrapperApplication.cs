@@ -6,6 +6,10 @@ using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 
+// Burn's managed host creates this class (see BootstrapperCore.config).
+[assembly: BootstrapperApplicationAttribute(typeof(EvneVex.BundleApplicationFramework.BootstrapperApplication))]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Installer.Tests")]
+
 namespace EvneVex.BundleApplicationFramework
 {
     internal class BootstrapperApplication : Microsoft.Tools.WindowsInstallerXml.Bootstrapper.BootstrapperApplication
@@ -609,7 +613,7 @@ namespace EvneVex.BundleApplicationFramework
                             message = new Win32Exception(args.ErrorCode).Message;
                         }
 
-                        result = this._fgba.DisplayMessageBox(message, null, args.UIHint);
+                        result = (Result)this._fgba.DisplayMessageBox(message, null, args.UIHint);
                     }
                 }
             }
@@ -675,7 +679,7 @@ namespace EvneVex.BundleApplicationFramework
                 {
                     if (InstallMessage.Error == args.MessageType || InstallMessage.Warning == args.MessageType)
                     {
-                        args.Result = this._fgba.DisplayMessageBox(args.Message, null, args.DisplayParameters);
+                        args.Result = (Result)this._fgba.DisplayMessageBox(args.Message, null, args.DisplayParameters);
                     }
                 }
             }
@@ -743,7 +747,7 @@ namespace EvneVex.BundleApplicationFramework
             else if (!this.CheckFailed(args.Status, args))
             {
                 var handledForceRestart = false;
-                if (ApplyRestart.Initiated == this._restartResult)
+                if (ApplyRestart.RestartInitiated == this._restartResult)
                 {
                     this._fgba.SendMessage(_ => handledForceRestart = this._bundleUI.OnForceReboot(args.Status, fullUI));
                 }
@@ -829,11 +833,11 @@ namespace EvneVex.BundleApplicationFramework
         private void Quit(int exitCode)
         {
             var e = exitCode;
-            if (ApplyRestart.Initiated == this._restartResult)
+            if (ApplyRestart.RestartInitiated == this._restartResult)
             {
                 e = Errors.ERROR_SUCCESS_REBOOT_INITIATED;
             }
-            else if (ApplyRestart.Required == this._restartResult)
+            else if (ApplyRestart.RestartRequired == this._restartResult)
             {
                 e = Errors.ERROR_SUCCESS_REBOOT_REQUIRED;
             }

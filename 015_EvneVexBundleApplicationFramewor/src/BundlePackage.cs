@@ -114,6 +114,14 @@ namespace EvneVex.BundleApplicationFramework
             this.RollbackAction = rollback;
         }
 
+        /// <summary>
+        /// Changes the phase only; the cache operation stays as last set.
+        /// </summary>
+        internal void SetApplyPhase(BundleApplyPhase phase)
+        {
+            this.ApplyPhase = phase;
+        }
+
         internal void SetApplyPhase(BundleApplyPhase phase, BundleCacheOperation operation)
         {
             this.ApplyPhase = phase;

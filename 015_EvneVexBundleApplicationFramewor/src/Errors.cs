@@ -6,6 +6,7 @@ namespace EvneVex.BundleApplicationFramework
     static class Errors
     {
         public const int ERROR_SUCCESS = 0;
+        public const int S_OK = 0;
         /// <summary>
         /// Shares its value with ERROR_INSTALL_FAILURE.
         /// </summary>

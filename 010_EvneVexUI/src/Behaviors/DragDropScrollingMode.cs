@@ -24,5 +24,10 @@ namespace EvneVex.UI.Behaviors
         /// Allow both horizontal and vertical scrolling.
         /// </summary>
         Both,
+
+        /// <summary>
+        /// Scrolling in both directions (same as Both).
+        /// </summary>
+        Enabled = Both,
     }
 }

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using EvneVex.UI.Controls;
 using EvneVex.UI.Extensions;
 using Microsoft;
 

@@ -75,8 +75,8 @@ namespace EvneVex.UI.Behaviors
 									// focused.
 									ItemsControl lastItemsControl = treeView;
 									viewModel.VisitNodesAlongPath(args.ItemPath,
-										createIfNeeded: true,
-										visitor: (node, pathIndex) =>
+										autoLoadChildren: true,
+										func: (node, pathIndex) =>
 											{
 												node.BringIntoView();
 												int itemIndex = lastItemsControl.Items.IndexOf(node);

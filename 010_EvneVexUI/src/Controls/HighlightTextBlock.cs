@@ -44,7 +44,7 @@ namespace EvneVex.UI.Controls
             // Inherited, so a single value set on a container applies to every HighlightTextBlock
             // inside it.
             HighlightTextProperty = DependencyProperty.RegisterAttached(
-                nameof(HighlightText), typeof(string), typeof(HighlightTextBlock),
+                "HighlightText", typeof(string), typeof(HighlightTextBlock),
                 new FrameworkPropertyMetadata(string.Empty,
                 FrameworkPropertyMetadataOptions.Inherits,
                 new PropertyChangedCallback(OnInlinesInvalidated)));

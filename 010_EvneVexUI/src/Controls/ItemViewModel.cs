@@ -10,7 +10,7 @@ using EvneVex.UI.Behaviors;
 using EvneVex.UI.Extensions;
 using Microsoft.VisualStudio.Imaging.Interop;
 using Microsoft.VisualStudio.Threading;
-using Microsoft.VisualStudio.Validation;
+using Microsoft;
 
 namespace EvneVex.UI.Controls
 {

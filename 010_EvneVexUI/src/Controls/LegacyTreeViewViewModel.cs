@@ -56,7 +56,7 @@ namespace EvneVex.UI.Controls
             }
 
             // Save the state of the expanded nodes.
-            var allVisibleNodes = this.Items.DescendantsAndSelf(includeSelf: false).Where(n => n.IsExpanded);
+            var allVisibleNodes = this.Items.DescendantsAndSelf(autoLoadChildren: false).Where(n => n.IsExpanded);
             // The tree itself is excluded and only expanded nodes are stored.
             foreach (var node in allVisibleNodes)
             {
@@ -74,14 +74,14 @@ namespace EvneVex.UI.Controls
             var uiState = (TreeViewUIState)state;
 
             // Collapse all nodes.
-            foreach (var node in this.GetAllNodes())
+            foreach (var node in this.GetAllNodes(false))
             {
                 // Collapse first, so nodes missing from the saved state end up collapsed.
                 node.IsExpanded = false;
             }
 
             // Expand nodes that were expanded.
-            foreach (var node in uiState.ExpandedNodePaths.Select(p => this.FindNodeByPersistencePath(p)).Where(n => n != null))
+            foreach (var node in uiState.ExpandedNodePaths.Select(p => this.FindNodeByPersistencePath(p, true)).Where(n => n != null))
             {
                 // Paths that no longer resolve are skipped, and expanding a node also expands its
                 // ancestors.
@@ -91,7 +91,7 @@ namespace EvneVex.UI.Controls
             if (!string.IsNullOrEmpty(uiState.ActiveNodePath))
             {
                 // Set the focused node.
-                var activeNode = this.FindNodeByPersistencePath(uiState.ActiveNodePath);
+                var activeNode = this.FindNodeByPersistencePath(uiState.ActiveNodePath, true);
                 if (activeNode != null)
                 {
                     activeNode.Focus();
@@ -100,7 +100,7 @@ namespace EvneVex.UI.Controls
 
             // Select the saved nodes.
             var selectedNodes = uiState.SelectedNodePaths
-                .Select(p => this.FindNodeByPersistencePath(p))
+                .Select(p => this.FindNodeByPersistencePath(p, true))
                 .Where(n => n != null)
                 .Cast<IItemViewModel>()
                 .ToList();

@@ -15,7 +15,7 @@ namespace EvneVex.UI.Controls
         /// </summary>
         /// <param name="tabControl"></param>
         /// <param name="headerText"></param>
-        protected TabItemViewModel(ITabControlViewModel<TItem> tabControl, string headerText) : base(tabControl)
+        protected TabItemViewModel(ITabControlViewModel<TItem> tabControl, string headerText) : base(tabControl, false)
         {
             // Assigned to the field directly, so no change notification is raised and Label.Text
             // is not touched here; GetLabelText supplies the label instead.

@@ -47,7 +47,7 @@ namespace EvneVex.UI.Controls
 
             // Only expanded nodes are recorded; anything absent from the list is collapsed on
             // load.
-            foreach (var node in Items.DescendantsAndSelf(includeSelf: false).Where(n => n.IsExpanded))
+            foreach (var node in Items.DescendantsAndSelf(autoLoadChildren: false).Where(n => n.IsExpanded))
             {
                 var path = node.GetPersistencePath("\\");
                 state.ExpandedNodePaths.Add(path);
@@ -64,7 +64,7 @@ namespace EvneVex.UI.Controls
             var viewState = (TreeViewUIState)state;
 
             // Collapse everything first so nodes expanded since the save do not stay open.
-            foreach (var node in this.GetAllNodes(includeSelf: false))
+            foreach (var node in this.GetAllNodes(autoLoadChildren: false))
             {
                 node.IsExpanded = false;
             }
@@ -72,7 +72,7 @@ namespace EvneVex.UI.Controls
             // Paths whose nodes no longer exist resolve to null and are skipped rather than
             // failing the load.
             var expandedNodePathsWithValidNodes = viewState.ExpandedNodePaths
-                .Select(p => this.FindNodeByPersistencePath(p, includeSelf: true))
+                .Select(p => this.FindNodeByPersistencePath(p, autoLoadChildren: true))
                 .Where(n => n != null);
             foreach (var node in expandedNodePathsWithValidNodes)
             {
@@ -83,12 +83,12 @@ namespace EvneVex.UI.Controls
             // resolves.
             if (!string.IsNullOrEmpty(viewState.ActiveNodePath))
             {
-                var node = this.FindNodeByPersistencePath(viewState.ActiveNodePath, includeSelf: true);
+                var node = this.FindNodeByPersistencePath(viewState.ActiveNodePath, autoLoadChildren: true);
                 node?.Focus();
             }
 
             var selectedNodes = viewState.SelectedNodePaths
-                .Select(p => this.FindNodeByPersistencePath(p, includeSelf: true))
+                .Select(p => this.FindNodeByPersistencePath(p, autoLoadChildren: true))
                 .Where(n => n != null)
                 .Cast<IItemViewModel>()
                 .ToList();
@@ -130,7 +130,7 @@ namespace EvneVex.UI.Controls
         /// </remarks>
         protected virtual IEnumerable<TNode> ComputeNodesInFilter()
         {
-            return this.GetAllNodes(includeSelf: true).Where(n => n.ShouldIncludeInFilter);
+            return this.GetAllNodes(autoLoadChildren: true).Where(n => n.ShouldIncludeInFilter);
         }
 
         public IFilteredItemsSource FilteredItems

@@ -24,7 +24,7 @@ namespace VelroLor.ViewModels
 
         public override WizardButtons VisibleButtons =>
             EventArgs.RestartRequired
-                ? WizardButtons.Custom1 | WizardButtons.CancelButton
+                ? WizardButtons.CustomButton1 | WizardButtons.CancelButton
                 : WizardButtons.CancelButton;
 
         public override string CustomButton1Text => BundleUIWizardViewModel.RestartNowButtonText;

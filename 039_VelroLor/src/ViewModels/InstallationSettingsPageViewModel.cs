@@ -33,7 +33,7 @@ namespace VelroLor.ViewModels
         /// <summary>
         /// No Next button; Finish starts the installation from this page.
         /// </summary>
-        public override WizardButtons VisibleButtons => WizardButtons.BackButton | WizardButtons.CancelButton |
+        public override WizardButtons VisibleButtons => WizardButtons.PreviousButton | WizardButtons.CancelButton |
                                                         WizardButtons.FinishButton;
 
         public override string FinishButtonText => Localisation.InstallButtonText;

@@ -22,7 +22,7 @@ namespace VelroLor.ViewModels
         }
 
         public override WizardButtons VisibleButtons =>
-            WizardButtons.Custom1 | WizardButtons.Custom2 | WizardButtons.CancelButton;
+            WizardButtons.CustomButton1 | WizardButtons.CustomButton2 | WizardButtons.CancelButton;
 
         public override string CustomButton1Text => Localisation.WelcomePage_RepairButtonText;
 

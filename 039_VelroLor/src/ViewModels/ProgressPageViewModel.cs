@@ -46,7 +46,7 @@ namespace VelroLor.ViewModels
         /// <summary>
         /// Cancel is the only button; cancelling goes through the confirmation prompt in OnCancel.
         /// </summary>
-        public override WizardButtons VisibleButtons => WizardButtons.Cancel;
+        public override WizardButtons VisibleButtons => WizardButtons.CancelButton;
 
         int _overallProgress;
         public int OverallProgress { get => _overallProgress; set => SetProperty(ref _overallProgress, value); }

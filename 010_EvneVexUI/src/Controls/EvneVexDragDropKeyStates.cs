@@ -1,0 +1,20 @@
+using System;
+
+namespace EvneVex.UI.Controls
+{
+    /// <summary>
+    /// State of the modifier keys and mouse buttons during a drag-and-drop operation (same values
+    /// as System.Windows.DragDropKeyStates).
+    /// </summary>
+    [Flags]
+    public enum EvneVexDragDropKeyStates
+    {
+        None = 0,
+        LeftMouseButton = 1,
+        RightMouseButton = 2,
+        ShiftKey = 4,
+        ControlKey = 8,
+        MiddleMouseButton = 16,
+        AltKey = 32,
+    }
+}
