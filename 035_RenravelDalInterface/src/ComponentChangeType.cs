@@ -24,6 +24,13 @@ namespace Renravel.Dal.Interface
         /// <summary>
         /// Last member; a default(ComponentChangeType) is Add, not Unknown.
         /// </summary>
-        [FriendlyName("Unknown")] Unknown
+        [FriendlyName("Unknown")] Unknown,
+
+		// Names the callers use.
+		ModelActionComponent,
+		None,
+		[Renravel.Common.Attribute.FriendlyName("Edited")] Modified = Edit,
+		[Renravel.Common.Attribute.FriendlyName("Added")] New = Add,
+		[Renravel.Common.Attribute.FriendlyName("Deleted")] Removed = Delete,
 	}
 }

@@ -8,6 +8,17 @@ namespace Renravel.Dal.Interface
 		LockEdit,
 		LockAdd,
 		LockDelete,
-		Release
+		Release,
+
+		// Names the callers use.
+		Changed,
+		Created,
+		Deleted,
+		FileNotFound,
+		Renamed,
+		Rewrite,
+		Delete = LockDelete,
+		Edit = LockEdit,
+		New = LockAdd,
 	}
 }

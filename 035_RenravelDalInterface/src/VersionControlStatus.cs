@@ -21,6 +21,40 @@ namespace Renravel.Dal.Interface
         /// None is 512, not 0, so a zero value matches no named member and must be tested as zero.
         /// </summary>
         None = 512,
-        Writeable = 1024
+        Writeable = 1024,
+
+		// Names the callers use.
+		Added = 2048,
+		AvailableForNew = 4096,
+		BrokenItem = 8192,
+		ChangeDetected = 16384,
+		CheckInRequired = 32768,
+		Current = 65536,
+		Exclusive = 131072,
+		Ignored = 262144,
+		Invalid = 524288,
+		Managed = 1048576,
+		PendingCheckOut = 2097152,
+		Read = 4194304,
+		ReadOnly = 8388608,
+		Tracked = 16777216,
+		Unknown = 33554432,
+		VersionControlled = 67108864,
+		AvailableForEdit = Writeable,
+		Changed = Pending,
+		CheckedIn = Available,
+		CheckedOut = CheckedOutToCurrentUser,
+		CheckedOutByUser = CheckedOutToCurrentUser,
+		CheckedOutMe = CheckedOutToCurrentUser,
+		CheckedOutOther = Unavailable,
+		Edited = Pending,
+		LockAcquiredByCurrentUserAndChecked = CheckedOutToCurrentUser,
+		LockedByAnotherUser = Unavailable,
+		LockedByUser = CheckedOutToCurrentUser,
+		Modified = Pending,
+		NotLatestMergedUnchanged = LaterVersionExists,
+		PendingChanges = Pending,
+		UnderVersionControlOutdated = LaterVersionExists,
+		Unmanaged = NotTracked,
 	}
 }

@@ -12,7 +12,7 @@ namespace VelroLor.Framework.DataStructures
         /// <summary>
         /// The output is raw deflate data without a gzip header. ToText reverses it.
         /// </summary>
-        public static byte[] From(string text)
+        public static byte[] From(this string text)
         {
             using (MemoryStream stream = new MemoryStream())
             {

@@ -22,8 +22,7 @@ namespace VelroLor.Framework.IO
         /// </summary>
         private static void Execute(string sourcePath, string destinationPath)
         {
-            Type shellAppType = Type.GetTypeFromCLSID(new Guid("13709620-C279-11CE-A49E-444553540000"));
-            Shell shellApp = (Shell)Activator.CreateInstance(shellAppType);
+            Shell shellApp = new Shell();
 
             Folder sourceDestinationFolder = shellApp.NameSpace(sourcePath);
             Folder destinationDestinationFolder = shellApp.NameSpace(destinationPath);

@@ -1,4 +1,5 @@
 using System;
+using Renravel.Common.Attribute;
 using VelroLor.Framework.Properties;
 
 namespace VelroLor.Framework.Properties

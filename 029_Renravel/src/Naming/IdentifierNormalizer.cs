@@ -1,3 +1,5 @@
+using System;
+
 namespace Naming
 {
     internal static class IdentifierNormalizer

@@ -217,5 +217,28 @@ namespace System
 		{
 			return value.IsEmpty() ? string.Empty : string.Format("{0}{1}", char.ToUpper(value[0]), value.Substring(1));
 		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static string FirstCharToLower(this string value)
+		{
+			return value.IsEmpty() ? string.Empty : string.Format("{0}{1}", char.ToLower(value[0]), value.Substring(1));
+		}
+
+		/// <summary>
+		/// "GetPetById" -> "get_pet_by_id"; a run of capitals stays one word ("HTTPServer" -> "http_server").
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static string ToSnakeCase(this string value)
+		{
+			if (value.IsEmpty()) { return string.Empty; }
+			var words = value.SplitCamelCase(true).Split(new[] { ' ', '_', '-', '.', '/' }, StringSplitOptions.RemoveEmptyEntries);
+			return string.Join("_", words).ToLowerInvariant();
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static string ToStandardVariableName(this string value)
+		{
+			return value.SanitizeIdentifier().FirstCharToLower();
+		}
 	}
 }

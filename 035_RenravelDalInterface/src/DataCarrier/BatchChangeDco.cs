@@ -45,6 +45,12 @@ namespace Renravel.Dal.Interface.DataCarrier
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public BatchChangeDco(BatchType batchType)
+            : this(GuidIdentifier.NewGuid, batchType)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public BatchChangeDco(Identifier batchId, BatchType batchType)
             : base(batchId)
         {

@@ -10,6 +10,12 @@ namespace Renravel.Dal.Interface.DataCarrier
 
         Delete,
 
-        Edit
+        Edit,
+
+        // Names the callers use.
+        Added = Add,
+        Deleted = Delete,
+        Modified = Edit,
+        Updated = Edit,
     }
 }

@@ -25,6 +25,26 @@ namespace Renravel.Dal.Interface.DataCarrier
 
         [FriendlyName("Project")] ProjectLibrary,
 
-        [FriendlyName("Refactor")] Refactoring
+        [FriendlyName("Refactor")] Refactoring,
+
+        // Names the callers use.
+        CategoryIcon,
+        Created,
+        Dependency,
+        FileHistoryFetch,
+        LibraryAndBehaviors,
+        LibraryAndUsages,
+        LibrarySynchronization,
+        Merge,
+        Other,
+        Patch,
+        ProcessOwner,
+        ProjectAndAllLibraries,
+        SelectedLibraryDependencies,
+        SelectedLibraryDependents,
+        SelectedLibraryNormal,
+        UpdateDependencies,
+        View,
+        Merged = Merge,
     }
 }

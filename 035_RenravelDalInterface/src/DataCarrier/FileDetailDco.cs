@@ -1,5 +1,6 @@
 namespace Renravel.Dal.Interface.DataCarrier
 {
+    using System;
     using System.Collections.Generic;
     using System.IO;
 

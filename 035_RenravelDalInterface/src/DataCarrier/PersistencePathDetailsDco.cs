@@ -31,6 +31,10 @@ namespace Renravel.Dal.Interface.DataCarrier
         /// </summary>
         private string _persistencePath;
 
+        public PersistencePathDetailsDco()
+        {
+        }
+
         public PersistencePathDetailsDco(ProjectDco projectDco, LibraryDco libraryDco, ComponentType componentType, ModelType modelType, Identifier modelIdentifier)
         {
             ProjectDco = projectDco;

@@ -42,7 +42,7 @@ namespace Renravel.Common
                 //// Adding some mapping required for correct resolutions of interfaces.
                 //// Not explicitly registering these results in an exception because the injection constructor requires concrete types.
                 mUnityContainer.AutoMapUnregisteredTypes();
-            } catch (Exception exception) {
+            } catch (System.Exception exception) {
                 // The failure is logged with this assembly's name, then rethrown with a bare
                 // throw, so the caller still fails and keeps the original stack trace.
                 ExceptionLogger.LogException(exception, string.Format("initializing assembly {0}", Assembly.GetExecutingAssembly().FullName));

@@ -102,7 +102,7 @@ namespace Renravel.Common
         /// <summary>
         ///     Gets the <see cref="Exception" /> that was caught.
         /// </summary>
-        public Exception CaughtException
+        public System.Exception CaughtException
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
             get;
@@ -151,7 +151,7 @@ namespace Renravel.Common
         #endregion
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public ExceptionDetail(Exception caughtException, string description, Dictionary<string, object> contextData)
+        public ExceptionDetail(System.Exception caughtException, string description, Dictionary<string, object> contextData)
         {
             // Local time; the logger copies it to the provider's Timestamp for the first entry of
             // a period.

@@ -128,7 +128,7 @@ namespace Renravel.Common
         /// <param name="formatParameters">A collection of objects to be formatted, representing information about the surrounding context.</param>
         [MethodImpl(MethodImplOptions.NoInlining)]
         [StringFormatMethod("format")]
-        public static void LogException(Exception caughtException, string format, params object[] formatParameters)
+        public static void LogException(this System.Exception caughtException, string format, params object[] formatParameters)
         {
             bool isNewPeriod = false;
             // A gap of more than 500 ms ends the current period: e.g. entries at 0, 300 and 700 ms
@@ -286,7 +286,7 @@ namespace Renravel.Common
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static void PopulateStackTrace(Exception caughtException)
+        private static void PopulateStackTrace(System.Exception caughtException)
         {
             // The cross-domain context matches the one the runtime uses when it marshals
             // exceptions.

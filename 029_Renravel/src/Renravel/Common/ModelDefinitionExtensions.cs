@@ -4,7 +4,6 @@ using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Renravel.Common.Attribute;
-using Renravel.Common.Metadata;
 using Renravel.Common.Utility;
 
 #endregion

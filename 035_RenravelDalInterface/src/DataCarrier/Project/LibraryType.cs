@@ -8,6 +8,16 @@ namespace Renravel.Dal.Interface.DataCarrier.Project
     {
         Library,
 
-        Implementation
+        Implementation,
+
+        // Names the callers use.
+        Aggregate,
+        Auto,
+        Custom,
+        Extension,
+        Localization,
+        Public,
+        Resource,
+        Standard = Library,
     }
 }

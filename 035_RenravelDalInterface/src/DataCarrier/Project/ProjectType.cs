@@ -7,6 +7,36 @@ namespace Renravel.Dal.Interface.DataCarrier.Project
     {
         Library,
 
-        Implementation
+        Implementation,
+
+        // Names the callers use.
+        Aggregate,
+        Application,
+        ApplicationLogic,
+        Client,
+        Core,
+        Database,
+        Design,
+        Execution,
+        ExposureCenter,
+        ExtendedModel,
+        Framework,
+        FullyConnected,
+        GalaxyProject,
+        GraphicalProject,
+        ImplementationBase,
+        Interface,
+        Local,
+        Managed,
+        PortalConfiguration,
+        PostUse,
+        Project,
+        Renravel,
+        Resource,
+        Shared,
+        Specification,
+        Standard,
+        TranslationProject,
+        ImplementationProject = Implementation,
     }
 }

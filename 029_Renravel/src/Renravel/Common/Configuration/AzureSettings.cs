@@ -1,6 +1,6 @@
 using System;
 using System.ComponentModel;
-using Renravel.Common.Annotations;
+using Renravel.Common.Attribute;
 
 namespace Renravel.Common.Configuration
 {

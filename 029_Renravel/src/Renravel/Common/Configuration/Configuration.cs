@@ -31,7 +31,29 @@ namespace Renravel.Common.Configuration
         /// <summary>
         /// The resource definition component
         /// </summary>
-        Resource
+        Resource,
+
+        // Names the callers use.
+        BusinessModel,
+        CategoryIcon,
+        ComplexType,
+        Content,
+        Data,
+        ElementPack,
+        ExternalProcess,
+        File,
+        Generic,
+        InterfaceDefinition,
+        LogicalComponent,
+        MessageDataTransferModel,
+        None,
+        Process,
+        Service,
+        Theme,
+        Undefined,
+        View,
+        ViewDefinition,
+        ModelDefinition = Model,
     }
 
     public enum DatabaseAuthenticationType
@@ -40,7 +62,12 @@ namespace Renravel.Common.Configuration
         Windows,
 
         [Renravel.Common.Attribute.FriendlyName("SQL Server Authentication")]
-        SqlServer
+        SqlServer,
+
+        // Names the callers use.
+        [Renravel.Common.Attribute.FriendlyName("Windows Authentication")] IntegratedSecurity = Windows,
+        [Renravel.Common.Attribute.FriendlyName("SQL Server Authentication")] StandardSecurity = SqlServer,
+        [Renravel.Common.Attribute.FriendlyName("Windows Authentication")] WindowsAuthentication = Windows,
     }
 
     /// <summary>
@@ -62,7 +89,13 @@ namespace Renravel.Common.Configuration
         Remote,
 
         [Renravel.Common.Attribute.FriendlyName("Microsoft Azure")]
-        MicrosoftAzure
+        MicrosoftAzure,
+
+        // Names the callers use.
+        PreProduction,
+        Production,
+        Test,
+        [Renravel.Common.Attribute.FriendlyName("Microsoft Azure")] Azure = MicrosoftAzure,
     }
 
     public enum DiagnosticMode
@@ -529,13 +562,33 @@ namespace Renravel.Common.Configuration
     {
         Online,
         Offline,
-        Local
+        Local,
+
+        // Names the callers use.
+        FetchInProgress,
+        OfflineAndOnline,
+        SotreOk,
+        Unchecked,
+        Upgradeable,
+        VersionControlMissing,
+        WritableLocation,
+        Available = Online,
     }
 
     public enum LocationType
     {
         TeamFoundationServer,
-        LocalFileSystem
+        LocalFileSystem,
+
+        // Names the callers use.
+        Memory,
+        Offline,
+        SandboxFolder,
+        File = LocalFileSystem,
+        Local = LocalFileSystem,
+        LocalDrive = LocalFileSystem,
+        Tfs = TeamFoundationServer,
+        VersionControl = TeamFoundationServer,
     }
 
     public enum OperatingMode
@@ -547,7 +600,11 @@ namespace Renravel.Common.Configuration
     public enum ProjectBuildMode
     {
         Release,
-        Debug
+        Debug,
+
+        // Names the callers use.
+        Incremental,
+        Optimized = Release,
     }
 
     public static class UIConstantsHelper

@@ -24,6 +24,10 @@ namespace Renravel.Common.Configuration
         /// Every collection starts empty rather than null, so callers can add items straight after
         /// construction.
         /// </summary>
+        protected DeploymentEnvironment() : this(null)
+        {
+        }
+
         protected DeploymentEnvironment(Identifier identifier) : base(identifier)
         {
             CustomSettings = new ObservableCollection<DeploymentEnvironmentSetting>();

@@ -5,6 +5,7 @@ using System;
 
 namespace Renravel.Common.Events
 {
+	using Exception = System.Exception;
 	/// <summary>
 	/// This class provides subscription/publishing facilities for events based around Prism event aggregation framework. By deriving from this class you can create subclasses 
 	/// for each event you want to use in your application.

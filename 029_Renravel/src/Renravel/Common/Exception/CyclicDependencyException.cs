@@ -67,6 +67,18 @@ namespace Renravel.Common.Exception
     }
 
     /// <summary>
+    /// Gets the item met again while following dependencies, when one was given.
+    /// </summary>
+    public object Item { get; }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public CyclicDependencyException(object item, string message)
+        : base(message)
+    {
+      Item = item;
+    }
+
+    /// <summary>
     /// Initializes a new instance of the <see cref="CyclicDependencyException"/> class.
     /// </summary>
     /// <param name="info">The holder of serialized data.</param>

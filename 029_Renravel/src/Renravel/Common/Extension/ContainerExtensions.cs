@@ -1,5 +1,6 @@
 namespace Renravel.Common.Extension
 {
+    using Renravel.Common.Attribute;
     using Renravel.Common.ServiceLocation;
     using System;
     using System.Linq;
@@ -40,7 +41,7 @@ namespace Renravel.Common.Extension
                         if (!container.IsRegistered(bk))
                         {
                             // if the type should be registered as a singleton
-                            if (bm.GetCustomAttributes(typeof(RegisterAsSingletonAttribute), true).Any())
+                            if (bm.GetCustomAttributes(typeof(SingletonAttribute), true).Any())
                             {
                                 // The singleton attribute is checked first, so a type carrying
                                 // both attributes becomes a singleton that is not created at
@@ -50,7 +51,7 @@ namespace Renravel.Common.Extension
                             else
                             {
                                 // if the type should created when registered
-                                if (bm.GetCustomAttributes(typeof(AutoCreateInstanceOnRegistrationAttribute), true).Any())
+                                if (bm.GetCustomAttributes(typeof(AutoLoadedServiceAttribute), true).Any())
                                 {
                                     container.RegisterType(bk, bm, new ContainerControlledLifetimeManager());
 
@@ -90,14 +91,14 @@ namespace Renravel.Common.Extension
                         if (!container.IsRegistered(bk))
                         {
                             // if the type should be registered as a singleton
-                            if (bm.GetCustomAttributes(typeof(RegisterAsSingletonAttribute), true).Any())
+                            if (bm.GetCustomAttributes(typeof(SingletonAttribute), true).Any())
                             {
                                 container.RegisterType(bk, bm, new ContainerControlledLifetimeManager());
                             }
                             else
                             {
                                 // if the type should created when registered
-                                if (bm.GetCustomAttributes(typeof(AutoCreateInstanceOnRegistrationAttribute), true).Any())
+                                if (bm.GetCustomAttributes(typeof(AutoLoadedServiceAttribute), true).Any())
                                 {
                                     container.RegisterType(bk, bm, new ContainerControlledLifetimeManager());
 

@@ -1,5 +1,6 @@
 namespace Renravel.Common.Extension
 {
+    using Exception = System.Exception;
     using System;
     using System.Collections.Generic;
     using System.Windows.Threading;

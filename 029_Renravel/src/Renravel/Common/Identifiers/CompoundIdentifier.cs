@@ -76,7 +76,7 @@ namespace Renravel.Common.Identifiers
 
             this.identifierParts = identifiers;
             // The string form is fixed at construction. Example: parts "a" and "b" give "$[a,b]".
-            this.stringified = "$[" + string.Join(",", identifiers) + "]";
+            this.stringified = "$[" + string.Join<Identifier>(",", identifiers) + "]";
         }
 
         /// <summary>

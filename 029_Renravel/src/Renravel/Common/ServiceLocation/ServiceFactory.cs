@@ -1,5 +1,6 @@
 namespace Renravel.Common.ServiceLocation
 {
+    using Exception = System.Exception;
     using System;
     using System.Collections.Concurrent;
 

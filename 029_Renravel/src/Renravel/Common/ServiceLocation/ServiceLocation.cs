@@ -37,6 +37,11 @@ namespace Renravel.Common.ServiceLocation
         /// <summary>
         /// Executes before the shell has been initialized.
         /// </summary>
-        PreInitializeShell
+        PreInitializeShell,
+
+        // Names the callers use.
+        ApplicationStartupComplete,
+        ApplicationStartupInitialized,
+        OnLogin,
     }
 }

@@ -7,6 +7,7 @@ using Renravel.Common.ServiceLocation;
 
 namespace Renravel.Common.Utility
 {
+    using Exception = System.Exception;
     /// <summary>
     /// Every method passes straight through to FileSystemAccessServiceUtil. Each one logs a failure
     /// with the path or paths involved and then rethrows it with "throw;", so callers still see the

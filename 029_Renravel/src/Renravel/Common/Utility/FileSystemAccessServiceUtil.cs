@@ -1,5 +1,6 @@
 namespace Renravel.Common.Utility
 {
+    using Exception = System.Exception;
     using System;
     using System.Collections.Generic;
     using System.IO;

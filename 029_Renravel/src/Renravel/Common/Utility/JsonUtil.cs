@@ -1,9 +1,9 @@
 using System;
 using System.Runtime.CompilerServices;
-using Renravel.Common.Utility.Logging;
 
 namespace Renravel.Common.Utility
 {
+	using Exception = System.Exception;
 	public static class JsonUtil
 	{
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -32,7 +32,7 @@ namespace Renravel.Common.Utility
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public static Boolean TryConvertFromBase64String(String sourceString, out Byte[] convertedBytes)
+		public static Boolean TryConvertFromBase64String(this String sourceString, out Byte[] convertedBytes)
 		{
 			try
 			{

@@ -8,6 +8,7 @@ using System.Runtime.CompilerServices;
 
 namespace Renravel.Common.Utility.ExternalBehavior.GrpcService
 {
+    using Exception = System.Exception;
     /// <summary>
     /// Builds a GrpcServiceInformation model from one .proto text: entities, enums, extensions and
     /// the single-request methods of each service.

@@ -10,6 +10,7 @@ using System.Xml.Schema;
 
 namespace Renravel.Common.Utility.ExternalBehavior.SoapService
 {
+    using Exception = System.Exception;
     public static class SoapServiceUtil
     {
         #region Public Methods and Operators

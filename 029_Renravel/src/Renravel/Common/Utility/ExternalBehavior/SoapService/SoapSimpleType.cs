@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.CompilerServices;
-using Renravel.Common.Utility.Extensions;
 
 namespace Renravel.Common.Utility.ExternalBehavior.SoapService
 {

@@ -1,0 +1,13 @@
+namespace Renravel.Dal.Interface
+{
+	using Renravel.Common;
+	using Renravel.Common.Attribute;
+
+	/// <summary>
+	/// Loads gRPC service process definitions; the model definition DAO factory finds it by its model type.
+	/// </summary>
+	[ModelTypeAssociation(ModelType.GrpcServiceProcess)]
+	public interface IGrpcServiceProcessDefinitionDao : IModelDefinitionDao
+	{
+	}
+}
