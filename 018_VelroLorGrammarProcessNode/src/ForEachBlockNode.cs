@@ -1,7 +1,6 @@
 using Irony.Ast;
 using Irony.Parsing;
 using VelroLor.Grammar.Common;
-using VelroLor.Grammar.Common.Data;
 using VelroLor.Grammar.Common.Node;
 
 namespace VelroLor.Grammar.Process.Node

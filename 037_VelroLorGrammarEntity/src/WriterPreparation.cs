@@ -541,7 +541,7 @@ namespace VelroLor.Grammar.Entity
                 {
                     // The derived entity is registered as a child under the base's name, so later
                     // lookups by its own name succeed.
-                    DerivedEntityDetail.AddDerivedChildEntityReference(derivedEntityDeclarationNode.EntityQualifiedNameNode.Name, baseEntityDeclarationNode.EntityQualifiedNameNode.Name, parentPropertyNameOfChildEntity: null);
+                    DerivedEntityDetail.AddDerivedChildEntityReference(derivedEntityDeclarationNode.EntityQualifiedNameNode.Name, baseEntityDeclarationNode.EntityQualifiedNameNode.Name, variableName: null);
                     derivedEntityDeclarationNode.BaseHasImplementedParentReference = true;
                     derivedEntityDeclarationNode.IsIndirectDerivedChild = true;
                     // Adds a uses statement for the base's parent, because the derived entity
@@ -570,7 +570,7 @@ namespace VelroLor.Grammar.Entity
                     // registered as a child list.
                     derivedEntityDeclarationNode.ParentEntityQualifiedName = DerivedEntityDetail.GetParentEntityQualifiedName(baseEntityDeclarationNode.EntityQualifiedNameNode.Name);
                     derivedEntityDeclarationNode.EntityDeclarationBodyNode.InternalNameOfIdProperty = "Id";
-                    DerivedEntityDetail.AddDerivedChildEntityListReference(derivedEntityDeclarationNode.EntityQualifiedNameNode.Name, baseEntityDeclarationNode.EntityQualifiedNameNode.Name, parentPropertyNameOfChildEntity: null);
+                    DerivedEntityDetail.AddDerivedChildEntityListReference(derivedEntityDeclarationNode.EntityQualifiedNameNode.Name, baseEntityDeclarationNode.EntityQualifiedNameNode.Name, listVariableName: null);
 
                     derivedEntityBody = PrepareDerivedChildEntityNode(sourceCodeContext, derivedEntityDeclarationNode);
                 }

@@ -138,6 +138,14 @@ namespace VelroLor.Grammar.View.CSharp.Node
             }
         }
 
+        /// <summary>
+        /// The property only renames or recasts an inherited one and has no element id of its own,
+        /// so there is no security check to write.
+        /// </summary>
+        public override void WriteApplySecurity(SourceCodeContext sourceCodeContext, TextWriter textWriter, string groupBaseClassName)
+        {
+        }
+
         public override void WriteVariableInitializer(SourceCodeContext sourceCodeContext, TextWriter textWriter)
         {
             if (ChangeType == "ChangeListItemType")

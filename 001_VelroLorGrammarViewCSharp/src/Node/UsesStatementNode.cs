@@ -1,7 +1,6 @@
 using System.CodeDom.Compiler;
 using System.IO;
 using VelroLor.Grammar.Common.CodeContext;
-using VelroLor.Grammar.View.Constants;
 
 namespace VelroLor.Grammar.View.CSharp.Node
 {

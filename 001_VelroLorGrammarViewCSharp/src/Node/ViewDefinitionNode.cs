@@ -1,6 +1,5 @@
 using VelroLor.Grammar.View.CSharp.Writer;
 using VelroLor.Grammar.Common.CodeContext;
-using VelroLor.Grammar.Common.Build;
 using VelroLor.Grammar.Common.Extensions;
 using VelroLor.Grammar.View.Node;
 
@@ -67,7 +66,7 @@ namespace VelroLor.Grammar.View.CSharp.Node
       return sourceCodeContext;
     }
 
-    private string ParseLibraryPath( SourceCodeContext sourceCodeContext, QualifiedNameNode qualifiedNameNode )
+    private string ParseLibraryPath( SourceCodeContext sourceCodeContext, View.Node.QualifiedNameNode qualifiedNameNode )
     {
       // Path starts at "<library>\View\Model"; with an owner it becomes e.g.
       // "Lib\View\Model\Owner".

@@ -8,7 +8,7 @@ namespace VelroLor.Grammar.View.CSharp.Node
     /// Emits C# for an element pack by delegating to ViewDeclarationWriter, and adds a per-element
     /// ApplySecurity call ahead of the shared security output.
     /// </summary>
-    public class ViewElementPackDeclarationNode : Grammar.View.Node.ViewElementPackDeclarationNode
+    public class ViewElementPackDeclarationNode : global::VelroLor.Grammar.View.Node.ViewElementPackDeclarationNode
     {
         public override void WriteVariableDeclaration(SourceCodeContext sourceCodeContext, TextWriter textWriter)
         {

@@ -10,7 +10,7 @@ namespace VelroLor.Grammar.View.CSharp.Node
     /// Generates a nested class for a view group, with constructors, an initializer, optional
     /// security and a PopulateList method.
     /// </summary>
-    public class ViewGroupSegmentNode : Grammar.View.Node.ViewGroupSegmentNode
+    public class ViewGroupSegmentNode : global::VelroLor.Grammar.View.Node.ViewGroupSegmentNode
     {
         public override String GenerateSource(SourceCodeContext sourceCodeContext)
         {

@@ -3,7 +3,7 @@ using VelroLor.Grammar.Common.Extensions;
 
 namespace VelroLor.Grammar.View.CSharp.Node
 {
-    public class ViewIdentifierNode : Grammar.View.Node.ViewIdentifierNode
+    public class ViewIdentifierNode : global::VelroLor.Grammar.View.Node.ViewIdentifierNode
     {
         public override String GenerateSource(SourceCodeContext sourceCodeContext)
         {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using VelroLor.Grammar.Common.CodeContext;
-using VelroLor.Grammar.Common.Components;
 using VelroLor.Grammar.Common.Node;
 
 namespace VelroLor.Grammar.View.CSharp.Node

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using VelroLor.Grammar.Common.CodeContext;
-using VelroLor.Grammar.View.CSharp.IO;
 using VelroLor.Grammar.View.CSharp.Writer;
 using VelroLor.Grammar.View.Node;
 using static System.String;

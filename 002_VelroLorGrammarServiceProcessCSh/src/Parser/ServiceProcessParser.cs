@@ -34,7 +34,7 @@ namespace VelroLor.Grammar.ServiceProcess.CSharp.Parser
 		{
 			// Built lazily on first use; this check is not locked, so two threads may each build a
 			// parser at once.
-			return _parser ?? (_parser = new Irony.Parsing.Parser(new LanguageData(new ServiceProcessGrammar<ServiceProcessNonTerminal, ServiceProcessTerminal>())));
+			return _parser ?? (_parser = new Irony.Parsing.Parser(new LanguageData(new ServiceProcessGrammar<CSharp.Grammar.ServiceProcessNonTerminal, ServiceProcessTerminal>())));
 		}
 
 		protected override SourceCodeContext CreateSourceCodeContext( IParserSettings parserSettings )

@@ -562,7 +562,7 @@ namespace VelroLor.Grammar.ServiceProcess.CSharp.Writer
                 }
                 else
                 {
-                    serviceVariableType = GetServiceVariableType( variableDeclarationNode.ListType.PerformKeywordReplacements() );
+                    serviceVariableType = GetServiceVariableType( SyntaxReplacer.PerformKeywordReplacements( variableDeclarationNode.ListType ) );
                 }
             }
             else if( ( usesStatementNodes.Exists( usesStatementNode => usesStatementNode.UsesStatementType == "Entity" && usesStatementNode.QualifiedNameNode.FullyQualifiedName.EndsWith( "." + variableDeclarationNode.VariableType ) ) || variableDeclarationNode.VariableType == "ValidationResult" ) && variableDeclarationNode.VariableType != "YesNoQuestion" )
@@ -571,7 +571,7 @@ namespace VelroLor.Grammar.ServiceProcess.CSharp.Writer
             }
             else
             {
-                serviceVariableType = GetServiceVariableType( variableDeclarationNode.VariableType.PerformKeywordReplacements() );
+                serviceVariableType = GetServiceVariableType( SyntaxReplacer.PerformKeywordReplacements( variableDeclarationNode.VariableType ) );
             }
 
             return serviceVariableType;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using VelroLor.Grammar.Common.CodeContext;
 using VelroLor.Grammar.Common.Extensions;
-using VelroLor.Grammar.Common.Node.Entities;
 using VelroLor.Grammar.Common.Utility;
 using VelroLor.Grammar.ServiceProcess.Node;
 

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 
 using VelroLor.Grammar.Common.CodeContext;
-using VelroLor.Grammar.Common.Extension;
 using VelroLor.Grammar.Common.Node;
 using VelroLor.Grammar.ServiceProcess.Node;
 

@@ -3,8 +3,6 @@ using System.IO;
 using System.Linq;
 using VelroLor.Grammar.Common.CodeContext;
 using VelroLor.Grammar.Common.Node;
-using VelroLor.Grammar.ServiceProcess.CSharp.Class.CodeContext;
-using VelroLor.Grammar.ServiceProcess.CSharp.Node;
 using VelroLor.Grammar.ServiceProcess.Node;
 
 namespace VelroLor.Grammar.ServiceProcess.CSharp.Writer

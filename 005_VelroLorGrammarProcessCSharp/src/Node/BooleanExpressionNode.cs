@@ -9,7 +9,7 @@ namespace VelroLor.Grammar.Process.CSharp.Node
     /// Emits C# source for a binary comparison or text-match between two operands, plus an escaped
     /// readable form and a runtime description expression.
     /// </summary>
-    public class BooleanExpressionNode : Grammar.Process.Node.BooleanExpressionNode
+    public class BooleanExpressionNode : global::VelroLor.Grammar.Process.Node.BooleanExpressionNode
     {
         public override string GenerateSource(SourceCodeContext sourceCodeContext)
         {
@@ -20,12 +20,12 @@ namespace VelroLor.Grammar.Process.CSharp.Node
             // name. Only one side is rewritten, and the first operand's type takes precedence.
             if (FirstBooleanExpressionOperandNode.TypeOfNode != null)
             {
-                var secondOperandName = new Grammar.Common.QualifiedName(SecondOperand);
+                var secondOperandName = new global::VelroLor.Grammar.Common.QualifiedName(SecondOperand);
                 SecondOperand = secondOperandName.ModelSpecificQualifiedName;
             }
             else if (SecondBooleanExpressionOperandNode.TypeOfNode != null)
             {
-                var firstOperandName = new Grammar.Common.QualifiedName(FirstOperand);
+                var firstOperandName = new global::VelroLor.Grammar.Common.QualifiedName(FirstOperand);
                 FirstOperand = firstOperandName.ModelSpecificQualifiedName;
             }
 

@@ -10,7 +10,7 @@ namespace VelroLor.Grammar.Process.CSharp.Node
     /// Dispatches named boolean method calls to C# source. The $$LoopIndex$$ and $$ListCount$$
     /// tokens are left for later substitution.
     /// </summary>
-    public class BooleanMethodCallNode : Grammar.Process.Node.BooleanMethodCallNode
+    public class BooleanMethodCallNode : global::VelroLor.Grammar.Process.Node.BooleanMethodCallNode
     {
         public override string GenerateSource(SourceCodeContext sourceCodeContext)
         {
@@ -70,13 +70,13 @@ namespace VelroLor.Grammar.Process.CSharp.Node
         {
             if (CaseInsensitiveCompareNode != null)
             {
-                var CaseInsensitiveCompareNode = this.CaseInsensitiveCompareNode as Grammar.Process.Node.TextCompareNode;
+                var CaseInsensitiveCompareNode = this.CaseInsensitiveCompareNode as global::VelroLor.Grammar.Process.Node.TextCompareNode;
                 return CaseInsensitiveCompareNode.RetreiveIl(sourceCodeContext);
             }
 
             if (TextNullableCompareMethodCallNode != null)
             {
-                var TextNullableCompareMethodCallNode = this.TextNullableCompareMethodCallNode as Grammar.Process.Node.TextCompareNode;
+                var TextNullableCompareMethodCallNode = this.TextNullableCompareMethodCallNode as global::VelroLor.Grammar.Process.Node.TextCompareNode;
                 return TextNullableCompareMethodCallNode.RetreiveIl(sourceCodeContext);
             }
 
@@ -126,11 +126,11 @@ namespace VelroLor.Grammar.Process.CSharp.Node
                     Source.Write("string.Format( \"! ValidationResult.ContainsError( {{0}} )\", {0} )", Value);
                     break;
                 case "CaseInsensitiveCompare":
-                    var CaseInsensitiveCompareNode = this.CaseInsensitiveCompareNode as Grammar.Process.Node.TextCompareNode;
+                    var CaseInsensitiveCompareNode = this.CaseInsensitiveCompareNode as global::VelroLor.Grammar.Process.Node.TextCompareNode;
                     Source.Write(CaseInsensitiveCompareNode.GenerateSourceStringValue(sourceCodeContext));
                     break;
                 case "TextNullableEquals":
-                    var TextNullableCompareMethodCallNode = this.TextNullableCompareMethodCallNode as Grammar.Process.Node.TextCompareNode;
+                    var TextNullableCompareMethodCallNode = this.TextNullableCompareMethodCallNode as global::VelroLor.Grammar.Process.Node.TextCompareNode;
                     Source.Write(TextNullableCompareMethodCallNode.GenerateSourceStringValue(sourceCodeContext));
                     break;
                 case "PrimitiveNullableEqualsNode":

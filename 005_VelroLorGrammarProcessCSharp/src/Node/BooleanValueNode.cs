@@ -1,5 +1,4 @@
 using System.IO;
-using VelroLor.Core.Grammar.Visitor;
 using VelroLor.Grammar.Common.CodeContext;
 
 namespace VelroLor.Grammar.Process.CSharp.Node
@@ -8,7 +7,7 @@ namespace VelroLor.Grammar.Process.CSharp.Node
     /// Picks the first non-null child, in the order expression, test call, method call, then name,
     /// and applies process-name replacement to the result.
     /// </summary>
-    public class BooleanValueNode : Grammar.Process.Node.BooleanValueNode
+    public class BooleanValueNode : global::VelroLor.Grammar.Process.Node.BooleanValueNode
     {
         public override string GenerateSource(SourceCodeContext sourceCodeContext)
         {

@@ -5,7 +5,7 @@ namespace VelroLor.Grammar.Process.CSharp.Node
     /// <summary>
     /// Adds nothing to the base grammar node.
     /// </summary>
-    public class BooleanValuesNode : Grammar.Process.Node.BooleanValuesNode
+    public class BooleanValuesNode : global::VelroLor.Grammar.Process.Node.BooleanValuesNode
     {
     }
 }

@@ -7,7 +7,7 @@ namespace VelroLor.Grammar.Process.CSharp.Node
     /// Emits a DateDifference construction between two parameters and selects Days, Months or
     /// Years.
     /// </summary>
-    public class CalendarMathMethodCallNode : Grammar.Process.Node.CalendarMathMethodCallNode
+    public class CalendarMathMethodCallNode : global::VelroLor.Grammar.Process.Node.CalendarMathMethodCallNode
     {
         public override string GenerateSource(SourceCodeContext sourceCodeContext)
         {

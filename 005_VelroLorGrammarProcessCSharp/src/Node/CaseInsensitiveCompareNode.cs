@@ -9,7 +9,7 @@ namespace VelroLor.Grammar.Process.CSharp.Node
     /// Emits null-coalesced case-insensitive text comparisons. Data lookups use plain string calls
     /// with no StringComparison argument; other contexts use InvariantCultureIgnoreCase.
     /// </summary>
-    public class CaseInsensitiveCompareNode : Grammar.Process.Node.CaseInsensitiveCompareNode
+    public class CaseInsensitiveCompareNode : global::VelroLor.Grammar.Process.Node.CaseInsensitiveCompareNode
     {
         public override string GenerateSource(SourceCodeContext sourceCodeContext)
         {

@@ -5,7 +5,7 @@ namespace VelroLor.Grammar.Process.CSharp.Node
     /// <summary>
     /// Adds nothing to the base grammar node.
     /// </summary>
-    public class ColumnNode : Grammar.Process.Node.ColumnNode
+    public class ColumnNode : global::VelroLor.Grammar.Process.Node.ColumnNode
     {
     }
 }

@@ -6,7 +6,7 @@ namespace VelroLor.Grammar.Process.CSharp.Node
     /// <summary>
     /// Wraps the column list in a "ColumnList = {" ... "}" initializer block.
     /// </summary>
-    public class ColumnsLookupMethodCallNode : Grammar.Process.Node.ColumnsLookupMethodCallNode
+    public class ColumnsLookupMethodCallNode : global::VelroLor.Grammar.Process.Node.ColumnsLookupMethodCallNode
     {
         public override string GenerateSource(SourceCodeContext sourceCodeContext)
         {

@@ -9,7 +9,7 @@ namespace VelroLor.Grammar.Process.CSharp.Node
     /// Writes each column as a quoted string, with an optional " AS alias". Every entry goes on its
     /// own line and is comma-separated.
     /// </summary>
-    public class ColumnsNode : Grammar.Process.Node.ColumnsNode
+    public class ColumnsNode : global::VelroLor.Grammar.Process.Node.ColumnsNode
     {
         public override string GenerateSource(SourceCodeContext sourceCodeContext)
         {

@@ -7,7 +7,7 @@ namespace VelroLor.Grammar.Process.CSharp.Node
     /// Uses the operand if present, otherwise the operator expression. With neither present, it
     /// returns empty.
     /// </summary>
-    public class ComplexBinaryOperandNode : Grammar.Process.Node.ComplexBinaryOperandNode
+    public class ComplexBinaryOperandNode : global::VelroLor.Grammar.Process.Node.ComplexBinaryOperandNode
     {
         public override string GenerateSource(SourceCodeContext sourceCodeContext)
         {

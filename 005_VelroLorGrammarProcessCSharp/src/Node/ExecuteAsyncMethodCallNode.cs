@@ -1,4 +1,3 @@
-using VelroLor.Grammar.Common.Constants;
 using VelroLor.Grammar.Common.Node;
 using VelroLor.Grammar.Process.Node;
 using VelroLor.Grammar.Common.CodeContext;

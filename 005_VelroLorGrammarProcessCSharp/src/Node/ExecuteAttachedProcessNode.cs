@@ -1,6 +1,5 @@
 using System.IO;
 using VelroLor.Grammar.Common.CodeContext;
-using VelroLor.Grammar.Common.Constants;
 using VelroLor.Grammar.Common.Extensions;
 using VelroLor.Grammar.Process.Node;
 

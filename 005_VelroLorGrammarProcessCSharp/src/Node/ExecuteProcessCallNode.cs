@@ -1,8 +1,6 @@
 using System;
 using VelroLor.Grammar.Common;
-using VelroLor.Grammar.Common.Attribute;
 using VelroLor.Grammar.Common.Extensions;
-using VelroLor.Grammar.Process.CSharp.CodeContext;
 using System.IO;
 
 namespace VelroLor.Grammar.Process.CSharp.Node

@@ -1,7 +1,5 @@
 using VelroLor.Grammar.Common;
-using VelroLor.Grammar.Common.Attribute;
 using VelroLor.Grammar.Common.Extensions;
-using VelroLor.Grammar.Process.CSharp.CodeContext;
 using VelroLor.Grammar.Process.CSharp.Writer;
 
 namespace VelroLor.Grammar.Process.CSharp.Node

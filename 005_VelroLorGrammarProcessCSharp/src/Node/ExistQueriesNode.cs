@@ -1,9 +1,7 @@
 using VelroLor.Grammar.Common;
-using VelroLor.Grammar.Common.Attribute;
 using VelroLor.Grammar.Common.CodeContext;
 using VelroLor.Grammar.Common.Extensions;
 using VelroLor.Grammar.Common.Node;
-using VelroLor.Grammar.Process.CSharp.CodeContext;
 using VelroLor.Grammar.Process.Node;
 using Irony.Interpreter.Ast;
 

@@ -1,9 +1,6 @@
 using VelroLor.Grammar.Common;
-using VelroLor.Grammar.Common.Attribute;
 using VelroLor.Grammar.Common.Extensions;
 using VelroLor.Grammar.Common.Node;
-using VelroLor.Grammar.Process.CSharp.CodeContext;
-using VelroLor.Grammar.Process.CSharp.Strings;
 using VelroLor.Grammar.Process.Node;
 
 namespace VelroLor.Grammar.Process.CSharp.Node

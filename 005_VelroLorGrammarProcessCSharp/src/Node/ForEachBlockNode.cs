@@ -1,10 +1,6 @@
 using VelroLor.Grammar.Common;
 using System.Linq;
-using VelroLor.Grammar.Common.Attribute;
 using VelroLor.Grammar.Common.Extensions;
-using VelroLor.Grammar.Common.Serialization;
-using VelroLor.Grammar.Process.CSharp.CodeContext;
-using VelroLor.Grammar.Process.CSharp.Strings;
 using System.IO;
 
 namespace VelroLor.Grammar.Process.CSharp.Node

@@ -1,6 +1,4 @@
 using VelroLor.Grammar.Common;
-using VelroLor.Grammar.Common.Attribute;
-using VelroLor.Grammar.Process.CSharp.CodeContext;
 
 namespace VelroLor.Grammar.Process.CSharp.Node
 {

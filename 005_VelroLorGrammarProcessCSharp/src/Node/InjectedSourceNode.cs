@@ -1,9 +1,7 @@
 using VelroLor.Grammar.Common;
-using VelroLor.Grammar.Common.Attribute;
 using VelroLor.Grammar.Common.Node;
 using Irony.Parsing;
 using System.IO;
-using VelroLor.Grammar.Process.CSharp.CodeContext;
 
 namespace VelroLor.Grammar.Process.CSharp.Node
 {

@@ -1,7 +1,5 @@
 using VelroLor.Grammar.Common;
-using VelroLor.Grammar.Common.Attribute;
 using VelroLor.Grammar.Common.Node;
-using VelroLor.Grammar.Process.CSharp.CodeContext;
 
 namespace VelroLor.Grammar.Process.CSharp.Node
 {

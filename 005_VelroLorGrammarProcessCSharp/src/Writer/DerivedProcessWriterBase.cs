@@ -7,7 +7,7 @@ using VelroLor.Grammar.Process.Node;
 using VelroLor.Grammar.Common.Node;
 
 namespace VelroLor.Grammar.Process.CSharp.Writer {
-	public class DerivedProcessWriterBase {
+	public class DerivedProcessWriterBase : ProcessWriterBase {
 
 		/// <summary>
 		/// Builds the complete source of one derived process as a string, in this order: the

@@ -5,13 +5,9 @@ using VelroLor.Grammar.Common;
 using VelroLor.Grammar.Common.CodeContext;
 using VelroLor.Grammar.Common.Extensions;
 using VelroLor.Grammar.Common.Node;
-using VelroLor.Grammar.Common.RecognitionException;
-using VelroLor.Grammar.Common.Resource;
 using VelroLor.Grammar.Common.Utility;
-using VelroLor.Grammar.Process.CSharp.CodeDom;
 using VelroLor.Grammar.Process.Node;
 using Irony.Ast;
-using Message = VelroLor.Grammar.Common.RecognitionException.Message;
 
 namespace VelroLor.Grammar.Process.CSharp.Writer {
 	/// <summary>

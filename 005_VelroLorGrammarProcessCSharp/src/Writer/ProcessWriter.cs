@@ -1,7 +1,6 @@
 #region
 
 using VelroLor.Grammar.Common.CodeContext;
-using VelroLor.Grammar.Common.CodeGeneration;
 using VelroLor.Grammar.Common.Utility;
 using VelroLor.Grammar.Process.Node;
 

@@ -7,7 +7,7 @@ namespace VelroLor.Grammar.Process.CSharp.Writer {
 
 	using VelroLor.Grammar.Common;
 	using VelroLor.Grammar.Common.Extensions;
-	using Node;
+	using global::VelroLor.Grammar.Process.Node;
 
 	#endregion
 

@@ -1,9 +1,7 @@
 using VelroLor.Grammar.Common.Utility;
-using VelroLor.Grammar.Process.CSharp.UnitTestSection;
 using VelroLor.Grammar.Process.Node;
 using VelroLor.Grammar.Common.Extensions;
 using VelroLor.Grammar.Common.Node;
-using VelroLor.Grammar.Process.Node.Section;
 
 namespace VelroLor.Grammar.Process.CSharp.Writer
 {

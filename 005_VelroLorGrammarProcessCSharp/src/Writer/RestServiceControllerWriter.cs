@@ -1,7 +1,6 @@
 using VelroLor.Grammar.Common.Extensions;
 using VelroLor.Grammar.Common.Node;
 using VelroLor.Grammar.Common.Utility;
-using VelroLor.Grammar.Process.CSharp.Utility.Builder;
 using VelroLor.Grammar.Process.Node;
 using System;
 using System.Collections.Generic;

@@ -7,7 +7,7 @@ namespace VelroLor.Grammar.Process.CSharp.Writer {
     using Common.CodeContext;
     using Common.Extensions;
     using Common.Utility;
-    using Node;
+    using global::VelroLor.Grammar.Process.Node;
 
     /// <summary>
     /// Class used to output a Service References Source.

@@ -5,7 +5,6 @@ using Irony.Ast;
 using Irony.Parsing;
 using VelroLor.Grammar.Common;
 using VelroLor.Grammar.Common.Node;
-using VelroLor.Grammar.Common.SourceCodeGeneration;
 
 #endregion
 namespace VelroLor.Grammar.View.Node

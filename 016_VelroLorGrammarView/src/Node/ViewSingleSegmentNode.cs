@@ -1,7 +1,6 @@
 #region Using
 using VelroLor.Grammar.Common;
 using VelroLor.Grammar.Common.Node;
-using VelroLor.Grammar.Common.SourceCodeGeneration;
 using Irony.Ast;
 using Irony.Parsing;
 #endregion

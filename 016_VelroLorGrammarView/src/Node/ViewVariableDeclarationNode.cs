@@ -2,7 +2,6 @@
 using System.Collections.Generic;
 using VelroLor.Grammar.Common;
 using VelroLor.Grammar.Common.Node;
-using VelroLor.Grammar.Common.SourceCodeGeneration;
 using Irony.Ast;
 using Irony.Parsing;
 #endregion

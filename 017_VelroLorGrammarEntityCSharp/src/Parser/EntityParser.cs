@@ -67,7 +67,7 @@ namespace VelroLor.Grammar.Entity.CSharp.Parser
         {
             // Created on first use and reused afterwards; this lazy set is not guarded against two
             // threads racing.
-            return _parser ?? (_parser = new Irony.Parsing.Parser(new LanguageData(new EntityGrammar<EntityNonTerminal, EntityTerminal>())));
+            return _parser ?? (_parser = new Irony.Parsing.Parser(new LanguageData(new EntityGrammar<CSharp.Grammar.EntityNonTerminal, EntityTerminal>())));
         }
 
         protected override SourceCodeContext CreateSourceCodeContext(IParserSettings parserSettings)

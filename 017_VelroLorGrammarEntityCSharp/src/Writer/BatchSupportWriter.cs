@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using VelroLor.Grammar.Common.CodeContext;
-using VelroLor.Grammar.Common.Errors;
 
 
 namespace VelroLor.Grammar.Entity.CSharp.Writer

@@ -1,7 +1,7 @@
 namespace VelroLor.Grammar.Entity.CSharp.Writer;
 
 using System.IO;
-using Node;
+using VelroLor.Grammar.Entity.Node;
 
 /// <summary>
 /// Emits the ComplexQuerySupport region of a generated entity class: one ExecuteComplexQuery method

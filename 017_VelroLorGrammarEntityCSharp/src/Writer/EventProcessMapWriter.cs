@@ -4,8 +4,6 @@ using VelroLor.Grammar.Common.CodeContext;
 using VelroLor.Grammar.Common.Utility;
 using VelroLor.Grammar.Entity.CSharp;
 using VelroLor.Grammar.Entity.Node;
-using VelroLor.Grammar.Entity.Node.Attribute;
-using VelroLor.Grammar.Entity.Node.Attribute.Restriction;
 
 namespace VelroLor.Grammar.Entity.CSharp.Writer
 {

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using VelroLor.Grammar.Entity.Node;
 using VelroLor.Grammar.Common.CodeContext;
-using VelroLor.Grammar.Common.LogIntegration;
 using VelroLor.Grammar.Common.Utility;
 
 namespace VelroLor.Grammar.Entity.CSharp.Writer

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using VelroLor.Grammar.Common.Extensions;
 using VelroLor.Grammar.Entity.Node;
-using VelroLor.Grammar.Entity.Support;
 
 namespace VelroLor.Grammar.Entity.CSharp.Writer
 {

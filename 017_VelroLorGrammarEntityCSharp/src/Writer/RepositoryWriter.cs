@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using VelroLor.Grammar.Common.Extensions;
-using VelroLor.Grammar.Common.Model;
 using VelroLor.Grammar.Common.Node;
 using VelroLor.Grammar.Common.Utility;
 using VelroLor.Grammar.Entity.Node;

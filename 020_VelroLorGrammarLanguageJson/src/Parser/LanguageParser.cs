@@ -1,4 +1,3 @@
-using VelroLor.Grammar.Common.Exception;
 using VelroLor.Grammar.Common.Interface;
 using VelroLor.Grammar.Common.Parser;
 using VelroLor.Grammar.Common.Utility;

@@ -9,6 +9,6 @@ namespace VelroLor.Grammar.Common.Node
     /// </summary>
     public abstract class AstNodeBase<TSourceCodeContext> : AstNode where TSourceCodeContext : SourceCodeContextBase
     {
-        public abstract string GenerateSource(TSourceCodeContext sourceCodeContext);
+        public virtual string GenerateSource(TSourceCodeContext sourceCodeContext) => null;
     }
 }

@@ -134,7 +134,7 @@ namespace VelroLor.Grammar.Common.Parser
             ParseLogger = null;
         }
 
-        public abstract void WriteBaseClasses(IParserSettings parserSettings);
+        public virtual void WriteBaseClasses(IParserSettings parserSettings) { }
 
         protected void BuildStart(string buildName)
         {

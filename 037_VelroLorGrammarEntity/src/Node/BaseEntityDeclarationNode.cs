@@ -1,7 +1,6 @@
 using VelroLor.Grammar.Common;
 using VelroLor.Grammar.Common.Extensions;
 using VelroLor.Grammar.Common.Node;
-using VelroLor.Grammar.Entity.Node.DirectiveHandlers;
 using Irony.Ast;
 using Irony.Parsing;
 using System;

@@ -1,6 +1,5 @@
 using VelroLor.Grammar.Common;
 using VelroLor.Grammar.Common.Node;
-using VelroLor.Grammar.Entity.Node.DirectiveHandlers;
 using Irony.Ast;
 using Irony.Parsing;
 using VelroLor.Grammar.Common.Extensions;

@@ -1,4 +1,3 @@
-using VelroLor.Grammar.Entity.Node.DirectiveHandlers;
 using Irony.Ast;
 using Irony.Parsing;
 

@@ -2,7 +2,7 @@ namespace VelroLor.Grammar.View.CSharp.Writer.BaseClass {
 	using System;
 	using System.Collections.Generic;
 	using System.IO;
-	using CodeContext;
+	using Common.CodeContext;
 	using Common.Utility;
 	public class ChoiceOptionHelper {
 		public static void OutputClass( SourceCodeContext sourceCodeContext ) {

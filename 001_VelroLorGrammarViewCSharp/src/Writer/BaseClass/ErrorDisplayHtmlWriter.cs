@@ -1,6 +1,5 @@
 using System.IO;
 using VelroLor.Grammar.Common.CodeContext;
-using VelroLor.Grammar.Common.Project;
 using VelroLor.Grammar.Common.Utility;
 
 namespace VelroLor.Grammar.View.CSharp.Writer.BaseClass {

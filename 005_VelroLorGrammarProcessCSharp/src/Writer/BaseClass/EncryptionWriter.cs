@@ -192,7 +192,7 @@ namespace VelroLor.Grammar.Process.CSharp.Writer.BaseClass {
 				// The variable is declared outside the try so it is still in scope when it is
 				// later assigned to the process input. The catch always throws, so for "Text" and
 				// "Integer" the compiler sees it as definitely assigned after the try.
-				stringWriter.WriteLine( string.Empty.PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "{0} currentUserProperty;" , sourceCodeContext.IdentityToken.UniqueIdentifierType.PerformKeywordReplacements() );
+				stringWriter.WriteLine( string.Empty.PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "{0} currentUserProperty;" , SyntaxReplacer.PerformKeywordReplacements( sourceCodeContext.IdentityToken.UniqueIdentifierType ) );
 
 				stringWriter.WriteLine( string.Empty.PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "try {" );
 				sourceCodeContext.IncreaseTab();

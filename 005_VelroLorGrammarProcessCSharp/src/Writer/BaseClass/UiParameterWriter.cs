@@ -1,7 +1,6 @@
 using System.IO;
 
 using VelroLor.Grammar.Common.CodeContext;
-using VelroLor.Grammar.Common.Control;
 using VelroLor.Grammar.Common.Utility;
 
 namespace VelroLor.Grammar.Process.CSharp.Writer.BaseClass {

@@ -2,9 +2,6 @@ using System;
 using System.IO;
 using Irony;
 using VelroLor.Grammar.Common.CodeContext;
-using VelroLor.Grammar.Common.Converter;
-using VelroLor.Grammar.Common.ParseTree;
-using VelroLor.Grammar.Common.Prototype;
 using VelroLor.Grammar.Common.Utility;
 
 namespace VelroLor.Grammar.Process.CSharp.Writer.BaseClass{

@@ -1,10 +1,7 @@
 using System.IO;
 using System.Collections.Generic;
 
-using VelroLor.Grammar.Process.CSharp.Writer.Util;
 using VelroLor.Grammar.Common.CodeContext;
-using VelroLor.Grammar.Common.Model;
-using VelroLor.Grammar.Common.NodeDef;
 using VelroLor.Grammar.Common.Utility;
 
 

@@ -9,7 +9,7 @@ namespace VelroLor.Grammar.DataTransfer.CSharp.Writer.BaseClass {
 		/// load process for a given id. LoadSystemIdentityUser runs the system load process with no
 		/// input.
 		/// </summary>
-		protected static void WriteLoadIdentityUserMethod( StringWriter stringWriter, SourceCodeContext sourceCodeContext, Node.DataTransferDeclarationNodeBase dataTransferDeclarationNodeBase ) {
+		protected static void WriteLoadIdentityUserMethod( StringWriter stringWriter, SourceCodeContext sourceCodeContext, global::VelroLor.Grammar.DataTransfer.Node.DataTransferDeclarationNodeBase dataTransferDeclarationNodeBase ) {
 			// Works on a copy so the indentation changes below never reach the caller's context.
 			// Every IncreaseTab is paired with a DecreaseTab, so the copy is back at its starting
 			// level before the second method is written.

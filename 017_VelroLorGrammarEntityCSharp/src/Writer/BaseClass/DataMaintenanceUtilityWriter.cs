@@ -1,6 +1,5 @@
 using VelroLor.Grammar.Common.CodeContext;
 using VelroLor.Grammar.Common.Utility;
-using VelroLor.Grammar.Entity.CSharp.Utility;
 using System.IO;
 using System.Linq;
 

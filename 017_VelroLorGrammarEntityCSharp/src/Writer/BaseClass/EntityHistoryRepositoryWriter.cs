@@ -1,4 +1,3 @@
-using VelroLor.Grammar.Entity.Core.Context;
 using VelroLor.Grammar.Common.Utility;
 using System.IO;
 

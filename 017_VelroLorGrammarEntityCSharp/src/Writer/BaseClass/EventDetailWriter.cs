@@ -4,7 +4,6 @@ using System.Linq;
 using VelroLor.Grammar.Common;
 using VelroLor.Grammar.Common.CodeContext;
 using VelroLor.Grammar.Common.Utility;
-using VelroLor.Grammar.Entity.Common.AbstractSyntaxTree;
 
 namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
 	/// <summary>

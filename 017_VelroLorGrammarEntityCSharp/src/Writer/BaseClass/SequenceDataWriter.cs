@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using VelroLor.Grammar.Common.CodeContext;
 using VelroLor.Grammar.Common.Utility;
-using VelroLor.Grammar.Entity.BusinessLogic;
-using VelroLor.Grammar.Entity.BusinessLogic.Entity;
 
 namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
   public class SequenceDataWriter {

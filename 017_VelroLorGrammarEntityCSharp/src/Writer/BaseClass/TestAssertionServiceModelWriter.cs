@@ -19,7 +19,7 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
 			// The whole source is built in memory first, so the file is written in a single call
 			// only after generation has finished.
 			var source = GenerateSource(sourceCodeContext);
-			Grammar.Common.Utility.FileWriter.Write(filePath, source);
+			global::VelroLor.Grammar.Common.Utility.FileWriter.Write(filePath, source);
 		}
 
 		/// <summary>

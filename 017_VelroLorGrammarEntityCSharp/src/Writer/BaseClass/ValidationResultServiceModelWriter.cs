@@ -1,9 +1,7 @@
 using System;
 using System.IO;
 using VelroLor.Grammar.Common.CodeContext;
-using VelroLor.Grammar.Common.Extension;
 using VelroLor.Grammar.Common.Utility;
-using VelroLor.Grammar.Entity.CSharp.Grammar.Root;
 
 namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass
 {

@@ -5,7 +5,7 @@ using Irony.Parsing;
 namespace VelroLor.Grammar.Process.Grammar
 {
 	[Language("VelroLor.Grammar.Process", "1.0", "VelroLor Process Grammar")]
-	public class ProcessGrammar<TNonTerminal, TTerminal> : GrammarBase<TNonTerminal, TTerminal>
+	public partial class ProcessGrammar<TNonTerminal, TTerminal> : GrammarBase<TNonTerminal, TTerminal>
         where TNonTerminal : ProcessNonTerminal, new()
         where TTerminal : ProcessTerminal, new()
 	{

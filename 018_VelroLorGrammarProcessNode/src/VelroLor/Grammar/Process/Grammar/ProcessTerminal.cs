@@ -614,7 +614,7 @@ namespace VelroLor.Grammar.Process.Grammar
             DifferenceInYearsTerm = ToTerm("DifferenceInYears");
             // Marks the inherited Dot term as a member selector, so "a.b" is treated as member
             // access and not as an ordinary operator token.
-            Dot.SetFlag(TermFlags.IsMemberSelector);
+            Dot.SetFlag(TermFlags.IsMemberSelect);
             DynamicCreateInstanceTerm = ToTerm("DynamicCreateInstance");
             DynamicCreateListTerm = ToTerm("DynamicCreateList");
             DynamicOrderByTerm = ToTerm("DynamicOrderBy");

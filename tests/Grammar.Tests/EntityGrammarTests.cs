@@ -1,0 +1,138 @@
+using VelroLor.Grammar.Entity.Gateway;
+using Xunit;
+
+namespace Grammar.Tests
+{
+    public class EntityGrammarTests
+    {
+        private const string OrderIl =
+            "Entity Shop.Sales.Order\n// EntityDescription: A customer order\nText                CustomerName\nInteger?            Quantity\n" +
+            "ChildEntityList<Shop.Sales.OrderLine> Lines\nText                Product\nEndChildEntityList\nEndEntity\n";
+
+        // As RenravelProject.BuildEntityModel runs it.
+        private static bool Run(GrammarBuildHarness harness)
+        {
+            var gateway = new EntityParserGateway();
+            gateway.Flush();
+            gateway.RegisterLogger(harness);
+            try
+            {
+                return gateway.Parse(harness.Settings);
+            }
+            finally
+            {
+                gateway.UnregisterLogger();
+            }
+        }
+
+        [Fact]
+        public void EntityBecomesModelRepositoryAndMap()
+        {
+            using (var harness = new GrammarBuildHarness())
+            {
+                harness.WriteIl("Shop_Entity.eil", OrderIl);
+
+                Assert.True(Run(harness));
+                var order = harness.Output("/Shop/Model/Order.cs");
+                Assert.Contains("namespace Shop.Sales.Model {", order);
+                Assert.Contains("/// A customer order", order);
+                Assert.Contains("public class Order : BaseEntity, IEquatable<Order> {", order);
+                Assert.Contains("public string CustomerName { get; set; }", order);
+                Assert.Contains("public NullableInteger Quantity {", order);
+                Assert.Contains("public List<OrderLine> Lines {", order);
+                Assert.Contains("public int OrderId { get; set; }", harness.Output("/Shop/Model/OrderLine.cs"));
+                Assert.Contains("class OrderRepository", harness.Output("/Shop/Repository/OrderRepository.cs"));
+                Assert.Contains("class OrderMap", harness.Output("/EFConfiguration/OrderMap.cs"));
+            }
+        }
+
+        [Fact]
+        public void MapsEntityListsAndDefaultsBecomeMembers()
+        {
+            using (var harness = new GrammarBuildHarness())
+            {
+                harness.WriteIl("Shop_Entity.eil",
+                    "Entity Shop.Sales.Vehicle\nInteger Wheels Default = 4\nShop.Sales.Colour Colour\n" +
+                    "ProcessMap Approve ToProcess Shop.Sales.ApproveVehicle RootProcess Shop.Sales.ApproveVehicle\n" +
+                    "EnumerationEntityMap CreateColour Returns Shop.Sales.Colour\nEntityList<Shop.Sales.Garage> Garages\nEndEntity\n" +
+                    "Entity Shop.Sales.Colour\nText Description\nDataValues\nDataValue\nDescription = \"Red\"\nEndDataValue\nEndDataValues\nEndEntity\n" +
+                    "Entity Shop.Sales.Garage\nText Address\nEndEntity\n");
+
+                Assert.True(Run(harness));
+                var vehicle = harness.Output("/Shop/Model/Vehicle.cs");
+                Assert.Contains("Wheels = 4;", vehicle);
+                Assert.Contains("public virtual Shop.Sales.Process.ApproveVehicleProcess ApproveProcess {", vehicle);
+                Assert.Contains("public Shop.Sales.Model.Colour CreateColour { get { return CreateColourOverride; } }", vehicle);
+                Assert.Contains("public List<Garage> Garages {", vehicle);
+                Assert.Contains("IQueryable<Shop.Sales.Model.Garage> QueryAllGarages( int vehicleId )", harness.Output("/Shop/Repository/VehicleRepository.cs"));
+            }
+        }
+
+        [Fact]
+        public void BaseClassesMapOnlyTheEntitiesOfTheLastBuild()
+        {
+            using (var earlier = new GrammarBuildHarness())
+            using (var harness = new GrammarBuildHarness())
+            {
+                earlier.WriteIl("Shop_Entity.eil", "Entity Shop.Sales.Garage\nText Address\nEndEntity\n");
+                Assert.True(Run(earlier));
+                harness.WriteIl("Shop_Entity.eil", OrderIl);
+
+                Assert.True(Run(harness));
+                new EntityParserGateway().WriteBaseClasses(harness.Settings);
+                var dbContext = harness.Output("/EntityDbContext.Generated.cs");
+                Assert.Contains("public DbSet<Shop.Sales.Model.Order> ", dbContext);
+                Assert.Contains("public DbSet<Shop.Sales.Model.OrderLine> ", dbContext);
+                Assert.DoesNotContain("Garage", dbContext);
+            }
+        }
+
+        [Fact]
+        public void IlTextParsesToThePreparedEntityTree()
+        {
+            using (var harness = new GrammarBuildHarness())
+            {
+                var gateway = new EntityParserGateway();
+                gateway.Flush();
+
+                var order = Assert.Single(gateway.Parse(OrderIl, harness.Settings).EntityDeclarationNodes);
+
+                Assert.Equal("Shop.Sales.Order", order.EntityQualifiedNameNode.FullyQualifiedName);
+                var lines = Assert.Single(order.EntityDeclarationBodyNode.ChildEntityListDeclarationNodes);
+                Assert.Equal("Lines", lines.ListVariableName);
+                Assert.Contains(lines.EntityDeclarationBodyNode.VariableDeclarationNodes, variable => variable.VariableName == "Order" && variable.IsReferenceToTheParentEntity);
+            }
+        }
+
+        [Fact]
+        public void SyntaxErrorIsReportedAtItsLine()
+        {
+            using (var harness = new GrammarBuildHarness())
+            {
+                harness.WriteIl("Shop_Entity.eil", "Entity Shop.Sales.Order\nText Name = 5\nEndEntity\n");
+
+                Assert.False(Run(harness));
+                var error = Assert.Single(harness.Errors);
+                Assert.EndsWith("Shop_Entity.eil", error.File);
+                Assert.Equal(1, error.LineNumber);
+            }
+        }
+
+        [Fact]
+        public void FailingFileIsReportedAndTheOthersStillGenerate()
+        {
+            using (var harness = new GrammarBuildHarness())
+            {
+                // Two entity lists under one member name clash when their link tables are built.
+                harness.WriteIl("Bad_Entity.eil", "Entity Shop.Sales.Depot\nEntityList<Shop.Sales.Garage> Items\nEntityList<Shop.Sales.Garage> Items\nEndEntity\n");
+                harness.WriteIl("Good_Entity.eil", "Entity Shop.Sales.Garage\nText Address\nEndEntity\n");
+
+                Assert.False(Run(harness));
+                var error = Assert.Single(harness.Errors);
+                Assert.EndsWith("Bad_Entity.eil", error.File);
+                Assert.Equal(-1, error.LineNumber);
+                Assert.Contains("public string Address { get; set; }", harness.Output("/Shop/Model/Garage.cs"));
+            }
+        }
+    }
+}
