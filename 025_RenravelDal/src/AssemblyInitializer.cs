@@ -1,5 +1,6 @@
 using Renravel.Common;
 using Renravel.Common.Extension;
+using Renravel.Dal.Interface;
 using System;
 using System.Runtime.CompilerServices;
 using Unity;
@@ -28,9 +29,9 @@ namespace Renravel.Dal
         {
             try
             {
-                // Auto-maps unregistered types from both this assembly and the assembly that
-                // defines IAssemblyInitializer.
-                _unityContainer.AutoMapUnregisteredTypes(typeof(AssemblyInitializer).Assembly, typeof(IAssemblyInitializer).Assembly);
+                // Auto-maps the unregistered data access interfaces (declared with ILocationDao) to
+                // their implementations in this assembly.
+                _unityContainer.AutoMapUnregisteredTypes(typeof(ILocationDao).Assembly, typeof(AssemblyInitializer).Assembly);
             }
             catch (Exception ex)
             {

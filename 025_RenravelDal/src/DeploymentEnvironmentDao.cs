@@ -597,7 +597,7 @@ namespace Renravel.Dal
 				foreach (var customSettingElement in settingsElement.Elements("Setting"))
 				{
 					key = customSettingElement.RequiredAttribute("Name");
-					if (!customSettingElement.TryGetCDataValue(ref value))
+					if (!customSettingElement.TryGetCDataValue(out value))
 					{
 						value = customSettingElement.Value;
 					}
@@ -640,7 +640,7 @@ namespace Renravel.Dal
 			{
 				foreach (var originElement in originsElement.Elements("Origin"))
 				{
-					if (!originElement.TryGetCDataValue(ref value))
+					if (!originElement.TryGetCDataValue(out value))
 					{
 						value = originElement.Value;
 					}

@@ -2,7 +2,6 @@ using System;
 using System.Xml.Linq;
 using Renravel.Common;
 using Renravel.Common.Attribute;
-using Renravel.Common.Compatibility;
 using Renravel.Common.Identifiers;
 using Renravel.Dal.Interface;
 using Renravel.Dal.Interface.DataCarrier;

@@ -9,7 +9,6 @@ using Renravel.Common.Identifiers;
 using Renravel.Common.ServiceLocation;
 using Renravel.Dal.Interface;
 using Renravel.Dal.Interface.DataCarrier;
-using Renravel.Dal.Interface.DataCarrier.Export;
 using Renravel.Dal.Interface.DataCarrier.Project;
 
 #endregion

@@ -8,7 +8,6 @@ using Renravel.Common.Configuration;
 using Renravel.Common.Identifiers;
 using Renravel.Dal.Interface;
 using Renravel.Dal.Interface.DataCarrier;
-using Renravel.Dal.Interface.DataCarrier.Export;
 using Renravel.Dal.Interface.DataCarrier.Project;
 
 #endregion

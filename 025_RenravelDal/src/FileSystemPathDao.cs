@@ -8,8 +8,6 @@ namespace Renravel.Dal {
     using Renravel.Common;
     using Renravel.Common.Configuration;
     using Renravel.Common.Identifiers;
-    using Renravel.Common.Serialization;
-    using Renravel.Common.ThirdPartyLib;
     using Renravel.Common.Utility;
     using Renravel.Dal.Interface;
     using Renravel.Dal.Interface.DataCarrier;

@@ -168,26 +168,22 @@ namespace Renravel.Dal
 					Enumerable.Union(
 					Enumerable.Union(
 					Enumerable.Union(
-					Enumerable.Union(
-					Enumerable.Union(
-						GetModels( ModelType.Namespace,        projectDco, libraryDco, path ),
-						GetModels( ModelType.ComponentType,    projectDco, libraryDco, path ) ),
-						GetModels( ModelType.Module,           projectDco, libraryDco, path ) ),
-						GetModels( ModelType.Screen,           projectDco, libraryDco, path ) ),
-						GetModels( ModelType.Key,              projectDco, libraryDco, path ) ),
-						GetModels( ModelType.Flow,             projectDco, libraryDco, path ) ),
-						GetModels( ModelType.DataClass,        projectDco, libraryDco, path ) ),
-						GetModels( ModelType.Model,            projectDco, libraryDco, path ) ),
-						GetModels( ModelType.Property,         projectDco, libraryDco, path ) ),
-						GetModels( ModelType.Service,          projectDco, libraryDco, path ) ),
-						GetModels( ModelType.App,              projectDco, libraryDco, path ) ),
-						GetModels( ModelType.BusinessModule,   projectDco, libraryDco, path ) ),
-						GetModels( ModelType.HalDevice,        projectDco, libraryDco, path ) ),
-						GetModels( ModelType.BusinessAdapter,  projectDco, libraryDco, path ) ),
-						GetModels( ModelType.Extension,        projectDco, libraryDco, path ) ),
-						GetModels( ModelType.Font,             projectDco, libraryDco, path ) ),
-						GetModels( ModelType.Dictionary,       projectDco, libraryDco, path ) ),
-						GetModels( ModelType.Image,            projectDco, libraryDco, path ) );
+						GetModels( ModelType.Process,                   projectDco, libraryDco, path ),
+						GetModels( ModelType.Entity,                    projectDco, libraryDco, path ) ),
+						GetModels( ModelType.QueryService,              projectDco, libraryDco, path ) ),
+						GetModels( ModelType.SoapServiceProcess,        projectDco, libraryDco, path ) ),
+						GetModels( ModelType.GrpcServiceProcess,        projectDco, libraryDco, path ) ),
+						GetModels( ModelType.ViewElement,               projectDco, libraryDco, path ) ),
+						GetModels( ModelType.View,                      projectDco, libraryDco, path ) ),
+						GetModels( ModelType.ViewElementPack,           projectDco, libraryDco, path ) ),
+						GetModels( ModelType.Locale,                    projectDco, libraryDco, path ) ),
+						GetModels( ModelType.ChangeLog,                 projectDco, libraryDco, path ) ),
+						GetModels( ModelType.ViewElementCompatibility,  projectDco, libraryDco, path ) ),
+						GetModels( ModelType.ExternalReference,         projectDco, libraryDco, path ) ),
+						GetModels( ModelType.ExternalProcess,           projectDco, libraryDco, path ) ),
+						GetModels( ModelType.RestServiceProcess,        projectDco, libraryDco, path ) ),
+						GetModels( ModelType.DataTransfer,              projectDco, libraryDco, path ) ),
+						GetModels( ModelType.RestServiceReference,      projectDco, libraryDco, path ) );
 			}
 			catch( Exception exception )
 			{

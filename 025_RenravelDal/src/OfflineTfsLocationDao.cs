@@ -9,7 +9,7 @@ using Renravel.Dal.Interface.DataCarrier.Project;
 using Renravel.Common;
 using Renravel.Common.Exception;
 using Renravel.Common.Identifiers;
-using JetBrains.Annotations;
+using Renravel.Common.Attribute;
 
 namespace Renravel.Dal
 {

@@ -574,7 +574,7 @@ namespace Renravel.Dal {
         }
         catch (TfsException ex) {
           ExceptionLogger.LogException(ex, " TFS error during automatic updating and committing the project configuration for project [{0}]", projectDco);
-          this.GetRootedWorkspace(localProjectConfigPath).Undo(localProjectConfigPath);
+          this.GetRootedWorkspace(localProjectConfigPath).Undo(new[] { localProjectConfigPath });
           result = false;
         }
 
@@ -1369,7 +1369,7 @@ namespace Renravel.Dal {
     }
 
     private VersionControlStatusInfo ConvertSourceControlStatusInfo2VersionControlStatusInfo(SourceControlStatusInfo sourceControlStatusInfo) {
-      return new VersionControlStatusInfo(sourceControlStatusInfo.SourceControlStatus) {
+      return new VersionControlStatusInfo((VersionControlStatus)sourceControlStatusInfo.SourceControlStatus) {
         CheckedOutTo = sourceControlStatusInfo.CheckedOutTo,
         IsAdd = sourceControlStatusInfo.IsAdd,
         IsDelete = sourceControlStatusInfo.IsDelete
@@ -1437,9 +1437,9 @@ namespace Renravel.Dal {
     private IEnumerable<EditedComponentDco> GetEditedComponentsFor(ProjectDco projectDco, Func<string, LibraryDco> getLibraryForFile,
       Dictionary<FileDetailDco, ComponentChangeType> edited2Components) {
       var result = new List<EditedComponentDco>();
-      // Every interface in this assembly that extends IEditableComponentDao and is registered gets
+      // Every interface declared beside IEditableComponentDao that extends it and is registered gets
       // a chance to claim the changed files. A file claimed by no DAO produces no entry.
-      var editableComponentDaos = Assembly.GetExecutingAssembly().GetInterfacesExtending<IEditableComponentDao>();
+      var editableComponentDaos = typeof(IEditableComponentDao).Assembly.GetInterfacesExtending<IEditableComponentDao>();
 
       foreach (var editableComponentDao in editableComponentDaos) {
         if (ServiceFactory.Current.IsRegistered(editableComponentDao)) {

@@ -43,6 +43,21 @@ namespace Renravel.Utility.TeamFoundation
         }
 
         /// <summary>
+        /// Creates TfsCollection rooted at the given server path.
+        /// </summary>
+        /// <param name="teamProjectCollection">The project collection to look at</param>
+        /// <param name="tfsServer">The server to use</param>
+        /// <param name="baseServerPath">The server path the collection's items are found under</param>
+        internal TfsCollection(TfsTeamProjectCollection teamProjectCollection, TfsServer tfsServer, string baseServerPath)
+            : base(tfsServer, TfsController.GetController(teamProjectCollection.GetService<VersionControlServer>(), tfsServer))
+        {
+            _teamProjectCollection = teamProjectCollection;
+            _serverItem = TfsPathUtil.ResolveServerPath(baseServerPath);
+        }
+
+        private TfsController VersionControl => GetVersionControlServer();
+
+        /// <summary>
         /// Disposes the TFS project collection.
         /// </summary>
         public void Dispose()
@@ -73,7 +88,7 @@ namespace Renravel.Utility.TeamFoundation
             // is deferred, so TfsWorkspace objects are built when the caller enumerates, outside
             // the Try wrapper.
             return TfsUtil.Try(
-                () => _teamProjectCollection.GetService<VersionControlServer>().QueryWorkspaces(null, VersionControl.OwnerName, MachineName)
+                () => _teamProjectCollection.GetService<VersionControlServer>().QueryWorkspaces(null, VersionControl.AuthorizedUser, MachineName)
                                       .Select(o => new TfsWorkspace(o, Server))
                 , "getting a list of available workspaces"
                 , this);
@@ -90,7 +105,7 @@ namespace Renravel.Utility.TeamFoundation
             // wrapped here and a missing name yields null rather than throwing.
             return TfsUtil.Try(
                 () => _teamProjectCollection.GetService<VersionControlServer>()
-                                  .QueryWorkspaces(workspaceName, VersionControl.OwnerName, MachineName)
+                                  .QueryWorkspaces(workspaceName, VersionControl.AuthorizedUser, MachineName)
                                   .Select(workspace => new TfsWorkspace(workspace, Server)).FirstOrDefault()
                     , "finding workspace with name " + workspaceName
                     , this);
@@ -101,7 +116,7 @@ namespace Renravel.Utility.TeamFoundation
         /// </summary>
         public void UpdateWorkstationCache()
         {
-            VersionControl.UpdateWorkstationCache();
+            VersionControl.CacheWorkspaceInfo();
         }
 
         /// <summary>

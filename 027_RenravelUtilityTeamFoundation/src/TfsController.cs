@@ -23,10 +23,10 @@ namespace Renravel.Utility.TeamFoundation
         {
             _versionControlServer = versionControlServer;
             _tfsServer = tfsServer;
-            _tfsServer.RegisterVersionControlController(this);
+            _tfsServer.VersionControl = this;
             // Registers Dispose with the server so its event handlers can be detached when the
             // server's controllers are released.
-            _tfsServer.GetOrCreateRegisteredControllers().Add(Dispose);
+            _tfsServer.CancelActions.Add(Dispose);
             AttachEvents(versionControlServer);
         }
 
@@ -63,24 +63,24 @@ namespace Renravel.Utility.TeamFoundation
 
         private void VersionControlServerNonFatalError(object sender, ExceptionEventArgs e)
         {
-            _tfsServer.FireTfsError(new TfsErrorEventArgs(e.Exception, e.Failure));
+            _tfsServer.RaiseTfsError(new TfsErrorEventArgs(e.Exception, e.Failure));
         }
 
         private void VersionControlServerOperationFinished(object sender, OperationEventArgs e)
         {
-            _tfsServer.FireTfsOperationFinished(new TfsOperationEventArgs(Convert.ToString(e.Type), e.Id));
+            _tfsServer.RaiseOperationFinished(new TfsOperationEventArgs(Convert.ToString(e.Type), e.Id));
         }
 
         public string AuthorizedUser => _versionControlServer.AuthorizedUser;
 
         private void VersionControlServerOperationStarting(object sender, OperationEventArgs e)
         {
-            _tfsServer.FireTfsOperationStarting(new TfsOperationEventArgs(Convert.ToString(e.Type), e.Id));
+            _tfsServer.RaiseOperationStarting(new TfsOperationEventArgs(Convert.ToString(e.Type), e.Id));
         }
 
         private void VersionControlServerGetCompleted(object sender, WorkspaceEventArgs e)
         {
-            _tfsServer.FireTfsGetItemCompleted(EventArgs.Empty);
+            _tfsServer.RaiseGetComplete(EventArgs.Empty);
         }
 
         private void VersionControlServerGetting(object sender, GettingEventArgs e)
@@ -90,7 +90,7 @@ namespace Renravel.Utility.TeamFoundation
             // since that is where the item is being removed from.
             if (e.DeletionId != 0) //Deletion
                 localItem = e.SourceLocalItem;
-            _tfsServer.FireTfsGetItem(new TfsGetItemEventArgs(localItem, e.ServerItem));
+            _tfsServer.RaiseGetItem(new TfsGetItemEventArgs(localItem, e.ServerItem));
         }
 
         public void CacheWorkspaceInfo()
@@ -171,7 +171,7 @@ namespace Renravel.Utility.TeamFoundation
         {
             // The same name and thread id are sent on start and finish so listeners can pair them.
             // The finish event fires from finally even when a delete throws.
-            _tfsServer.FireTfsOperationStarting(new TfsOperationEventArgs("Synchronize", Thread.CurrentThread.ManagedThreadId));
+            _tfsServer.RaiseOperationStarting(new TfsOperationEventArgs("Synchronize", Thread.CurrentThread.ManagedThreadId));
             try
             {
                 // Longer paths come first so entries inside a folder are deleted before the folder
@@ -208,7 +208,7 @@ namespace Renravel.Utility.TeamFoundation
                         if (valid)
                         {
                             Directory.Delete(tracker);
-                            _tfsServer.FireTfsDeletedItem(new TfsDeletedItemEventArgs(tracker));
+                            _tfsServer.RaiseItemDeleted(new TfsDeletedItemEventArgs(tracker));
                         }
                     }
 
@@ -220,7 +220,7 @@ namespace Renravel.Utility.TeamFoundation
                     // file.
                     File.SetAttributes(tracker, FileAttributes.Normal);
                     File.Delete(tracker);
-                    _tfsServer.FireTfsDeletedItem(new TfsDeletedItemEventArgs(tracker));
+                    _tfsServer.RaiseItemDeleted(new TfsDeletedItemEventArgs(tracker));
                 }
 
                 // The caller's action runs only after every deletion succeeded.
@@ -228,7 +228,7 @@ namespace Renravel.Utility.TeamFoundation
             }
             finally
             {
-                _tfsServer.FireTfsOperationFinished(new TfsOperationEventArgs("Synchronize", Thread.CurrentThread.ManagedThreadId));
+                _tfsServer.RaiseOperationFinished(new TfsOperationEventArgs("Synchronize", Thread.CurrentThread.ManagedThreadId));
             }
         }
 

@@ -20,7 +20,7 @@ namespace Renravel.Utility.TeamFoundation
 
         private readonly Microsoft.TeamFoundation.VersionControl.Client.Item _item;
         private readonly TfsServer _server;
-        private readonly TfsVersionControl _versionControl;
+        private readonly TfsController _versionControl;
 
         /// <inheritdoc />
         public TfsServer Server => _server;
@@ -94,7 +94,7 @@ namespace Renravel.Utility.TeamFoundation
             }
         }
 
-        private TfsVersionControl VersionControl => _versionControl;
+        private TfsController VersionControl => _versionControl;
 
         /// <summary>
         /// Initializes the data of this source control item.
@@ -107,9 +107,9 @@ namespace Renravel.Utility.TeamFoundation
             }
             _item = item;
             _server = tfsServer;
-            // Each item builds its own TfsVersionControl from the server the item came from, so
+            // Each item gets the TfsController of the server the item came from, so
             // children query that same server.
-            _versionControl = TfsVersionControl.Create(_item.VersionControlServer, _server);
+            _versionControl = TfsController.GetController(_item.VersionControlServer, _server);
         }
 
         /// <summary>

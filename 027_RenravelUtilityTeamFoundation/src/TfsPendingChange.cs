@@ -1,6 +1,5 @@
 using Microsoft.TeamFoundation.VersionControl.Client;
 using Renravel.Utility.TeamFoundation.Interface;
-using Renravel.Utility.TeamFoundation.Properties;
 using System.Runtime.CompilerServices;
 
 namespace Renravel.Utility.TeamFoundation

@@ -2,7 +2,6 @@ using Microsoft.TeamFoundation.VersionControl.Client;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Renravel.Utility.TeamFoundation.Properties;
 using System.Runtime.CompilerServices;
 
 namespace Renravel.Utility.TeamFoundation

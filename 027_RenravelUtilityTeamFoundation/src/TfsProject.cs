@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.TeamFoundation.VersionControl.Client;
 using Renravel.Utility.TeamFoundation.Interface;
-using Renravel.Utility.TeamFoundation.Properties;
 using Renravel.Utility.TeamFoundation.Utility;
 using ItemType = Microsoft.TeamFoundation.VersionControl.Client.ItemType;
 using System.Runtime.CompilerServices;
@@ -16,6 +15,12 @@ namespace Renravel.Utility.TeamFoundation
     public class TfsProject : TfsVersionControlContainer, ITfsItemContainer
     {
         private readonly TeamProject _project;
+
+        internal TfsProject(TeamProject project, TfsServer tfsServer)
+            : base(tfsServer, TfsController.GetController(project.VersionControlServer, tfsServer))
+        {
+            _project = project;
+        }
 
         public override string ServerItem
         {
@@ -52,8 +57,8 @@ namespace Renravel.Utility.TeamFoundation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private IEnumerable<TfsItem> FindChildren()
         {
-            return GetNativeObject()
-                .Find(TfsPathUtil.BuildAbsoluteServerPath(ServerItem, "*"), RecursionType.OneLevel)
+            return GetVersionControlServer()
+                .GetItems(TfsPathUtil.BuildAbsoluteServerPath(ServerItem, "*"), RecursionType.OneLevel)
                 .Items
                 .Select(o => new TfsItem(o, Server));
         }

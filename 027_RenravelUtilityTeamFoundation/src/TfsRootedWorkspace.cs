@@ -197,7 +197,7 @@ namespace Renravel.Utility.TeamFoundation
         {
             // A null path resolves to the root, so this pends the change across the whole rooted
             // workspace.
-            PendChange(changeType, null, isRecursive);
+            PendChange(changeType, (string)null, isRecursive);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

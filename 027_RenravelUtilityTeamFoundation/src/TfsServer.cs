@@ -154,7 +154,7 @@ namespace Renravel.Utility.TeamFoundation
 		{
 			if (VersionControl != null)
 			{
-				VersionControl.CancelCurrentOperation();
+				VersionControl.Cancel();
 			}
 		}
 
@@ -175,6 +175,12 @@ namespace Renravel.Utility.TeamFoundation
 			}
 
 			return new TfsCollection(TfsUtil.Try(() => ConfigurationServer.GetTeamProjectCollection(collectionGuid), $"getting team project collection named {collectionName}", this), this, baseServerPath);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal TfsConfigurationServer GetNativeObject()
+		{
+			return ConfigurationServer;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -442,7 +448,7 @@ namespace Renravel.Utility.TeamFoundation
 			private set;
 		}
 
-		internal VersionControlClient VersionControl
+		internal TfsController VersionControl
 		{
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
@@ -497,7 +503,7 @@ namespace Renravel.Utility.TeamFoundation
 		private ICredentials managedCredentials;
 		private ReadOnlyCollection<CatalogNode> catalogNodes;
 		private TfsConfigurationServer tfsServer;
-		private VersionControlClient versionControl;
+		private TfsController versionControl;
 		private const string GLOBAL_REGISTRY_NAMESPACE = "Software\\Renravel\\Auth";
 
 		#endregion

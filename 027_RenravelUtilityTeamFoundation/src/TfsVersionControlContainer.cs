@@ -17,7 +17,7 @@ namespace Renravel.Utility.TeamFoundation
     public abstract class TfsVersionControlContainer : ITfsServerProvider
     {
         private readonly TfsServer _server;
-        private readonly TfsVersionControlServer _versionControlServer;
+        private readonly TfsController _versionControlServer;
 
         /// <summary>
         /// Underlining item in the VSTS server for this container
@@ -29,14 +29,14 @@ namespace Renravel.Utility.TeamFoundation
         /// </summary>
         public TfsServer Server => _server;
 
-        internal TfsVersionControlServer GetVersionControlServer()
+        internal TfsController GetVersionControlServer()
             => _versionControlServer;
 
         /// <summary>
         /// Internal, so containers are built only within this assembly, sharing the server and its
         /// version-control wrapper.
         /// </summary>
-        internal TfsVersionControlContainer(TfsServer tfsServer, TfsVersionControlServer versionControlServer)
+        internal TfsVersionControlContainer(TfsServer tfsServer, TfsController versionControlServer)
         {
             _server = tfsServer;
             _versionControlServer = versionControlServer;
@@ -66,7 +66,7 @@ namespace Renravel.Utility.TeamFoundation
         /// <example> foreach(TfsItem item in collection.FindItems("$/Project", "*.cs")) { ... }</example>
         public IEnumerable<TfsItem> FindItems(string basePath, string searchPattern, bool recurse = true)
             => TfsUtil.Try(() => GetVersionControlServer()
-                .QueryItems(global::Renravel.Utility.TeamFoundation.Utility.TfsPathUtil.BuildAbsoluteServerPath(basePath, searchPattern), recurse ? RecursionType.Full : RecursionType.None)
+                .GetItems(global::Renravel.Utility.TeamFoundation.Utility.TfsPathUtil.BuildAbsoluteServerPath(basePath, searchPattern), recurse ? RecursionType.Full : RecursionType.None)
                 .Items.Select(item =>
                 new TfsItem(item, _server)), $"finding items in the project {basePath} matching the search pattern {searchPattern}", this);
 
@@ -106,12 +106,12 @@ namespace Renravel.Utility.TeamFoundation
 
             // The tree difference is computed from the same item set and local path and passed to
             // the download operation along with the callback that does the work.
-            var result = GetVersionControlServer().GetTreeDifferences(itemSet, null, ServerItem, searchPattern, localPath, recurse);
-            GetVersionControlServer().PerformDownloadOperation(result, () =>
+            var result = GetVersionControlServer().CreateTreeDifference(itemSet, null, ServerItem, searchPattern, localPath, recurse);
+            GetVersionControlServer().Synchronize(result, () =>
             {
                 // This runs inside the download callback, so the thread id reported is the one the
                 // callback runs on.
-                _server.BeginOperation(new TfsOperationEventArgs("Download Items", Thread.CurrentThread.ManagedThreadId));
+                _server.RaiseOperationStarting(new TfsOperationEventArgs("Download Items", Thread.CurrentThread.ManagedThreadId));
 
                 foreach (TfsItem tfsItem in collection)
                 {
@@ -126,16 +126,16 @@ namespace Renravel.Utility.TeamFoundation
                     // without raising any event.
                     if(tfsItem.IsDownloadRequired(fullLocalPath))
                     {
-                        _server.DownloadingChanges(new TfsGetItemEventArgs(fullLocalPath, tfsItem.ServerItem));
+                        _server.RaiseGetItem(new TfsGetItemEventArgs(fullLocalPath, tfsItem.ServerItem));
                         tfsItem.Download(fullLocalPath);
                     }
                     
                 }
 
-                // Not reached if a download in the loop throws, so a BeginOperation may be left
+                // Not reached if a download in the loop throws, so an OperationStarting event may be left
                 // without its matching end.
-                _server.EndOperation(new TfsOperationEventArgs("Download Items", Thread.CurrentThread.ManagedThreadId));
-            }, null);
+                _server.RaiseOperationFinished(new TfsOperationEventArgs("Download Items", Thread.CurrentThread.ManagedThreadId));
+            });
 
             // The returned sequence is still lazy and holds every item the query matched, not only
             // the ones that were downloaded.
@@ -164,11 +164,11 @@ namespace Renravel.Utility.TeamFoundation
 
             // Begin and End are raised on the calling thread, so both carry the caller's thread id
             // even though the downloads run elsewhere.
-            _server.BeginOperation(new TfsOperationEventArgs("Download Items", Thread.CurrentThread.ManagedThreadId));
+            _server.RaiseOperationStarting(new TfsOperationEventArgs("Download Items", Thread.CurrentThread.ManagedThreadId));
 
-            // Items are downloaded in parallel on pool threads, so DownloadingChanges may be
+            // Items are downloaded in parallel on pool threads, so GetItem events may be
             // raised concurrently and from threads other than the caller's; handlers must tolerate
-            // that. EndOperation runs only after ForAll returns.
+            // that. RaiseOperationFinished runs only after ForAll returns.
             collection.AsParallel()
                 .ForAll(tfsItem =>
                 {
@@ -177,14 +177,14 @@ namespace Renravel.Utility.TeamFoundation
 
                     if (tfsItem.IsDownloadRequired(fullLocalPath))
                     {
-                        _server.DownloadingChanges(new TfsGetItemEventArgs(fullLocalPath, tfsItem.ServerItem));
+                        _server.RaiseGetItem(new TfsGetItemEventArgs(fullLocalPath, tfsItem.ServerItem));
                         tfsItem.Download(fullLocalPath);
                     } 
                 });
 
-            // If any download throws, ForAll rethrows an AggregateException and EndOperation is
+            // If any download throws, ForAll rethrows an AggregateException and OperationFinished is
             // never raised.
-            _server.EndOperation(new TfsOperationEventArgs("Download Items", Thread.CurrentThread.ManagedThreadId));
+            _server.RaiseOperationFinished(new TfsOperationEventArgs("Download Items", Thread.CurrentThread.ManagedThreadId));
         }
     }
 }

@@ -23,7 +23,7 @@ namespace Renravel.Utility.TeamFoundation
     {
         private Workspace m_workspace;
         private TfsServer m_server;
-        private TfsWorkspaceHelper m_workspaceHelper;
+        private TfsController m_workspaceHelper;
 
         public TfsServer Server
         {
@@ -57,7 +57,7 @@ namespace Renravel.Utility.TeamFoundation
             get => m_workspace.Computer;
         }
 
-        internal TfsWorkspaceHelper WorkspaceHelper
+        internal TfsController WorkspaceHelper
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
             get => m_workspaceHelper;
@@ -78,8 +78,8 @@ namespace Renravel.Utility.TeamFoundation
 
             // The helper is built from the workspace's own server connection. Validation runs in
             // the constructor, so any exception it throws escapes construction.
-            WorkspaceHelper = TfsWorkspaceHelper.Create(m_workspace.VersionControlServer, Server);
-            WorkspaceHelper.ValidateRecipientMappings();
+            WorkspaceHelper = TfsController.GetController(m_workspace.VersionControlServer, Server);
+            WorkspaceHelper.CacheWorkspaceInfo();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -233,7 +233,7 @@ namespace Renravel.Utility.TeamFoundation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int CheckIn(TfsPendingChangeCollection pendingChanges, string comment)
         {
-            // Each item must implement IInternalPendingChangeView; the cast below throws
+            // Each item must implement ITfsPendingChange; the cast below throws
             // otherwise. An empty collection returns 0 without contacting the server.
             if (pendingChanges.Any())
             {
@@ -242,8 +242,8 @@ namespace Renravel.Utility.TeamFoundation
                                                              pendingChanges
                                                                  .Select(
                                                                          tfsPendingChange =>
-                                                                         ((IInternalPendingChangeView)tfsPendingChange)
-                                                                         .GetTPCPendingChange())
+                                                                         ((ITfsPendingChange)tfsPendingChange)
+                                                                         .GetNativeObject())
                                                                  .ToArray(), comment),
                                    $"checking in {pendingChanges.Count()} pending changes",
                                    this);
@@ -467,7 +467,7 @@ namespace Renravel.Utility.TeamFoundation
                 localFullPath = TfsPathUtil.TranslateServerPath(path, GetWorkspaceFolders());
             }
 
-            return WorkspaceHelper.RetrieveTreeDifferences(GetPendingChanges(path), m_workspace.GetServerItemForLocalItem(localFullPath), searchPattern, localFullPath, true);
+            return WorkspaceHelper.CreateTreeDifferenceFromPending(GetPendingChanges(path), m_workspace.GetServerItemForLocalItem(localFullPath), searchPattern, localFullPath, true);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -475,7 +475,7 @@ namespace Renravel.Utility.TeamFoundation
         {
             var differenceResult = RetrieveTreeDifferences(path);
             WorkspaceHelper
-                .RemoveUnversionedFiles(differenceResult, null, excludedFiles, null);
+                .Synchronize(differenceResult, null, excludedFiles, null);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -483,8 +483,8 @@ namespace Renravel.Utility.TeamFoundation
         {
             var differenceResult = RetrieveTreeDifferences(path, excludedFiles.ToList());
             // The Get is passed to the helper as a callback. When it runs relative to the removal
-            // is decided inside RemoveUnversionedFiles.
-            WorkspaceHelper.RemoveUnversionedFiles(differenceResult, () => GetLatest(path, forceRedownload), excludedFiles.ToList(), null);
+            // is decided inside Synchronize.
+            WorkspaceHelper.Synchronize(differenceResult, () => GetLatest(path, forceRedownload), excludedFiles.ToList(), null);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -497,7 +497,7 @@ namespace Renravel.Utility.TeamFoundation
             IEnumerable<string> newFilesList = new List<string>();
             IEnumerable<string> modifiedFilesList = new List<string>();
 
-            WorkspaceHelper.RemoveUnversionedFiles(differenceResult,
+            WorkspaceHelper.Synchronize(differenceResult,
                                                    () => GetLatestWithOutput(path,
                                                                              out newFilesList,
                                                                              out modifiedFilesList,

@@ -26,7 +26,7 @@ namespace Renravel.Utility.TeamFoundation.Utility
             {
                 if (tfsServerProvider != null && tfsServerProvider.Server != null)
                 {
-                    tfsServerProvider.Server.OnError(new TfsErrorEventArgs(ex, string.Format("Error {0}. {1}", message, ex.Message)));
+                    tfsServerProvider.Server.RaiseTfsError(new TfsErrorEventArgs(ex, string.Format("Error {0}. {1}", message, ex.Message)));
                 }
                 else
                 {
@@ -54,7 +54,7 @@ namespace Renravel.Utility.TeamFoundation.Utility
             {
                 if (tfsServerProvider != null && tfsServerProvider.Server != null)
                 {
-                    tfsServerProvider.Server.OnError(new TfsErrorEventArgs(ex, string.Format("Error {0}. {1}", message, ex.Message)));
+                    tfsServerProvider.Server.RaiseTfsError(new TfsErrorEventArgs(ex, string.Format("Error {0}. {1}", message, ex.Message)));
                 }
                 else
                 {
