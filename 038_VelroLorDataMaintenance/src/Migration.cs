@@ -913,7 +913,7 @@ namespace VelroLor.DataMaintenance
         codeWriter.WriteLine( SqlServerSchemaScriptGenerator.GenerateCreateViewCacheTableSql( viewCacheContext.SchemaName, viewCacheContext.TableName, columnDataRows, indexColumnDataRows ) );
 
         string selectTableSql = SqlServerScriptGenerator.GenerateSelectSingleTableSql( viewCacheTable, null );
-        DataTable dataTable = SqlUtility.ExecuteSqlQuery( _databaseInfo.ConnectionString, selectTableSql );
+        DataTable dataTable = SqlUtility.ExecuteSqlQuery( _databaseInfo.ConnectionString, selectTableSql, _databaseInfo.CommandTimeout );
 
         codeWriter.WriteLine( SqlServerSchemaScriptGenerator.GenerateUpdateViewCacheSql( viewCacheContext.SchemaName, viewCacheContext.TableName, dataTable.Rows ) );
 

@@ -7,5 +7,12 @@ namespace VelroLor.Core.CustomException
     /// </summary>
     public class ALDENORException : ApplicationException
     {
+        public ALDENORException()
+        {
+        }
+
+        public ALDENORException(string message, Exception innerException) : base(message, innerException)
+        {
+        }
     }
 }

@@ -8,6 +8,16 @@ namespace VelroLor.Core.CustomException
     /// </summary>
     public class AuthorizationException : ALDENORException
     {
+        public AuthorizationException()
+        {
+        }
+
+        public AuthorizationException(AuthorizationExceptionType type, string display) : base(display, null)
+        {
+            _type = type;
+            _display = display;
+        }
+
         private string _display;
         private AuthorizationExceptionType _type;
 

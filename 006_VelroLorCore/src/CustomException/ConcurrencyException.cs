@@ -5,6 +5,15 @@ namespace VelroLor.Core.CustomException
    /// </summary>
    public class ConcurrencyException : ALDENORException
     {
+        public ConcurrencyException()
+        {
+        }
+
+        public ConcurrencyException(string display, global::System.Exception innerException) : base(display, innerException)
+        {
+            _display = display;
+        }
+
 		private string _display;
 		#region Properties
         public string Display

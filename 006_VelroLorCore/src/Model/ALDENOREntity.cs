@@ -4,6 +4,7 @@ using VelroLor.Core.Utility;
 
 namespace VelroLor.Core.Model
 {
+    using System = global::System;
     /// <summary>
     /// Subclasses supply primary key lookup, storage under an event registration, and typed
     /// equality.

@@ -1,6 +1,8 @@
 namespace VelroLor.Core.Model
 {
-    using System;
+    using System = global::System;
+    using VelroLor.Core.Utility;
+    using global::System;
 
     /// <summary>
     /// Deriving from MarshalByRefObject means instances used across AppDomain boundaries are

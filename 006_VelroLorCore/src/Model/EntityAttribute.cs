@@ -1,5 +1,7 @@
 namespace VelroLor.Core.Model
 {
+    using System = global::System;
+    using VelroLor.Core.Utility;
     /// <summary>
     /// Attribute class used in service interactions
     /// </summary>

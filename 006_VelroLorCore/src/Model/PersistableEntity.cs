@@ -1,9 +1,16 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Xml;
 using System.Xml.Serialization;
 using VelroLor.Core.Event;
 
 namespace VelroLor.Core.Model
 {
+    using System = global::System;
+    using VelroLor.Core.Utility;
     /// <summary>
     /// Base class of entities that are persisted.
     /// </summary>
@@ -147,6 +154,41 @@ namespace VelroLor.Core.Model
             {
                 return null;
             }
+        }
+
+        [XmlIgnoreAttribute]
+        public bool WasSerialized { get; set; }
+
+        /// <summary>
+        /// Current values of the properties the entity types declare, by name.
+        /// </summary>
+        [XmlIgnoreAttribute]
+        public Dictionary<string, object> UtilityValues
+        {
+            get { return GetType().GetProperties().Where(IsEntityProperty).ToDictionary(property => property.Name, property => property.GetValue(this, null)); }
+        }
+
+        /// <summary>
+        /// Sets a property the entity type declares from its (XML text) value; other names are skipped.
+        /// </summary>
+        public void SetPropertyValue(string propertyName, object value)
+        {
+            var property = GetType().GetProperty(propertyName);
+            if (property != null && property.CanWrite && IsEntityProperty(property))
+            {
+                var type = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
+                property.SetValue(this, value == null || type.IsInstanceOfType(value) ? value : Convert.ChangeType(value, type, CultureInfo.InvariantCulture), null);
+            }
+        }
+
+        protected static List<EntityAttribute> LoadAttributesFromXmlNode(XmlNode serializedXmlNode)
+        {
+            return serializedXmlNode.ChildNodes.OfType<XmlElement>().Select(element => new EntityAttribute { Name = element.Name, Value = element.InnerText }).ToList();
+        }
+
+        private static bool IsEntityProperty(PropertyInfo property)
+        {
+            return property.CanRead && property.GetIndexParameters().Length == 0 && property.DeclaringType.IsSubclassOf(typeof(PersistableEntity));
         }
 
         static PersistableEntity()

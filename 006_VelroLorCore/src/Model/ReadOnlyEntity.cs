@@ -3,6 +3,8 @@ using VelroLor.Core.Services.Abstract;
 
 namespace VelroLor.Core.Model
 {
+    using System = global::System;
+    using VelroLor.Core.Utility;
     /// <summary>
     /// This is the base class of entities which are readonly in user interfaces.
     /// </summary>

@@ -1,6 +1,6 @@
 namespace VelroLor.Core.Process
 {
-    using System.Transactions;
+    using global::System.Transactions;
 
     /// <summary>
     /// This is intended to allow more or less routine transactions to be handled from within the currency settlement system.

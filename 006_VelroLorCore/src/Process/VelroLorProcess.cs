@@ -6,6 +6,7 @@ using VelroLor.Core.Utility;
 
 namespace VelroLor.Core.Process
 {
+    using System = global::System;
     /// <summary>
     /// This class is a base class for all ALDENOR processes.
     /// </summary>

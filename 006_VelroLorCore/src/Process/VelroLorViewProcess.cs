@@ -1,5 +1,7 @@
 namespace VelroLor.Core.Process
 {
+    using System = global::System;
+    using VelroLor.Core.Utility;
     /// <summary>
     /// This class helps simplify implementation of UI event processes.
     /// </summary>

@@ -1,9 +1,9 @@
 namespace VelroLor.Core.Repository
 {
-    using System;
-    using System.Data.Entity;
-    using System.Threading;
-    using System.Web;
+    using global::System;
+    using global::System.Data.Entity;
+    using global::System.Threading;
+    using global::System.Web;
 
     /// <summary>
     ///     This context manager class abstracts the retrieval of <see cref="DbContext" /> derivations.

@@ -1,8 +1,8 @@
 namespace VelroLor.Core.Repository
 {
-    using System.Collections.Generic;
-    using System.Threading;
-    using System.Web;
+    using global::System.Collections.Generic;
+    using global::System.Threading;
+    using global::System.Web;
 
     /// <summary>
     ///     Indications of whether queries are currently allowed are disallowed.

@@ -1,7 +1,8 @@
 namespace VelroLor.Core.Utility
 {
-    using System;
-    using System.Linq;
+    using System = global::System;
+    using global::System;
+    using global::System.Linq;
 
     /// <summary>
     /// Contains the logic to simply generate random strings.

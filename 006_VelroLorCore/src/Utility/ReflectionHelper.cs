@@ -1,8 +1,8 @@
 namespace VelroLor.Core.Utility
 {
-    using System;
-    using System.Linq;
-    using System.Reflection;
+    using global::System;
+    using global::System.Linq;
+    using global::System.Reflection;
 
     /// <summary>
     ///     This type holds methods that are commonly useful for accessing a type's members using reflection.

@@ -1,8 +1,8 @@
 namespace VelroLor.Core.Utility
 {
-    using System;
-    using System.Runtime.InteropServices;
-    using System.Security;
+    using global::System;
+    using global::System.Runtime.InteropServices;
+    using global::System.Security;
 
     /// <summary>
     ///     Contains methods that perform dealings with conversions and other tasks involving <see cref="SecureString" />

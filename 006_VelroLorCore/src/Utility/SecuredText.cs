@@ -1,9 +1,9 @@
 namespace VelroLor.Core.Utility
 {
-    using System;
-    using System.IO;
-    using System.Xml;
-    using System.Xml.Serialization;
+    using global::System;
+    using global::System.IO;
+    using global::System.Xml;
+    using global::System.Xml.Serialization;
 
     /// <summary>
     ///     The instance of <see cref="SecuredText" /> encapsulates an encrypted string value.

@@ -1,7 +1,7 @@
 namespace VelroLor.Core.Utility
 {
-    using System;
-    using System.Linq;
+    using global::System;
+    using global::System.Linq;
 
     /// <summary>
     ///     This type extends the string types with additional functionality.

@@ -1,7 +1,7 @@
 namespace VelroLor.Core.Utility
 {
-    using System;
-    using System.Configuration;
+    using global::System;
+    using global::System.Configuration;
 
     /// <summary>
     /// The system configuration.

@@ -1,6 +1,6 @@
 namespace VelroLor.Core.Utility
 {
-    using System;
+    using global::System;
 
     /// <summary>
     /// Utility to retrieve system dates while allowing system date override via process configuration.

@@ -1,6 +1,6 @@
 namespace VelroLor.Core.Utility
 {
-    using System;
+    using global::System;
 
     /// <summary>
     /// This type is used to mimic time-based encryption systems, such as OTP security tokens.
@@ -98,7 +98,7 @@ namespace VelroLor.Core.Utility
         {
             string decryptedValue = DecryptString(encryptedValue);
             // The last EncryptorReservedCharacterGroupingSize characters hold the compressed
-            // expiry stamp. The value returned below still includes them.
+            // expiry stamp; they are cut off the value returned below.
             string timeStampComponentString = decryptedValue.Substring(
                 decryptedValue.Length - Constants.EncryptorReservedCharacterGroupingSize);
             DateTime timestampFromEncryption = GetTimeStampFromCompressedValue(timeStampComponentString);
@@ -109,7 +109,7 @@ namespace VelroLor.Core.Utility
                 throw new InvalidOperationException("The timeout interval expired.");
             }
 
-            return decryptedValue;
+            return decryptedValue.Substring(0, decryptedValue.Length - Constants.EncryptorReservedCharacterGroupingSize);
         }
 
         /// <summary>
@@ -122,8 +122,6 @@ namespace VelroLor.Core.Utility
         public static int DecryptInteger(string encryptedInteger)
         {
             string decryptedInteger = Decrypt(encryptedInteger);
-            // Convert.ToInt32 runs on the whole decrypted text, which still ends with the stamp
-            // characters.
             return Convert.ToInt32(decryptedInteger);
         }
         #endregion

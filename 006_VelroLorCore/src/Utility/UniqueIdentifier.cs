@@ -1,8 +1,8 @@
 namespace VelroLor.Core.Utility
 {
-    using System;
-    using System.Globalization;
-    using System.Text.RegularExpressions;
+    using global::System;
+    using global::System.Globalization;
+    using global::System.Text.RegularExpressions;
 
     /// <summary>
     /// Contains a utility method used to generate a unique Id.

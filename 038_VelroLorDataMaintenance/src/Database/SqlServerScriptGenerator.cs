@@ -11,6 +11,7 @@ namespace VelroLor.DataMaintenance.Database
     {
         protected const string DATABASE_VARIABLE_NAME_CHAR = "@";
         protected const string DATABASE_COMMENT = "--";
+        protected const string ParameterPrefix = DATABASE_VARIABLE_NAME_CHAR;
       
         #region Public Methods
 
@@ -186,6 +187,8 @@ namespace VelroLor.DataMaintenance.Database
 
     public class DatabaseValue
     {
+        public const string NullExpression = "NULL";
+
         public string Name { get; set; }
         public DatabaseValueType DataType { get; set; }
         public object Value { get; set; }

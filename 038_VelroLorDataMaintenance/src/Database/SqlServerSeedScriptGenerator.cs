@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text;
+using Renravel.Common.Exception;
 using VelroLor.DataMaintenance.Interface;
 using VelroLor.Framework;
 using VelroLor.Framework.CodeWriters;
@@ -505,7 +506,7 @@ namespace VelroLor.DataMaintenance.Database
             GenerateDeclareSequenceVariableSql(writer, componentEntityTable.TableName.ToString());
          }
 
-         writer.WriteLine(BuildComment($"Insert statements for table {entityRow.EntityTable.TableName} (component table {componentEntityTable})"));
+         writer.WriteLine(BuildComment($"Insert statements for table {entityRow.EntityTable.TableName} (component table {componentEntityTable.TableName})"));
 
          // Temp table setup
          var qualifiedTableName = componentEntityTable.TableName.ToBracketedString();
@@ -597,7 +598,7 @@ namespace VelroLor.DataMaintenance.Database
             isInheritanceRoot ? new DatabaseValue(EntityColumn.ObjectIdColumnName, DatabaseValueType.Text, entityRow.ObjectId) : new DatabaseValue(EntityColumn.IdColumnName, DatabaseValueType.Expression, INHERITANCE_ROOT_ID_VARIABLE_NAME)
          };
 
-         writer.Write(GenerateWhereClause(whereColumns));
+         writer.Write(GenerateWhereClause(whereColumns, false));
          writer.EndIndent();
          writer.WriteLine();
 
@@ -885,7 +886,7 @@ namespace VelroLor.DataMaintenance.Database
 
       private static void GenerateInsertEventRegistration(CodeWriter writer, bool withEventProcessId)
       {
-         writer.WriteLine($"INSERT [{SqlServerScriptGenerator.DatabaseInfo.DefaultSchemaName}].[EventRegistration]");
+         writer.WriteLine($"INSERT [{DatabaseInfo.DefaultSchemaName}].[EventRegistration]");
          writer.BeginIndent(7);
          writer.Write("(");
          if (withEventProcessId)
@@ -906,7 +907,7 @@ namespace VelroLor.DataMaintenance.Database
 
       private static void GenerateInsertEventProcess(CodeWriter writer)
       {
-         writer.WriteLine($"INSERT [{SqlServerScriptGenerator.DatabaseInfo.DefaultSchemaName}].[EventProcess]");
+         writer.WriteLine($"INSERT [{DatabaseInfo.DefaultSchemaName}].[EventProcess]");
          writer.BeginIndent(7);
          writer.WriteLine("([Name], [EventRegistrationId])");
          writer.EndIndent();

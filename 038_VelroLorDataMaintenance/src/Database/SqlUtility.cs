@@ -238,7 +238,7 @@ namespace VelroLor.DataMaintenance.Database
 
             public static DataTable ExecuteStructuredTypeMembersSchemaQuery(string connectionString, string catalogName, string schemaName, string tableName, string columnName)
             {
-                return ExecuteSchemaQuery(connectionString, SqlClientMetaDataCollectionNames.StructuredTypeMembers, catalogName, schemaName, tableName, columnName);
+                return ExecuteSchemaQuery(connectionString, "StructuredTypeMembers", catalogName, schemaName, tableName, columnName);
             }
 
             public static DataTable ExecuteViewsSchemaQuery(string connectionString, string catalogName, string schemaName, string tableName)
@@ -253,7 +253,7 @@ namespace VelroLor.DataMaintenance.Database
 
             public static DataTable ExecuteProcedureParametersSchemaQuery(string connectionString, string catalogName, string schemaName, string procedureName, string columnName)
             {
-                return ExecuteSchemaQuery(connectionString, SqlClientMetaDataCollectionNames.ProcedureParameters, catalogName, schemaName, procedureName, columnName);
+                return ExecuteSchemaQuery(connectionString, "ProcedureParameters", catalogName, schemaName, procedureName, columnName);
             }
 
             public static DataTable ExecuteProceduresSchemaQuery(string connectionString, string catalogName, string schemaName, string procedureName, string procedureType)
@@ -299,13 +299,13 @@ namespace VelroLor.DataMaintenance.Database
             /// </summary>
             public static DataTable ExecuteColumnSetColumnsSchemaQuery(string connectionString, string catalogName, string schemaName, string tableName)
             {
-                return ExecuteSchemaQuery(connectionString, SqlClientMetaDataCollectionNames.ColumnSetColumns,
+                return ExecuteSchemaQuery(connectionString, "ColumnSetColumns",
                                           catalogName, schemaName, tableName);
             }
 
             public static DataTable ExecuteAllColumnsSchemaQuery(string connectionString, string catalogName, string schemaName, string tableName, string columnName)
             {
-                return ExecuteSchemaQuery(connectionString, SqlClientMetaDataCollectionNames.AllColumns,
+                return ExecuteSchemaQuery(connectionString, "AllColumns",
                                           catalogName, schemaName, tableName, columnName);
             }
 
@@ -348,6 +348,10 @@ namespace VelroLor.DataMaintenance.Database
         Remote = 3,
 
         MicrosoftAzure = 4,
+
+        Test = 5,
+
+        Production = 6,
     }
 
     public enum DatabaseValueType

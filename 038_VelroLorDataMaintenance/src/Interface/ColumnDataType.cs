@@ -20,6 +20,8 @@ namespace VelroLor.DataMaintenance.Interface
         EventRegistration,
         Timestamp,
         ALDENORFile,
-        SecuredText
+        SecuredText,
+        String = Text,
+        Int32 = Integer
     }
 }

@@ -33,6 +33,20 @@ namespace VelroLor.DataMaintenance.Interface
 
     public bool IsSystem { get; private set; }
 
+    internal static string IdColumnName => "Id";
+
+    internal static string ObjectIdColumnName => "ObjectId";
+
+    internal static string OperationColumnName => "Operation";
+
+    internal static string TimeStampColumnName => "TimeStamp";
+
+    internal static string VersionColumnName => "Version";
+
+    internal static string EventRegistrationIdColumnName => "EventRegistrationId";
+
+    internal static string WrittenByEventRegistrationIdColumnName => "WrittenByEventRegistrationId";
+
     internal static string CurrencyDefinitionColumnNameRoot => "CurrencyDefinition";
 
     internal static string CurrencyDefinitionColumnNameSuffix => CurrencyDefinitionColumnNameRoot + "Id";

@@ -1,0 +1,13 @@
+namespace VelroLor.Core.Model
+{
+    /// <summary>
+    /// State of a persistable entity relative to the data store.
+    /// </summary>
+    public enum InMemoryState
+    {
+        Unchanged,
+        Added,
+        Changed,
+        Cached
+    }
+}

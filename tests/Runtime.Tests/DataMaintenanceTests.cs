@@ -1,0 +1,84 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using VelroLor.DataMaintenance;
+using VelroLor.DataMaintenance.Interface;
+using Xunit;
+
+namespace Runtime.Tests
+{
+    public class DataMaintenanceTests
+    {
+        private const string OrderIl = "Entity Shop.Sales.Order\n// EntityDescription: A customer order\nText                CustomerName\nInteger?            Quantity\nChildEntityList<Shop.Sales.OrderLine> Lines\nText                Product\nEndChildEntityList\nEndEntity\n";
+
+        private static string CreateFolder()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "dmu" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        [Fact]
+        public void IdentifierMapKeepsClientAndObjectIdsInItsFile()
+        {
+            var folder = CreateFolder();
+            var mapFilePath = Path.Combine(folder, "Identifier.map");
+            var service = IdentifierMapService.Current;
+            service.Load(mapFilePath);
+            var objectId = service.AcquireObjectId("client-1");
+            service.Save(mapFilePath);
+
+            service.Load(Path.Combine(folder, "missing.map"));
+            Assert.False(service.ContainsClientId("client-1"));
+
+            service.Load(mapFilePath);
+            Assert.Equal(objectId, service.AcquireObjectId("client-1"));
+            Assert.Equal("client-1", service.GetClientId(objectId));
+            Assert.Throws<ApplicationException>(() => service.GetClientId("unknown"));
+        }
+
+        [Fact]
+        public void SeedScriptIsWrittenFromTheEntityIlWithoutAServer()
+        {
+            var folder = CreateFolder();
+            var migration = new Migration(new FolderFileControl(folder)) { ProjectName = "Shop", EntityIl = OrderIl, ProvidedQualifiedNames = new Collection<string> { "Renravel.Security.User" } };
+            var orderTable = migration.CreateEntityTable("ShopSales", "Order");
+            Assert.Equal(ColumnDataType.Text, orderTable.Columns["CustomerName"].DataType);
+            Assert.True(orderTable.Columns["Quantity"].IsNullable);
+            Assert.Equal(RelationType.ChildList, orderTable.Columns["Lines"].RelationType);
+
+            var row = orderTable.NewRow("order-1");
+            row["CustomerName"] = "Ada";
+            row["Quantity"] = 3;
+            row.Operation = RowOperation.Insert;
+            migration.AddEntityUpdate(row);
+            migration.GenerateUpdateDatabaseSeedScript(3);
+
+            var script = File.ReadAllText(Directory.GetFiles(Path.Combine(folder, "Scripts"), "*.dcx").Single());
+            Assert.Contains("[ShopSales].[Order]", script);
+            Assert.Contains("N'Ada'", script);
+            Assert.True(File.Exists(Path.Combine(folder, "Data", "Identifier.map")));
+        }
+
+        private class FolderFileControl : IFileControl
+        {
+            private readonly string _folder;
+
+            public FolderFileControl(string folder) => _folder = folder;
+
+            public bool IsLatestVersion(string path) => true;
+            public bool GetLatestVersion(string path) => true;
+            public bool IsCheckOutAllowed(string path) => true;
+            public bool CheckIn(string path) => true;
+            public bool CheckIn(IEnumerable<string> filePaths, string comment = "") => true;
+            public bool CheckOut(string path) => true;
+            public bool Delete(string path) => true;
+            public void Undo(string path) { }
+            public void Undo(IEnumerable<string> filePaths) { }
+            public string GetDataFolderPath() => Path.Combine(_folder, "Data");
+            public string GetScriptFolderPath() => Path.Combine(_folder, "Scripts");
+        }
+    }
+}
