@@ -15,7 +15,7 @@ namespace Renravel.LocalAuthorizationService
         {
             MsBuildWrapperUtil.RegisterMsBuild();
 
-            if (Environment.UserInteractive)
+            if (Environment.UserInteractive || args.Length > 0)
             {
                 switch (string.Concat(args))
                 {

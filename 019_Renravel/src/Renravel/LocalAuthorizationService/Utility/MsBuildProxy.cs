@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Renravel.LocalAuthorizationService.Api;
-using Microsoft.Build.BuildEngine;
 using Microsoft.Build.Execution;
 using Microsoft.Build.Framework;
+using Microsoft.Build.Logging;
 
 namespace Renravel.LocalAuthorizationService.Utility
 {

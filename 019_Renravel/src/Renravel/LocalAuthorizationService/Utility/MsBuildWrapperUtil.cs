@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using Renravel.LocalAuthorizationService.Api;
 using Microsoft.Build.Execution;
 using Microsoft.Build.Locator;
@@ -24,6 +26,13 @@ namespace Renravel.LocalAuthorizationService.Utility
         {
             if (MSBuildLocator.IsRegistered)
             {
+                return;
+            }
+
+            // Mono has no Visual Studio instances to query (the query uses COM); it ships its own MSBuild with xbuild.
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                MSBuildLocator.RegisterMSBuildPath(Path.Combine(RuntimeEnvironment.GetRuntimeDirectory(), "..", "xbuild", "14.0", "bin"));
                 return;
             }
 
