@@ -6,6 +6,7 @@ using Xunit;
 
 namespace Installer.Tests
 {
+    [Collection("BootstrapperApplicationData.xml")]
     public class BundleApplicationDataTests
     {
         private const string Data = @"<BootstrapperApplicationData xmlns='http://schemas.microsoft.com/wix/2010/BootstrapperApplicationData'>
