@@ -45,6 +45,12 @@ namespace Runtime.Tests
         }
 
         [Fact]
+        public void MachineSpecificSettingsOverrideAppSettingsJson()
+        {
+            Assert.Equal("http://localhost:5301", AppSettings.Instance.GetGrpcServiceBaseUrl("Stock"));
+        }
+
+        [Fact]
         public async Task QueryPermissionIsKeptPerContext()
         {
             RepositoryStatus.SetToQueriesNotAllowed();

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using VelroLor.DataMaintenance;
+using VelroLor.DataMaintenance.Database;
 using VelroLor.DataMaintenance.Interface;
 using Xunit;
 
@@ -60,6 +62,16 @@ namespace Runtime.Tests
             Assert.Contains("[ShopSales].[Order]", script);
             Assert.Contains("N'Ada'", script);
             Assert.True(File.Exists(Path.Combine(folder, "Data", "Identifier.map")));
+        }
+
+        [Fact]
+        public void UnreachableServerIsReportedAsAFailedQuery()
+        {
+            var connectionString = SqlUtility.BuildConnectionString("127.0.0.1,1", "Shop", "sa", "x", false, DeploymentType.Local) + ";Connect Timeout=1";
+
+            var error = Assert.Throws<ApplicationException>(() => SqlUtility.ExecuteSqlQuery(connectionString, "SELECT 1", null));
+            Assert.Equal("SQL query execution failed.", error.Message);
+            Assert.IsType<SqlException>(error.InnerException);
         }
 
         private class FolderFileControl : IFileControl

@@ -34,7 +34,9 @@ namespace DecryptionStreams
       if (decryptedStream == null)
       {
         decryptedStream = new MemoryStream();
+        source.Position = 0;
         source.CopyTo(decryptedStream);
+        decryptedStream.Position = 0;
       }
     }
 
