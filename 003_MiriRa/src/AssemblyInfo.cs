@@ -1,4 +1,3 @@
-using MiriRa.Properties;
 using System.Reflection;
 
 [assembly: AssemblyCompany(SharedInfo.CompanyName)]

@@ -46,8 +46,8 @@ namespace MiriRa
             _unityContainer.RegisterType<IProjectLocationService, ProjectLocationService>()
                            .RegisterType<IDataChangeProjectLocationService, DataChangeProjectLocationService>();
 
-            _unityContainer.AutoMapUnregisteredTypes(typeof(ISettings).Assembly, typeof(Settings).Assembly)
-                           .AutoMapUnregisteredTypes(typeof(IDiagramConnectionBuilder).Assembly, typeof(DiagramConnectionBuilder).Assembly);
+            _unityContainer.AutoMapUnregisteredTypes(typeof(ISettings).Assembly, typeof(Settings).Assembly);
+            _unityContainer.AutoMapUnregisteredTypes(typeof(IDiagramConnectionBuilder).Assembly, typeof(DiagramConnectionBuilder).Assembly);
             }
          catch (Exception exception)
             {

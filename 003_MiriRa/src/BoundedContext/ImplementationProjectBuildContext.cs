@@ -8,7 +8,6 @@ using MiriRa.Analysis;
 using MiriRa.Common;
 using MiriRa.DataTransfer;
 using MiriRa.Entity;
-using MiriRa.Error;
 using MiriRa.ExternalService;
 using MiriRa.Localization;
 using MiriRa.Process;

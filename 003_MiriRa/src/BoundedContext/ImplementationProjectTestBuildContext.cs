@@ -1,7 +1,6 @@
 using System;
 using Renravel.Common;
 using MiriRa.Common;
-using MiriRa.Error;
 using MiriRa.Localization;
 using MiriRa.Project;
 using MiriRa.Translation;

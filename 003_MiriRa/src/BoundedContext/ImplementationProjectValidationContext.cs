@@ -1,6 +1,5 @@
 using System;
 using Renravel.Common;
-using MiriRa.Error;
 using MiriRa.Process;
 using MiriRa.Project;
 using MiriRa.View;

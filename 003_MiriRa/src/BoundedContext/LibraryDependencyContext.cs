@@ -10,7 +10,6 @@ using System.Collections.Concurrent;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Renravel.Common.Identifiers;
-using MiriRa.ApplicationDialogs;
 using MiriRa.Change;
 using MiriRa.DataTransfer;
 using MiriRa.Localization;

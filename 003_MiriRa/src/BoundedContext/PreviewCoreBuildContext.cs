@@ -1,6 +1,5 @@
 using System;
 using Renravel.Common;
-using MiriRa.ApplicationDialogs;
 using MiriRa.Change;
 using MiriRa.DataTransfer;
 using MiriRa.Entity;

@@ -1,3 +1,4 @@
+using MiriRa.Debugging;
 using Renravel.Common;
 using Renravel.Common.Attribute;
 using Renravel.Common.Configuration;
@@ -279,7 +280,7 @@ namespace MiriRa.Build
 				//Append entities required for token exchange in case web service (implemented only by frontend) is available
 				if (serviceParameterModels.Any() || allWebServiceProcesses.Any((serviceEndpointProcess) => serviceEndpointProcess.IsRenravelWebService) || serviceEndpointProcessesImplementedByBackend.Any())
 				{
-					if (ProjectDefinition.Current.IdentityTokenSetting.Type == IdentityTokenSettingType.Library)
+					if (ProjectDefinition.Current.IdentityTokenSetting.Type == IdentityType.Entity)
 					{
 						IEnumerable<IEntityDefinition> entitiesInTokenLibrary = AddServiceParamEntitiesRequiredForTokenExchange(operatingContext);
 						if (entitiesInTokenLibrary != null)

@@ -1,3 +1,4 @@
+using System;
 using Renravel.Common.Identifiers;
 
 namespace MiriRa.Change
@@ -16,6 +17,11 @@ namespace MiriRa.Change
         /// <param name="changeType">Type of the change.</param>
         public AttributeChange(Identifier attributeChangeId, ChangeType changeType)
             : base(attributeChangeId, changeType)
+        {
+        }
+
+        public AttributeChange(AttributeChangeIdType attributeChangeIdType, ChangeType changeType)
+            : base(new StringIdentifier(Convert.ToString(attributeChangeIdType)), changeType)
         {
         }
 

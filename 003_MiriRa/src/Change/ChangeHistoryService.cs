@@ -6,7 +6,6 @@ using System.Xml.Linq;
 using Renravel.Common;
 using Renravel.Common.Attribute;
 using Renravel.Common.Configuration;
-using Renravel.Common.DataCarrier;
 using Renravel.Common.Identifiers;
 using Renravel.Common.ServiceLocation;
 using Renravel.Common.Utility;

@@ -4,11 +4,9 @@ using Renravel.Common;
 using Renravel.Common.Identifiers;
 using Renravel.Common.ServiceLocation;
 using Renravel.Dal.Interface.DataCarrier.Project;
-using Renravel.Dal.Interface.DataCarrier.TypeDefinition;
 using MiriRa.Common;
 using MiriRa.BoundedContext;
 using System.Collections.Generic;
-using ActiproSoftware.Windows.Extensions;
 using MiriRa.TypeDefinition;
 
 namespace MiriRa.Change
@@ -53,9 +51,9 @@ namespace MiriRa.Change
         /// </summary>
         public IOrderedEnumerable<ModelChangeSet> OrderedChangeSets => ChangeSets.OrderBy(changeSet => changeSet.ChangeSetIndex);
 
-        private IList<ModelChangeSet> _changeSets;
+        private List<ModelChangeSet> _changeSets;
 
-        private IList<ModelChangeSet> ChangeSets
+        private List<ModelChangeSet> ChangeSets
         {
             get => _changeSets;
             set

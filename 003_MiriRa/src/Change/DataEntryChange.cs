@@ -1,9 +1,7 @@
 using Renravel.Common;
 using Renravel.Common.Identifiers;
 using MiriRa.Data;
-using MiriRa.Diagram;
 using MiriRa.Enumeration;
-using MiriRa.Property;
 using MiriRa.Process;
 using System;
 using System.Collections.Generic;

@@ -16,6 +16,14 @@ namespace MiriRa.Change
 		/// <summary>
 		/// Gets or sets the modified service address.
 		/// </summary>
+		/// <summary>
+		/// A change of a service address; the change is keyed by the address's id.
+		/// </summary>
+		public ServiceAddressChange(IServiceAddress serviceAddress, ChangeType changeType)
+			: base(serviceAddress.Id, changeType)
+		{
+		}
+
 		public IServiceAddress ModifiedServiceAddress { get; set; }
 
 		/// <summary>

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System;
 using Renravel.Common;
-using JetBrains.Annotations;
+using Renravel.Common.Attribute;
 using System.Runtime.CompilerServices;
 
 namespace MiriRa.Change

@@ -1,6 +1,6 @@
 using Renravel.Common.Identifiers;
 using Renravel.Common;
-using JetBrains.Annotations;
+using Renravel.Common.Attribute;
 using System.Runtime.CompilerServices;
 
 namespace MiriRa.Change

@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using Renravel.Common;
 using Renravel.Common.Identifiers;
 using MiriRa.View;
-using JetBrains.Annotations;
+using Renravel.Common.Attribute;
 
 namespace MiriRa.Change
 {

@@ -684,7 +684,7 @@ namespace MiriRa.Change
 				var viewAuthenticationEntity = this.EnsureViewAuthorizationEntityExists(originalEntities, changeEntities, operatingContext);
 				// New entries get a value slot for every simple and child-entity property of the
 				// entity.
-				var entityProperties = viewAuthenticationEntity.Properties.SimpleProperties.Union(viewAuthenticationEntity.Properties.ChildEntityProperties).ToList();
+				var entityProperties = viewAuthenticationEntity.Properties.SimpleProperties.Union<EntityDefinitionProperty>(viewAuthenticationEntity.Properties.ChildEntityProperties).ToList();
 
 				var viewEntry = viewAuthenticationEntity.DataEntries.FirstOrDefault(entry => (string)entry.DataValues[SystemIdentifiers.ViewAuthorizationPropertyId].Value == CreatePropertyNameValue(changedDefinition.Id.Value));
 				if (viewEntry == null)
@@ -1042,7 +1042,7 @@ namespace MiriRa.Change
 			if (definitionToAddUpdate.IsNotEmpty())
 			{
 				var localEntity = this.EnsureViewBehaviorAuthorizationEntityExists(originalEntities, changeEntities, operatingContext);
-				var localEntityProperties = localEntity.Properties.SimpleProperties.Union(localEntity.Properties.ChildEntityProperties).ToList();
+				var localEntityProperties = localEntity.Properties.SimpleProperties.Union<EntityDefinitionProperty>(localEntity.Properties.ChildEntityProperties).ToList();
 
 				foreach (var viewBehavior in definitionToAddUpdate)
 				{
@@ -1257,7 +1257,7 @@ namespace MiriRa.Change
 				changeEntities,
 				operatingContext);
 			var localEntity = viewElementAuthenticationEntity;
-			var localEntityProperties = localEntity.Properties.SimpleProperties.Union(localEntity.Properties.ChildEntityProperties).ToList();
+			var localEntityProperties = localEntity.Properties.SimpleProperties.Union<EntityDefinitionProperty>(localEntity.Properties.ChildEntityProperties).ToList();
 
 			var id = RetrieveNodePath(viewDiagramNode);
 			var dataEntry = localEntity.DataEntries.FirstOrDefault(entry => entry.Id.Value == id);

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Renravel.Common;
 using Renravel.Common.Identifiers;
 using Renravel.Dal.Interface.DataCarrier;
-using MiriRa.Association;
 using MiriRa.BoundedContext;
 using MiriRa.Project;
 

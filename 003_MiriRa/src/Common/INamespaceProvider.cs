@@ -1,5 +1,6 @@
 #region
 
+using Renravel.Common.Identifiers;
 using System.ComponentModel;
 using System.Windows;
 using Renravel.Common;
@@ -12,7 +13,7 @@ namespace MiriRa.Common
     /// <summary>
     /// An interface representing a model that has a namespace associated with it.
     /// </summary>
-    public interface INamespaceProvider : INotifyPropertyChanged
+    public interface INamespaceProvider : INotifyPropertyChanged, IIdentifierProvider
     {
         /// <summary>
         /// The display name is the same as the name, but without a leading token specifier or following array specifier.

@@ -28,3 +28,14 @@ namespace MiriRa.Common
             IOperatingContext operatingContext, IProjectDefinition projectDefinition);
     }
 }
+
+namespace MiriRa.Common
+{
+    /// <summary>
+    /// The service of a model type whose definitions own process properties.
+    /// </summary>
+    public interface IPropertiesProviderModelDefinitionServiceBase<TModelDefinition> : IModelDefinitionServiceBase<TModelDefinition>, IPropertiesProviderModelDefinitionServiceBase
+        where TModelDefinition : class, IModelDefinition
+    {
+    }
+}

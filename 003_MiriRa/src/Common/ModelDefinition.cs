@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using Renravel.Common;
 using Renravel.Common.Attribute;
@@ -384,6 +385,21 @@ namespace MiriRa.Common
             {
                 return _namespace;
             }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            set
+            {
+                if (Equals(_namespace, value))
+                {
+                    return;
+                }
+
+                Guard.State(IsImmutable, () => "Cannot modify an immutable model: " + ToString());
+                _namespace = value;
+                OnPropertyChanged(new PropertyChangedEventArgs(nameof(LocalizedQualifiedName)));
+                OnPropertyChanged(new PropertyChangedEventArgs(nameof(QualifiedName)));
+                OnPropertyChanged(new PropertyChangedEventArgs(nameof(Namespace)));
+            }
         }
 
         /// <summary>
@@ -479,6 +495,14 @@ namespace MiriRa.Common
         /// Gets the component type of the specified instance.
         /// </summary>
         public ComponentType ComponentType => ComponentType.BusinessModel;
+
+        /// <summary>
+        /// A model whose namespace is set later (or that has none, like a change log).
+        /// </summary>
+        protected ModelDefinition(string name, Identifier identifier, LibraryDco libraryDco)
+            : this(name, identifier, libraryDco, null)
+        {
+        }
 
         /// <summary>
         /// Constructs a new instance of the model definition class.
@@ -629,6 +653,16 @@ namespace MiriRa.Common
             // The field is read once, so a concurrent unsubscribe between the null check and the
             // call cannot leave a null delegate to invoke.
             _propertyChanged?.Invoke(this, eventArgs);
+        }
+
+        protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
+        {
+            OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
+        }
+
+        protected void OnPropertyChanged(Expression<Func<TModelType, object>> propertyExpression)
+        {
+            OnPropertyChanged(PropertyUtil.GetNameFor(propertyExpression));
         }
 
         /// <summary>

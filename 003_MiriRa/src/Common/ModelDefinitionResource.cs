@@ -12,10 +12,7 @@ namespace MiriRa.Common
     using Renravel.Common.Utility;
     using Renravel.Dal.Interface.DataCarrier;
     using Renravel.Dal.Interface.DataCarrier.Project;
-    using Renravel.Dal.Interface.DataCarrier.TypeDefinition;
-    using MiriRa.Attribute;
     using MiriRa.BoundedContext;
-    using MiriRa.Component;
     using MiriRa.Project;
     using MiriRa.Taxonomy;
     using MiriRa.TypeDefinition;
@@ -573,7 +570,7 @@ namespace MiriRa.Common
         /// <param name="propertyName">The name of the property that changed.</param>
         [MethodImpl(MethodImplOptions.NoInlining)]
         [NotifyPropertyChangedInvocator]
-        public virtual void OnPropertyChanged(string propertyName)
+        public virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
             try
             {

@@ -403,7 +403,7 @@ namespace MiriRa.Common
             {
                 // Cast is lazy, so a model of the wrong type fails only when it is reached, after
                 // the earlier ones have already been saved.
-                SaveAll(modelsToSave.Cast<TModelDefinition>(), operatingContext, postSaveAction);
+                SaveAll(modelsToSave.Cast<TModelDefinition>(), operatingContext, (Action<TModelDefinition>)postSaveAction);
             }
             catch (Exception ex)
             {
@@ -455,7 +455,7 @@ namespace MiriRa.Common
             try
             {
                 DeleteAll(modelsToDelete.Cast<TModelDefinition>(), projectDefinition, operatingContext,
-                    postDeleteAction);
+                    (Action<TModelDefinition>)postDeleteAction);
             }
             catch (Exception ex)
             {

@@ -114,7 +114,7 @@ namespace MiriRa.Common
         /// </summary>
         /// <param name="modelId">Id of the model to find.</param>
         /// <returns>Found model or null, if not found.</returns>
-        public static IModelDefinition FindModelById(Identifier modelId)
+        public static IModelDefinition FindModelById(this Identifier modelId)
         {
             try
             {
@@ -147,7 +147,7 @@ namespace MiriRa.Common
         /// <param name="modelId">Id of the model to find.</param>
         /// <param name="modelType">Type of the model to find.</param>
         /// <returns>Found model or null, if not found.</returns>
-        public static IModelDefinition FindModelById(Identifier modelId, ModelType modelType)
+        public static IModelDefinition FindModelById(this Identifier modelId, ModelType modelType)
         {
             try
             {

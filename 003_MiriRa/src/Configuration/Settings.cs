@@ -19,7 +19,7 @@ namespace MiriRa.Configuration
     /// Represents behavior for a global application settings.
     /// </summary>
     [Singleton]
-    public class Settings : Common.Configuration.ISettings, INotifyPropertyChanged
+    public class Settings : Renravel.Common.Configuration.ISettings, INotifyPropertyChanged
     {
         #region Data Members
 

@@ -1,6 +1,7 @@
 namespace MiriRa.CorrectionProcess
 {
     using Renravel.Common;
+    using Renravel.Common.Identifiers;
     using Renravel.Common.Utility;
     using Process;
 
@@ -18,6 +19,16 @@ namespace MiriRa.CorrectionProcess
         ///     The <see cref="IProcessDefinition" /> to correct.
         /// </summary>
         private readonly IProcessDefinition _forwardProcessDefinition;
+
+        /// <summary>
+        ///     A correction of <paramref name="forwardProcessDefinition" />, kept in the same library and owner.
+        /// </summary>
+        public CorrectionProcessDefinition(Identifier identifier, IProcessDefinition forwardProcessDefinition, CorrectionType correctionType)
+            : base(forwardProcessDefinition.Name, identifier, forwardProcessDefinition.LibraryDefinition.LibraryDco, forwardProcessDefinition.Owner)
+        {
+            _forwardProcessDefinition = forwardProcessDefinition;
+            _correctionType = correctionType;
+        }
 
         /// <summary>
         ///     Gets the base process definition.

@@ -6,7 +6,6 @@ using Renravel.Common.ServiceLocation;
 using Renravel.Common.Utility;
 using Renravel.Dal.Interface;
 using Renravel.Dal.Interface.DataCarrier.Project;
-using Renravel.DebuggingClient;
 using Renravel.LocalAuthorizationService.Api;
 using MiriRa.BoundedContext;
 using MiriRa.Change;
@@ -456,7 +455,7 @@ namespace MiriRa.Data
                      // These legacy column names are property Ids; enumeration and event entries
                      // below replace them with names.
                      List<Identifier> legacyColumnNames = entityDefinition.Properties.SimpleProperties
-                        .Union(entityDefinition.Properties.ChildEntityProperties).Select(property => property.Id).ToList();
+                        .Union<EntityDefinitionProperty>(entityDefinition.Properties.ChildEntityProperties).Select(property => property.Id).ToList();
                      // The table is named after the replacement entity, while data values are
                      // still read from the entity the change refers to.
                      IEntityDefinition refinedEntityDefinition = TranslationModelManagementService.Current.FindReplacementEntity(entityDefinition, ProjectDefinition.Current.Context);
@@ -514,7 +513,7 @@ namespace MiriRa.Data
             {
                // Enumeration entries use property names parsed as identifiers, not property Ids,
                // as column keys.
-               legacyColumnNames = entityDefinition.Properties.SimpleProperties.Union(entityDefinition.Properties.ChildEntityProperties).Select(property => Identifier.Parse(property.Name)).ToList();
+               legacyColumnNames = entityDefinition.Properties.SimpleProperties.Union<EntityDefinitionProperty>(entityDefinition.Properties.ChildEntityProperties).Select(property => Identifier.Parse(property.Name)).ToList();
             }
             else if (dataEntryChange.DataEntryType == DataEntryType.Event)
             {

@@ -235,7 +235,7 @@ namespace MiriRa.Data
             PropertyChanged?.Invoke(this, eventArgs);
         }
 
-        private void OnPropertyChanged([CallerMemberName] string propertyName = null)
+        protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
             OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
         }

@@ -3,7 +3,6 @@ using Renravel.Common.Attribute;
 using Renravel.Common.Collection;
 using Renravel.Common.Identifiers;
 using Renravel.Common.ServiceLocation;
-using Renravel.Dal.Interface.DataCarrier.Entity;
 using MiriRa.Entity;
 using MiriRa.TypeDefinition;
 using System;

@@ -11,7 +11,7 @@ namespace MiriRa.Data
     using Renravel.Common.Attribute;
     using Common;
     using Configuration;
-    using Dal.Interface;
+    using Renravel.Dal.Interface;
     using Project;
     using Utility;
     using VelroLor.DataMaintenance.Interface;

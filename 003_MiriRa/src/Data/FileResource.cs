@@ -1,5 +1,8 @@
 namespace MiriRa.Data
 {
+    using Renravel.Common.Utility;
+    using System.Linq.Expressions;
+    using System;
     using System.ComponentModel;
     using System.IO;
 
@@ -7,8 +10,8 @@ namespace MiriRa.Data
     using Renravel.Common.Identifiers;
     using Common;
     using Renravel.Common.Configuration;
-    using Dal.Interface;
-    using Dal.Interface.DataCarrier;
+    using Renravel.Dal.Interface;
+    using Renravel.Dal.Interface.DataCarrier;
     using Project;
     using TypeDefinition;
 
@@ -44,6 +47,18 @@ namespace MiriRa.Data
         /// Fires when a property on this instance is changed.
         /// </summary>
         public event PropertyChangedEventHandler PropertyChanged;
+
+        private void RaisePropertyChanged(Expression<Func<object>> propertyExpression)
+        {
+            var body = propertyExpression.Body is UnaryExpression unary ? unary.Operand : propertyExpression.Body;
+            var name = ((MemberExpression)body).Member.Name;
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+        }
+
+        private void RaisePropertyChanged(Expression<Func<FileResource, object>> propertyExpression)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(PropertyUtil.GetNameFor(propertyExpression)));
+        }
 
         /// <summary>
         /// Gets or sets the file name.

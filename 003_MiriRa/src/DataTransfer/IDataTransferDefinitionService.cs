@@ -26,7 +26,7 @@ namespace MiriRa.DataTransfer
         /// can go on.
         /// </summary>
         IDataTransferDefinition CreateMissingDataTransfer(Identifier missingModelId, LibraryDco libraryDco,
-            IModelDefinition baseModelDefinition);
+            IModelDefinition baseModelDefinition = null);
 
         /// <summary>
         /// Analyses property dependencies across the given libraries.

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
+using Renravel.Common.Attribute;
 using Renravel.Common;
 using Renravel.Common.Configuration;
 using Renravel.Common.Identifiers;

@@ -6,7 +6,6 @@ using Debugging;
 
 using Renravel.Common;
 using Renravel.Common.Configuration;
-using Renravel.Common.Debugging;
 using Renravel.Common.Events;
 using Renravel.Common.Utility;
 using MiriRa.Configuration;
@@ -378,7 +377,7 @@ namespace MiriRa.Debugging
                 return;
 
             this.OnCommandReceived();
-            var processId = Common.Identifiers.Identifier.Parse(e.CurrentInstruction.ProcessId);
+            var processId = Renravel.Common.Identifiers.Identifier.Parse(e.CurrentInstruction.ProcessId);
             var process = ProcessDefinitionService.Current.FindById(processId);
 
             // An unknown process id is ignored, leaving the previous breakpoint and no hit event.
@@ -387,7 +386,7 @@ namespace MiriRa.Debugging
 
             // The node can be null if no node id matches; the breakpoint is still recorded and
             // published with that null node.
-            var node = process.RetrieveProcessModel().Nodes.OfType<IProcessNode>().FirstOrDefault(processNode => processNode.Id == Common.Identifiers.Identifier.Parse(e.CurrentInstruction.InstructionId));
+            var node = process.RetrieveProcessModel().Nodes.OfType<IProcessNode>().FirstOrDefault(processNode => processNode.Id == Renravel.Common.Identifiers.Identifier.Parse(e.CurrentInstruction.InstructionId));
             
             // The mismatch check is skipped when the server reports no checksum, and it fires at
             // most once until the next attach.

@@ -1,10 +1,11 @@
 namespace MiriRa.Debugging
 {
+   using Renravel.Common;
    using Common;
-   using Common.Attribute;
-   using Common.Collection;
-   using Common.ServiceLocation;
-   using Common.Utility;
+   using Renravel.Common.Attribute;
+   using Renravel.Common.Collection;
+   using Renravel.Common.ServiceLocation;
+   using Renravel.Common.Utility;
    using Configuration;
    using Newtonsoft.Json;
    using Project;

@@ -1,3 +1,4 @@
+using MiriRa.Process;
 using System;
 using System.IO;
 using Renravel.Common;

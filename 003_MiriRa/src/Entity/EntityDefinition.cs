@@ -135,6 +135,8 @@ namespace MiriRa.Entity
         public virtual Enumeration.EnumerationEntryCollection EnumerationEntries
         {
             get { return null; }
+            // An entity that is no enumeration holds no entries.
+            set { }
         }
 
         /// <include file='DocComments.xml' path='//property[@name="HasEnumerationEntries"]/*'/>
@@ -220,6 +222,14 @@ namespace MiriRa.Entity
                 // instance.
                 return _xmlSerializer ?? (_xmlSerializer = ServiceFactory.Current.Create<IEntityDefinitionXmlSerializer>());
             }
+        }
+
+        /// <summary>
+        /// Initializes a new entity with a new id.
+        /// </summary>
+        public EntityDefinition(string name, LibraryDco libraryDco)
+            : this(name, GuidIdentifier.NewGuid, libraryDco)
+        {
         }
 
         /// <summary>

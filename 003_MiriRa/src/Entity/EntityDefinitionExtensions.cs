@@ -1,6 +1,5 @@
 using Renravel.Common;
 using MiriRa.BoundedContext;
-using MiriRa.DefinitionList;
 using MiriRa.Translation;
 using System;
 using System.Linq;
@@ -63,6 +62,14 @@ namespace MiriRa.Entity
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        /// <summary>
+        /// The replacement of a property owner that is an entity; null for an owner that is no entity.
+        /// </summary>
+        public static IEntityDefinition FindReplacementEntity(this IPropertiesProviderModelDefinition modelDefinition, IOperatingContext operatingContext)
+        {
+            return (modelDefinition as IEntityDefinition)?.FindReplacementEntity(operatingContext);
+        }
+
         public static IEntityDefinition FindReplacementEntity(this IEntityDefinition entityDefinition, IOperatingContext operatingContext)
         {
             try

@@ -1,10 +1,10 @@
+using System.Linq.Expressions;
 using System;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 
 using Renravel.Common;
-using Renravel.Common.Collections;
 using Renravel.Common.Identifiers;
 using Renravel.Common.Utility;
 using MiriRa.Common;
@@ -29,6 +29,14 @@ namespace MiriRa.Entity
         private bool isImmutable;
         private bool isPinned;
 
+        protected EntityDefinitionProperty(string name, Identifier identifier, IPropertiesProviderModelDefinition owner, bool isOptional)
+            : base(identifier)
+        {
+            this.name = name;
+            this.owner = owner;
+            this.isOptional = isOptional;
+        }
+
         #endregion
 
         #region Public Abstract Properties
@@ -51,6 +59,18 @@ namespace MiriRa.Entity
         /// INotifyPropertyChanged event
         /// </summary>
         public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void OnPropertyChanged(Expression<Func<object>> propertyExpression)
+        {
+            var body = propertyExpression.Body is UnaryExpression unary ? unary.Operand : propertyExpression.Body;
+            var name = ((MemberExpression)body).Member.Name;
+            OnPropertyChanged(name);
+        }
+
+        protected void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
 
         #endregion
 

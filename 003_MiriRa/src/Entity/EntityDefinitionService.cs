@@ -15,13 +15,10 @@ namespace MiriRa.Entity
     using MiriRa.Common;
     using MiriRa.CorrectionProcess;
     using MiriRa.Data;
-    using MiriRa.DefaultConfigurations;
     using MiriRa.Enumeration;
     using MiriRa.Events;
     using MiriRa.Process;
     using MiriRa.Project;
-    using MiriRa.Rule;
-    using MiriRa.Simulation;
     using MiriRa.TypeDefinition;
     using System;
     using System.Collections.Concurrent;
@@ -422,7 +419,7 @@ namespace MiriRa.Entity
             try
             {
                 var matchingChildProperty = this.FindNearestMatchingChildProperty(childEntity, operatingContext);
-                return matchingChildProperty?.Owner;
+                return matchingChildProperty?.Owner as IEntityDefinition;
             }
             catch (Exception exception)
             {

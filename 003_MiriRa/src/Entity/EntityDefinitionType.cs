@@ -12,6 +12,7 @@ namespace MiriRa.Entity
     public enum EntityDefinitionType
     {
         [Description("Default")] Default = 0,
-        [Description("Enumeration")] Enumeration = 1
+        [Description("Enumeration")] Enumeration = 1,
+        EntityDefinition = 2
     }
 }

@@ -143,7 +143,7 @@ namespace MiriRa.Entity
         {
             EntityPropertyILGeneratorVisitor entityPropertyILGeneratorVisitor;
             // Implementation projects get a specialised property visitor.
-            if (ProjectDefinition.Current.ProjectType == Dal.Interface.DataCarrier.Project.ProjectType.Implementation)
+            if (ProjectDefinition.Current.ProjectType == Renravel.Dal.Interface.DataCarrier.Project.ProjectType.Implementation)
             {
                 entityPropertyILGeneratorVisitor = new ImplementationEntityPropertyILGeneratorVisitor(writer, operatingContext);
             }

@@ -1,3 +1,4 @@
+using MiriRa.Entity;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -168,7 +169,7 @@ namespace MiriRa.Entity
 				// type rather than the list type.
 				var newDataType = property.DataType.InnerTypeDefinition.FinalQualifiedNameForILOutput(OperatingContext);
 
-				WriteDataChangeAll(instruction, parentDataType, newDataType, property.Name, property.Owner);
+				WriteDataChangeAll(instruction, parentDataType, newDataType, property.Name, (IEntityDefinition)property.Owner);
 			}
 			catch (Exception exception)
 			{
@@ -209,7 +210,7 @@ namespace MiriRa.Entity
 					.FindReplacementEntity(OperatingContext)
 					.NormalizedQualifiedName();
 
-				WriteDataChangeAll(instruction, parentDataType, newDataType, property.Name, property.Owner);
+				WriteDataChangeAll(instruction, parentDataType, newDataType, property.Name, (IEntityDefinition)property.Owner);
 			}
 			catch (Exception exception)
 			{

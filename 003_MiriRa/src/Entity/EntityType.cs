@@ -54,6 +54,7 @@ namespace MiriRa.Entity
         /// All three bits: 1 | 2 | 4 = 7.
         /// </summary>
         [Description("Derived Child List Entity")]
-        DerivedChildList = Child | List | Derived // 111 = Derived : 4 && Child : 1 && List : 2
+        DerivedChildList = Child | List | Derived, // 111 = Derived : 4 && Child : 1 && List : 2
+        Entity = 8
     }
 }

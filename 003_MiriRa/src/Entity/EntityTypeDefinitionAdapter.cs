@@ -137,7 +137,7 @@ namespace MiriRa.Entity
             get { return EntityDefinition; }
         }
 
-        public IEnumerable<Model.Process.IProcessDefinition> ProcessDefinitions
+        public IEnumerable<MiriRa.Process.IProcessDefinition> ProcessDefinitions
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
@@ -216,7 +216,7 @@ namespace MiriRa.Entity
             }
         }
 
-        private class TypeTranslatorEntityPropertyVisitor : Model.TypeDefinition.TypeTranslatorEntityPropertyVisitor
+        private class TypeTranslatorEntityPropertyVisitor : MiriRa.TypeDefinition.TypeTranslatorEntityPropertyVisitor
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
             public TypeTranslatorEntityPropertyVisitor(ComplexTypeDefinition complexTypeDefinition, IOperatingContext operatingContext)

@@ -5,9 +5,7 @@ using MiriRa.Common;
 using MiriRa.Enumeration;
 using MiriRa.BoundedContext;
 using MiriRa.Project;
-using MiriRa.Reference;
 using MiriRa.TypeDefinition;
-using MiriRa.Parameter;
 using MiriRa.Validation;
 using MiriRa.Process;
 using Renravel.Common;
@@ -159,7 +157,7 @@ namespace MiriRa.Entity
                             // signature-providing behaviors declared on this entity, not inherited
                             // ones. The warning appears when no override exists in the current
                             // build context, with both null and empty counting as none.
-                            if (ProjectDefinition.Current.ProjectType == Dal.Interface.DataCarrier.Project.ProjectType.Standard && processProperty.IsSignatureProvider && !processProperty.IsInherited && EntityDefinitionService.Current.FindProcessPropertyOverrides(processProperty, ProjectDefinition.Current.BuildContext).IsNullOrEmpty())
+                            if (ProjectDefinition.Current.ProjectType == Renravel.Dal.Interface.DataCarrier.Project.ProjectType.Standard && processProperty.IsSignatureProvider && !processProperty.IsInherited && EntityDefinitionService.Current.FindProcessPropertyOverrides(processProperty, ProjectDefinition.Current.BuildContext).IsNullOrEmpty())
                             {
                                 yield return ValidationResult.CreateWarning(entityDefinition, string.Format("The '{0}' template has not been implemented.", entityDefinitionProperty.Name));
                             }

@@ -6,6 +6,7 @@ namespace MiriRa.Entity {
     using System.Linq;
 
     using Renravel.Common;
+    using MiriRa.Process;
     using Renravel.Common.Identifiers;
     using Renravel.Common.Utility;
     using Renravel.Dal.Interface;

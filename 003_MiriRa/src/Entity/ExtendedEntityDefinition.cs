@@ -3,10 +3,10 @@ namespace MiriRa.Entity {
     using Renravel.Common.Utility;
     using Renravel.Common;
     using Renravel.Dal.Interface.DataCarrier.Project;
-    using Model.BoundedContext;
-    using Model.Common;
-    using Model.Taxonomy;
-    using Model.TypeDefinition;
+    using MiriRa.BoundedContext;
+    using MiriRa.Common;
+    using MiriRa.Taxonomy;
+    using MiriRa.TypeDefinition;
     using System;
     using System.ComponentModel;
     using System.Runtime.CompilerServices;

@@ -62,7 +62,7 @@ namespace MiriRa.Entity
         /// on.
         /// </summary>
         IEntityDefinition CreateMissingEntity(Identifier missingModelId, LibraryDco libraryDco,
-            IModelDefinition baseModelDefinition);
+            IModelDefinition baseModelDefinition = null);
 
         /// <summary>
         /// Overload that gives the placeholder a name.

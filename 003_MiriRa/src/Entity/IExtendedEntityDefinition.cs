@@ -2,7 +2,6 @@
 
 using System;
 using Renravel.Common.Identifiers;
-using MiriRa.Association;
 
 #endregion
 

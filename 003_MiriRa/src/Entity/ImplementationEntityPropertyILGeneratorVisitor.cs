@@ -1,3 +1,4 @@
+using MiriRa.Entity;
 using System.Linq;
 using MiriRa.BoundedContext;
 using MiriRa.TypeDefinition;

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Renravel.Common;
 using Renravel.Common.Configuration;
-using Renravel.Common.Extensions;
 using Renravel.Common.Identifiers;
 using MiriRa.BoundedContext;
 using MiriRa.Common;

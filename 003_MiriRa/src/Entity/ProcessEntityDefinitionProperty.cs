@@ -6,7 +6,7 @@ namespace MiriRa.Entity {
     using Process;
     using System;
     using System.Runtime.CompilerServices;
-    using Model.Common;
+    using MiriRa.Common;
 
     /// <summary>
     /// Entity property whose type is a process definition. It does not take data entry.
@@ -15,6 +15,15 @@ namespace MiriRa.Entity {
 
         [field: NonSerialized]
         private IProcessDefinition processDefinition;
+
+        /// <summary>
+        /// The property through which an entity offers one of its processes; a process is no optional value.
+        /// </summary>
+        public ProcessEntityDefinitionProperty(IProcessDefinition processDefinition, Identifier identifier, IPropertiesProviderModelDefinition owner)
+            : base(processDefinition.Name, identifier, owner, false)
+        {
+            this.processDefinition = processDefinition;
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Accept(IEntityDefinitionPropertyVisitor visitor) {

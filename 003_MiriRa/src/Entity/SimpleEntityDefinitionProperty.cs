@@ -1,3 +1,4 @@
+using System.Linq.Expressions;
 using System;
 using System.Linq;
 using Renravel.Common;
@@ -14,6 +15,11 @@ namespace MiriRa.Entity
 	/// </summary>
 	public class SimpleEntityDefinitionProperty : EntityDefinitionProperty
 	{
+		private void RaisePropertyChanged(Expression<Func<SimpleEntityDefinitionProperty, object>> propertyExpression)
+		{
+		    OnPropertyChanged(PropertyUtil.GetNameFor(propertyExpression));
+		}
+
 		private ITypeDefinition dataType;
 
 		public override Identifier PropertyTypeId

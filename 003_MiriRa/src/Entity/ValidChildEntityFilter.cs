@@ -6,7 +6,7 @@ namespace MiriRa.Entity {
     using BoundedContext;
     using Renravel.Common.Collection;
     using Renravel.Common.Utility;
-    using Model.Common;
+    using MiriRa.Common;
 
     public class ValidChildEntityFilter : ICollectionFilter<IEntityDefinition> {
         private readonly IEnumerable<IEntityDefinition> inheritingDescendants;

@@ -5,7 +5,7 @@ namespace MiriRa.Enumeration
     using Renravel.Common;
     using Renravel.Common.Identifiers;
     using Renravel.Common.Utility;
-    using Dal.Interface.DataCarrier.Project;
+    using Renravel.Dal.Interface.DataCarrier.Project;
     using Entity;
     using TypeDefinition;
 

@@ -33,6 +33,13 @@ namespace MiriRa.Events
         }
         
         /// <summary>
+        /// Event specific to a specified library that does not reload the project.
+        /// </summary>
+        public LibraryVersionControlEventData(Identifier libraryId) : this(libraryId, false)
+        {
+        }
+
+        /// <summary>
         /// Used for an event that can be specified for multiple or all libraries, generally used for checkout and recover
         /// which run against all libraries.
         /// </summary>

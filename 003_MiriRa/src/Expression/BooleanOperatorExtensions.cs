@@ -35,7 +35,7 @@ namespace MiriRa.Expression
             }
             catch (Exception ex)
             {
-                Common.ExceptionLogger.LogException(ex, "determining whether {0} uses a left operand.", operatorType);
+                Renravel.Common.ExceptionLogger.LogException(ex, "determining whether {0} uses a left operand.", operatorType);
                 throw;
             }
         }
@@ -72,7 +72,7 @@ namespace MiriRa.Expression
             }
             catch (Exception ex)
             {
-                Common.ExceptionLogger.LogException(ex, "getting symbol for operator {0}.", operatorType);
+                Renravel.Common.ExceptionLogger.LogException(ex, "getting symbol for operator {0}.", operatorType);
                 throw;
             }
         }
@@ -108,7 +108,7 @@ namespace MiriRa.Expression
             }
             catch (Exception ex)
             {
-                Common.ExceptionLogger.LogException(ex, "determining whether {0} uses a right operand.", operatorType);
+                Renravel.Common.ExceptionLogger.LogException(ex, "determining whether {0} uses a right operand.", operatorType);
                 throw;
             }
         }

@@ -46,6 +46,12 @@ namespace MiriRa.Expression
         /// The instance-of operators test the type of the value.
         /// </summary>
         [Description("Is Instance Of Type")] IsInstanceOfType = 16,
-        [Description("Is Not Instance Of Type")] IsNotInstanceOfType = 17
+        [Description("Is Not Instance Of Type")] IsNotInstanceOfType = 17,
+        [Description("Is Empty")] IsEmpty = 18,
+        Unspecified = None,
+        IsNull = IsMissing,
+        IsNotNull = IsNotMissing,
+        IsOfType = IsInstanceOfType,
+        IsNotOfType = IsNotInstanceOfType
     }
 }

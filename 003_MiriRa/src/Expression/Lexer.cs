@@ -1,7 +1,6 @@
 using ActiproSoftware.Text;
 using ActiproSoftware.Text.Lexing;
 using ActiproSoftware.Text.Lexing.Implementation;
-using ActiproSoftware.Text.RegularExpressions;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -34,7 +33,7 @@ namespace MiriRa.Expression
             }
             catch (Exception ex)
             {
-                Common.ExceptionLogger.LogException(ex, "getting lexical state transitions");
+                Renravel.Common.ExceptionLogger.LogException(ex, "getting lexical state transitions");
                 throw;
             }
         }
@@ -132,7 +131,7 @@ namespace MiriRa.Expression
             }
             catch (Exception ex)
             {
-                Common.ExceptionLogger.LogException(ex, "getting next token");
+                Renravel.Common.ExceptionLogger.LogException(ex, "getting next token");
                 throw;
             }
         }

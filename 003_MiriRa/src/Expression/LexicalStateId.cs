@@ -48,7 +48,7 @@ namespace MiriRa.Expression
             }
             catch (Exception ex)
             {
-                Common.ExceptionLogger.LogException(ex, "determining whether ID [{0}] is valid", id);
+                Renravel.Common.ExceptionLogger.LogException(ex, "determining whether ID [{0}] is valid", id);
                 throw;
             }
         }
@@ -83,7 +83,7 @@ namespace MiriRa.Expression
             }
             catch (Exception ex)
             {
-                Common.ExceptionLogger.LogException(ex, "getting description for ID [{0}] is valid", id);
+                Renravel.Common.ExceptionLogger.LogException(ex, "getting description for ID [{0}] is valid", id);
                 throw;
             }
         }
@@ -122,7 +122,7 @@ namespace MiriRa.Expression
             }
             catch (Exception ex)
             {
-                Common.ExceptionLogger.LogException(ex, "getting key for ID [{0}] is valid", id);
+                Renravel.Common.ExceptionLogger.LogException(ex, "getting key for ID [{0}] is valid", id);
                 throw;
             }
         }

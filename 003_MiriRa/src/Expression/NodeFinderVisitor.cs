@@ -29,7 +29,7 @@ namespace MiriRa.Expression
             }
             catch (Exception ex)
             {
-                Common.ExceptionLogger.LogException(ex, "visiting identifier expression [{0}]", expression);
+                Renravel.Common.ExceptionLogger.LogException(ex, "visiting identifier expression [{0}]", expression);
                 throw;
             }
         }
@@ -43,7 +43,7 @@ namespace MiriRa.Expression
             }
             catch (Exception ex)
             {
-                Common.ExceptionLogger.LogException(ex, "visiting timespan expression [{0}]", expression);
+                Renravel.Common.ExceptionLogger.LogException(ex, "visiting timespan expression [{0}]", expression);
                 throw;
             }
         }
@@ -66,7 +66,7 @@ namespace MiriRa.Expression
             }
             catch (Exception ex)
             {
-                Common.ExceptionLogger.LogException(ex, "visiting member access expression [{0}]", expression);
+                Renravel.Common.ExceptionLogger.LogException(ex, "visiting member access expression [{0}]", expression);
                 throw;
             }
         }
@@ -85,7 +85,7 @@ namespace MiriRa.Expression
             }
             catch (Exception ex)
             {
-                Common.ExceptionLogger.LogException(ex, "visiting system enumeration expression [{0}]", expression);
+                Renravel.Common.ExceptionLogger.LogException(ex, "visiting system enumeration expression [{0}]", expression);
                 throw;
             }
         }
@@ -99,7 +99,7 @@ namespace MiriRa.Expression
             }
             catch (Exception ex)
             {
-                Common.ExceptionLogger.LogException(ex, "visiting literal expression [{0}]", expression);
+                Renravel.Common.ExceptionLogger.LogException(ex, "visiting literal expression [{0}]", expression);
                 throw;
             }
         }
@@ -118,7 +118,7 @@ namespace MiriRa.Expression
             }
             catch (Exception ex)
             {
-                Common.ExceptionLogger.LogException(ex, "visiting parenthesized expression [{0}]", expression);
+                Renravel.Common.ExceptionLogger.LogException(ex, "visiting parenthesized expression [{0}]", expression);
                 throw;
             }
         }
@@ -137,7 +137,7 @@ namespace MiriRa.Expression
             }
             catch (Exception ex)
             {
-                Common.ExceptionLogger.LogException(ex, "visiting unary operator expression [{0}]", expression);
+                Renravel.Common.ExceptionLogger.LogException(ex, "visiting unary operator expression [{0}]", expression);
                 throw;
             }
         }
@@ -158,7 +158,7 @@ namespace MiriRa.Expression
             }
              catch (Exception ex)
             {
-                Common.ExceptionLogger.LogException(ex, "visiting binary operator expression [{0}]", expression);
+                Renravel.Common.ExceptionLogger.LogException(ex, "visiting binary operator expression [{0}]", expression);
                 throw;
             }
        }
@@ -171,7 +171,7 @@ namespace MiriRa.Expression
             }
             catch (Exception ex)
             {
-                Common.ExceptionLogger.LogException(ex, "visiting enumeration expression [{0}]", expression);
+                Renravel.Common.ExceptionLogger.LogException(ex, "visiting enumeration expression [{0}]", expression);
                 throw;
             }
         }
@@ -195,7 +195,7 @@ namespace MiriRa.Expression
             }
             catch (Exception ex)
             {
-                Common.ExceptionLogger.LogException(ex, "visiting function call expression [{0}]", expression);
+                Renravel.Common.ExceptionLogger.LogException(ex, "visiting function call expression [{0}]", expression);
                 throw;
             }
         }

@@ -97,6 +97,49 @@ namespace MiriRa.Expression
         public const int SECONDS = 62;
         public const int MILLISECONDS = 63;
 
+        // The lexer's names for the ids above. They are internal so the reflection over the public
+        // constants (GetKey, GetDescription) sees each id once; Unknown (0) is no valid id.
+        internal const int Unknown = 0;
+        internal const int Whitespace = WHITESPACE;
+        internal const int ParenthesisOpen = OPEN_PARENTHESIS;
+        internal const int ParenthesisClose = CLOSE_PARENTHESIS;
+        internal const int Identifier = IDENTIFIER;
+        internal const int Add = ADDITION;
+        internal const int Subtract = SUBTRACTION;
+        internal const int Multiply = MULTIPLICATION;
+        internal const int Divide = DIVISION;
+        internal const int Comma = COMMA;
+        internal const int LiteralNumber = NUMBER;
+        internal const int LiteralString = LITERAL_STRING;
+        internal const int Period = DOT;
+        internal const int DoubleColon = COLON;
+        internal const int IsEqualTo = EQUALITY;
+        internal const int IsEqualToOptional = OPTIONAL_EQUALITY;
+        internal const int IsNotEqualTo = INEQUALITY;
+        internal const int IsNotEqualToOptional = OPTIONAL_INEQUALITY;
+        internal const int IsGreaterThan = GREATER_THAN;
+        internal const int IsGreaterThanOptional = OPTIONAL_GREATER_THAN;
+        internal const int IsGreaterThanOrEqualTo = GREATER_THAN_OR_EQUAL_TO;
+        internal const int IsGreaterThanOrEqualToOptional = OPTIONAL_GREATER_THAN_OR_EQUAL_TO;
+        internal const int IsLessThan = LESS_THAN;
+        internal const int IsLessThanOptional = OPTIONAL_LESS_THAN;
+        internal const int IsLessThanOrEqualTo = LESS_THAN_OR_EQUAL_TO;
+        internal const int IsLessThanOrEqualToOptional = OPTIONAL_LESS_THAN_OR_EQUAL_TO;
+        internal const int StartsWith = STARTS_WITH;
+        internal const int StartsWithOptional = OPTIONAL_STARTS_WITH;
+        internal const int EndsWith = ENDS_WITH;
+        internal const int EndsWithOptional = OPTIONAL_ENDS_WITH;
+        internal const int Contains = CONTAINS;
+        internal const int ContainsOptional = OPTIONAL_CONTAINS;
+        internal const int Date = DATE_KEYWORD;
+        internal const int Decimal = DECIMAL_KEYWORD;
+        internal const int Text = TEXT_KEYWORD;
+        internal const int List = LIST_KEYWORD;
+        internal const int Views = VIEWS_KEYWORD;
+        internal const int TranslationKeys = TRANSLATION_KEYS_KEYWORD;
+        internal const int Resources = RESOURCES_KEYWORD;
+        internal const int ValidationResult = VALIDATION_RESULT_KEYWORD;
+
         #endregion
 
         #region Properties

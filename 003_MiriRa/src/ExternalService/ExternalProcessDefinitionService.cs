@@ -17,9 +17,6 @@ using MiriRa.Entity;
 using MiriRa.Events;
 using MiriRa.ExternalService.ExternalReference;
 using MiriRa.Project;
-using MiriRa.Project.ModelDefinitionPersistenceService;
-using MiriRa.RepositoryService;
-using MiriRa.Serialization;
 using MiriRa.Taxonomy;
 using MiriRa.TypeDefinition;
 

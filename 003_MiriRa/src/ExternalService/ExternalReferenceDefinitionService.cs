@@ -4,16 +4,13 @@ using System.Collections.Generic;
 using System.Linq;
 using Renravel.Common;
 using Renravel.Common.Attribute;
-using Renravel.Common.ExceptionHandling;
 using Renravel.Common.Utility.ExternalBehavior.ExternalReference;
 using Renravel.Common.Identifiers;
-using Renravel.Common.Localization;
 using Renravel.Common.ServiceLocation;
 using Renravel.Dal.Interface.DataCarrier;
 using Renravel.Dal.Interface.DataCarrier.Project;
 using MiriRa.BoundedContext;
 using MiriRa.Common;
-using MiriRa.CustomBehavior;
 using MiriRa.Events;
 using MiriRa.Project;
 

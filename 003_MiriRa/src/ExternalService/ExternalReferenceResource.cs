@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 using Renravel.Common;
+using Renravel.Common.Identifiers;
 using Renravel.Dal.Interface.DataCarrier.Project;
 using MiriRa.BoundedContext;
 using MiriRa.Common;
@@ -11,6 +12,19 @@ namespace MiriRa.ExternalService
     {
         private string _externalFilePath;
         private string _content;
+
+        /// <summary>
+        /// A resource of an external reference; resources are found by name, which is also their id.
+        /// </summary>
+        public ExternalReferenceResource(string name, LibraryDco libraryDco)
+            : this(name, libraryDco, null)
+        {
+        }
+
+        public ExternalReferenceResource(string name, LibraryDco libraryDco, IModelDefinition owner)
+            : base(libraryDco, new StringIdentifier(name), name, owner)
+        {
+        }
 
         public override string Content
         {

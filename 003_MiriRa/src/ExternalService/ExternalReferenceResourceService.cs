@@ -50,7 +50,7 @@ namespace MiriRa.ExternalService
 
         #region IModelDefinitionResourceServiceBase<IExternalReferenceResource> Implementation
 
-        public override void AddModelDefinitionResources(IList<IExternalReferenceResource> modelDefinitionResources, Model.BoundedContext.IOperatingContext operatingContext)
+        public override void AddModelDefinitionResources(IList<IExternalReferenceResource> modelDefinitionResources, MiriRa.BoundedContext.IOperatingContext operatingContext)
         {
             try
             {

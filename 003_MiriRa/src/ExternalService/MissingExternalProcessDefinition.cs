@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.ComponentModel;
 using PropertyChanged;
 using Renravel.Common.Configuration;
 using Renravel.Common.Identifiers;
 using MiriRa.BoundedContext;
 using MiriRa.Common;
-using MiriRa.Generation;
 using MiriRa.Project;
 using MiriRa.Taxonomy;
 using MiriRa.TypeDefinition;
@@ -23,6 +23,8 @@ namespace MiriRa.ExternalService
 	[AddINotifyPropertyChangedInterface]
 	public class MissingExternalProcessDefinition : MissingModelDefinition, IExternalProcessDefinition
 	{
+		public event PropertyChangedEventHandler PropertyChanged;
+
 		#region Instance Fields
 		private readonly LibraryDco m_libraryDco;
 		private NamespaceInfo m_namespace;

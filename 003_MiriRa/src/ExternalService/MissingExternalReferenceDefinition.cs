@@ -1,5 +1,6 @@
 namespace MiriRa.ExternalService
 {
+	using System.ComponentModel;
 	using System;
 	using System.Linq;
 
@@ -7,14 +8,14 @@ namespace MiriRa.ExternalService
 	using Renravel.Common;
 	using Renravel.Common.Configuration;
 	using Renravel.Common.Identifiers;
-	using Dal.Interface.DataCarrier;
-	using Dal.Interface.DataCarrier.Project;
+	using Renravel.Dal.Interface.DataCarrier;
+	using Renravel.Dal.Interface.DataCarrier.Project;
 	using DataTransfer;
 	using BoundedContext;
 	using Project;
 	using Renravel.Common.Utility;
 	using Renravel.Common.Utility.ExternalBehavior.ExternalReference;
-	using JetBrains.Annotations;
+	using Renravel.Common.Attribute;
 
 	/// <summary>
 	/// Placeholder for an external reference whose model could not be found; it reports itself as
@@ -22,6 +23,11 @@ namespace MiriRa.ExternalService
 	/// </summary>
 	public class MissingExternalReferenceDefinition : MissingModelDefinition, IExternalReferenceDefinition
 	{
+		protected void OnPropertyChanged(string propertyName)
+		{
+		    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+		}
+
 		private readonly LibraryDco m_LibraryDco;
 
 		private TypeDefinition.NamespaceInfo m_Namespace;

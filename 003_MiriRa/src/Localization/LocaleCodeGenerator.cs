@@ -1,5 +1,6 @@
 namespace MiriRa.Localization
 {
+    using MiriRa.View;
     using System;
     using System.Collections.Generic;
     using System.Linq;

@@ -1,3 +1,4 @@
+using Renravel.Dal.Interface.DataCarrier.Project;
 using System;
 using Renravel.Common;
 using Renravel.Common.Identifiers;
@@ -6,7 +7,6 @@ using Renravel.Common.Utility;
 using Renravel.Dal.Interface.DataCarrier;
 using MiriRa.BoundedContext;
 using MiriRa.Common;
-using MiriRa.File;
 using MiriRa.Project;
 using MiriRa.TypeDefinition;
 
@@ -18,6 +18,15 @@ namespace MiriRa.Localization
     public class LocaleDefinition : ModelDefinition<ILocaleDefinition>, ILocaleDefinition
     {
         private string _localeCode;
+
+        /// <summary>
+        /// The locale of a library: its id is the library's id keyed by the locale code, as LocaleDefinitionService looks it up.
+        /// </summary>
+        public LocaleDefinition(string localeCode, LibraryDco libraryDco)
+            : base(localeCode, new CompoundIdentifier(libraryDco.Id, new StringIdentifier(localeCode)), libraryDco, new NamespaceInfo(new LazyLibraryDefinition(libraryDco), ModelType.Locale))
+        {
+            _localeCode = localeCode;
+        }
         private LocaleEntryCollection _entries;
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using Renravel.Common.Attribute;
 using Renravel.Common.Utility;
 using MiriRa.Project;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using Renravel.Common.Attribute;
 using Renravel.Common;
 using Renravel.Common.Utility;
 using MiriRa.Project;

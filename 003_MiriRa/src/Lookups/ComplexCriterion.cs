@@ -7,7 +7,7 @@ using MiriRa.Entity;
 using MiriRa.Expression;
 using MiriRa.TypeDefinition;
 
-namespace MiriRa.Lookups
+namespace MiriRa.Process
 {
     /// <summary>
     /// Represents a child criterion with children of its own.

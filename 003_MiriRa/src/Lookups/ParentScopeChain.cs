@@ -1,4 +1,4 @@
-namespace MiriRa.Lookups
+namespace MiriRa.Process
 {
     /// <summary>
     /// This is a linked list of scopes walked from the innermost outwards. A null ParentScope marks

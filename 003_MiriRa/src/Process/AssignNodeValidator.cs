@@ -56,7 +56,7 @@ namespace MiriRa.Process
                             // Among system enumeration values, only those starting with
                             // "TranslationKeys" are validated, and their targets are checked as
                             // text; every other enumeration value is skipped.
-                            if (enumerationExpression.Value.StartsWith("TranslationKeys"))
+                            if (Convert.ToString(enumerationExpression).StartsWith("TranslationKeys"))
                             {
                                 // Union drops duplicates, so a result found by both the expression
                                 // check and the assignment check is reported only once.

@@ -14,6 +14,7 @@ namespace MiriRa.Process
     {
         Undefined,
         IfBranch,
-        ElseBranch
+        ElseBranch,
+        NotApplicable = 3
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using Renravel.Common;
 using MiriRa.Expression;
-using MiriRa.SqlStatement;
 namespace MiriRa.Process {
   /// <summary>
   /// Validation rule whose message and fix are plain strings and whose conditions are boolean

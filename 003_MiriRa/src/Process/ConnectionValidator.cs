@@ -1,7 +1,6 @@
 using System;
 using Renravel.Common;
 using Renravel.Common.Attribute;
-using MiriRa.Process.World;
 using Mindscape.WpfDiagramming;
 using Mindscape.WpfDiagramming.Foundation;
 

@@ -1,6 +1,5 @@
 using Renravel.Common;
 using MiriRa.Expression;
-using MiriRa.Types;
 using System;
 using System.Collections.Generic;
 using MiriRa.TypeDefinition;

@@ -5,9 +5,7 @@ using System.Linq;
 using Renravel.Common;
 using Renravel.Common.Utility;
 using MiriRa.Common;
-using MiriRa.Core;
 using MiriRa.Expression;
-using MiriRa.Serialization;
 using MiriRa.TypeDefinition;
 
 namespace MiriRa.Process

@@ -188,7 +188,7 @@ namespace MiriRa.Process
 					variableAssignmentItems.Add(assignementWithValue);
 				}
 			}
-			else if (typeDefinition.TypeInitializationMode == TypeDefinitionTypeInitializationMode.AssignTypeToValue)
+			else if (typeDefinition.TypeInitializationMode == TypeInitializationMode.AssignTypeToValue)
 			{
 				var valueItem = new VariableAssignmentItem(new IdentifierExpression("Value"), null);
 				var assignementWithValue = TryResetVariableItemValueFromSerializedElement(valueItem, serializedProperties);

@@ -1,5 +1,5 @@
+using System;
 using Renravel.Common.Utility;
-using MiriRa.Variability;
 using MiriRa.Expression;
 using MiriRa.Translation;
 using MiriRa.TypeDefinition;

@@ -172,7 +172,7 @@ namespace MiriRa.Process
 		{
 			// Leaves the source type null if the identifier is not found or the type found is not
 			// a complex type.
-			lookupNode.SourceTypeDefinition = this.typeDefinitionService.FindById(Identifiers.Identifier.Parse(sourceType)) as IComplexTypeDefinition;
+			lookupNode.SourceTypeDefinition = this.typeDefinitionService.FindById(Renravel.Common.Identifiers.Identifier.Parse(sourceType)) as IComplexTypeDefinition;
 		}
 
 		#endregion

@@ -1,5 +1,6 @@
 namespace MiriRa.Process
 {
+	using Renravel.Common;
 	using System;
 	using System.Windows;
 	using Renravel.Common.Identifiers;

@@ -4,7 +4,6 @@ namespace MiriRa.Process
 	using System.Diagnostics;
 	using Renravel.Common;
 	using Renravel.Common.Identifiers;
-	using Renravel.Common.Logging;
 	using Renravel.Common.Utility;
 	using MiriRa.Translation;
 	using Mindscape.WpfDiagramming.Foundation;

@@ -3,7 +3,6 @@ using System.Xml.Linq;
 
 using Renravel.Common;
 using MiriRa.BoundedContext;
-using MiriRa.ExpressionEvaluation;
 
 namespace MiriRa.Process
 {

@@ -52,8 +52,8 @@ namespace MiriRa.Process {
 
         _uiEventVariable = value;
         // The node text is built from this value, so it is refreshed too.
-        OnPropertyChanged(name: nameof(DefaultNodeText));
-        OnPropertyChanged(name: nameof(UiEventVariable));
+        OnPropertyChanged(nameof(DefaultNodeText));
+        OnPropertyChanged(nameof(UiEventVariable));
       }
     }
 
@@ -69,8 +69,8 @@ namespace MiriRa.Process {
 
         _lookupMode = value;
         // The mode appears lower-cased in the node text, so the text is refreshed too.
-        OnPropertyChanged(name: nameof(DefaultNodeText));
-        OnPropertyChanged(name: nameof(LookupMode));
+        OnPropertyChanged(nameof(DefaultNodeText));
+        OnPropertyChanged(nameof(LookupMode));
       }
     }
 
@@ -96,12 +96,12 @@ namespace MiriRa.Process {
         IProcessNodeVisitor processNodeVisitor) {
       try {
         // Visitor failures are logged with this node's description, then rethrown.
-        processNodeVisitor.Visit(node: this);
+        processNodeVisitor.Visit(this);
       } catch (Exception exception) {
         ExceptionLogger.LogException(
-            exception: exception,
-            messageFormat: "processing [{0}]",
-            args: this);
+            exception,
+            "processing [{0}]",
+            this);
         throw;
       }
     }

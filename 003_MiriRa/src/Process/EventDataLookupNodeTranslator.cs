@@ -8,7 +8,6 @@ using MiriRa.Expression;
 using MiriRa.TypeDefinition;
 using MiriRa.Translation;
 using MiriRa.VariableDefinition;
-using Renravel.Common.Reflection;
 
 namespace MiriRa.Process
 {

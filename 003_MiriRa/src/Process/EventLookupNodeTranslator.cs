@@ -6,7 +6,6 @@ using MiriRa.Expression;
 using MiriRa.Translation;
 using MiriRa.TypeDefinition;
 using MiriRa.VariableDefinition;
-using MiriRa.VariableDefinition.Extensions;
 
 namespace MiriRa.Process
 {

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
-using MiriRa.Common.Globalization;
 using MiriRa.Translation;
 using MiriRa.TypeDefinition;
 using MiriRa.Validation;
-using MiriRa.VariableDefinition.Extensions;
 
 namespace MiriRa.Process
 {

@@ -6,7 +6,6 @@ using Renravel.Common.Utility;
 using MiriRa.Entity;
 using MiriRa.Expression;
 using MiriRa.Project;
-using MiriRa.ProjectBuilding;
 using MiriRa.TypeDefinition;
 
 namespace MiriRa.Process

@@ -4,7 +4,6 @@ using System.Linq;
 using Renravel.Common;
 using MiriRa.Expression;
 using MiriRa.TypeDefinition;
-using MiriRa.TypeDefinition.UserDefined;
 using MiriRa.VariableDefinition;
 using System.Runtime.CompilerServices;
 

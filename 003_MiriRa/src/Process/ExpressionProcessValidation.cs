@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using Renravel.Common;
 using MiriRa.Expression;
-using MiriRa.SqlStatement;
 using Newtonsoft.Json;
 namespace MiriRa.Process {
   /// <summary>

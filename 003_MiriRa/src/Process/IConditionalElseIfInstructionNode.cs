@@ -2,7 +2,6 @@
 
 using Renravel.Common.Attribute;
 using MiriRa.Expression;
-using MiriRa.ExpressionVariableProvider;
 using MiriRa.VariableDefinition;
 
 #endregion

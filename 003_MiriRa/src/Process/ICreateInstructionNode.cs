@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using MiriRa.Expression;
-using MiriRa.ExpressionVariableProvider;
 using MiriRa.TypeDefinition;
 using MiriRa.VariableDefinition;
 

@@ -2,7 +2,6 @@
 
 using System.Collections.Generic;
 using MiriRa.Expression;
-using MiriRa.ExpressionVariableProvider;
 using MiriRa.TypeDefinition;
 using MiriRa.VariableDefinition;
 using MiriRa.WebService;

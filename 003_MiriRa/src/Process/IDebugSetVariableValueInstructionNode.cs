@@ -1,6 +1,5 @@
 #region
 
-using MiriRa.ExpressionVariableProvider;
 using MiriRa.TypeDefinition;
 
 #endregion

@@ -3,7 +3,6 @@
 using System;
 using MiriRa.Entity;
 using MiriRa.Expression;
-using MiriRa.ExpressionVariableProvider;
 using MiriRa.TypeDefinition;
 using MiriRa.VariableDefinition;
 using System.Collections.Generic;

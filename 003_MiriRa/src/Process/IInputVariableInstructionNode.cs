@@ -1,7 +1,6 @@
 #region
 
 using System.Collections.Generic;
-using MiriRa.ExpressionVariableProvider;
 using MiriRa.TypeDefinition;
 using MiriRa.VariableDefinition;
 

@@ -2,7 +2,6 @@
 
 using Renravel.Common.Attribute;
 using ActiproSoftware.Text.Parsing;
-using MiriRa.ExpressionVariableProvider;
 using Mindscape.WpfDiagramming.Foundation;
 
 #endregion

@@ -1067,7 +1067,7 @@ namespace MiriRa.Process
 		{
 			try
 			{
-				if (repeatInstructionNode.LoopType == RepeatInstructionLoopType.ForEach)
+				if (repeatInstructionNode.LoopType == LoopType.ForEach)
 				{
 					var loopSource = this.translateExpression(repeatInstructionNode.LoopExpression);
 					var isLocalVariableDeclared = this.tryDeclaringLocalVariable(repeatInstructionNode.VariableDefinition, repeatInstructionNode);

@@ -1,7 +1,6 @@
 #region
 
 using MiriRa.Expression;
-using MiriRa.ExpressionVariableProvider;
 
 #endregion
 

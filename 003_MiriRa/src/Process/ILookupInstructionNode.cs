@@ -3,7 +3,6 @@
 using System.Collections.Generic;
 using MiriRa.BoundedContext;
 using MiriRa.Expression;
-using MiriRa.ExpressionVariableProvider;
 using MiriRa.VariableDefinition;
 
 #endregion

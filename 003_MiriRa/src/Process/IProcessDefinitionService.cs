@@ -15,7 +15,7 @@ namespace MiriRa.Process
     ///     Defines the API for a process definition service.
     /// </summary>
     public interface IProcessDefinitionService
-        : IInheritanceService<IProcessDefinition>, IEditableComponentService
+        : IInheritanceService<IProcessDefinition>, IEditableComponentService, IModelDefinitionServiceBase<IProcessDefinition>
     {
         #region Methods
 

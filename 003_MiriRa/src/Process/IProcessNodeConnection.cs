@@ -9,7 +9,7 @@ namespace MiriRa.Process
     /// can be put back or re-routed.
     /// </summary>
     public interface IProcessNodeConnection
-        : ISelectableElement, IIdentifierProvider
+        : ISelectableElement, IIdentifierProvider, IDiagramConnection
     {
         #region Properties
 

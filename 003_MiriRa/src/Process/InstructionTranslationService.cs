@@ -48,8 +48,8 @@ namespace MiriRa.Process
             {
                 // The process definition is fetched through a guarded call, so a failure to read
                 // it does not hide the original exception, which is rethrown unchanged.
-                var definition = Common.ExceptionLogger.Try<IProcessDefinition>(() => ((IProcessDiagramContextProvider)diagramModel).DiagramContext.ProcessDefinition);
-                Common.ExceptionLogger.LogException(ex, "translating diagram for process [{0}]", definition);
+                var definition = Renravel.Common.ExceptionLogger.Try<IProcessDefinition>(() => ((IProcessDiagramContextProvider)diagramModel).DiagramContext.ProcessDefinition);
+                Renravel.Common.ExceptionLogger.LogException(ex, "translating diagram for process [{0}]", definition);
                 throw;
             }
         }
@@ -104,9 +104,9 @@ namespace MiriRa.Process
             }
             catch (Exception ex)
             {
-                var processDescription = Common.ExceptionLogger.Try<IProcessDefinition>(() => ((IProcessDiagramContextProvider)diagramModel).DiagramContext.ProcessDefinition);
+                var processDescription = Renravel.Common.ExceptionLogger.Try<IProcessDefinition>(() => ((IProcessDiagramContextProvider)diagramModel).DiagramContext.ProcessDefinition);
                 var message = $"translating diagram for process [{processDescription}] starting with node [{startNode}] [flags: {generationFlags}].";
-                Common.ExceptionLogger.LogException(ex, message);
+                Renravel.Common.ExceptionLogger.LogException(ex, message);
                 throw;
             }
         }
@@ -124,7 +124,7 @@ namespace MiriRa.Process
             }
             catch (Exception ex)
             {
-                Common.ExceptionLogger.LogException(ex, "resetting instruction translation service");
+                Renravel.Common.ExceptionLogger.LogException(ex, "resetting instruction translation service");
                 throw;
             }
         }
@@ -178,7 +178,7 @@ namespace MiriRa.Process
             catch (Exception ex)
             {
                 var message = $"Error translating node {processNode.GetType()} ({processNode.Description}) to an instruction ({processNode.DiagramContext.ProcessDefinition}): {ex.Message}";
-                Common.ExceptionLogger.LogException(ex, message);
+                Renravel.Common.ExceptionLogger.LogException(ex, message);
                 throw;
             }
         }

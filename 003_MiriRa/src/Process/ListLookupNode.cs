@@ -1,6 +1,5 @@
 using Renravel.Common;
 using Renravel.Common.Utility;
-using Renravel.Common.Utility.Extensions;
 using MiriRa.Expression;
 using MiriRa.TypeDefinition;
 using MiriRa.VariableDefinition;

@@ -1,7 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 
 using Renravel.Common.Utility;
-using Renravel.Common.Utility.Extensions;
 using MiriRa.Translation;
 using MiriRa.TypeDefinition;
 using MiriRa.VariableDefinition;

@@ -11,6 +11,8 @@ namespace MiriRa.Process
         ForEach,
 
         [FriendlyName("While")]
-        While
+        While,
+        Enumerated = 2,
+        ForeachLoop = 3
     }
 }

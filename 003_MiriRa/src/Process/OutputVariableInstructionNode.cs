@@ -44,7 +44,7 @@ namespace MiriRa.Process
             }
             catch (Exception ex)
             {
-                Common.ExceptionLogger.LogException(ex, "processing instruction node [{0}]", this);
+                Renravel.Common.ExceptionLogger.LogException(ex, "processing instruction node [{0}]", this);
                 throw;
             }
         }
@@ -65,7 +65,7 @@ namespace MiriRa.Process
             }
             catch (Exception ex)
             {
-                Common.ExceptionLogger.LogException(ex, "adding variable [{0}] to instruction node [{1}]", variableDefinition, this);
+                Renravel.Common.ExceptionLogger.LogException(ex, "adding variable [{0}] to instruction node [{1}]", variableDefinition, this);
                 throw;
             }
         }

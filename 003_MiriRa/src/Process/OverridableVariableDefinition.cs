@@ -7,7 +7,6 @@ using Renravel.Common.Utility;
 using MiriRa.Entity;
 using MiriRa.TypeDefinition;
 using MiriRa.VariableDefinition;
-using Prism.Mvvm;
 
 namespace MiriRa.Process
 {

@@ -10,6 +10,11 @@ namespace MiriRa.Process
 		[ MethodImpl( MethodImplOptions.NoInlining ) ]
 		public ParameterAssignmentItem( IExpression parameterName, IExpression parameterValue ) : base( parameterName, parameterValue ) {}
 
+		/// <summary>
+		/// An assignment to an input or output parameter of a process.
+		/// </summary>
+		public ParameterAssignmentItem( IProcessDefinition sourceProcess, string parameterName, IExpression parameterValue ) : base( MemberAccessExpression.CreateFromProcessParameter( sourceProcess, parameterName ), parameterValue ) {}
+
 		[ MethodImpl( MethodImplOptions.NoInlining ) ]
 		public override string ToString() => $"Name: {Name}, Value: {Value}";
 

@@ -9,7 +9,6 @@ using Renravel.Common;
 using Renravel.Common.Attribute;
 using Renravel.Common.Events;
 using Renravel.Common.Identifiers;
-using Renravel.Common.Logging;
 using Renravel.Common.Utility;
 using Renravel.Dal.Interface.DataCarrier;
 using Renravel.Common.ServiceLocation;

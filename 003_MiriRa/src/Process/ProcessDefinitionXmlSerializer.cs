@@ -1,3 +1,4 @@
+using MiriRa.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,7 +8,6 @@ using Renravel.Common.Attribute;
 using Renravel.Common.Exception;
 using Renravel.Common.Identifiers;
 using Renravel.Common.ServiceLocation;
-using Renravel.DataCarrier.Serialization;
 using Renravel.Dal.Interface.DataCarrier.Project;
 using MiriRa.BoundedContext;
 using MiriRa.Common;
@@ -387,7 +387,7 @@ namespace MiriRa.Process
                         // variable is never stored and is rebuilt on every load.
                         var classification = VariableClassificationType.Pinned | VariableClassificationType.Locked | VariableClassificationType.External;
 
-                        var existingEventDetailVariableDefinitionV = new VariableDefinition(
+                        var existingEventDetailVariableDefinitionV = new VariableDefinition.VariableDefinition(
                             "ExistingEventDetail",
                             new EventDetailTypeDefinition(),
                             VariableType.Input,
@@ -801,7 +801,7 @@ namespace MiriRa.Process
             {
                 foreach (var inputVariable in inputVariables.Elements())
                 {
-                    if (Identifier.TryParse(inputVariable.RequiredAttribute("VariableDefinitionId"), ref variableDefinitionId))
+                    if (Identifier.TryParse(inputVariable.RequiredAttribute("VariableDefinitionId"), out variableDefinitionId))
                     {
                         restServiceEndpointInputVariableDefinitionCollection.AddVariableDefinition(variableDefinitionId);
                     }

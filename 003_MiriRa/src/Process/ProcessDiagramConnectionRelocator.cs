@@ -1,6 +1,5 @@
 using System;
 using Renravel.Common;
-using MiriRa.Process.World;
 using Mindscape.WpfDiagramming;
 using Mindscape.WpfDiagramming.Foundation;
 

@@ -1,5 +1,4 @@
 using Renravel.Common;
-using Renravel.Common.Exceptions;
 using MiriRa.BoundedContext;
 using MiriRa.Common;
 using MiriRa.Expression;
@@ -9,7 +8,7 @@ using MiriRa.VariableDefinition;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using VariableContext = MiriRa.VariableDefinition.VariableContext;
+using VariableContext = MiriRa.Process.VariableContext;
 
 namespace MiriRa.Process
 {
@@ -71,13 +70,13 @@ namespace MiriRa.Process
             {
                 // The implementation-project context may be replaced here, so code that stores one
                 // should not expect to read it back.
-                if (operatingContext == null || operatingContext is Model.BoundedContext.ImplementationProjectContext)
+                if (operatingContext == null || operatingContext is MiriRa.BoundedContext.ImplementationProjectContext)
                 {
                     if (ProcessDefinition != null && ProcessDefinition.LibraryDefinition != null
                         && !Equals(ProjectDefinition.Current.ImplementationLibrary, ProcessDefinition.LibraryDefinition))
                     {
                         return SetOperatingContext(
-                            new Model.BoundedContext.LibraryProjectContext(ProjectDefinition.Current));
+                            new MiriRa.BoundedContext.LibraryProjectContext(ProjectDefinition.Current));
                     }
                 }
 
@@ -89,7 +88,7 @@ namespace MiriRa.Process
                 // When nothing was set, a library project uses the process's library context,
                 // which requires ProcessDefinition and its LibraryDefinition to be non-null. Other
                 // projects use the current project's context.
-                return SetOperatingContext(ProjectDefinition.Current.ProjectType == Dal.Interface.DataCarrier.Project.ProjectType.Library
+                return SetOperatingContext(ProjectDefinition.Current.ProjectType == Renravel.Dal.Interface.DataCarrier.Project.ProjectType.Library
                     ? ProcessDefinition.LibraryDefinition.Context
                     : ProjectDefinition.Current.Context);
             }
@@ -108,7 +107,7 @@ namespace MiriRa.Process
             }
         }
 
-        public Model.VariableDefinition.IVariableDefinitionCollection VariableDefinitions
+        public MiriRa.VariableDefinition.IVariableDefinitionCollection VariableDefinitions
         {
             get
             {
@@ -326,7 +325,7 @@ namespace MiriRa.Process
         }
 
 
-        public void UpdateVariableAssignmentOrigin(IProcessNode assignmentOriginator, string originalVariableName, string newVariableName, Model.TypeDefinition.ITypeDefinition dataType)
+        public void UpdateVariableAssignmentOrigin(IProcessNode assignmentOriginator, string originalVariableName, string newVariableName, MiriRa.TypeDefinition.ITypeDefinition dataType)
         {
             try
             {
@@ -364,7 +363,7 @@ namespace MiriRa.Process
                 {
                     // Screen owners must implement IViewElementContainerDefinition, or this cast
                     // throws InvalidCastException.
-                    handleOperatingContext = new ViewElementContainerProcessEditorOperatingContext(operatingContext, (Model.View.IViewElementContainerDefinition)ProcessDefinition.Owner);
+                    handleOperatingContext = new ViewElementContainerProcessEditorOperatingContext(operatingContext, (MiriRa.View.IViewElementContainerDefinition)ProcessDefinition.Owner);
                 }
                 else if (ProcessDefinition.Owner.ModelType == ModelType.EntityType)
                 {

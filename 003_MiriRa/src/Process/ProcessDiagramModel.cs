@@ -1,5 +1,4 @@
 using Renravel.Common;
-using Renravel.Common.Exceptions;
 using Mindscape.WpfDiagramming;
 using Mindscape.WpfDiagramming.Foundation;
 using Mindscape.WpfDiagramming.FlowDiagrams;

@@ -35,7 +35,7 @@ namespace MiriRa.Process
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public IDiagramModel DeserializeModel(XElement serializedModel, IProcessDefinition processDefinition, Model.BoundedContext.IOperatingContext operatingContext)
+        public IDiagramModel DeserializeModel(XElement serializedModel, IProcessDefinition processDefinition, MiriRa.BoundedContext.IOperatingContext operatingContext)
         {
             try
             {

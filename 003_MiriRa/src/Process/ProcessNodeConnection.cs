@@ -7,7 +7,7 @@ using Renravel.Common;
 using Renravel.Common.Identifiers;
 using Renravel.Common.ServiceLocation;
 using Renravel.Common.Utility;
-using JetBrains.Annotations;
+using Renravel.Common.Attribute;
 using Mindscape.WpfDiagramming;
 using Mindscape.WpfDiagramming.Foundation;
 using Mindscape.WpfDiagramming.FlowDiagrams;
@@ -165,7 +165,8 @@ namespace MiriRa.Process
                     .CreateSerializer(serializedConnection.Name.LocalName)
                     .Deserialize(serializedConnection,
                         fromConnectionPoint,
-                        toConnectionPoint);
+                        toConnectionPoint,
+                        null);
             }
             catch (Exception ex)
             {

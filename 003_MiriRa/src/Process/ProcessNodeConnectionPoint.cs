@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Renravel.Common;
-using MiriRa.Process.World;
 using Mindscape.WpfDiagramming;
 using Mindscape.WpfDiagramming.Foundation;
 using Mindscape.WpfDiagramming.FlowDiagrams;

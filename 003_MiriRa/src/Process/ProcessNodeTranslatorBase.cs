@@ -1,3 +1,4 @@
+using System;
 using MiriRa.Translation;
 using Renravel.Common;
 

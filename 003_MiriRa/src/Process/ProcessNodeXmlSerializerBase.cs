@@ -29,7 +29,7 @@ namespace MiriRa.Process
             ProcessNodeFactory = processNodeFactory;
         }
 
-        public abstract IProcessNode Deserialize(XElement serializedElement, Model.BoundedContext.IOperatingContext operatingContext);
+        public abstract IProcessNode Deserialize(XElement serializedElement, MiriRa.BoundedContext.IOperatingContext operatingContext);
 
         public abstract XElement Serialize(IProcessNode processNode);
 

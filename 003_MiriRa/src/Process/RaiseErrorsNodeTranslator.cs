@@ -10,7 +10,7 @@ namespace MiriRa.Process
         {
         }
 
-        public override IInstructionNode Translate(IProcessNode sourceNode, Translation.TranslationContext context, ProcessNodePath processNodePath)
+        public override IInstructionNode Translate(IProcessNode sourceNode, MiriRa.Translation.TranslationContext context, ProcessNodePath processNodePath)
         {
             try
             {

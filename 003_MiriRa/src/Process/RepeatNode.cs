@@ -1,3 +1,4 @@
+using MiriRa.BoundedContext;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,3 +1,4 @@
+using MiriRa.TypeDefinition;
 using System.Collections.Generic;
 using MiriRa.Validation;
 

@@ -14,6 +14,9 @@ namespace MiriRa.Process
         First,
 
         [FriendlyName("A List Of")]
-        Array
+        Array,
+        Default = 3,
+        All = 4,
+        Last = 5
     }
 }

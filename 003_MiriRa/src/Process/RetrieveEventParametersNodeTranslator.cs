@@ -18,7 +18,7 @@ namespace MiriRa.Process
         public RetrieveEventParametersNodeTranslator(IInstructionNodeFactory instructionNodeFactory)
             : base(instructionNodeFactory) { }
 
-        public override IInstructionNode Translate(IProcessNode sourceNode, Translation.TranslationContext context, ProcessNodePath processNodePath)
+        public override IInstructionNode Translate(IProcessNode sourceNode, MiriRa.Translation.TranslationContext context, ProcessNodePath processNodePath)
         {
             try
             {
@@ -83,7 +83,7 @@ namespace MiriRa.Process
         }
 
         private IVariableAssignmentInstructionNode CreateConvertedInstructionNode(ProcessNodeTranslationHelper<RetrieveEventParametersNode> nodeTranslationHelper, 
-            RetrieveEventParametersNode processNode, Translation.TranslationContext context)
+            RetrieveEventParametersNode processNode, MiriRa.Translation.TranslationContext context)
         {
             var variableDefinition = nodeTranslationHelper.CreateDynamicVariable("ConvertedEventRegistration", new EventRegistrationTypeDefinition());
             var variableDefinitions = nodeTranslationHelper.Context.VariableContext.VariableDefinitions;

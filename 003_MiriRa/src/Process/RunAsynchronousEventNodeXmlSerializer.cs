@@ -1,17 +1,14 @@
+using Renravel.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using Renravel.Common.Identifiers;
 using Renravel.Common.Utility;
-using MiriRa.Boundary;
 using MiriRa.BoundedContext;
 using MiriRa.Entity;
 using MiriRa.Expression;
-using MiriRa.Formatted;
 using MiriRa.Project;
-using MiriRa.Query;
-using MiriRa.Query.Hierarchy;
 using MiriRa.TypeDefinition;
 using MiriRa.View;
 

@@ -1,3 +1,4 @@
+using Renravel.Common;
 using System;
 using System.Collections.Generic;
 using Renravel.Common.Identifiers;
@@ -5,10 +6,8 @@ using Renravel.Common.Utility;
 using MiriRa.Expression;
 using MiriRa.Project;
 using MiriRa.Entity;
-using MiriRa.Query.Data;
 using MiriRa.TypeDefinition;
 using MiriRa.View;
-using ModelDefinitionExtensions = MiriRa.Query.ModelDefinitionExtensions;
 
 
 namespace MiriRa.Process

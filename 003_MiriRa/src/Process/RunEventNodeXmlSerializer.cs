@@ -1,3 +1,4 @@
+using MiriRa.TypeDefinition;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -5,7 +6,6 @@ using System.Xml.Linq;
 using MiriRa.BoundedContext;
 using MiriRa.Entity;
 using MiriRa.Expression;
-using MiriRa.Parser.Expression;
 using MiriRa.Process;
 using MiriRa.View;
 using Renravel.Common;

@@ -14,6 +14,7 @@ namespace MiriRa.Process
         View,
 
         [FriendlyName("all events on an entity")]
-        All
+        All,
+        Default = 3
     }
 }

@@ -5,7 +5,6 @@ using Renravel.Common.Utility;
 using MiriRa.Common;
 using MiriRa.ExternalService;
 using MiriRa.Expression;
-using MiriRa.Instruction;
 using MiriRa.Translation;
 using MiriRa.TypeDefinition;
 

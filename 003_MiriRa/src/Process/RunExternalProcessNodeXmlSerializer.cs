@@ -206,7 +206,7 @@ namespace MiriRa.Process
                             IExpression valueExpression = ProcessDiagramContext.ParseExpression(value);
                             // Add throws on a duplicate key, so two entries with the same name
                             // would fail the load if VariableDefinition compares by value.
-                            variableAssignments.Add(new VariableDefinition(parameter.Name, parameter.DataType, variableType), valueExpression);
+                            variableAssignments.Add(new VariableDefinition.VariableDefinition(parameter.Name, parameter.DataType, variableType), valueExpression);
                         }
                     }
                 }

@@ -115,8 +115,8 @@ namespace MiriRa.Process
 
         /// <summary>Gets or sets the input variable assignments.</summary>
         /// <value>The input variable assignments.</value>
-        private Dictionary<Model.TypeDefinition.IVariableDefinition, IExpression> inputVariableAssignments;
-        public Dictionary<Model.TypeDefinition.IVariableDefinition, IExpression> InputVariableAssignments
+        private Dictionary<MiriRa.TypeDefinition.IVariableDefinition, IExpression> inputVariableAssignments;
+        public Dictionary<MiriRa.TypeDefinition.IVariableDefinition, IExpression> InputVariableAssignments
         {
             get => this.inputVariableAssignments;
 
@@ -136,8 +136,8 @@ namespace MiriRa.Process
 
         /// <summary>Gets or sets the output variable assignments.</summary>
         /// <value>The output variable assignments.</value>
-        private Dictionary<Model.TypeDefinition.IVariableDefinition, IExpression> outputVariableAssignments;
-        public Dictionary<Model.TypeDefinition.IVariableDefinition, IExpression> OutputVariableAssignments
+        private Dictionary<MiriRa.TypeDefinition.IVariableDefinition, IExpression> outputVariableAssignments;
+        public Dictionary<MiriRa.TypeDefinition.IVariableDefinition, IExpression> OutputVariableAssignments
         {
             get => this.outputVariableAssignments;
 

@@ -5,7 +5,7 @@ namespace MiriRa.Process
     using Renravel.Common.Utility;
     using Expression;
     using System;
-    using Translation;
+    using MiriRa.Translation;
 
     /// <summary>A run web service node translator.</summary>
     /// <seealso cref="T:MiriRa.Process.ProcessNodeTranslatorBase" />

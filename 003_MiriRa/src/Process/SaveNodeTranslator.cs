@@ -2,7 +2,6 @@ using System;
 using Renravel.Common;
 using MiriRa.Expression;
 using MiriRa.Translation;
-using MiriRa.Translation.IL;
 
 namespace MiriRa.Process
 {

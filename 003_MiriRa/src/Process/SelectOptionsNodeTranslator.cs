@@ -1,3 +1,4 @@
+using System;
 using Renravel.Common.Utility;
 using MiriRa.Entity;
 using MiriRa.Expression;
@@ -77,7 +78,7 @@ namespace MiriRa.Process
             // Works on a clone so the placeholder local does not leak into the shared variable
             // definitions.
             var variables = (VariableDefinition.VariableDefinitionCollection)context.VariableContext.VariableDefinitions.Clone();
-            variables.DefineVariable("ZZZSelectOptionsLookupAccessorPlaceHolderZZZ", sourceType, Model.VariableDefinition.VariableType.Local);
+            variables.DefineVariable("ZZZSelectOptionsLookupAccessorPlaceHolderZZZ", sourceType, MiriRa.VariableDefinition.VariableType.Local);
             return variables;
         }
     }

@@ -3,7 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 
 using Renravel.Common;
 using Renravel.Common.Utility;
-using Renravel.Common.Utility.Extensions;
 using MiriRa.Translation;
 using MiriRa.TypeDefinition;
 

@@ -7,7 +7,6 @@ using MiriRa.Project;
 using MiriRa.TypeDefinition;
 using MiriRa.Validation;
 using System.Diagnostics.CodeAnalysis;
-using Renravel.Common.Utility.Extensions;
 using MiriRa.Expression;
 
 namespace MiriRa.Process

@@ -65,9 +65,9 @@ namespace MiriRa.Process {
         return connectionXElement;
       } catch (Exception exception) {
         ExceptionLogger.LogException(
-            exception: exception,
-            messageFormat: "serializing connection [{0}]",
-            args: processNodeConnection);
+            exception,
+            "serializing connection [{0}]",
+            processNodeConnection);
         throw;
       }
     }

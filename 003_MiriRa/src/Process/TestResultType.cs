@@ -30,5 +30,6 @@ namespace MiriRa.Process
 		/// </summary>
 		[FriendlyName("Is Inconclusive")]
 		IsInconclusive = 3,
+		Unset = 4
 	}
 }

@@ -1,4 +1,5 @@
 using MiriRa.Expression;
+using MiriRa.TypeDefinition;
 
 namespace MiriRa.Process
 {
@@ -16,6 +17,14 @@ namespace MiriRa.Process
         ///     Gets or sets the value.
         /// </summary>
         public IExpression Value { get; set; }
+
+        /// <summary>
+        /// An assignment to the member of a type, e.g. a property of the type being created.
+        /// </summary>
+        public VariableAssignmentItem(ITypeDefinition sourceType, string memberName, IExpression variableValue)
+            : this(MemberAccessExpression.CreateFromTypeMember(sourceType, memberName), variableValue)
+        {
+        }
 
         /// <summary>
         ///     Initializes a new instance of <see cref="VariableAssignmentItem" /> class.

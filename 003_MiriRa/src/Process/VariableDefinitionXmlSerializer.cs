@@ -129,8 +129,8 @@ namespace MiriRa.Process
                 // A missing or empty VariableId gets a fresh GUID, so an element without one
                 // yields a different Id on each read.
                 var variableId = variableDefinitionElement.OptionalAttribute("VariableId").IsNotEmpty()
-                    ? Identifiers.Identifier.Parse(variableDefinitionElement.OptionalAttribute("VariableId"))
-                    : Identifiers.GuidIdentifier.NewGuid;
+                    ? Renravel.Common.Identifiers.Identifier.Parse(variableDefinitionElement.OptionalAttribute("VariableId"))
+                    : Renravel.Common.Identifiers.GuidIdentifier.NewGuid;
 
                 // Runs after IsNullableWrapper has already been called on typeDefinition, so it
                 // cannot guard that earlier call.
@@ -155,7 +155,7 @@ namespace MiriRa.Process
 
         private ITypeDefinition FindTypeDefinitionUsingAttribute(string dataType)
         {
-            var typeFullName = Identifiers.Identifier.Parse(dataType);
+            var typeFullName = Renravel.Common.Identifiers.Identifier.Parse(dataType);
             var typeDefinition = typeDefinitionService.FindById(typeFullName);
 
             // An unknown identifier resolves to a placeholder type rather than null, so elements

@@ -30,7 +30,7 @@ namespace MiriRa.Process
                 var results = base.Validate(processNode).ToList();
 
                 // Determine whether a target variable was supplied
-                if (source.TargetVariable.IsNullOrEmpty())
+                if (string.IsNullOrEmpty(Convert.ToString(source.TargetVariable)))
                     results.Add(CreateError(processNode, "No variable specified for result of lookup."));
                 else
                 {

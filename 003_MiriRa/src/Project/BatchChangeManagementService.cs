@@ -1,6 +1,7 @@
 namespace MiriRa.Project
 {
     using System;
+    using Renravel.Common;
     using System.Collections.Generic;
     using System.Linq;
 
@@ -16,7 +17,6 @@ namespace MiriRa.Project
     using MiriRa.Events;
     using MiriRa.Utility;
 
-    using static Renravel.Common.ExceptionLogger;
 
     [AutoLoadedService]
     public class BatchChangeManagementService : IBatchChangeManagementService
@@ -95,7 +95,7 @@ namespace MiriRa.Project
             }
             catch (System.Exception e)
             {
-                LogException(e, "discarding batch");
+                ExceptionLogger.LogException(e, "discarding batch");
                 throw;
             }
         }
@@ -110,7 +110,7 @@ namespace MiriRa.Project
             }
             catch (System.Exception e)
             {
-                LogException(e, "opening batch");
+                ExceptionLogger.LogException(e, "opening batch");
                 throw;
             }
         }
@@ -135,7 +135,7 @@ namespace MiriRa.Project
             }
             catch (System.Exception e)
             {
-                LogException(e, "opening batch");
+                ExceptionLogger.LogException(e, "opening batch");
                 throw;
             }
         }
@@ -160,7 +160,7 @@ namespace MiriRa.Project
             }
             catch (System.Exception e)
             {
-                LogException(e, "opening batch");
+                ExceptionLogger.LogException(e, "opening batch");
                 throw;
             }
         }
@@ -182,7 +182,7 @@ namespace MiriRa.Project
             }
             catch (System.Exception e)
             {
-                LogException(e, "opening batch");
+                ExceptionLogger.LogException(e, "opening batch");
                 throw;
             }
         }
@@ -210,7 +210,7 @@ namespace MiriRa.Project
             }
             catch (System.Exception e)
             {
-                LogException(e, "opening batch");
+                ExceptionLogger.LogException(e, "opening batch");
                 throw;
             }
         }
@@ -224,7 +224,7 @@ namespace MiriRa.Project
             }
             catch (System.Exception e)
             {
-                LogException(e, "adding {0} to batch", filePath);
+                ExceptionLogger.LogException(e, "adding {0} to batch", filePath);
                 throw;
             }
         }
@@ -244,7 +244,7 @@ namespace MiriRa.Project
             }
             catch (System.Exception e)
             {
-                LogException(e, "adding {0} to batch", filePath);
+                ExceptionLogger.LogException(e, "adding {0} to batch", filePath);
                 throw;
             }
         }
@@ -257,7 +257,7 @@ namespace MiriRa.Project
             }
             catch (System.Exception e)
             {
-                LogException(e, "adding {0} to batch", filePath);
+                ExceptionLogger.LogException(e, "adding {0} to batch", filePath);
                 throw;
             }
         }
@@ -277,7 +277,7 @@ namespace MiriRa.Project
             }
             catch (System.Exception e)
             {
-                LogException(e, "closing batch");
+                ExceptionLogger.LogException(e, "closing batch");
                 throw;
             }
         }
@@ -316,7 +316,7 @@ namespace MiriRa.Project
             }
             catch (System.Exception e)
             {
-                LogException(e, "getting merged batches");
+                ExceptionLogger.LogException(e, "getting merged batches");
                 throw;
             }
         }

@@ -10,7 +10,6 @@ using Renravel.Dal.Interface.DataCarrier.Project;
 using MiriRa.BoundedContext;
 using MiriRa.Change;
 using MiriRa.Common;
-using MiriRa.Common.Localizations;
 using MiriRa.DataTransfer;
 using MiriRa.Entity;
 using MiriRa.ExternalService;
@@ -470,6 +469,19 @@ namespace MiriRa.Project
         protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        /// <summary>
+        /// The library a library DCO describes.
+        /// </summary>
+        public LibraryDefinition(LibraryDco libraryDco)
+            : base(libraryDco.Id)
+        {
+            this.libraryDco = libraryDco;
+            name = libraryDco.Name;
+            description = libraryDco.Description;
+            localizationCountryCode = libraryDco.LocalizationCountryCode;
+            parentLibraryId = libraryDco.ParentLibraryId;
         }
 
         private readonly string localizationCountryCode;

@@ -4,8 +4,8 @@ namespace MiriRa.Project
 	using System.Collections.Generic;
 	using System.Linq;
 	using System.Text.RegularExpressions;
-	using Dal.Interface.DataCarrier;
-	using Dal.Interface.DataCarrier.Project;
+	using Renravel.Dal.Interface.DataCarrier;
+	using Renravel.Dal.Interface.DataCarrier.Project;
 	using Events;
 	using Renravel.Common;
 	using Renravel.Common.Attribute;
@@ -19,7 +19,7 @@ namespace MiriRa.Project
 	using BoundedContext;
 	using Change;
 	using Common;
-	using Dal.Interface;
+	using Renravel.Dal.Interface;
 	using DataTransfer;
 	using Entity;
 	using Localization;

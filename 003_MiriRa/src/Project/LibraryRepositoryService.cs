@@ -13,7 +13,7 @@ namespace MiriRa.Project
     public class LibraryRepositoryService : ILibraryRepositoryService
     {
         private readonly ILocationDaoFactory m_locationDaoFactory;
-        private Dal.Interface.DataCarrier.Project.LocationDco m_localLocationDco = null;
+        private Renravel.Dal.Interface.DataCarrier.Project.LocationDco m_localLocationDco = null;
 
         /// <summary>
         /// Resolves the shared instance through the service factory rather than creating one, so
@@ -21,12 +21,12 @@ namespace MiriRa.Project
         /// </summary>
         public static ILibraryRepositoryService Current { get => ServiceFactory.Current.GetSingleton<ILibraryRepositoryService>(); }
 
-        private Dal.Interface.DataCarrier.Project.LocationDco LocalLocationDco
+        private Renravel.Dal.Interface.DataCarrier.Project.LocationDco LocalLocationDco
         {
             // The location is read from Settings once, on first use, and cached; later changes to
             // LibraryRepositoryLocation are not seen by this instance.
             get => m_localLocationDco ??
-                (m_localLocationDco = Dal.Interface.DataCarrier.Project.LocationDco.FromLocationSettings(Settings.Current.LibraryRepositoryLocation));
+                (m_localLocationDco = Renravel.Dal.Interface.DataCarrier.Project.LocationDco.FromLocationSettings(Settings.Current.LibraryRepositoryLocation));
         }
         /// <summary>
         /// Each access builds a new DAO from the factory, so callers that read this property
@@ -45,7 +45,7 @@ namespace MiriRa.Project
             m_locationDaoFactory = locationDaoFactory;
         }
 
-        public IEnumerable<Dal.Interface.DataCarrier.Project.LibraryDco> RetrieveAvailableLibraries()
+        public IEnumerable<Renravel.Dal.Interface.DataCarrier.Project.LibraryDco> RetrieveAvailableLibraries()
         {
             try
             {
@@ -60,7 +60,7 @@ namespace MiriRa.Project
             }
         }
 
-        public Dal.Interface.DataCarrier.Project.LibraryDco LocateLibraryContainingModelWithId(Identifier identifier)
+        public Renravel.Dal.Interface.DataCarrier.Project.LibraryDco LocateLibraryContainingModelWithId(Identifier identifier)
         {
             try
             {
@@ -73,7 +73,7 @@ namespace MiriRa.Project
             }
         }
 
-        public void ImportLibrary(Dal.Interface.DataCarrier.Project.LibraryDco libraryToImport, IProjectDefinition destinationProject)
+        public void ImportLibrary(Renravel.Dal.Interface.DataCarrier.Project.LibraryDco libraryToImport, IProjectDefinition destinationProject)
         {
             try
             {
@@ -88,7 +88,7 @@ namespace MiriRa.Project
             }
         }
 
-        public void SynchronizeRemoteLibrary(Dal.Interface.DataCarrier.Project.LibraryDco libraryToSynchronize, IProjectDefinition destinationProject)
+        public void SynchronizeRemoteLibrary(Renravel.Dal.Interface.DataCarrier.Project.LibraryDco libraryToSynchronize, IProjectDefinition destinationProject)
         {
             try
             {

@@ -10,9 +10,9 @@ namespace MiriRa.Project
     using Renravel.Common.ServiceLocation;
     using Renravel.Common.Utility;
     using Configuration;
-    using Dal.Interface;
-    using Dal.Interface.DataCarrier;
-    using Dal.Interface.DataCarrier.Project;
+    using Renravel.Dal.Interface;
+    using Renravel.Dal.Interface.DataCarrier;
+    using Renravel.Dal.Interface.DataCarrier.Project;
     using Analysis;
     using BoundedContext;
     using MiriRa.Common;

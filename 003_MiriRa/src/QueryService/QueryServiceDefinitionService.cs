@@ -1,3 +1,4 @@
+using MiriRa.BoundedContext;
 using Renravel.Common;
 using Renravel.Common.Attribute;
 using Renravel.Common.Identifiers;

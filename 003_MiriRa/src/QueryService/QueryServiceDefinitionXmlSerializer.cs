@@ -11,7 +11,6 @@ using Renravel.Dal.Interface.DataCarrier.Project;
 using MiriRa.Common;
 using MiriRa.Entity;
 using MiriRa.Project;
-using MiriRa.Serialization;
 using MiriRa.TypeDefinition;
 
 namespace MiriRa.QueryService

@@ -1,3 +1,4 @@
+using Renravel.Common;
 using System;
 using System.Collections.Generic;
 using Renravel.Common.Attribute;

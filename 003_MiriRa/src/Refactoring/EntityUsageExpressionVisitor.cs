@@ -1,11 +1,12 @@
 namespace MiriRa.Refactoring
 {
+    using Renravel.Common;
     using System;
     using System.Collections.ObjectModel;
     using System.Linq;
     using System.Runtime.CompilerServices;
     using Common;
-    using Common.Collection;
+    using Renravel.Common.Collection;
     using Entity;
     using Expression;
 

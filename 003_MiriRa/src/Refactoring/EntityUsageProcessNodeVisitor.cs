@@ -1,9 +1,10 @@
 namespace MiriRa.Refactoring
 {
+    using Renravel.Common;
     using System;
     using System.Runtime.CompilerServices;
     using Common;
-    using Common.Collection;
+    using Renravel.Common.Collection;
     using Entity;
     using Expression;
     using Process;

@@ -1,8 +1,9 @@
 namespace MiriRa.Refactoring
 {
+    using Renravel.Common;
     using Common;
-    using Common.Collection;
-    using Common.Utility;
+    using Renravel.Common.Collection;
+    using Renravel.Common.Utility;
     using Expression;
     using System;
     using System.Linq;

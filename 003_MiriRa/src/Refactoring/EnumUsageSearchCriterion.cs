@@ -1,9 +1,10 @@
 namespace MiriRa.Refactoring
 {
+    using Renravel.Common;
     using BoundedContext;
     using Common;
-    using Common.Attribute;
-    using Common.Utility;
+    using Renravel.Common.Attribute;
+    using Renravel.Common.Utility;
     using System;
     using System.Runtime.CompilerServices;
     using TypeDefinition;

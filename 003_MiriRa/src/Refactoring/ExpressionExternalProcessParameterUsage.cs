@@ -1,8 +1,9 @@
 namespace MiriRa.Refactoring
 {
+    using Renravel.Common;
     using Common;
-    using Common.Attribute;
-    using Common.Utility;
+    using Renravel.Common.Attribute;
+    using Renravel.Common.Utility;
     using Expression;
     using System;
     using System.Runtime.CompilerServices;

@@ -147,7 +147,7 @@ namespace MiriRa.Refactoring
         /// </summary>
         /// <param name="runExternalProcessNode">The run external process node.</param>
         /// <param name="parameter">The parameter.</param>
-        private void findParameterUsage(RunExternalProcessNode runExternalProcessNode, Model.TypeDefinition.IVariableDefinition parameter)
+        private void findParameterUsage(RunExternalProcessNode runExternalProcessNode, MiriRa.TypeDefinition.IVariableDefinition parameter)
         {
             var externalProcessDefinition = runExternalProcessNode.ExternalProcessDefinition;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using Renravel.Common;
 using Renravel.Common.Collection;
 using Renravel.Common.Utility;
-using MiriRa.ExpressionConversion.ArgumentConversion;
 using MiriRa.TypeDefinition;
 
 namespace MiriRa.Refactoring

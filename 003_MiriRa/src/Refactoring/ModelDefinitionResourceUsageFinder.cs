@@ -5,15 +5,10 @@ using MiriRa.DataTransfer;
 using MiriRa.Entity;
 using MiriRa.ExternalService;
 using MiriRa.Localization;
-using MiriRa.ModelGeneration;
-using MiriRa.OpenApi;
 using MiriRa.Process;
 using MiriRa.QueryService;
-using MiriRa.Refactoring.Accessor;
-using MiriRa.RuleService;
 using MiriRa.View;
 using MiriRa.WebService;
-using MiriRa.WorkflowService;
 
 namespace MiriRa.Refactoring
 {

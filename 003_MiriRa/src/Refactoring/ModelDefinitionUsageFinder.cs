@@ -1,9 +1,10 @@
 namespace MiriRa.Refactoring
 {
+    using Renravel.Common;
     using Common;
-    using Common.Attribute;
-    using Common.Utility;
-    using Model;
+    using Renravel.Common.Attribute;
+    using Renravel.Common.Utility;
+    using MiriRa;
     using System.Collections.Generic;
     using System.Runtime.CompilerServices;
 

@@ -1,9 +1,9 @@
+using System.Linq;
 using System;
 using System.Collections.Generic;
 using Renravel.Common;
 using Renravel.Common.Attribute;
 using Renravel.Common.Utility;
-using Renravel.Global;
 using MiriRa.DataTransfer;
 using MiriRa.Expression;
 using MiriRa.Process;
@@ -37,7 +37,7 @@ namespace MiriRa.Refactoring
                 // the other builds a usage visitor for each expression it meets.
                 var dataTransferUsageProcessNodeVisitor = new DataTransferUsageProcessNodeVisitor(this.dataTransferUsageSearchCriterion);
 
-                foreach (var node in processDiagramModel.Nodes)
+                foreach (var node in processDiagramModel.Nodes.OfType<IProcessNode>())
                 {
                     node.Accept(dataTransferUsageProcessNodeVisitor);
                 }
@@ -46,7 +46,7 @@ namespace MiriRa.Refactoring
                 // where in the diagram it was found.
                 var expressionVisitingProcessNodeVisitor = new ExpressionVisitingProcessNodeVisitor((expression, location) => new DataTransferUsageExpressionVisitor(this.dataTransferUsageSearchCriterion, expression, location));
 
-                foreach (var node in processDiagramModel.Nodes)
+                foreach (var node in processDiagramModel.Nodes.OfType<IProcessNode>())
                 {
                     node.Accept(expressionVisitingProcessNodeVisitor);
                 }

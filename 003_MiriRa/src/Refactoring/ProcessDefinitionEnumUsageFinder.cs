@@ -1,8 +1,9 @@
 namespace MiriRa.Refactoring
 {
+    using Renravel.Common;
     using Process;
     using Common;
-    using Common.Utility;
+    using Renravel.Common.Utility;
     using System;
     using System.Collections.Generic;
     using System.Linq;

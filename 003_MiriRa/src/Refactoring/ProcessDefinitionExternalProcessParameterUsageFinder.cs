@@ -63,7 +63,7 @@ namespace MiriRa.Refactoring
                                                          new ExternalProcessParameterUsageProcessNodeVisitor(this.m_UsageSearchCriterion)
                                                      };
 
-                foreach (var containedProcessNode in processModel.Nodes)
+                foreach (var containedProcessNode in processModel.Nodes.OfType<IProcessNode>())
                 {
                     foreach (var usageFinderProcessNodeVisitor in usageFinderProcessNodeVisitors)
                     {

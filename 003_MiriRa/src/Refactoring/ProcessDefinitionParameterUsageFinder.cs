@@ -68,7 +68,7 @@ public class ProcessDefinitionParameterUsageFinder
       }
       // All visitors see a node before the loop moves to the next node, so each visitor collects
       // its usages in node order.
-      foreach ( var processNode in processModel.Nodes )
+      foreach ( var processNode in processModel.Nodes.OfType<IProcessNode>() )
       {
         foreach ( var visitor in visitors )
         {

@@ -48,7 +48,7 @@ namespace MiriRa.Refactoring
 
                 // Every visitor sees every node; with N nodes and 2 visitors this makes 2N Accept
                 // calls.
-                foreach (var node in model.Nodes)
+                foreach (var node in model.Nodes.OfType<IProcessNode>())
                 {
                     foreach (var visitor in visitors)
                     {

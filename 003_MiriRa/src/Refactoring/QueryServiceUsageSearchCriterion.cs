@@ -1,3 +1,4 @@
+using Renravel.Common;
 using Renravel.Common.Attribute;
 using Renravel.Common.Utility;
 using MiriRa.QueryService;

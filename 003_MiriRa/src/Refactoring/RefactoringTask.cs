@@ -4,7 +4,7 @@ namespace MiriRa.Refactoring
 	using Common;
 	using Renravel.Common;
 	using Renravel.Common.Exception;
-	using Dal.Interface;
+	using Renravel.Dal.Interface;
 	using System;
 	using System.Collections.Generic;
 	using System.Linq;

@@ -5,7 +5,6 @@ using Renravel.Common;
 using Renravel.Common.Utility;
 using MiriRa.Common;
 using MiriRa.ExternalService;
-using MiriRa.ExternalService.ServiceAccess;
 using MiriRa.BoundedContext;
 using MiriRa.Process;
 

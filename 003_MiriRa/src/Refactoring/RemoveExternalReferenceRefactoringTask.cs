@@ -6,7 +6,6 @@ using Renravel.Common.Utility;
 using MiriRa.Common;
 using MiriRa.DataTransfer;
 using MiriRa.ExternalService;
-using MiriRa.ExternalService.ServiceAccess;
 using MiriRa.BoundedContext;
 using MiriRa.Process;
 

@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Renravel.Common;
-using Renravel.Common.ExtensionMethod;
 using Renravel.Common.Utility;
 using MiriRa.BoundedContext;
 using MiriRa.Common;
 using MiriRa.Process;
 using MiriRa.QueryService;
-using MiriRa.ViewElements;
 
 namespace MiriRa.Refactoring
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Renravel.Common;
 using Renravel.Common.Attribute;
-using Renravel.Common.ExtensionMethod;
 using Renravel.Common.Utility;
 using MiriRa.BoundedContext;
 using MiriRa.Common;

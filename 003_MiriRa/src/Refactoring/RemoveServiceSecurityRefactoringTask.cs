@@ -1,7 +1,6 @@
 using Renravel.Common;
 using Renravel.Common.Attribute;
 using Renravel.Common.Identifiers;
-using Renravel.Common.Logger;
 using Renravel.Common.Utility;
 using MiriRa.BoundedContext;
 using MiriRa.Common;

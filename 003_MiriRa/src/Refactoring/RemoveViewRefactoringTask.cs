@@ -3,7 +3,6 @@ using Renravel.Common.Attribute;
 using Renravel.Common.Identifiers;
 using MiriRa.Common;
 using MiriRa.View;
-using MiriRa.Messages;
 using System.Collections.Generic;
 using System.Linq;
 using MiriRa.Process;

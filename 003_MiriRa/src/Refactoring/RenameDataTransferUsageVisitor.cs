@@ -1,8 +1,6 @@
 using Renravel.Common;
 using Renravel.Common.Attribute;
 using Renravel.Common.Utility;
-using Renravel.Dal.Common.Model;
-using Renravel.Dal.Common.Search;
 using MiriRa.Common;
 
 namespace MiriRa.Refactoring

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Renravel.Common;
 using Renravel.Common.Utility;
-using Renravel.Dal.Common.Search;
 using MiriRa.BoundedContext;
 using MiriRa.Common;
 using MiriRa.Entity;

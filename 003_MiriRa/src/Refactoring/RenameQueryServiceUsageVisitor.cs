@@ -1,4 +1,3 @@
-using MiriRa.ModelExternal.ExternalProcess;
 using MiriRa.Process;
 
 namespace MiriRa.Refactoring

@@ -9,7 +9,6 @@ using Renravel.Common.Identifiers;
 using Renravel.Common.Utility;
 using MiriRa.BoundedContext;
 using MiriRa.Common;
-using MiriRa.Helper;
 using MiriRa.Process;
 using MiriRa.WebService;
 

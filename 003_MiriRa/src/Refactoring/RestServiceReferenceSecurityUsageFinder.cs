@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using Renravel.Common;
-using Renravel.Common.Context;
 using Renravel.Common.Identifiers;
 using Renravel.Common.Utility;
 using MiriRa.Common;

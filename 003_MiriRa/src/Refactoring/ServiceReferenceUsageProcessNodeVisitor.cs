@@ -3,7 +3,6 @@
 using System;
 using Renravel.Common;
 using Renravel.Common.Collection;
-using Renravel.Common.Context;
 using MiriRa.DataTransfer;
 using MiriRa.Expression;
 using MiriRa.Process;

@@ -2,7 +2,6 @@
 
 using System;
 using Renravel.Common;
-using Renravel.Common.Context;
 using MiriRa.WebService;
 
 #endregion

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Renravel.Common;
 using Renravel.Common.Attribute;
 using Renravel.Common.Utility;
-using Renravel.Global;
 using MiriRa.DataTransfer;
 using MiriRa.Entity;
 using MiriRa.Process;

@@ -10,7 +10,7 @@ namespace MiriRa.Refactoring
 	using Renravel.Common.Utility;
 	using MiriRa.Common;
 	using BoundedContext;
-	using Model;
+	using MiriRa;
 
 	[Singleton]
 	public class UsageFinderService : IUsageFinderService

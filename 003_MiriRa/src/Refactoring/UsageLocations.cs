@@ -1,7 +1,6 @@
 using System;
 using Renravel.Common;
 using Renravel.Common.Attribute;
-using Renravel.Common.FeatureBranching;
 using Renravel.Common.Utility;
 using MiriRa.Common;
 using MiriRa.DataTransfer;
@@ -9,11 +8,8 @@ using MiriRa.Entity;
 using MiriRa.ExternalService;
 using MiriRa.Process;
 using MiriRa.QueryService;
-using MiriRa.Refactoring.Accessor;
-using MiriRa.RuleService;
 using MiriRa.TypeDefinition;
 using MiriRa.View;
-using MiriRa.WorkflowService;
 using MiriRa.WebService;
 
 namespace MiriRa.Refactoring

@@ -13,6 +13,15 @@ namespace MiriRa.Refactoring
         Ancestor = 1,
         Descendant = 2,
         Reference = 4,
-        Self = 8
+        Self = 8,
+        Definition = 16,
+        Explicit = 32,
+        InheritedRuntime = 64,
+        Legacy = 128,
+        Process = 256,
+        ReferenceDescendant = 512,
+        ReverseStandardAssociationsOnly = 1024,
+        Runtime = 2048,
+        Type = 4096
     }
 }

@@ -1,5 +1,6 @@
 namespace MiriRa.Refactoring
 {
+    using Renravel.Common;
     using Common;
     using Entity;
     using System;

@@ -1,3 +1,6 @@
+using Renravel.Common;
+using MiriRa.Entity;
+using MiriRa.ExternalService;
 using MiriRa.Common;
 using MiriRa.Localization;
 using MiriRa.Process;

@@ -3,7 +3,6 @@ using Renravel.Common;
 using Renravel.Common.Attribute;
 using Renravel.Common.Utility;
 using MiriRa.Common;
-using MiriRa.Metadata;
 using MiriRa.View;
 
 namespace MiriRa.Refactoring

@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 using Renravel.Common;
-using Renravel.Common.AutoProperty;
 using Renravel.Common.Collection;
 using Renravel.Common.Utility;
 using MiriRa.Common;

@@ -9,13 +9,12 @@ using Lucene.Net.Analysis;
 using Lucene.Net.Analysis.Standard;
 using Lucene.Net.Documents;
 using Lucene.Net.Index;
-using Lucene.Net.QueryParsers;
+using Lucene.Net.QueryParsers.Classic;
 using Lucene.Net.Search;
 using Lucene.Net.Store;
 using Renravel.Common.Identifiers;
 using Renravel.Common;
 using Renravel.Common.Attribute;
-using Version = Lucene.Net.Util.Version;
 
 namespace MiriRa.Search
 {
@@ -38,11 +37,11 @@ namespace MiriRa.Search
 
     public ModelDefinitionSearchService()
     {
-      m_Analyzer = new StandardAnalyzer(Version.LUCENE_30);
+      m_Analyzer = new StandardAnalyzer(LuceneVersion.LUCENE_48);
 
       // Start out by searching over all fields.
-      m_MultiParser = new MultiFieldQueryParser(Version.LUCENE_30, new[] { "Tags", "Category", "Description", "Name" },
-        new StandardAnalyzer(Version.LUCENE_30)) { AllowLeadingWildcard = true };
+      m_MultiParser = new MultiFieldQueryParser(LuceneVersion.LUCENE_48, new[] { "Tags", "Category", "Description", "Name" },
+        new StandardAnalyzer(LuceneVersion.LUCENE_48)) { AllowLeadingWildcard = true };
     }
 
     public void CreateIndex(IEnumerable<IModelDefinition> modelDefinitions)
@@ -55,21 +54,21 @@ namespace MiriRa.Search
 
         m_Index = new RAMDirectory();
 
-        using (var writer = new IndexWriter(m_Index, m_Analyzer, IndexWriter.MaxFieldLength.LIMITED))
+        using (var writer = new IndexWriter(m_Index, new IndexWriterConfig(LuceneVersion.LUCENE_48, m_Analyzer)))
         {
           foreach (var modelDefinition in modelDefinitions)
             writer.AddDocument(toDocument(modelDefinition));
 
-          writer.Optimize();
+          writer.ForceMerge(1);
           writer.Commit();
         }
 
         // The old searcher is swapped only after the new index is committed, so a failed rebuild
         // leaves it pointing at a disposed directory.
         if (m_Searcher != null)
-          m_Searcher.Dispose();
+          m_Searcher.IndexReader.Dispose();
 
-        m_Searcher = new IndexSearcher(m_Index);
+        m_Searcher = new IndexSearcher(DirectoryReader.Open(m_Index));
       }
       catch (Exception e)
       {
@@ -89,8 +88,8 @@ namespace MiriRa.Search
           Query query;
           if (!string.IsNullOrWhiteSpace(searchText) && tryParseSearchQuery(searchText, out query))
           {
-            // int.MaxValue asks for every hit, ordered by score.
-            var results = m_Searcher.Search(query, int.MaxValue);
+            // Asking for as many hits as there are documents gives every hit, ordered by score.
+            var results = m_Searcher.Search(query, Math.Max(1, m_Searcher.IndexReader.MaxDoc));
             return results.ScoreDocs.Select(parseID).ToList();
           }
         }
@@ -107,7 +106,7 @@ namespace MiriRa.Search
 
     private static Field newField(string name, string value, float boost = 1.0f)
     {
-      var result = new Field(name, value, Field.Store.NO, Field.Index.ANALYZED);
+      var result = new TextField(name, value ?? string.Empty, Field.Store.NO);
       result.Boost = boost;
       return result;
     }
@@ -154,7 +153,7 @@ namespace MiriRa.Search
       doc.Add(newField("Category", string.Join(", ", modelDefinition.Tags.Where(tag => tag.TagType == TagType.Category).Select(tag => tag.TagName).ToArray()), 1.5f));
       // Only the Id is stored, so a hit can only be mapped back to a definition id, never to its
       // text.
-      doc.Add(new Field("Id", Convert.ToString(modelDefinition.Id), Field.Store.YES, Field.Index.NO));
+      doc.Add(new StoredField("Id", Convert.ToString(modelDefinition.Id)));
 
       if (!modelDefinition.Description.IsNullOrEmpty())
       {
@@ -165,7 +164,7 @@ namespace MiriRa.Search
 
     private Identifier parseID(ScoreDoc doc)
     {
-      return Identifier.Parse(m_Searcher.Doc(doc.Doc).GetField("Id").StringValue);
+      return Identifier.Parse(m_Searcher.Doc(doc.Doc).Get("Id"));
     }
   }
 }

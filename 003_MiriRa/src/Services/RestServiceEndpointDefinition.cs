@@ -1,3 +1,4 @@
+using MiriRa.Process;
 using MiriRa.VariableDefinition;
 
 namespace MiriRa.Services

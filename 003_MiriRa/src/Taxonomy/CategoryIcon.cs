@@ -7,8 +7,8 @@ namespace MiriRa.Taxonomy
 
     using Common;
 
-    using Dal.Interface.DataCarrier;
-    using Dal.Interface.DataCarrier.Project;
+    using Renravel.Dal.Interface.DataCarrier;
+    using Renravel.Dal.Interface.DataCarrier.Project;
 
     using Renravel.Common;
     using Renravel.Common.Configuration;

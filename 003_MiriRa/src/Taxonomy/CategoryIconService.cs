@@ -9,7 +9,7 @@ namespace MiriRa.Taxonomy
 
     using Common;
 
-    using Dal.Interface;
+    using Renravel.Dal.Interface;
 
     using Renravel.Common;
     using Renravel.Common.Attribute;

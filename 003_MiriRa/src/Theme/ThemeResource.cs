@@ -1,9 +1,10 @@
+using System.Linq;
 using Renravel.Common;
 using Renravel.Dal.Interface.DataCarrier;
 using MiriRa.Configuration;
 using MiriRa.Project;
 
-namespace MiriRa.Theme
+namespace MiriRa.View
 {
     #region Using Directives
 
@@ -29,6 +30,21 @@ namespace MiriRa.Theme
         IEditableComponent,
         INotifyPropertyChanged
     {
+        /// <summary>
+        /// A theme resource of a project library, as its DCO describes it.
+        /// </summary>
+        public ThemeResource(ThemeResourceDco themeResourceDco, IProjectDefinition projectDefinition)
+            : base(themeResourceDco.Id)
+        {
+            name = themeResourceDco.Name;
+            themeName = themeResourceDco.ThemeName?.ToLower();
+            themeResourceType = themeResourceDco.ThemeResourceType;
+            extension = themeResourceDco.Extension;
+            componentType = themeResourceDco.ComponentType;
+            modelType = themeResourceDco.ModelType;
+            libraryDefinition = projectDefinition?.Libraries.FirstOrDefault(library => library.Id == themeResourceDco.Library?.Id);
+        }
+
         private string themeName;
 
         private string name;

@@ -242,7 +242,7 @@ namespace MiriRa.Translation
             {
                 // Null items and items in the global namespace are ignored, because they need no
                 // uses line.
-                if (item != null && Equals(item.Namespace, Model.TypeDefinition.NamespaceInfo.Global) == false)
+                if (item != null && Equals(item.Namespace, MiriRa.TypeDefinition.NamespaceInfo.Global) == false)
                 {
                     var typeDefinition = item as ITypeDefinition;
                     

@@ -1,5 +1,5 @@
 using System;
-using JetBrains.Annotations;
+using Renravel.Common.Attribute;
 using Renravel.Common;
 using Renravel.Common.Utility;
 using MiriRa.Common;

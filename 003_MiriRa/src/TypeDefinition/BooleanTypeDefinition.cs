@@ -11,6 +11,11 @@ namespace MiriRa.TypeDefinition
     /// </summary>
     public class BooleanTypeDefinition : BuiltInTypeDefinition
     {
+        public BooleanTypeDefinition()
+            : base("Boolean", Identifier)
+        {
+        }
+
         /// <summary>
         /// The identifier.
         /// </summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 using Renravel.Common;
+using Renravel.Common.Identifiers;
 using Renravel.Common.Utility;
 using MiriRa.Common;
 
@@ -11,6 +12,11 @@ namespace MiriRa.TypeDefinition
     /// </summary>
     public abstract class BuiltInTypeDefinition : SimpleTypeDefinition
     {
+        protected BuiltInTypeDefinition(string typeName, Identifier identifier)
+            : base(typeName, typeName, identifier, NamespaceInfo.Global)
+        {
+        }
+
         /// <summary>
         /// The model definition.
         /// </summary>

@@ -78,6 +78,15 @@ namespace MiriRa.TypeDefinition
         /// <param name="name">The type name.</param>
         /// <param name="namespaceInfo">The namespace.</param>
         /// <param name="identifier">The id for the type definition.</param>
+        /// <summary>
+        /// The type of a model: it takes the model's name, namespace and id.
+        /// </summary>
+        public ComplexTypeDefinition(IModelDefinition modelDefinition)
+            : this(modelDefinition.Name, modelDefinition.Namespace, modelDefinition.Id)
+        {
+            ModelDefinition = modelDefinition;
+        }
+
         public ComplexTypeDefinition(string name, NamespaceInfo namespaceInfo, Identifier identifier)
             : this(name, name, namespaceInfo, identifier)
         {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Renravel.Common.Identifiers;
-using MiriRa.Text;
 using MiriRa.VariableDefinition;
 
 namespace MiriRa.TypeDefinition
@@ -11,6 +10,12 @@ namespace MiriRa.TypeDefinition
 	/// </summary>
 	public class CurrencyTypeDefinition : ComplexTypeDefinition
 	{
+		public CurrencyTypeDefinition()
+		    : base("Currency", NamespaceInfo.Global, sId)
+		{
+		    InitializeMemberVariables();
+		}
+
 		#region ITypeDefinition implementation
 		/// <summary>
 		/// The GUID is this type's fixed identity, so changing it makes the type a different one to

@@ -1,7 +1,6 @@
 using System;
 
 using Renravel.Common.Identifiers;
-using MiriRa.Text;
 using MiriRa.VariableDefinition;
 
 namespace MiriRa.TypeDefinition

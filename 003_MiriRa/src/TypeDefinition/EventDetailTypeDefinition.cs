@@ -3,20 +3,20 @@ namespace MiriRa.TypeDefinition
     using System;
     using Common;
     using Renravel.Common.Identifiers;
-    using Debugging.View.Validation;
-    using Debugging.View.Validation.TypeValidators;
-    using Dialogs.View.Services.Validation.TypeValidators;
-    using Diagram.View.Services.Validation.TypeValidators;
     using Expression;
-    using Model.Common;
-    using Visualization.View.Services.Validation.TypeValidators;
-    using Model.Project;
+    using MiriRa.Common;
+    using MiriRa.Project;
 
     /// <summary>
     /// Definition of the Event Detail type.
     /// </summary>
     public class EventDetailTypeDefinition : ComplexTypeDefinition
     {
+        public EventDetailTypeDefinition()
+            : base("EventDetail", NamespaceInfo.Global, TypeId)
+        {
+        }
+
         /// <summary>
         /// The type id.
         /// </summary>

@@ -11,6 +11,11 @@ namespace MiriRa.TypeDefinition
     /// </summary>
     public class EventRegistrationTypeDefinition : BuiltInTypeDefinition
     {
+        public EventRegistrationTypeDefinition()
+            : base("EventRegistration", TypeId)
+        {
+        }
+
         /// <summary>
         /// The type id.
         /// </summary>

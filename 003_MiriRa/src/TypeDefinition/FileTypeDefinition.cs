@@ -3,20 +3,20 @@ namespace MiriRa.TypeDefinition
     using System;
     using Common;
     using Renravel.Common.Identifiers;
-    using Debugging.View.Validation;
-    using Debugging.View.Validation.TypeValidators;
-    using Dialogs.View.Services.Validation.TypeValidators;
-    using Diagram.View.Services.Validation.TypeValidators;
-    using Model.Common;
+    using MiriRa.Common;
     using Expression;
-    using Visualization.View.Services.Validation.TypeValidators;
-    using Model.Project;
+    using MiriRa.Project;
 
     /// <summary>
     /// Definition of the File type.
     /// </summary>
     public class FileTypeDefinition : ComplexTypeDefinition, INullableTypeWrappable
     {
+        public FileTypeDefinition()
+            : base("File", NamespaceInfo.Global, TypeId)
+        {
+        }
+
         /// <summary>
         /// The type id.
         /// </summary>

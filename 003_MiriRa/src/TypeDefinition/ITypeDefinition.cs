@@ -9,7 +9,7 @@ namespace MiriRa.TypeDefinition
     /// Core type contract. It gives the base, inner and root ancestor types and tells whether the
     /// type is defined and declarable.
     /// </summary>
-    public interface ITypeDefinition : IComponentDefinition, IIdentifierProvider, INamespaceProvider
+    public interface ITypeDefinition : IComponentDefinition, IIdentifierProvider, INamespaceProvider, IImmutableObject
     {
         ITypeDefinition BaseTypeDefinition { get; }
         TypeDefinitionClassification Classification { get; }

@@ -2,22 +2,23 @@ namespace MiriRa.TypeDefinition
 {
     using Common;
     using Renravel.Common.Identifiers;
-    using Debugging.View.Validation;
-    using Debugging.View.Validation.TypeValidators;
-    using Dialogs.View.Services.Validation.TypeValidators;
-    using Diagram.View.Services.Validation.TypeValidators;
     using Expression;
     using Renravel.Dal.Interface.DataCarrier;
-    using Model.Common;
-    using Model.View;
-    using Visualization.View.Services.Validation.TypeValidators;
-    using Model.Project;
+    using MiriRa.Common;
+    using MiriRa.View;
+    using MiriRa.Project;
 
     /// <summary>
     /// Definition of the ImageResourceEnumEntry type.
     /// </summary>
     public class ImageResourceEnumEntryTypeDefinition : ComplexTypeDefinition
     {
+        public ImageResourceEnumEntryTypeDefinition(ThemeResource themeResource)
+            : base(themeResource.Name, NamespaceInfo.Global, themeResource.Id)
+        {
+            ThemeResource = themeResource;
+        }
+
         /// <summary>
         /// Gets the type initializer mode used to determine how to initialize this type.
         /// </summary>

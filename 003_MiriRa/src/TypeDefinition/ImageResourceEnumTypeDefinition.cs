@@ -4,25 +4,25 @@ namespace MiriRa.TypeDefinition
     using System.Collections.Generic;
     using System.Linq;
     using Common;
-    using Debugging.View.Validation;
-    using Debugging.View.Validation.TypeValidators;
-    using Dialogs.View.Services.Validation.TypeValidators;
-    using Diagram.View.Services.Validation.TypeValidators;
     using Expression;
     using Renravel.Common;
     using Renravel.Dal.Interface.DataCarrier;
     using Renravel.Dal.Interface.DataCarrier.Project;
     using Renravel.Common.Identifiers;
-    using Model.Common;
-    using Model.Project;
-    using Model.View;
-    using Visualization.View.Services.Validation.TypeValidators;
+    using MiriRa.Common;
+    using MiriRa.Project;
+    using MiriRa.View;
 
     /// <summary>
     /// Definition of ImageResourceEnum.
     /// </summary>
     public class ImageResourceEnumTypeDefinition : StaticNameTypeDefinition, IComplexTypeDefinition
     {
+        public ImageResourceEnumTypeDefinition()
+            : base("ImageResourceEnum", "Resources", TypeId, NamespaceInfo.Global)
+        {
+        }
+
         /// <summary>
         /// The type id.
         /// </summary>
@@ -77,7 +77,7 @@ namespace MiriRa.TypeDefinition
         /// Gets the model definition the type is declared into. Null, if the type is not declared at the project level.
         /// </summary>
         /// <value>The model definition.</value>
-        public override IModelDefinition ModelDefinition => null;
+        public override IModelDefinition ModelDefinition { get => null; set { } }
 
         /// <summary>
         /// Gets a collection of members directly declared by this type.

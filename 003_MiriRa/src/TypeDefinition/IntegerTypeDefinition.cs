@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Renravel.Common.Identifiers;
-using MiriRa.Text;
 using MiriRa.VariableDefinition;
 
 namespace MiriRa.TypeDefinition
@@ -11,6 +10,12 @@ namespace MiriRa.TypeDefinition
 	/// </summary>
 	public class IntegerTypeDefinition : BuiltInTypeDefinition
 	{
+		public IntegerTypeDefinition()
+		    : base("Integer", sId)
+		{
+		    InitializeMemberVariables();
+		}
+
 		#region BuiltInTypeDefinition implementation
 
 		#region ITypeDefinition implementation

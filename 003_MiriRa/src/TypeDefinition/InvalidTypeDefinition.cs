@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Renravel.Common.Identifiers;
-using MiriRa.Text;
 
 namespace MiriRa.TypeDefinition
 {
@@ -11,6 +10,11 @@ namespace MiriRa.TypeDefinition
 	/// </summary>
 	public class InvalidTypeDefinition : BuiltInTypeDefinition
 	{
+		public InvalidTypeDefinition()
+		    : base("Invalid", sId)
+		{
+		}
+
 		#region ITypeDefinition implementation
 		/// <summary>
 		/// Fixed identity for the placeholder used when a variable's type is unexpected.

@@ -20,6 +20,11 @@ namespace MiriRa.TypeDefinition
 
         public virtual event PropertyChangedEventHandler PropertyChanged;
 
+        protected void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
         public ITypeDefinition BaseTypeDefinition { get { return ComplexTypeDefinition.BaseTypeDefinition; } }
         public TypeDefinitionClassification Classification { get { return ComplexTypeDefinition.Classification; } }
         public string FriendlyName { get { return ComplexTypeDefinition.FriendlyName; } }

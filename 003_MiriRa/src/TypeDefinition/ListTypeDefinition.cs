@@ -15,6 +15,17 @@ namespace MiriRa.TypeDefinition
 		private String _lookupMemberName;
 		#endregion
 
+		#region Constructors
+		/// <summary>
+		/// A list of <paramref name="dataType"/>; its id is the compound of "List" and the item type's id, as TypeDefinitionService.FindById reads it.
+		/// </summary>
+		public ListTypeDefinition(ITypeDefinition dataType)
+			: base(COMPOUND_ID_KEY_LIST, dataType?.Namespace, CompoundIdentifier.CreateKeyed(COMPOUND_ID_KEY_LIST, dataType?.Id))
+		{
+			_dataType = dataType;
+		}
+		#endregion
+
 		#region Properties
 		public String LookupMemberName
 		{

@@ -2,20 +2,20 @@ namespace MiriRa.TypeDefinition
 {
     using Common;
     using Renravel.Common.Identifiers;
-    using Debugging.View.Validation;
-    using Debugging.View.Validation.TypeValidators;
-    using Dialogs.View.Services.Validation.TypeValidators;
-    using Diagram.View.Services.Validation.TypeValidators;
-    using Model.Common;
+    using MiriRa.Common;
     using Expression;
-    using Visualization.View.Services.Validation.TypeValidators;
-    using Model.Project;
+    using MiriRa.Project;
 
     /// <summary>
     /// Definition of the Loop enum.
     /// </summary>
     public class LoopEnumTypeDefinition : EnumTypeDefinition
     {
+        public LoopEnumTypeDefinition()
+            : base("LoopEnum", "Loop", NamespaceInfo.Global, TypeId)
+        {
+        }
+
         /// <summary>
         /// The type id.
         /// </summary>

@@ -13,5 +13,7 @@ namespace MiriRa.TypeDefinition
         /// Member is a method
         /// </summary>
         Method,
+        Member = 2,
+        VariableDefinition = 3
     }
 }

@@ -1,20 +1,21 @@
+using Renravel.Common.Identifiers;
 namespace MiriRa.TypeDefinition
 {
     using Common;
-    using Debugging.View.Validation;
-    using Debugging.View.Validation.TypeValidators;
-    using Dialogs.View.Services.Validation.TypeValidators;
-    using Diagram.View.Services.Validation.TypeValidators;
     using Expression;
-    using Model.Common;
-    using Visualization.View.Services.Validation.TypeValidators;
-    using Model.Project;
+    using MiriRa.Common;
+    using MiriRa.Project;
 
     /// <summary>
     /// Definition of the missing type.
     /// </summary>
     public class MissingTypeDefinition : ComplexTypeDefinition
     {
+        public MissingTypeDefinition(string name, Identifier identifier)
+            : base(name, NamespaceInfo.Global, identifier)
+        {
+        }
+
         /// <summary>
         /// The is declarable
         /// </summary>

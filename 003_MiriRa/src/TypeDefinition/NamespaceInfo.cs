@@ -1,12 +1,12 @@
 namespace MiriRa.TypeDefinition
 {
+    using Renravel.Common;
     using System;
     using System.ComponentModel;
     using System.Linq;
     using System.Runtime.CompilerServices;
     using Common;
-    using Common.Internationalization;
-    using Common.Utility;
+    using Renravel.Common.Utility;
     using MiriRa.Project;
 
     /// <summary>
@@ -413,7 +413,7 @@ namespace MiriRa.TypeDefinition
             try
             {
                 // An empty type name is rejected here before any qualifying.
-                typeName.EmptyArgument("typeName");
+                Guard.EmptyArgument(typeName, "typeName");
 
                 // The check is by name, so any namespace whose name is "Global" also returns the
                 // bare type name.

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Renravel.Common.Identifiers;
 
 namespace MiriRa.TypeDefinition
 {
@@ -10,6 +11,16 @@ namespace MiriRa.TypeDefinition
     public class NullableTypeDefinition : ComplexTypeDefinition, INullableItemTypeDefinitionContainer
     {
         private INullableTypeWrappable m_NullableItemTypeDefinition;
+
+        /// <summary>
+        /// The nullable form of <paramref name="nullableItemTypeDefinition"/>; its id is the compound of "Nullable"
+        /// and the item type's id, as TypeDefinitionService.FindById reads it.
+        /// </summary>
+        public NullableTypeDefinition(INullableTypeWrappable nullableItemTypeDefinition)
+            : base(COMPOUND_ID_KEY_NULLABLE, nullableItemTypeDefinition?.Namespace, CompoundIdentifier.CreateKeyed(COMPOUND_ID_KEY_NULLABLE, nullableItemTypeDefinition?.Id))
+        {
+            NullableItemTypeDefinition = nullableItemTypeDefinition;
+        }
 
         public virtual INullableTypeWrappable NullableItemTypeDefinition
         {

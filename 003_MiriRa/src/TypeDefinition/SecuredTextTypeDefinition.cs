@@ -11,6 +11,12 @@ namespace MiriRa.TypeDefinition
 	/// </summary>
 	public class SecuredTextTypeDefinition : BuiltInTypeDefinition
 	{
+		public SecuredTextTypeDefinition()
+		    : base("SecuredText", thisTypeDefinitionId)
+		{
+		    Initialize();
+		}
+
 		/// <summary>
 		/// Initializes the static members of the SecuredTextTypeDefinition class.
 		/// </summary>

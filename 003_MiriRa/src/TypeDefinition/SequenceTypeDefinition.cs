@@ -10,6 +10,11 @@ namespace MiriRa.TypeDefinition
 	/// </summary>
 	public class SequenceTypeDefinition : ComplexTypeDefinition
 	{
+		public SequenceTypeDefinition()
+			: base("Sequence", NamespaceInfo.Global, sId)
+		{
+		}
+
 		#region ITypeDefinition implementation
 
 		/// <summary>

@@ -24,6 +24,12 @@ namespace MiriRa.TypeDefinition
         {
         }
 
+        public TestTypeDefinition(string name, string friendlyName)
+            : base(name, friendlyName, NamespaceInfo.Global, Id)
+        {
+            Initialize();
+        }
+
         /// <summary>
         /// Adds three boolean members named after the test result values, so each outcome can be
         /// checked separately.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Renravel.Common.Identifiers;
-using MiriRa.Text;
 using MiriRa.VariableDefinition;
 
 namespace MiriRa.TypeDefinition
@@ -11,6 +10,17 @@ namespace MiriRa.TypeDefinition
 	/// </summary>
 	public class TextTypeDefinition : BuiltInTypeDefinition
 	{
+		public TextTypeDefinition()
+		    : this("Text")
+		{
+		}
+
+		protected TextTypeDefinition(string typeName)
+		    : base(typeName, sId)
+		{
+		    Initialize();
+		}
+
 		#region BuiltInTypeDefinition implementation
 
 		#region ITypeDefinition implementation

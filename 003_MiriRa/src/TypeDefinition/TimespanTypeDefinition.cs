@@ -1,8 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
 using Renravel.Common.Identifiers;
-using MiriRa.Text;
 using MiriRa.VariableDefinition;
 
 namespace MiriRa.TypeDefinition
@@ -12,13 +12,18 @@ namespace MiriRa.TypeDefinition
 	/// </summary>
 	public class TimespanTypeDefinition : BuiltInTypeDefinition
 	{
+		public TimespanTypeDefinition()
+		    : base("Timespan", sId)
+		{
+		}
+
 		#region BuiltInTypeDefinition implementation
 		#region ITypeDefinition implementation
 		/// <summary>
 		/// Built from the string overload of GuidIdentifier, not from Guid.Parse as in the other
 		/// types.
 		/// </summary>
-		private static readonly Identifier sId = new GuidIdentifier("c8e7bd28-d513-4b47-8f2e-ca13595546fc");
+		private static readonly Identifier sId = new GuidIdentifier(Guid.Parse("c8e7bd28-d513-4b47-8f2e-ca13595546fc"));
 
 		/// <summary>
 		/// Returns a constant identifier.

@@ -1,3 +1,4 @@
+using MiriRa.Common;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -19,6 +20,11 @@ namespace MiriRa.TypeDefinition
   /// </summary>
   public class TranslationKeyEnumTypeDefinition : StaticNameTypeDefinition, IComplexTypeDefinition
   {
+      public TranslationKeyEnumTypeDefinition()
+          : base("TranslationKeyEnum", "TranslationKeys", _identifier, NamespaceInfo.Global)
+      {
+      }
+
     /// <summary>
     /// Fixed identifier given to the backing complex type, so every rebuild of it keeps the same
     /// id.
@@ -53,7 +59,7 @@ namespace MiriRa.TypeDefinition
 
     public override bool IsDeclarable => false;
 
-    public override IModelDefinition ModelDefinition => null;
+    public override IModelDefinition ModelDefinition { get => null; set { } }
 
     public IEnumerable<IBasicVariableDefinition> Members => _TypeDefinition.Members;
 

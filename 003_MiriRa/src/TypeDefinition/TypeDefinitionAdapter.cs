@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using JetBrains.Annotations;
+using Renravel.Common.Attribute;
 using Renravel.Common;
 using Renravel.Common.Identifiers;
 using Renravel.Common.Utility;
@@ -37,7 +37,7 @@ namespace MiriRa.TypeDefinition
         /// <summary>  Returns information on when this type should be instantiated. </summary>
         public virtual TypeInitializationMode TypeInitializationMode => CorrespondingTypeDefinition.TypeInitializationMode;
         /// <summary>  Returns the name of the type. </summary>
-        public virtual string Name => ModelDefinition.Name;
+        public virtual string Name { get => ModelDefinition.Name; set => ModelDefinition.Name = value; }
         /// <summary>  Returns the inner type. </summary>
         public virtual ITypeDefinition InnerTypeDefinition => CorrespondingTypeDefinition;
         /// <summary>  Returns entities members. </summary>
@@ -52,7 +52,7 @@ namespace MiriRa.TypeDefinition
         public virtual IEnumerable<IBasicVariableDefinition> InitializationMembers => CorrespondingTypeDefinition.InitializationMembers;
 
         /// <summary> Returns namespace information. </summary>
-        public virtual NamespaceInfo Namespace => ModelDefinition.Namespace;
+        public virtual NamespaceInfo Namespace { get => ModelDefinition.Namespace; set => ModelDefinition.Namespace = value; }
         /// <summary> Returns the qualified name of the type - this is <see cref="Namespace"/>.<see cref="Name"/></summary>
         public virtual string QualifiedName => ModelDefinition.QualifiedName;
 

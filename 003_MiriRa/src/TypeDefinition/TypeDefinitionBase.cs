@@ -35,6 +35,11 @@ namespace MiriRa.TypeDefinition
 		#region Properties
 		public virtual event PropertyChangedEventHandler PropertyChanged;
 
+		protected void OnPropertyChanged(string propertyName)
+		{
+		    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+		}
+
 		public abstract Boolean HasMembers { get; }
 
 		public virtual ITypeDefinition InnerTypeDefinition

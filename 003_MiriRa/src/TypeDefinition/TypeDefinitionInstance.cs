@@ -1,5 +1,6 @@
+using System;
 using System.Linq;
-using JetBrains.Annotations;
+using Renravel.Common.Attribute;
 using Renravel.Common.Utility;
 
 namespace MiriRa.TypeDefinition

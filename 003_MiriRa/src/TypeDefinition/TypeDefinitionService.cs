@@ -16,16 +16,13 @@ using MiriRa.Deployment;
 using MiriRa.Entity;
 using MiriRa.Enumeration;
 using MiriRa.Events;
-using MiriRa.ImportExport;
 using MiriRa.Project;
 using MiriRa.QueryService;
-using MiriRa.ServiceImplementations;
 using MiriRa.VariableDefinition;
 using MiriRa.View;
 using MiriRa.Common;
 using MiriRa.Expression;
 using MiriRa.Process;
-using MiriRa.SubType;
 
 namespace MiriRa.TypeDefinition
 {
@@ -1645,7 +1642,7 @@ namespace MiriRa.TypeDefinition
                 "List",
                 NamespaceInfo.Global,
                 new StringIdentifier("$ListEnum$"),
-                isPredefined: false) { IsDeclarable = false };
+                isUserDefined: false) { IsDeclarable = false };
 
             // Sum and Distinct take a list and the name of a member. Their return type is derived
             // from that member.
@@ -1745,7 +1742,7 @@ namespace MiriRa.TypeDefinition
                 "Date",
                 NamespaceInfo.Global,
                 new StringIdentifier("$DateEnum$"),
-                isPredefined: false) { IsDeclarable = false };
+                isUserDefined: false) { IsDeclarable = false };
 
             dateEnum.AddReadOnlyMember("Today", new DateTypeDefinition());
             dateEnum.AddReadOnlyMember("SystemDate", new DateTypeDefinition());
@@ -1880,7 +1877,7 @@ namespace MiriRa.TypeDefinition
                 "Calendar",
                 NamespaceInfo.Global,
                 new StringIdentifier("$CalendarEnum$"),
-                isPredefined: false) { IsDeclarable = false };
+                isUserDefined: false) { IsDeclarable = false };
 
             dateEnum.AddMethod("DifferenceInDays", new IntegerTypeDefinition(),
                                new List<IArgumentDefinition>
@@ -1916,7 +1913,7 @@ namespace MiriRa.TypeDefinition
                 "Decimal",
                 NamespaceInfo.Global,
                 new StringIdentifier("$DecimalEnum$"),
-                isPredefined: false) { IsDeclarable = false };
+                isUserDefined: false) { IsDeclarable = false };
 
             decimalEnum.AddMethod("MinimumOf", new DecimalTypeDefinition(),
                                   new List<IArgumentDefinition>
@@ -1993,7 +1990,7 @@ namespace MiriRa.TypeDefinition
                 "Convert",
                 NamespaceInfo.Global,
                 new StringIdentifier("$ConvertEnum$"),
-                isPredefined: false) { IsDeclarable = false };
+                isUserDefined: false) { IsDeclarable = false };
 
             convertEnum.AddMethod("ToText", new TextTypeDefinition(),
                                   new List<IArgumentDefinition>
@@ -2038,7 +2035,7 @@ namespace MiriRa.TypeDefinition
                 "Text",
                 NamespaceInfo.Global,
                 new StringIdentifier("$TextEnum$"),
-                isPredefined: false) { IsDeclarable = false };
+                isUserDefined: false) { IsDeclarable = false };
 
             // These methods are registered without an argument list, so their arguments are not
             // declared here.
@@ -2157,7 +2154,7 @@ namespace MiriRa.TypeDefinition
                 "Empty",
                 NamespaceInfo.Global,
                 new StringIdentifier("$EmptyEnum$"),
-                isPredefined: false) { IsDeclarable = false };
+                isUserDefined: false) { IsDeclarable = false };
 
             this.RegisterType(emptyEnum);
         }
@@ -2172,7 +2169,7 @@ namespace MiriRa.TypeDefinition
                 "Integer",
                 NamespaceInfo.Global,
                 new StringIdentifier("$IntegerEnum$"),
-                isPredefined: false) { IsDeclarable = false };
+                isUserDefined: false) { IsDeclarable = false };
 
             intEnum.AddMethod("AbsoluteValueOf", new IntegerTypeDefinition(),
                                new List<IArgumentDefinition>()

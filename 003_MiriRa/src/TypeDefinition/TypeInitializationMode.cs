@@ -21,5 +21,6 @@ namespace MiriRa.TypeDefinition
         /// Type should not be initialized automatically.  Manual initialization is required.
         /// </summary>
         NotInitializable,
+        AssignTypeToValue,
     }
 }

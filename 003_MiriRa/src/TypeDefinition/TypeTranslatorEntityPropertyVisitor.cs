@@ -53,7 +53,7 @@ namespace MiriRa.TypeDefinition
             TypeDefinition.AddMember(
               new TypeMemberDefinition(simpleEntityDefinitionProperty.Name, TypeDefinition, dataType)
               {
-                OriginatorEntity = simpleEntityDefinitionProperty.OverrideOwnerModel
+                OriginatorEntity = simpleEntityDefinitionProperty.OverrideOwnerModel as IEntityDefinition
               });
           else
             TypeDefinition.AddMember(simpleEntityDefinitionProperty.Name, dataType);
@@ -102,7 +102,7 @@ namespace MiriRa.TypeDefinition
               TypeDefinition.AddMember(
                 new TypeMemberDefinition(dataTransferEntityDefinitionProperty.Name, TypeDefinition, dataType)
                 {
-                  OriginatorEntity = dataTransferEntityDefinitionProperty.OverrideOwnerModel
+                  OriginatorEntity = dataTransferEntityDefinitionProperty.OverrideOwnerModel as IEntityDefinition
                 });
             else
               TypeDefinition.AddMember(dataTransferEntityDefinitionProperty.Name, dataType);

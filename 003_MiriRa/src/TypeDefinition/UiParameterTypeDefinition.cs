@@ -10,6 +10,11 @@ namespace MiriRa.TypeDefinition
   /// </summary>
   public class UiParameterTypeDefinition : ComplexTypeDefinition, INullableTypeWrappable
   {
+      public UiParameterTypeDefinition()
+          : base("UiParameter", NamespaceInfo.Global, _identifier)
+      {
+      }
+
     private static readonly Identifier _identifier =
       new GuidIdentifier(Guid.Parse("91713f8e-9fea-4cd7-8973-d5ba81e4742a"));
 

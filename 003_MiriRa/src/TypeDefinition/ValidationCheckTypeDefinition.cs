@@ -10,6 +10,12 @@ namespace MiriRa.TypeDefinition
   /// </summary>
   public class ValidationCheckTypeDefinition : ComplexTypeDefinition
   {
+      public ValidationCheckTypeDefinition()
+          : base("ValidationCheck", NamespaceInfo.Global, _identifier)
+      {
+          Initialize();
+      }
+
     private static readonly Identifier _identifier =
       new GuidIdentifier(Guid.Parse("5A00EABE-8D06-46E3-9E7D-531F905C4CBD"));
 

@@ -8,6 +8,11 @@ namespace MiriRa.TypeDefinition
   /// </summary>
   public class ValidationResultEnumTypeDefinition : EnumTypeDefinition
   {
+      public ValidationResultEnumTypeDefinition()
+          : base("ValidationResultEnum", "ValidationResult", NamespaceInfo.Global, _identifier)
+      {
+      }
+
     private static readonly Identifier _identifier = new StringIdentifier("$ValidationResultEnum$");
 
     public override TypeDefinitionClassification Classification =>

@@ -1,3 +1,4 @@
+using Renravel.Common;
 using System;
 using Renravel.Common.Identifiers;
 using Renravel.Dal.Interface.DataCarrier.Project;
@@ -8,6 +9,11 @@ namespace MiriRa.TypeDefinition
 {
 	public class ValidationResultTypeDefinition : ComplexTypeDefinition
 	{
+		public ValidationResultTypeDefinition()
+			: base("ValidationResult", NamespaceInfo.Global, _validationResultTypeId)
+		{
+		}
+
 		/// <summary>
 		/// One fixed identifier shared by every instance, so all validation-result types compare
 		/// and hash as the same type.

@@ -1,3 +1,6 @@
+using Renravel.Common.Utility;
+using System.Linq.Expressions;
+using System;
 using MiriRa.View;
 
 namespace MiriRa.TypeDefinition
@@ -7,6 +10,17 @@ namespace MiriRa.TypeDefinition
   /// </summary>
   public class ViewEnumerationEntryTypeDefinition : ComplexTypeDefinition
   {
+    private void OnPropertyChanged(Expression<Func<ViewEnumerationEntryTypeDefinition, object>> propertyExpression)
+    {
+      OnPropertyChanged(PropertyUtil.GetNameFor(propertyExpression));
+    }
+
+      public ViewEnumerationEntryTypeDefinition(IViewDefinition viewDefinition)
+          : base(viewDefinition.Name, viewDefinition.Namespace, viewDefinition.Id)
+      {
+          ViewDefinition = viewDefinition;
+      }
+
     #region Fields
 
     private IViewDefinition _viewDefinition;

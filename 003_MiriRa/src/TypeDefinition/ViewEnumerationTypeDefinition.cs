@@ -20,6 +20,11 @@ namespace MiriRa.TypeDefinition
   /// </summary>
   public class ViewEnumerationTypeDefinition : StaticNameTypeDefinition, IComplexTypeDefinition
   {
+      public ViewEnumerationTypeDefinition()
+          : base("ViewEnumeration", "Views", CompositeMemberOwnerId, NamespaceInfo.Global)
+      {
+      }
+
     /// <summary>
     /// Fixed identifier so every rebuilt owner carries the same id for the lifetime of the process.
     /// </summary>
@@ -70,6 +75,7 @@ namespace MiriRa.TypeDefinition
       {
         return null;
       }
+      set { }
     } // ModelDefinition
 
 

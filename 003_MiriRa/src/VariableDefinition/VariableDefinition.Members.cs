@@ -1,10 +1,10 @@
+using System.Linq.Expressions;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Renravel.Common;
-using Renravel.Common.AppEnvironment;
 using Renravel.Common.Identifiers;
 using Renravel.Common.Utility;
 using MiriRa.Common;
@@ -323,7 +323,13 @@ namespace MiriRa.VariableDefinition
                 handler(this, eventArgs);
         }
 
-        private void OnPropertyChanged(string propertyName)
+        protected void OnPropertyChanged(Expression<Func<object>> propertyExpression)
+        {
+            var body = propertyExpression.Body is UnaryExpression unary ? unary.Operand : propertyExpression.Body;
+            OnPropertyChanged(((MemberExpression)body).Member.Name);
+        }
+
+        protected void OnPropertyChanged(string propertyName)
         {
             OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
         }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Renravel.Common;
-using Renravel.Common.AppEnvironment;
 using Renravel.Common.Identifiers;
 using Renravel.Common.Utility;
 using MiriRa.Common;

@@ -93,6 +93,14 @@ namespace MiriRa.VariableDefinition
 		public event NotifyCollectionChangedEventHandler CollectionChanged;
 
 		/// <summary>
+		/// Creates a new, empty instance of the VariableCollection class.
+		/// </summary>
+		public VariableDefinitionCollection()
+			: this(new OrderedDictionary<string, IVariableDefinition>(), new OrderedDictionary<string, IVariableDefinition>())
+		{
+		}
+
+		/// <summary>
 		/// Creates a new instance of the VariableCollection class.
 		/// </summary>
 		public VariableDefinitionCollection( IEnumerable<IVariableDefinition> variableDefinitions )

@@ -17,6 +17,18 @@ namespace MiriRa.View
         private IViewElementCompatibility owner;
         private bool isImmutable;
 
+        /// <summary>
+        /// The view elements allowed in one list property of a container view element; its id joins the two ids.
+        /// </summary>
+        public CompatibleContainerElement(Identifier containerViewElementId, Identifier compatiblePropertyId, IViewElementCompatibility owner)
+            : base(new CompoundIdentifier(containerViewElementId, compatiblePropertyId))
+        {
+            this.containerViewElementId = containerViewElementId;
+            this.compatiblePropertyId = compatiblePropertyId;
+            this.owner = owner;
+            compatibleViewElements = new CompatibleViewElementCollection(this);
+        }
+
         public CompatibleViewElementCollection CompatibleViewElements
         {
             get => compatibleViewElements;

@@ -2,6 +2,7 @@ namespace MiriRa.View
 {
   #region Using Directives
 
+  using Renravel.Common;
   using System;
   using System.ComponentModel;
   using System.Diagnostics.CodeAnalysis;
@@ -23,6 +24,17 @@ namespace MiriRa.View
     private CompatibleContainerElement compatibleContainer;
     private Identifier compatibleElementId;
     private bool isImmutable;
+
+    /// <summary>
+    /// Whether a view element may be placed in a container element's list property; keyed by the container and element ids.
+    /// </summary>
+    public CompatibleViewElement(CompatibleContainerElement compatibleContainer, Identifier compatibleElementId, bool allowed)
+      : base(new CompoundIdentifier(compatibleContainer.Id, compatibleElementId))
+    {
+      this.compatibleContainer = compatibleContainer;
+      this.compatibleElementId = compatibleElementId;
+      this.allowed = allowed;
+    }
 
     #endregion
 

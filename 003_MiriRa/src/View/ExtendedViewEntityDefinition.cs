@@ -1,3 +1,5 @@
+using Renravel.Common.Identifiers;
+using Renravel.Dal.Interface.DataCarrier.Project;
 using MiriRa.Entity;
 
 namespace MiriRa.View
@@ -8,6 +10,12 @@ namespace MiriRa.View
     public class ExtendedViewEntityDefinition : ExtendedEntityDefinition
     {
         private readonly IEntityDefinition extendedEntityDefinition;
+
+        public ExtendedViewEntityDefinition(Identifier identifier, IEntityDefinition extendedEntityDefinition, LibraryDco libraryDco)
+            : base(extendedEntityDefinition.Name, identifier, extendedEntityDefinition.Id, libraryDco)
+        {
+            this.extendedEntityDefinition = extendedEntityDefinition;
+        }
 
         public override IEntityDefinition ExtendedEntity => extendedEntityDefinition;
     }

@@ -116,7 +116,7 @@ namespace MiriRa.View
       }
     }
 
-    int ICollection<KeyValuePair<string, object>>.Count
+    public int Count
     {
       get
       {
@@ -132,7 +132,7 @@ namespace MiriRa.View
     {
       get
       {
-        var defaultValues = this.DisplayFieldDetail.DefaultValues.ToDictionary(defaultValue => defaultValue.PropertyName, defaultValue => defaultValue.DefaultValue);
+        var defaultValues = this.DisplayFieldDetail.DefaultValues.ToDictionary(defaultValue => defaultValue.PropertyName, defaultValue => (object)defaultValue.DefaultValue);
         return this.MergeWithUserProperties(defaultValues);
       }
     }
@@ -254,13 +254,13 @@ namespace MiriRa.View
     {
       try
       {
-        var displayFieldDefaultValues = this.DisplayFieldDetail.DefaultValues.ToDictionary(defaultValue => defaultValue.PropertyName, defaultValue => defaultValue.DefaultValue);
+        var displayFieldDefaultValues = this.DisplayFieldDetail.DefaultValues.ToDictionary(defaultValue => defaultValue.PropertyName, defaultValue => (object)defaultValue.DefaultValue);
 
         return this.MergeWithUserProperties(null, displayFieldDefaultValues);
       }
       catch (Exception exception)
       {
-        Common.ExceptionLogger.LogException(exception, $"retrieving user defined property values");
+        Renravel.Common.ExceptionLogger.LogException(exception, $"retrieving user defined property values");
         throw;
       }
 
@@ -274,14 +274,14 @@ namespace MiriRa.View
     {
       try
       {
-        var displayFieldExplicitPropertyValues = this.DisplayFieldDetail.DefaultValues.Where(defaultValue => defaultValue.IsExplicit).ToDictionary(defaultValue => defaultValue.PropertyName, defaultValue => defaultValue.DefaultValue);
-        var displayFieldDefaultValues         = this.DisplayFieldDetail.DefaultValues.Where(defaultValue => !defaultValue.IsExplicit).ToDictionary(defaultValue => defaultValue.PropertyName, defaultValue => defaultValue.DefaultValue);
+        var displayFieldExplicitPropertyValues = this.DisplayFieldDetail.DefaultValues.Where(defaultValue => defaultValue.IsExplicit).ToDictionary(defaultValue => defaultValue.PropertyName, defaultValue => (object)defaultValue.DefaultValue);
+        var displayFieldDefaultValues         = this.DisplayFieldDetail.DefaultValues.Where(defaultValue => !defaultValue.IsExplicit).ToDictionary(defaultValue => defaultValue.PropertyName, defaultValue => (object)defaultValue.DefaultValue);
 
         return this.MergeWithUserProperties(displayFieldExplicitPropertyValues, displayFieldDefaultValues);
       }
       catch (Exception exception)
       {
-        Common.ExceptionLogger.LogException(exception, $"retrieving effective values");
+        Renravel.Common.ExceptionLogger.LogException(exception, $"retrieving effective values");
         throw;
       }
     }
@@ -298,7 +298,7 @@ namespace MiriRa.View
       }
       catch (Exception exception)
       {
-        Common.ExceptionLogger.LogException(exception, string.Format("cloning [{0}]", this.GetType().Name));
+        Renravel.Common.ExceptionLogger.LogException(exception, string.Format("cloning [{0}]", this.GetType().Name));
         throw;
       }
     }
@@ -330,7 +330,7 @@ namespace MiriRa.View
         {
           // Comparison is made on the serialized form because the user value and the default may
           // be held in different representations.
-          IViewFieldEditorPropertyMapper mapper = Common.ServiceLocation.ServiceFactory.Current.GetSingleton<IViewFieldEditorPropertyMapperFactory>().Create(this.DisplayFieldDetail.EditorType);
+          IViewFieldEditorPropertyMapper mapper = Renravel.Common.ServiceLocation.ServiceFactory.Current.GetSingleton<IViewFieldEditorPropertyMapperFactory>().Create(this.DisplayFieldDetail.EditorType);
 
           if (!Equals(mapper.SerializePropertyValue(propertyName, propertyValue), effectiveValue))
           {

@@ -1,3 +1,4 @@
+using MiriRa.BoundedContext;
 using Renravel.Common.Identifiers;
 using MiriRa.Common;
 using MiriRa.Entity;

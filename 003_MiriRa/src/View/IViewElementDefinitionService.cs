@@ -12,7 +12,7 @@ namespace MiriRa.View
     /// <summary>
     /// Specifies the behavior for a user-interface metadata service
     /// </summary>
-    public interface IViewElementDefinitionService : IInheritanceService<IViewElementDefinition>
+    public interface IViewElementDefinitionService : IInheritanceService<IViewElementDefinition>, IPropertiesProviderModelDefinitionServiceBase<IViewElementDefinition>
     {
         /// <summary>
         /// Gets the container element view element definition.
@@ -169,7 +169,7 @@ namespace MiriRa.View
         /// <param name="libraryDco">The library.</param>
         /// <param name="baseModelDefinition">The base model definition.</param>
         /// <returns>An invalid missing view element</returns>
-        IViewElementDefinition CreateMissingViewElement(Identifier missingModelId, LibraryDco libraryDco, IModelDefinition baseModelDefinition);
+        IViewElementDefinition CreateMissingViewElement(Identifier missingModelId, LibraryDco libraryDco, IModelDefinition baseModelDefinition = null);
 
         /// <summary>
         /// Finds the aggregate translation keys for this library

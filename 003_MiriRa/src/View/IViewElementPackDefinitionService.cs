@@ -19,7 +19,7 @@ namespace MiriRa.View
         /// <param name="libraryDco">The library.</param>
         /// <param name="baseModelDefinition">The base model definition.</param>
         /// <returns>An invalid missing view element pack</returns>
-        IViewElementPackDefinition CreateMissingElementPack(Identifier missingModelId, LibraryDco libraryDco, IModelDefinition baseModelDefinition);
+        IViewElementPackDefinition CreateMissingElementPack(Identifier missingModelId, LibraryDco libraryDco, IModelDefinition baseModelDefinition = null);
 
         /// <summary>
         /// Finds the extension view element packs.

@@ -10,6 +10,12 @@ namespace MiriRa.View
     {
         private readonly MissingViewElementDefinition missingViewElementDefinition;
 
+        public MissingFieldValueCollection(MissingViewElementDefinition missingViewElementDefinition)
+            : base(missingViewElementDefinition.LocalDisplayFieldDetails)
+        {
+            this.missingViewElementDefinition = missingViewElementDefinition;
+        }
+
         public override FieldPropertyValueCollection this[string fieldName]
         {
             get

@@ -16,7 +16,6 @@ using MiriRa.BoundedContext;
 using MiriRa.Common;
 using MiriRa.Entity;
 using MiriRa.Project;
-using MiriRa.Serialization;
 using MiriRa.Taxonomy;
 using MiriRa.TypeDefinition;
 
@@ -32,6 +31,11 @@ namespace MiriRa.View
         NamespaceInfo namespaceInfo;
 
         public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
 
         bool isClone;
 

@@ -7,7 +7,7 @@ namespace MiriRa.View
     using Common;
     using Renravel.Common;
     using Renravel.Common.Configuration;
-    using Dal.Interface.DataCarrier;
+    using Renravel.Dal.Interface.DataCarrier;
     using Entity;
     using Localization;
     using Renravel.Common.Identifiers;
@@ -28,7 +28,7 @@ namespace MiriRa.View
         /// <param name="viewDefinition">The transient view definition this preview delegates to.</param>
         /// <param name="operatingContext">The operating context.</param>
         public PreviewViewDefinition(IViewDefinition viewDefinition, IOperatingContext operatingContext = null)
-            : base(viewDefinition)
+            : base(viewDefinition.Id)
         {
             // A null context is stored as given and only reaches the adapter built in
             // CreateInstance.

@@ -13,9 +13,8 @@ using MiriRa.Configuration;
 using MiriRa.Entity;
 using MiriRa.Events;
 using MiriRa.Project;
-using MiriRa.Project.Messages;
 
-using Attribute = Renravel.Common.Attribute.AutoLoadedServiceAttribute;
+using Renravel.Common.Attribute;
 
 namespace MiriRa.View
 {
@@ -23,7 +22,7 @@ namespace MiriRa.View
     /// Provides methods that allow for 
     /// the manipulation of theme resources in the project.
     /// </summary>
-    [Attribute]
+    [AutoLoadedService]
     public class ThemeResourceService : IThemeResourceService, IEditableComponentService
     {
         #region Fields
@@ -232,7 +231,7 @@ namespace MiriRa.View
         }
 
         /// <summary>
-        /// Finds a <see cref="Model.Common.IEditableComponent" /> instance matching the given identifier
+        /// Finds a <see cref="MiriRa.Common.IEditableComponent" /> instance matching the given identifier
         /// </summary>
         IEditableComponent IEditableComponentService.FindById(Identifier identifier)
         {

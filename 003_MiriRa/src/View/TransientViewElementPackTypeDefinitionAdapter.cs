@@ -1,3 +1,4 @@
+using MiriRa.BoundedContext;
 using System.Runtime.CompilerServices;
 using Renravel.Common.Identifiers;
 using MiriRa.Common;
@@ -13,6 +14,15 @@ namespace MiriRa.View {
         /// The view element pack definition to use which has the capability of being changed by the user.
         /// </summary>
         readonly IViewElementPackDefinition viewElementPackDefinition;
+
+        /// <summary>
+        /// The type of an element pack that is being edited and not yet saved.
+        /// </summary>
+        public TransientViewElementPackTypeDefinitionAdapter(IViewElementPackDefinition viewElementPackDefinition, IOperatingContext operatingContext)
+            : base(viewElementPackDefinition.Id, operatingContext)
+        {
+            this.viewElementPackDefinition = viewElementPackDefinition;
+        }
 
         /// <summary>
         /// Gets the model definition the type definition represents.

@@ -165,5 +165,13 @@ namespace MiriRa.View
         public TransientViewTypeDefinitionAdapter(Identifier modelId, IOperatingContext operatingContext) : base(modelId, operatingContext)
         {
         }
+
+        /// <summary>
+        /// The type of a view that is being edited and not yet saved.
+        /// </summary>
+        public TransientViewTypeDefinitionAdapter(IViewDefinition model, IOperatingContext operatingContext) : base(model.Id, operatingContext)
+        {
+            _model = model;
+        }
     }
 }

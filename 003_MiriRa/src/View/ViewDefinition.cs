@@ -1,5 +1,4 @@
 using Renravel.Common;
-using Renravel.Common.ExtensionMethods;
 using Renravel.Common.Identifiers;
 using Renravel.Common.ServiceLocation;
 using Renravel.Common.Utility;

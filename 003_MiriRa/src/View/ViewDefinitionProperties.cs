@@ -1,13 +1,12 @@
+using Renravel.Common;
 using System;
 using System.ComponentModel;
 using System.Linq;
 using System.Linq.Expressions;
-using Prism.Mvvm;
 using Renravel.Common.Utility;
 using MiriRa.Common;
 using MiriRa.Configuration;
 using MiriRa.Project;
-using MiriRa.Security;
 using MiriRa.TypeDefinition;
 using AffectsRenderAttribute=MiriRa.View.Attribute.AffectsRenderAttribute;
 

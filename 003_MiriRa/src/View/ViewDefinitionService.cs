@@ -10,7 +10,6 @@ using Renravel.Common.Events;
 using Renravel.Common.Identifiers;
 using Renravel.Common.ServiceLocation;
 using Renravel.Dal.Interface.DataCarrier;
-using Renravel.Dal.Interface.DataCarrier.Entity;
 using Renravel.Dal.Interface.DataCarrier.Project;
 using MiriRa.BoundedContext;
 using MiriRa.Change;

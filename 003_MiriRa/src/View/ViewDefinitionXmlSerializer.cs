@@ -1,15 +1,16 @@
 namespace MiriRa.View
 {
+    using Renravel.Common;
     using System;
     using System.Xml.Linq;
     using System.Linq;
     using Common;
-    using Common.Attribute;
-    using Common.Exception;
-    using Common.Identifiers;
-    using Common.Utility;
+    using Renravel.Common.Attribute;
+    using Renravel.Common.Exception;
+    using Renravel.Common.Identifiers;
+    using Renravel.Common.Utility;
     using Configuration;
-    using Dal.Interface.DataCarrier.Project;
+    using Renravel.Dal.Interface.DataCarrier.Project;
     using Entity;
     using Project;
     using StringExtensions = System.StringExtensions;

@@ -27,6 +27,20 @@ namespace MiriRa.View
 
     #region Constructors
     /// <summary>
+    /// A diagram of the view elements of a container of the owner model; the connection builder, removers and
+    /// serializer come from the service factory.
+    /// </summary>
+    public ViewDiagramModel(IModelDefinition ownerModelDefinition, string containerElementName)
+      : this(ownerModelDefinition,
+        containerElementName,
+        ServiceFactory.Current.Create<IDiagramConnectionBuilder>(),
+        ServiceFactory.Current.Create<IDiagramConnectionRemover>(),
+        ServiceFactory.Current.Create<IViewDiagramNodeRemover>(),
+        ServiceFactory.Current.Create<IViewDiagramXmlSerializer>())
+    {
+    }
+
+    /// <summary>
     ///   Initializes a new instance of the <see cref="ViewDiagramModel"/> class.
     /// </summary>
     /// <param name="ownerModelDefinition">
@@ -205,7 +219,7 @@ namespace MiriRa.View
     ///   <c>true</c> if node is a compatible child node; otherwise, <c>false</c>.
     /// </returns>
     /// <exception cref="Exception">Exception caught when determining whether ViewDiagramNode [{0}] is compatible with DiagramModel [{1}]</exception>
-    public bool IsCompatibleChildNode(ViewDiagramNode potentialChildNode, Model.BoundedContext.IOperatingContext operatingContext)
+    public bool IsCompatibleChildNode(ViewDiagramNode potentialChildNode, MiriRa.BoundedContext.IOperatingContext operatingContext)
     {
       try
       {
@@ -230,7 +244,7 @@ namespace MiriRa.View
     ///   <c>true</c> if the view element is a compatible child; otherwise, <c>false</c>.
     /// </returns>
     /// <exception cref="Exception">Exception caught when determining if [{0}] is compatible with [{1}]</exception>
-    public bool IsCompatibleChildViewElement(IViewElementDefinition potentialChildViewElement, Model.BoundedContext.IOperatingContext operatingContext)
+    public bool IsCompatibleChildViewElement(IViewElementDefinition potentialChildViewElement, MiriRa.BoundedContext.IOperatingContext operatingContext)
     {
       try
       {
@@ -252,7 +266,7 @@ namespace MiriRa.View
     ///   <c>true</c> if this instance supports compatible children; otherwise, <c>false</c>.
     /// </returns>
     /// <exception cref="Exception">Exception caught when checking whether [{0}] supports compatible view elements</exception>
-    public bool SupportsCompatibleChildren(Model.BoundedContext.IOperatingContext operatingContext)
+    public bool SupportsCompatibleChildren(MiriRa.BoundedContext.IOperatingContext operatingContext)
     {
       try
       {
@@ -273,7 +287,7 @@ namespace MiriRa.View
     /// Returns the view element definitions that are compatible with this diagram.
     /// </returns>
     /// <exception cref="Exception">Exception caught when finding compatible view elements for [{0}]</exception>
-    public IEnumerable<IViewElementDefinition> FindCompatibleViewElements(Model.BoundedContext.IOperatingContext operatingContext)
+    public IEnumerable<IViewElementDefinition> FindCompatibleViewElements(MiriRa.BoundedContext.IOperatingContext operatingContext)
     {
       try
       {
@@ -292,7 +306,7 @@ namespace MiriRa.View
     /// <param name="currentNode">The current node.</param>
     /// <param name="operatingContext">The operating context.</param>
     /// <returns>True if this node is compatible with this diagram.</returns>
-    public bool ApplyDiagramNodeCompatibility(ViewDiagramNode currentNode, Model.BoundedContext.IOperatingContext operatingContext)
+    public bool ApplyDiagramNodeCompatibility(ViewDiagramNode currentNode, MiriRa.BoundedContext.IOperatingContext operatingContext)
     {
       try
       {

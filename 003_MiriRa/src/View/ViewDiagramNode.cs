@@ -304,6 +304,11 @@ namespace MiriRa.View
             }
         }
 
+        protected ViewDiagramNode(ViewDiagramModel diagramModel)
+            : this(GuidIdentifier.NewGuid, diagramModel)
+        {
+        }
+
         protected ViewDiagramNode(Identifier identifier, ViewDiagramModel diagramModel)
         {
             _diagramModel = diagramModel;

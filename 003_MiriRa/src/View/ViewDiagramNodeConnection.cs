@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System;
 using System.Linq;
 using System.Linq.Expressions;
@@ -147,6 +148,18 @@ namespace MiriRa.View
         #endregion
 
         #region Methods
+
+        public ViewDiagramNodeConnection(DiagramConnectionPoint fromConnectionPoint, DiagramConnectionPoint toConnectionPoint)
+            : base(fromConnectionPoint, toConnectionPoint)
+        {
+            Id = GuidIdentifier.NewGuid;
+        }
+
+        public ViewDiagramNodeConnection(DiagramConnectionPoint fromConnectionPoint, DiagramConnectionPoint toConnectionPoint, IList<DiagramConnectionSegment> segments)
+            : base(fromConnectionPoint, toConnectionPoint, segments)
+        {
+            Id = GuidIdentifier.NewGuid;
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static ViewDiagramNodeConnection FromXml(XElement serializedConnection,

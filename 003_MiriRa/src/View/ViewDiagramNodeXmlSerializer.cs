@@ -4,7 +4,6 @@ using Renravel.Common;
 using Renravel.Common.Attribute;
 using Renravel.Common.ServiceLocation;
 
-using Query;
 
 using System;
 using System.Collections.Generic;
@@ -200,7 +199,7 @@ public class ViewDiagramNodeXmlSerializer : IViewDiagramNodeXmlSerializer
         {
             // ID is required here, yet Serialize never writes it. The caller must add it before
             // the element can be read back.
-            var id = Identifiers.Identifier.Parse( serializedElement.RequiredAttribute( "ID" ) );
+            var id = Renravel.Common.Identifiers.Identifier.Parse( serializedElement.RequiredAttribute( "ID" ) );
             var description = serializedElement.OptionalAttribute( "Description" );
             var viewElementIdString = serializedElement.OptionalAttribute( "ViewElementId" );
 
@@ -210,7 +209,7 @@ public class ViewDiagramNodeXmlSerializer : IViewDiagramNodeXmlSerializer
             // be built below, and any other element yields null.
             if( viewElementIdString.IsNotEmpty() )
             {
-                Identifiers.Identifier viewElementId = Identifiers.Identifier.Parse( viewElementIdString );
+                Renravel.Common.Identifiers.Identifier viewElementId = Renravel.Common.Identifiers.Identifier.Parse( viewElementIdString );
                 // Never null: unknown ids produce a placeholder definition.
                 IViewElementDefinition viewElement = FindElement( diagramModel, viewElementId );
 
@@ -253,7 +252,7 @@ public class ViewDiagramNodeXmlSerializer : IViewDiagramNodeXmlSerializer
 
                 if( elementPackIdAttribute != null )
                 {
-                    Identifiers.Identifier viewElementPackId = Identifiers.Identifier.Parse( elementPackIdAttribute );
+                    Renravel.Common.Identifiers.Identifier viewElementPackId = Renravel.Common.Identifiers.Identifier.Parse( elementPackIdAttribute );
                     viewDiagramNode = new ViewElementPackDiagramNode( id, diagramModel, viewElementPackId );
                 }
                 else
@@ -326,9 +325,9 @@ public class ViewDiagramNodeXmlSerializer : IViewDiagramNodeXmlSerializer
     }
 
     [ MethodImpl( MethodImplOptions.NoInlining ) ]
-    private ViewDiagramNode CreateOwnedViewElementDiagramNode( XElement serializedElement, ViewDiagramModel diagramModel, ViewDiagramNode viewDiagramNode, Identifiers.Identifier id )
+    private ViewDiagramNode CreateOwnedViewElementDiagramNode( XElement serializedElement, ViewDiagramModel diagramModel, ViewDiagramNode viewDiagramNode, Renravel.Common.Identifiers.Identifier id )
     {
-        var ownerNodeId = Identifiers.Identifier.Parse( serializedElement.RequiredAttribute( "OwnerNode" ) );
+        var ownerNodeId = Renravel.Common.Identifiers.Identifier.Parse( serializedElement.RequiredAttribute( "OwnerNode" ) );
         var ownerPropertyName = serializedElement.RequiredAttribute( "PropertyName" );
 
         // The owner is resolved lazily from diagramModel.Nodes because the owner node may be read
@@ -341,9 +340,9 @@ public class ViewDiagramNodeXmlSerializer : IViewDiagramNodeXmlSerializer
     }
 
     [ MethodImpl( MethodImplOptions.NoInlining ) ]
-    private ViewDiagramNode CreateListViewElementDiagramNode( XElement serializedElement, ViewDiagramModel diagramModel, ViewDiagramNode viewDiagramNode, Identifiers.Identifier id )
+    private ViewDiagramNode CreateListViewElementDiagramNode( XElement serializedElement, ViewDiagramModel diagramModel, ViewDiagramNode viewDiagramNode, Renravel.Common.Identifiers.Identifier id )
     {
-        var ownerNodeId = Identifiers.Identifier.Parse( serializedElement.RequiredAttribute( "OwnerNode" ) );
+        var ownerNodeId = Renravel.Common.Identifiers.Identifier.Parse( serializedElement.RequiredAttribute( "OwnerNode" ) );
         var propertyName = serializedElement.RequiredAttribute( "PropertyName" );
         var customName = serializedElement.OptionalAttribute<string>( "CustomName", null );
 
@@ -388,7 +387,7 @@ public class ViewDiagramNodeXmlSerializer : IViewDiagramNodeXmlSerializer
     }
 
     [ MethodImpl( MethodImplOptions.NoInlining ) ]
-    private IViewElementDefinition FindElement( ViewDiagramModel diagramModel, Identifiers.Identifier viewElementId )
+    private IViewElementDefinition FindElement( ViewDiagramModel diagramModel, Renravel.Common.Identifiers.Identifier viewElementId )
     {
         // When the id cannot be found, a placeholder is created in the owning library instead of
         // failing the load.

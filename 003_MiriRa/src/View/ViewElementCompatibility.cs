@@ -10,9 +10,9 @@ namespace MiriRa.View
   using Renravel.Common.ServiceLocation;
   using Renravel.Common.Utility;
   using Renravel.Dal.Interface.DataCarrier;
+  using Renravel.Dal.Interface.DataCarrier.Project;
   using MiriRa.BoundedContext;
   using MiriRa.Common;
-  using MiriRa.Library;
   using MiriRa.Project;
   using MiriRa.TypeDefinition;
 
@@ -26,6 +26,15 @@ namespace MiriRa.View
     #region Fields
     private IViewElementCompatibilityXmlSerializer serializer;
     private CompatibleContainerElementCollection containerElements;
+
+    /// <summary>
+    /// The view element compatibilities of one library, stored as its "Compatibilities" model.
+    /// </summary>
+    public ViewElementCompatibility(LibraryDco libraryDco)
+      : base("Compatibilities", CompoundIdentifier.CreateKeyed("Compatibilities", libraryDco.Id), libraryDco, new NamespaceInfo(new LazyLibraryDefinition(libraryDco), ModelType.ViewElementCompatibility))
+    {
+      containerElements = new CompatibleContainerElementCollection(this);
+    }
     #endregion
 
     #region Properties

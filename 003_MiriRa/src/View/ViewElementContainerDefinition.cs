@@ -1,12 +1,14 @@
 namespace MiriRa.View
 {
+    using Renravel.Common;
     using System;
     using System.Collections.Generic;
     using System.Linq;
     using Common;
-    using Common.Identifiers;
-    using Common.Utility;
-    using Dal.Interface.DataCarrier.Project;
+    using Renravel.Common.Identifiers;
+    using ap = MiriRa.ViewElementPropertyNames;
+    using Renravel.Common.Utility;
+    using Renravel.Dal.Interface.DataCarrier.Project;
     using Entity;
     using Project;
     using TypeDefinition;
@@ -38,7 +40,7 @@ namespace MiriRa.View
         public abstract HashSet<IViewElementPackDefinition> RetrieveViewElementPackDependencies();
         public abstract HashSet<IViewElementDefinition> RetrieveViewElementDependencies();
         public abstract void RemoveDependency(IModelDefinition dependency);
-        public abstract IViewElementContainerDefinition CreatePreviewWrapper(Model.BoundedContext.IOperatingContext operatingContext);
+        public abstract IViewElementContainerDefinition CreatePreviewWrapper(MiriRa.BoundedContext.IOperatingContext operatingContext);
         public abstract IEnumerable<ViewDiagramNode> RetrieveAllDiagramNodes();
         protected abstract ViewElementResourceReferenceCollection RetrieveViewElementResourceReferences();
 

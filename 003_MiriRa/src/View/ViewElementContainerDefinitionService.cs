@@ -1,3 +1,4 @@
+using Renravel.Common.Utility;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -188,7 +189,7 @@ namespace MiriRa.View
                 // an entry.
                 var fieldValues = fieldValueProvider.DisplayFieldValues[displayField.FieldName];
 
-                if (fieldValues.IsEmpty() || displayField.EditorType.IsEmpty())
+                if (fieldValues.Count == 0 || displayField.EditorType.IsEmpty())
                 {
                     continue;
                 }

@@ -5,14 +5,12 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using Renravel.Common;
 using Renravel.Common.Attribute;
-using Renravel.Common.ExtensionMethods;
 using Renravel.Common.Utility;
 using MiriRa.BoundedContext;
 using MiriRa.Common;
 using MiriRa.Project;
 using MiriRa.Translation;
 using MiriRa.TypeDefinition;
-using MiriRa.ViewElement;
 
 namespace MiriRa.View {
     /// <summary>

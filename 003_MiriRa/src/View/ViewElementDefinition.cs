@@ -14,6 +14,7 @@ using MiriRa.BoundedContext;
 using MiriRa.Common;
 using MiriRa.Entity;
 using MiriRa.TypeDefinition;
+using ap = MiriRa.ViewElementPropertyNames;
 
 namespace MiriRa.View
 {

@@ -831,7 +831,7 @@ namespace MiriRa.View
       {
          try
          {
-            string definitionXml = _mViewElementDefinitionXmlSerializer.Serialize(modelToPersist);
+            var definitionXml = _mViewElementDefinitionXmlSerializer.Serialize(modelToPersist);
             // The definition is serialized to XML and written to the path taken from its own
             // persistence details.
             Persist(definitionXml, modelToPersist.PersistencePathDetails.GetPersistencePath());

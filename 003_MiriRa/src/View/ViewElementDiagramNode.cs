@@ -6,12 +6,10 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Renravel.Common;
-using Renravel.Common.Extensions;
 using Renravel.Common.Identifiers;
 using Renravel.Common.ServiceLocation;
 using MiriRa.BoundedContext;
 using MiriRa.Common;
-using MiriRa.Common.Extensions;
 using MiriRa.Entity;
 using MiriRa.TypeDefinition;
 

@@ -1,4 +1,3 @@
-using Renravel.Common.XmlImport;
 
 namespace MiriRa.View
 {

@@ -105,7 +105,7 @@ namespace MiriRa.View
             }
             catch (Exception ex)
             {
-                Common.ExceptionLogger.LogException(ex, "getting default child nodes");
+                Renravel.Common.ExceptionLogger.LogException(ex, "getting default child nodes");
                 throw;
             }
         }

@@ -3,8 +3,6 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Renravel.Common;
 using Renravel.Common.Attribute;
-using Renravel.Common.Exceptions;
-using Renravel.Common.Extensions;
 using Renravel.Common.Utility;
 using Renravel.Dal.Interface.DataCarrier.Project;
 using MiriRa.Project;

@@ -7,7 +7,6 @@ using MiriRa.BoundedContext;
 using MiriRa.Common;
 using MiriRa.Entity;
 using MiriRa.Process;
-using MiriRa.Security;
 using MiriRa.TypeDefinition;
 using AffectsRenderAttribute=MiriRa.View.Attribute.AffectsRenderAttribute;
 

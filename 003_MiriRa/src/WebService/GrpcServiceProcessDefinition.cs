@@ -1,5 +1,6 @@
 #region Using Directives
 
+using Renravel.Common;
 using Renravel.Common.Identifiers;
 using Renravel.Common.ServiceLocation;
 using Renravel.Common.Utility;

@@ -4,7 +4,7 @@ namespace MiriRa.WebService
     /// represents a parameter used to call the underlying external referenced service method.
     /// </summary>
     [System.Diagnostics.CodeAnalysis.SuppressMessage("StyleCop.CSharp.ReadabilityRules", "SA1124:Do not use regions", Justification = "Reviewed. Suppression is OK here.")]
-    public class GrpcServiceProcessParameter : IProcessParameter, Common.Identifiers.IIdentifierProvider, System.IEquatable<Common.Identifiers.IIdentifierProvider>, System.ComponentModel.INotifyPropertyChanged, System.ICloneable
+    public class GrpcServiceProcessParameter : IProcessParameter, Renravel.Common.Identifiers.IIdentifierProvider, System.IEquatable<Renravel.Common.Identifiers.IIdentifierProvider>, System.ComponentModel.INotifyPropertyChanged, System.ICloneable
     {
         /// <summary>
         /// The classification of the parameter.
@@ -24,7 +24,7 @@ namespace MiriRa.WebService
         /// <summary>
         /// Gets the identifier for this service instance of a step.
         /// </summary>
-        public Common.Identifiers.Identifier Id { get; private set; }
+        public Renravel.Common.Identifiers.Identifier Id { get; private set; }
 
         /// <summary>
         /// Gets or sets the name of the parameer.
@@ -69,7 +69,7 @@ namespace MiriRa.WebService
                     // The lock is checked only when the value actually differs, so assigning the
                     // current classification to an immutable parameter goes through without a
                     // change.
-                    Common.Utility.Guard.State(this.IsImmutable, () => "Cannot modify immutable variable " + this);
+                    Renravel.Common.Utility.Guard.State(this.IsImmutable, () => "Cannot modify immutable variable " + this);
                     this.variableClassificationType = value;
                 }
             }
@@ -97,7 +97,7 @@ namespace MiriRa.WebService
 
                 // The constructors assign Owner while IsImmutable still holds its default of
                 // false, so this check only applies to later reassignments.
-                Common.Utility.Guard.State(this.IsImmutable, () => "Cannot modify an immutable object.");
+                Renravel.Common.Utility.Guard.State(this.IsImmutable, () => "Cannot modify an immutable object.");
                 this.owningDefinition = value;
             }
         }
@@ -141,14 +141,14 @@ namespace MiriRa.WebService
         /// <param name="dataType">Type of the data.</param>
         /// <param name="parameterDefinitionId">The inputParameter definition id.</param>
         /// <param name="classification">The classification that identifies what inputParameter this is.</param>
-        public GrpcServiceProcessParameter(IGrpcServiceProcessDefinition owner, string name, string contractName, string contractType, TypeDefinition.ITypeDefinition dataType, Common.Identifiers.Identifier parameterDefinitionId = null, TypeDefinition.VariableClassificationType classification = TypeDefinition.VariableClassificationType.None)
+        public GrpcServiceProcessParameter(IGrpcServiceProcessDefinition owner, string name, string contractName, string contractType, TypeDefinition.ITypeDefinition dataType, Renravel.Common.Identifiers.Identifier parameterDefinitionId = null, TypeDefinition.VariableClassificationType classification = TypeDefinition.VariableClassificationType.None)
             : this(owner, name, dataType)
         {
             this.ContractName = contractName;
             this.ContractType = contractType;
             // A supplied definition id is kept as is, which lets a clone or a reloaded parameter
             // compare equal to its source; a fresh GUID is generated only when none is given.
-            this.Id = parameterDefinitionId ?? Common.Identifiers.GuidIdentifier.NewGuid;
+            this.Id = parameterDefinitionId ?? Renravel.Common.Identifiers.GuidIdentifier.NewGuid;
             // This runs after Id is set, so a guard message built from ToString already describes
             // a fully named parameter.
             this.Classification = classification;
@@ -161,7 +161,7 @@ namespace MiriRa.WebService
         /// <returns>
         ///   <c>true</c> if the specified <see cref="Object" /> is equal to this instance; otherwise, <c>false</c>.
         /// </returns>
-        public bool Equals(Common.Identifiers.IIdentifierProvider other) => object.Equals(this.Id, other.Id);
+        public bool Equals(Renravel.Common.Identifiers.IIdentifierProvider other) => object.Equals(this.Id, other.Id);
 
         /// <summary>
         /// Clones this instance.
@@ -187,7 +187,7 @@ namespace MiriRa.WebService
             {
                 // The exception is logged here with this parameter's description and then rethrown
                 // unchanged to the caller.
-                Common.ExceptionLogger.LogException(caughtException, "cloning service process parameter [{0}]", this);
+                Renravel.Common.ExceptionLogger.LogException(caughtException, "cloning service process parameter [{0}]", this);
                 throw;
             }
         }

@@ -93,8 +93,8 @@ namespace MiriRa.WebService
             {
                 // Both guards run before the list is touched, so a failed check leaves the
                 // contents and the listeners unchanged.
-                Common.Utility.Guard.State(this.IsImmutable, () => "Cannot modify an immutable collection.");
-                Common.Utility.Guard.State(!object.Equals(parameter.Owner, this.ownerServiceProcess), () => "Invalid owner.");
+                Renravel.Common.Utility.Guard.State(this.IsImmutable, () => "Cannot modify an immutable collection.");
+                Renravel.Common.Utility.Guard.State(!object.Equals(parameter.Owner, this.ownerServiceProcess), () => "Invalid owner.");
 
                 // Any entry equal to the incoming one, meaning it has the same Id, is removed
                 // first so each Id appears once. Re-adding a parameter therefore moves it to the
@@ -106,7 +106,7 @@ namespace MiriRa.WebService
             }
             catch (Exception caughtException)
             {
-                Common.ExceptionLogger.LogException(caughtException, "adding {0}[{1}]", nameof(GrpcServiceProcessParameter), parameter);
+                Renravel.Common.ExceptionLogger.LogException(caughtException, "adding {0}[{1}]", nameof(GrpcServiceProcessParameter), parameter);
                 throw;
             }
         }
@@ -119,7 +119,7 @@ namespace MiriRa.WebService
         {
             try
             {
-                Common.Utility.Guard.State(this.IsImmutable, () => "Cannot modify an immutable collection.");
+                Renravel.Common.Utility.Guard.State(this.IsImmutable, () => "Cannot modify an immutable collection.");
                 // The result of the list removal is discarded, and the Remove notification is
                 // raised whether or not the parameter was present.
                 _ = this.parameters.Remove(parameter);
@@ -127,7 +127,7 @@ namespace MiriRa.WebService
             }
             catch (Exception caughtException)
             {
-                Common.ExceptionLogger.LogException(caughtException, "removing {0}[{1}]", nameof(GrpcServiceProcessParameter), parameter);
+                Renravel.Common.ExceptionLogger.LogException(caughtException, "removing {0}[{1}]", nameof(GrpcServiceProcessParameter), parameter);
                 throw;
             }
         }
@@ -147,15 +147,15 @@ namespace MiriRa.WebService
             string contractName,
             string contractType,
             TypeDefinition.ITypeDefinition dataType,
-            Common.Identifiers.Identifier parameterDefinitionIdentifier,
+            Renravel.Common.Identifiers.Identifier parameterDefinitionIdentifier,
             TypeDefinition.VariableClassificationType classification = TypeDefinition.VariableClassificationType.None)
         {
             try
             {
                 // The owner and immutability checks run before the parameter is built, so no
                 // instance is created when the collection cannot accept it.
-                Common.Utility.Guard.Null(this.ownerServiceProcess, "Owner is not present");
-                Common.Utility.Guard.State(this.IsImmutable, () => "Cannot modify an immutable view element.");
+                Renravel.Common.Utility.Guard.Null(this.ownerServiceProcess, "Owner is not present");
+                Renravel.Common.Utility.Guard.State(this.IsImmutable, () => "Cannot modify an immutable view element.");
                 var newParam = new GrpcServiceProcessParameter(this.ownerServiceProcess, name, contractName, contractType, dataType, parameterDefinitionIdentifier, classification);
                 // The owner passed to the new parameter is this collection's owner, so the owner
                 // check inside Add matches; it also replaces any entry with the same definition
@@ -165,7 +165,7 @@ namespace MiriRa.WebService
             }
             catch (Exception caughtException)
             {
-                Common.ExceptionLogger.LogException(caughtException, "adding parameter named [{0}]", name);
+                Renravel.Common.ExceptionLogger.LogException(caughtException, "adding parameter named [{0}]", name);
                 throw;
             }
         }
@@ -178,7 +178,7 @@ namespace MiriRa.WebService
         {
             try
             {
-                Common.Utility.Guard.State(this.IsImmutable, () => "Cannot modify an immutable entity.");
+                Renravel.Common.Utility.Guard.State(this.IsImmutable, () => "Cannot modify an immutable entity.");
                 // The matches are copied before removal so the notification can still report them
                 // afterwards. The predicate is evaluated twice, so it must give the same answer
                 // both times. If nothing matches, a Remove notification is still raised with an
@@ -189,7 +189,7 @@ namespace MiriRa.WebService
             }
             catch (Exception caughtException)
             {
-                Common.ExceptionLogger.LogException(caughtException, "removing parameters matching the specified criteria from gRPC service process [{0}]", this.ownerServiceProcess);
+                Renravel.Common.ExceptionLogger.LogException(caughtException, "removing parameters matching the specified criteria from gRPC service process [{0}]", this.ownerServiceProcess);
                 throw;
             }
         }
@@ -205,7 +205,7 @@ namespace MiriRa.WebService
                 // immutability nor raises an event.
                 if (this.parameters.Any())
                 {
-                    Common.Utility.Guard.State(this.IsImmutable, () => "Cannot modify an immutable collection.");
+                    Renravel.Common.Utility.Guard.State(this.IsImmutable, () => "Cannot modify an immutable collection.");
                     // A snapshot is taken before Clear so the notification reports every removed
                     // item.
                     var removedItems = this.parameters.ToList();
@@ -215,7 +215,7 @@ namespace MiriRa.WebService
             }
             catch (Exception caughtException)
             {
-                Common.ExceptionLogger.LogException(caughtException, "clearing parameters");
+                Renravel.Common.ExceptionLogger.LogException(caughtException, "clearing parameters");
                 throw;
             }
         }

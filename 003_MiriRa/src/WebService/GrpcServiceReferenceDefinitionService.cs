@@ -88,7 +88,7 @@ namespace MiriRa.WebService
         #region IModelDefinitionService<IGrpcServiceReferenceDefinition> implementation
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public override void LoadModelDefinitions(IList<Dal.Interface.DataCarrier.ModelDefinitionDco> modelDefinitionDcos,
+        public override void LoadModelDefinitions(IList<Renravel.Dal.Interface.DataCarrier.ModelDefinitionDco> modelDefinitionDcos,
                                                   IOperatingContext                                   operatingContext)
         {
             // Any failure is logged and rethrown, so definitions added before the failing item

@@ -7,6 +7,7 @@ using Renravel.Common.Identifiers;
 using Renravel.Common.Utility;
 using Renravel.Dal.Interface.DataCarrier.Project;
 using MiriRa.TypeDefinition;
+using MiriRa.Project;
 
 namespace MiriRa.WebService
 {
@@ -38,7 +39,7 @@ namespace MiriRa.WebService
                     // The library is wrapped in a LazyLibraryDefinition, so it is resolved only
                     // when the namespace needs it.
                     var namespaceInfo = new NamespaceInfo(grpcServiceReferenceElement.OptionalAttribute("NamespaceExtension"),
-                                                          new Model.Project.LazyLibraryDefinition(libraryDco),
+                                                          new MiriRa.Project.LazyLibraryDefinition(libraryDco),
                                                           ModelType.GrpcServiceReference);
 
                     grpcServiceReferenceDefinition = new GrpcServiceReferenceDefinition(name, id, libraryDco, namespaceInfo);

@@ -4,10 +4,10 @@ using Renravel.Common.Identifiers;
 using Renravel.Dal.Interface.DataCarrier;
 using Renravel.Dal.Interface.DataCarrier.Project;
 using MiriRa.BoundedContext;
-using MiriRa.Builders;
 using MiriRa.Common;
 using MiriRa.Project;
 using MiriRa.TypeDefinition;
+using System.ComponentModel;
 using PropertyChanged;
 using System;
 using System.Collections.Generic;
@@ -22,6 +22,8 @@ namespace MiriRa.WebService
 	[AddINotifyPropertyChangedInterface]
 	public class MissingGrpcServiceProcessDefinition : MissingModelDefinition, IGrpcServiceProcessDefinition
 	{
+		public event PropertyChangedEventHandler PropertyChanged;
+
 		/// <summary>
 		/// The underlying library data carrier object.
 		/// </summary>

@@ -1,9 +1,6 @@
 using System;
 using Renravel.Common;
 using Renravel.Common.Configuration;
-using Renravel.Common.ExtensionMethods;
-using Renravel.Common.Windows.Commands;
-using Renravel.Common.Windows.Mvvm;
 using Renravel.Dal.Interface.DataCarrier.Project;
 using MiriRa.BoundedContext;
 using MiriRa.Common;
@@ -11,15 +8,12 @@ using MiriRa.DataTransfer;
 using MiriRa.Project;
 using MiriRa.TypeDefinition;
 using MiriRa.Validation;
+using System.ComponentModel;
 using PropertyChanged;
 using System.Linq;
 using Renravel.Common.ServiceLocation;
-using MiriRa.TypeDefinition.Xml;
-using MiriRa.WebService.Xml;
 using Renravel.Common.Identifiers;
 using Renravel.Dal.Interface.DataCarrier;
-using Renravel.Dal.Interface.DataCarrier.AssociationIntegrity;
-using MiriRa.AssociationIntegrity;
 using MiriRa.Taxonomy;
 
 namespace MiriRa.WebService
@@ -31,6 +25,8 @@ namespace MiriRa.WebService
     [AddINotifyPropertyChangedInterface]
     public class MissingRestServiceReferenceDefinition : MissingModelDefinition, IRestServiceReferenceDefinition
     {
+        public event PropertyChangedEventHandler PropertyChanged;
+
         private readonly LibraryDco _libraryDco;
 
         public bool IsClone { get; set; }

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using JetBrains.Annotations;
+using Renravel.Common.Attribute;
 using Renravel.Common.Utility.ExternalBehavior.RestService;
 using MiriRa.BoundedContext;
 using MiriRa.DataTransfer;

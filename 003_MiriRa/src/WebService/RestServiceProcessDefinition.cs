@@ -1,5 +1,4 @@
 using Renravel.Common;
-using Renravel.Common.Converters;
 using Renravel.Common.Identifiers;
 using Renravel.Common.ServiceLocation;
 using Renravel.Common.Utility;
@@ -12,7 +11,6 @@ using MiriRa.WebService.Interface;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MiriRa.BoundedContext.Interface;
 
 namespace MiriRa.WebService
 {

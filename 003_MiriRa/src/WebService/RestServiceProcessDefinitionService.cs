@@ -7,10 +7,6 @@ using Renravel.Common;
 using Renravel.Common.Attribute;
 using Renravel.Common.Collection;
 using Renravel.Common.Events;
-using Renravel.Common.ExternalBehavior;
-using Renravel.Common.ExternalBehavior.Outbound;
-using Renravel.Common.ExternalBehavior.Outbound.Request.ExternalService;
-using Renravel.Common.Filter;
 using Renravel.Common.Identifiers;
 using Renravel.Common.ServiceLocation;
 using Renravel.Common.Utility;
@@ -588,7 +584,7 @@ namespace MiriRa.WebService
         {
             try
             {
-                string modelDefinitionAsXml = restServiceProcessDefinitionXmlSerializer.Serialize(modelDefinition);
+                var modelDefinitionAsXml = restServiceProcessDefinitionXmlSerializer.Serialize(modelDefinition);
 
                 Persist(modelDefinitionAsXml, modelDefinition.PersistencePathDetails.GetPersistencePath());
             }

@@ -10,7 +10,6 @@ using Renravel.Common.Identifiers;
 using Renravel.Common.Utility;
 using MiriRa.Common;
 using MiriRa.TypeDefinition;
-using MiriRa.Workflow;
 using MiriRa.WebService.Interface;
 
 namespace MiriRa.WebService

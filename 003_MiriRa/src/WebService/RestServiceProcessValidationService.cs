@@ -7,7 +7,6 @@ using Renravel.Common;
 using Renravel.Common.Utility;
 using MiriRa.BoundedContext;
 using MiriRa.Common;
-using MiriRa.Common.Visitor;
 using MiriRa.TypeDefinition;
 using MiriRa.Validation;
 using MiriRa.WebService.Interface;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Renravel.Common;
 using Renravel.Common.Identifiers;
-using Renravel.Common.Windows.Commands;
-using Renravel.Common.Windows.Mvvm;
 using Renravel.Dal.Interface.DataCarrier.Project;
 using MiriRa.BoundedContext;
 using MiriRa.Common;
@@ -13,7 +11,6 @@ using MiriRa.TypeDefinition;
 using MiriRa.Validation;
 using PropertyChanged;
 using Renravel.Common.ServiceLocation;
-using MiriRa.WebService.Xml;
 
 namespace MiriRa.WebService
 {

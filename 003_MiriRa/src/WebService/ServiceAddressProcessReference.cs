@@ -7,7 +7,7 @@ using Renravel.Common;
 using Renravel.Common.Identifiers;
 using Renravel.Common.Utility;
 using MiriRa.Common;
-using JetBrains.Annotations;
+using Renravel.Common.Attribute;
 using PropertyChanged;
 
 namespace MiriRa.WebService

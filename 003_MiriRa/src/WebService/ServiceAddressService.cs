@@ -14,7 +14,6 @@ using MiriRa.Common;
 using MiriRa.DataTransfer;
 using MiriRa.Project;
 using MiriRa.TypeDefinition;
-using JetBrains.Annotations;
 
 namespace MiriRa.WebService
 {

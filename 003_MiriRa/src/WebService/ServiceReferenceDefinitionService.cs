@@ -3,7 +3,6 @@ using Renravel.Common.Identifiers;
 using Renravel.Common.Utility;
 using Renravel.Dal.Interface.DataCarrier.Project;
 using MiriRa.Common;
-using MiriRa.Shared;
 using System;
 using System.Linq;
 using System.Diagnostics.CodeAnalysis;

@@ -1,3 +1,4 @@
+using System;
 using Renravel.Common;
 using Renravel.Common.Identifiers;
 using Renravel.Dal.Interface.DataCarrier.Project;

@@ -5,13 +5,10 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using Renravel.Common;
 using Renravel.Common.Attribute;
-using Renravel.Common.ExtensionMethods;
-using Renravel.DebuggingClient.DataFormatter;
 using MiriRa.BoundedContext;
 using MiriRa.Common;
 using MiriRa.Translation;
 using MiriRa.TypeDefinition;
-using MiriRa.TypeDefinition.JIT;
 using MiriRa.WebService.Interface;
 
 namespace MiriRa.WebService

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Runtime.CompilerServices;
 using Renravel.Common;
-using Renravel.Common.ExtensionMethods;
 using MiriRa.BoundedContext;
 using MiriRa.Common;
 using MiriRa.Translation;

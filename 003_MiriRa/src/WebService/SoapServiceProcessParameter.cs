@@ -1,10 +1,11 @@
 namespace MiriRa.WebService
 {
+    using Renravel.Common;
     using System;
     using System.ComponentModel;
     using Common;
-    using Common.Identifiers;
-    using Common.Utility;
+    using Renravel.Common.Identifiers;
+    using Renravel.Common.Utility;
     using PropertyChanged;
     using TypeDefinition;
 
@@ -81,7 +82,6 @@ namespace MiriRa.WebService
         ///<summary>
         /// Occurs when a property value changes.
         ///</summary>
-        [SuppressPropertyChangedWarnings]
         public event PropertyChangedEventHandler PropertyChanged;
 
         ///<summary>

@@ -1,13 +1,14 @@
 namespace MiriRa.WebService
 {
+    using Renravel.Common;
     using System;
     using System.Collections;
     using System.Collections.Generic;
     using System.Collections.Specialized;
     using System.Linq;
     using Common;
-    using Common.Identifiers;
-    using Common.Utility;
+    using Renravel.Common.Identifiers;
+    using Renravel.Common.Utility;
     using Interface;
     using TypeDefinition;
 

@@ -4,7 +4,6 @@ using System.Linq.Expressions;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Renravel.Common;
-using Renravel.Common.ExtensionMethods;
 using Renravel.Common.Utility;
 using MiriRa.BoundedContext;
 using MiriRa.Common;
@@ -91,7 +90,7 @@ namespace MiriRa.WebService
             {
                 // Reads each property by reflection so that one loop can serve the whole list of
                 // settings.
-                PropertyInfo propertyInfo = expression.GetPropertyInfo<ISoapServiceProcessDefinition>();
+                PropertyInfo propertyInfo = PropertyUtil.GetPropertyInfo(expression);
                 var value = propertyInfo.GetValue(serviceProcessDefinition, null);
 
                 // && binds tighter than ||, so a null value fails for any property type. A string

@@ -5,7 +5,7 @@ using Renravel.Common.ServiceLocation;
 using MiriRa.BoundedContext;
 using MiriRa.DataTransfer;
 using MiriRa.TypeDefinition;
-using JetBrains.Annotations;
+using Renravel.Common.Attribute;
 using Renravel.Dal.Interface.DataCarrier.Project;
 
 namespace MiriRa.WebService

@@ -9,7 +9,6 @@ using Renravel.Dal.Interface.DataCarrier;
 using Renravel.Dal.Interface.DataCarrier.Project;
 using MiriRa.BoundedContext;
 using MiriRa.Common;
-using MiriRa.Templates;
 using MiriRa.Project;
 using MiriRa.Taxonomy;
 using MiriRa.TypeDefinition;
@@ -40,6 +39,11 @@ namespace MiriRa.WebService.GrpcReference
         #region Events
 
         public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
 
         #endregion Events
 

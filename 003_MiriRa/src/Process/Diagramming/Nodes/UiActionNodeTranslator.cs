@@ -5,12 +5,9 @@ using System.Linq;
 using Renravel.Common;
 using Renravel.Common.Attribute;
 using Renravel.Common.Identifiers;
-using Renravel.Common.LogAppender;
 using MiriRa.Common;
 using MiriRa.Expression;
-using MiriRa.Querying;
 using MiriRa.TypeDefinition;
-using MiriRa.Utility.Validation;
 using MiriRa.View;
 using MiriRa.Translation;
 

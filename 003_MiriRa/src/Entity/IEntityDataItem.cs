@@ -1,0 +1,9 @@
+namespace MiriRa.Entity
+{
+    /// <summary>
+    /// An item shown in an entity editor's lists: a property, an enumeration entry, a tag, a data entry.
+    /// </summary>
+    public interface IEntityDataItem
+    {
+    }
+}
