@@ -13,19 +13,7 @@ namespace Grammar.Tests
             "EndRestServiceDataTransfer";
 
         // As RenravelLibrary.GenerateLibraryCSharp runs it.
-        private static bool Run(GrammarBuildHarness harness)
-        {
-            var gateway = new DataTransferParserGateway();
-            gateway.RegisterLogger(harness);
-            try
-            {
-                return gateway.Parse(harness.Settings);
-            }
-            finally
-            {
-                gateway.UnregisterLogger();
-            }
-        }
+        private static bool Run(GrammarBuildHarness harness) => harness.Parse(new DataTransferParserGateway());
 
         [Fact]
         public void RestDataTransferBecomesAContractClass()

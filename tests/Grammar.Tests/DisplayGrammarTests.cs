@@ -25,19 +25,7 @@ namespace Grammar.Tests
             "    }\r\n" +
             "EndDisplay";
 
-        private static bool Run(GrammarBuildHarness harness)
-        {
-            var gateway = new DisplayParserGateway();
-            gateway.RegisterLogger(harness);
-            try
-            {
-                return gateway.Parse(harness.Settings);
-            }
-            finally
-            {
-                gateway.UnregisterLogger();
-            }
-        }
+        private static bool Run(GrammarBuildHarness harness) => harness.Parse(new DisplayParserGateway());
 
         [Fact]
         public void DisplayBecomesAnHtmlPage()

@@ -14,15 +14,7 @@ namespace Grammar.Tests
         {
             var gateway = new EntityParserGateway();
             gateway.Flush();
-            gateway.RegisterLogger(harness);
-            try
-            {
-                return gateway.Parse(harness.Settings);
-            }
-            finally
-            {
-                gateway.UnregisterLogger();
-            }
+            return harness.Parse(gateway);
         }
 
         [Fact]

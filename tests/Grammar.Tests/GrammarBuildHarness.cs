@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Microsoft.Build.Framework;
 using VelroLor.Grammar.Common.Configuration;
+using VelroLor.Grammar.Common.Interface;
 using Xunit;
 
 // The gateways share one cached parser per grammar and the grammar parts append to one exception log file.
@@ -40,6 +41,20 @@ namespace Grammar.Tests
         }
 
         /// <summary>Writes one model's IL text as the build service names it.</summary>
+        // As the studio's build runs a gateway: logger registered for the parse only.
+        public bool Parse(IParserGateway gateway)
+        {
+            gateway.RegisterLogger(this);
+            try
+            {
+                return gateway.Parse(Settings);
+            }
+            finally
+            {
+                gateway.UnregisterLogger();
+            }
+        }
+
         public void WriteIl(string fileName, string text) => File.WriteAllText(Path.Combine(Settings.InputPath, fileName), text);
 
         /// <summary>The generated file whose name ends so (the writers join paths with '\').</summary>

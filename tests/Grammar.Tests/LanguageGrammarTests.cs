@@ -16,19 +16,7 @@ namespace Grammar.Tests
             "}\r\n" +
             "EndLocale";
 
-        private static bool Run(GrammarBuildHarness harness)
-        {
-            var gateway = new LanguageParserGateway();
-            gateway.RegisterLogger(harness);
-            try
-            {
-                return gateway.Parse(harness.Settings);
-            }
-            finally
-            {
-                gateway.UnregisterLogger();
-            }
-        }
+        private static bool Run(GrammarBuildHarness harness) => harness.Parse(new LanguageParserGateway());
 
         [Fact]
         public void LocaleBecomesAJsonFileOfTheWebProject()

@@ -11,18 +11,7 @@ namespace Grammar.Tests
         private static string Process(string name) => $"Process Shop.Sales.{name}\n    Outputs.Total = Inputs.Quantity\nEndProcess\n" + Io;
 
         // As RenravelProject.ComputeCSharpLibraryCode and RenravelLibrary.GenerateLibraryCSharp run it.
-        private static bool Run(IParserGateway gateway, GrammarBuildHarness harness)
-        {
-            gateway.RegisterLogger(harness);
-            try
-            {
-                return gateway.Parse(harness.Settings);
-            }
-            finally
-            {
-                gateway.UnregisterLogger();
-            }
-        }
+        private static bool Run(IParserGateway gateway, GrammarBuildHarness harness) => harness.Parse(gateway);
 
         private static bool Run(GrammarBuildHarness harness)
         {

@@ -26,19 +26,7 @@ namespace Grammar.Tests
             "    Integer Temperature MapsTo int temperature\r\n\r\n" +
             "EndSoapServiceProcessOutputs\r\n";
 
-        private static bool Run(GrammarBuildHarness harness)
-        {
-            var gateway = new ServiceProcessParserGateway();
-            gateway.RegisterLogger(harness);
-            try
-            {
-                return gateway.Parse(harness.Settings);
-            }
-            finally
-            {
-                gateway.UnregisterLogger();
-            }
-        }
+        private static bool Run(GrammarBuildHarness harness) => harness.Parse(new ServiceProcessParserGateway());
 
         [Fact]
         public void SoapServiceProcessBecomesClientAndProcessClasses()

@@ -7,18 +7,7 @@ namespace Grammar.Tests
     // View and view-element parsers share one Irony parser, so their tests stay in one class.
     public class ViewGrammarTests
     {
-        private static bool Run(IParserGateway gateway, GrammarBuildHarness harness)
-        {
-            gateway.RegisterLogger(harness);
-            try
-            {
-                return gateway.Parse(harness.Settings);
-            }
-            finally
-            {
-                gateway.UnregisterLogger();
-            }
-        }
+        private static bool Run(IParserGateway gateway, GrammarBuildHarness harness) => harness.Parse(gateway);
 
         private static string OrderPage(string annotation) =>
             "View Sales.View.OrderPage (Id=\"v11\")" + annotation + "\r\n" +
