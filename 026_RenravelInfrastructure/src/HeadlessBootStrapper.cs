@@ -52,7 +52,7 @@ namespace Renravel.Infrastructure
             // access. Later assemblies may rely on mappings made by earlier ones.
             container.Resolve<Renravel.Infrastructure.AssemblyInitializer>().Initialize();
             container.Resolve<Common.AssemblyInitializer>().Initialize();
-            container.Resolve<Model.AssemblyInitializer>().Initialize();
+            container.Resolve<MiriRa.AssemblyInitializer>().Initialize();
             container.Resolve<Dal.AssemblyInitializer>().Initialize();
             return container;
         }

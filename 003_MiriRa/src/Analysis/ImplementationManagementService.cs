@@ -755,7 +755,7 @@ namespace MiriRa.Analysis
                     // Enumeration entities need the enumeration-specific extension type. Every
                     // other entity gets a plain extension with a fresh id, merged from the
                     // entity's id.
-                    var extendedEntity = entity is EnumerationEntityDefinition ? new ExtendedEnumerationEntityDefinition(entity.Name, GuidIdentifier.NewGuid, entity.Id, implementationLibrary.LibraryDco) : new ExtendedEntityDefinition(entity.Name, GuidIdentifier.NewGuid, entity.Id, implementationLibrary.LibraryDco);
+                    var extendedEntity = entity is EnumerationEntityDefinition ? (IExtendedEntityDefinition)new ExtendedEnumerationEntityDefinition(entity.Name, GuidIdentifier.NewGuid, entity.Id, implementationLibrary.LibraryDco) : new ExtendedEntityDefinition(entity.Name, GuidIdentifier.NewGuid, entity.Id, implementationLibrary.LibraryDco);
 
                     extendedEntity.Namespace = new NamespaceInfo(implementationLibrary, extendedEntity.ModelType);
                     extendedEntity.Refresh();
@@ -1034,7 +1034,7 @@ namespace MiriRa.Analysis
                 {
                     // The count covers the whole build location, not just the CSharp folder. It
                     // includes both cs and html files.
-                    projectMetrics.GeneratedLinesOfCode = FileSystemAccessService.Current.CalculateFileLineCount(lastBuildLocation, "cs", "html");
+                    projectMetrics.GeneratedLinesOfCode = FileSystemAccessService.Current.CalculateFileLineCount(lastBuildLocation, new[] { "cs", "html" });
                 }
             }
         }

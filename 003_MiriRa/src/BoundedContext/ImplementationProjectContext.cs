@@ -479,7 +479,7 @@ namespace MiriRa.BoundedContext
 
 			// Is the given element pack being derived from another element pack?
 			// If it is then retrieve the current element pack state.
-			IViewElementPackDefinition currentElementPack = TranslationModelManagementService.Current.FindReplacementElementPack(initialElementPack, context: this);
+			IViewElementPackDefinition currentElementPack = TranslationModelManagementService.Current.FindReplacementElementPack(initialElementPack, this);
 
 			// The process is only included for an extended element pack of the context in which no process property derives from the process.
 			return this.CanInclude(currentElementPack)

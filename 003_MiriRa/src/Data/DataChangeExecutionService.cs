@@ -636,23 +636,23 @@ namespace MiriRa.Data
             switch (operableDataEntry.ChangeType)
             {
                case ChangeType.Add:
-                  dataRow.Operation = RowOperation.InsertRow;
+                  dataRow.Operation = RowOperation.Insert;
                   break;
                case ChangeType.Update:
-                  dataRow.Operation = RowOperation.UpdateRow;
+                  dataRow.Operation = RowOperation.Update;
                   break;
                case ChangeType.Delete:
                   dataRow.Operation = RowOperation.Delete;
                   break;
-               // Change types not listed give RowOperation.Null.
+               // Change types not listed give RowOperation.NoOp.
                default:
-                  dataRow.Operation = RowOperation.Null;
+                  dataRow.Operation = RowOperation.NoOp;
                   break;
             }
          }
          else
          {
-            dataRow.Operation = RowOperation.InsertRow;
+            dataRow.Operation = RowOperation.Insert;
          }
 
          return dataRow;
@@ -672,22 +672,22 @@ namespace MiriRa.Data
             switch (operableDataEntry.ChangeType)
             {
                case ChangeType.Add:
-                  dataRow.Operation = RowOperation.InsertRow;
+                  dataRow.Operation = RowOperation.Insert;
                   break;
                case ChangeType.Update:
-                  dataRow.Operation = RowOperation.UpdateRow;
+                  dataRow.Operation = RowOperation.Update;
                   break;
                case ChangeType.Delete:
                   dataRow.Operation = RowOperation.Delete;
                   break;
                default:
-                  dataRow.Operation = RowOperation.Null;
+                  dataRow.Operation = RowOperation.NoOp;
                   break;
             }
 
             // An update row writes only the changed values; every other operation writes all
             // values.
-            if (dataRow.Operation == RowOperation.UpdateRow)
+            if (dataRow.Operation == RowOperation.Update)
             {
                foreach (DataValue dataValue in operableDataEntry.ChangedDataValues)
                {
@@ -704,7 +704,7 @@ namespace MiriRa.Data
          }
          else
          {
-            dataRow.Operation = RowOperation.InsertRow;
+            dataRow.Operation = RowOperation.Insert;
 
             foreach (DataValue dataValue in dataEntry.DataValues)
             {

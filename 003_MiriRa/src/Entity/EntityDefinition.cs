@@ -358,7 +358,7 @@ namespace MiriRa.Entity
                 // same id makes ToDictionary throw.
                 var resultEntity = XmlSerializer.Deserialize(XmlSerializer.Serialize(this), LibraryDefinition.LibraryDco, EntityDefinitionService.Current.RetrieveDefinitions(GlobalContext.Current).ToDictionary(definition => definition.Id));
                 // A clone is always editable, whatever the immutability of the source.
-                resultEntity.SetImmutability(false);
+                ((EntityDefinition)resultEntity).SetImmutability(false);
                 resultEntity.IsClone = true;
                 return resultEntity;
             }

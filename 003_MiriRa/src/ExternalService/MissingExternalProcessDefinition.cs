@@ -20,7 +20,6 @@ using ExceptionLogger = Renravel.Common.ExceptionLogger;
 
 namespace MiriRa.ExternalService
 {
-	[AddINotifyPropertyChangedInterface]
 	public class MissingExternalProcessDefinition : MissingModelDefinition, IExternalProcessDefinition
 	{
 		public event PropertyChangedEventHandler PropertyChanged;

@@ -30,7 +30,7 @@ namespace MiriRa.Process {
         return string.Format(
             "Load {0} {1} {2} {3} event {4}",
             ResultType.RetrieveFriendlyName().ToLower(),
-            TargetVariable.RetrieveFriendlyName(writeMode: false),
+            TargetVariable.RetrieveFriendlyName(false),
             Convert.ToString(LookupMode).ToLower(),
             UiEventVariable,
             RetrieveCriteriaValue());

@@ -195,7 +195,7 @@ namespace MiriRa.Process
 				{
 					// The UI parameter list item is expected to expose a "Value" member. If it
 					// does not, the translation gets no destination type and skips conversion.
-					var uiParameterProperty = listItemTypeDefinition.InnerTypeDefinition.Variables.FirstOrDefault(member => member.MemberName == "Value");
+					var uiParameterProperty = ((ITypeMemberContainer)listItemTypeDefinition.InnerTypeDefinition).Variables.FirstOrDefault(member => member.MemberName == "Value");
 
 					if (listManagementInstructionNode.UiParameter.Expression != null)
 					{
@@ -531,7 +531,7 @@ namespace MiriRa.Process
 					if (property.Value != null)
 					{
 						var memberTypeDefinition = typeDefinition.HasMembers
-							? typeDefinition.Members.FirstOrDefault(definition => definition.MemberName == name) as IVariableDefinition
+							? ((ITypeMemberContainer)typeDefinition).Members.FirstOrDefault(definition => definition.MemberName == name) as IVariableDefinition
 							: null;
 
 						value = translateExpression(property.Value, memberTypeDefinition);
@@ -596,7 +596,7 @@ namespace MiriRa.Process
 
 				this.writer.WriteVariableInitializationIl(responseVariable, uiParametersListTypeDefinition, uiParametersListTypeDefinition.NormalizedName(), null, isLocalVariableDeclared);
 
-				var valueProperty = uiParametersListTypeDefinition.InnerTypeDefinition.Variables.FirstOrDefault(member => member.MemberName == "Value");
+				var valueProperty = ((ITypeMemberContainer)uiParametersListTypeDefinition.InnerTypeDefinition).Variables.FirstOrDefault(member => member.MemberName == "Value");
 
 				foreach (var parameter in createUiParametersInstructionNode.Parameters)
 				{

@@ -20,6 +20,7 @@ namespace MiriRa.Process
     /// <summary>
     /// A process definition that loads the actual process definition on first use
     /// </summary>
+    [PropertyChanged.DoNotNotify]
     public class LazyProcessDefinition : IdentifierProvider,
                                            IProcessDefinition
     {

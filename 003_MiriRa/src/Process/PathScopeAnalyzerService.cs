@@ -116,6 +116,17 @@ namespace MiriRa.Process
             return worker.ToList();
         }
 
+        /// <summary>
+        /// Returns the node where the branches of the scoped node join again: the first node after
+        /// it that every given path holds. Null when its branches never rejoin.
+        /// </summary>
+        private static IProcessNode GetPathScopedSection(IProcessNode scopedNode, List<ProcessNodePath> processNodePaths)
+        {
+            var sharedNodes = GetPathScopedSection(processNodePaths);
+
+            return processNodePaths.First().Nodes.SkipWhile(node => node != scopedNode).Skip(1).FirstOrDefault(node => sharedNodes.Contains(node) && IsDivergingNode(node));
+        }
+
         private static bool IsScopedNode(IProcessNode processNode) => 
             processNode is IScopedProcessNode && !(processNode is StartNode);
 

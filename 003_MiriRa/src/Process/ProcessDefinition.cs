@@ -376,7 +376,7 @@ namespace MiriRa.Process
         {
             // Read from the user settings each time, so the value is per user and per process Id
             // rather than stored on this instance.
-            get { return Settings.Current.UserSettings.IsDiagnosticModeEnabledForProcess(DiagnosticMode.Debugging, Id); }
+            get { return Settings.Current.UserSettings.IsDiagnosticModeEnabledForProcess(DiagnosticMode.Debug, Id); }
             set
             {
                 // Comparing against the current setting avoids writing the settings and raising a
@@ -389,11 +389,11 @@ namespace MiriRa.Process
                 var settings = Settings.Current.UserSettings;
                 if (value)
                 {
-                    settings.EnableDiagnosticsForProcess(DiagnosticMode.Debugging, Id);
+                    settings.EnableDiagnosticsForProcess(DiagnosticMode.Debug, Id);
                 }
                 else
                 {
-                    settings.DisableDiagnosticsForProcess(DiagnosticMode.Debugging, Id);
+                    settings.DisableDiagnosticsForProcess(DiagnosticMode.Debug, Id);
                 }
 
                 OnPropertyChanged(prop => IsDebuggingEnabled);

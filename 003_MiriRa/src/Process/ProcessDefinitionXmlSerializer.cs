@@ -393,7 +393,7 @@ namespace MiriRa.Process
                             VariableType.Input,
                             classification);
 
-                        processDefinition.AddInputOutput(existingEventDetailVariableDefinitionV, allowOverride: true);
+                        processDefinition.AddInputOutput(existingEventDetailVariableDefinitionV, overwriteExisting: true);
                     }
                 }
             }

@@ -293,7 +293,7 @@ namespace MiriRa.Process {
                         // at run time.
                         writer.WriteBeginIfBlock( String.Format( "{0}( Inputs.{1} )" , ProcessIlKeywordProviderService.IsNotMissing , currentUserVariableDefinition.MemberName ) );
 
-                        writer.WriteAssignment( "Outputs.IdentityToken" , identityToken );
+                        writer.WriteAssignment( "Outputs.IdentityToken" , identityToken , false );
 
                         writer.WriteEndBlock();
 

@@ -32,7 +32,7 @@ namespace MiriRa.Process
                 }
 
                 var builder = new StringBuilder();
-                builder.AppendFormat("Save {0}", EntityExpressions.First().RetrieveFriendlyName(removeNamespaceDelimiter: false));
+                builder.AppendFormat("Save {0}", EntityExpressions.First().RetrieveFriendlyName(false));
 
                 if (EntityExpressions.Count() > 1)
                 {

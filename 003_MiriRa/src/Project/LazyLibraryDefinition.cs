@@ -17,6 +17,7 @@ namespace MiriRa.Project
 	/// Stands for the library of a library DCO while models are being loaded; the loaded library definition is
 	/// looked up by the DCO's id on first use and every member is read from it.
 	/// </summary>
+	[PropertyChanged.DoNotNotify]
 	public class LazyLibraryDefinition : ILibraryDefinition
 	{
 		private readonly LibraryDco libraryDco;

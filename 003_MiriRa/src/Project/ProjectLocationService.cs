@@ -964,7 +964,7 @@ namespace MiriRa.Project
         {
             // A new DAO is created for each call without a transaction, even while _transaction is
             // set.
-            var locationDao = this._locationDaoFactory.Create(locationDco, useTransaction: false);
+            var locationDao = this._locationDaoFactory.Create(locationDco);
             // Every DAO lookup publishes the location's current availability, so nearly every
             // public call in this service raises a LocationAvailabilityChangeEvent.
             LocationAvailabilityChangeEvent.PublishEvent(new LocationAvailabilityChangeEventData(locationDao.Availability));

@@ -22,7 +22,6 @@ namespace MiriRa.Taxonomy
 
     #endregion
 
-    [AddINotifyPropertyChangedInterface]
     public class CategoryIcon : IdentifierProvider, IEditableComponent, INotifyPropertyChanged
     {
         #region Events

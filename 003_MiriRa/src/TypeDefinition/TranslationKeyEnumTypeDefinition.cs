@@ -61,7 +61,7 @@ namespace MiriRa.TypeDefinition
 
     public override IModelDefinition ModelDefinition { get => null; set { } }
 
-    public IEnumerable<IBasicVariableDefinition> Members => _TypeDefinition.Members;
+    public IEnumerable<IBasicVariableDefinition> Members => ((ITypeMemberContainer)_TypeDefinition).Members;
 
     public IEnumerable<IMethodDefinition> Methods => _TypeDefinition.Methods;
 

@@ -202,7 +202,7 @@ namespace MiriRa.Utility
           service.RetrieveDefinitions(operatingContext)
            .Where(definition => definition.Namespace != null)
            .OrderBy(definition => definition.Namespace.Components.Length)
-           .ForAll(definition => m_FragmentAggregator.Add(definition.Namespace));
+           .ToList().ForEach(definition => m_FragmentAggregator.Add(definition.Namespace));
       });
     }
   }

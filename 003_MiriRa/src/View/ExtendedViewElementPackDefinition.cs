@@ -84,7 +84,7 @@ namespace MiriRa.View
                 }
 
                 _lastKnownName = value;
-                OnPropertyChanged(p => p.LastKnownName);
+                OnPropertyChanged(nameof(LastKnownName));
             }
         }
 
@@ -119,13 +119,13 @@ namespace MiriRa.View
                 _mergedFromId = value;
                 // Every property derived from the merge source is announced, since changing the id
                 // changes all of them.
-                OnPropertyChanged(p => p.MergedFrom);
+                OnPropertyChanged(nameof(MergedFrom));
                 OnPropertyChanged(p => p.HasMissingDependency);
                 OnPropertyChanged(p => p.ViewDiagramModel);
                 OnPropertyChanged(p => p.Name);
                 OnPropertyChanged(p => p.Tags);
                 OnPropertyChanged(p => p.IsMissingModel);
-                OnPropertyChanged(p => p.MergedFromId);
+                OnPropertyChanged(nameof(MergedFromId));
             }
         }
 

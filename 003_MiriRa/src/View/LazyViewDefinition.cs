@@ -18,6 +18,7 @@ namespace MiriRa.View
     /// Wraps a screen definition known only by its identifier. Nothing is fetched until a member is
     /// used. After that, every property and operation passes through to the loaded definition.
     /// </summary>
+    [PropertyChanged.DoNotNotify]
     public class LazyViewDefinition : IdentifierProvider, IViewDefinition
     {
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged

@@ -306,7 +306,7 @@ namespace MiriRa.View
                     IncreaseIndent();
 
                     WriteLine("{0} = \"{1}\"", ViewElementConstantsHelper.WebConfig.NamePropertyAccessor, parameter.ParameterName);
-                    WriteLine("{0} = {1}( \"{2}\" )", ViewElementConstantsHelper.WebConfig.ValuePropertyAccessor, ViewElementConstantsHelper.AppSettings.BuildMethodCall(AppSettingMethodType.Read), parameter.ParameterName);
+                    WriteLine("{0} = {1}( \"{2}\" )", ViewElementConstantsHelper.WebConfig.ValuePropertyAccessor, ViewElementConstantsHelper.AppSettings.BuildMethodCall(AppSettingMethodType.Text), parameter.ParameterName);
 
                     DecreaseIndent();
                     // The doubled braces are format escapes, so each of these writes a single

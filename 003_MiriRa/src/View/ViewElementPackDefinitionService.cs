@@ -98,7 +98,7 @@ public class ViewElementPackDefinitionService : ViewElementContainerDefinitionSe
             // The deserializer receives ModelDefinitions as it fills up, so definitions loaded
             // earlier by the dependency load can be resolved by later ones. A null result is
             // skipped rather than added.
-            this.PerformDependencyLoad<ModelDefinitionDco>(modelDefinitionDcos, this.viewElementPackDefinitionXmlSerializer, currentModelDefinition =>
+            this.PerformDependencyLoad(modelDefinitionDcos, this.viewElementPackDefinitionXmlSerializer, currentModelDefinition =>
             {
                 var modelDefinition = this.viewElementPackDefinitionXmlSerializer.Deserialize(currentModelDefinition.ModelDefinitionXml, this.ModelDefinitions, currentModelDefinition.Library, loadContext);
                 if (modelDefinition != null)

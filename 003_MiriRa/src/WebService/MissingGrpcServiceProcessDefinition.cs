@@ -19,7 +19,6 @@ namespace MiriRa.WebService
 	/// <summary>
 	/// A definition for a missing gRPC service process definition.
 	/// </summary>
-	[AddINotifyPropertyChangedInterface]
 	public class MissingGrpcServiceProcessDefinition : MissingModelDefinition, IGrpcServiceProcessDefinition
 	{
 		public event PropertyChangedEventHandler PropertyChanged;

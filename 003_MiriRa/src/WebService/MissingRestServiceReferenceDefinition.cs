@@ -22,7 +22,6 @@ namespace MiriRa.WebService
     /// Stands in for a REST service reference that could not be resolved, answering with fixed
     /// values so dependent models still load.
     /// </summary>
-    [AddINotifyPropertyChangedInterface]
     public class MissingRestServiceReferenceDefinition : MissingModelDefinition, IRestServiceReferenceDefinition
     {
         public event PropertyChangedEventHandler PropertyChanged;

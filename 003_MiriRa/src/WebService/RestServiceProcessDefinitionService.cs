@@ -885,7 +885,7 @@ namespace MiriRa.WebService
         {
             var libraryDco = context.ServiceReference.LibraryDefinition.LibraryDco;
             var guidIdentifier = GuidIdentifier.NewGuid;
-            IEntityDefinition entityDefinition = new Entity.DataTransferEntityDefinition(null, guidIdentifier, libraryDco);
+            var entityDefinition = new Entity.DataTransferEntityDefinition(null, guidIdentifier, libraryDco);
             var result = new DataTransferDefinition(restEntity.Name, guidIdentifier, context.ServiceReference, entityDefinition, libraryDco);
 
             // The contract name is the REST entity name, which is the key every name lookup in

@@ -76,7 +76,7 @@ namespace MiriRa.WebService
         {
             try
             {
-                ISoapServiceReferenceDefinition soapServiceReferenceDefinition = null;
+                SoapServiceReferenceDefinition soapServiceReferenceDefinition = null;
                 // The root element must be named SoapServiceReference. Only if it is found is a
                 // definition built; otherwise this method returns null.
                 var soapServiceReferenceElement = modelDefinitionXml.RequiredElement(@"SoapServiceReference");

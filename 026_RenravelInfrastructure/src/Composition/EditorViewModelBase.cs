@@ -8,10 +8,10 @@ namespace Renravel.Infrastructure.Composition
     using Common.Events;
     using Dal.Interface;
     using Dal.Interface.DataCarrier;
-    using Identifiers;
-    using Model.Common;
-    using Model.Events;
-    using Model.Project;
+    using Common.Identifiers;
+    using MiriRa.Common;
+    using MiriRa.Events;
+    using MiriRa.Project;
     using Navigation;
     using Prism.Commands;
     using Prism.Regions;
@@ -487,7 +487,7 @@ namespace Renravel.Infrastructure.Composition
                 {
                     // In background mode the caller returns at once and VersionControlStatusInfo
                     // still holds the old value until the task completes.
-                    BackgroundTaskUtil.ExecuteAsync(this.UpdateVersionControlStatusInternal);
+                    Common.Utility.BackgroundTaskUtil.ExecuteAsync(this.UpdateVersionControlStatusInternal);
                 }
             }
             catch (Exception ex)
@@ -673,7 +673,7 @@ namespace Renravel.Infrastructure.Composition
             this.SaveCommand = new DelegateCommand(this.ExecuteSaveCommand, this.CanExecuteSaveCommand);
             // This only publishes a request to navigate to the sync screen, which is where the
             // user is sent when check-out is refused.
-            this.NavigateToSyncScreenCommand = new DelegateCommand(() => CompositeEventBase<NavigationRequestEvent, NavigationRequestEventData>.PublishEvent(new NavigationRequestEventData(DestinationType.Sync)));
+            this.NavigateToSyncScreenCommand = new DelegateCommand(() => CompositeEventBase<NavigationRequestEvent, NavigationRequestEventData>.PublishEvent(new NavigationRequestEventData(DestinationType.Synchronization)));
         }
 
         /// <summary>

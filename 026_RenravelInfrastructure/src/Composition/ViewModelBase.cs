@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Interactivity;
@@ -390,6 +391,28 @@ namespace Renravel.Infrastructure.Composition
 
         protected virtual void OnViewInitiallyLoaded()
         {
+        }
+
+        /// <summary>
+        /// Raises PropertyChanged for the property the expression reads, e.g. () => Title.
+        /// </summary>
+        protected void OnPropertyChanged<TProperty>(Expression<Func<TProperty>> propertyExpression)
+        {
+            OnPropertyChanged(PropertyNameOf(propertyExpression));
+        }
+
+        /// <summary>
+        /// Raises PropertyChanging for the property the expression reads, e.g. () => Title.
+        /// </summary>
+        protected void OnPropertyChanging<TProperty>(Expression<Func<TProperty>> propertyExpression)
+        {
+            OnPropertyChanging(PropertyNameOf(propertyExpression));
+        }
+
+        static string PropertyNameOf<TProperty>(Expression<Func<TProperty>> propertyExpression)
+        {
+            var body = propertyExpression.Body is UnaryExpression unary ? unary.Operand : propertyExpression.Body;
+            return ((MemberExpression)body).Member.Name;
         }
 
         protected void PerformInitialize()

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
@@ -16,6 +17,8 @@ namespace Renravel.Infrastructure.Composition
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
             get { return (IViewModel)DataContext; }
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            set { DataContext = value; }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -115,6 +118,23 @@ namespace Renravel.Infrastructure.Composition
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void OnViewLoaded()
         {
+        }
+
+        /// <summary>
+        /// Raises PropertyChanged for the named property; without a name, for the calling property.
+        /// </summary>
+        protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        /// <summary>
+        /// Raises PropertyChanged for the property the expression reads, e.g. () => ViewModel.
+        /// </summary>
+        protected void OnPropertyChanged<TProperty>(Expression<Func<TProperty>> propertyExpression)
+        {
+            var body = propertyExpression.Body is UnaryExpression unary ? unary.Operand : propertyExpression.Body;
+            OnPropertyChanged(((MemberExpression)body).Member.Name);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

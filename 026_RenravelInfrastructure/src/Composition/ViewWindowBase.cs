@@ -18,6 +18,8 @@ namespace Renravel.Infrastructure.Composition
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
             get { return (IViewModel)DataContext; }
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            set { DataContext = value; }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -4,11 +4,19 @@ using Renravel.Common.ServiceLocation;
 namespace Renravel.Dal.Interface.DataCarrier
 {
     /// <summary>
-    /// Has no constructor of its own, so it needs a parameterless base constructor.
+    /// Locates a theme resource through its ThemeResourceDco instead of a model identifier.
     /// </summary>
     public class ThemeResourcePersistencePathDetailsDco : PersistencePathDetailsDco
     {
         public ThemeResourceDco ThemeResourceDco { get; set; }
+
+        public ThemeResourcePersistencePathDetailsDco(Project.ProjectDco projectDco, Project.LibraryDco libraryDco, Renravel.Common.Configuration.ComponentType componentType, ThemeResourceDco themeResourceDco)
+        {
+            ProjectDco = projectDco;
+            LibraryDco = libraryDco;
+            ComponentType = componentType;
+            ThemeResourceDco = themeResourceDco;
+        }
 
         public override string GetPersistencePath()
         {

@@ -68,7 +68,7 @@ namespace MiriRa.ExternalService.ExternalReference
 		{
 			// Looked up once on first read and cached; set ExternalReference and OperatingContext
 			// before the first read, since later changes to them are not reflected.
-			get { return this.m_ExistingDataTransfers ?? (this.m_ExistingDataTransfers = DataTransferDefinitionService.Current.FindDefinitionsForOriginator(this.ExternalReference, operatingContext: this.OperatingContext).ToList()); }
+			get { return this.m_ExistingDataTransfers ?? (this.m_ExistingDataTransfers = DataTransferDefinitionService.Current.FindDefinitionsForOriginator(this.ExternalReference, null, this.OperatingContext).ToList()); }
 		}
 
 		public IDictionary<DataTransferDefinition, ExternalEntity> InitializedDataTransferMap

@@ -10,6 +10,11 @@ namespace Renravel.Build
         Information,
         Begin,
         End,
+
+        // Names the studio uses.
+        Progress = Information,
+        Start = Begin,
+        Complete = End,
     }
 
     /// <summary>
@@ -23,5 +28,11 @@ namespace Renravel.Build
         BuildingProject,
         DeployingWebsite,
         Complete,
+
+        // Names the studio uses.
+        GenerateIl = GeneratingIl,
+        CompileModelIl = CompilingIl,
+        BuildProject = BuildingProject,
+        DeployWebsite = DeployingWebsite,
     }
 }

@@ -8,20 +8,16 @@ using System.Text.RegularExpressions;
 using Renravel.Build.ErrorLogging;
 using Renravel.Common;
 using Renravel.Common.Configuration;
-using Renravel.Common.Logging;
 using Renravel.Common.Utility;
-using MiriRa.Api.Build;
 using MiriRa.Build;
 using MiriRa.Configuration;
 using MiriRa.Deployment;
 using MiriRa.Entity;
 using MiriRa.ExternalService;
-using MiriRa.Logging.Service;
 using MiriRa.Project;
 using MiriRa.Utility;
 using MiriRa.View.Preview;
 using VelroLor.Grammar.Common;
-using VelroLor.Grammar.Common.Exception;
 using VelroLor.Grammar.Common.Interface;
 using VelroLor.Grammar.Common.Utility;
 using VelroLor.Grammar.Entity.Gateway;
@@ -33,13 +29,10 @@ using VelroLor.Grammar.ServiceProcess.Gateway;
 using Microsoft.Build.Evaluation;
 using Microsoft.Build.Framework;
 using Microsoft.Win32;
-using Renravel.Common.Entity;
 using MiriRa.BoundedContext;
 using MiriRa.DataTransfer;
-using MiriRa.Inspection;
 using MiriRa.Process;
 using MiriRa.QueryService;
-using MiriRa.Security.Service;
 using MiriRa.TypeDefinition;
 using MiriRa.View;
 using MiriRa.Debugging;
@@ -121,7 +114,7 @@ namespace Renravel.Build
             IPropertiesProviderModelDefinition modelDefinition;
             // For entity identity models the project records whether the chosen model is the
             // built-in "User" entity. FindByName returning null would throw here.
-            if (ProjectDefinition.Current.IdentityTokenSetting.Type == Model.Project.IdentityType.Entity)
+            if (ProjectDefinition.Current.IdentityTokenSetting.Type == MiriRa.Project.IdentityType.Entity)
             {
                 modelDefinition = EntityDefinitionService.Current.FindById(ProjectDefinition.Current.IdentityTokenSetting.ModelDefinitionId);
                 IsDefaultUser = EntityDefinitionService.Current.FindByName("User", ProjectContext).Id == modelDefinition.Id;
@@ -297,7 +290,7 @@ namespace Renravel.Build
                 if (startDebugger)
                 {
                     Settings.Current.UserSettings.IsDebuggerEnabled = true;
-                    DebuggerControlService.Current.StartNewSession(Model.Configuration.Settings.Current.UserSettings.DebuggingPort);
+                    DebuggerControlService.Current.StartNewSession(MiriRa.Configuration.Settings.Current.UserSettings.DebuggingPort);
                 }
 
                 return buildComplete;
@@ -656,7 +649,7 @@ namespace Renravel.Build
             // A preview builds views only. Every C# folder points at the preview folder itself.
             var buildOption = new BuildOption { BuildView = true };
 
-            string buildFolder = Model.Project.ProjectDefinition.Current.GetPreviewViewBuildPath(identityToken);
+            string buildFolder = MiriRa.Project.ProjectDefinition.Current.GetPreviewViewBuildPath(identityToken);
 
             // Content from an earlier preview with the same identity token is cleaned up before
             // the folder is reused.
@@ -667,7 +660,7 @@ namespace Renravel.Build
 
             FileSystemAccessService.Current.CreateDirectory(buildFolder);
 
-            var projectBuildContext = Model.Project.ProjectDefinition.Current.RetrievePreviewBuildContext(viewElementContainer);
+            var projectBuildContext = MiriRa.Project.ProjectDefinition.Current.RetrievePreviewBuildContext(viewElementContainer);
 
             var renravelBuild = new RenravelBuild
             {
@@ -1072,6 +1065,7 @@ namespace Renravel.Build
                 var renravelDebuggingInstrumentationDllPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Settings.Current.DebuggingInstrumentationDllName);
                 var renravelDebuggingInstrumentationLicenseFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Settings.Current.RenravelLicenseName);
                 FileSystemAccessService.Current.CopyFile(renravelDebuggingInstrumentationDllPath, logicSourceCodePath);
+                FileSystemAccessService.Current.CopyFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Renravel.DebuggingClient.dll"), logicSourceCodePath);
                 if (FileSystemAccessService.Current.FileExists(renravelDebuggingInstrumentationLicenseFilePath))
                 {
                     var destinationPath = Path.Combine(logicSourceCodePath, Settings.Current.DebuggingInstrumentationDllLicenseName);
@@ -1153,7 +1147,7 @@ namespace Renravel.Build
             // Only the leaf folder name is stored. For a test build this is Name + "-Current".
             userSettings.SetLastBuildFolder(Path.GetFileName(_buildFolder));
 
-            userSettings.SetLastProjectBuildRenravelVersion(Model.Configuration.Settings.Current.RenravelVersion);
+            userSettings.SetLastProjectBuildRenravelVersion(MiriRa.Configuration.Settings.Current.RenravelVersion);
             userSettings.EndBatchUpdate();
         }
 

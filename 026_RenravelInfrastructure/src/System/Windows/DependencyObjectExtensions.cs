@@ -43,7 +43,7 @@ namespace System.Windows {
                 if(descriptor != null) {
                     EventHandler valueChangedHandler = (sender, eventArgs) => eventHandler();
                     // are we currently loading the home screen?
-                    if(RegionNavigationContentLoader.IsRegionInitializing(RegionNames.PrimaryWorkSpace)) {
+                    if(Renravel.Infrastructure.Navigation.RegionNavigationContentLoader.IsRegionInitializing(RegionNames.PrimaryWorkSpace)) {
                         // if yes then enqueue a callback to register the value change event once the home screen has loaded
                         DependencyPropertyRegistrations.Enqueue(viewModel => {
                             // The key is built only when the queued callback runs, so it holds the

@@ -126,9 +126,10 @@ namespace Renravel.Common
         /// <param name="caughtException">The <see cref="Exception" /> that was caught.</param>
         /// <param name="format">Format index for the <paramref name="formatParameters" />.</param>
         /// <param name="formatParameters">A collection of objects to be formatted, representing information about the surrounding context.</param>
+        /// <returns><c>true</c>, so that a <c>catch ... when (ex.LogException(...))</c> clause runs its block.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
         [StringFormatMethod("format")]
-        public static void LogException(this System.Exception caughtException, string format, params object[] formatParameters)
+        public static bool LogException(this System.Exception caughtException, string format, params object[] formatParameters)
         {
             bool isNewPeriod = false;
             // A gap of more than 500 ms ends the current period: e.g. entries at 0, 300 and 700 ms
@@ -147,7 +148,7 @@ namespace Renravel.Common
 
             // Only add details if the same exception does not exist in the list already
             if (Exceptions.Any(detail => detail.CaughtException == caughtException))
-                return;
+                return true;
 
             // Populate the exception's stack trace through serialization fixups
             PopulateStackTrace(caughtException);
@@ -180,6 +181,7 @@ namespace Renravel.Common
             // Recorded only for entries that were added; a duplicate that returned early does not
             // extend the period.
             m_lastEntryTime = DateTime.Now.Ticks;
+            return true;
         }
 
         /// <summary>

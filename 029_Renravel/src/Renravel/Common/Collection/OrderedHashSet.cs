@@ -28,6 +28,11 @@ namespace Renravel.Common.Collection
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
+		public OrderedHashSet() : this(EqualityComparer<TItem>.Default)
+		{
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
 		public OrderedHashSet(IEqualityComparer<TItem> comparer)
 		{
 			// The comparer given here decides item equality for the dictionary only.

@@ -5,10 +5,10 @@ using System.Text.RegularExpressions;
 
 namespace Renravel.Common.Utility
 {
-	public class ExpressionFriendlyNameRetriever
+	public static class ExpressionFriendlyNameRetriever
 	{
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public static String RetrieveFriendlyName<TExpression>(TExpression expressionInContext, Boolean valueExpression)
+		public static String RetrieveFriendlyName<TExpression>(this TExpression expressionInContext, Boolean valueExpression = false)
 		{
 			return RetrieveFriendlyName(expressionInContext, valueExpression, true);
 		}

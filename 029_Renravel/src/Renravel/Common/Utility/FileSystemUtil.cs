@@ -13,7 +13,7 @@ namespace Renravel.Common.Utility
     public static class FileSystemUtil
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static string ResolvePath(string path)
+        public static string ResolvePath(this string path)
         {
             return ResolvePath(path, Environment.CurrentDirectory);
         }

@@ -88,6 +88,16 @@ namespace Renravel.Common.Utility
 
         [ContractAnnotation("halt <= sourceObject:null")]
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void NullReference<TSource>([NoEnumeration] TSource sourceObject, string referenceName) where TSource : class
+        {
+            if (sourceObject == null)
+            {
+                throw new NullReferenceException($"{referenceName} cannot be null");
+            }
+        }
+
+        [ContractAnnotation("halt <= sourceObject:null")]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void NullArgument<TSource>([NoEnumeration] TSource sourceObject, [InvokerParameterName] string argumentName) where TSource : class
         {
             if (sourceObject == null)

@@ -51,7 +51,7 @@ namespace Renravel.Common.Utility
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public static String Md5Hash(String text)
+		public static String Md5Hash(this String text)
 		{
 			Guard.EmptyArgument(text, nameof(text));
 
@@ -109,7 +109,7 @@ namespace Renravel.Common.Utility
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public static String AddSpaceBeforeUppercase(String rawText)
+		public static String AddSpaceBeforeUppercase(this String rawText)
 		{
 			// Spaces an uppercase letter that follows a lowercase one, or one that starts a
 			// capitalised word other than at the start. "CustomerID" gives "Customer ID" and

@@ -1,0 +1,166 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using CommonServiceLocator;
+using MiriRa.Entity;
+using MiriRa.Process;
+using MiriRa.Project;
+using MiriRa.TypeDefinition;
+using Renravel.Build;
+using Renravel.Common;
+using Renravel.Common.Configuration;
+using Renravel.Common.Events;
+using Renravel.Common.Identifiers;
+using Renravel.Common.ServiceLocation;
+using Renravel.Dal.Interface.DataCarrier.Project;
+using Unity;
+using Xunit;
+
+namespace Build.Tests
+{
+    internal class UnityLocator : ServiceLocatorImplBase
+    {
+        private readonly IUnityContainer _container;
+
+        public UnityLocator(IUnityContainer container) { _container = container; }
+
+        protected override object DoGetInstance(Type serviceType, string key) => _container.Resolve(serviceType, key);
+
+        protected override IEnumerable<object> DoGetAllInstances(Type serviceType) => _container.ResolveAll(serviceType);
+    }
+
+    /// <summary>Test double for the studio's IEventManager (026 EventManager): drops what is published.</summary>
+    internal class SilentEventManager : IEventManager
+    {
+        public void Publish<TEvent, TPayload>(TPayload payload) where TEvent : Prism.Events.PubSubEvent<TPayload>, new() where TPayload : EventDataBase { }
+
+        public Prism.Events.SubscriptionToken Subscribe<TEvent, TPayload>(Action<TPayload> eventHandler, Predicate<TPayload> filter, Prism.Events.ThreadOption threadOption) where TEvent : Prism.Events.PubSubEvent<TPayload>, new() where TPayload : EventDataBase => null;
+
+        public Prism.Events.SubscriptionToken SubscribeWhenActive<TEvent, TPayload>(Prism.IActiveAware activeAwareObject, Action<TPayload> eventHandler, Predicate<TPayload> filter) where TEvent : Prism.Events.PubSubEvent<TPayload>, new() where TPayload : EventDataBase => null;
+
+        public void Unsubscribe<TEvent>(Prism.Events.SubscriptionToken token) where TEvent : Prism.Events.EventBase, new() { }
+    }
+
+    public class BuildTests : IDisposable
+    {
+        private readonly string _root = Path.Combine(Path.GetTempPath(), "Build.Tests." + Guid.NewGuid().ToString("N"));
+        private readonly IUnityContainer _container = new UnityContainer();
+        private readonly List<RenravelBuildDetail> _stages = new List<RenravelBuildDetail>();
+        private readonly List<RenravelErrorDetail> _errors = new List<RenravelErrorDetail>();
+
+        public BuildTests()
+        {
+            // The studio's Settings constructor roots its default folders at the Windows system drive, which Mono
+            // does not have: the test uses the same class with its build folder set directly.
+            var settings = (MiriRa.Configuration.Settings)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(MiriRa.Configuration.Settings));
+            typeof(MiriRa.Configuration.Settings).GetProperty("BuildPath").SetValue(settings, Path.Combine(_root, "build"));
+            _container.RegisterInstance<Renravel.Common.Configuration.ISettings>(settings);
+            _container.RegisterInstance<IEventManager>(new SilentEventManager());
+            ServiceLocator.SetLocatorProvider(() => new UnityLocator(_container));
+            ServiceFactory.Current = null;
+            _container.RegisterInstance(ServiceFactory.Current);
+            new Renravel.Common.AssemblyInitializer(_container).Initialize();
+            InitializeModel();
+            new Renravel.Dal.AssemblyInitializer(_container).Initialize();
+        }
+
+        /// <summary>
+        /// What MiriRa.AssemblyInitializer registers, skipping the types Mono cannot load (those built on WPF).
+        /// </summary>
+        private void InitializeModel()
+        {
+            var model = typeof(MiriRa.AssemblyInitializer).Assembly;
+            _container.RegisterType<Mindscape.WpfDiagramming.Foundation.IDiagramNodeRemover, MiriRa.Common.DiagramNodeRemover>()
+                      .RegisterType<Mindscape.WpfDiagramming.Foundation.IDiagramConnectionRelocator, MiriRa.Process.ProcessDiagramConnectionRelocator>("ProcessDiagram");
+            foreach (var named in new[] { typeof(IProcessNodeXmlSerializer), typeof(IProcessNodeConnectionXmlSerializer), typeof(MiriRa.Translation.ITranslator) })
+            {
+                foreach (var type in Implementations(model, named)) _container.RegisterType(named, type, type.Name);
+            }
+            MapInterfaces(model, model);
+            _container.RegisterType<IProjectLocationService, ProjectLocationService>()
+                      .RegisterType<MiriRa.Data.IDataChangeProjectLocationService, MiriRa.Data.DataChangeProjectLocationService>();
+            MapInterfaces(typeof(Renravel.Common.Configuration.ISettings).Assembly, model);
+            MapInterfaces(typeof(Mindscape.WpfDiagramming.Foundation.IDiagramConnectionBuilder).Assembly, typeof(MiriRa.Common.DiagramConnectionBuilder).Assembly);
+        }
+
+        private static IEnumerable<Type> LoadableTypes(Assembly assembly)
+        {
+            try { return assembly.GetTypes(); }
+            catch (ReflectionTypeLoadException exception) { return exception.Types.Where(type => type != null); }
+        }
+
+        private static List<Type> Implementations(Assembly assembly, Type contract) =>
+            LoadableTypes(assembly).Where(type => !type.IsInterface && !type.IsAbstract && Implements(type, contract)).ToList();
+
+        private static bool Implements(Type type, Type contract)
+        {
+            try { return contract.IsAssignableFrom(type); }
+            catch (TypeLoadException) { return false; }
+        }
+
+        private void MapInterfaces(Assembly contracts, Assembly implementations)
+        {
+            foreach (var contract in LoadableTypes(contracts).Where(type => type.IsInterface && !_container.IsRegistered(type)))
+            {
+                var found = Implementations(implementations, contract);
+                if (found.Count != 1) continue;
+                if (found[0].GetCustomAttributes(typeof(Renravel.Common.Attribute.SingletonAttribute), true).Any())
+                    _container.RegisterType(contract, found[0], new Unity.Lifetime.ContainerControlledLifetimeManager());
+                else
+                    _container.RegisterType(contract, found[0]);
+            }
+        }
+
+        public void Dispose()
+        {
+            if (Directory.Exists(_root)) Directory.Delete(_root, true);
+        }
+
+        /// <summary>Writes library project Acme/Shop with library Sales: entities Customer and Order, Customer's process Register.</summary>
+        private IProjectDefinition WriteProject()
+        {
+            var location = new LocationSettings(LocationType.Local, "Local") { LocalProjectPath = Path.Combine(_root, "projects") };
+            var libraryDco = new LibraryDco(LibraryType.Library, Identifier.Parse(Guid.NewGuid().ToString()), "Sales");
+            var projectDco = new ProjectDco(ProjectType.Project, Identifier.Parse(Guid.NewGuid().ToString()), "Shop", "Acme")
+            {
+                LocationDco = LocationDco.FromLocationSettings(location),
+                AttachedLibraryIds = new[] { libraryDco.Id }
+            };
+            var locationDao = _container.Resolve<Renravel.Dal.Interface.ILocationDaoFactory>().Create(projectDco.LocationDco);
+            locationDao.CreateProject(projectDco);
+            locationDao.CreateLibrary(projectDco, libraryDco);
+            var project = ProjectDefinitionService.Current.LoadProjectDefinition(projectDco.LocationDco, projectDco, MiriRa.BoundedContext.GlobalContext.Current);
+            var library = project.Libraries.Single();
+
+            var customer = new EntityDefinition("Customer", Identifier.Parse(Guid.NewGuid().ToString()), libraryDco) { Namespace = new NamespaceInfo(library, ModelType.Entity) };
+            customer.Properties.AddSimpleProperty("Name", new TextTypeDefinition(), false);
+            var order = new EntityDefinition("Order", Identifier.Parse(Guid.NewGuid().ToString()), libraryDco) { Namespace = new NamespaceInfo(library, ModelType.Entity) };
+            order.Properties.AddSimpleProperty("Quantity", new IntegerTypeDefinition(), false);
+            LibraryDefinitionService.Current.SaveModel(customer, project.Context, project);
+            LibraryDefinitionService.Current.SaveModel(order, project.Context, project);
+            var register = new ProcessDefinition("Register", Identifier.Parse(Guid.NewGuid().ToString()), libraryDco, customer);
+            LibraryDefinitionService.Current.SaveModel(register, project.Context, project);
+            return project;
+        }
+
+        private RenravelProject NewRenravelProject(IProjectDefinition project)
+        {
+            var renravelProject = new RenravelProject(project.GetLocalPath(), project);
+            renravelProject.RenravelBuildEvent += (sender, args) => _stages.Add(args.BuildDetail);
+            renravelProject.RenravelErrorEvent += (sender, args) => _errors.Add(args.ErrorDetail);
+            return renravelProject;
+        }
+
+        [Fact]
+        public void LibraryProjectGoesThroughEveryStage()
+        {
+            var project = WriteProject();
+            var built = NewRenravelProject(project).Build();
+
+            var log = string.Join(Environment.NewLine, _stages.Select(Convert.ToString).Concat(_errors.Select(e => Convert.ToString(e) + " " + e.Exception)));
+            Assert.True(built, log);
+        }
+    }
+}

@@ -1,0 +1,138 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using CommonServiceLocator;
+using MiriRa.BoundedContext;
+using MiriRa.Process;
+using Mindscape.WpfDiagramming.Foundation;
+using Renravel.Common.Configuration;
+using Renravel.Common.Identifiers;
+using Renravel.Dal.Interface.DataCarrier.Project;
+using MiriRa.Expression;
+using MiriRa.TypeDefinition;
+using MiriRa.VariableDefinition;
+using Prism.Events;
+using Renravel.Common.Attribute;
+using Renravel.Common.Events;
+using Renravel.Common.ServiceLocation;
+using Unity;
+using Unity.Lifetime;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Model.Tests
+{
+    internal class UnityLocator : ServiceLocatorImplBase
+    {
+        private readonly IUnityContainer _container;
+
+        public UnityLocator(IUnityContainer container) { _container = container; }
+
+        protected override object DoGetInstance(Type serviceType, string key) => _container.Resolve(serviceType, key);
+
+        protected override IEnumerable<object> DoGetAllInstances(Type serviceType) => _container.ResolveAll(serviceType);
+    }
+
+    /// <summary>
+    /// Test double for the studio's IEventManager (026 EventManager, not yet built): the same calls on Prism's aggregator.
+    /// </summary>
+    internal class AggregatorEventManager : IEventManager
+    {
+        private readonly EventAggregator _aggregator = new EventAggregator();
+
+        public void Publish<TEvent, TPayload>(TPayload payload) where TEvent : PubSubEvent<TPayload>, new() where TPayload : EventDataBase => _aggregator.GetEvent<TEvent>().Publish(payload);
+
+        public SubscriptionToken Subscribe<TEvent, TPayload>(Action<TPayload> eventHandler, Predicate<TPayload> filter, ThreadOption threadOption) where TEvent : PubSubEvent<TPayload>, new() where TPayload : EventDataBase => _aggregator.GetEvent<TEvent>().Subscribe(eventHandler, threadOption, true, filter);
+
+        public SubscriptionToken SubscribeWhenActive<TEvent, TPayload>(Prism.IActiveAware activeAwareObject, Action<TPayload> eventHandler, Predicate<TPayload> filter) where TEvent : PubSubEvent<TPayload>, new() where TPayload : EventDataBase => Subscribe<TEvent, TPayload>(eventHandler, filter, ThreadOption.PublisherThread);
+
+        public void Unsubscribe<TEvent>(SubscriptionToken token) where TEvent : EventBase, new() => _aggregator.GetEvent<TEvent>().Unsubscribe(token);
+    }
+
+    public class ModelTests
+    {
+        private readonly ITestOutputHelper _out;
+        private readonly IUnityContainer _container = new UnityContainer();
+
+        public ModelTests(ITestOutputHelper o)
+        {
+            _out = o;
+            ServiceLocator.SetLocatorProvider(() => new UnityLocator(_container));
+            _container.RegisterInstance<IServiceFactory>(ServiceFactory.Current);
+            ServiceFactory.Current = null;
+            _container.RegisterInstance<IEventManager>(new AggregatorEventManager());
+            new Renravel.Common.AssemblyInitializer(_container).Initialize();
+            // Settings' constructor takes its default workspace from Environment.SystemDirectory, empty under Mono.
+            _container.RegisterInstance<Renravel.Common.Configuration.ISettings>((MiriRa.Configuration.Settings)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(MiriRa.Configuration.Settings)));
+            // 003's AssemblyInitializer, step by step: under Mono, GetTypes on MiriRa fails on the three WPF ValidationRule
+            // classes (Data/Decimal|Integer|DateValidationRule), so the same mapping runs here over the types Mono loads.
+            var model = typeof(MiriRa.AssemblyInitializer).Assembly;
+            _container.RegisterType<IDiagramNodeRemover, MiriRa.Common.DiagramNodeRemover>().RegisterType<IDiagramConnectionRelocator, ProcessDiagramConnectionRelocator>("ProcessDiagram");
+            foreach (var serializer in Loadable(model).Where(t => !t.IsAbstract && Implements(typeof(IProcessNodeXmlSerializer), t)))
+                _container.RegisterType(typeof(IProcessNodeXmlSerializer), serializer, serializer.Name);
+            foreach (var serializer in Loadable(model).Where(t => !t.IsAbstract && Implements(typeof(IProcessNodeConnectionXmlSerializer), t)))
+                _container.RegisterType(typeof(IProcessNodeConnectionXmlSerializer), serializer, serializer.Name);
+            foreach (var translator in Loadable(model).Where(t => !t.IsAbstract && Implements(typeof(MiriRa.Translation.ITranslator), t)))
+                _container.RegisterType(typeof(MiriRa.Translation.ITranslator), translator, translator.Name);
+            MapLoadable(model, model);
+            _container.RegisterType<MiriRa.Project.IProjectLocationService, MiriRa.Project.ProjectLocationService>().RegisterType<MiriRa.Data.IDataChangeProjectLocationService, MiriRa.Data.DataChangeProjectLocationService>();
+            MapLoadable(typeof(Renravel.Common.Configuration.ISettings).Assembly, model);
+            MapLoadable(typeof(IDiagramConnectionBuilder).Assembly, typeof(MiriRa.Common.DiagramConnectionBuilder).Assembly);
+            new Renravel.Dal.AssemblyInitializer(_container).Initialize();
+        }
+
+        private static Type[] Loadable(Assembly assembly)
+        {
+            try { return assembly.GetTypes(); }
+            catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); }
+        }
+
+        private static bool Implements(Type contract, Type type)
+        {
+            try { return contract.IsAssignableFrom(type); }
+            catch (TypeLoadException) { return false; }
+        }
+
+        private void MapLoadable(Assembly interfaces, Assembly implementations)
+        {
+            var types = Loadable(implementations);
+            foreach (var contract in Loadable(interfaces).Where(t => t.IsInterface && !_container.IsRegistered(t)))
+            {
+                var found = types.Where(t => !t.IsInterface && !t.IsAbstract && Implements(contract, t)).ToList();
+                if (found.Count == 1)
+                    _container.RegisterType(contract, found[0], found[0].IsDefined(typeof(SingletonAttribute), true) || found[0].IsDefined(typeof(AutoLoadedServiceAttribute), true) ? new ContainerControlledLifetimeManager() : null);
+            }
+        }
+
+        [Fact]
+        public void Probe()
+        {
+            var variables = new VariableDefinitionCollection(new[] { new VariableDefinition("Amount", new IntegerTypeDefinition(), VariableType.Input) });
+            foreach (var text in new[] { "Amount + 1", "Amount + Missing", "Amount +", "\"a\" * 2" })
+            {
+                var e = ExpressionParser.Current.Parse(text, variables, GlobalContext.Current);
+                _out.WriteLine(text + " => " + e?.GetType().Name + " " + e?.DataType?.Name + " " + string.Join(";", (IEnumerable<string>)e?.DataTypeErrors ?? new string[0]));
+            }
+
+            var library = new LibraryDco(LibraryType.Library, GuidIdentifier.NewGuid, "Orders");
+            MiriRa.Project.ProjectDefinition.Current = new MiriRa.Project.ProjectDefinition(new ProjectDco(ProjectType.Library, GuidIdentifier.NewGuid, "Shop", "Sales"));
+            var process = new ProcessDefinition("Calculate", GuidIdentifier.NewGuid, library, null);
+            process.AddInputOutput("Amount", new IntegerTypeDefinition(), VariableType.Input);
+            process.AddInputOutput("Total", new IntegerTypeDefinition(), VariableType.Output);
+            var builder = new ProcessDiagramModelBuilder();
+            builder.ProcessDiagramModel = process.RetrieveProcessModel();
+            // The start node has only a Right connection point, so the builder's Bottom-to-next link starts at the assign node.
+            builder.AppendNode<StartNode>()
+                .AppendNode<AssignNode>(false, configurationAction: node => node.AddAssignmentVariable("Outputs.Total", "Inputs.Amount + Discount"))
+                .AppendNode<EndNode>();
+            var diagram = builder.ProcessDiagramModel;
+            var nodes = diagram.Nodes.OfType<ProcessNodeBase>().ToList();
+            new MiriRa.Common.DiagramConnectionBuilder().CreateConnection(diagram, nodes[0].ConnectionPoints[0], nodes[1].DefaultConnectionPoint);
+            foreach (var r in new AssignNodeValidator().Validate(nodes[1]))
+                _out.WriteLine(r.Severity + " " + r.Message);
+            try { _out.WriteLine(_container.Resolve<ProcessILCodeGenerator>().Generate(process, MiriRa.Translation.ModelGenerationFlag.None, process.RetrieveProcessModel().DiagramContext.OperatingContext)); } catch (Exception ex) { _out.WriteLine(ex.ToString().Substring(0, 1500)); }
+            try { _out.WriteLine(_container.Resolve<IProcessDefinitionXmlSerializer>().Serialize(process).ToString()); } catch (Exception ex) { _out.WriteLine(ex.ToString().Substring(0, 1500)); }
+        }
+    }
+}
