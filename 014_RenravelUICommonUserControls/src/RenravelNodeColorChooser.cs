@@ -79,7 +79,7 @@ namespace Renravel.UI.Common.UserControls
         {
             // Reads the property names of Colors, such as Red or LightGray. The list is built once
             // when the metadata is registered and is shared as the default by every instance.
-            return typeof(Colors).GetPropertyNames().ToList();
+            return PropertyUtil.GetPropertyNames(typeof(Colors)).ToList();
         }
 
         private void ShowAdvancedColorChooser()

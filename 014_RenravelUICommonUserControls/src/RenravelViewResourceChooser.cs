@@ -1,5 +1,4 @@
 using Renravel.Common.Identifiers;
-using MiriRa.Content;
 using MiriRa.Project;
 using MiriRa.View;
 using System.Collections.Generic;

@@ -350,6 +350,26 @@ namespace Renravel.UI.Common.UserControls
 			RaiseEvent(new RoutedEventArgs(PageLoadedEvent, this));
 		}
 
+		/// <summary>
+		/// Fades the preview in and the thumbnail out; each animation's Completed handler sets the final state.
+		/// </summary>
+		private void ThumbnailHideAnimationInit()
+		{
+			var duration = new Duration(TimeSpan.FromMilliseconds(300));
+			if (_previewWebView != null)
+			{
+				var previewShow = new System.Windows.Media.Animation.DoubleAnimation(0, 1, duration) { FillBehavior = System.Windows.Media.Animation.FillBehavior.Stop };
+				previewShow.Completed += PreviewShowAnimationCompleted;
+				_previewWebView.BeginAnimation(OpacityProperty, previewShow);
+			}
+			if (_thumbnailImage != null)
+			{
+				var thumbnailHide = new System.Windows.Media.Animation.DoubleAnimation(1, 0, duration) { FillBehavior = System.Windows.Media.Animation.FillBehavior.Stop };
+				thumbnailHide.Completed += ThumbnailHideAnimationCompleted;
+				_thumbnailImage.BeginAnimation(OpacityProperty, thumbnailHide);
+			}
+		}
+
 		private void ThumbnailHideAnimationCompleted(object sender, EventArgs e)
 		{
 			// Resets opacity after collapsing so the thumbnail is fully opaque the next time it is

@@ -31,7 +31,7 @@ namespace ActiproSoftware.Text.Parsing.LLParser
 
     public delegate bool ParserCanMatchCallback(IParserState state);
 
-    public interface ILLParseData : IParseData
+    public partial interface ILLParseData : IParseData
     {
         IAstNode Ast { get; }
         IList<IParseError> Errors { get; }
@@ -109,7 +109,7 @@ namespace ActiproSoftware.Text.Parsing.LLParser.Implementation
     }
 
     /// <summary>The result of an LL parse: the AST of the root production and the errors found.</summary>
-    public class LLParseData : ILLParseData
+    public partial class LLParseData : ILLParseData
     {
         public IAstNode Ast { get; set; }
         public IList<IParseError> Errors { get; } = new List<IParseError>();

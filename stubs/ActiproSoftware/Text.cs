@@ -75,7 +75,7 @@ namespace ActiproSoftware.Text.Implementation
     }
 
     /// <summary>A language holding the lexer and parser registered on it.</summary>
-    public class SyntaxLanguage : ISyntaxLanguage
+    public partial class SyntaxLanguage : ISyntaxLanguage
     {
         private ILexer _lexer;
         private IParser _parser;

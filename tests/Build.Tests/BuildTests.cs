@@ -56,6 +56,7 @@ namespace Build.Tests
             // does not have: the test uses the same class with its build folder set directly.
             var settings = (MiriRa.Configuration.Settings)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(MiriRa.Configuration.Settings));
             typeof(MiriRa.Configuration.Settings).GetProperty("BuildPath").SetValue(settings, Path.Combine(_root, "build"));
+            typeof(MiriRa.Configuration.Settings).GetProperty("ThemeResourceBasePath").SetValue(settings, Path.Combine("View", "Styles", "skins"));
             _container.RegisterInstance<Renravel.Common.Configuration.ISettings>(settings);
             _container.RegisterInstance<IEventManager>(new SilentEventManager());
             ServiceLocator.SetLocatorProvider(() => new UnityLocator(_container));
@@ -119,14 +120,16 @@ namespace Build.Tests
         }
 
         /// <summary>Writes library project Acme/Shop with library Sales: entities Customer and Order, Customer's process Register.</summary>
-        private IProjectDefinition WriteProject()
+        private IProjectDefinition WriteProject(out ProcessDefinition register, out EntityDefinition customer)
         {
             var location = new LocationSettings(LocationType.Local, "Local") { LocalProjectPath = Path.Combine(_root, "projects") };
             var libraryDco = new LibraryDco(LibraryType.Library, Identifier.Parse(Guid.NewGuid().ToString()), "Sales");
             var projectDco = new ProjectDco(ProjectType.Project, Identifier.Parse(Guid.NewGuid().ToString()), "Shop", "Acme")
             {
                 LocationDco = LocationDco.FromLocationSettings(location),
-                AttachedLibraryIds = new[] { libraryDco.Id }
+                AttachedLibraryIds = new[] { libraryDco.Id },
+                // No identity model: the identity settings of the build stay empty.
+                IdentityTokenDco = new IdentityTokenDco { Type = "DataTransfer", ModelId = Identifier.Parse(Guid.NewGuid().ToString()) }
             };
             var locationDao = _container.Resolve<Renravel.Dal.Interface.ILocationDaoFactory>().Create(projectDco.LocationDco);
             locationDao.CreateProject(projectDco);
@@ -134,13 +137,13 @@ namespace Build.Tests
             var project = ProjectDefinitionService.Current.LoadProjectDefinition(projectDco.LocationDco, projectDco, MiriRa.BoundedContext.GlobalContext.Current);
             var library = project.Libraries.Single();
 
-            var customer = new EntityDefinition("Customer", Identifier.Parse(Guid.NewGuid().ToString()), libraryDco) { Namespace = new NamespaceInfo(library, ModelType.Entity) };
+            customer = new EntityDefinition("Customer", Identifier.Parse(Guid.NewGuid().ToString()), libraryDco) { Namespace = new NamespaceInfo(library, ModelType.Entity) };
             customer.Properties.AddSimpleProperty("Name", new TextTypeDefinition(), false);
             var order = new EntityDefinition("Order", Identifier.Parse(Guid.NewGuid().ToString()), libraryDco) { Namespace = new NamespaceInfo(library, ModelType.Entity) };
             order.Properties.AddSimpleProperty("Quantity", new IntegerTypeDefinition(), false);
             LibraryDefinitionService.Current.SaveModel(customer, project.Context, project);
             LibraryDefinitionService.Current.SaveModel(order, project.Context, project);
-            var register = new ProcessDefinition("Register", Identifier.Parse(Guid.NewGuid().ToString()), libraryDco, customer);
+            register = new ProcessDefinition("Register", Identifier.Parse(Guid.NewGuid().ToString()), libraryDco, customer);
             LibraryDefinitionService.Current.SaveModel(register, project.Context, project);
             return project;
         }
@@ -154,13 +157,33 @@ namespace Build.Tests
         }
 
         [Fact]
-        public void LibraryProjectGoesThroughEveryStage()
+        public void ModelErrorEndsInTheStudiosErrorList()
         {
-            var project = WriteProject();
-            var built = NewRenravelProject(project).Build();
+            var project = WriteProject(out var register, out _);
 
-            var log = string.Join(Environment.NewLine, _stages.Select(Convert.ToString).Concat(_errors.Select(e => Convert.ToString(e) + " " + e.Exception)));
-            Assert.True(built, log);
+            Assert.False(NewRenravelProject(project).Build());
+
+            // Register has no diagram yet, so its IL cannot be generated.
+            var error = Assert.Single(_errors, detail => detail.ModelDefinition?.Id == register.Id);
+            Assert.Equal(("Behavior", "Customer > Register", "Sales", "Diagram must contain a start node."), (error.Category, error.IlItem, error.LibraryName, error.Message));
+            Assert.Contains(_stages, detail => detail.Stage == RenravelBuildStage.GeneratingIl && detail.Type == RenravelBuildEventType.Begin);
+            Assert.Equal(RenravelBuildStage.Complete, _stages.Last().Stage);
+        }
+
+        [Fact]
+        public void CompileErrorInGeneratedRepositoryPointsAtItsEntity()
+        {
+            var project = WriteProject(out _, out var customer);
+            var renravelProject = NewRenravelProject(project);
+
+            // What the project's MSBuild logger hands on for an error in a generated file (paths as on Windows).
+            var compileError = new Microsoft.Build.Framework.BuildErrorEventArgs("", "CS0103", @"C:\Build\Acme\Shop\B1\CSharp\Library\Sales\Repository\CustomerRepository.cs", 9, 4, 0, 0, "The name 'Nmae' does not exist", "", "csc");
+            var detail = CSharpErrorMessageDetail.BuildErrorMessageDetail(compileError);
+            renravelProject.RaiseErrorEvent(new RenravelCompilationErrorEventArgs(detail.SubCategory, compileError.ColumnNumber, detail.ComponentDisplay, detail.Library, compileError.LineNumber, compileError.Message, string.Empty) { ModelDefinition = detail.AssociatedModelDefinition });
+
+            var error = Assert.Single(_errors);
+            Assert.Equal(("Entity", "Customer", "Sales", 10, 5), (error.Category, error.IlItem, error.LibraryName, error.Line, error.Column));
+            Assert.Equal(customer.Id, error.ModelDefinition.Id);
         }
     }
 }

@@ -5,6 +5,9 @@ using System.Reflection;
 using CommonServiceLocator;
 using MiriRa.BoundedContext;
 using MiriRa.Process;
+using MiriRa.Project;
+using MiriRa.Refactoring;
+using MiriRa.Validation;
 using Mindscape.WpfDiagramming.Foundation;
 using Renravel.Common.Configuration;
 using Renravel.Common.Identifiers;
@@ -19,7 +22,6 @@ using Renravel.Common.ServiceLocation;
 using Unity;
 using Unity.Lifetime;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Model.Tests
 {
@@ -52,12 +54,10 @@ namespace Model.Tests
 
     public class ModelTests
     {
-        private readonly ITestOutputHelper _out;
         private readonly IUnityContainer _container = new UnityContainer();
 
-        public ModelTests(ITestOutputHelper o)
+        public ModelTests()
         {
-            _out = o;
             ServiceLocator.SetLocatorProvider(() => new UnityLocator(_container));
             _container.RegisterInstance<IServiceFactory>(ServiceFactory.Current);
             ServiceFactory.Current = null;
@@ -106,33 +106,77 @@ namespace Model.Tests
         }
 
         [Fact]
-        public void Probe()
+        public void ExpressionIsParsedAndTypedThroughTheGrammar()
         {
             var variables = new VariableDefinitionCollection(new[] { new VariableDefinition("Amount", new IntegerTypeDefinition(), VariableType.Input) });
-            foreach (var text in new[] { "Amount + 1", "Amount + Missing", "Amount +", "\"a\" * 2" })
-            {
-                var e = ExpressionParser.Current.Parse(text, variables, GlobalContext.Current);
-                _out.WriteLine(text + " => " + e?.GetType().Name + " " + e?.DataType?.Name + " " + string.Join(";", (IEnumerable<string>)e?.DataTypeErrors ?? new string[0]));
-            }
 
-            var library = new LibraryDco(LibraryType.Library, GuidIdentifier.NewGuid, "Orders");
-            MiriRa.Project.ProjectDefinition.Current = new MiriRa.Project.ProjectDefinition(new ProjectDco(ProjectType.Library, GuidIdentifier.NewGuid, "Shop", "Sales"));
-            var process = new ProcessDefinition("Calculate", GuidIdentifier.NewGuid, library, null);
+            var sum = ExpressionParser.Current.Parse("Amount + 1", variables, GlobalContext.Current);
+            var unknown = ExpressionParser.Current.Parse("Amount + Missing", variables, GlobalContext.Current);
+
+            Assert.IsAssignableFrom<IBinaryOperatorExpression>(sum);
+            Assert.IsType<IntegerTypeDefinition>(sum.DataType);
+            Assert.Empty(sum.DataTypeErrors);
+            Assert.Contains("'Missing' is not defined", unknown.DataTypeErrors);
+        }
+
+        /// <summary>A process Calculate(Amount) -> Total whose assign node sets Total, built with the model's own ProcessDiagramModelBuilder.</summary>
+        private static ProcessDefinition CreateProcess(string resultExpression, out AssignNode assignNode)
+        {
+            // As ProjectDefinitionService puts a loaded project in place; the diagram's operating context is read from it.
+            ProjectDefinition.Current = new ProjectDefinition(new ProjectDco(ProjectType.Library, GuidIdentifier.NewGuid, "Shop", "Sales"));
+            var process = new ProcessDefinition("Calculate", GuidIdentifier.NewGuid, new LibraryDco(LibraryType.Library, GuidIdentifier.NewGuid, "Orders"), null);
             process.AddInputOutput("Amount", new IntegerTypeDefinition(), VariableType.Input);
             process.AddInputOutput("Total", new IntegerTypeDefinition(), VariableType.Output);
-            var builder = new ProcessDiagramModelBuilder();
-            builder.ProcessDiagramModel = process.RetrieveProcessModel();
+            var builder = new ProcessDiagramModelBuilder { ProcessDiagramModel = process.RetrieveProcessModel() };
             // The start node has only a Right connection point, so the builder's Bottom-to-next link starts at the assign node.
             builder.AppendNode<StartNode>()
-                .AppendNode<AssignNode>(false, configurationAction: node => node.AddAssignmentVariable("Outputs.Total", "Inputs.Amount + Discount"))
+                .AppendNode<AssignNode>(false, configurationAction: node => node.AddAssignmentVariable("Total", resultExpression))
                 .AppendNode<EndNode>();
-            var diagram = builder.ProcessDiagramModel;
-            var nodes = diagram.Nodes.OfType<ProcessNodeBase>().ToList();
-            new MiriRa.Common.DiagramConnectionBuilder().CreateConnection(diagram, nodes[0].ConnectionPoints[0], nodes[1].DefaultConnectionPoint);
-            foreach (var r in new AssignNodeValidator().Validate(nodes[1]))
-                _out.WriteLine(r.Severity + " " + r.Message);
-            try { _out.WriteLine(_container.Resolve<ProcessILCodeGenerator>().Generate(process, MiriRa.Translation.ModelGenerationFlag.None, process.RetrieveProcessModel().DiagramContext.OperatingContext)); } catch (Exception ex) { _out.WriteLine(ex.ToString().Substring(0, 1500)); }
-            try { _out.WriteLine(_container.Resolve<IProcessDefinitionXmlSerializer>().Serialize(process).ToString()); } catch (Exception ex) { _out.WriteLine(ex.ToString().Substring(0, 1500)); }
+            var nodes = builder.ProcessDiagramModel.Nodes.OfType<ProcessNodeBase>().ToList();
+            new MiriRa.Common.DiagramConnectionBuilder().CreateConnection(builder.ProcessDiagramModel, nodes[0].ConnectionPoints[0], nodes[1].DefaultConnectionPoint);
+            assignNode = (AssignNode)nodes[1];
+            return process;
+        }
+
+        [Fact]
+        public void ProcessNodeValidationReportsUnknownVariable()
+        {
+            CreateProcess("Amount + Discount", out var assignNode);
+
+            var results = new AssignNodeValidator().Validate(assignNode).ToList();
+
+            Assert.Contains(results, result => result.Severity == ValidationSeverity.Error && result.Message.Contains("'Discount' is not defined"));
+            Assert.DoesNotContain(results, result => result.Message.Contains("'Amount'"));
+        }
+
+        [Fact]
+        public void RenamingAParameterFindsItsUsagesInTheProcess()
+        {
+            var process = CreateProcess("Amount * 2", out var assignNode);
+            var amount = process.RetrieveInputOutputVariables().Single(variable => variable.MemberName == "Amount");
+
+            var usages = new ProcessDefinitionParameterUsageFinder(new ParameterUsageSearchCriterion(process, "Amount", amount.Id)).FindUsages(process);
+
+            Assert.Contains(usages, usage => usage is ProcessParameterUsage);
+            var assignment = Assert.Single(usages.OfType<VariableAssignmentItemUsage>());
+            Assert.Same(assignNode.Assignments.Single(), assignment.VariableAssignmentItem);
+            Assert.IsType<ExpressionParameterUsage>(Assert.Single(assignment.ValueUsages));
+        }
+
+        [Fact]
+        public void ProcessDiagramRoundTripsThroughXml()
+        {
+            var process = CreateProcess("Amount * 2", out _);
+            var serializer = ServiceFactory.Current.Create<IProcessDiagramXmlSerializer>();
+
+            var xml = serializer.SerializeModel(process.RetrieveProcessModel());
+            var diagram = (IProcessDiagramModel)serializer.DeserializeModel(xml, process, GlobalContext.Current);
+
+            var nodes = diagram.Nodes.OfType<IProcessNode>().ToList();
+            Assert.Equal(new[] { typeof(StartNode), typeof(AssignNode), typeof(EndNode) }, nodes.Select(node => node.GetType()));
+            Assert.Equal("Amount * 2", Convert.ToString(((AssignNode)nodes[1]).Assignments.Single().Value));
+            Assert.Equal(nodes[1], Assert.Single(nodes[0].OutboundConnectedNodes));
+            Assert.Equal(nodes[2], Assert.Single(nodes[1].OutboundConnectedNodes));
         }
     }
 }

@@ -10,6 +10,7 @@ namespace MiriRa.Change
     DataType = 2,
     IsOptional = 3,
     IsRelationship = 4,
-    IsList = 5
+    IsList = 5,
+    ContainmentType = 6
   }
 }

@@ -9,6 +9,9 @@ namespace MiriRa.Change
     Add = 1,
     Update = 2,
     Delete = 3,
-    Undo = 4
+    Undo = 4,
+    PropertyDeleted = 5,
+    Updated = Update,
+    Deleted = Delete
   }
 }

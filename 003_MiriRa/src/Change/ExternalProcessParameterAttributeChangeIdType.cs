@@ -8,6 +8,7 @@ namespace MiriRa.Change
     None = 0,
     Name = 1,
     DataType = 2,
-    ParameterType = 3
+    ParameterType = 3,
+    DataTypeId = DataType
   }
 }

@@ -8,6 +8,7 @@ namespace MiriRa.Change
   {
     Name = 0,
     NodeId = 1,
-    ParentId = 2
+    ParentId = 2,
+    Rectangle = 3
   }
 }

@@ -52,6 +52,12 @@ namespace MiriRa.Expression
         IsNull = IsMissing,
         IsNotNull = IsNotMissing,
         IsOfType = IsInstanceOfType,
-        IsNotOfType = IsNotInstanceOfType
+        IsNotOfType = IsNotInstanceOfType,
+        NotSpecified = None,
+        Is = IsInstanceOfType,
+        IsA = IsInstanceOfType,
+        IsNot = IsNotInstanceOfType,
+        HasError = ErrorsExist,
+        HasNoError = ErrorsDoNotExist
     }
 }

@@ -13,7 +13,8 @@ namespace MiriRa.TypeDefinition
         /// Member is a method
         /// </summary>
         Method,
-        Member = 2,
-        VariableDefinition = 3
+        Member = Variable,
+        VariableDefinition = Variable,
+        Complex = Variable
     }
 }

@@ -93,6 +93,9 @@ namespace MiriRa.TypeDefinition
         /// <summary>
         /// This entity represents raw data being used for transfers between legacy system interfaces
         /// </summary>
-        DataTransfer = 0x00080000
+        DataTransfer = 0x00080000,
+        ConstSimple = 0x00100000,
+        Enumerations = 0x00200000,
+        ServicesEnumerations = 0x00400000
     }
 }

@@ -21,5 +21,7 @@ namespace MiriRa.TypeDefinition
         External = 0x20,
         Lookup = 0x40,
         IdentityToken = 0x80,
+        Nested = 0x100,
+        Internal = 0x200,
     }
 }

@@ -28,5 +28,12 @@ namespace MiriRa.VariableDefinition
         ServiceOutput = 7,
         ExternalProcessInput = 8,
         Shortcut = 9,
+        Global = 10,
+        In = Input,
+        Out = Output,
+        InOut = InputOutput,
+        ProcessInput = Input,
+        ProcessOutput = Output,
+        ProcessInputOutput = InputOutput,
     }
 }

@@ -97,6 +97,13 @@ namespace MiriRa.View
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public ViewElementPackDiagramNode(ViewDiagramModel diagram)
+          : base(diagram)
+        {
+            this.AssignDefaultName();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public override List<ViewDiagramNode> GetNodesForProperties()
         {
             try

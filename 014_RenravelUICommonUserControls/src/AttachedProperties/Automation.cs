@@ -36,19 +36,19 @@ namespace Renravel.UI.Common.UserControls.AttachedProperties
             ParentIdDictionary = new WeakDictionary<DependencyObject, List<string>>();
         }
 
-        [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void SetId(UIElement element, string value)
         {
             element.SetValue(dp: IdProperty, value: value);
         }
 
-        [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetId(UIElement element)
         {
             return (string) element.GetValue(dp: IdProperty);
         }
 
-        [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void OnIdChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var dependencyObject = d;

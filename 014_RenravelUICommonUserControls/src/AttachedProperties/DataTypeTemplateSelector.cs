@@ -29,7 +29,7 @@ namespace Renravel.UI.Common.UserControls.AttachedProperties
         /// </summary>
         /// <param name="element">The element to which the collection applies.</param>
         /// <returns>The collection of templates that qualify given an element.</returns>
-        [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static TemplateCollection GetTemplates(UIElement element)
         {
             return (TemplateCollection)element.GetValue(dp: TemplatesProperty);
@@ -40,7 +40,7 @@ namespace Renravel.UI.Common.UserControls.AttachedProperties
         /// </summary>
         /// <param name="element">The element to which the collection applies.</param>
         /// <param name="collection">The collection of templates that qualify given an element.</param>
-        [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void SetTemplates(UIElement element, TemplateCollection collection)
         {
             element.SetValue(dp: TemplatesProperty, value: collection);
@@ -52,7 +52,7 @@ namespace Renravel.UI.Common.UserControls.AttachedProperties
         /// <param name="item">The data object for which to select the template.</param>
         /// <param name="container">The data-bound object.</param>
         /// <returns>Returns a <see cref="DataTemplate" /> or <see langword="null" />. The default value is <see langword="null" />.</returns>
-        [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public override DataTemplate SelectTemplate(object item, DependencyObject container)
         {
             // Only UIElements can carry the attached collection; anything else falls back to the
@@ -109,9 +109,9 @@ namespace Renravel.UI.Common.UserControls.AttachedProperties
         /// </summary>
         public Type DataType
         {
-            [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return (Type)GetValue(dp: DataTypeProperty); }
-            [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 SetValue(dp: DataTypeProperty, value: value);
@@ -123,12 +123,12 @@ namespace Renravel.UI.Common.UserControls.AttachedProperties
         /// </summary>
         public DataTemplate DataTemplate
         {
-            [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return (DataTemplate)GetValue(dp: DataTemplateProperty);
             }
-            [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 SetValue(dp: DataTemplateProperty, value: value);

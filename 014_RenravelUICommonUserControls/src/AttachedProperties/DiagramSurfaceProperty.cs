@@ -1,7 +1,6 @@
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Input;
-using Renravel.Common.Media;
 using Mindscape.WpfDiagramming;
 
 namespace Renravel.UI.Common.UserControls.AttachedProperties

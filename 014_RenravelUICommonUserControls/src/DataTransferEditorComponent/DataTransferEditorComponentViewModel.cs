@@ -9,7 +9,7 @@ namespace Renravel.UI.Common.UserControls.DataTransferEditorComponent
     /// </summary>
     public abstract class DataTransferEditorComponentViewModel : ModelEditorComponentViewModel<IDataTransferDefinition>, IDataTransferEditorComponentViewModel
     {
-        [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         protected DataTransferEditorComponentViewModel(IView view) : base(view: view)
         {
             // Data transfer editors are not shown as tabs unless a subclass sets this back.

@@ -14,12 +14,12 @@ namespace Renravel.UI.Common.UserControls.DebuggerControlPanel
         
         public Prism.Commands.DelegateCommand DebuggerWatchCommand
         {
-            [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return (Prism.Commands.DelegateCommand)GetValue(dp: DebuggerWatchCommandProperty);
             }
-            [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 // Setting the same command again raises no change notification.
@@ -43,12 +43,12 @@ namespace Renravel.UI.Common.UserControls.DebuggerControlPanel
         /// </summary>
         public DebuggerControlPanelViewModel ViewModel
         {
-            [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return _debuggerControlPanelViewModel;
             }
-            [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 if (Equals(objA: _debuggerControlPanelViewModel, objB: value))
@@ -61,7 +61,7 @@ namespace Renravel.UI.Common.UserControls.DebuggerControlPanel
             }
         }
 
-        [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public DebuggerControlPanel()
         {
             // The view model is created before InitializeComponent so bindings in the markup find

@@ -15,12 +15,12 @@ namespace Renravel.UI.Common.UserControls.DebuggerControlPanel
 
         public DelegateCommand DebuggerNextCommand
         {
-            [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return _debuggerNextCommand;
             }
-            [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 if (Equals(objA: _debuggerNextCommand, objB: value))
@@ -35,12 +35,12 @@ namespace Renravel.UI.Common.UserControls.DebuggerControlPanel
 
         public DelegateCommand DebuggerContinueCommand
         {
-            [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return _debuggerContinueCommand;
             }
-            [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 if (Equals(objA: _debuggerContinueCommand, objB: value))
@@ -53,7 +53,7 @@ namespace Renravel.UI.Common.UserControls.DebuggerControlPanel
             }
         }
 
-        [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public DebuggerControlPanelViewModel()
         {
             // The commands have no can-execute check, so they stay enabled whether or not a
@@ -62,7 +62,7 @@ namespace Renravel.UI.Common.UserControls.DebuggerControlPanel
             DebuggerContinueCommand = new DelegateCommand(executeMethod: DebuggerContinueCommandExecuteMethod);
         }
 
-        [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         private void DebuggerContinueCommandExecuteMethod()
         {
             // Acts on DebuggerControlService.CurrentSession and calls it directly, so it needs a
@@ -70,7 +70,7 @@ namespace Renravel.UI.Common.UserControls.DebuggerControlPanel
             DebuggerControlService.CurrentSession.Continue();
         }
 
-        [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         private void DebuggerNextCommandExecuteMethod()
         {
             // "Next" maps to a step over on the current session.

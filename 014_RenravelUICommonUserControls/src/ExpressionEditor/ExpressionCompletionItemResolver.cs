@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using MiriRa.BoundedContext;
-using MiriRa.Expressions;
 using MiriRa.TypeDefinition;
 using Renravel.UI.Common.UserControls.SyntaxEditor;
 
@@ -48,7 +47,7 @@ namespace Renravel.UI.Common.UserControls.ExpressionEditor
 					{
 						// A more extended version of the enum type exists in this operating
 						// context, so its members are offered instead of the variable's own.
-						return resolvedEnumType.Members.Select(CreateCompletionItem).ToList();
+						return ((ITypeMemberContainer)resolvedEnumType).Members.Select(CreateCompletionItem).ToList();
 					}
 					// Only the enum's own members are offered, minus constant simple members, when
 					// no more extended version of the type exists in this context.

@@ -12,6 +12,7 @@ using MiriRa.VariableDefinition;
 
 namespace Renravel.UI.Common.UserControls.ExpressionEditor
 {
+  using SyntaxEditor = ActiproSoftware.Windows.Controls.SyntaxEditor.SyntaxEditor;
   /// <summary>
   /// WPF control that hosts a SyntaxEditor from its template and wires up highlighting and "." /
   /// ":" completion; most wiring only happens once the template part named "InputTextBox" is found.

@@ -29,7 +29,7 @@ namespace Renravel.UI.Common.UserControls.MessageBox
 
                 DataContext = value;
                 // DataContext is set first, so ViewModel here returns the newly assigned instance.
-                AttachViewModel(ViewModel);
+                OnViewModelChanged(ViewModel);
             }
         }
 

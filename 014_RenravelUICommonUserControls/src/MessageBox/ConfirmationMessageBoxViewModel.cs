@@ -63,7 +63,7 @@ namespace Renravel.UI.Common.UserControls.MessageBox
 
         public string DiscardButtonText { get; set; }
 
-        [NotifyDependencies(nameof(DisplayContent))]
+        [PropertyChanged.AlsoNotifyFor(nameof(DisplayContent))]
         public ObservableCollection<INamespaceProvider> Content { get; set; }
 
         public string Message { get; set; }

@@ -9,9 +9,9 @@ namespace Renravel.UI.Common.UserControls.ProcessInputOutputVariablesEditor
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
-        private VariableDefinition.VariableType _variableType;
+        private MiriRa.VariableDefinition.VariableType _variableType;
 
-        public VariableDefinition.VariableType VariableType
+        public MiriRa.VariableDefinition.VariableType VariableType
         {
             get { return _variableType; }
             set
@@ -43,7 +43,7 @@ namespace Renravel.UI.Common.UserControls.ProcessInputOutputVariablesEditor
             }
         }
 
-        public VariableTypeDescription(VariableDefinition.VariableType variableType, String description)
+        public VariableTypeDescription(MiriRa.VariableDefinition.VariableType variableType, String description)
         {
             VariableType = variableType;
             Description = description;

@@ -1,13 +1,12 @@
+using System;
 using System.Linq;
 using Prism.Commands;
-using Renravel.Build;
 using System.Windows;
 using System.Windows.Controls;
 using System.Collections.ObjectModel;
 using Renravel.UI.Common.UserControls.ProcessInputOutputVariablesEditor;
 using Renravel.Infrastructure;
 using System.Collections.Generic;
-using Renravel.Common.Exceptions;
 
 
 namespace Renravel.UI.Common.UserControls.ProcessServiceEndpointQueryInputVariablesEditor {

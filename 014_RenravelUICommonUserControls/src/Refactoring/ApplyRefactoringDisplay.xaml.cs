@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -424,7 +425,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
         retval = $"{process.Owner.DisplayName} > {retval}";
 
         // Nur bei Datentransferdokumenten: Die Auftraggeberdomäne mit anzeigen?
-        if (process.Classification == ProcessClassification.DataTransferProcess)
+        if (process.Classification == ProcessClassificationType.DataTransfer)
         {
           var dataTransfer = process.Owner as IDataTransferDefinition;
           if (dataTransfer != null)

@@ -1,3 +1,4 @@
+using System;
 using Renravel.Common.Identifiers;
 using MiriRa.Change;
 using MiriRa.Refactoring;
@@ -11,7 +12,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
     /// also for relationship setting changes and, for enumeration entities, for renamed and deleted
     /// entries.
     /// </summary>
-    public class EntityDefinitionRefactoringRequestBuilder : RefactoringRequestBuilder<Model.Entity.IEntityDefinition>
+    public class EntityDefinitionRefactoringRequestBuilder : RefactoringRequestBuilder<MiriRa.Entity.IEntityDefinition>
     {
         #region Overrides
         /// <summary>
@@ -19,7 +20,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
         /// must run first. Enumeration entry requests are added last and only when the definition
         /// is an enumeration entity.
         /// </summary>
-        protected override System.Collections.ObjectModel.ObservableCollection<IRefactoringRequest> CreateRefactoringRequests(ChangeContainer modelChange, Model.Entity.IEntityDefinition modelDefinition, Model.BoundedContext.IOperatingContext operatingContext)
+        protected override System.Collections.ObjectModel.ObservableCollection<IRefactoringRequest> CreateRefactoringRequests(ChangeContainer modelChange, MiriRa.Entity.IEntityDefinition modelDefinition, MiriRa.BoundedContext.IOperatingContext operatingContext)
         {
             // The cast throws if the change container is not an EntityChange.
             EntityChange change = (EntityChange)modelChange;
@@ -32,7 +33,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
             AddPropertyRemoveRequests(change, typeDefinition, result, operatingContext);
             AddPropertyRelationshipChangeRequests(change, result, modelDefinition, operatingContext);
 
-            if (modelDefinition is Model.Enumeration.IEnumerationEntityDefinition enumerationEntityDefinitionLocal)
+            if (modelDefinition is MiriRa.Enumeration.IEnumerationEntityDefinition enumerationEntityDefinitionLocal)
             {
                 AddEnumEntryRenameRequests(change, operatingContext, enumerationEntityDefinitionLocal, typeDefinition, result);
                 AddEnumEntryRemoveRequests(change, operatingContext, enumerationEntityDefinitionLocal, typeDefinition, result);
@@ -44,13 +45,13 @@ namespace Renravel.UI.Common.UserControls.Refactoring
         /// <summary>
         /// Adds a request only when the model name changed and the previous name is not empty.
         /// </summary>
-        private void AddModelRenameRequest(EntityChange change, System.Collections.ObjectModel.ObservableCollection<IRefactoringRequest> result, Model.BoundedContext.IOperatingContext operatingContext)
+        private void AddModelRenameRequest(EntityChange change, System.Collections.ObjectModel.ObservableCollection<IRefactoringRequest> result, MiriRa.BoundedContext.IOperatingContext operatingContext)
         {
             ModelAttributeChange modelNameChange = change.GetModelAttributeChange(ModelAttributeChangeIdType.Name);
 
             if (modelNameChange != null)
             {
-                Model.Entity.IEntityDefinition modelDefinition = Model.Entity.EntityDefinitionService.Current.FindById(change.Id);
+                MiriRa.Entity.IEntityDefinition modelDefinition = MiriRa.Entity.EntityDefinitionService.Current.FindById(change.Id);
 
                 string modelNameFrom = (string)modelNameChange.FromValue;
 
@@ -67,7 +68,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
         /// <summary>
         /// Returns the name update changes for reuse by the type change step.
         /// </summary>
-        private System.Collections.Generic.List<PropertyChange> AddPropertyRenameRequests(EntityChange change, ITypeDefinition typeDefinition, System.Collections.ObjectModel.ObservableCollection<IRefactoringRequest> result, Model.BoundedContext.IOperatingContext operatingContext)
+        private System.Collections.Generic.List<PropertyChange> AddPropertyRenameRequests(EntityChange change, ITypeDefinition typeDefinition, System.Collections.ObjectModel.ObservableCollection<IRefactoringRequest> result, MiriRa.BoundedContext.IOperatingContext operatingContext)
         {
             System.Collections.Generic.List<PropertyChange> propertyNameUpdateChanges = change.GetPropertyNameUpdateChanges().ToList();
 
@@ -91,7 +92,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
         /// <summary>
         /// The property must still exist in the model definition, otherwise First throws.
         /// </summary>
-        private void AddPropertyTypeChangeRequests(EntityChange change, System.Collections.Generic.List<PropertyChange> propertyNameUpdateChanges, ITypeDefinition typeDefinition, System.Collections.ObjectModel.ObservableCollection<IRefactoringRequest> result, Model.Entity.IEntityDefinition modelDefinition, Model.BoundedContext.IOperatingContext operatingContext)
+        private void AddPropertyTypeChangeRequests(EntityChange change, System.Collections.Generic.List<PropertyChange> propertyNameUpdateChanges, ITypeDefinition typeDefinition, System.Collections.ObjectModel.ObservableCollection<IRefactoringRequest> result, MiriRa.Entity.IEntityDefinition modelDefinition, MiriRa.BoundedContext.IOperatingContext operatingContext)
         {
             foreach (PropertyChange propertyChange in change.GetPropertyDataTypeUpdateChanges())
             {
@@ -129,7 +130,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
         /// Deleted properties get a remove request keyed by old name and id. A deleted property
         /// without a Name attribute change is skipped.
         /// </summary>
-        private void AddPropertyRemoveRequests(EntityChange change, ITypeDefinition typeDefinition, System.Collections.ObjectModel.ObservableCollection<IRefactoringRequest> result, Model.BoundedContext.IOperatingContext operatingContext)
+        private void AddPropertyRemoveRequests(EntityChange change, ITypeDefinition typeDefinition, System.Collections.ObjectModel.ObservableCollection<IRefactoringRequest> result, MiriRa.BoundedContext.IOperatingContext operatingContext)
         {
             foreach (PropertyChange propertyChange in change.PropertyChanges.Where(candidate => candidate.ChangeType == ChangeType.Deleted))
             {
@@ -150,7 +151,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
         /// request. The property is read from the current definition by id, so it must still be
         /// present there.
         /// </summary>
-        private void AddPropertyRelationshipChangeRequests(EntityChange change, System.Collections.ObjectModel.ObservableCollection<IRefactoringRequest> result, Model.Entity.IEntityDefinition modelDefinition, Model.BoundedContext.IOperatingContext operatingContext)
+        private void AddPropertyRelationshipChangeRequests(EntityChange change, System.Collections.ObjectModel.ObservableCollection<IRefactoringRequest> result, MiriRa.Entity.IEntityDefinition modelDefinition, MiriRa.BoundedContext.IOperatingContext operatingContext)
         {
             foreach (PropertyChange propertyChange in change.PropertyChanges.Where(candidate => candidate.ChangeType == ChangeType.Updated)) //update change detected...
             {
@@ -158,7 +159,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
 
                 if (relationshipAttributeChange != null) //... of the relationship property
                 {
-                    Model.Entity.EntityDefinitionProperty property = modelDefinition.Properties[propertyChange.Id];
+                    MiriRa.Entity.EntityDefinitionProperty property = modelDefinition.Properties[propertyChange.Id];
 
                     var refactoringTask = new ChangeMemberRelationshipStatusRefactoringTask(modelDefinition, property);
                     TryAddRefactoringRequest(refactoringTask, result, operatingContext, true);
@@ -170,7 +171,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
         /// Each entry whose enumeration key value changed gets a rename request from the old value
         /// to the new one. Entries without such a value change are skipped.
         /// </summary>
-        private void AddEnumEntryRenameRequests(EntityChange change, Model.BoundedContext.IOperatingContext operatingContext, Model.Enumeration.IEnumerationEntityDefinition enumerationEntityDefinitionLocal, ITypeDefinition typeDefinition, System.Collections.ObjectModel.ObservableCollection<IRefactoringRequest> result)
+        private void AddEnumEntryRenameRequests(EntityChange change, MiriRa.BoundedContext.IOperatingContext operatingContext, MiriRa.Enumeration.IEnumerationEntityDefinition enumerationEntityDefinitionLocal, ITypeDefinition typeDefinition, System.Collections.ObjectModel.ObservableCollection<IRefactoringRequest> result)
         {
             foreach (DataEntryChange enumerationDataEntryChange in change.GetEnumerationEntryKeyValueChanges(enumerationEntityDefinitionLocal))
             {
@@ -191,7 +192,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
         /// For deleted entries, the old value is taken from the data value whose id matches the
         /// enumeration property name. Entries without that value add no request.
         /// </summary>
-        private void AddEnumEntryRemoveRequests(EntityChange change, Model.BoundedContext.IOperatingContext operatingContext, Model.Enumeration.IEnumerationEntityDefinition enumerationEntityDefinitionLocal, ITypeDefinition typeDefinition, System.Collections.ObjectModel.ObservableCollection<IRefactoringRequest> result)
+        private void AddEnumEntryRemoveRequests(EntityChange change, MiriRa.BoundedContext.IOperatingContext operatingContext, MiriRa.Enumeration.IEnumerationEntityDefinition enumerationEntityDefinitionLocal, ITypeDefinition typeDefinition, System.Collections.ObjectModel.ObservableCollection<IRefactoringRequest> result)
         {
             foreach (DataEntryChange enumerationDataEntryChange in change.GetEnumerationEntryDeleteChanges())
             {

@@ -1,3 +1,4 @@
+using System;
 using Renravel.Common.Identifiers;
 using MiriRa.Change;
 using MiriRa.Refactoring;
@@ -10,7 +11,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
     /// Builds refactoring requests for a query service definition from a recorded change: one for a
     /// model rename, then per property renames, data type changes and deletions.
     /// </summary>
-    public class QueryServiceDefinitionRefactoringRequestBuilder : RefactoringRequestBuilder<Model.QueryService.IQueryServiceDefinition>
+    public class QueryServiceDefinitionRefactoringRequestBuilder : RefactoringRequestBuilder<MiriRa.QueryService.IQueryServiceDefinition>
     {
         #region Overrides
         /// <summary>
@@ -18,7 +19,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
         /// to the type change step, which needs it to resolve old property names. Requests are
         /// added in the order model rename, property renames, type changes, removals.
         /// </summary>
-        protected override System.Collections.ObjectModel.ObservableCollection<IRefactoringRequest> CreateRefactoringRequests(ChangeContainer modelChange, Model.QueryService.IQueryServiceDefinition modelDefinition, Model.BoundedContext.IOperatingContext operatingContext)
+        protected override System.Collections.ObjectModel.ObservableCollection<IRefactoringRequest> CreateRefactoringRequests(ChangeContainer modelChange, MiriRa.QueryService.IQueryServiceDefinition modelDefinition, MiriRa.BoundedContext.IOperatingContext operatingContext)
         {
             // The cast throws if the change container is not a QueryServiceChange.
             QueryServiceChange change = (QueryServiceChange)modelChange;
@@ -38,13 +39,13 @@ namespace Renravel.UI.Common.UserControls.Refactoring
         /// Adds a request only when the model name changed and the previous name is not empty, so a
         /// change with no earlier name adds nothing.
         /// </summary>
-        private void AddModelRenameRequest(QueryServiceChange change, System.Collections.ObjectModel.ObservableCollection<IRefactoringRequest> result, Model.BoundedContext.IOperatingContext operatingContext)
+        private void AddModelRenameRequest(QueryServiceChange change, System.Collections.ObjectModel.ObservableCollection<IRefactoringRequest> result, MiriRa.BoundedContext.IOperatingContext operatingContext)
         {
             ModelAttributeChange modelNameChange = change.GetModelAttributeChange(ModelAttributeChangeIdType.Name);
 
             if (modelNameChange != null)
             {
-                Model.QueryService.IQueryServiceDefinition modelDefinition = Model.QueryService.QueryServiceDefinitionService.Current.FindById(change.Id);
+                MiriRa.QueryService.IQueryServiceDefinition modelDefinition = MiriRa.QueryService.QueryServiceDefinitionService.Current.FindById(change.Id);
 
                 string modelNameFrom = (string)modelNameChange.FromValue;
 
@@ -63,7 +64,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
         /// without querying the change again. ToList fixes the sequence so both steps see the same
         /// entries.
         /// </summary>
-        private System.Collections.Generic.List<PropertyChange> AddPropertyRenameRequests(QueryServiceChange change, ITypeDefinition typeDefinition, System.Collections.ObjectModel.ObservableCollection<IRefactoringRequest> result, Model.BoundedContext.IOperatingContext operatingContext)
+        private System.Collections.Generic.List<PropertyChange> AddPropertyRenameRequests(QueryServiceChange change, ITypeDefinition typeDefinition, System.Collections.ObjectModel.ObservableCollection<IRefactoringRequest> result, MiriRa.BoundedContext.IOperatingContext operatingContext)
         {
             System.Collections.Generic.List<PropertyChange> propertyNameUpdateChanges = change.GetPropertyNameUpdateChanges().ToList();
 
@@ -90,7 +91,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
         /// definitions. The property must still exist in the model definition, otherwise First
         /// throws.
         /// </summary>
-        private void AddPropertyTypeChangeRequests(QueryServiceChange change, System.Collections.Generic.List<PropertyChange> propertyNameUpdateChanges, ITypeDefinition typeDefinition, System.Collections.ObjectModel.ObservableCollection<IRefactoringRequest> result, Model.QueryService.IQueryServiceDefinition modelDefinition, Model.BoundedContext.IOperatingContext operatingContext)
+        private void AddPropertyTypeChangeRequests(QueryServiceChange change, System.Collections.Generic.List<PropertyChange> propertyNameUpdateChanges, ITypeDefinition typeDefinition, System.Collections.ObjectModel.ObservableCollection<IRefactoringRequest> result, MiriRa.QueryService.IQueryServiceDefinition modelDefinition, MiriRa.BoundedContext.IOperatingContext operatingContext)
         {
             foreach (PropertyChange propertyChange in change.GetPropertyDataTypeUpdateChanges())
             {
@@ -128,7 +129,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
         /// Deleted properties get a remove request keyed by their old name and their id. A deleted
         /// property with no Name attribute change is skipped.
         /// </summary>
-        private void AddPropertyRemoveRequests(QueryServiceChange change, ITypeDefinition typeDefinition, System.Collections.ObjectModel.ObservableCollection<IRefactoringRequest> result, Model.BoundedContext.IOperatingContext operatingContext)
+        private void AddPropertyRemoveRequests(QueryServiceChange change, ITypeDefinition typeDefinition, System.Collections.ObjectModel.ObservableCollection<IRefactoringRequest> result, MiriRa.BoundedContext.IOperatingContext operatingContext)
         {
             foreach (PropertyChange propertyChange in change.PropertyChanges.Where(candidate => candidate.ChangeType == ChangeType.Deleted))
             {

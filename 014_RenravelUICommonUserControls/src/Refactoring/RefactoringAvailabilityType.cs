@@ -6,6 +6,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
 	public enum RefactoringAvailabilityType
 	{
 		Automatic,
-		Unavailable
+		Unavailable,
+		WarnAffectsLockedLibrary
 	}
 }

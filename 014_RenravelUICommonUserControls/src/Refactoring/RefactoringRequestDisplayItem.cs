@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Linq;
 using Renravel.Common.Utility;
-using Renravel.Common.Utility.Infrastructure;
 using MiriRa.Change;
 using MiriRa.Common;
 using MiriRa.Refactoring;

@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using Renravel.Common.Utility;
-using Renravel.Common.Utility.Infrastructure;
 using MiriRa.Refactoring;
 
 namespace Renravel.UI.Common.UserControls.Refactoring

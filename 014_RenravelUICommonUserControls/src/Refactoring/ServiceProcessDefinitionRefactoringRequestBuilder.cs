@@ -23,7 +23,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
     /// cast throw InvalidCastException.
     /// </summary>
     protected override ObservableCollection<IRefactoringRequest> CreateRefactoringRequests(ChangeContainer modelChange,
-      IServiceProcessDefinition modelDefinition, Model.BoundedContext.IOperatingContext operatingContext)
+      IServiceProcessDefinition modelDefinition, MiriRa.BoundedContext.IOperatingContext operatingContext)
     {
       var serviceProcessChange = (ServiceProcessChange)modelChange;
       var refactoringRequests = new ObservableCollection<IRefactoringRequest>();
@@ -53,7 +53,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
     private List<ServiceParameterChange> CreateParameterNameUpdateRefactoringRequests(
       ServiceProcessChange serviceProcessChange,
       IServiceProcessDefinition modelDefinition,
-      Model.BoundedContext.IOperatingContext operatingContext,
+      MiriRa.BoundedContext.IOperatingContext operatingContext,
       ObservableCollection<IRefactoringRequest> refactoringRequests)
     {
       List<ServiceParameterChange> parameterNameUpdateChanges =
@@ -85,7 +85,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
     }
 
     private void CreateParameterTypeUpdateRefactoringRequests(ServiceProcessChange serviceProcessChange,
-      IServiceProcessDefinition modelDefinition, Model.BoundedContext.IOperatingContext operatingContext,
+      IServiceProcessDefinition modelDefinition, MiriRa.BoundedContext.IOperatingContext operatingContext,
       List<ServiceParameterChange> parameterNameUpdateChanges,
       ObservableCollection<IRefactoringRequest> refactoringRequests)
     {
@@ -97,8 +97,8 @@ namespace Renravel.UI.Common.UserControls.Refactoring
           parameterTypeUpdateChange.GetAttributeChange(ServiceParameterAttributeChangeIdType.Type);
         if (typeChange != null)
         {
-          var oldParameterType = (Model.TypeDefinition.ITypeDefinition) typeChange.FromValue;
-          var newParameterType = (Model.TypeDefinition.ITypeDefinition) typeChange.ToValue;
+          var oldParameterType = (MiriRa.TypeDefinition.ITypeDefinition) typeChange.FromValue;
+          var newParameterType = (MiriRa.TypeDefinition.ITypeDefinition) typeChange.ToValue;
 
           // Type changes are addressed by the parameter's old name, so a parameter that was
           // renamed and retyped in one change is still matched under the name other artifacts
@@ -149,7 +149,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
     /// FromValue supplies the removed parameter's name.
     /// </summary>
     private void CreateParameterDeleteRefactoringRequests(ServiceProcessChange serviceProcessChange,
-      IServiceProcessDefinition modelDefinition, Model.BoundedContext.IOperatingContext operatingContext,
+      IServiceProcessDefinition modelDefinition, MiriRa.BoundedContext.IOperatingContext operatingContext,
       ObservableCollection<IRefactoringRequest> refactoringRequests)
     {
       List<ServiceParameterChange> parameterDeleteChanges = serviceProcessChange.GetParameterDeleteChanges().ToList();
@@ -174,7 +174,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
     /// requests a type change under the old name.
     /// </summary>
     private void CreateParameterUpdateRefactoringRequests(ServiceProcessChange serviceProcessChange,
-      IServiceProcessDefinition modelDefinition, Model.BoundedContext.IOperatingContext operatingContext,
+      IServiceProcessDefinition modelDefinition, MiriRa.BoundedContext.IOperatingContext operatingContext,
       List<ServiceParameterChange> parameterNameUpdateChanges,
       ObservableCollection<IRefactoringRequest> refactoringRequests)
     {
@@ -185,12 +185,12 @@ namespace Renravel.UI.Common.UserControls.Refactoring
           parameterUpdateChange.GetAttributeChange(ServiceParameterAttributeChangeIdType.Type);
         if (typeChange != null)
         {
-          var oldParameterType = (Model.TypeDefinition.ITypeDefinition) typeChange.FromValue;
+          var oldParameterType = (MiriRa.TypeDefinition.ITypeDefinition) typeChange.FromValue;
           // Skips old types whose model definition is null or flagged as missing, so no request is
           // raised for a type that cannot be resolved.
           if (oldParameterType.ModelDefinition != null && !oldParameterType.ModelDefinition.IsMissingModel)
           {
-            var newParameterType = (Model.TypeDefinition.ITypeDefinition) typeChange.ToValue;
+            var newParameterType = (MiriRa.TypeDefinition.ITypeDefinition) typeChange.ToValue;
 
             ServiceParameterAttributeChange nameChange =
               parameterUpdateChange.GetAttributeChange(ServiceParameterAttributeChangeIdType.Name);
@@ -211,7 +211,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
     }
 
     private void CreateServiceProcessRenameRefactoringRequests(ServiceProcessChange serviceProcessChange,
-      IServiceProcessDefinition modelDefinition, Model.BoundedContext.IOperatingContext operatingContext,
+      IServiceProcessDefinition modelDefinition, MiriRa.BoundedContext.IOperatingContext operatingContext,
       ObservableCollection<IRefactoringRequest> refactoringRequests)
     {
       ModelAttributeChange nameChange =

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.ObjectModel;
 using MiriRa.Change;
 using MiriRa.Common;
@@ -29,7 +30,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
     /// The change passed in must be a ViewChange; the cast throws otherwise.
     /// </summary>
     protected override ObservableCollection<IRefactoringRequest> CreateRefactoringRequests(ChangeContainer modelChange,
-      IViewDefinition modelDefinition, Model.BoundedContext.IOperatingContext operatingContext)
+      IViewDefinition modelDefinition, MiriRa.BoundedContext.IOperatingContext operatingContext)
     {
       var viewChange = (ViewChange) modelChange;
       var refactoringRequests = new ObservableCollection<IRefactoringRequest>();
@@ -42,7 +43,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
     }
 
     private void CreateViewRenameRefactoringRequests(ViewChange viewChange, IViewDefinition modelDefinition,
-      Model.BoundedContext.IOperatingContext operatingContext, ObservableCollection<IRefactoringRequest> refactoringRequests)
+      MiriRa.BoundedContext.IOperatingContext operatingContext, ObservableCollection<IRefactoringRequest> refactoringRequests)
     {
       ModelAttributeChange nameChange =
         viewChange.GetModelAttributeChange(ModelAttributeChangeIdType.Name);

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.ObjectModel;
 using MiriRa.Change;
 using MiriRa.Common;
@@ -29,7 +30,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
     /// The change passed in must be an ElementPackChange; the cast throws otherwise.
     /// </summary>
     protected override ObservableCollection<IRefactoringRequest> CreateRefactoringRequests(ChangeContainer modelChange,
-      IViewElementPackDefinition modelDefinition, Model.BoundedContext.IOperatingContext operatingContext)
+      IViewElementPackDefinition modelDefinition, MiriRa.BoundedContext.IOperatingContext operatingContext)
     {
       var elementPackChange = (ElementPackChange) modelChange;
       var refactoringRequests = new ObservableCollection<IRefactoringRequest>();
@@ -45,7 +46,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
 
     private void CreateElementPackRenameRefactoringRequests(ElementPackChange elementPackChange,
       IViewElementPackDefinition modelDefinition,
-      Model.BoundedContext.IOperatingContext operatingContext, ObservableCollection<IRefactoringRequest> refactoringRequests)
+      MiriRa.BoundedContext.IOperatingContext operatingContext, ObservableCollection<IRefactoringRequest> refactoringRequests)
     {
       ModelAttributeChange nameChange =
         elementPackChange.GetModelAttributeChange(ModelAttributeChangeIdType.Name);

@@ -6,7 +6,6 @@ using ActiproSoftware.Windows.Controls.SyntaxEditor;
 using Renravel.Common.Utility;
 using MiriRa.BoundedContext;
 using MiriRa.TypeDefinition;
-using MiriRa.TypeDefinition.Enumerations;
 using MiriRa.VariableDefinition;
 using Renravel.UI.Common.UserControls.ExpressionEditor;
 

@@ -209,7 +209,7 @@ namespace Renravel.UI.Common.UserControls.ViewIconChooser
                     if (queryParams.TryGetValue("selectedIconId", out string selectedIconId)
                         && queryParams.TryGetValue("selectedIconName", out string selectedIconName))
                     {
-                        _viewModel.Dispatcher.ExecAction(() => _viewModel.RaiseIconSelected(selectedIconId, selectedIconName));
+                        _viewModel.Dispatcher.ExecAction(() => _viewModel.OnIconSelected(new IconSelectedEventArgs(selectedIconId, selectedIconName)));
                         return CefReturnValue.Cancel;
                     }
 

@@ -39,7 +39,7 @@ namespace Renravel.UI.Common.UserControls.ViewMaskChooser
 
         DataContext = value;
 
-        NotifyPropertyChanged(() => ViewModel);
+        OnPropertyChanged(() => ViewModel);
       }
     }
 

@@ -12,7 +12,6 @@ using Renravel.Common.Configuration;
 using Renravel.Infrastructure.Composition;
 using Renravel.Infrastructure.Navigation;
 using Renravel.Infrastructure.UserInterface;
-using Renravel.UI.Common.Messaging;
 using Prism.Regions;
 using EnumerableExtensions = System.EnumerableExtensions;
 

@@ -143,7 +143,7 @@ namespace Renravel.UI.Common.UserControls.WebViewer
 
             CefRuntime.Initialize(mainArgs, settings, app, IntPtr.Zero);
 
-            CefRuntime.RegisterSchemeHandlerFactory("renravel", string.Empty, new CustomSchemeHandlerFactory());
+            CefRuntime.RegisterSchemeHandlerFactory("renravel", string.Empty, new AppSchemeHandlerFactory());
         }
 
         /// <summary>

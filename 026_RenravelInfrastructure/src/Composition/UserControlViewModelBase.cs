@@ -5,10 +5,15 @@ using Renravel.Common;
 namespace Renravel.Infrastructure.Composition
 {
     /// <summary>
-    /// Base for user control view models; PropertyChanged is declared with no raiser here.
+    /// Base for user control view models.
     /// </summary>
     public class UserControlViewModelBase : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -376,7 +377,7 @@ namespace Renravel.Infrastructure.Composition
         }
 
         [NotifyPropertyChangedInvocator]
-        public virtual void OnPropertyChanged(string propertyName)
+        public virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
             try
             {
@@ -421,7 +422,7 @@ namespace Renravel.Infrastructure.Composition
         }
 
         [UsedImplicitly]
-        protected virtual void OnPropertyChanging(string propertyName)
+        protected virtual void OnPropertyChanging([CallerMemberName] string propertyName = null)
         {
             PropertyChanging?.Invoke(this, new PropertyChangingEventArgs(propertyName));
         }

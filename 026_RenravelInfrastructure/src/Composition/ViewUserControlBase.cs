@@ -137,6 +137,14 @@ namespace Renravel.Infrastructure.Composition
             OnPropertyChanged(((MemberExpression)body).Member.Name);
         }
 
+        /// <summary>
+        /// Tells bindings that the view's ViewModel changed (views with a typed ViewModel call it from its setter).
+        /// </summary>
+        protected void OnViewModelChanged(object viewModel = null)
+        {
+            OnPropertyChanged("ViewModel");
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void HandleViewUserControlLoadedEvent(object sender, RoutedEventArgs eventArgs)
         {

@@ -21,7 +21,13 @@ namespace Renravel.Infrastructure.UserInterface
     {
         Cancel,
         Confirm,
-        Discard
+        Discard,
+        OkaySave,
+        None,
+        Yes = Confirm,
+        Ok = Confirm,
+        DeleteAction = Confirm,
+        No = Discard
     }
 
     public enum ConfirmationType
@@ -34,7 +40,28 @@ namespace Renravel.Infrastructure.UserInterface
         SaveDontSaveCancel,
         DeleteCancel,
         YesNo,
-        UpdateDontUpdateCancel
+        UpdateDontUpdateCancel,
+        Alert,
+        ConfirmationRetry,
+        DialogInformation,
+        DialogQuestion,
+        Error,
+        Information,
+        NoCancel,
+        OkSaveVerification,
+        Question,
+        SaveVerification,
+        VersionWarning,
+        Warning,
+        YesCancel,
+        YesNoWarning,
+        OK = Ok,
+        OkOnly = Ok,
+        OkAndCancel = OkCancel,
+        ConfirmationCancel = ConfirmCancel,
+        YesNoCancel = ConfirmDiscardCancel,
+        Info = Information,
+        Warn = Warning
     }
 
     public interface IConfirmationMessageBoxViewModel : IViewModel

@@ -7,6 +7,8 @@ namespace Renravel.Infrastructure.Utility
         /// Center.
         /// </summary>
         Center,
-        Right
+        Right,
+        None,
+        End = Right
     }
 }

@@ -32,7 +32,7 @@ namespace Renravel.UI.View.BuildProject
                 // context holds any other type.
                 base.DataContext = value;
 
-                RaisePropertyChanged(() => ViewModel);
+                OnPropertyChanged(() => ViewModel);
             }
         }
 

@@ -1,5 +1,4 @@
 using System.Windows;
-using Renravel.UI.View.EntityType;
 using Renravel.Infrastructure.Composition;
 
 namespace Renravel.UI.View.DataTransferCreator

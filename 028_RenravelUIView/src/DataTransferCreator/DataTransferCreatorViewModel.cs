@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Renravel.Common.Identifiers;
-using Renravel.Common.Period;
-using Renravel.Common.Text;
 using Renravel.Dal.Interface.DataCarrier.Project;
 using Renravel.Infrastructure;
 using Renravel.Infrastructure.Composition;

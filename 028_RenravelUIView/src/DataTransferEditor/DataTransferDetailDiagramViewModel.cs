@@ -7,7 +7,6 @@ using MiriRa.Common;
 using MiriRa.DataTransfer;
 using Renravel.Common.Identifiers;
 using Renravel.Infrastructure.Composition;
-using Renravel.UI.Common.NotificationManagement;
 using Renravel.UI.Common.UserControls;
 using Renravel.UI.Common.UserControls.DataTransferEditorComponent;
 using Renravel.UI.View.EntityEditor;

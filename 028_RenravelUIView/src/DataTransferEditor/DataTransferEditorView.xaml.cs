@@ -1,20 +1,13 @@
 using System.Windows;
 using System.Windows.Controls;
-using Renravel.UI.View.Diagram;
-using Renravel.UI.View.DataTransferEditor.Commands;
 using Renravel.Infrastructure.Composition;
 using Unity;
 using Prism.Commands;
 using Prism.Events;
 using Mindscape.WpfDiagramming;
 using MiriRa;
-using Renravel.UI.Common.Command;
 using MiriRa.Entity;
 using Renravel.Common.Utility;
-using Renravel.UI.Common.Interface;
-using Renravel.Common.Extensions;
-using Renravel.Diagram.Model;
-using MiriRa.DataTransfer.Value;
 
 namespace Renravel.UI.View.DataTransferEditor
 {

@@ -7,7 +7,6 @@ using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using Renravel.Common.Events;
 using Renravel.Common.Identifiers;
-using Renravel.Common.Localization;
 using Renravel.Infrastructure;
 using Renravel.Infrastructure.Composition;
 using Renravel.Infrastructure.Navigation;

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Renravel.Common;
 using Renravel.Infrastructure.Composition;
-using Renravel.Infrastructure.Localization;
-using Renravel.Infrastructure.Messaging;
 using MiriRa;
 using MiriRa.Analysis;
 using MiriRa.BoundedContext;
@@ -13,7 +11,6 @@ using MiriRa.DataTransfer;
 using MiriRa.Entity;
 using MiriRa.Project;
 using MiriRa.TypeDefinition;
-using Renravel.UI.Common.UserControls.EntityPropertyEditor;
 using Renravel.UI.View.EntityEditor;
 
 namespace Renravel.UI.View.DataTransferEditor

@@ -1,9 +1,7 @@
-using Renravel.Extensions;
 using Renravel.Common;
 using MiriRa.Entity;
 using Renravel.UI.View.EntityEditor;
 using Renravel.UI.Common.UserControls.DataTransferEditorComponent;
-using Renravel.Infrastructure.Messaging;
 using MiriRa.DataTransfer;
 using Renravel.Infrastructure;
 using Renravel.Infrastructure.Composition;

@@ -1,5 +1,4 @@
 using Renravel.UI.Common.UserControls.DataTransferEditorComponent;
-using Renravel.Infrastructure.Messaging;
 using Renravel.UI.View.EntityEditor;
 using MiriRa.DataTransfer;
 

@@ -2,14 +2,12 @@ namespace Renravel.UI.View.DeploymentEnvironments
 {
     using Renravel.Common.Configuration;
     using Renravel.Common.Utility;
-    using Renravel.DataManagement.Common.DataValueLookup;
     using Renravel.Infrastructure.Composition;
     using Renravel.Infrastructure.UserInterface;
     using MiriRa.Configuration;
     using MiriRa.Project;
     using MiriRa.Registration;
     using Renravel.UI.Common.UserControls;
-    using Renravel.UI.View.DeploymentEnvironments.EnvironmentEditor.FieldEditors;
     using System;
     using System.Collections.Generic;
     using System.IO;
@@ -64,7 +62,7 @@ namespace Renravel.UI.View.DeploymentEnvironments
                 }
 
                 base.DataContext = value;
-                this.NotifyPropertyChanged(() => this.ViewModel);
+                this.OnPropertyChanged(() => this.ViewModel);
             }
         }
 

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Renravel.Common.Configuration;
 using Renravel.Common.Extension;
-using Renravel.Common.Logging;
 using Renravel.Infrastructure;
 using Renravel.Infrastructure.Composition;
 using Renravel.Infrastructure.Navigation;

@@ -5,7 +5,6 @@ namespace Renravel.UI.View.EntityCreator
 	using Renravel.Common.Identifiers;
 	using Renravel.Infrastructure;
 	using Renravel.Infrastructure.Composition;
-	using Renravel.Infrastructure.Messaging;
 	using Renravel.Infrastructure.Navigation;
 	using Renravel.Infrastructure.UserInterface;
 	using Renravel.Common;

@@ -7,7 +7,7 @@ namespace Renravel.UI.View.EntityEditor
     /// Closes the generic behaviour list view model over the properties-provider model definition;
     /// it is abstract and cannot be created directly.
     /// </summary>
-    abstract class BehaviorListEditorViewInterface : BehaviorListEditorViewModel<Model.Entity.IPropertiesProviderModelDefinition>
+    abstract class BehaviorListEditorViewInterface : BehaviorListEditorViewModel<MiriRa.Entity.IPropertiesProviderModelDefinition>
     {
         protected BehaviorListEditorViewInterface(IBehaviorListEditorView view) : base(view) { }
     }

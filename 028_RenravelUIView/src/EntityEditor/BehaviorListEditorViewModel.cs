@@ -1,13 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
-using Renravel.Common.Diagnostics;
 using Renravel.Infrastructure;
 using Renravel.Infrastructure.Navigation;
 using Renravel.Infrastructure.UserInterface;
 using MiriRa.Entity;
 using Renravel.UI.Common.UserControls;
 using Renravel.UI.Common.UserControls.Refactoring;
-using Prism.Navigation;
 using MiriRa.Refactoring;
 using Renravel.UI.View.ProcessEditor;
 using Renravel.UI.View.ProcessExplorer;
@@ -26,7 +24,6 @@ using Renravel.Common.Collection;
 using Renravel.Infrastructure.Composition;
 using Renravel.Common.Utility;
 using Renravel.Dal.Interface;
-using Renravel.Infrastructure.DataTransferObject;
 using MiriRa.Common;
 using MiriRa.Data;
 

@@ -23,21 +23,19 @@ namespace Renravel.UI.View.EntityEditor
     using Infrastructure;
     using Infrastructure.Composition;
     using Infrastructure.Navigation;
-    using Infrastructure.Properties;
     using Infrastructure.UserInterface;
 
-    using Model.BoundedContext;
-    using Model.Common;
-    using Model.Entity;
-    using Model.Process;
-    using Model.Project;
-    using Model.QueryService;
-    using Model.Taxonomy;
-    using Model.TypeDefinition;
+    using MiriRa.BoundedContext;
+    using MiriRa.Common;
+    using MiriRa.Entity;
+    using MiriRa.Process;
+    using MiriRa.Project;
+    using MiriRa.QueryService;
+    using MiriRa.Taxonomy;
+    using MiriRa.TypeDefinition;
 
     using Prism.Commands;
     using Prism.Events;
-    using Prism.Ioc;
     using Prism.Regions;
 
     using ProcessEditor;
@@ -45,7 +43,6 @@ namespace Renravel.UI.View.EntityEditor
     using UI.Common.UserControls;
     using UI.Common.UserControls.EntityEditorComponent;
 
-    using UserInterface;
 
     using View;
     #endregion

@@ -10,9 +10,9 @@ using System.Windows;
 namespace Renravel.UI.View.EntityEditor
 {
   using Diagramming;
-  using Model;
-  using Model.Common;
-  using Model.Entity;
+  using MiriRa;
+  using MiriRa.Common;
+  using MiriRa.Entity;
 
   /// <summary>
   /// Diagram node for one entity definition; nodes are shared per definition through the dictionary

@@ -6,7 +6,6 @@ using Renravel.Dal.Interface;
 using Renravel.Infrastructure;
 using Renravel.Infrastructure.Navigation;
 using Renravel.Infrastructure.UserInterface;
-using Renravel.Infrastructure.UserInterface.Interfaces;
 using MiriRa.Data;
 using MiriRa.Entity;
 using MiriRa.Project;

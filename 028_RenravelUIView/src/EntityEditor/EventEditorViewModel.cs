@@ -9,7 +9,6 @@ using MiriRa.BoundedContext;
 using MiriRa.Entity;
 using MiriRa.Process;
 using MiriRa.View;
-using Renravel.UI.Common.Composition;
 
 namespace Renravel.UI.View.EntityEditor
 {

@@ -1,6 +1,4 @@
-using Renravel.Common.Logging;
 using Renravel.Infrastructure.Composition;
-using Renravel.UI.Common.Composition;
 
 namespace Renravel.UI.View.EntityEditor
 {

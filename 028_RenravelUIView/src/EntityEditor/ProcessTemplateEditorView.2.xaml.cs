@@ -1,17 +1,9 @@
-using Renravel.Infrastructure.Base;
-using Renravel.Infrastructure.Common;
-using Renravel.Infrastructure.Messages;
-using Renravel.UI.Common.Behaviors;
-using Renravel.UI.Utilities;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using Prism.Commands;
 using Renravel.Common.Utility;
-using Renravel.Infrastructure.Common.Namespace;
-using Renravel.Infrastructure.MessageService;
-using Renravel.Infrastructure.Utilities;
 using MiriRa.BoundedContext;
 using MiriRa.Common;
 using MiriRa.Entity;

@@ -12,8 +12,6 @@ using MiriRa;
 using MiriRa.Common;
 using MiriRa.Entity;
 using MiriRa.TypeDefinition;
-using Renravel.Resources.TypeNames;
-using Renravel.UI.Service.EntityEditor;
 using JetBrains.Annotations;
 
 #endregion

@@ -1,6 +1,5 @@
 using Renravel.Common.Events;
 using Renravel.Common.Identifiers;
-using Renravel.Common.Log;
 using Renravel.Infrastructure.Composition;
 using MiriRa.Entity;
 using MiriRa.Enumeration;

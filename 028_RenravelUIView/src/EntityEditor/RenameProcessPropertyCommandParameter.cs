@@ -1,5 +1,4 @@
 using System.Xaml;
-using Renravel.Infrastructure.Utilities;
 using MiriRa.Process;
 
 namespace Renravel.UI.View.EntityEditor

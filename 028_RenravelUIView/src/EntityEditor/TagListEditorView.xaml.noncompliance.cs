@@ -7,7 +7,7 @@ namespace Renravel.UI.View.EntityEditor
     /// Closes the generic view model over the properties-provider model definition; it is abstract
     /// and cannot be created directly.
     /// </summary>
-    abstract class TagListEditorViewInterface : TagListEditorViewModel<Model.Entity.IPropertiesProviderModelDefinition>
+    abstract class TagListEditorViewInterface : TagListEditorViewModel<MiriRa.Entity.IPropertiesProviderModelDefinition>
     {
         protected TagListEditorViewInterface(ITagListEditorView view) : base(view) { }
     }

@@ -23,7 +23,7 @@ namespace Renravel.UI.View.ExternalProcessExplorer
                 }
 
                 this.DataContext = value;
-                NotifyPropertyChanged(() => this.ViewModel);
+                OnPropertyChanged(() => this.ViewModel);
             }
         }
 

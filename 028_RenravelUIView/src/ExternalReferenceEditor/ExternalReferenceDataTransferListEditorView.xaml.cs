@@ -1,5 +1,4 @@
 using Renravel.Infrastructure.Composition;
-using Renravel.UI.Common.Theme;
 
 namespace Renravel.UI.View.ExternalReferenceEditor
 {

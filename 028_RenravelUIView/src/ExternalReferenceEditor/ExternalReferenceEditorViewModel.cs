@@ -13,7 +13,6 @@ using MiriRa.Project;
 using MiriRa.Taxonomy;
 using MiriRa.TypeDefinition;
 using Renravel.UI.Common.UserControls;
-using Renravel.UI.Common.UserControls.ExternalReferenceEditorComponent;
 using Renravel.UI.View.ExternalReferenceEditor.ExternalBehaviorListEditor;
 using Renravel.UI.View.ExternalReferenceEditor.ReferenceDetailEditor;
 using Renravel.UI.View.ExternalReferenceEditor.TagListEditor;

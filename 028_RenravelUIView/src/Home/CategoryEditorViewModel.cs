@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Renravel.Common.Utility;
-using Renravel.Common.Validation;
 using Renravel.Infrastructure.UserInterface;
 using MiriRa.Project;
 using MiriRa.Taxonomy;

@@ -3,7 +3,6 @@ namespace Renravel.UI.View.Home
     using System.Collections.ObjectModel;
 
     using Renravel.Infrastructure.Composition;
-    using Renravel.Localization;
     using MiriRa.Project;
 
     using Prism.Commands;

@@ -3,11 +3,7 @@ using System.Windows.Data;
 using Renravel.Infrastructure.Composition;
 using MiriRa.Common;
 using Mindscape.WpfDiagramming;
-using Mindscape.WpfDiagramming.Services;
 using PropertyChanged;
-using Renravel.Common.Services.Diagramming;
-using Renravel.Common.Diagramming;
-using Renravel.UI.Common.Diagramming;
 
 namespace Renravel.UI.View.InheritanceDiagram
 {

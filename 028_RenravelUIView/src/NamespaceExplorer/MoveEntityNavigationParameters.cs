@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using Renravel.Common.Extensions;
 using Renravel.Common.Identifiers;
 using Renravel.Common.Utility;
 using Renravel.Infrastructure.Navigation;

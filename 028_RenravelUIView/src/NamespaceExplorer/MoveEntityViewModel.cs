@@ -4,20 +4,15 @@ using System.ComponentModel;
 using System.Linq;
 using Renravel.Common;
 using Renravel.Common.Identifiers;
-using Renravel.Common.Interface;
 using Renravel.Common.Utility;
 using Renravel.Dal.Interface;
 using Renravel.Infrastructure.Composition;
-using Renravel.Infrastructure.Eventing;
 using Renravel.Infrastructure.Navigation;
 using Renravel.Infrastructure.UserInterface;
 using MiriRa.Common;
 using MiriRa.Project;
 using JetBrains.Annotations;
 using Prism.Regions;
-using Renravel.Infrastructure.Services;
-using Renravel.Common.Diagnostics;
-using Renravel.Infrastructure.Provider;
 
 namespace Renravel.UI.View.NamespaceExplorer
 {

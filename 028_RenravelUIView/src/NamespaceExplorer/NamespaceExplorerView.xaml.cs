@@ -2,7 +2,6 @@ using System.Linq.Expressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using Renravel.Common.Tracing;
 using Renravel.Infrastructure.Composition;
 using MiriRa.Common;
 using Mindscape.WpfDiagramming;

@@ -6,7 +6,6 @@ using Renravel.Infrastructure.UserInterface;
 using MiriRa.Expression;
 using MiriRa.Process;
 using MiriRa.TypeDefinition;
-using Renravel.UI.Service.UserInterface;
 using Prism.Commands;
 
 namespace Renravel.UI.View.ProcessEditor {

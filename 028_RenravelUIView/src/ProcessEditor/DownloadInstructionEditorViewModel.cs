@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Renravel.Event;
 using Renravel.Infrastructure.Composition;
 using Renravel.Infrastructure.UserInterface;
 using MiriRa.Expression;

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using Renravel.Infrastructure.UserInterface;
 using MiriRa.Process;
 using Prism.Commands;
-using Prism.Mvvm;
 
 namespace Renravel.UI.View.ProcessEditor
 {

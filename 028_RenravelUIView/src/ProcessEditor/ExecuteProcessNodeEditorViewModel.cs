@@ -12,10 +12,6 @@ using MiriRa.Expression;
 using MiriRa.Process;
 using MiriRa.TypeDefinition;
 using MiriRa.View;
-using Renravel.UI.Common.Presentation;
-using Renravel.UI.Common.Service;
-using Renravel.UI.Common.Service.Process;
-using Renravel.UI.Common.ViewModelService;
 using Prism.Commands;
 
 namespace Renravel.UI.View.ProcessEditor

@@ -40,20 +40,4 @@ namespace Renravel.UI.View.ProcessEditor
         [FriendlyName("OK")]
         Default
     }
-
-    /// <summary>
-    /// Defines the view model for the validation node editor
-    /// </summary>
-    public interface IValidationNodeEditorViewModel: IProcessNodeViewModel
-    {
-        /// <summary>
-        /// Gets the delete validation command
-        /// </summary>
-        DelegateCommand<ConditionProcessValidation> DeleteValidationCommand { get; }
-
-        /// <summary>
-        /// Gets the edit validation command
-        /// </summary>
-        DelegateCommand<ConditionProcessValidation> EditValidationCommand { get; }
-    }
 }

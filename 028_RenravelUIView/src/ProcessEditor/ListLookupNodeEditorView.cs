@@ -11,7 +11,7 @@ namespace Renravel.UI.View.ProcessEditor
         /// <summary>
         /// Gets or sets the ViewModel DataContext for this View.
         /// </summary>
-        public IListLookupNodeEditorViewModel ViewModel { get => (IListLookupNodeEditorViewModel)DataContext; set { if (Equals(ViewModel, value)) { return; } DataContext = value; RaisePropertyChanged(); } }
+        public IListLookupNodeEditorViewModel ViewModel { get => (IListLookupNodeEditorViewModel)DataContext; set { if (Equals(ViewModel, value)) { return; } DataContext = value; OnPropertyChanged(); } }
 
         /// <summary>
         /// Initializes a new instance of the <see cref="ListLookupNodeEditorView"/> class.

@@ -11,7 +11,7 @@ namespace Renravel.UI.View.ProcessEditor
         /// <summary>
         /// Gets or sets the ViewModel DataContext for this View.
         /// </summary>
-        public IListManagementNodeEditorViewModel ViewModel { get => (IListManagementNodeEditorViewModel)DataContext; set { if (Equals(ViewModel, value)) { return; } DataContext = value; RaisePropertyChanged(); } }
+        public IListManagementNodeEditorViewModel ViewModel { get => (IListManagementNodeEditorViewModel)DataContext; set { if (Equals(ViewModel, value)) { return; } DataContext = value; OnPropertyChanged(); } }
 
         /// <summary>
         /// Initializes a new instance of the <see cref="ListManagementNodeEditorView"/> class.

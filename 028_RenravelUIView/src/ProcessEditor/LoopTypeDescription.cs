@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using Renravel.Infrastructure.Dal;
 using MiriRa.Process;
 using JetBrains.Annotations;
 

@@ -1,9 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using Renravel.Event;
 using Renravel.Infrastructure.Composition;
-using Renravel.Infrastructure.Services;
 using Renravel.Infrastructure.UserInterface;
 using Prism.Events;
 using Binding = System.Windows.Data.Binding;

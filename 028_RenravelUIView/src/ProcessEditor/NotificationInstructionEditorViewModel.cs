@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Renravel.Infrastructure.Composition;
-using Renravel.Infrastructure.Exceptions;
-using Renravel.Infrastructure.Expressions;
 using MiriRa.Expression;
 
 namespace Renravel.UI.View.ProcessEditor

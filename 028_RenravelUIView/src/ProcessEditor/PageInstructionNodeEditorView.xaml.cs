@@ -18,7 +18,7 @@ namespace Renravel.UI.View.ProcessEditor
                     return;
                 }
                 DataContext = value;
-                RaisePropertyChanged(() => ViewModel);
+                OnPropertyChanged(() => ViewModel);
             }
         }
         public PageInstructionNodeEditorView()

@@ -15,7 +15,6 @@ namespace Renravel.UI.View.ProcessEditor
     using Renravel.Common.Extension;
     using Renravel.Infrastructure.Composition;
     using MiriRa.Process;
-    using Renravel.UI.View.ProcessEditor.Behaviors.ResizingDecorator;
     using Mindscape.WpfDiagramming;
     using Mindscape.WpfDiagramming.Foundation;
     using Prism.Commands;

@@ -12,10 +12,6 @@ using MiriRa.Expression;
 using MiriRa.Process;
 using MiriRa.VariableDefinition;
 using Renravel.UI.Common;
-using ActiproSoftware.UI.Xaml.Controls;
-using ActiproSoftware.UI.Xaml.Controls.Primitives;
-using Renravel.Infrastructure.UserInterface.Regression;
-using Renravel.UI.View.FunctionExpressionDefinition;
 
 namespace Renravel.UI.View.ProcessEditor
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using Renravel.Common.Exceptions;
 using Renravel.Common.Identifiers;
 using Renravel.Common.Utility;
 using Renravel.Infrastructure.Composition;
@@ -12,11 +11,7 @@ using MiriRa.Project;
 using MiriRa.Process;
 using MiriRa.TypeDefinition;
 using MiriRa.VariableDefinition;
-using Renravel.UI.Common.Commands;
-using Renravel.UI.Common.Interfaces;
 using Renravel.UI.Common.UserControls.ProcessInputOutputVariablesEditor;
-using Renravel.UI.View.ProcessEditor.Interfaces;
-using Renravel.UI.View.TypeDefinitionEditor.Interfaces;
 using Prism.Commands;
 
 namespace Renravel.UI.View.ProcessEditor

@@ -1,9 +1,7 @@
-using Renravel.Factory.Entities;
 using MiriRa.Entity;
 using MiriRa.Expression;
 using MiriRa.Process;
 using MiriRa.TypeDefinition;
-using Renravel.Script.Consequent;
 
 using Prism.Commands;
 

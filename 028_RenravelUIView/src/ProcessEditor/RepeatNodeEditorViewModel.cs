@@ -1,9 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using Renravel.Infrastructure.Dal;
 using Renravel.Infrastructure.UserInterface;
-using Renravel.Infrastructure.UserInterface.ViewData;
 using MiriRa.Expression;
 using MiriRa.Process;
 using JetBrains.Annotations;

@@ -11,7 +11,6 @@ namespace Renravel.UI.View.ProcessEditor
     using MiriRa.Process;
     using MiriRa.TypeDefinition;
     using Prism.Commands;
-    using Prism.Ioc;
     using Prism.Regions;
 
     public class RetrieveEventParametersNodeEditorViewModel : ProcessNodeViewModelBase, IRetrieveEventParametersNodeEditorViewModel

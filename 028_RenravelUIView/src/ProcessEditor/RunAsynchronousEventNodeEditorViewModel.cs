@@ -4,15 +4,10 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 
-using Renravel.Dictionary;
-using Renravel.Factory;
-using Renravel.Factory.Entities;
-using Renravel.Factory.TypeDefinitions;
 using MiriRa.Entity;
 using MiriRa.Expression;
 using MiriRa.Process;
 using MiriRa.TypeDefinition;
-using Renravel.Script.Consequent;
 
 using Prism.Commands;
 

@@ -1,5 +1,4 @@
 using Renravel.Common;
-using Renravel.Globalization;
 using Renravel.Infrastructure.UserInterface;
 using MiriRa.Common;
 using MiriRa.Entity;

@@ -1,9 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Renravel.Infrastructure.Composition;
-using MiriRa.RuntimeObjects.WebServices;
-using Renravel.ProcessEditor;
-using Renravel.ProcessEditor.ViewModel;
 using Renravel.UI.Common.UserControls;
 
 namespace Renravel.UI.View.ProcessEditor

@@ -11,7 +11,6 @@ using MiriRa.Process;
 using MiriRa.TypeDefinition;
 using MiriRa.VariableDefinition;
 using MiriRa.WebService;
-using Renravel.UI.View.ProcessEditor.UserControls;
 
 namespace Renravel.UI.View.ProcessEditor
 {

@@ -1,9 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using Renravel.Infrastructure.Composition;
-using Renravel.UI.Common.Services;
 using Renravel.UI.Common.UserControls.ExpressionEditor;
-using Renravel.UI.ViewContract.ProcessEditor;
 
 namespace Renravel.UI.View.ProcessEditor
 {

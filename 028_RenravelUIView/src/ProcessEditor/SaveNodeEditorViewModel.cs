@@ -6,8 +6,6 @@ using Renravel.Infrastructure.Composition;
 using MiriRa.Expression;
 using MiriRa.Process;
 using MiriRa.TypeDefinition;
-using Renravel.UI.ViewContract;
-using Renravel.UI.ViewContract.ProcessEditor;
 using Prism.Commands;
 
 namespace Renravel.UI.View.ProcessEditor

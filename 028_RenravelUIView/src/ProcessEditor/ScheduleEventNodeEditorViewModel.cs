@@ -4,17 +4,10 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using Renravel.Common;
-using Renravel.Infrastructure.Extensions;
 using MiriRa.Entity;
 using MiriRa.Expression;
 using MiriRa.Process;
-using MiriRa.Selection;
 using MiriRa.TypeDefinition;
-using Renravel.Platform;
-using Renravel.UI.Infrastructure.UserInterface;
-using Renravel.UI.Model.Process;
-using Renravel.UI.Proxy;
-using Renravel.UI.WpfDiagramming;
 using Mindscape.WpfDiagramming;
 using Prism.Commands;
 

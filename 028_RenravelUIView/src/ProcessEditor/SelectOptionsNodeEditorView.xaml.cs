@@ -2,8 +2,6 @@ using System.Windows;
 
 
 using Renravel.Infrastructure.Composition;
-using Renravel.UI.Common.Services;
-using Renravel.UI.ViewContract.ProcessEditor;
 
 
 namespace Renravel.UI.View.ProcessEditor

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 
-using Renravel.Functional;
 using Renravel.Infrastructure.Composition;
 using MiriRa.Expression;
 using MiriRa.Process;

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using Renravel.Common.Utility;
-using Renravel.Infrastructure.Unity;
 using MiriRa.Process;
 using MiriRa.TypeDefinition;
 using Prism.Regions;

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Collections.Specialized;
-using Renravel.Build.Language;
 using Renravel.Common.Identifiers;
 using Renravel.Infrastructure.Composition;
 using MiriRa;

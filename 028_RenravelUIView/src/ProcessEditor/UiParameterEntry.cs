@@ -1,6 +1,4 @@
 using System.ComponentModel;
-using Renravel.Common.Format;
-using Renravel.Infrastructure.Model;
 using MiriRa.View;
 using PropertyChanged;
 

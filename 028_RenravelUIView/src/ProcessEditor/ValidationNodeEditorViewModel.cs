@@ -1,5 +1,4 @@
 using Renravel.Common.Utility;
-using Renravel.Infrastructure.Shell;
 using Renravel.Infrastructure.UserInterface;
 using MiriRa.Expression;
 using MiriRa.Process;

@@ -2,7 +2,6 @@ using Renravel.UI.View.Diagramming;
 using System;
 using System.Linq;
 using System.Windows;
-using Renravel.Common.Linq;
 using Mindscape.WpfDiagramming.Foundation;
 using System.Runtime.CompilerServices;
 

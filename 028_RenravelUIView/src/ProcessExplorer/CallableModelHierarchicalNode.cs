@@ -1,7 +1,6 @@
 using Renravel.UI.View.Diagramming;
 using System.Collections.Generic;
 using Renravel.Common.Identifiers;
-using Renravel.Common.Linq;
 using MiriRa.Common;
 using MiriRa.TypeDefinition;
 using System.Runtime.CompilerServices;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using Renravel.Common.Identifiers;
 using Renravel.Infrastructure.Composition;
-using Renravel.Infrastructure.Exceptions;
 using MiriRa.BoundedContext;
 using MiriRa.Common;
 using MiriRa.Process;

@@ -2,13 +2,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using Renravel.Infrastructure.Composition;
-using Renravel.Infrastructure.ExtensibilityServices;
-using Renravel.Infrastructure.UserInterface.Resources;
 using MiriRa.Common;
-using Prism.Ioc;
 using Mindscape.WpfDiagramming;
 using Prism.Events;
-using Prism.Mvvm;
 using Prism.Regions;
 
 namespace Renravel.UI.View.ProcessExplorer

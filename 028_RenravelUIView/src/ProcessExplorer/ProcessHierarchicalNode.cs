@@ -9,8 +9,6 @@ using MiriRa.Common;
 using MiriRa.Process;
 using MiriRa.Project;
 using MiriRa.Refactoring;
-using MiriRa.Refactoring.AllocationProvider;
-using MiriRa.Workspace;
 using Renravel.Common.Identifiers;
 using Mindscape.WpfDiagramming;
 using Prism.Commands;

@@ -1,6 +1,5 @@
 namespace Renravel.UI.View.ProjectChooser
 {
-	using RenraVel.View;
 	using MiriRa.Project;
 	using JetBrains.Annotations;
 	using System.ComponentModel;

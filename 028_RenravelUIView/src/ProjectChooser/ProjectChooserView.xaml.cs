@@ -1,6 +1,5 @@
 namespace Renravel.UI.View.ProjectChooser
 {
-	using RenraVel.View;
 	using Renravel.Infrastructure.Composition;
 	using JetBrains.Annotations;
 

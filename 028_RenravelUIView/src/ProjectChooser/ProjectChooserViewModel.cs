@@ -7,7 +7,6 @@ using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using Renravel.Common;
 using Renravel.Common.Events;
-using Renravel.Common.Extensions;
 using Renravel.Common.Utility;
 using Renravel.Dal.Interface.DataCarrier.Project;
 using Renravel.Infrastructure;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Renravel.Common;
 using Renravel.Common.Events;
-using Renravel.Common.Extensions;
 using Renravel.Common.Utility;
 using Renravel.Dal.Interface.DataCarrier.Project;
 using Renravel.Infrastructure;

@@ -2,7 +2,7 @@ namespace Renravel.UI.View.ProjectEditor
 {
     using System.Collections.Generic;
     using System.Linq;
-    using Model.Project;
+    using MiriRa.Project;
 
     /// <summary>This class provides an assistant for providing the project editor status.</summary>
     internal static class ProjectEditabilityStatusAssistant

@@ -2,9 +2,7 @@ namespace Renravel.UI.View.ProjectEditor
 {
 	using System.Linq.Expressions;
 	using System.Windows.Controls;
-	using Common.Logic.DataStructures;
 	using Renravel.Infrastructure.Composition;
-	using Renravel.Infrastructure.Logging;
 	using MiriRa;
 	using Prism.Logging;
 	using IUnityContainer = Unity.IUnityContainer;

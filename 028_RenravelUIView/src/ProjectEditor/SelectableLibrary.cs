@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using Renravel.Common.Attribute;
 using Renravel.Common.Identifiers;
-using Renravel.Common.Internationalization;
 using Renravel.Dal.Interface.DataCarrier.Project;
 using MiriRa.Project;
 using Renravel.UI.Common.UserControls;

@@ -3,7 +3,6 @@ using Unity;
 using System.Linq;
 using System.Windows;
 using Prism.Regions;
-using Prism.Ioc;
 using System.Collections.Generic;
 using Renravel.Common;
 using Renravel.Common.Identifiers;
@@ -19,7 +18,6 @@ using MiriRa.Project;
 using MiriRa.Taxonomy;
 using MiriRa.TypeDefinition;
 using Renravel.UI.Common.UserControls;
-using Renravel.UI.Common.UserControls.QueryServiceEditorComponent;
 using Renravel.UI.View.QueryServiceEditor.TagListEditor;
 using Renravel.UI.View.QueryServiceEditor.QueryEditor;
 

@@ -2,10 +2,8 @@ using System.Collections.ObjectModel;
 
 using Renravel.Infrastructure;
 using Renravel.Infrastructure.Navigation;
-using Renravel.Infrastructure.Navigation.Parameters;
 using Renravel.Infrastructure.Region;
 using Renravel.Infrastructure.UserInterface;
-using MiriRa.Builder;
 using MiriRa.Entity;
 using MiriRa.QueryService;
 using Renravel.UI.View.EntityEditor;

@@ -1,17 +1,10 @@
-using Renravel.UI.Service.Application;
 using Renravel.Infrastructure.Composition;
-using Renravel.Infrastructure.Reporting;
 using Renravel.Infrastructure.UserInterface;
 using MiriRa.View;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Renravel.UI.Entity.Navigation;
 using System.Runtime.CompilerServices;
-using Renravel.UI.Entity.Common;
-using Renravel.UI.Entity.Editor;
-using Renravel.UI.ServiceInterfaces.Application;
-using Renravel.UI.ServiceInterfaces.Navigation;
 
 namespace Renravel.UI.View.ResourceEditor
 {

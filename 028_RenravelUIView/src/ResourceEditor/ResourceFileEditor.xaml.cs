@@ -1,4 +1,3 @@
-using Renravel.UI.Service.Application;
 using Renravel.Infrastructure.Composition;
 using Renravel.Infrastructure.UserInterface;
 using MiriRa.Common;
@@ -10,16 +9,12 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using Renravel.UI.Entity.Action;
 using Microsoft.Win32;
 using Prism.Regions;
 using Renravel.Common.Utility;
 using Renravel.Common.Identifiers;
 using Renravel.Infrastructure.Navigation;
 using System.Runtime.CompilerServices;
-using Renravel.UI.Entity.Common;
-using Renravel.UI.Infrastructure;
-using Renravel.UI.ServiceInterfaces.Application;
 
 namespace Renravel.UI.View.ResourceEditor
 {

@@ -6,9 +6,6 @@ using System.Windows.Markup;
 using Renravel.Common.Utility;
 using Renravel.Infrastructure.Composition;
 using Renravel.UI.Common.UserControls;
-using Renravel.UI.Mediators;
-using Renravel.UI.ViewModel.Interfaces;
-using Renravel.UI.ViewModel.ServiceExplorer;
 
 namespace Renravel.UI.View.ServiceExplorer
 {

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Renravel.Common.Identifiers;
-using MiriRa.DeploymentDefinition;
 using MiriRa.TypeDefinition;
 
 namespace Renravel.UI.View.ServiceExplorer

@@ -1,6 +1,5 @@
 using Renravel.Common.Utility.ExternalBehavior.RestService;
 using Renravel.Infrastructure.Composition;
-using Renravel.UI.Logic;
 using Renravel.UI.View.ServiceProcess;
 using Renravel.Infrastructure.UserInterface;
 using Prism.Events;

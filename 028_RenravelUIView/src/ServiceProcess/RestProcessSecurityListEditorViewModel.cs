@@ -1,10 +1,8 @@
 using Renravel.Infrastructure;
 using Renravel.Infrastructure.Composition;
 using Renravel.Infrastructure.Navigation;
-using Renravel.Infrastructure.Notifications;
 using Renravel.Infrastructure.UserInterface;
 using MiriRa.WebService;
-using Renravel.UI.Common.Query;
 using Renravel.UI.Common.UserControls;
 using Renravel.UI.View.ServiceReferenceEditor;
 using Prism.Commands;

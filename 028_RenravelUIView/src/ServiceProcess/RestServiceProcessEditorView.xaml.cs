@@ -1,5 +1,4 @@
 using Renravel.Infrastructure.Composition;
-using Renravel.Infrastructure.ToolTips;
 using Renravel.UI.Common.UserControls;
 using System.ComponentModel.Composition;
 

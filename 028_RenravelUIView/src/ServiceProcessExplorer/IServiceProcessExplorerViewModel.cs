@@ -3,7 +3,6 @@ using Renravel.Infrastructure.Navigation;
 using MiriRa.Common;
 using MiriRa.Process;
 using Renravel.UI.View.ProcessExplorer;
-using Renravel.UI.View.ProcessExplorerEx;
 using Prism.Commands;
 
 namespace Renravel.UI.View.ServiceProcessExplorer

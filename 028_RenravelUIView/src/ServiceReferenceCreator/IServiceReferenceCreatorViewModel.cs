@@ -5,7 +5,6 @@ using MiriRa.Taxonomy;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using Renravel.Infrastructure.Navigation;
-using Microsoft.Practices.SharedExtensions.ComponentModel.DataAnnotations;
 using Prism.Commands;
 
 namespace Renravel.UI.View.ServiceReferenceCreator                                                                

@@ -1,6 +1,5 @@
 using Renravel.Infrastructure.Navigation;
 using Renravel.UI.View.EntityEditor;
-using Renravel.UI.View.Manager;
 using Prism.Regions;
 using Renravel.Common.Identifiers;
 using Renravel.Common.Utility;

@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Renravel.Common;
 using Renravel.Infrastructure.Composition;
-using Renravel.UI.Common.Styles.StylingClasses;
-using Renravel.UI.View.Manager;
 
 namespace Renravel.UI.View.ServiceReferenceCreator
 {

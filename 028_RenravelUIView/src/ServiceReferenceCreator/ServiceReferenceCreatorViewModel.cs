@@ -1,12 +1,9 @@
 using System;
 using System.Linq;
 using Renravel.Common;
-using Renravel.Dal.Interface.DataCarrier.Data;
 using Renravel.Infrastructure;
-using Renravel.Infrastructure.Application;
 using Renravel.Infrastructure.Composition;
 using Renravel.Infrastructure.Navigation;
-using Renravel.Infrastructure.QueryManagement;
 using Renravel.Infrastructure.UserInterface;
 using MiriRa.Project;
 using MiriRa.Taxonomy;

@@ -1,6 +1,5 @@
 using Renravel.Infrastructure;
 using Renravel.Common;
-using Renravel.Common.Logging;
 using MiriRa.WebService;
 using MiriRa.Common;
 using Renravel.Infrastructure.Composition;

@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 
 using Renravel.Infrastructure;
 using Renravel.Common;
-using Renravel.Common.Logging;
 using MiriRa.WebService;
 using MiriRa.Common;
 using Renravel.Infrastructure.Composition;

@@ -1,7 +1,6 @@
 using Renravel.Common;
 using Renravel.Infrastructure;
 using Renravel.Infrastructure.Composition;
-using Renravel.Infrastructure.Messaging;
 using Renravel.Infrastructure.Navigation;
 using Renravel.Infrastructure.UserInterface;
 using MiriRa;
@@ -10,8 +9,6 @@ using MiriRa.Project;
 using MiriRa.TypeDefinition;
 using MiriRa.WebService;
 using Renravel.UI.Common.UserControls;
-using Renravel.UI.Common.UserControls.ServiceReferenceEditorComponent;
-using Prism.IoC;
 using System.ComponentModel;
 using Renravel.Common.Identifiers;
 using Renravel.UI.View.EntityEditor;

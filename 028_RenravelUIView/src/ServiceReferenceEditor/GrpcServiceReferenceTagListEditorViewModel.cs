@@ -1,6 +1,5 @@
 using Renravel.Infrastructure.Composition;
 using Renravel.UI.Common.UserControls;
-using Renravel.UI.Common.UserControls.ServiceReferenceEditorComponent;
 using Renravel.UI.View.EntityEditor;
 using Renravel.Common.Identifiers;
 using MiriRa.WebService;

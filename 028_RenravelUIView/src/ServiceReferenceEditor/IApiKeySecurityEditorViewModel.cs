@@ -1,7 +1,6 @@
 using Renravel.Infrastructure.Composition;
 using Renravel.Infrastructure.UserInterface;
 using MiriRa.WebService;
-using Microsoft.Practices.SharedExtensions.ComponentModel.DataAnnotations;
 using System.Security;
 
 namespace Renravel.UI.View.ServiceReferenceEditor

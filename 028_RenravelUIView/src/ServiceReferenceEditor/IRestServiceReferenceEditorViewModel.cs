@@ -1,6 +1,5 @@
 using Renravel.Infrastructure.Composition;
 using Renravel.Infrastructure.Navigation;
-using Microsoft.Practices.SharedExtensions.ComponentModel.DataAnnotations;
 using System.Windows.Threading;
 
 namespace Renravel.UI.View.ServiceReferenceEditor

@@ -3,9 +3,6 @@ using Renravel.Infrastructure.Composition;
 using Renravel.Infrastructure.UserInterface;
 using MiriRa.WebService;
 using Renravel.UI.Common.UserControls;
-using Microsoft.Practices.SharedExtensions.ComponentModel.DataAnnotations;
-using Renravel.UI.Common.UserControls.ServiceReferenceEditorComponent;
-using Microsoft.Practices.Unity;
 using Prism.Commands;
 
 namespace Renravel.UI.View.ServiceReferenceEditor

@@ -1,5 +1,4 @@
 using MiriRa.WebService;
-using Microsoft.Practices.SharedExtensions.ComponentModel.DataAnnotations;
 using Renravel.UI.Common.UserControls;
 
 namespace Renravel.UI.View.ServiceReferenceEditor

@@ -1,7 +1,5 @@
 using MiriRa.Common;
 using MiriRa.WebService;
-using Microsoft.Practices.SharedExtensions.ComponentModel.DataAnnotations;
-using Renravel.UI.Common.UserControls.ServiceReferenceEditorComponent;
 using Prism.Commands;
 
 namespace Renravel.UI.View.ServiceReferenceEditor

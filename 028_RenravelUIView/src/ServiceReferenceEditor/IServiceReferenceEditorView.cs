@@ -1,7 +1,6 @@
 using Renravel.Infrastructure.Composition;
 using System;
 using System.ComponentModel;
-using Microsoft.Practices.SharedExtensions.ComponentModel.DataAnnotations;
 
 namespace Renravel.UI.View.ServiceReferenceEditor
 {

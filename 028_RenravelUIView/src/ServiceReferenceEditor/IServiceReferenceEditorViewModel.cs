@@ -1,14 +1,12 @@
 using MiriRa.Process;
 using MiriRa.View;
 using System;
-using Microsoft.Practices.SharedExtensions.ComponentModel.DataAnnotations;
 using MiriRa;
 using MiriRa.Common;
 using MiriRa.VariableDefinition;
 using Renravel.Infrastructure.Composition;
 using Renravel.Infrastructure.Navigation;
 using MiriRa.Project;
-using Microsoft.Practices.Unity;
 using Prism.Commands;
 
 namespace Renravel.UI.View.ServiceReferenceEditor

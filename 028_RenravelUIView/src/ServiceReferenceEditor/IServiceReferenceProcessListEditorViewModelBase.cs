@@ -1,5 +1,4 @@
 using MiriRa.WebService;
-using Microsoft.Practices.SharedExtensions.ComponentModel.DataAnnotations;
 using MiriRa.Process;
 using Prism.Commands;
 

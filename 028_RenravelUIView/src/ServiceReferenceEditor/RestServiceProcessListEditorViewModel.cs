@@ -10,13 +10,9 @@ using Renravel.Common.Utility;
 using Infrastructure;
 using Infrastructure.Navigation;
 using Infrastructure.UserInterface;
-using Model.Common;
-using Model.EntityReference;
-using Model.EntityReference.Identifiers;
-using Model.Refactoring;
-using Model.WebService;
-using Model.WebService.EntityReference;
-using Model.WebService.Identifiers;
+using MiriRa.Common;
+using MiriRa.Refactoring;
+using MiriRa.WebService;
 using Refactoring;
 using ServiceProcess;
 

@@ -5,7 +5,6 @@ namespace Renravel.UI.View.ServiceReferenceEditor
     using Renravel.DataManagement;
     using Renravel.Infrastructure;
     using Renravel.Infrastructure.Composition;
-    using Renravel.Infrastructure.Configuration;
     using Renravel.Infrastructure.Navigation;
     using Renravel.Infrastructure.UserInterface;
     using MiriRa.WebService;

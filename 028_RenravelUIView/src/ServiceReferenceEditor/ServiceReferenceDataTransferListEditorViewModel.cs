@@ -14,7 +14,6 @@ using MiriRa.Taxonomy;
 using MiriRa.WebService;
 using Renravel.UI.Common.UserControls;
 using Renravel.UI.Common.UserControls.Refactoring;
-using Renravel.UI.Common.UserControls.ServiceReferenceEditorComponent;
 using Renravel.UI.View.DataTransferEditor;
 using Renravel.UI.View.Refactoring;
 

@@ -1,4 +1,3 @@
-using Renravel.Infrastructure.Security;
 using MiriRa.WebService;
 
 namespace Renravel.UI.View.ServiceReferenceEditor

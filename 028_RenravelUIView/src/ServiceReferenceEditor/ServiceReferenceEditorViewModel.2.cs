@@ -18,7 +18,6 @@ using MiriRa.Taxonomy;
 using MiriRa.TypeDefinition;
 using MiriRa.WebService;
 using Renravel.UI.Common.UserControls;
-using Renravel.UI.Common.UserControls.ServiceReferenceEditorComponent;
 
 namespace Renravel.UI.View.ServiceReferenceEditor
 {

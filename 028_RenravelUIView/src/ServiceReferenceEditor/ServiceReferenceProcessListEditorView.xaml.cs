@@ -20,7 +20,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
 					return;
 				}
 				DataContext = value;
-				NotifyPropertyChanged(() => ViewModel);
+				OnPropertyChanged(() => ViewModel);
 			}
 		}
 

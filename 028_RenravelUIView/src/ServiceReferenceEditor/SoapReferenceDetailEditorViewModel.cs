@@ -1,12 +1,10 @@
 namespace Renravel.UI.View.ServiceReferenceEditor
 {
     using Renravel.Common;
-    using Renravel.Common.DesignPattern;
     using Renravel.Infrastructure;
     using Renravel.Infrastructure.Composition;
     using Renravel.Infrastructure.UserInterface;
     using MiriRa.WebService;
-    using Renravel.Units;
 
     public class SoapReferenceDetailEditorViewModel : ServiceReferenceDetailEditorViewModel<ISoapServiceReferenceDefinition>, ISoapReferenceDetailEditorViewModel
     {

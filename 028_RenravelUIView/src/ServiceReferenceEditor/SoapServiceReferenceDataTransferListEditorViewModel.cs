@@ -1,17 +1,12 @@
 namespace Renravel.UI.View.ServiceReferenceEditor
 {
     using Renravel.Common;
-    using Renravel.Common.DesignPattern;
     using Renravel.Infrastructure;
     using Renravel.Infrastructure.Composition;
-    using Renravel.Infrastructure.Configuration;
-    using Renravel.Infrastructure.FileSystem;
     using Renravel.Infrastructure.Navigation;
-    using Renravel.Infrastructure.Serialization;
     using Renravel.Infrastructure.UserInterface;
     using MiriRa.WebService;
     using Renravel.UI.Common.UserControls;
-    using Renravel.UI.Common.UserControls.ServiceReferenceEditorComponent;
     using Renravel.UI.View.DataTransferEditor;
     using Prism.Commands;
 

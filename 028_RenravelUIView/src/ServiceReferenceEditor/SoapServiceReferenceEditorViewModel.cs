@@ -7,7 +7,6 @@ using Renravel.UI.Common;
 using Renravel.Infrastructure.Navigation;
 using Renravel.Infrastructure.UserInterface;
 using Renravel.UI.Common.UserControls;
-using Renravel.UI.Common.UserControls.ServiceReferenceEditorComponent;
 using Renravel.Infrastructure;
 using Renravel.Common;
 using Renravel.Common.Identifiers;

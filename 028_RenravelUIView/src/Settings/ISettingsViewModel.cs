@@ -4,7 +4,6 @@ using MiriRa.Process;
 using MiriRa.Project;
 using System.Security;
 using System.Windows.Controls;
-using Microsoft.Practices.SharedExtensions.ComponentModel.DataAnnotations;
 using Prism.Commands;
 
 namespace Renravel.UI.View.Settings

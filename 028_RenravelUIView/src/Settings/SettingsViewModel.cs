@@ -2603,8 +2603,8 @@ namespace Renravel.UI.View.Settings
             byte[] buffer = new byte[32];
             PingOptions pingOptions = new PingOptions();
             // A single ping with a 32-byte payload and a 1000 ms timeout. Any reply status other
-            // than Success counts as offline.
-            PingReply reply = ping.Send("8.8.8.8", 1000, buffer, pingOptions);
+            // than Success counts as offline. The host pinged is the licence server's, from its setting.
+            PingReply reply = ping.Send(new Uri(Settings.Current.LicenseServerBaseAddress).Host, 1000, buffer, pingOptions);
             
             if (reply.Status != IPStatus.Success)
             {

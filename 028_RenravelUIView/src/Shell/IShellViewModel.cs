@@ -1,6 +1,5 @@
 using Renravel.Infrastructure.Composition;
 using MiriRa.Project;
-using Microsoft.Practices.SharedExtensions.ComponentModel.DataAnnotations;
 using Prism.Commands;
 
 namespace Renravel.UI.View.Shell

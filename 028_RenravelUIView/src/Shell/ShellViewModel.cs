@@ -17,7 +17,6 @@ using Renravel.Common.ServiceLocation;
 using Renravel.Common.Utility;
 using Renravel.Infrastructure;
 using Renravel.Infrastructure.Composition;
-using Renravel.Infrastructure.Identifiers;
 using Renravel.Infrastructure.Navigation;
 using Renravel.Infrastructure.UserInterface;
 using MiriRa.Common;
@@ -36,7 +35,6 @@ using Renravel.UI.View.Synchronization;
 using Renravel.UI.View.UnitTest;
 using Renravel.UI.View.Validation;
 using Renravel.UI.View.ViewEditor;
-using Renravel.UI.View.Workspace;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Regions;
@@ -867,7 +865,7 @@ namespace Renravel.UI.View.Shell
         {
             switch (obj.DestinationType)
             {
-                case DestinationType.Sync:
+                case DestinationType.Synchronization:
                     ExecuteNavigateToSyncScreenCommand();
                     break;
             }

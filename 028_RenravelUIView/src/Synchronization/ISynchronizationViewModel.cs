@@ -1,5 +1,4 @@
 using Renravel.Infrastructure.Composition;
-using Microsoft.Practices.SharedExtensions.ComponentModel.DataAnnotations;
 using Prism.Commands;
 using MiriRa.Common;
 

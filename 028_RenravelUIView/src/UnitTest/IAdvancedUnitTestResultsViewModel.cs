@@ -2,7 +2,6 @@ using Renravel.Infrastructure.Composition;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Input;
 using System.Xml;
-using Microsoft.Practices.SharedExtensions.ComponentModel.DataAnnotations;
 
 namespace Renravel.UI.View.UnitTest
 {

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Diagnostics.CodeAnalysis;
 using Renravel.Infrastructure.Composition;
 using MiriRa.Process;
-using Microsoft.Practices.SharedExtensions.ComponentModel.DataAnnotations;
 
 
 namespace Renravel.UI.View.UnitTest

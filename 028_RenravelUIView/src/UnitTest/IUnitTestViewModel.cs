@@ -1,6 +1,4 @@
 using Renravel.Infrastructure.Composition;
-using Renravel.UI.View.EntityEditorCommon;
-using Microsoft.Practices.SharedExtensions.ComponentModel.DataAnnotations;
 
 
 namespace Renravel.UI.View.UnitTest

@@ -13,7 +13,6 @@ using Renravel.Common.Utility;
 using Renravel.Dal.Interface.DataCarrier.Project;
 using Renravel.Infrastructure;
 using Renravel.Infrastructure.Composition;
-using Renravel.Infrastructure.Logging;
 using Renravel.Infrastructure.Navigation;
 using Renravel.Infrastructure.UserInterface;
 using MiriRa.Common;

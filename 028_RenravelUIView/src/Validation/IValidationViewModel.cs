@@ -1,10 +1,7 @@
 using Renravel.Infrastructure.Composition;
 using MiriRa.Entity;
-using MiriRa.Property;
 using MiriRa.Validation;
-using MiriRa.Workflow;
 using System.Collections.ObjectModel;
-using Microsoft.Practices.SharedExtensions.ComponentModel.DataAnnotations;
 using Prism.Commands;
 
 namespace Renravel.UI.View.Validation

@@ -2,7 +2,6 @@ using Renravel.Common.Utility;
 using Renravel.Infrastructure.Composition;
 using MiriRa.Validation;
 using Renravel.UI.Common.UserControls;
-using Renravel.UI.Common.UserControls.Validation;
 using System.Runtime.CompilerServices;
 using System.Windows;
 

@@ -3,7 +3,6 @@ using Renravel.Infrastructure.UserInterface;
 using MiriRa.Common;
 using MiriRa.Entity;
 using MiriRa.View;
-using Renravel.UI.View.ViewEditor.CustomProperties;
 using Renravel.UI.View.ViewEditorCommon;
 using System;
 using System.Collections.Generic;
@@ -12,10 +11,6 @@ using Renravel.Infrastructure.Navigation;
 using MiriRa;
 using MiriRa.Project;
 using Renravel.UI.Common.UserControls;
-using Renravel.UI.View.ViewEditorCommon.PropertyEditors;
-using Microsoft.Practices.Unity;
-using Microsoft.Practices.SharedExtensions;
-using Microsoft.Practices.SharedExtensions.ComponentModel.DataAnnotations;
 using Prism.Commands;
 
 

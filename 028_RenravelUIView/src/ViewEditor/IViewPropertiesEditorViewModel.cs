@@ -2,10 +2,8 @@ using Renravel.Infrastructure.Composition;
 using Renravel.Infrastructure.UserInterface;
 using MiriRa.Common;
 using MiriRa.Entity;
-using MiriRa.Property;
 using MiriRa.Project;
 using MiriRa.View;
-using Microsoft.Practices.SharedExtensions.ComponentModel.DataAnnotations;
 
 namespace Renravel.UI.View.ViewEditor
 {

@@ -11,7 +11,6 @@ using JetBrains.Annotations;
 using Renravel.Common.Extension;
 using MiriRa.View;
 using Renravel.UI.Common.UserControls;
-using Renravel.UI.View.Common;
 using Renravel.UI.View.ViewEditorCommon;
 using Mindscape.WpfDiagramming;
 using Mindscape.WpfDiagramming.Foundation;

@@ -18,7 +18,6 @@ using Renravel.UI.Common.UserControls;
 using Renravel.UI.Common.UserControls.ViewEditor;
 using Renravel.UI.View.ViewEditorCommon;
 using Prism.Commands;
-using Prism.Mvvm;
 using Prism.Regions;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using Renravel.Infrastructure.Composition;
 using Renravel.Infrastructure.UserInterface;
 using MiriRa.View;
-using Microsoft.Practices.SharedExtensions.ComponentModel.DataAnnotations;
 
 
 namespace Renravel.UI.View.ViewEditorCommon

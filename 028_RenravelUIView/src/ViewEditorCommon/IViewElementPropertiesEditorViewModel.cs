@@ -4,12 +4,9 @@ using Renravel.Infrastructure.UserInterface;
 using MiriRa.Common;
 using MiriRa.Entity;
 using MiriRa.Process;
-using MiriRa.Property;
 using MiriRa.Project;
-using MiriRa.Reference;
 using MiriRa.View;
 using MiriRa.WebService;
-using Microsoft.Practices.SharedExtensions.ComponentModel.DataAnnotations;
 
 namespace Renravel.UI.View.ViewEditorCommon
 {

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
-using Renravel.Common.AssemblyAnalysis.CallStack;
 using Renravel.Common.Attribute;
 using Renravel.Infrastructure.UserInterface;
 using MiriRa.TypeDefinition;

@@ -9,7 +9,6 @@ using Renravel.Infrastructure.Utility;
 using MiriRa.Common;
 using MiriRa.Process;
 using MiriRa.View;
-using Renravel.UI.Graph;
 using Mindscape.WpfDiagramming;
 using Mindscape.WpfDiagramming.Foundation;
 

@@ -19,7 +19,6 @@ namespace Renravel.UI.View.ViewEditorCommon
     using MiriRa.Common;
     using MiriRa.Configuration;
     using MiriRa.Entity;
-    using MiriRa.EntityRelationship;
     using MiriRa.Events;
     using MiriRa.Process;
     using MiriRa.Project;

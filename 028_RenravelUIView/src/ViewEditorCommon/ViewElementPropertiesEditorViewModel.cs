@@ -1,4 +1,3 @@
-using Renravel.Common.Extensions;
 using Renravel.Infrastructure.Composition;
 using Renravel.Infrastructure.UserInterface;
 using MiriRa.Project;

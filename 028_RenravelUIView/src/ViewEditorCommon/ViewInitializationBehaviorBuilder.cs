@@ -1,7 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using Renravel.Common;
 using Renravel.Common.Attribute;
-using Renravel.Common.Extensions;
 using Renravel.Common.ServiceLocation;
 using MiriRa.BoundedContext;
 using MiriRa.Process;

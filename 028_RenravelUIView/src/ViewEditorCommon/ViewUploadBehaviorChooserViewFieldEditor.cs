@@ -1,4 +1,3 @@
-using Renravel.Common.AssemblyAnalysis.CallStack;
 using Renravel.Common.Attribute;
 using MiriRa.Process;
 using MiriRa.View;

@@ -5,7 +5,6 @@ using MiriRa.Taxonomy;
 using MiriRa.View;
 using System.Collections.ObjectModel;
 using Renravel.Infrastructure.Navigation;
-using Microsoft.Practices.SharedExtensions.ComponentModel.DataAnnotations;
 using Prism.Commands;
 
 namespace Renravel.UI.View.ViewElementCreator

@@ -1,13 +1,10 @@
 using Renravel.Infrastructure.Composition;
 using Renravel.Infrastructure.UserInterface;
 using MiriRa.Process;
-using MiriRa.Property;
 using MiriRa.View;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using Microsoft.Practices.SharedExtensions;
-using Microsoft.Practices.SharedExtensions.ComponentModel.DataAnnotations;
 using Prism.Commands;
 
 namespace Renravel.UI.View.ViewElementEditor

@@ -5,14 +5,12 @@ using System.Linq;
 using System.Windows.Media.Imaging;
 using Renravel.Infrastructure;
 using Renravel.Infrastructure.Composition;
-using Renravel.Infrastructure.DependencyResolution;
 using Renravel.Infrastructure.Navigation;
 using MiriRa.Entity;
 using MiriRa.TypeDefinition;
 using MiriRa.View;
 using Renravel.UI.Common.UserControls;
 using Renravel.UI.Common.UserControls.ViewElementEditorComponent;
-using Renravel.UI.View.Model.Search;
 using Prism.Commands;
 
 namespace Renravel.UI.View.ViewElementEditor

@@ -5,14 +5,10 @@ using System.Windows.Data;
 using Renravel.Common;
 using Renravel.Infrastructure.Composition;
 using MiriRa.Common;
-using MiriRa.TreeStructureDiagram;
 using Renravel.UI.Common.UserControls;
 using Mindscape.WpfDiagramming;
 using Mindscape.WpfDiagramming.FlowDiagrams;
 using Mindscape.WpfDiagramming.Foundation;
-using Mindscape.WpfDiagramming.Foundation.Palette;
-using Mindscape.WpfDiagramming.Foundation.Routing;
-using Mindscape.WpfDiagramming.Routing;
 
 namespace Renravel.UI.View.ViewElementEditor
 {

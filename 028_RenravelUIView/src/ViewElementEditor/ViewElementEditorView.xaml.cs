@@ -1,6 +1,5 @@
 using Renravel.Infrastructure.Composition;
 using System.Windows.Controls;
-using Renravel.Common.Diagnostics;
 
 namespace Renravel.UI.View.ViewElementEditor
 {

@@ -6,7 +6,6 @@ namespace Renravel.UI.View.ViewElementEditor {
     using Renravel.Common.Identifiers;
     using MiriRa.BoundedContext;
     using MiriRa.Entity;
-    using MiriRa.Libraries;
     using MiriRa.TypeDefinition;
     using MiriRa.View;
     using Renravel.UI.View.Diagramming;

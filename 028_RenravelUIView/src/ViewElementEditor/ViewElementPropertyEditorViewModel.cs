@@ -1,9 +1,6 @@
-  using Renravel.Infrastructure.Validation;
 using MiriRa.Entity;
-using MiriRa.Presentation;
 using MiriRa.TypeDefinition;
 using MiriRa.View;
-using MiriRa.WidgetCompany;
 using Renravel.UI.View.EntityEditor;
 using System;
 using System.Collections;
@@ -12,11 +9,9 @@ using System.Linq;
 using Renravel.Infrastructure.UserInterface;
 using System.Windows.Controls;
 using System.Windows;
-using MiriRa.Profile;
 using Renravel.Infrastructure.Navigation;
 using Renravel.Infrastructure.Composition;
 using MiriRa;
-using MiriRa.WidgetCompany.ModelTemplate;
 
 namespace  Renravel.UI.View.ViewElementEditor
 {

@@ -6,14 +6,9 @@ using Renravel.UI.View.EntityEditor;
 using Renravel.UI.Common.UserControls.ViewElementEditorComponent;
 using System.Windows;
 using MiriRa.Entity;
-using MiriRa.Profile;
 using Renravel.Infrastructure.Navigation;
 using Renravel.Infrastructure.UserInterface;
 using Renravel.Infrastructure;
-using MiriRa.WidgetCompany;
-using MiriRa.TypeDefinition.Domains;
-using MiriRa.View.RuleExpressions;
-using MiriRa.WidgetCompany.ModelTemplate;
 
 namespace Renravel.UI.View.ViewElementEditor
 {

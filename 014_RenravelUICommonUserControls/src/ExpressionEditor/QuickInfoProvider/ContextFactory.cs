@@ -10,7 +10,7 @@ namespace Renravel.UI.Common.UserControls.ExpressionEditor.QuickInfoProvider
     /// </summary>
     public class ContextFactory
     {
-        [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public Context CreateContext(TextSnapshotOffset snapshotOffset, bool includeArgumentInfo)
         {
             var result = new Context(snapshotOffset: snapshotOffset);
@@ -28,7 +28,7 @@ namespace Renravel.UI.Common.UserControls.ExpressionEditor.QuickInfoProvider
             return result;
         }
 
-        [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         private void IdentifyType(Context context, IExpression expression)
         {
             if (expression is IdentifierExpression)
@@ -45,7 +45,7 @@ namespace Renravel.UI.Common.UserControls.ExpressionEditor.QuickInfoProvider
             }
         }
 
-        [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         private void IdentifyError(Context context, IExpression expression)
         {
             // A null expression leaves ErrorMessage unset; a non-null message is copied as is.
@@ -56,7 +56,7 @@ namespace Renravel.UI.Common.UserControls.ExpressionEditor.QuickInfoProvider
             }
         }
 
-        [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         private void IdentifyIntialization(Context context, IExpression expression)
         {
             var snapshotOffset = context.SnapshotOffset;
@@ -82,7 +82,7 @@ namespace Renravel.UI.Common.UserControls.ExpressionEditor.QuickInfoProvider
             }
         }
 
-        [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         private IExpression IdentifyExpression(Context context)
         {
             var textSnapshotOffset = context.SnapshotOffset;

@@ -11,13 +11,13 @@ namespace Renravel.UI.Common.UserControls.ExpressionEditor.QuickInfoProvider
     {
         private readonly string _errorMessage;
 
-        [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public DefaultContentProvider(string errorMessage)
         {
             _errorMessage = errorMessage;
         }
 
-        [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public object GetContent()
         {
             // Returns plain text, not HTML, so the message is not escaped.

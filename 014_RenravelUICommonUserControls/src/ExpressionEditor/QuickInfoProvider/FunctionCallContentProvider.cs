@@ -16,7 +16,7 @@ namespace Renravel.UI.Common.UserControls.ExpressionEditor.QuickInfoProvider
         private readonly string _errorMessage;
         private readonly IMethodDefinition _method;
 
-        [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public FunctionCallContentProvider(ITypeDefinition dataType, string description, string errorMessage, IMethodDefinition method)
         {
             _dataType = dataType;
@@ -25,7 +25,7 @@ namespace Renravel.UI.Common.UserControls.ExpressionEditor.QuickInfoProvider
             _method = method;
         }
 
-        [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public object GetContent()
         {
             var stringBuilder = new StringBuilder();

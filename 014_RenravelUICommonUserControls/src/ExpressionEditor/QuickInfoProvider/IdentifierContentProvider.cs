@@ -16,7 +16,7 @@ namespace Renravel.UI.Common.UserControls.ExpressionEditor.QuickInfoProvider
         private readonly string _description;
         private readonly string _errorMessage;
 
-        [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public IdentifierContentProvider(ITypeDefinition dataType, string description, string errorMessage)
         {
             _dataType = dataType;
@@ -24,7 +24,7 @@ namespace Renravel.UI.Common.UserControls.ExpressionEditor.QuickInfoProvider
             _errorMessage = errorMessage;
         }
 
-        [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public object GetContent()
         {
             var stringBuilder = new StringBuilder();

@@ -15,7 +15,7 @@ namespace Renravel.UI.Common.UserControls.ExpressionEditor.QuickInfoProvider
     {
         protected override IEnumerable<Type> ContextTypes
         {
-            [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 // Only sessions whose context is a Context are handled by this provider.
@@ -23,7 +23,7 @@ namespace Renravel.UI.Common.UserControls.ExpressionEditor.QuickInfoProvider
             }
         }
 
-        [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public override object GetContext(IEditorView view, int offset)
         {
             var factory = new ContextFactory();
@@ -35,7 +35,7 @@ namespace Renravel.UI.Common.UserControls.ExpressionEditor.QuickInfoProvider
             return context;
         }
 
-        [MethodImpl(methodImpl: MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override bool RequestSession(IEditorView view, object context)
         {
             var quickInfoContext = context as Context;

@@ -1,5 +1,4 @@
 using System.Windows;
-using Renravel.Common.Aspects;
 using Renravel.Infrastructure.Composition;
 
 namespace Renravel.UI.View.ExternalReferenceEditor.ExternalBehaviorListEditor;

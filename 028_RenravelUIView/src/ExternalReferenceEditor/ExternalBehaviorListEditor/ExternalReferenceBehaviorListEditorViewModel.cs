@@ -9,15 +9,11 @@ using Renravel.Infrastructure.Navigation;
 using Renravel.Infrastructure.UserInterface;
 using MiriRa.Common;
 using MiriRa.ExternalService;
-using MiriRa.Library;
-using MiriRa.Preference;
 using MiriRa.Project;
 using MiriRa.Refactoring;
 using Renravel.UI.Common.UserControls;
 using Renravel.UI.Common.UserControls.Refactoring;
 using Renravel.UI.View.ExternalProcessExplorer;
-using Renravel.UI.View.ExternalReferenceEditor.FormalParameterListEditor;
-using Renravel.UI.View.LibraryProvider;
 using Renravel.UI.View.Refactoring;
 using Prism.Commands;
 

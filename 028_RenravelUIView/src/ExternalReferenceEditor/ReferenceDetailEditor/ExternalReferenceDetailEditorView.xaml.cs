@@ -44,7 +44,7 @@ namespace Renravel.UI.View.ExternalReferenceEditor.ReferenceDetailEditor
                 // Setting DataContext first means bindings already see the new view model when the
                 // notification is raised.
                 DataContext = value;
-                RaisePropertyChanged(nameof(ViewModel));
+                OnPropertyChanged(nameof(ViewModel));
             }
         }
 

@@ -15,7 +15,6 @@ namespace Renravel.UI.View.ExternalReferenceEditor.ReferenceDetailEditor
    using MiriRa.ExternalService;
    using MiriRa.Project;
    using Renravel.UI.Common.UserControls;
-   using Renravel.UI.Common.UserControls.ExternalReferenceEditorComponent;
    using Microsoft.Win32;
    using Prism.Commands;
 

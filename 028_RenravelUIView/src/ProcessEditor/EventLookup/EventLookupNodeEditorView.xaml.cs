@@ -1,10 +1,7 @@
-using Renravel.Common.ExpressionTrees;
 using Renravel.Infrastructure.Composition;
-using Renravel.Infrastructure.Unity;
 using MiriRa.Expression;
 using Renravel.UI.Common;
 using Renravel.UI.Common.UserControls;
-using Prism.Interactivity.InteractionRequest;
 
 namespace Renravel.UI.View.ProcessEditor.EventLookup
 {

@@ -2,17 +2,12 @@ using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
-using Renravel.Common.ExpressionTrees;
 using Renravel.Common.Utility;
-using Renravel.Infrastructure.Flows;
-using Renravel.Infrastructure.Unity;
 using MiriRa.Expression;
 using MiriRa.Process;
-using MiriRa.Query;
 using MiriRa.TypeDefinition;
 using Renravel.UI.Common;
 using Renravel.UI.Common.UserControls;
-using Prism.Interactivity.InteractionRequest;
 using Prism.Regions;
 
 namespace Renravel.UI.View.ProcessEditor.EventLookup

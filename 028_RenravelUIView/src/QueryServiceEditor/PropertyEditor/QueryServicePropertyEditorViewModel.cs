@@ -3,11 +3,10 @@ namespace Renravel.UI.View.QueryServiceEditor.PropertyEditor
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using Authorization;
     using EntityEditor;
-    using Model.Entity;
-    using Model.QueryService;
-    using Model.TypeDefinition;
+    using MiriRa.Entity;
+    using MiriRa.QueryService;
+    using MiriRa.TypeDefinition;
 
     /// <summary>The view model interacting with the <see cref="IQueryServicePropertyEditorView" />.</summary>
     public class QueryServicePropertyEditorViewModel : PropertyEditorViewModel<IQueryServiceDefinition>, IQueryServicePropertyEditorViewModel

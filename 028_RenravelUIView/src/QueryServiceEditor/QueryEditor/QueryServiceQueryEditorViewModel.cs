@@ -7,12 +7,10 @@ namespace Renravel.UI.View.QueryServiceEditor.QueryEditor
     using Infrastructure.Composition;
     using Infrastructure.Navigation;
     using Infrastructure.UserInterface;
-    using Model.Entity;
-    using Model.QueryService;
-    using Model.TypeDefinition;
+    using MiriRa.Entity;
+    using MiriRa.QueryService;
+    using MiriRa.TypeDefinition;
     using Prism.Commands;
-    using UserControls;
-    using UserControls.QueryServiceEditorComponent;
 
     /// <summary>The view model interacting with the <see cref="IQueryServiceQueryEditorView" />.</summary>
     public class QueryServiceQueryEditorViewModel : ModelEditorComponentViewModel<IQueryServiceDefinition>, IQueryServiceQueryEditorViewModel

@@ -1,9 +1,8 @@
 namespace Renravel.UI.View.QueryServiceEditor.TagListEditor
 {
-    using Authorization;
     using EntityEditor;
-    using Model.Entity;
-    using Model.QueryService;
+    using MiriRa.Entity;
+    using MiriRa.QueryService;
 
     /// <summary>The view model interacting with the <see cref="IQueryServiceTagListEditorView" />.</summary>
     public class QueryServiceTagListEditorViewModel : TagListEditorViewModel<IQueryServiceDefinition>, IQueryServiceTagListEditorViewModel

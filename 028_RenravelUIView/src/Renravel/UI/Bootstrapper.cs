@@ -9,7 +9,6 @@ using Renravel.Common.ServiceLocation;
 using Renravel.DataManagement.Common;
 using Renravel.Infrastructure;
 using Renravel.Infrastructure.Composition;
-using Renravel.Infrastructure.Localization;
 using Renravel.Infrastructure.Navigation;
 using Renravel.UI.Common;
 using Renravel.UI.Common.UserControls.ExpressionEditor;
@@ -30,6 +29,8 @@ namespace Renravel.UI
 		/// </summary>
 		protected override System.Windows.DependencyObject CreateShell()
 		{
+			// Services queued for this point (the [AutoLoadedService] types) are created before the shell.
+			ApplicationStartupActionRegistry.Initialize(InitializationPoint.PreInitializeShell);
 			var shellView = Container.Resolve<IShellViewModel>().View;
 			shellView.InitializeView();
 			return (System.Windows.DependencyObject) shellView;
@@ -113,7 +114,7 @@ namespace Renravel.UI
 
 			IRegionBehaviorFactory regionBehaviorFactory = Container.Resolve<IRegionBehaviorFactory>();
 			regionAdapterMappings.RegisterMapping(typeof (TransitioningContentControl), new TransitioningContentControlRegionAdapter(regionBehaviorFactory));
-			regionAdapterMappings.RegisterMapping(typeof (ViewBoundModalContainer), new ViewBoundModalContainerRegionAdapter(regionBehaviorFactory));
+			regionAdapterMappings.RegisterMapping(typeof (ViewBoundModalContainerControl), new ViewBoundModalContainerRegionAdapter(regionBehaviorFactory));
 			return regionAdapterMappings;
 		}
 	}

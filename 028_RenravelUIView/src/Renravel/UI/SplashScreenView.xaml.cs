@@ -9,8 +9,6 @@ using System.Windows.Controls;
 using Renravel.Common.Events;
 using Renravel.Common.Extension;
 using MiriRa.Events;
-using MiriRa.Extensions;
-using MiriRa.ServiceLocation;
 using Prism.Events;
 
 namespace Renravel.UI

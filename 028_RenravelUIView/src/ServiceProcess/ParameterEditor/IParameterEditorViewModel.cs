@@ -4,7 +4,6 @@ using MiriRa.Process;
 using MiriRa.VariableDefinition;
 using MiriRa.WebService;
 using MiriRa.WebService.Interface;
-using Microsoft.Practices.SharedExtensions.ComponentModel.DataAnnotations;
 using System.Windows;
 
 namespace Renravel.UI.View.ServiceProcess.ParameterEditor

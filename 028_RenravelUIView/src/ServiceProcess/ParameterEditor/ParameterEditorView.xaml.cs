@@ -42,7 +42,7 @@ namespace Renravel.UI.View.ServiceProcess.ParameterEditor
 
                 DataContext = value;
 
-                NotifyPropertyChanged(() => ViewModel);
+                OnPropertyChanged(() => ViewModel);
             }
         }
         #endregion

@@ -2,12 +2,10 @@ using Renravel.Infrastructure.Composition;
 using MiriRa;
 using MiriRa.Common;
 using MiriRa.Process;
-using MiriRa.ServiceProcess.Interface;
 using MiriRa.VariableDefinition;
 using MiriRa.WebService;
 using MiriRa.WebService.Interface;
 using Renravel.UI.Common.UserControls;
-using Microsoft.Practices.SharedExtensions.ComponentModel.DataAnnotations;
 using System.Collections.ObjectModel;
 
 namespace Renravel.UI.View.ServiceProcess.ParameterListEditor

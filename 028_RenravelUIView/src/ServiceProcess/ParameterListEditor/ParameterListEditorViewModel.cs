@@ -6,15 +6,12 @@ namespace Renravel.UI.View.ServiceProcess.ParameterListEditor
     using System.Collections.ObjectModel;
 
     using UI.Common.UserControls;
-    using UI.Common.UserControls.TypeEditors.Types;
     using Infrastructure;
-    using Model.Entity;
-    using Model.WebService;
-    using Model.WebService.Interface;
-    using Model.TypeDefinition;
-    using Model.Log;
-    using Model.Triggers;
-    using Model.VariableDefinition;
+    using MiriRa.Entity;
+    using MiriRa.WebService;
+    using MiriRa.WebService.Interface;
+    using MiriRa.TypeDefinition;
+    using MiriRa.VariableDefinition;
     using Prism.Commands;
 
     /// <summary>

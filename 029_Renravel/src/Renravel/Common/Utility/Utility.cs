@@ -12,6 +12,7 @@ namespace Renravel.Common.Utility
         NamedColor = 2,
         RgbModel = 4,
         AlphaChannel = 8,
+        Hex = Hexadecimal,
     }
 }
 

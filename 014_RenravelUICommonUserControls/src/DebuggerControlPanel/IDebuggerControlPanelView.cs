@@ -1,0 +1,8 @@
+using Renravel.Infrastructure.Composition;
+
+namespace Renravel.UI.Common.UserControls.DebuggerControlPanel
+{
+    public interface IDebuggerControlPanelView : IView
+    {
+    }
+}

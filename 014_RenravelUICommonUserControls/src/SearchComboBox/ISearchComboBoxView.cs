@@ -1,0 +1,8 @@
+using Renravel.Infrastructure.Composition;
+
+namespace Renravel.UI.Common.UserControls.SearchComboBox
+{
+    public interface ISearchComboBoxView : IView
+    {
+    }
+}

@@ -1,0 +1,26 @@
+namespace Renravel.UI.View.Debugging
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Collections.ObjectModel;
+    using System.Linq;
+    using System.Runtime.CompilerServices;
+    using Renravel.Common.Extension;
+    using Renravel.Infrastructure;
+    using Renravel.Infrastructure.UserInterface;
+    using MiriRa.Debugging;
+    using MiriRa.Debugging.Interface;
+    using MiriRa.Project;
+    using Prism.Commands;
+    using Prism.Regions;
+    using Renravel.Infrastructure.Composition;
+
+    /// <summary>
+    /// The members of <see cref="DebuggerWatchViewModel"/> its view and callers use.
+    /// </summary>
+    public interface IDebuggerWatchViewModel : IDataEditorViewModel
+    {
+        DelegateCommand RefreshVariablesCommand { get; }
+        ObservableCollection<ObjectInspectorItem> InspectionItems { get; }
+    }
+}

@@ -1,0 +1,20 @@
+namespace Renravel.UI.View.EntityEditor
+{
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
+    using Renravel.Common.Utility;
+    using Renravel.Infrastructure.Composition;
+    using MiriRa.Common;
+    using MiriRa.Project;
+    using MiriRa.Taxonomy;
+    using Prism.Regions;
+
+    /// <summary>
+    /// The members of <see cref="CategoryIconEditorViewModel"/> its view and callers use.
+    /// </summary>
+    public interface ICategoryIconEditorViewModel : IEditorViewModel
+    {
+        CategoryIcon CategoryIcon { get; set; }
+    }
+}

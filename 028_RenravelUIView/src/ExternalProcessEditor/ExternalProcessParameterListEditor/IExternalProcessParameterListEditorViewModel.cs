@@ -1,0 +1,24 @@
+namespace Renravel.UI.View.ExternalProcessEditor.ExternalProcessParameterListEditor
+{
+    using Renravel.Infrastructure.Navigation;
+    using Renravel.Infrastructure.UserInterface;
+    using MiriRa.ExternalService;
+    using MiriRa.Entity;
+    using MiriRa.DataTransfer;
+    using Renravel.UI.View.ExternalProcessEditor.ExternalProcessParameterEditor;
+    using Renravel.UI.View.ServiceProcess;
+    using Renravel.UI.View.ServiceProcess.ParameterListEditor;
+    using Renravel.Infrastructure;
+    using MiriRa.VariableDefinition;
+    using MiriRa.TypeDefinition;
+    using MiriRa.WebService;
+    using Renravel.Infrastructure.Composition;
+
+    /// <summary>
+    /// The members of <see cref="ExternalProcessParameterListEditorViewModel"/> its view and callers use.
+    /// </summary>
+    public interface IExternalProcessParameterListEditorViewModel : IViewModel
+    {
+
+    }
+}

@@ -1,0 +1,25 @@
+namespace Renravel.UI.View.ProcessEditor.EventLookup
+{
+    using System;
+    using System.Collections.ObjectModel;
+    using System.ComponentModel;
+    using System.Linq;
+    using Renravel.Common.Utility;
+    using MiriRa.Expression;
+    using MiriRa.Process;
+    using MiriRa.TypeDefinition;
+    using Renravel.UI.Common;
+    using Renravel.UI.Common.UserControls;
+    using Prism.Regions;
+    using Renravel.Infrastructure.Composition;
+
+    /// <summary>
+    /// The members of <see cref="EventLookupNodeEditorViewModel"/> its view and callers use.
+    /// </summary>
+    public interface IEventLookupNodeEditorViewModel : IViewModel
+    {
+        string Source { get; set; }
+        ITypeDefinition SourceTypeDefinition { get; }
+        ObservableCollection<IVariableDefinition> SourceTypeVariables { get; }
+    }
+}

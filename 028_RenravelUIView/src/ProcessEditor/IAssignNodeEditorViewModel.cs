@@ -1,0 +1,28 @@
+namespace Renravel.UI.View.ProcessEditor
+{
+    using System.Collections.ObjectModel;
+    using MiriRa.Process;
+    using Prism.Commands;
+    using System;
+    using System.Diagnostics.CodeAnalysis;
+    using System.Linq;
+    using Renravel.Infrastructure.Composition;
+
+    /// <summary>
+    /// The members of <see cref="AssignNodeEditorViewModel"/> its view and callers use.
+    /// </summary>
+    public interface IAssignNodeEditorViewModel : IProcessNodeViewModel
+    {
+        DelegateCommand AddUpdateAssignmentDataCommand { get; }
+        DelegateCommand<PropertyViewItem> DeleteAssignmentCommand { get; }
+        DelegateCommand<PropertyViewItem> EditAssignmentCommand { get; }
+        DelegateCommand AddButtonCommand { get; }
+        AssignNode SourceNode { get; set; }
+        ObservableCollection<PropertyViewItem> Assignments { get; }
+        PropertyViewItem CurrentAssignment { get; }
+        bool IsAddMode { get; }
+        bool IsEditMode { get; }
+        bool IsCurrentAssignmentAvailable { get; }
+        PropertyViewItem OriginalAssignment { get; set; }
+    }
+}

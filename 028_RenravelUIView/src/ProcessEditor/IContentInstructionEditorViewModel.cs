@@ -1,0 +1,23 @@
+namespace Renravel.UI.View.ProcessEditor
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using Renravel.Infrastructure.UserInterface;
+    using MiriRa.View;
+    using Renravel.Infrastructure.Composition;
+
+    /// <summary>
+    /// The members of <see cref="ContentInstructionEditorViewModel"/> its view and callers use.
+    /// </summary>
+    public interface IContentInstructionEditorViewModel : IPageInstructionEditorViewModel
+    {
+        List<ViewDiagramNode> AvailableContainerViewElementNodes { get; }
+        ViewDiagramNode SelectedContainer { get; set; }
+        string ViewElementListExpressionText { get; set; }
+        string ContainerLabel { get; }
+        bool DisplayViewElementList { get; }
+        string ViewElementsListLabel { get; set; }
+        string TargetElementIdSuffixText { get; set; }
+    }
+}

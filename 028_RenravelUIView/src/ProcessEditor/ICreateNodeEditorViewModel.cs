@@ -1,0 +1,31 @@
+namespace Renravel.UI.View.ProcessEditor
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Collections.ObjectModel;
+    using System.ComponentModel;
+    using System.Linq;
+    using Renravel.Infrastructure.Composition;
+    using MiriRa.Entity;
+    using MiriRa.Expression;
+    using MiriRa.Process;
+    using MiriRa.TypeDefinition;
+    using PropertyChanged;
+    using ObjectExtensions = System.ObjectExtensions;
+
+    /// <summary>
+    /// The members of <see cref="CreateNodeEditorViewModel"/> its view and callers use.
+    /// </summary>
+    public interface ICreateNodeEditorViewModel : IProcessNodeViewModel
+    {
+        string? TargetVariable { get; set; }
+        ObservableCollection<ITypeDefinition> DeclarableDataTypes { get; }
+        ObservableCollection<PropertyViewItem>? Properties { get; }
+        ITypeDefinition? TypeDefinition { get; set; }
+        bool IsList { get; set; }
+        bool IsDynamic { get; set; }
+        string? DynamicTypeProvider { get; set; }
+        ITypeDefinition? SelectedDataType { get; set; }
+        bool ArePropertiesPresent { get; }
+    }
+}

@@ -1,0 +1,23 @@
+namespace Renravel.UI.View.ProcessEditor
+{
+    using System;
+    using System.Collections.ObjectModel;
+    using System.Linq;
+    using Renravel.Infrastructure.Composition;
+    using Renravel.Infrastructure.UserInterface;
+    using MiriRa.Expression;
+    using MiriRa.Process;
+    using MiriRa.TypeDefinition;
+    using Prism.Commands;
+
+    /// <summary>
+    /// The members of <see cref="DataLookupNodeEditorViewModel"/> its view and callers use.
+    /// </summary>
+    public interface IDataLookupNodeEditorViewModel : IViewModel
+    {
+        ObservableCollection<IComplexTypeDefinition> DataTypes { get; }
+        IComplexTypeDefinition SelectedDataType { get; set; }
+        string PageNumber { get; set; }
+        string PageSize { get; set; }
+    }
+}

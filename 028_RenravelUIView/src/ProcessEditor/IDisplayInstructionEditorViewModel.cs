@@ -1,0 +1,31 @@
+namespace Renravel.UI.View.ProcessEditor
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Collections.ObjectModel;
+    using System.Linq;
+    using Renravel.Common.Utility;
+    using Renravel.Infrastructure.Composition;
+    using Renravel.Infrastructure.UserInterface;
+    using MiriRa.View;
+    using Prism.Commands;
+
+    /// <summary>
+    /// The members of <see cref="DisplayInstructionEditorViewModel"/> its view and callers use.
+    /// </summary>
+    public interface IDisplayInstructionEditorViewModel : IPageInstructionEditorViewModel
+    {
+        DelegateCommand AddTargetElementCommand { get; set; }
+        DelegateCommand<ViewDiagramNode> DeleteTargetElementCommand { get; set; }
+        string InstructionText { get; set; }
+        List<string> AutoCompleteInstructions { get; }
+        string InstructionLabel { get; set; }
+        List<ViewElementDiagramNode> AvailableTargetElements { get; }
+        ObservableCollection<ViewDiagramNode> SelectedTargetElements { get; }
+        bool InAddMode { get; set; }
+        ViewDiagramNode TargetViewElementToAdd { get; set; }
+        bool ShowInstructionChooser { get; }
+        bool ShowOpacityControl { get; }
+        string Opacity { get; set; }
+    }
+}

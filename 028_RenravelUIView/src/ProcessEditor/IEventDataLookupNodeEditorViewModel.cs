@@ -1,0 +1,26 @@
+namespace Renravel.UI.View.ProcessEditor
+{
+    using System;
+    using System.Collections.ObjectModel;
+    using System.Linq;
+    using Renravel.Common.ServiceLocation;
+    using Renravel.Infrastructure.Composition;
+    using Renravel.Infrastructure.UserInterface;
+    using MiriRa.Expression;
+    using MiriRa.Process;
+    using MiriRa.TypeDefinition;
+    using Prism.Commands;
+    using Prism.Regions;
+    using CancelEventArgs = System.ComponentModel.CancelEventArgs;
+
+    /// <summary>
+    /// The members of <see cref="EventDataLookupNodeEditorViewModel"/> its view and callers use.
+    /// </summary>
+    public interface IEventDataLookupNodeEditorViewModel : IViewModel
+    {
+        String UiEventVariable { get; set; }
+        bool IsAfter { get; set; }
+        ObservableCollection<IComplexTypeDefinition> DataTypes { get; set; }
+        IComplexTypeDefinition SelectedDataType { get; set; }
+    }
+}

@@ -1,0 +1,27 @@
+namespace Renravel.UI.View.ProcessEditor
+{
+    using Renravel.Build;
+    using MiriRa.Expression;
+    using MiriRa.Process;
+    using MiriRa.TypeDefinition;
+    using Renravel.UI.Common.UserControls;
+    using Prism.Commands;
+    using Prism.Events;
+    using System;
+    using System.Collections.Generic;
+    using System.Collections.ObjectModel;
+    using System.ComponentModel;
+    using System.Linq;
+    using Renravel.Infrastructure.Composition;
+
+    /// <summary>
+    /// The members of <see cref="ListLookupNodeEditorViewModel"/> its view and callers use.
+    /// </summary>
+    public interface IListLookupNodeEditorViewModel : IViewModel
+    {
+        ListLookupNode SourceNode { get; set; }
+        string Source { get; set; }
+        ITypeDefinition SourceListItemTypeDefinition { get; }
+        IEnumerable<IVariableDefinition> SourceListItemVariables { get; }
+    }
+}

@@ -1,0 +1,23 @@
+namespace Renravel.UI.View.ProcessEditor
+{
+    using System;
+    using System.Collections.ObjectModel;
+    using System.ComponentModel;
+    using System.Linq;
+    using MiriRa.Expression;
+    using MiriRa.Process;
+    using MiriRa.TypeDefinition;
+    using Renravel.Infrastructure.Composition;
+
+    /// <summary>
+    /// The members of <see cref="ListManagementNodeEditorViewModel"/> its view and callers use.
+    /// </summary>
+    public interface IListManagementNodeEditorViewModel : IProcessNodeViewModel
+    {
+        ListActionTypeDescription CurrentListActionType { get; set; }
+        ObservableCollection<ListActionTypeDescription> ListActionTypeDescriptions { get; }
+        string ListModifierItem { get; set; }
+        string DestinationListVariable { get; set; }
+        bool ShowListModifierItem { get; set; }
+    }
+}

@@ -1,0 +1,22 @@
+namespace Renravel.UI.View.ProcessEditor
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using Renravel.Infrastructure.Composition;
+    using MiriRa.Expression;
+
+    /// <summary>
+    /// The members of <see cref="NotificationInstructionEditorViewModel"/> its view and callers use.
+    /// </summary>
+    public interface INotificationInstructionEditorViewModel : IPageInstructionEditorViewModel
+    {
+        string Transition { get; set; }
+        List<string> Transitions { get; }
+        string NotificationTitle { get; set; }
+        string SelectedIconId { get; set; }
+        string SelectedIconName { get; set; }
+        string NotificationMessage { get; set; }
+        string Duration { get; set; }
+    }
+}

@@ -1,0 +1,32 @@
+namespace Renravel.UI.View.ProcessEditor
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Collections.ObjectModel;
+    using System.Linq;
+    using System.Windows;
+    using Renravel.Common;
+    using MiriRa.Entity;
+    using MiriRa.Expression;
+    using MiriRa.Process;
+    using MiriRa.TypeDefinition;
+    using Mindscape.WpfDiagramming;
+    using Prism.Commands;
+    using Renravel.Infrastructure.Composition;
+
+    /// <summary>
+    /// The members of <see cref="ScheduleEventNodeEditorViewModel"/> its view and callers use.
+    /// </summary>
+    public interface IScheduleEventNodeEditorViewModel : IProcessNodeViewModel
+    {
+        string EventSourceId { get; set; }
+        IExpression EventSourceVariable { get; set; }
+        ObservableCollection<ProcessEntityDefinitionProperty> ProcessProperties { get; }
+        ProcessEntityDefinitionProperty SelectedProcessProperty { get; set; }
+        string EffectiveDate { get; set; }
+        string UserVariable { get; set; }
+        ObservableCollection<VariableAssignmentData> InputVariables { get; }
+        bool IsExpanded { get; }
+        bool AreInputVariablesAvailable { get; }
+    }
+}

@@ -1,0 +1,24 @@
+namespace Renravel.UI.View.QueryServiceEditor.QueryEditor
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using Common.Extension;
+    using Infrastructure.Composition;
+    using Infrastructure.Navigation;
+    using Infrastructure.UserInterface;
+    using MiriRa.Entity;
+    using MiriRa.QueryService;
+    using MiriRa.TypeDefinition;
+    using Prism.Commands;
+    using Renravel.Infrastructure.Composition;
+
+    /// <summary>
+    /// The members of <see cref="QueryServiceQueryEditorViewModel"/> its view and callers use.
+    /// </summary>
+    public interface IQueryServiceQueryEditorViewModel : IModelEditorComponentViewModel<IQueryServiceDefinition>
+    {
+        DelegateCommand UpdateQueryPropertiesCommand { get; set; }
+        string Query { get; set; }
+    }
+}

@@ -1,0 +1,19 @@
+namespace Renravel.UI.View.ServiceProcess.GrpcParameterEditor
+{
+    using Renravel.Infrastructure;
+    using Renravel.Infrastructure.UserInterface;
+    using MiriRa.VariableDefinition;
+    using MiriRa.TypeDefinition;
+    using MiriRa.WebService;
+    using Renravel.UI.Common.UserControls;
+    using Renravel.UI.View.ServiceProcess.ParameterEditor;
+    using Renravel.Infrastructure.Composition;
+
+    /// <summary>
+    /// The members of <see cref="GrpcParameterEditorViewModel"/> its view and callers use.
+    /// </summary>
+    public interface IGrpcParameterEditorViewModel : IParameterEditorViewModel<IGrpcServiceProcessDefinition, GrpcServiceProcessParameterCollection, GrpcServiceProcessParameter>
+    {
+
+    }
+}

@@ -1,0 +1,20 @@
+namespace Renravel.UI.View.ServiceProcess.RestParameterEditor
+{
+    using Renravel.Infrastructure.Composition;
+    using Renravel.Infrastructure.UserInterface;
+    using MiriRa.VariableDefinition;
+    using MiriRa.WebService;
+    using Renravel.UI.Common;
+    using Prism.Events;
+    using System.Collections.Generic;
+    using System.Collections.ObjectModel;
+    using System.Linq;
+
+    /// <summary>
+    /// The members of <see cref="RestParameterEditorViewModel"/> its view and callers use.
+    /// </summary>
+    public interface IRestParameterEditorViewModel : IViewModel
+    {
+
+    }
+}

@@ -1,0 +1,26 @@
+namespace Renravel.UI.View.ServiceReferenceEditor
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using Common;
+    using Renravel.Common.Extension;
+    using Renravel.Common.Utility;
+    using Infrastructure;
+    using Infrastructure.Navigation;
+    using Infrastructure.UserInterface;
+    using MiriRa.Common;
+    using MiriRa.Refactoring;
+    using MiriRa.WebService;
+    using Refactoring;
+    using ServiceProcess;
+    using Renravel.Infrastructure.Composition;
+
+    /// <summary>
+    /// The members of <see cref="RestServiceProcessListEditorViewModel"/> its view and callers use.
+    /// </summary>
+    public interface IRestServiceProcessListEditorViewModel : IViewModel
+    {
+
+    }
+}

@@ -1,0 +1,17 @@
+namespace Renravel.UI.View.ServiceReferenceEditor
+{
+    using System.Runtime.CompilerServices;
+    using Renravel.Infrastructure;
+    using Renravel.Infrastructure.Navigation;
+    using MiriRa.WebService;
+    using Renravel.UI.View.DataTransferEditor;
+    using Renravel.Infrastructure.Composition;
+
+    /// <summary>
+    /// The members of <see cref="RestServiceReferenceDataTransferListEditorViewModel"/> its view and callers use.
+    /// </summary>
+    public interface IRestServiceReferenceDataTransferListEditorViewModel : IServiceReferenceDataTransferListEditorViewModel<IRestServiceReferenceDefinition>
+    {
+
+    }
+}

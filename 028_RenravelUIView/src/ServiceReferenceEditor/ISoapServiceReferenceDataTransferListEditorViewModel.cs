@@ -1,0 +1,20 @@
+namespace Renravel.UI.View.ServiceReferenceEditor
+{
+    using Renravel.Common;
+    using Renravel.Infrastructure;
+    using Renravel.Infrastructure.Composition;
+    using Renravel.Infrastructure.Navigation;
+    using Renravel.Infrastructure.UserInterface;
+    using MiriRa.WebService;
+    using Renravel.UI.Common.UserControls;
+    using Renravel.UI.View.DataTransferEditor;
+    using Prism.Commands;
+
+    /// <summary>
+    /// The members of <see cref="SoapServiceReferenceDataTransferListEditorViewModel"/> its view and callers use.
+    /// </summary>
+    public interface ISoapServiceReferenceDataTransferListEditorViewModel : IViewModel
+    {
+
+    }
+}

@@ -1,0 +1,21 @@
+namespace Renravel.UI.View.Shell
+{
+	/// <summary>
+	/// Interaction logic for the studio's main window.
+	/// </summary>
+	public partial class Shell : IShellView
+	{
+		/// <summary>
+		/// Initializes a new instance of the <see cref="Shell" /> class; started maximized unless
+		/// the studio was started with -windowed.
+		/// </summary>
+		public Shell()
+		{
+			InitializeComponent();
+			if (App.StartupWindowedMode)
+			{
+				WindowState = System.Windows.WindowState.Normal;
+			}
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using Renravel.Infrastructure.Composition;
+
+namespace Renravel.UI.View.ViewEditor
+{
+    /// <summary>
+    /// The view of the ViewPropertiesEditorViewModel view model.
+    /// </summary>
+    public interface IViewPropertiesEditorView : IView
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Renravel.Infrastructure.Composition;
+
+namespace Renravel.UI.View.ViewElementCreator
+{
+    /// <summary>
+    /// The view of the ViewElementCreatorViewModel view model.
+    /// </summary>
+    public interface IViewElementCreatorView : IView
+    {
+    }
+}
