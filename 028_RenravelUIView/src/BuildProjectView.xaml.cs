@@ -64,7 +64,8 @@ namespace Renravel.UI.View.BuildProject
 		/// </summary>
 		Default,
 		Test,
-		Preview
+		Preview,
+		Deployment
 	}
 
 	/// <summary>
@@ -980,7 +981,7 @@ namespace Renravel.UI.View.ExternalProcessExplorer
 }
 namespace Renravel.UI.View.ExternalReferenceEditor
 {
-	public interface IExternalReferenceDataTransferListEditorViewModel : Renravel.UI.Common.UserControls.ExternalReferenceEditorComponent.IExternalReferenceEditorComponentViewModel, Renravel.UI.Common.UserControls.IModelEditorComponentViewModel<IExternalReferenceDefinition>, IViewModel, INotifyPropertyChanged, IActiveAware, INavigationAware, IDisposable, INotifyPropertyChanging
+	public interface IExternalReferenceDataTransferListEditorViewModel : Renravel.UI.View.ExternalReferenceEditor.IExternalReferenceEditorComponentViewModel, Renravel.UI.Common.UserControls.IModelEditorComponentViewModel<IExternalReferenceDefinition>, IViewModel, INotifyPropertyChanged, IActiveAware, INavigationAware, IDisposable, INotifyPropertyChanging
 	{
 		DelegateCommand AddDataTransferCommand
 		{
@@ -1008,7 +1009,7 @@ namespace Renravel.UI.View.ExternalReferenceEditor
 }
 namespace Renravel.UI.View.ExternalReferenceEditor.ExternalBehaviorListEditor
 {
-	public interface IExternalReferenceBehaviorListEditorViewModel : Renravel.UI.Common.UserControls.ExternalReferenceEditorComponent.IExternalReferenceEditorComponentViewModel, Renravel.UI.Common.UserControls.IModelEditorComponentViewModel<IExternalReferenceDefinition>, IViewModel, INotifyPropertyChanged, IActiveAware, INavigationAware, IDisposable, INotifyPropertyChanging
+	public interface IExternalReferenceBehaviorListEditorViewModel : Renravel.UI.View.ExternalReferenceEditor.IExternalReferenceEditorComponentViewModel, Renravel.UI.Common.UserControls.IModelEditorComponentViewModel<IExternalReferenceDefinition>, IViewModel, INotifyPropertyChanged, IActiveAware, INavigationAware, IDisposable, INotifyPropertyChanging
 	{
 		DelegateCommand AddBehaviorCommand
 		{
@@ -1037,7 +1038,7 @@ namespace Renravel.UI.View.ExternalReferenceEditor.ExternalBehaviorListEditor
 }
 namespace Renravel.UI.View.ExternalReferenceEditor.ReferenceDetailEditor
 {
-	public interface IExternalReferenceDetailEditorViewModel : Renravel.UI.Common.UserControls.ExternalReferenceEditorComponent.IExternalReferenceEditorComponentViewModel, Renravel.UI.Common.UserControls.IModelEditorComponentViewModel<IExternalReferenceDefinition>, IViewModel, INotifyPropertyChanged, IActiveAware, INavigationAware, IDisposable, INotifyPropertyChanging
+	public interface IExternalReferenceDetailEditorViewModel : Renravel.UI.View.ExternalReferenceEditor.IExternalReferenceEditorComponentViewModel, Renravel.UI.Common.UserControls.IModelEditorComponentViewModel<IExternalReferenceDefinition>, IViewModel, INotifyPropertyChanged, IActiveAware, INavigationAware, IDisposable, INotifyPropertyChanging
 	{
 		DelegateCommand<ExternalReferenceDependency> DeleteDependencyCommand
 		{

@@ -88,7 +88,6 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
 
     public interface IEditorView
     {
-        SyntaxEditor SyntaxEditor { get; }
         ITextSnapshot CurrentSnapshot { get; }
         ITextViewLine CurrentViewLine { get; }
         IEditorSelection Selection { get; }
@@ -105,7 +104,7 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
     /// <summary>A plain text editor over a TextBox whose text is kept in a code document.</summary>
     public class SyntaxEditor : ContentControl
     {
-        private bool _updating;
+        private bool _updating, _syncingSelection;
 
         public event EventHandler<EditorSnapshotChangedEventArgs> DocumentTextChanged;
 
@@ -114,7 +113,12 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
             TextBox = new TextBox { AcceptsReturn = true, AcceptsTab = true, BorderThickness = new Thickness(0) };
             Content = TextBox;
             Document = new CodeDocument();
-            ActiveView = new EditorView(this);
+            var view = new EditorView(Document) { Host = this };
+            ActiveView = view;
+            TextBox.SelectionChanged += (s, e) => { _syncingSelection = true; view.SelectionStart = TextBox.SelectionStart; view.SelectionLength = TextBox.SelectionLength; _syncingSelection = false; };
+            TextBox.GotKeyboardFocus += (s, e) => view.HasFocus = true;
+            TextBox.LostKeyboardFocus += (s, e) => view.HasFocus = false;
+            view.SelectionChanged += (s, e) => { if (!_syncingSelection && TextBox.SelectionStart != view.SelectionStart || TextBox.SelectionLength != view.SelectionLength) TextBox.Select(view.SelectionStart, view.SelectionLength); };
             TextBox.TextChanged += (s, e) =>
             {
                 if (_updating) return;
@@ -153,27 +157,41 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
 
 namespace ActiproSoftware.Windows.Controls.SyntaxEditor.Implementation
 {
+    /// <summary>A view of a document with a caret (the selection's end) and a selection.</summary>
     public class EditorView : IEditorView, IEditorSelection, ITextViewLine, IEditorSearcher
     {
-        public EditorView(SyntaxEditor editor)
-        {
-            SyntaxEditor = editor;
-            editor.TextBox.GotKeyboardFocus += (s, e) => HasFocusChanged?.Invoke(this, EventArgs.Empty);
-            editor.TextBox.LostKeyboardFocus += (s, e) => HasFocusChanged?.Invoke(this, EventArgs.Empty);
-        }
+        private readonly CodeDocument _document;
+        private bool _hasFocus;
+        private int _selectionStart, _selectionLength;
+
+        public EditorView(CodeDocument document) { _document = document; }
 
         public event EventHandler HasFocusChanged;
+        public event EventHandler SelectionChanged;
 
-        public SyntaxEditor SyntaxEditor { get; }
-        public ITextSnapshot CurrentSnapshot => SyntaxEditor.Document.CurrentSnapshot;
-        public bool HasFocus => SyntaxEditor.TextBox.IsKeyboardFocused;
+        /// <summary>The control showing the view, if any.</summary>
+        public object Host { get; set; }
+        public ITextSnapshot CurrentSnapshot => _document.CurrentSnapshot;
         public IEditorSelection Selection => this;
         public ITextViewLine CurrentViewLine => this;
         public IEditorSearcher Searcher => this;
 
-        private string DocumentText => SyntaxEditor.Document.Text;
+        public bool HasFocus
+        {
+            get => _hasFocus;
+            set { if (_hasFocus == value) return; _hasFocus = value; HasFocusChanged?.Invoke(this, EventArgs.Empty); }
+        }
 
-        public int CaretOffset => Math.Min(SyntaxEditor.TextBox.CaretIndex, DocumentText.Length);
+        public int SelectionStart { get => _selectionStart; set { _selectionStart = value; SelectionChanged?.Invoke(this, EventArgs.Empty); } }
+        public int SelectionLength { get => _selectionLength; set { _selectionLength = value; SelectionChanged?.Invoke(this, EventArgs.Empty); } }
+
+        private string DocumentText => _document.Text;
+
+        public int CaretOffset
+        {
+            get => Math.Min(SelectionStart + SelectionLength, DocumentText.Length);
+            set { _selectionLength = 0; SelectionStart = value; }
+        }
 
         public TextPosition CaretPosition
         {
@@ -223,22 +241,22 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor.Implementation
 
         public int FindCurrentWordStart() => GetCurrentWordTextRange().StartOffset;
 
-        public ITextSnapshotReader GetReader() => new TokenSnapshotReader(SyntaxEditor.Document, CaretOffset);
+        public ITextSnapshotReader GetReader() => new TokenSnapshotReader(_document, CaretOffset);
 
         public void InsertText(string text)
         {
             int caret = CaretOffset;
-            if (SyntaxEditor.Document.InsertText(TextChangeTypes.Custom, caret, text, null))
-                SyntaxEditor.TextBox.CaretIndex = caret + text.Length;
+            if (_document.InsertText(TextChangeTypes.Custom, caret, text, null))
+                CaretOffset = caret + text.Length;
         }
 
         public bool FindNext(EditorSearchOptions options)
         {
             string pattern = options.PatternProvider?.GetFindPattern(options.FindText) ?? Regex.Escape(options.FindText);
             var regex = new Regex(pattern, RegexOptions.IgnoreCase);
-            var match = regex.Match(DocumentText, Math.Min(SyntaxEditor.TextBox.SelectionStart + SyntaxEditor.TextBox.SelectionLength, DocumentText.Length));
+            var match = regex.Match(DocumentText, CaretOffset);
             if (!match.Success) match = regex.Match(DocumentText);
-            if (match.Success) SyntaxEditor.TextBox.Select(match.Index, match.Length);
+            if (match.Success) { _selectionStart = match.Index; SelectionLength = match.Length; }
             return match.Success;
         }
     }
@@ -426,7 +444,7 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt.Implementa
                 return;
             }
             IsOpen = true;
-            _menu = new ContextMenu { PlacementTarget = view.SyntaxEditor };
+            _menu = new ContextMenu { PlacementTarget = (view as EditorView)?.Host as UIElement };
             foreach (var item in Items)
             {
                 var menuItem = new MenuItem { Header = item.Text, ToolTip = item.DescriptionProvider?.GetContent() };
@@ -491,7 +509,8 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt.Implementa
 
         public void Open(IEditorView view, TextSnapshotRange range)
         {
-            view.SyntaxEditor.ToolTip = new ToolTip { Content = Content, IsOpen = true };
+            if ((view as EditorView)?.Host is FrameworkElement host)
+                host.ToolTip = new ToolTip { Content = Content, IsOpen = true };
         }
     }
 }

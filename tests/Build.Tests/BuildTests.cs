@@ -65,6 +65,10 @@ namespace Build.Tests
             new Renravel.Common.AssemblyInitializer(_container).Initialize();
             InitializeModel();
             new Renravel.Dal.AssemblyInitializer(_container).Initialize();
+
+            // The studio ships the generated app's runtime in CoreDlls beside itself.
+            var coreDlls = Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CoreDlls")).FullName;
+            File.Copy(typeof(VelroLor.Core.Configuration.AppSettings).Assembly.Location, Path.Combine(coreDlls, "VelroLor.Core.dll"), true);
         }
 
         /// <summary>
@@ -119,17 +123,17 @@ namespace Build.Tests
             if (Directory.Exists(_root)) Directory.Delete(_root, true);
         }
 
-        /// <summary>Writes library project Acme/Shop with library Sales: entities Customer and Order, Customer's process Register.</summary>
-        private IProjectDefinition WriteProject(out ProcessDefinition register, out EntityDefinition customer)
+        /// <summary>Writes library project Acme/Shop with library Sales: entities User (the identity) and Order, User's process Register.</summary>
+        private IProjectDefinition WriteProject(out ProcessDefinition register, out EntityDefinition user, bool withBehavior = true)
         {
             var location = new LocationSettings(LocationType.Local, "Local") { LocalProjectPath = Path.Combine(_root, "projects") };
             var libraryDco = new LibraryDco(LibraryType.Library, Identifier.Parse(Guid.NewGuid().ToString()), "Sales");
             var projectDco = new ProjectDco(ProjectType.Project, Identifier.Parse(Guid.NewGuid().ToString()), "Shop", "Acme")
             {
                 LocationDco = LocationDco.FromLocationSettings(location),
+                DefaultTheme = "washington",
                 AttachedLibraryIds = new[] { libraryDco.Id },
-                // No identity model: the identity settings of the build stay empty.
-                IdentityTokenDco = new IdentityTokenDco { Type = "DataTransfer", ModelId = Identifier.Parse(Guid.NewGuid().ToString()) }
+                IdentityTokenDco = new IdentityTokenDco { Type = "Entity", ModelId = Identifier.Parse(Guid.NewGuid().ToString()) }
             };
             var locationDao = _container.Resolve<Renravel.Dal.Interface.ILocationDaoFactory>().Create(projectDco.LocationDco);
             locationDao.CreateProject(projectDco);
@@ -137,14 +141,14 @@ namespace Build.Tests
             var project = ProjectDefinitionService.Current.LoadProjectDefinition(projectDco.LocationDco, projectDco, MiriRa.BoundedContext.GlobalContext.Current);
             var library = project.Libraries.Single();
 
-            customer = new EntityDefinition("Customer", Identifier.Parse(Guid.NewGuid().ToString()), libraryDco) { Namespace = new NamespaceInfo(library, ModelType.Entity) };
-            customer.Properties.AddSimpleProperty("Name", new TextTypeDefinition(), false);
+            user = new EntityDefinition("User", projectDco.IdentityTokenDco.ModelId, libraryDco) { Namespace = new NamespaceInfo(library, ModelType.Entity) };
+            user.Properties.AddSimpleProperty("Name", new TextTypeDefinition(), false);
             var order = new EntityDefinition("Order", Identifier.Parse(Guid.NewGuid().ToString()), libraryDco) { Namespace = new NamespaceInfo(library, ModelType.Entity) };
             order.Properties.AddSimpleProperty("Quantity", new IntegerTypeDefinition(), false);
-            LibraryDefinitionService.Current.SaveModel(customer, project.Context, project);
+            LibraryDefinitionService.Current.SaveModel(user, project.Context, project);
             LibraryDefinitionService.Current.SaveModel(order, project.Context, project);
-            register = new ProcessDefinition("Register", Identifier.Parse(Guid.NewGuid().ToString()), libraryDco, customer);
-            LibraryDefinitionService.Current.SaveModel(register, project.Context, project);
+            register = new ProcessDefinition("Register", Identifier.Parse(Guid.NewGuid().ToString()), libraryDco, user);
+            if (withBehavior) LibraryDefinitionService.Current.SaveModel(register, project.Context, project);
             return project;
         }
 
@@ -156,6 +160,20 @@ namespace Build.Tests
             return renravelProject;
         }
 
+        [Fact(Skip = "Blocked outside 021: 003 EntityType.Entity (8) vs Root, 029 ModelType IL/EntityWriteModel vs Entity (see notes/003-requests-from-021.md)")]
+        public void LibraryProjectGoesThroughEveryStageToMSBuild()
+        {
+            var project = WriteProject(out _, out _, withBehavior: false);
+
+            // MSBuild 17 refuses to run in-process under Mono, so the build ends at the generated project.
+            Assert.False(NewRenravelProject(project).Build());
+
+            Assert.Contains(_stages, detail => detail.Stage == RenravelBuildStage.GeneratingIl && detail.Type == RenravelBuildEventType.End && detail.Complete);
+            Assert.Contains(_stages, detail => detail.Stage == RenravelBuildStage.CompilingIl && detail.Type == RenravelBuildEventType.End && detail.Complete);
+            Assert.Contains(_stages, detail => detail.Stage == RenravelBuildStage.BuildingProject && detail.Type == RenravelBuildEventType.Begin);
+            Assert.IsType<PlatformNotSupportedException>(Assert.Single(_errors).Exception);
+        }
+
         [Fact]
         public void ModelErrorEndsInTheStudiosErrorList()
         {
@@ -165,7 +183,7 @@ namespace Build.Tests
 
             // Register has no diagram yet, so its IL cannot be generated.
             var error = Assert.Single(_errors, detail => detail.ModelDefinition?.Id == register.Id);
-            Assert.Equal(("Behavior", "Customer > Register", "Sales", "Diagram must contain a start node."), (error.Category, error.IlItem, error.LibraryName, error.Message));
+            Assert.Equal(("Behavior", "User > Register", "Sales", "Diagram must contain a start node."), (error.Category, error.IlItem, error.LibraryName, error.Message));
             Assert.Contains(_stages, detail => detail.Stage == RenravelBuildStage.GeneratingIl && detail.Type == RenravelBuildEventType.Begin);
             Assert.Equal(RenravelBuildStage.Complete, _stages.Last().Stage);
         }
@@ -173,17 +191,17 @@ namespace Build.Tests
         [Fact]
         public void CompileErrorInGeneratedRepositoryPointsAtItsEntity()
         {
-            var project = WriteProject(out _, out var customer);
+            var project = WriteProject(out _, out var user);
             var renravelProject = NewRenravelProject(project);
 
             // What the project's MSBuild logger hands on for an error in a generated file (paths as on Windows).
-            var compileError = new Microsoft.Build.Framework.BuildErrorEventArgs("", "CS0103", @"C:\Build\Acme\Shop\B1\CSharp\Library\Sales\Repository\CustomerRepository.cs", 9, 4, 0, 0, "The name 'Nmae' does not exist", "", "csc");
+            var compileError = new Microsoft.Build.Framework.BuildErrorEventArgs("", "CS0103", @"C:\Build\Acme\Shop\B1\CSharp\Library\Sales\Repository\UserRepository.cs", 9, 4, 0, 0, "The name 'Nmae' does not exist", "", "csc");
             var detail = CSharpErrorMessageDetail.BuildErrorMessageDetail(compileError);
             renravelProject.RaiseErrorEvent(new RenravelCompilationErrorEventArgs(detail.SubCategory, compileError.ColumnNumber, detail.ComponentDisplay, detail.Library, compileError.LineNumber, compileError.Message, string.Empty) { ModelDefinition = detail.AssociatedModelDefinition });
 
             var error = Assert.Single(_errors);
-            Assert.Equal(("Entity", "Customer", "Sales", 10, 5), (error.Category, error.IlItem, error.LibraryName, error.Line, error.Column));
-            Assert.Equal(customer.Id, error.ModelDefinition.Id);
+            Assert.Equal(("Entity", "User", "Sales", 10, 5), (error.Category, error.IlItem, error.LibraryName, error.Line, error.Column));
+            Assert.Equal(user.Id, error.ModelDefinition.Id);
         }
     }
 }

@@ -20,6 +20,7 @@ namespace MiriRa.Data
         /// </summary>
         [Description("Data Entry")] DataEntry = 1,
         [Description("Enumeration Entry")] Enumeration = 2,
-        [Description("Event")] Event = 3
+        [Description("Event")] Event = 3,
+        Composition = 4
     }
 }

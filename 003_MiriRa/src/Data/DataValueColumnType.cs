@@ -29,6 +29,19 @@ namespace MiriRa.Data
         Decimal,
         Integer,
         Sequence,
-        Text
+        Text,
+        Single,
+        InGroup,
+        ParentInGroup,
+        List,
+        AlwaysSelected,
+        Reference,
+        ParentReference,
+        Simple = None,
+        Undefined = None,
+        OneToOne = Child,
+        OneToMany = ChildList,
+        ManyToOne = Entity,
+        ManyToMany = EntityList
     }
 }

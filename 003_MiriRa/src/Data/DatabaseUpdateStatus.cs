@@ -9,6 +9,10 @@ namespace MiriRa.Data
         Begin = 1,
         Complete = 2,
         Error = 3,
-        DataLossError = 4
+        DataLossError = 4,
+        Cancelled = 5,
+        Success = Complete,
+        Failure = Error,
+        Loading = Begin
     }
 }

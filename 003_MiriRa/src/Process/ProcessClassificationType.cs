@@ -19,6 +19,15 @@ namespace MiriRa.Process
         EventHandler = 64,
         Upload = 128,
         Initialization = 256,
-        DataTransfer = 512
+        DataTransfer = 512,
+
+        // Names 021 and 028 use.
+        CreateInvocationProcess = 1024,
+        ReadInvocationProcess = 2048,
+        Service = 4096,
+        Display = 8192,
+        Language = 16384,
+        WriteToEntity = 32768,
+        ReadFromEntity = 65536
     }
 }

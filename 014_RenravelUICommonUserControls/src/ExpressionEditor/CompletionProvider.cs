@@ -1,5 +1,6 @@
 using ActiproSoftware.Windows.Controls.SyntaxEditor;
 using ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt.Implementation;
+using Renravel.Build;
 using MiriRa;
 using MiriRa.BoundedContext;
 using System;

@@ -9,13 +9,13 @@ namespace Renravel.UI.Common.UserControls.ProcessInputOutputVariablesEditor
     {
         public Object Convert(Object value, Type targetType, Object parameter, CultureInfo culture)
         {
-            switch ((VariableDefinition.VariableType)value)
+            switch ((MiriRa.VariableDefinition.VariableType)value)
             {
-                case VariableDefinition.VariableType.In:
+                case MiriRa.VariableDefinition.VariableType.In:
                     return "Receive";
-                case VariableDefinition.VariableType.Out:
+                case MiriRa.VariableDefinition.VariableType.Out:
                     return "Return";
-                case VariableDefinition.VariableType.InOut:
+                case MiriRa.VariableDefinition.VariableType.InOut:
                     return "Receive / Return";
                 default:
                     throw new ArgumentOutOfRangeException("Unsupported variable type, " + value);

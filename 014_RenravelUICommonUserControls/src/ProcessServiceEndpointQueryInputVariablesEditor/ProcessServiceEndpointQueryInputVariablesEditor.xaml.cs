@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Prism.Commands;
+using Renravel.Build;
 using System.Windows;
 using System.Windows.Controls;
 using System.Collections.ObjectModel;

@@ -383,7 +383,7 @@ namespace Renravel.UI.View.BuildProject {
 				}
 
 				if (!string.IsNullOrEmpty(status)) {
-					status = string.Format("{0} ({1})", status, Settings.Current.UserSettings.BuildMode);
+					status = string.Format("{0} ({1})", status, MiriRa.Configuration.Settings.Current.UserSettings.BuildMode);
 				}
 
 				return status;
@@ -407,7 +407,7 @@ namespace Renravel.UI.View.BuildProject {
 				}
 
 				if (!string.IsNullOrEmpty(status)) {
-					status = string.Format("{0} ({1})", status, Settings.Current.UserSettings.BuildMode);
+					status = string.Format("{0} ({1})", status, MiriRa.Configuration.Settings.Current.UserSettings.BuildMode);
 				}
 
 				return status;
@@ -966,7 +966,7 @@ namespace Renravel.UI.View.BuildProject {
 		private void GoatSodaErrorSearchCommandExecute(RenravelErrorDetail errorDetail) {
 			// The raw message is appended to the search URL without encoding.
 			if (errorDetail != null && errorDetail.Message != null) {
-				WebUtil.OpenDefaultBrowser(Settings.Current.GoatSodaSearchUrl + errorDetail.Message);
+				WebUtil.OpenDefaultBrowser(MiriRa.Configuration.Settings.Current.GoatSodaSearchUrl + errorDetail.Message);
 			}
 		}
 

@@ -207,7 +207,7 @@ namespace Renravel.UI.View.DataTransferEditor
       /// </summary>
       private ITypeDefinition DetermineYesNoQuestionTypeDefinition()
       {
-         var yesNoQuestion = TypeDefinitionService.Current.FindById(Settings.Current.YesNoQuestionIdentifier);
+         var yesNoQuestion = TypeDefinitionService.Current.FindById(MiriRa.Configuration.Settings.Current.YesNoQuestionIdentifier);
          if (ProjectDefinition.Current.ProjectType == Dal.Interface.DataCarrier.Project.ProjectType.ImplementationProject)
          {
             return ImplementationManagementService.Current.GetImplementationVersionOfDataType(

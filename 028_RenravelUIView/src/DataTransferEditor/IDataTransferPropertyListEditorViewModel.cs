@@ -15,7 +15,7 @@ namespace Renravel.UI.View.DataTransferEditor
     /// <summary>
     /// The members of <see cref="DataTransferPropertyListEditorViewModel"/> its view and callers use.
     /// </summary>
-    public interface IDataTransferPropertyListEditorViewModel : IViewModel
+    public interface IDataTransferPropertyListEditorViewModel : IPropertyListEditorViewModel<IDataTransferDefinition>
     {
 
     }

@@ -8,7 +8,7 @@ namespace Renravel.UI.View.DataTransferEditor
     /// <summary>
     /// The members of <see cref="DataTransferTagListEditorViewModel"/> its view and callers use.
     /// </summary>
-    public interface IDataTransferTagListEditorViewModel : IViewModel
+    public interface IDataTransferTagListEditorViewModel : ITagListEditorViewModel<IDataTransferDefinition>
     {
 
     }

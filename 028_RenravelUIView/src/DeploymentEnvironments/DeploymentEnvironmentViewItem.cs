@@ -1,3 +1,4 @@
+using System;
 using Renravel.Common.Configuration;
 using Renravel.Common.Identifiers;
 using PropertyChanged;

@@ -1196,20 +1196,20 @@ namespace Renravel.UI.View.DeploymentEnvironments
 
             // Only these properties, and a web config parameter's ParameterValue, re-evaluate the
             // OK command. Other edits such as Description do not refresh it on their own.
-            if ((propertyName == this.GetNameFor(viewModel => viewModel.EnvironmentName)) ||
-                (propertyName == this.GetNameFor(viewModel => viewModel.DeploymentType)) ||
-                (propertyName == this.GetNameFor(viewModel => viewModel.DatabaseAuthenticationType)) ||
-                (propertyName == this.GetNameFor(viewModel => viewModel.DatabaseName)) ||
-                (propertyName == this.GetNameFor(viewModel => viewModel.DatabaseUserName)) ||
-                (propertyName == this.GetNameFor(viewModel => viewModel.DatabasePassword)) ||
-                (propertyName == this.GetNameFor(viewModel => viewModel.DatabaseServerName)) ||
-                (propertyName == this.GetNameFor(viewModel => viewModel.WebServer)) ||
-                (propertyName == this.GetNameFor(viewModel => viewModel.WebSite)) ||
-                (propertyName == this.GetNameFor(viewModel => viewModel.RemotePassword)) ||
-                (propertyName == this.GetNameFor(viewModel => viewModel.RemoteUserName)) ||
-                (propertyName == this.GetNameFor(viewModel => viewModel.RemotePortNumber)) ||
-                (propertyName == this.GetNameFor(viewModel => viewModel.AzurePublishSettingsFileContent)) ||
-                (propertyName == this.GetNameFor(viewModel => viewModel.AzureWebSite)) ||
+            if ((propertyName == this.GetPropertyName(viewModel => viewModel.EnvironmentName)) ||
+                (propertyName == this.GetPropertyName(viewModel => viewModel.DeploymentType)) ||
+                (propertyName == this.GetPropertyName(viewModel => viewModel.DatabaseAuthenticationType)) ||
+                (propertyName == this.GetPropertyName(viewModel => viewModel.DatabaseName)) ||
+                (propertyName == this.GetPropertyName(viewModel => viewModel.DatabaseUserName)) ||
+                (propertyName == this.GetPropertyName(viewModel => viewModel.DatabasePassword)) ||
+                (propertyName == this.GetPropertyName(viewModel => viewModel.DatabaseServerName)) ||
+                (propertyName == this.GetPropertyName(viewModel => viewModel.WebServer)) ||
+                (propertyName == this.GetPropertyName(viewModel => viewModel.WebSite)) ||
+                (propertyName == this.GetPropertyName(viewModel => viewModel.RemotePassword)) ||
+                (propertyName == this.GetPropertyName(viewModel => viewModel.RemoteUserName)) ||
+                (propertyName == this.GetPropertyName(viewModel => viewModel.RemotePortNumber)) ||
+                (propertyName == this.GetPropertyName(viewModel => viewModel.AzurePublishSettingsFileContent)) ||
+                (propertyName == this.GetPropertyName(viewModel => viewModel.AzureWebSite)) ||
                 ((sender.GetType() == typeof(EnvironmentWebConfigParameter)) && (propertyName == ((EnvironmentWebConfigParameter)sender).GetNameFor(webConfigParameter => webConfigParameter.ParameterValue))))
             {
                 this.OkButtonCommand.RaiseCanExecuteChanged();
@@ -1731,6 +1731,11 @@ namespace Renravel.UI.View.DeploymentEnvironments
         /// <summary>
         ///     Gets or sets a value indicating whether this is the update scenario.
         /// </summary>
+        /// <summary>
+        /// The saved environment being edited; null for a new one.
+        /// </summary>
+        public DeploymentEnvironment Editee { get; private set; }
+
         public bool IsUpdate => this.Editee != null;
 
         /// <summary>

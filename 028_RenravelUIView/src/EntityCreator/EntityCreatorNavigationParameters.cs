@@ -2,9 +2,10 @@ namespace Renravel.UI.View.EntityCreator
 {
     #region Using Directives
 
+    using System;
     using System.Diagnostics.CodeAnalysis;
     using System.Runtime.CompilerServices;
-    using Common.Identifiers;
+    using Renravel.Common.Identifiers;
     using Common.Utility;
     using Infrastructure.Navigation;
     using Prism.Regions;

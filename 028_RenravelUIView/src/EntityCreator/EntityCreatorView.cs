@@ -9,7 +9,7 @@ namespace Renravel.UI.View.EntityCreator
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Threading;
-    using Common.Identifiers;
+    using Renravel.Common.Identifiers;
     using Infrastructure.Composition;
 
     using Renravel.UI.Common;

@@ -1,5 +1,6 @@
 namespace Renravel.UI.View.EntityEditor
 {
+   using System;
    using Renravel.Common;
    using Renravel.Common.Identifiers;
    using Renravel.Common.Utility;

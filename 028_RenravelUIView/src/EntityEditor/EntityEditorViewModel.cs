@@ -8,9 +8,9 @@ namespace Renravel.UI.View.EntityEditor
     using System.Linq;
     using System.Windows.Controls;
 
-    using Common.Collection;
-    using Common.Events;
-    using Common.Identifiers;
+    using Renravel.Common.Collection;
+    using Renravel.Common.Events;
+    using Renravel.Common.Identifiers;
 
     using Dal.Interface;
     using Dal.Interface.DataCarrier.Project;
@@ -47,7 +47,7 @@ namespace Renravel.UI.View.EntityEditor
     using View;
     #endregion
 
-    public class EntityEditorViewModel : EditorViewModelBase, IEntityEditorViewModel
+    public class EntityEditorViewModel : EditorViewModelBase, IEntityEditorViewModel, IEntityEditorComponentSource
     {
         #region Fields
         private readonly IEntityDefinitionService entityDefinitionService;

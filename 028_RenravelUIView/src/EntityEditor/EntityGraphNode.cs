@@ -1,3 +1,4 @@
+using System;
 using Renravel.Common.Identifiers;
 using MiriRa.BoundedContext;
 using MiriRa.TypeDefinition;

@@ -18,7 +18,7 @@ namespace Renravel.UI.View.EntityEditor
     /// <summary>
     /// The members of <see cref="EntityPropertyListEditorViewModel"/> its view and callers use.
     /// </summary>
-    public interface IEntityPropertyListEditorViewModel : IViewModel
+    public interface IEntityPropertyListEditorViewModel : IPropertyListEditorViewModel<IEntityDefinition>
     {
 
     }

@@ -10,7 +10,7 @@ namespace Renravel.UI.View.EntityEditor
     /// <summary>
     /// The members of <see cref="EntityTagListEditorViewModel"/> its view and callers use.
     /// </summary>
-    public interface IEntityTagListEditorViewModel : IViewModel
+    public interface IEntityTagListEditorViewModel : ITagListEditorViewModel<IEntityDefinition>
     {
 
     }

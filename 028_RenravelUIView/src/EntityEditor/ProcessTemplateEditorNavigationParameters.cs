@@ -1,3 +1,4 @@
+using System;
 using Renravel.Common.Identifiers;
 using Renravel.Common.Utility;
 using Renravel.Infrastructure.Navigation;

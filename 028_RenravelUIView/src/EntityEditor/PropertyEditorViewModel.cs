@@ -13,6 +13,7 @@ using MiriRa.Common;
 using MiriRa.Entity;
 using MiriRa.TypeDefinition;
 using JetBrains.Annotations;
+using Renravel.Infrastructure.UserInterface;
 
 #endregion
 

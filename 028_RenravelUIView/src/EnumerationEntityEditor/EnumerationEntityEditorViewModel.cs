@@ -528,7 +528,7 @@ namespace Renravel.UI.View.EnumerationEntityEditor
         }
 
         public IProjectDefinition ProjectDefinition => 
-            Model.Project.ProjectDefinition.Current;
+            MiriRa.Project.ProjectDefinition.Current;
 
         public ILibraryDefinition LibraryDefinition => 
             this.EnumerationEntityDefinition.LibraryDefinition;

@@ -1,3 +1,4 @@
+using System;
 using Renravel.Common;
 using Renravel.Infrastructure.Composition;
 using MiriRa.Common;

@@ -1,3 +1,4 @@
+using System;
 using Renravel.Infrastructure.Composition;
 using Renravel.UI.Common.UserControls;
 using MiriRa.DataTransfer;

@@ -1,3 +1,4 @@
+using System;
 using Renravel.Infrastructure.Navigation;
 using Renravel.Common.Identifiers;
 using Renravel.Common.Utility;

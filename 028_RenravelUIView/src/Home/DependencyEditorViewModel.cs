@@ -164,7 +164,7 @@ namespace Renravel.UI.View.Home
 		{
 			// The core library is always locked. Any other library is locked while the edited
 			// library still uses its entities or element packs.
-			return libraryDefinition.LibraryDco.Name == Settings.Current.CoreLibraryName || HasReferences(libraryDefinition);
+			return libraryDefinition.LibraryDco.Name == MiriRa.Configuration.Settings.Current.CoreLibraryName || HasReferences(libraryDefinition);
 
 		}
 

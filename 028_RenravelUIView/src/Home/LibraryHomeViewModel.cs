@@ -294,7 +294,7 @@ namespace Renravel.UI.View.Home
         if ( isLibraryValid )
         {
           // Names the target store from settings, so the user confirms where the library will go.
-          var question = $"Are you sure you want to publish this library?{Environment.NewLine}Store: {Settings.Current.LibraryRepositoryLocation.Name}";
+          var question = $"Are you sure you want to publish this library?{Environment.NewLine}Store: {MiriRa.Configuration.Settings.Current.LibraryRepositoryLocation.Name}";
           var description = $"Publishing a library cannot be undone.  Are you sure you want to publish?";
           ConfirmationDialogService.Current.Show( ConfirmationType.Question, question, description, confirmationResult =>
             {

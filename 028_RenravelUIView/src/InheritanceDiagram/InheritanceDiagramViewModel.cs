@@ -42,7 +42,7 @@ namespace Renravel.UI.View.InheritanceDiagram
 
         public override string Title => "Inheritance Diagram";
 
-        public IProjectDefinition ProjectDefinition => Model.Project.ProjectDefinition.Current;
+        public IProjectDefinition ProjectDefinition => MiriRa.Project.ProjectDefinition.Current;
 
         public DelegateCommand<IInheritanceModel> NavigateToModelCommand
         {

@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.CompilerServices;
 using Renravel.Common.Identifiers;
 using Renravel.Common.Utility;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
-using System.Diagnostics.CodeAnalysis;
+using JetBrains.Annotations;
 using System.Linq;
 using Renravel;
 using Renravel.Common;
@@ -453,7 +453,7 @@ namespace Renravel.UI.View.LocalizationEditor
          }
          // A missing API key overrides everything, so the command stays disabled even when source
          // texts exist.
-         if (string.IsNullOrEmpty(Settings.Current.GoogleTranslateApiKey))
+         if (string.IsNullOrEmpty(MiriRa.Configuration.Settings.Current.GoogleTranslateApiKey))
          {
             @validTranslateAllCourseOfAction = false;
          }

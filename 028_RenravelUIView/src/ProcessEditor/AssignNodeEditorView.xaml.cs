@@ -34,7 +34,7 @@ namespace Renravel.UI.View.ProcessEditor
                 }
 
                 this.DataContext = value;
-                this.NotifyOfPropertyChange(() => this.ViewModel);
+                this.OnPropertyChanged(() => this.ViewModel);
             }
         }
     }

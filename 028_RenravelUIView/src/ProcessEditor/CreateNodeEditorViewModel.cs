@@ -13,8 +13,6 @@ using ObjectExtensions = System.ObjectExtensions;
 
 namespace Renravel.UI.View.ProcessEditor
 {
-  
-  [ViewModelMetadata(typeof(ICreateNodeEditorViewModel))]
   public class CreateNodeEditorViewModel : ProcessNodeViewModelBase, ICreateNodeEditorViewModel
   {
     private readonly IExpressionParser m_expressionParser;

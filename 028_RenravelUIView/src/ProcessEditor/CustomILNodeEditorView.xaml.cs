@@ -14,11 +14,10 @@ namespace Renravel.UI.View.ProcessEditor
             get { return (ICustomIlNodeEditorViewModel)DataContext; }
             set
             {
-                // Skipping an identical view model avoids calling OnViewModelSet twice for the
-                // same instance.
+                // Skipping an identical view model avoids notifying twice for the same instance.
                 if (Equals(ViewModel, value)) return;
                 DataContext = value;
-                OnViewModelSet(ViewModel);
+                OnPropertyChanged(nameof(ViewModel));
             }
         }
 

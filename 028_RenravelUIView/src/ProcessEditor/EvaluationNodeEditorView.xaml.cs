@@ -20,7 +20,7 @@ namespace Renravel.UI.View.ProcessEditor {
 					return;
 				}
 				DataContext = value;
-				onPropertyChanged();
+				OnPropertyChanged();
 			}
 		}
 

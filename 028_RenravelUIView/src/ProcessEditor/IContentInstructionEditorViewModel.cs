@@ -17,7 +17,7 @@ namespace Renravel.UI.View.ProcessEditor
         string ViewElementListExpressionText { get; set; }
         string ContainerLabel { get; }
         bool DisplayViewElementList { get; }
-        string ViewElementsListLabel { get; set; }
+        string ViewElementsListLabel { get; }
         string TargetElementIdSuffixText { get; set; }
     }
 }

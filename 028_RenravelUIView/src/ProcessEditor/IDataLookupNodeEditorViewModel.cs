@@ -13,7 +13,7 @@ namespace Renravel.UI.View.ProcessEditor
     /// <summary>
     /// The members of <see cref="DataLookupNodeEditorViewModel"/> its view and callers use.
     /// </summary>
-    public interface IDataLookupNodeEditorViewModel : IViewModel
+    public interface IDataLookupNodeEditorViewModel : IProcessNodeViewModel, IVariableOriginatorNodeEditorViewModel
     {
         ObservableCollection<IComplexTypeDefinition> DataTypes { get; }
         IComplexTypeDefinition SelectedDataType { get; set; }

@@ -16,11 +16,11 @@ namespace Renravel.UI.View.ProcessEditor
     /// <summary>
     /// The members of <see cref="EventDataLookupNodeEditorViewModel"/> its view and callers use.
     /// </summary>
-    public interface IEventDataLookupNodeEditorViewModel : IViewModel
+    public interface IEventDataLookupNodeEditorViewModel : IProcessNodeViewModel, IVariableOriginatorNodeEditorViewModel
     {
         String UiEventVariable { get; set; }
         bool IsAfter { get; set; }
-        ObservableCollection<IComplexTypeDefinition> DataTypes { get; set; }
+        ObservableCollection<IComplexTypeDefinition> DataTypes { get; }
         IComplexTypeDefinition SelectedDataType { get; set; }
     }
 }

@@ -17,7 +17,7 @@ namespace Renravel.UI.View.ProcessEditor
     /// <summary>
     /// The members of <see cref="ListLookupNodeEditorViewModel"/> its view and callers use.
     /// </summary>
-    public interface IListLookupNodeEditorViewModel : IViewModel
+    public interface IListLookupNodeEditorViewModel : IProcessNodeViewModel, IVariableOriginatorNodeEditorViewModel
     {
         ListLookupNode SourceNode { get; set; }
         string Source { get; set; }

@@ -18,6 +18,6 @@ namespace Renravel.UI.View.ProcessEditor
         ObservableCollection<ListActionTypeDescription> ListActionTypeDescriptions { get; }
         string ListModifierItem { get; set; }
         string DestinationListVariable { get; set; }
-        bool ShowListModifierItem { get; set; }
+        bool ShowListModifierItem { get; }
     }
 }

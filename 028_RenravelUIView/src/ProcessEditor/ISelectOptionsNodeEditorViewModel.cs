@@ -21,7 +21,7 @@ namespace Renravel.UI.View.ProcessEditor
     /// <summary>
     /// The members of <see cref="SelectOptionsNodeEditorViewModel"/> its view and callers use.
     /// </summary>
-    public interface ISelectOptionsNodeEditorViewModel : IViewModel
+    public interface ISelectOptionsNodeEditorViewModel : IProcessNodeViewModel, IVariableOriginatorNodeEditorViewModel
     {
         IVariableDefinitionCollection DisplayPropertyVariables { get; }
         string SourceList { get; set; }

@@ -42,8 +42,8 @@ namespace Renravel.UI.View.ProcessEditor
     {
         private readonly IConnectionValidator _connectionValidator;
         private readonly ProcessEditorClipboardManager _processEditorClipboardManager;
-        private readonly NodeNavigationHelper _nodeNavigationHelper;
-        private readonly ProcessChangeDetectionHelper _changeDetectionHelper;
+        private readonly ProcessNodeToolbox _nodeNavigationHelper;
+        private readonly Debugging.ProcessEditorDebugTracker _changeDetectionHelper;
         private ChangeMonitor _changeMonitor;
         private IProcessDiagramModel _diagramModel;
         private string _nodeFilterString;
@@ -973,8 +973,8 @@ namespace Renravel.UI.View.ProcessEditor
             _connectionValidator = connectionValidator;
 
             _processEditorClipboardManager = new ProcessEditorClipboardManager(this);
-            _nodeNavigationHelper = new NodeNavigationHelper(this);
-            _changeDetectionHelper = new ProcessChangeDetectionHelper(this);
+            _nodeNavigationHelper = new ProcessNodeToolbox(this);
+            _changeDetectionHelper = new Debugging.ProcessEditorDebugTracker(this);
 
             _searchResults = new ObservableCollection<ExpressionSearchResult>();
         }
@@ -1057,7 +1057,7 @@ namespace Renravel.UI.View.ProcessEditor
 
             // These steps run for both new and reopened editors; the timestamps recorded here are
             // the baseline the next ProcessStateIsInValid check compares against.
-            _changeDetectionHelper.ConfigureChangeDetection();
+            _changeDetectionHelper.RefreshDebugTarget();
             _lastKnownProcessDefinitionUpdateTimestamp = ProcessDefinitionService.Current.LastUpdateTimestamp;
             _lastProcessModelRefresh = GetLastRefreshTimestamp();
             // The action runs once, after the process has been set up, and is cleared so that a
@@ -1160,11 +1160,11 @@ namespace Renravel.UI.View.ProcessEditor
         /// </summary>
         public void RefreshAvailableNodes()
         {
-            var availableOperations = new CollectionViewSource {Source = _nodeNavigationHelper.RetrieveAvailableProcessNodes()};
+            var availableOperations = new CollectionViewSource {Source = _nodeNavigationHelper.GetProcessNodes()};
             availableOperations.GroupDescriptions.Add(new PropertyGroupDescription(PropertyUtil.GetNameFor<ProcessNodeToolboxDisplayItem>(displayItem => displayItem.Group)));
             AvailableNodes = availableOperations.View;
 
-            var searchableOperations = new CollectionViewSource {Source = _nodeNavigationHelper.RetrieveAvailableProcessNodes()};
+            var searchableOperations = new CollectionViewSource {Source = _nodeNavigationHelper.GetProcessNodes()};
             searchableOperations.GroupDescriptions.Add(new PropertyGroupDescription(PropertyUtil.GetNameFor<ProcessNodeToolboxDisplayItem>(displayItem => displayItem.Group)));
             SearchableNodes = searchableOperations.View;
         }
@@ -1477,7 +1477,7 @@ namespace Renravel.UI.View.ProcessEditor
 
         private void EditNodeElement(ISelectableElement element)
         {
-            _nodeNavigationHelper.SelectAndEditNode(element);
+            _nodeNavigationHelper.HandleMouseDoubleClick(element);
         }
 
         private void CtlNavigateNavigateFrom(ProcessNodeBase processNodeBase)
@@ -1514,7 +1514,7 @@ namespace Renravel.UI.View.ProcessEditor
 
         private void OnNavigateToProcessCommand(ProcessNodeBase processNodeBase)
         {
-            _nodeNavigationHelper.PopulateProcessNavigationList(processNodeBase);
+            _nodeNavigationHelper.HandleMouseDoubleClicked(processNodeBase);
         }
 
         private void OnNavigateToOwnerModelCommand()
@@ -1638,7 +1638,7 @@ namespace Renravel.UI.View.ProcessEditor
 
         private void DisableDebuggingIfRequired(bool debuggingEnabled)
         {
-            var buildMode = Settings.Current.UserSettings.BuildMode;
+            var buildMode = MiriRa.Configuration.Settings.Current.UserSettings.BuildMode;
             if (ProcessDefinition.IsDebuggingEnabled != debuggingEnabled && debuggingEnabled && buildMode == ProjectBuildMode.Release)
             {
                 ConfirmationDialogService.Current.Show(ConfirmationType.YesNo, "Debugging is not currently enabled for this project",
@@ -1646,7 +1646,7 @@ namespace Renravel.UI.View.ProcessEditor
                     {
                         if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Yes)
                         {
-                            Settings.Current.UserSettings.SetBuildMode(ProjectBuildMode.Debug);
+                            MiriRa.Configuration.Settings.Current.UserSettings.SetBuildMode(ProjectBuildMode.Debug);
                         }
                     });
             }

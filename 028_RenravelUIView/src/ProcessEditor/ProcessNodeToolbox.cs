@@ -308,7 +308,7 @@ namespace Renravel.UI.View.ProcessEditor
 
         private bool IsUiActionsParameterSupported()
         {
-            IViewElementDefinition pageInstruction = Model.View.ViewElementDefinitionService.Current.FindByName("UiAction");
+            IViewElementDefinition pageInstruction = MiriRa.View.ViewElementDefinitionService.Current.FindByName("UiAction");
             // UI actions need a list input or output variable whose element type is the "UiAction"
             // view element.
             return viewModel.DiagramModel.DiagramContext.RetrieveInputOutputVariables().Any(variable => variable.DataType.IsList() && variable.DataType.InnerTypeDefinition.Id == pageInstruction.Id);
@@ -316,7 +316,7 @@ namespace Renravel.UI.View.ProcessEditor
 
         private bool IsBulkOperationSupported()
         {
-            IViewElementDefinition pageInstruction = Model.View.ViewElementDefinitionService.Current.FindByName("PageInstruction");
+            IViewElementDefinition pageInstruction = MiriRa.View.ViewElementDefinitionService.Current.FindByName("PageInstruction");
             return viewModel.DiagramModel.DiagramContext.RetrieveInputOutputVariables().Any(variable => variable.DataType.IsList() && variable.DataType.InnerTypeDefinition.Id == pageInstruction.Id);
         }
 
@@ -333,7 +333,7 @@ namespace Renravel.UI.View.ProcessEditor
 
         private bool IsBatchProcessingSupported()
         {
-            return Model.Project.ProjectDefinition.Current.UsesBatchProcessing;
+            return MiriRa.Project.ProjectDefinition.Current.UsesBatchProcessing;
         }
     }
 }

@@ -112,11 +112,11 @@ namespace Renravel.UI.View.ProcessEditor
     /// </summary>
     public ObservableCollection<IExpression> EntityExpressions => _entityExpressions ?? (_entityExpressions = new ObservableCollection<IExpression>());
 
-    public new Model.Process.SaveNode SourceNode
+    public new MiriRa.Process.SaveNode SourceNode
     {
       get
       {
-        return (Model.Process.SaveNode)base.SourceNode;
+        return (MiriRa.Process.SaveNode)base.SourceNode;
       }
 
       set

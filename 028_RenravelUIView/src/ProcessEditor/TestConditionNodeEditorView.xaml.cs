@@ -9,7 +9,6 @@ namespace Renravel.UI.View.ProcessEditor
   /// <summary>
   /// Interaction logic for TestConditionEditorView.xaml
   /// </summary>
-  [ProvidesView(typeof(LayoutContainerName), "TestConditionNodeEditor")]
   public partial class TestConditionNodeEditorView : ViewUserControlBase, ITestConditionNodeEditorView
   {
     /// <inheritdoc />

@@ -17,8 +17,6 @@ namespace Renravel.UI.View.ProcessEditor
   /// <summary>
   /// Test Condition Node Editor View Model
   /// </summary>
-  [MayPreserveInstance]
-  [ProvidesViewModel(typeof(ITestConditionNodeEditorView), typeof(ITestConditionNodeEditorViewModel))]
   public class TestConditionNodeEditorViewModel : ProcessNodeViewModelBase, ITestConditionNodeEditorViewModel
   {
     /// <summary>
@@ -215,7 +213,6 @@ namespace Renravel.UI.View.ProcessEditor
     /// </summary>
     /// <param name="view">The view.</param>
     [MethodImpl(MethodImplOptions.NoInlining)]
-    [ComponentResolutionConstructor]
     public TestConditionNodeEditorViewModel([NotNull] ITestConditionNodeEditorView view)
       : base(view)
     {

@@ -9,7 +9,6 @@ namespace Renravel.UI.View.ProcessEditor
   /// <summary>
   /// Interaction logic for TestDecisionNodeEditorView.xaml
   /// </summary>
-  [ProvidesView(typeof(LayoutContainerName), "TestDecisionNodeEditor")]
   public partial class TestDecisionNodeEditorView : ViewUserControlBase, ITestDecisionNodeEditorView
   {
     /// <inheritdoc />

@@ -72,7 +72,7 @@ namespace Renravel.UI.View.ProcessEditor
         }
 
         /// <inheritdoc />
-        public TestDecisionNodeEditorViewModel([Ioc.ObjectBuilderKey(UserInterfaceNamingConventions.TestDecisionNodeEditorView)] ITestDecisionNodeEditorView view) : base(view)
+        public TestDecisionNodeEditorViewModel(ITestDecisionNodeEditorView view) : base(view)
         {
             Title = "Test Decision";
         }

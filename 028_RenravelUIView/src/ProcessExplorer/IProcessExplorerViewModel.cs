@@ -24,7 +24,12 @@ namespace Renravel.UI.View.ProcessExplorer
         /// <summary>
         /// Ancestor of the query process
         /// </summary>
-        Ancestor
+        Ancestor,
+
+        /// <summary>
+        /// The name callers use for <see cref="Root"/>.
+        /// </summary>
+        None = Root
     }
 
     /// <summary>

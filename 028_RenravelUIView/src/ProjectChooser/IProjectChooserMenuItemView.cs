@@ -1,11 +1,9 @@
-using Renravel.Infrastructure.Composition;
-
 namespace Renravel.UI.View.ProjectChooser
 {
     /// <summary>
-    /// The view of the ProjectChooserMenuItemViewModel view model.
+    /// The view of the ProjectChooserMenuItemViewModel view model (a plain user control, not an IView).
     /// </summary>
-    public interface IProjectChooserMenuItemView : IView
+    public interface IProjectChooserMenuItemView
     {
     }
 }

@@ -20,7 +20,7 @@ namespace Renravel.UI.View.ProjectChooser
 			DependencyProperty.Register(
 				nameof(ActiveImage),
 				typeof(BitmapImage),
-				typeof(ProjectTileView),
+				typeof(ProjectChooserMenuItemView),
 				new FrameworkPropertyMetadata(default(BitmapImage), (o, s) =>
 				{
 					// The callback only writes the value back into the same property, so it adds
@@ -38,7 +38,7 @@ namespace Renravel.UI.View.ProjectChooser
 			DependencyProperty.Register(
 				nameof(CommandParameter),
 				typeof(IProjectDefinition),
-				typeof(ProjectTileView),
+				typeof(ProjectChooserMenuItemView),
 				new FrameworkPropertyMetadata((o, s) =>
 				{
 					// This metadata gives no default, so until a project is bound the parameter
@@ -56,7 +56,7 @@ namespace Renravel.UI.View.ProjectChooser
 			DependencyProperty.Register(
 				nameof(Command),
 				typeof(ICommand),
-				typeof(ProjectTileView),
+				typeof(ProjectChooserMenuItemView),
 				new FrameworkPropertyMetadata(default(ICommand), (o, s) =>
 				{
 					// A null command is skipped here, and the click handler below also tolerates
@@ -74,7 +74,7 @@ namespace Renravel.UI.View.ProjectChooser
 			DependencyProperty.Register(
 				nameof(DefaultImage),
 				typeof(BitmapImage),
-				typeof(ProjectTileView),
+				typeof(ProjectChooserMenuItemView),
 				new FrameworkPropertyMetadata(default(BitmapImage), (o, s) =>
 				{
 					if (s.Property == DefaultImageProperty && s.NewValue is BitmapImage image)
@@ -90,7 +90,7 @@ namespace Renravel.UI.View.ProjectChooser
 			DependencyProperty.Register(
 				nameof(Title),
 				typeof(string),
-				typeof(ProjectTileView),
+				typeof(ProjectChooserMenuItemView),
 				new FrameworkPropertyMetadata(default(string), (o, s) =>
 				{
 					if (s.Property == TitleProperty && s.NewValue is string title)

@@ -76,7 +76,7 @@ namespace Renravel.UI.View.ProjectChooser
 
         public IProjectDefinition ProjectDefinition
         {
-            get { return Model.Project.ProjectDefinition.Current; }
+            get { return MiriRa.Project.ProjectDefinition.Current; }
         }
 
         private ICommand _openProjectCommand;
@@ -230,7 +230,7 @@ namespace Renravel.UI.View.ProjectChooser
 
             {
                 var currentVersion = string.Format("Approved VelroLor version for {0} {1} is {2}.", _projectToBeOpened.Group, _projectToBeOpened.Name, _projectToBeOpened.RenravelVersion);
-                var confirm = string.Format("You are using version {0}, which may be unstable for this project.  Do you wish to continue?", Settings.Current.RenravelVersion);
+                var confirm = string.Format("You are using version {0}, which may be unstable for this project.  Do you wish to continue?", MiriRa.Configuration.Settings.Current.RenravelVersion);
                 // Loading continues only from ConfirmVersionMatch on a Yes answer; any other
                 // answer brings the tiles back.
                 ConfirmationDialogService.Current.Show(
@@ -265,7 +265,7 @@ namespace Renravel.UI.View.ProjectChooser
                     if (KeepAlive)
                     {
                         ProjectLoader.LoadProject(_regionManager, _projectToBeOpened, GlobalContext.Current);
-                        CompositeEventBase<ProjectLoadedEvent, ProjectLoadedEventData>.PublishEvent(new ProjectLoadedEventData(Model.Project.ProjectDefinition.Current, ProjectOpenedStatus.Succeeded));
+                        CompositeEventBase<ProjectLoadedEvent, ProjectLoadedEventData>.PublishEvent(new ProjectLoadedEventData(MiriRa.Project.ProjectDefinition.Current, ProjectOpenedStatus.Succeeded));
                     }
         }
 
@@ -275,7 +275,7 @@ namespace Renravel.UI.View.ProjectChooser
         /// </summary>
         private bool TagsAreOrphaned()
         {
-            if (Model.Taxonomy.TagAggregationService.Current.FindOrphanedTags(OperatingContext).Any())
+            if (MiriRa.Taxonomy.TagAggregationService.Current.FindOrphanedTags(OperatingContext).Any())
             {
                 ConfirmationDialogService.Current.Show(
                 ConfirmationType.OkSaveVerification,

@@ -46,7 +46,7 @@ namespace Renravel.UI.View.ProjectEditor
         /// Selection comes from the full list, so a checked model hidden by the filter still counts
         /// as selected.
         /// </summary>
-        public IEnumerable<Model.Common.IModelDefinition> SelectedModels
+        public IEnumerable<MiriRa.Common.IModelDefinition> SelectedModels
         {
             get { return Models.Where(model => model.IsChecked).Select(model => model.ModelDefinition); }
         }

@@ -37,7 +37,7 @@ namespace Renravel.UI.View.ProjectEditor
     /// </summary>
     public interface IProjectEditorViewModel : IViewModel
     {
-        IProjectDefinition ProjectDefinition { get; set; }
+        IProjectDefinition ProjectDefinition { get; }
         IEnumerable<SelectableLibrary> AvailableLibraries { get; set; }
         bool AreLibrariesLoading { get; set; }
         bool ShowLocalizationOptions { get; set; }
@@ -51,7 +51,7 @@ namespace Renravel.UI.View.ProjectEditor
         Boolean IsDatabaseEnabled { get; set; }
         bool IsImplementationProject { get; }
         bool IsInEditMode { get; }
-        bool IsInCreateMode { get; set; }
+        bool IsInCreateMode { get; }
         DelegateCommand<SelectableLibrary> SynchronizeLibraryCommand { get; set; }
         DelegateCommand<SelectableLibrary> ShowLocalizationPanelCommand { get; set; }
         DelegateCommand CloseLocalizationPanelCommand { get; set; }

@@ -13,6 +13,11 @@ namespace Renravel.UI.View.ProjectEditor
         /// <summary>
         /// Modifying an existing project
         /// </summary>
-        Modify
+        Modify,
+
+        /// <summary>
+        /// The name callers use for <see cref="Create"/>.
+        /// </summary>
+        New = Create
     }
 }

@@ -414,7 +414,7 @@ namespace Renravel.UI.View.ProjectEditor
       public String ChooseLibrariesHeaderText
       {
          [MethodImpl(MethodImplOptions.NoInlining)]
-         get { return "Choose Libraries from " + Settings.Current.LibraryRepositoryLocation.Name; }
+         get { return "Choose Libraries from " + MiriRa.Configuration.Settings.Current.LibraryRepositoryLocation.Name; }
       }
 
       public Boolean IsDatabaseEnabled
@@ -572,7 +572,7 @@ namespace Renravel.UI.View.ProjectEditor
             }
          }
 
-         String coreLibraryName = Settings.Current.CoreLibraryName;
+         String coreLibraryName = MiriRa.Configuration.Settings.Current.CoreLibraryName;
          // The core library matches by configured name and must be top-level. It is always checked
          // and locked in both modes so it can never be deselected. If no such library exists,
          // nothing is forced.
@@ -762,12 +762,12 @@ namespace Renravel.UI.View.ProjectEditor
          ProjectDco newProject = new ProjectDco(ProjectType, GuidIdentifier.NewGuid, ProjectName, ProjectGroup)
          {
             LocationDco = ProjectLocation,
-            DefaultTheme = Settings.Current.DefaultViewTheme,
-            DefaultSpinner = Settings.Current.DefaultViewSpinner,
-            DefaultLocale = Settings.Current.DefaultViewLocale,
-            DefaultContentPath = Settings.Current.DefaultViewContentBasePath,
-            DefaultViewSize = Settings.Current.DefaultViewSize,
-            RenravelVersion = Settings.Current.RenravelVersion,
+            DefaultTheme = MiriRa.Configuration.Settings.Current.DefaultViewTheme,
+            DefaultSpinner = MiriRa.Configuration.Settings.Current.DefaultViewSpinner,
+            DefaultLocale = MiriRa.Configuration.Settings.Current.DefaultViewLocale,
+            DefaultContentPath = MiriRa.Configuration.Settings.Current.DefaultViewContentBasePath,
+            DefaultViewSize = MiriRa.Configuration.Settings.Current.DefaultViewSize,
+            RenravelVersion = MiriRa.Configuration.Settings.Current.RenravelVersion,
             IsDatabaseEnabled = IsDatabaseEnabled
          };
 
@@ -775,7 +775,7 @@ namespace Renravel.UI.View.ProjectEditor
          {
             // The encryption pass combines the configured default key with the new project's Id.
             // The stored project key is a fresh random GUID encrypted with that pass.
-            string pass = Settings.Current.DefaultKey + newProject.Id.Value;
+            string pass = MiriRa.Configuration.Settings.Current.DefaultKey + newProject.Id.Value;
             newProject.ProjectEncryptionKey = EncryptionUtil.Encrypt(GuidIdentifier.NewGuid.Value, pass);
          }
          else

@@ -1,5 +1,6 @@
 namespace Renravel.UI.View.ProjectEditor
 {
+    using System;
     using Common.Utility;
     using Infrastructure.Navigation;
     using Prism.Regions;

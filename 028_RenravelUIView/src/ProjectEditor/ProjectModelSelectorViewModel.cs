@@ -1270,7 +1270,7 @@ namespace Renravel.UI.View.ProjectEditor
         /// entities, element packs and core models alike.
         /// </summary>
         private string CoreLibraryName =>
-            Settings.Current.CoreLibraryName;
+            MiriRa.Configuration.Settings.Current.CoreLibraryName;
 
         /// <summary>
         /// Returns the collection of entity definitions for the core library.

@@ -14,7 +14,7 @@ namespace Renravel.UI.View.QueryServiceEditor
     /// <summary>
     /// The members of <see cref="QueryServicePropertyListEditorViewModel"/> its view and callers use.
     /// </summary>
-    public interface IQueryServicePropertyListEditorViewModel : IViewModel
+    public interface IQueryServicePropertyListEditorViewModel : IPropertyListEditorViewModel<IQueryServiceDefinition>
     {
 
     }

@@ -391,8 +391,8 @@ namespace Renravel.UI.View.Registration
                 {
                     regKey.SetValue("Activation Id", RegistrationActivationId, RegistryValueKind.String);
                     // The encrypted copy is stored under its own value name beside the plain one,
-                    // and Settings.Current.DefaultKey is used as the key.
-                    var encryptedRegistrationID = EncryptionUtil.Encrypt(RegistrationActivationId, Settings.Current.DefaultKey);
+                    // and MiriRa.Configuration.Settings.Current.DefaultKey is used as the key.
+                    var encryptedRegistrationID = EncryptionUtil.Encrypt(RegistrationActivationId, MiriRa.Configuration.Settings.Current.DefaultKey);
                     regKey.SetValue("Encrypted Activation Id", encryptedRegistrationID, RegistryValueKind.String);
                 }
 
@@ -445,7 +445,7 @@ namespace Renravel.UI.View.Registration
                 regKey.SetValue("Activation Id", RegistrationActivationId.Trim(), RegistryValueKind.String);
                 // The id is encrypted before trimming, and the resulting ciphertext is trimmed
                 // afterwards.
-                var encryptedActivationViewModel = EncryptionUtil.Encrypt(RegistrationActivationId, Settings.Current.DefaultKey);
+                var encryptedActivationViewModel = EncryptionUtil.Encrypt(RegistrationActivationId, MiriRa.Configuration.Settings.Current.DefaultKey);
                 regKey.SetValue("Encrypted Activation Id", encryptedActivationViewModel.Trim(), RegistryValueKind.String);
             }
         }

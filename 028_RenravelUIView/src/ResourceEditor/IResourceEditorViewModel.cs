@@ -32,6 +32,6 @@ namespace Renravel.UI.View.ResourceEditor
         SelectableTheme SelectedTheme { get; set; }
         string NewThemeName { get; set; }
         bool ShowThumbnails { get; }
-        ObservableCollection<Thumbnail> Thumbnails { get; set; }
+        ObservableCollection<Thumbnail> Thumbnails { get; }
     }
 }

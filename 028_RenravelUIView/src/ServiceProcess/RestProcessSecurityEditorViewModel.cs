@@ -18,11 +18,11 @@ namespace Renravel.UI.View.ServiceProcess
   {
     #region Fields
 
-    private Model.WebService.IRestServiceReferenceDefinition _ServiceReferenceDefinition;
+    private MiriRa.WebService.IRestServiceReferenceDefinition _ServiceReferenceDefinition;
     private string _SelectedRestSecurityParameterName;
     private RestSecurityType _SelectedRestSecurityType;
-    private Model.WebService.IRestSecurityParameter _RestSecurityParameter;
-    private Model.WebService.IRestServiceProcessDefinition _ModelDefinition;
+    private MiriRa.WebService.IRestSecurityParameter _RestSecurityParameter;
+    private MiriRa.WebService.IRestServiceProcessDefinition _ModelDefinition;
     private ObservableCollection<RestSecurityType> _AvailableSecurityTypes;
     private ObservableCollection<string> _AvailableSecurityParameterNames;
 
@@ -42,7 +42,7 @@ namespace Renravel.UI.View.ServiceProcess
 
     #region ModelDefinition
 
-    public Model.WebService.IRestServiceProcessDefinition ModelDefinition
+    public MiriRa.WebService.IRestServiceProcessDefinition ModelDefinition
     {
       get { return _ModelDefinition; }
       set
@@ -67,7 +67,7 @@ namespace Renravel.UI.View.ServiceProcess
 
     #region ServiceReferenceDefinition
 
-    public Model.WebService.IRestServiceReferenceDefinition ServiceReferenceDefinition
+    public MiriRa.WebService.IRestServiceReferenceDefinition ServiceReferenceDefinition
     {
       get
       {
@@ -75,7 +75,7 @@ namespace Renravel.UI.View.ServiceProcess
         // and the cache is kept even when ModelDefinition is later replaced.
         if (_ServiceReferenceDefinition == null
             && ModelDefinition != null)
-          _ServiceReferenceDefinition = ModelDefinition.ServiceReference as Model.WebService.IRestServiceReferenceDefinition;
+          _ServiceReferenceDefinition = ModelDefinition.ServiceReference as MiriRa.WebService.IRestServiceReferenceDefinition;
 
         return _ServiceReferenceDefinition;
       }
@@ -84,7 +84,7 @@ namespace Renravel.UI.View.ServiceProcess
     #endregion ServiceReferenceDefinition
 
     #region RestSecurityParameter
-    public Model.WebService.IRestSecurityParameter RestSecurityParameter
+    public MiriRa.WebService.IRestSecurityParameter RestSecurityParameter
     {
       get { return _RestSecurityParameter; }
       set
@@ -294,8 +294,8 @@ namespace Renravel.UI.View.ServiceProcess
     }
     #endregion
 
-    #region void AddRestSecurityDefinitionNames<TRestSecurityDefinition>(IEnumerable<TRestSecurityDefinition> restSecurityDefinitions) where TRestSecurityDefinition : Model.WebService.IRestSecurityDefinition
-    void AddRestSecurityDefinitionNames<TRestSecurityDefinition>(IEnumerable<TRestSecurityDefinition> restSecurityDefinitions) where TRestSecurityDefinition : Model.WebService.IRestSecurityDefinition
+    #region void AddRestSecurityDefinitionNames<TRestSecurityDefinition>(IEnumerable<TRestSecurityDefinition> restSecurityDefinitions) where TRestSecurityDefinition : MiriRa.WebService.IRestSecurityDefinition
+    void AddRestSecurityDefinitionNames<TRestSecurityDefinition>(IEnumerable<TRestSecurityDefinition> restSecurityDefinitions) where TRestSecurityDefinition : MiriRa.WebService.IRestSecurityDefinition
     {
       foreach (var restSecurityDefinition in restSecurityDefinitions)
         AvailableSecurityParameterNames.Add(restSecurityDefinition.Name);
@@ -310,7 +310,7 @@ namespace Renravel.UI.View.ServiceProcess
       var selectedRestSecurityDefinition = ServiceReferenceDefinition.MasterRestSecurityDefinitions.SingleOrDefault(restSecurityDefinition => restSecurityDefinition.Name == SelectedRestSecurityParameterName);
 
       // The new parameter holds the definition's Id and the owning process definition.
-      ModelDefinition.RestSecurityParameters.Add(new Model.WebService.RestSecurityParameter(selectedRestSecurityDefinition.Id, ModelDefinition));
+      ModelDefinition.RestSecurityParameters.Add(new MiriRa.WebService.RestSecurityParameter(selectedRestSecurityDefinition.Id, ModelDefinition));
     }
     #endregion
   } //class

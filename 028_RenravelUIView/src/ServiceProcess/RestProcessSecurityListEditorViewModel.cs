@@ -1,3 +1,4 @@
+using System;
 using Renravel.Infrastructure;
 using Renravel.Infrastructure.Composition;
 using Renravel.Infrastructure.Navigation;

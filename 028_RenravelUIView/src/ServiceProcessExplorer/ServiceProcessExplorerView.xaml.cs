@@ -1,3 +1,4 @@
+using System;
 using Renravel.Infrastructure.Composition;
 using MiriRa.Common;
 using System.Windows;

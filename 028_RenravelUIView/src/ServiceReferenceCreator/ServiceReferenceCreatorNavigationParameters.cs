@@ -1,3 +1,4 @@
+using System;
 using Renravel.Infrastructure.Navigation;
 using Renravel.UI.View.EntityEditor;
 using Prism.Regions;

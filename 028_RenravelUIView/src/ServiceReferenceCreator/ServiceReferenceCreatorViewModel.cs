@@ -107,7 +107,7 @@ namespace Renravel.UI.View.ServiceReferenceCreator
         }
 
         private ITagAggregationService _tagAggregationService;
-        public ITagAggregationService TagAggregationService => _tagAggregationService ?? (_tagAggregationService = Model.Taxonomy.TagAggregationService.Current);
+        public ITagAggregationService TagAggregationService => _tagAggregationService ?? (_tagAggregationService = MiriRa.Taxonomy.TagAggregationService.Current);
 
         private DelegateCommand _navigateToProcessEditorCommand;
         public DelegateCommand NavigateToServiceReferenceEditorCommand

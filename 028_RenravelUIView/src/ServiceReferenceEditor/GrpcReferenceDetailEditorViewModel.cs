@@ -1,3 +1,4 @@
+using System;
 using MiriRa.WebService;
 using System.Windows;
 

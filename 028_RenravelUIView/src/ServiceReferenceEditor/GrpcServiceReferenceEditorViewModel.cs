@@ -21,7 +21,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
     /// </summary>
     public class GrpcServiceReferenceEditorViewModel
         :
-            ServiceReferenceEditorViewModel<Model.WebService.IGrpcServiceReferenceDefinition>,
+            ServiceReferenceEditorViewModel<MiriRa.WebService.IGrpcServiceReferenceDefinition>,
             IGrpcServiceReferenceEditorViewModel
     {
         #region constructor(s)/destructor

@@ -19,7 +19,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
     /// <summary>
     /// The members of <see cref="GrpcServiceProcessListEditorViewModel"/> its view and callers use.
     /// </summary>
-    public interface IGrpcServiceProcessListEditorViewModel : IViewModel
+    public interface IGrpcServiceProcessListEditorViewModel : IServiceReferenceProcessListEditorViewModel<IGrpcServiceReferenceDefinition>
     {
 
     }

@@ -18,7 +18,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
     /// <summary>
     /// The members of <see cref="GrpcServiceReferenceEditorViewModel"/> its view and callers use.
     /// </summary>
-    public interface IGrpcServiceReferenceEditorViewModel : IServiceReferenceEditorViewModel<Model.WebService.IGrpcServiceReferenceDefinition>
+    public interface IGrpcServiceReferenceEditorViewModel : IServiceReferenceEditorViewModel
     {
 
     }

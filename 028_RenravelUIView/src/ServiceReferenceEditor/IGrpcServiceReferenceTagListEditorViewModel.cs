@@ -9,7 +9,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
     /// <summary>
     /// The members of <see cref="GrpcServiceReferenceTagListEditorViewModel"/> its view and callers use.
     /// </summary>
-    public interface IGrpcServiceReferenceTagListEditorViewModel : IViewModel
+    public interface IGrpcServiceReferenceTagListEditorViewModel : IServiceReferenceTagListEditorViewModel<IGrpcServiceReferenceDefinition>
     {
 
     }

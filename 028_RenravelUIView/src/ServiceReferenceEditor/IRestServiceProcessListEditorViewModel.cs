@@ -19,7 +19,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
     /// <summary>
     /// The members of <see cref="RestServiceProcessListEditorViewModel"/> its view and callers use.
     /// </summary>
-    public interface IRestServiceProcessListEditorViewModel : IViewModel
+    public interface IRestServiceProcessListEditorViewModel : IServiceReferenceProcessListEditorViewModel<IRestServiceReferenceDefinition>
     {
 
     }

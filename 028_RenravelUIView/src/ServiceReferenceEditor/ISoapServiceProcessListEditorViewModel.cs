@@ -15,7 +15,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
     /// <summary>
     /// The members of <see cref="SoapServiceProcessListEditorViewModel"/> its view and callers use.
     /// </summary>
-    public interface ISoapServiceProcessListEditorViewModel : IViewModel
+    public interface ISoapServiceProcessListEditorViewModel : IServiceReferenceProcessListEditorViewModel<ISoapServiceReferenceDefinition>
     {
 
     }

@@ -20,7 +20,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
     /// <summary>
     /// The members of <see cref="SoapServiceReferenceEditorViewModel"/> its view and callers use.
     /// </summary>
-    public interface ISoapServiceReferenceEditorViewModel : IServiceReferenceEditorViewModel<ISoapServiceReferenceDefinition>
+    public interface ISoapServiceReferenceEditorViewModel : IServiceReferenceEditorViewModel
     {
 
     }

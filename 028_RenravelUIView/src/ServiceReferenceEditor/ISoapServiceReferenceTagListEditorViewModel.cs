@@ -7,7 +7,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
     /// <summary>
     /// The members of <see cref="SoapServiceReferenceTagListEditorViewModel"/> its view and callers use.
     /// </summary>
-    public interface ISoapServiceReferenceTagListEditorViewModel : IViewModel
+    public interface ISoapServiceReferenceTagListEditorViewModel : IServiceReferenceTagListEditorViewModel<ISoapServiceReferenceDefinition>
     {
 
     }

@@ -1,5 +1,6 @@
 namespace Renravel.UI.View.ServiceReferenceEditor
 {
+    using System;
     using System.Collections.ObjectModel;
 
     using Renravel.DataManagement;

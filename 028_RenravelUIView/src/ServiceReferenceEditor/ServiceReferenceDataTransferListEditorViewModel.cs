@@ -1,3 +1,4 @@
+using System;
 using Renravel.Infrastructure.Composition;
 using Prism.Commands;
 using System.Collections.Generic;

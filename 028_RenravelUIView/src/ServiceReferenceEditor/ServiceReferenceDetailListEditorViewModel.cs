@@ -1,5 +1,6 @@
 namespace Renravel.UI.View.ServiceReferenceEditor
 {
+	using System;
 	using Renravel.Common;
 	using Renravel.Common.Extension;
 	using Renravel.Infrastructure.Composition;

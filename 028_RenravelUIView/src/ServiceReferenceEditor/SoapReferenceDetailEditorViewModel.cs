@@ -1,5 +1,6 @@
 namespace Renravel.UI.View.ServiceReferenceEditor
 {
+    using System;
     using Renravel.Common;
     using Renravel.Infrastructure;
     using Renravel.Infrastructure.Composition;

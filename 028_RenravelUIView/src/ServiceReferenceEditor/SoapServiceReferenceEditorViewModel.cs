@@ -159,7 +159,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
             var namespaceInfo = new NamespaceInfo(renravelNavigationParameters.NamespaceExtension, libraryDefinition, ModelType.SoapServiceReference);
 
             var modelDefinition = new SoapServiceReferenceDefinition(serviceReferenceName, serviceReferenceId, libraryDefinition.LibraryDco, namespaceInfo);
-            modelDefinition.Tags.Add(new Model.Taxonomy.Tag(renravelNavigationParameters.CategoryName, Model.Taxonomy.TagType.Category));
+            modelDefinition.Tags.Add(new MiriRa.Taxonomy.Tag(renravelNavigationParameters.CategoryName, MiriRa.Taxonomy.TagType.Category));
 
             ModelDefinition = modelDefinition;
             // A new definition counts as dirty and never saved. Because of that it is excluded

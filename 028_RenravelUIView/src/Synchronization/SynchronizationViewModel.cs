@@ -940,10 +940,10 @@ namespace Renravel.UI.View.Synchronization
                     // A warning is shown only when the project's approved version is set, it
                     // changed during this synchronization, and its minor version differs from the
                     // version this tool is running.
-                    if (StringExtensions.IsNotEmpty(ProjectDefinition.Current.RenravelVersion) && renravelVersion != ProjectDefinition.Current.RenravelVersion && !ProjectLocationService.Current.DoRenravelMinorVersionsMatch(ProjectDefinition.Current.RenravelVersion, Settings.Current.RenravelVersion))
+                    if (StringExtensions.IsNotEmpty(ProjectDefinition.Current.RenravelVersion) && renravelVersion != ProjectDefinition.Current.RenravelVersion && !ProjectLocationService.Current.DoRenravelMinorVersionsMatch(ProjectDefinition.Current.RenravelVersion, MiriRa.Configuration.Settings.Current.RenravelVersion))
                     {
                         string heading = $"Approved VelroLor version for {ProjectDefinition.Current.Group} {ProjectDefinition.Current.Name} is now {ProjectDefinition.Current.RenravelVersion}.";
-                        string message = $"You are using version {Settings.Current.RenravelVersion}, which may be unstable for this project.  It is recommended that you use the approved version.";
+                        string message = $"You are using version {MiriRa.Configuration.Settings.Current.RenravelVersion}, which may be unstable for this project.  It is recommended that you use the approved version.";
                         ConfirmationDialogService.Current.Show(ConfirmationType.OkOnly, heading, message);
                     }
                 }

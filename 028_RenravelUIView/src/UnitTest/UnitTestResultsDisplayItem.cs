@@ -1,6 +1,6 @@
 using System.ComponentModel;
 using PropertyChanged;
-using MiriRa = MiriRa.Process;
+using MiriRa.Process;
 
 namespace Renravel.UI.View.UnitTest
 {
@@ -21,7 +21,7 @@ namespace Renravel.UI.View.UnitTest
 
         #region Properties
 
-        public MiriRa.UnitTestResult TestResult { get; set; }
+        public UnitTestResult TestResult { get; set; }
 
         /// <summary>
         /// Set by the summary view model for the first result when no validation problems exist.
@@ -31,7 +31,7 @@ namespace Renravel.UI.View.UnitTest
         #endregion
 
         #region Constructor
-        public UnitTestResultsDisplayItem(MiriRa.UnitTestResult testResult)
+        public UnitTestResultsDisplayItem(UnitTestResult testResult)
         {
             this.TestResult = testResult;
         }

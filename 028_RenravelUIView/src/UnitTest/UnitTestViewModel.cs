@@ -834,7 +834,7 @@ namespace Renravel.UI.View.UnitTest
             // Port 0 is passed to the execution service when the debugger is disabled.
             var debuggerPort = 0;
 
-            if (Settings.Current.UserSettings.IsDebuggerEnabled)
+            if (MiriRa.Configuration.Settings.Current.UserSettings.IsDebuggerEnabled)
             {
                 debuggerPort = TcpUtil.FindRandomAvailablePort();
                 DebuggerControlService.Current.StartNewSession(debuggerPort);

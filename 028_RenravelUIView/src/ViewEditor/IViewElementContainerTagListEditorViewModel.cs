@@ -8,7 +8,7 @@ namespace Renravel.UI.View.ViewEditor
     /// <summary>
     /// The members of <see cref="ViewElementContainerTagListEditorViewModel"/> its view and callers use.
     /// </summary>
-    public interface IViewElementContainerTagListEditorViewModel : IViewModel
+    public interface IViewElementContainerTagListEditorViewModel : EntityEditor.ITagListEditorViewModel<MiriRa.View.IViewElementContainerDefinition>
     {
 
     }

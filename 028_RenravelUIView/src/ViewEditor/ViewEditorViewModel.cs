@@ -33,7 +33,7 @@ namespace Renravel.UI.View.ViewEditor
     /// <summary>
     ///     Interaction logic for the ViewEditor.
     /// </summary>
-    public class ViewEditorViewModel : ViewElementContainerEditorViewModelBase, IViewEditorViewModel
+    public class ViewEditorViewModel : ViewElementContainerEditorViewModelBase, IViewEditorViewModel, ViewElementPackEditor.IViewElementContainerEditorComponentSource
     {
         private Dictionary<string, ViewDiagramModel> regionDiagramModels;
         private IViewDefinition viewDefinition;

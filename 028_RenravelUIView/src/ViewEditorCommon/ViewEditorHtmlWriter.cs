@@ -172,7 +172,7 @@ namespace Renravel.UI.View.ViewEditorCommon
 
             // Preview override script name
             var parentPathCoreLibrary = FileSystemPathService.Current.GetScriptsPath(ProjectDefinition.Current, ProjectDefinition.Current.CoreLibrary);
-            var fileName = string.Format(Settings.Current.PreviewScriptName + ".js");
+            var fileName = string.Format(MiriRa.Configuration.Settings.Current.PreviewScriptName + ".js");
             var fullPath = Path.Combine(parentPathCoreLibrary, fileName);
             // The preview override script is linked only when it exists in the core library
             // scripts folder, and is loaded after the project script.
@@ -180,7 +180,7 @@ namespace Renravel.UI.View.ViewEditorCommon
 
             if (fileExists)
             {
-                this.Write(@"<script src=""" + ProjectDefinition.Current.DisplaySettings.DefaultContentPath + @"thirdParty/" + ProjectDefinition.Current.Group + @"/scripts/" + Settings.Current.PreviewScriptName + @".js"" type=""text/javascript""></script>", true);
+                this.Write(@"<script src=""" + ProjectDefinition.Current.DisplaySettings.DefaultContentPath + @"thirdParty/" + ProjectDefinition.Current.Group + @"/scripts/" + MiriRa.Configuration.Settings.Current.PreviewScriptName + @".js"" type=""text/javascript""></script>", true);
             }
 
             this.Write(@"<script type=""text/javascript"">", true);

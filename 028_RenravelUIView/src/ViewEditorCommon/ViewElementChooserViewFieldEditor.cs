@@ -1,3 +1,4 @@
+using System;
 using Renravel.Common.Attribute;
 using Renravel.Infrastructure.UserInterface;
 using MiriRa.BoundedContext;

@@ -1,5 +1,6 @@
 namespace Renravel.UI.View.ViewElementCompatibilityEditor
 {
+	using System;
 	using Renravel.Common.Identifiers;
 	using Renravel.Common.Utility;
 	using Renravel.Infrastructure.Navigation;

@@ -171,7 +171,7 @@ namespace Renravel.UI.View.ViewElementCreator
         {
             get
             {
-                return tagAggregationService ?? (tagAggregationService = Model.Taxonomy.TagAggregationService.Current);
+                return tagAggregationService ?? (tagAggregationService = MiriRa.Taxonomy.TagAggregationService.Current);
             }
         }
 

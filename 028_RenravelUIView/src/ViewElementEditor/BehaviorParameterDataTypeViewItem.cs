@@ -95,6 +95,13 @@ namespace Renravel.UI.View.ViewElementEditor
       }
     }
 
+    /// <summary>
+    /// The wrapped type definition's identifier; a bare type name has none.
+    /// </summary>
+    public Renravel.Common.Identifiers.Identifier Id => this.typeDefinition?.Id;
+
+    public bool Equals(Renravel.Common.Identifiers.IIdentifierProvider other) => other is BehaviorParameterDataTypeViewItem item && Equals(this.typeDefinition, item.typeDefinition) && string.Equals(this.displayName, item.displayName, StringComparison.Ordinal);
+
     public event PropertyChangedEventHandler PropertyChanged;
 
     protected void OnPropertyChanged(PropertyChangedEventArgs eventArgs)

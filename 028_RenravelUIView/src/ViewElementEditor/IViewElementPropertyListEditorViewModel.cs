@@ -16,7 +16,7 @@ namespace Renravel.UI.View.ViewElementEditor
     /// <summary>
     /// The members of <see cref="ViewElementPropertyListEditorViewModel"/> its view and callers use.
     /// </summary>
-    public interface IViewElementPropertyListEditorViewModel : IViewModel
+    public interface IViewElementPropertyListEditorViewModel : IPropertyListEditorViewModel<IViewElementDefinition>
     {
 
     }

@@ -9,7 +9,7 @@ namespace Renravel.UI.View.ViewElementEditor
     /// <summary>
     /// The members of <see cref="ViewElementTagListEditorViewModel"/> its view and callers use.
     /// </summary>
-    public interface IViewElementTagListEditorViewModel : IViewModel
+    public interface IViewElementTagListEditorViewModel : ITagListEditorViewModel<IViewElementDefinition>
     {
 
     }

@@ -16,7 +16,6 @@ using Mindscape.WpfDiagramming.Foundation;
 using Prism.Commands;
 using Prism.Regions;
 using Point = System.Windows.Point;
-using Dock = Mindscape.WpfDiagramming.Foundation.Routing.Dock;
 using Renravel.Common.Events;
 using System.Runtime.CompilerServices;
 using Renravel.UI.View.EntityEditor;

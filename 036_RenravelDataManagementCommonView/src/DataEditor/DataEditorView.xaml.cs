@@ -30,8 +30,8 @@ public partial class DataEditorView : ViewUserControlBase, IDataEditorView, IVie
 		Renravel.UI.Common.UserControls.RenravelImageButton obj = sender as Renravel.UI.Common.UserControls.RenravelImageButton;
 		if (obj != null)
 		{
-			DataEntryViewItem dataEntryViewItem = obj.GetDataEntryViewItem();
-			Renravel.Common.Identifiers.Identifier propertyId = obj.GetPropertyId();
+			DataEntryViewItem dataEntryViewItem = DataEditorButtonExtensions.GetDataEntryViewItem(obj);
+			Renravel.Common.Identifiers.Identifier propertyId = DataEditorButtonExtensions.GetPropertyId(obj);
 			ViewModel.NavigateToRelatedEntityTable(dataEntryViewItem.DataEntry, propertyId);
 		}
 	}
@@ -81,7 +81,7 @@ public partial class DataEditorView : ViewUserControlBase, IDataEditorView, IVie
 		Renravel.UI.Common.UserControls.RenravelImageButton obj = sender as Renravel.UI.Common.UserControls.RenravelImageButton;
 		if (obj != null)
 		{
-			DataEntryViewItem dataEntry = obj.GetDataEntryViewItem();
+			DataEntryViewItem dataEntry = DataEditorButtonExtensions.GetDataEntryViewItem(obj);
 			ViewModel.DeleteDataEntry(dataEntry);
 		}
 	}

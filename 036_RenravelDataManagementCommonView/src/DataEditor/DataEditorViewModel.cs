@@ -194,7 +194,8 @@ namespace Renravel.DataManagement.Common.View.DataEditor
 					ConfirmationDialogService.Current.Show(
 						ConfirmationType.Ok, 
 						"This data entry cannot be deleted. The listed entities depend on it. Remove the references from the listed entities before deleting this data entry.", 
-						dependentEntities);
+						dependentEntities,
+						null);
 					return;
 				}
 
@@ -382,7 +383,7 @@ namespace Renravel.DataManagement.Common.View.DataEditor
 							}
 							else
 							{
-								var properties = this.ModelDefinition.Properties.SimpleProperties.Union(this.ModelDefinition.Properties.ChildEntityProperties).Where(property => property.SupportsDataEntry);
+								var properties = this.ModelDefinition.Properties.SimpleProperties.Union<EntityDefinitionProperty>(this.ModelDefinition.Properties.ChildEntityProperties).Where(property => property.SupportsDataEntry);
 								var entry = new DataEntry(DataEntryType.Composition, viewModel.ParentDataEntry.Id, properties.Select(property => property.Id), this.ModelDefinition);
 								this.ModelDefinition.DataEntries.Add(entry);
 								this.CleanupEntity(this.ModelDefinition);
@@ -777,7 +778,7 @@ namespace Renravel.DataManagement.Common.View.DataEditor
 
 		private void CreateNewRow()
 		{
-			var dataEntryProperties = this.ModelDefinition.Properties.SimpleProperties.Union(this.ModelDefinition.Properties.ChildEntityProperties).Where(property => property.SupportsDataEntry);
+			var dataEntryProperties = this.ModelDefinition.Properties.SimpleProperties.Union<EntityDefinitionProperty>(this.ModelDefinition.Properties.ChildEntityProperties).Where(property => property.SupportsDataEntry);
 
 			var dataEntry = new DataEntry(DataEntryType.Composition, GuidIdentifier.NewGuid, dataEntryProperties.Select(property => property.Id), this.ModelDefinition);
 

@@ -9,7 +9,7 @@ namespace Renravel.UI.View.ExternalProcessEditor.ExternalProcessParameterEditor
     /// <summary>
     /// The members of <see cref="ExternalProcessParameterEditorViewModel"/> its view and callers use.
     /// </summary>
-    public interface IExternalProcessParameterEditorViewModel : IViewModel
+    public interface IExternalProcessParameterEditorViewModel : ServiceProcess.ParameterEditor.IParameterEditorViewModel<IExternalProcessDefinition, ExternalProcessParameterCollection, ExternalProcessParameter>
     {
 
     }

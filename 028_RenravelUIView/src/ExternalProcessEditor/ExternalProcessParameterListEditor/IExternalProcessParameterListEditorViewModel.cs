@@ -17,7 +17,7 @@ namespace Renravel.UI.View.ExternalProcessEditor.ExternalProcessParameterListEdi
     /// <summary>
     /// The members of <see cref="ExternalProcessParameterListEditorViewModel"/> its view and callers use.
     /// </summary>
-    public interface IExternalProcessParameterListEditorViewModel : IViewModel
+    public interface IExternalProcessParameterListEditorViewModel : IParameterListEditorViewModel<IExternalProcessDefinition>
     {
 
     }

@@ -7,7 +7,7 @@ namespace Renravel.UI.View.ExternalReferenceEditor.TagListEditor
     /// <summary>
     /// The members of <see cref="ExternalReferenceTagListEditorViewModel"/> its view and callers use.
     /// </summary>
-    public interface IExternalReferenceTagListEditorViewModel : IViewModel
+    public interface IExternalReferenceTagListEditorViewModel : ITagListEditorViewModel<IExternalReferenceDefinition>
     {
 
     }

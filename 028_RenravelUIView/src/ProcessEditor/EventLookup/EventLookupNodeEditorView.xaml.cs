@@ -8,7 +8,6 @@ namespace Renravel.UI.View.ProcessEditor.EventLookup
     /// <summary>
     /// Interaction logic for EventLookupNodeEditorView.xaml
     /// </summary>
-    [Ioc.RegisterType(typeof(IEventLookupNodeEditorView), Ioc.LifetimeType.New, UserInterfaceNamingConventions.EventLookupNodeEditorView)]
     public partial class EventLookupNodeEditorView : IEventLookupNodeEditorView
     {
         /// <inheritdoc />

@@ -138,7 +138,7 @@ namespace Renravel.UI.View.ProcessEditor.EventLookup
         }
 
         /// <inheritdoc />
-        public EventLookupNodeEditorViewModel([Ioc.ObjectBuilderKey(UserInterfaceNamingConventions.EventLookupNodeEditorView)] IEventLookupNodeEditorView view) : base(view)
+        public EventLookupNodeEditorViewModel(IEventLookupNodeEditorView view) : base(view)
         {
             Title = "Event Lookup";
         }

@@ -16,7 +16,7 @@ namespace Renravel.UI.View.ProcessEditor.EventLookup
     /// <summary>
     /// The members of <see cref="EventLookupNodeEditorViewModel"/> its view and callers use.
     /// </summary>
-    public interface IEventLookupNodeEditorViewModel : IViewModel
+    public interface IEventLookupNodeEditorViewModel : IProcessNodeViewModel, IVariableOriginatorNodeEditorViewModel
     {
         string Source { get; set; }
         ITypeDefinition SourceTypeDefinition { get; }

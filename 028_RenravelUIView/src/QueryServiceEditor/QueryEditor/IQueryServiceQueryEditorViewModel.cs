@@ -3,7 +3,7 @@ namespace Renravel.UI.View.QueryServiceEditor.QueryEditor
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using Common.Extension;
+    using Renravel.Common.Extension;
     using Infrastructure.Composition;
     using Infrastructure.Navigation;
     using Infrastructure.UserInterface;
@@ -13,6 +13,7 @@ namespace Renravel.UI.View.QueryServiceEditor.QueryEditor
     using Prism.Commands;
     using Renravel.Infrastructure.Composition;
 
+    using Renravel.UI.Common.UserControls;
     /// <summary>
     /// The members of <see cref="QueryServiceQueryEditorViewModel"/> its view and callers use.
     /// </summary>

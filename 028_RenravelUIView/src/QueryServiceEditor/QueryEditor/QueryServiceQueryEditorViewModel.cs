@@ -3,7 +3,7 @@ namespace Renravel.UI.View.QueryServiceEditor.QueryEditor
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using Common.Extension;
+    using Renravel.Common.Extension;
     using Infrastructure.Composition;
     using Infrastructure.Navigation;
     using Infrastructure.UserInterface;
@@ -12,6 +12,7 @@ namespace Renravel.UI.View.QueryServiceEditor.QueryEditor
     using MiriRa.TypeDefinition;
     using Prism.Commands;
 
+    using Renravel.UI.Common.UserControls;
     /// <summary>The view model interacting with the <see cref="IQueryServiceQueryEditorView" />.</summary>
     public class QueryServiceQueryEditorViewModel : ModelEditorComponentViewModel<IQueryServiceDefinition>, IQueryServiceQueryEditorViewModel
     {

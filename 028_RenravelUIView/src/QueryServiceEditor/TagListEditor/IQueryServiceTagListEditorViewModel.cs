@@ -8,7 +8,7 @@ namespace Renravel.UI.View.QueryServiceEditor.TagListEditor
     /// <summary>
     /// The members of <see cref="QueryServiceTagListEditorViewModel"/> its view and callers use.
     /// </summary>
-    public interface IQueryServiceTagListEditorViewModel : IViewModel
+    public interface IQueryServiceTagListEditorViewModel : ITagListEditorViewModel<IQueryServiceDefinition>
     {
 
     }

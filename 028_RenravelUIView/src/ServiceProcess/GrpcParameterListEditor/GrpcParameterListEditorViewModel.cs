@@ -113,7 +113,7 @@ namespace Renravel.UI.View.ServiceProcess.GrpcParameterListEditor
                 }
                 else if (serviceParameterItem.ParameterTypeItem.ParameterDataType.IsDataTransfer())
                 {
-                    var parameter = Model.DataTransfer.DataTransferDefinitionService.Current.FindById(serviceParameterItem.ParameterTypeItem.ParameterDataType.InnerTypeDefinition.Id);
+                    var parameter = MiriRa.DataTransfer.DataTransferDefinitionService.Current.FindById(serviceParameterItem.ParameterTypeItem.ParameterDataType.InnerTypeDefinition.Id);
 
                     ModelNavigationService.Current.Navigate(parameter, this.OperatingContext);
                 }
@@ -133,12 +133,12 @@ namespace Renravel.UI.View.ServiceProcess.GrpcParameterListEditor
             // ListTypeDefinition counts.
             var isList = currentParameter.ParameterTypeItem == null
                 ? currentParameter.DataType != null && currentParameter.DataType.IsList()
-                : currentParameter.DataType is Model.TypeDefinition.ListTypeDefinition;
+                : currentParameter.DataType is MiriRa.TypeDefinition.ListTypeDefinition;
             // Nullability follows the same two rules, using IsNullableWrapper() or an exact
             // NullableTypeDefinition check.
             var isNullable = currentParameter.ParameterTypeItem == null
                 ? currentParameter.DataType != null && currentParameter.DataType.IsNullableWrapper()
-                : currentParameter.DataType is Model.TypeDefinition.NullableTypeDefinition;
+                : currentParameter.DataType is MiriRa.TypeDefinition.NullableTypeDefinition;
             // A missing type item is looked up from the data type, so items loaded without one
             // still show a type.
             var parameterTypeItem = currentParameter.ParameterTypeItem == null

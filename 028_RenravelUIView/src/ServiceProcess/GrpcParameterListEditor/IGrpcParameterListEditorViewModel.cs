@@ -15,7 +15,7 @@ namespace Renravel.UI.View.ServiceProcess.GrpcParameterListEditor
     /// <summary>
     /// The members of <see cref="GrpcParameterListEditorViewModel"/> its view and callers use.
     /// </summary>
-    public interface IGrpcParameterListEditorViewModel : IParameterListEditorViewModel<IGrpcServiceProcessDefinition, GrpcServiceProcessParameterCollection, GrpcServiceProcessParameter>
+    public interface IGrpcParameterListEditorViewModel : IParameterListEditorViewModel<IGrpcServiceProcessDefinition>
     {
 
     }

@@ -13,7 +13,7 @@ namespace Renravel.UI.View.ServiceProcess.RestParameterEditor
     /// <summary>
     /// The members of <see cref="RestParameterEditorViewModel"/> its view and callers use.
     /// </summary>
-    public interface IRestParameterEditorViewModel : IViewModel
+    public interface IRestParameterEditorViewModel : ParameterEditor.IParameterEditorViewModel<IRestServiceProcessDefinition, RestServiceProcessParameterCollection, RestServiceProcessParameter>
     {
 
     }

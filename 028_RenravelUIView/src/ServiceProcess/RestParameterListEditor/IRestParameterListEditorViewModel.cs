@@ -15,7 +15,7 @@ namespace Renravel.UI.View.ServiceProcess.RestParameterListEditor
     /// <summary>
     /// The members of <see cref="RestParameterListEditorViewModel"/> its view and callers use.
     /// </summary>
-    public interface IRestParameterListEditorViewModel : IParameterListEditorViewModel<IRestServiceProcessDefinition, RestServiceProcessParameterCollection, RestServiceProcessParameter>
+    public interface IRestParameterListEditorViewModel : IParameterListEditorViewModel<IRestServiceProcessDefinition>
     {
 
     }

@@ -108,7 +108,7 @@ namespace Renravel.UI.View.ServiceProcess.RestParameterListEditor
                 }
                 else if (serviceParameterItem.ParameterTypeItem.ParameterDataType.IsDataTransfer())
                 {
-                    var parameter = Model.DataTransfer.DataTransferDefinitionService.Current.FindById(serviceParameterItem.ParameterTypeItem.ParameterDataType.InnerTypeDefinition.Id);
+                    var parameter = MiriRa.DataTransfer.DataTransferDefinitionService.Current.FindById(serviceParameterItem.ParameterTypeItem.ParameterDataType.InnerTypeDefinition.Id);
 
                     ModelNavigationService.Current.Navigate(parameter, this.OperatingContext);
                 }

@@ -17,7 +17,7 @@ namespace Renravel.UI.View.ServiceProcess.SoapParameterListEditor
     /// <summary>
     /// The members of <see cref="SoapParameterListEditorViewModel"/> its view and callers use.
     /// </summary>
-    public interface ISoapParameterListEditorViewModel : IParameterListEditorViewModel<ISoapServiceProcessDefinition, SoapServiceProcessParameterCollection, SoapServiceProcessParameter>
+    public interface ISoapParameterListEditorViewModel : IParameterListEditorViewModel<ISoapServiceProcessDefinition>
     {
 
     }
