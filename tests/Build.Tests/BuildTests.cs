@@ -43,12 +43,13 @@ namespace Build.Tests
         public void Unsubscribe<TEvent>(Prism.Events.SubscriptionToken token) where TEvent : Prism.Events.EventBase, new() { }
     }
 
-    public class BuildTests : IDisposable
+    public partial class BuildTests : IDisposable
     {
         private readonly string _root = Path.Combine(Path.GetTempPath(), "Build.Tests." + Guid.NewGuid().ToString("N"));
         private readonly IUnityContainer _container = new UnityContainer();
         private readonly List<RenravelBuildDetail> _stages = new List<RenravelBuildDetail>();
         private readonly List<RenravelErrorDetail> _errors = new List<RenravelErrorDetail>();
+        private readonly string _startDirectory = Directory.GetCurrentDirectory();
 
         public BuildTests()
         {
@@ -120,6 +121,7 @@ namespace Build.Tests
 
         public void Dispose()
         {
+            Directory.SetCurrentDirectory(_startDirectory); // ProjectGenerator leaves it in the build folder when MSBuild throws
             if (Directory.Exists(_root)) Directory.Delete(_root, true);
         }
 
@@ -160,10 +162,11 @@ namespace Build.Tests
             return renravelProject;
         }
 
-        [Fact(Skip = "Blocked outside 021: 003 EntityType.Entity (8) vs Root, 029 ModelType IL/EntityWriteModel vs Entity (see notes/003-requests-from-021.md)")]
+        [Fact]
         public void LibraryProjectGoesThroughEveryStageToMSBuild()
         {
             var project = WriteProject(out _, out _, withBehavior: false);
+            var tempFiles = Directory.GetFiles(Path.GetTempPath(), "*.tmp");
 
             // MSBuild 17 refuses to run in-process under Mono, so the build ends at the generated project.
             Assert.False(NewRenravelProject(project).Build());
@@ -172,6 +175,10 @@ namespace Build.Tests
             Assert.Contains(_stages, detail => detail.Stage == RenravelBuildStage.CompilingIl && detail.Type == RenravelBuildEventType.End && detail.Complete);
             Assert.Contains(_stages, detail => detail.Stage == RenravelBuildStage.BuildingProject && detail.Type == RenravelBuildEventType.Begin);
             Assert.IsType<PlatformNotSupportedException>(Assert.Single(_errors).Exception);
+            // The project text ProjectGenerator hands to MSBuild, and the C# the grammars wrote beside it.
+            var csproj = Directory.GetFiles(Path.GetTempPath(), "*.tmp").Except(tempFiles).Select(File.ReadAllText).Single(text => text.Contains("<AssemblyName>Acme.Shop-Project</AssemblyName>"));
+            Assert.Contains("<Configuration Condition=\" '$(Configuration)' == '' \">Release</Configuration>", csproj);
+            Assert.Contains(Directory.GetFiles(_root, "*.cs", SearchOption.AllDirectories), file => Path.GetFileName(file).Contains("Order"));
         }
 
         [Fact]

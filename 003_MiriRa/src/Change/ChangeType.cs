@@ -10,8 +10,6 @@ namespace MiriRa.Change
     Update = 2,
     Delete = 3,
     Undo = 4,
-    PropertyDeleted = 5,
-    Updated = Update,
-    Deleted = Delete
+    PropertyDeleted = 5
   }
 }

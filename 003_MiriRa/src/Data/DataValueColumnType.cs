@@ -37,11 +37,6 @@ namespace MiriRa.Data
         AlwaysSelected,
         Reference,
         ParentReference,
-        Simple = None,
-        Undefined = None,
-        OneToOne = Child,
-        OneToMany = ChildList,
-        ManyToOne = Entity,
-        ManyToMany = EntityList
+        Undefined = None
     }
 }

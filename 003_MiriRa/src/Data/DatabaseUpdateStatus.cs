@@ -10,9 +10,6 @@ namespace MiriRa.Data
         Complete = 2,
         Error = 3,
         DataLossError = 4,
-        Cancelled = 5,
-        Success = Complete,
-        Failure = Error,
-        Loading = Begin
+        Cancelled = 5
     }
 }

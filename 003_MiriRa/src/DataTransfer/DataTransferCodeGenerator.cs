@@ -97,7 +97,7 @@ namespace MiriRa.DataTransfer
 
             // A root property that is not a process property yields null, and then no map is
             // written for this property.
-            if ((root = processProperty.FindRootProperty() as ProcessEntityDefinitionProperty) != null && processProperty.ProcessDefinition.ProcessType == ProcessType.Standard)
+            if ((root = processProperty.FindRootProperty() as ProcessEntityDefinitionProperty) != null && processProperty.ProcessDefinition.ProcessType == ProcessType.Normal)
             {
               ilTextWriter.WriteProcessMap(processProperty.Name, processProperty.ProcessDefinition.LocalizedQualifiedName, root.ProcessDefinition.LocalizedQualifiedName);
             }

@@ -258,14 +258,13 @@ namespace MiriRa.Entity
 			{
 				switch (processType)
 				{
-					case ProcessType.Process:
-					case ProcessType.Subprocess:
+					case ProcessType.Normal:
+					case ProcessType.Derived:
 						WriteProcessMap(processName, qualifiedName, rootProcessName,
 							isBaseProcess ? ProcessMapType.Base : ProcessMapType.Normal);
 						break;
 					default:
-						// Only Process and Subprocess are mapped. Any other process type throws
-						// and is logged together with the names.
+						// Any other process type throws and is logged together with the names.
 						throw new ArgumentOutOfRangeException(nameof(processType));
 				}
 

@@ -55,7 +55,7 @@ namespace MiriRa.Entity
         /// </summary>
         [Description("Derived Child List Entity")]
         DerivedChildList = Child | List | Derived, // 111 = Derived : 4 && Child : 1 && List : 2
-        Entity = 8,
+        Entity = Root,
         Implicit = 16
     }
 }

@@ -10,6 +10,15 @@ namespace MiriRa.Events
         /// </summary>
         None = 0,
         Success = 1,
-        Fail = 2
+        Fail = 2,
+
+        /// <summary>
+        /// No project was opened because the user (or the studio at start) chose none.
+        /// </summary>
+        Cancelled = 3,
+
+        // Names the studio uses.
+        Succeeded = Success,
+        Failed = Fail
     }
 }

@@ -125,10 +125,10 @@ namespace MiriRa.Process
                 OnPropertyChanged(prop => BaseProcessDefinition);
 
                 // ProcessType is derived from whether a base is present: Normal without one,
-                // SignatureBased with one.
+                // Derived with one.
                 ProcessType = baseProcessDefinition == null
                                   ? ProcessType.Normal
-                                  : ProcessType.SignatureBased;
+                                  : ProcessType.Derived;
             }
         }
 

@@ -343,7 +343,7 @@ namespace MiriRa.Process
         {
             switch (processType)
             {
-                case ProcessType.Standard:
+                case ProcessType.Normal:
 
                     return "ProcessName";
 

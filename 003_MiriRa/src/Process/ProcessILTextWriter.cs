@@ -109,7 +109,7 @@ namespace MiriRa.Process
                 // The Core type adds no prefix, so a core process ends with just End plus the kind
                 // keyword. Other types put their enum name before it, which must match the prefix
                 // written by WriteProcessStart.
-                var processTypeString = processType == ProcessType.Core ? string.Empty : Convert.ToString(processType);
+                var processTypeString = processType == ProcessType.Normal ? string.Empty : Convert.ToString(processType);
                 this.WriteEnd(processTypeString + this.GetProcessTypeKeyword(processDefinition));
             }
             catch (Exception exception)
@@ -142,7 +142,7 @@ namespace MiriRa.Process
                 }
 
                 var processLine = new StringBuilder();
-                var typeKeyword = processType == ProcessType.Core ? string.Empty : Convert.ToString(processType);
+                var typeKeyword = processType == ProcessType.Normal ? string.Empty : Convert.ToString(processType);
 
                 processLine.Append(typeKeyword).Append(this.GetProcessTypeKeyword(processDefinition));
 

@@ -6,11 +6,6 @@ namespace MiriRa.Process
     public enum ProcessType
     {
         Normal,
-        Derived,
-        Core = 2,
-        Process = 3,
-        Standard = 4,
-        Subprocess = 5,
-        SignatureBased = 6
+        Derived
     }
 }

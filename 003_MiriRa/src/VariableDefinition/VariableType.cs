@@ -29,11 +29,5 @@ namespace MiriRa.VariableDefinition
         ExternalProcessInput = 8,
         Shortcut = 9,
         Global = 10,
-        In = Input,
-        Out = Output,
-        InOut = InputOutput,
-        ProcessInput = Input,
-        ProcessOutput = Output,
-        ProcessInputOutput = InputOutput,
     }
 }

@@ -211,7 +211,7 @@ namespace Renravel.UI.Common.UserControls.ProcessInputOutputVariablesEditor
         public bool IsInputOutput
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get => this.VariableType == VariableType.InOut;
+            get => this.VariableType == VariableType.InputOutput;
         }
 
         public bool IsDynamic
@@ -493,7 +493,7 @@ namespace Renravel.UI.Common.UserControls.ProcessInputOutputVariablesEditor
             this.Id = variableId ?? GuidIdentifier.NewGuid;
             this.compatibleDataTypes = compatibleDataTypes;
             // New variables default to input direction unless a caller overrides it.
-            this.VariableType = VariableType.In;
+            this.VariableType = VariableType.Input;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -11,11 +11,11 @@ namespace Renravel.UI.Common.UserControls.ProcessInputOutputVariablesEditor
         {
             switch ((MiriRa.VariableDefinition.VariableType)value)
             {
-                case MiriRa.VariableDefinition.VariableType.In:
+                case MiriRa.VariableDefinition.VariableType.Input:
                     return "Receive";
-                case MiriRa.VariableDefinition.VariableType.Out:
+                case MiriRa.VariableDefinition.VariableType.Output:
                     return "Return";
-                case MiriRa.VariableDefinition.VariableType.InOut:
+                case MiriRa.VariableDefinition.VariableType.InputOutput:
                     return "Receive / Return";
                 default:
                     throw new ArgumentOutOfRangeException("Unsupported variable type, " + value);

@@ -132,7 +132,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
         /// </summary>
         private void AddPropertyRemoveRequests(EntityChange change, ITypeDefinition typeDefinition, System.Collections.ObjectModel.ObservableCollection<IRefactoringRequest> result, MiriRa.BoundedContext.IOperatingContext operatingContext)
         {
-            foreach (PropertyChange propertyChange in change.PropertyChanges.Where(candidate => candidate.ChangeType == ChangeType.Deleted))
+            foreach (PropertyChange propertyChange in change.PropertyChanges.Where(candidate => candidate.ChangeType == ChangeType.Delete))
             {
                 AttributeChange nameChange = propertyChange.GetAttributeChange(AttributeChangeIdType.Name);
 
@@ -153,7 +153,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
         /// </summary>
         private void AddPropertyRelationshipChangeRequests(EntityChange change, System.Collections.ObjectModel.ObservableCollection<IRefactoringRequest> result, MiriRa.Entity.IEntityDefinition modelDefinition, MiriRa.BoundedContext.IOperatingContext operatingContext)
         {
-            foreach (PropertyChange propertyChange in change.PropertyChanges.Where(candidate => candidate.ChangeType == ChangeType.Updated)) //update change detected...
+            foreach (PropertyChange propertyChange in change.PropertyChanges.Where(candidate => candidate.ChangeType == ChangeType.Update)) //update change detected...
             {
                 AttributeChange relationshipAttributeChange = propertyChange.GetAttributeChange(AttributeChangeIdType.ContainmentType);
 

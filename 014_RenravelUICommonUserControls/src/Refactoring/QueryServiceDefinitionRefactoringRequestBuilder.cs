@@ -131,7 +131,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
         /// </summary>
         private void AddPropertyRemoveRequests(QueryServiceChange change, ITypeDefinition typeDefinition, System.Collections.ObjectModel.ObservableCollection<IRefactoringRequest> result, MiriRa.BoundedContext.IOperatingContext operatingContext)
         {
-            foreach (PropertyChange propertyChange in change.PropertyChanges.Where(candidate => candidate.ChangeType == ChangeType.Deleted))
+            foreach (PropertyChange propertyChange in change.PropertyChanges.Where(candidate => candidate.ChangeType == ChangeType.Delete))
             {
                 AttributeChange nameChange = propertyChange.GetAttributeChange(AttributeChangeIdType.Name);
 

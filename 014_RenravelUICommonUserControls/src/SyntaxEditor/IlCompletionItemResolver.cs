@@ -121,9 +121,9 @@ namespace Renravel.UI.Common.UserControls.SyntaxEditor
                completionItems =
                     ( from variable in
                            ( from variable in (IEnumerable<IVariableDefinition>)VariableDefinitionCollection
-                             where ( variable.VariableType != VariableType.ProcessInput ) &&
-                                   ( variable.VariableType != VariableType.ProcessOutput ) &&
-                                   ( variable.VariableType != VariableType.ProcessInputOutput ) &&
+                             where ( variable.VariableType != VariableType.Input ) &&
+                                   ( variable.VariableType != VariableType.Output ) &&
+                                   ( variable.VariableType != VariableType.InputOutput ) &&
                                    ( EnumVariableSearchPredicate( variable ) ||
                                      _referencedModelDefinitions.Any( modelDefinition =>
                                           modelDefinition.ModelDefinition.Name == variable.MemberName ) )
@@ -210,7 +210,7 @@ namespace Renravel.UI.Common.UserControls.SyntaxEditor
 
                if ( VariableDefinitionCollection.IsNotEmpty() )
                {
-                    foreach ( var variableDefinition in VariableDefinitionCollection.Where( definition => definition.VariableType == VariableType.ProcessInput || definition.VariableType == VariableType.ProcessInputOutput ) )
+                    foreach ( var variableDefinition in VariableDefinitionCollection.Where( definition => definition.VariableType == VariableType.Input || definition.VariableType == VariableType.InputOutput ) )
                     {
                          inputsTypeDefinition.AddMember( variableDefinition );
                     }
@@ -221,7 +221,7 @@ namespace Renravel.UI.Common.UserControls.SyntaxEditor
                                                                       new StringIdentifier( "ProcessOutputs" ) );
                if ( VariableDefinitionCollection.IsNotEmpty() )
                {
-                    foreach ( var variableDefinition in VariableDefinitionCollection.Where( definition => definition.VariableType == VariableType.ProcessOutput || definition.VariableType == VariableType.ProcessInputOutput ) )
+                    foreach ( var variableDefinition in VariableDefinitionCollection.Where( definition => definition.VariableType == VariableType.Output || definition.VariableType == VariableType.InputOutput ) )
                     {
                          outputsTypeDefinition.AddMember( variableDefinition );
                     }

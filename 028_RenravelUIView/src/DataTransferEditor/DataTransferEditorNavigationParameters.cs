@@ -79,7 +79,7 @@ namespace Renravel.UI.View.DataTransferEditor
 
             // The key is taken from the property name, so renaming LibraryId changes the query key
             // that other tools must send.
-            string libraryId = navigationUriQueryParameters.GetValue<string>(PropertyName<DataTransferEditorNavigationParameters>.Name(p => p.LibraryId));
+            string libraryId = navigationUriQueryParameters.GetValue<string>(nameof(LibraryId));
             // An absent or empty value leaves LibraryId null; unlike the other constructor, no
             // identifier is generated here.
             if (libraryId.IsNotEmpty())
@@ -87,7 +87,7 @@ namespace Renravel.UI.View.DataTransferEditor
                 this.LibraryId = Identifier.Parse(libraryId);
             }
 
-            string originatorId = navigationUriQueryParameters.GetValue<string>(PropertyName<DataTransferEditorNavigationParameters>.Name(p => p.OriginatorId));
+            string originatorId = navigationUriQueryParameters.GetValue<string>(nameof(OriginatorId));
             if (originatorId.IsNotEmpty())
             {
                 this.OriginatorId = Identifier.Parse(originatorId);

@@ -30,6 +30,11 @@ namespace Renravel.UI.View.Debugging
 
         private ObservableCollection<ObjectInspectorItem> inspectionItems;
 
+        public DebuggerWatchViewModel(IDebuggerWatchView view)
+            : base(view)
+        {
+        }
+
         public DelegateCommand RefreshVariablesCommand
         {
             [MethodImpl(MethodImplOptions.NoInlining)]

@@ -31,7 +31,7 @@ namespace Renravel.UI.View.Debugging
             get
             {
                 // Type comes from the element's value rather than the declared variable type.
-                return this.listItem.Value.TypeName;
+                return this.listItem.Value is global::Debugging.ListSubset list ? list.ListType.TypeName : ((global::Debugging.TypeReference)this.listItem.Value).TypeName;
             }
         }
 

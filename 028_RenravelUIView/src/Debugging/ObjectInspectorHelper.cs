@@ -122,7 +122,7 @@ namespace Renravel.UI.View.Debugging
                 IEnumerationEntityDefinition enumerationDefinition = EntityDefinitionService.Current.FindById(((ITypeDefinition)typeDefinition).Id) as IEnumerationEntityDefinition;
                 if (enumerationDefinition != null)
                 {
-                    item = new EnumEntryComplexObjectPropertyInspectorItem(item);
+                    item = new EnumEntryComplexObjectPropertyInspectorItem(item.Parent, item.Variable, item.FetchChildrenAction);
                     // Only the enumeration's value property is requested; the display value is
                     // filled in later when the session calls back.
                     _debuggerControl.Session.InspectObject(item.Variable.VariablePath, (IEnumerable<string>)new string[]

@@ -15,7 +15,7 @@ namespace Renravel.UI.View.Debugging
 
         public override string Name => this.Variable.Name;
 
-        public override string TypeName => (this.Variable.Value as TypeReference)?.TypeName ?? this.Variable.Value?.GetType().Name;
+        public override string TypeName => this.Variable.Value is TypeReference typeReference ? typeReference.TypeName : this.Variable.Value?.GetType().Name;
 
         public VariableObjectPropertyInspectorItem(ObjectInspectorItem parent, Variable variable)
             : base(parent)

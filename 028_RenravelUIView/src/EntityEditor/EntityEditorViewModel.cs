@@ -45,6 +45,7 @@ namespace Renravel.UI.View.EntityEditor
 
 
     using View;
+    using Renravel.Common;
     #endregion
 
     public class EntityEditorViewModel : EditorViewModelBase, IEntityEditorViewModel, IEntityEditorComponentSource
@@ -1052,7 +1053,7 @@ namespace Renravel.UI.View.EntityEditor
                             });
                     break;
                 case ModelEditorTabItemType.Data:
-                    NavigationService.Current.NavigateTo<DataEditorNavigationParameters, IDataEditorViewModel>(
+                    NavigationService.Current.NavigateTo<DataEditorNavigationParameters, DataManagement.Common.View.DataEditor.IDataEditorViewModel>(
                         this.RegionManager,
                         RegionNames.EntityEditorDataTabRegion,
                         new DataEditorNavigationParameters(this.EntityDefinition.Id),

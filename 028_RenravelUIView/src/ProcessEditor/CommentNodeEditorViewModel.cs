@@ -19,10 +19,10 @@ namespace Renravel.UI.View.ProcessEditor
                 // marks the node dirty.
                 if (string.Equals(_Comment, value, StringComparison.Ordinal)) return;
 
-                RaisePropertyChanging();
+                OnPropertyChanging();
                 _Comment = value;
                 
-                Raise_PropertyChanged(() => Comment);
+                OnPropertyChanged(() => Comment);
             }
         }
 
@@ -34,10 +34,10 @@ namespace Renravel.UI.View.ProcessEditor
             {
                 if (_IsTodo == value) return;
 
-                RaisePropertyChanging();
+                OnPropertyChanging();
                 _IsTodo = value;
 
-                Raise_PropertyChanged(() => IsTodo);
+                OnPropertyChanged(() => IsTodo);
             }
         }
 
@@ -48,13 +48,13 @@ namespace Renravel.UI.View.ProcessEditor
             {
                 // Raised before the equality check, so PropertyChanging fires even when the same
                 // node is assigned and no change follows.
-                RaisePropertyChanging();
+                OnPropertyChanging();
 
                 if (Equals(SourceNode, value)) return;
 
                 base.SourceNode = value;
 
-                Raise_PropertyChanged(() => SourceNode);
+                OnPropertyChanged(() => SourceNode);
             }
         }
 

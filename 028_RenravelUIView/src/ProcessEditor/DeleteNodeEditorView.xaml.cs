@@ -18,7 +18,7 @@ namespace Renravel.UI.View.ProcessEditor
 
                 DataContext = value;
 
-                Raise_PropertyChanged(() => ViewModel);
+                OnPropertyChanged(() => ViewModel);
             }
         }
 

@@ -120,7 +120,7 @@ namespace Renravel.UI.View.ProcessEditor
             }
         }
 
-        public override void OnPropertyChanged(string propertyName)
+        public override void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {
             base.OnPropertyChanged(propertyName);
 

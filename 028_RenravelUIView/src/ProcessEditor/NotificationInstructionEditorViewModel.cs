@@ -52,7 +52,7 @@ namespace Renravel.UI.View.ProcessEditor
         // read the old value.
         OnPropertyChanging(nameof(Transition));
         _transition = value;
-        RaisePropertyChanged(() => Transition);
+        OnPropertyChanged(() => Transition);
       }
     }
 
@@ -71,7 +71,7 @@ namespace Renravel.UI.View.ProcessEditor
 
         OnPropertyChanging(nameof(NotificationTitle));
         _notificationTitle = value;
-        RaisePropertyChanged(() => NotificationTitle);
+        OnPropertyChanged(() => NotificationTitle);
       }
     }
 
@@ -84,7 +84,7 @@ namespace Renravel.UI.View.ProcessEditor
 
         OnPropertyChanging(nameof(SelectedIconId));
         _selectedIconId = value;
-        RaisePropertyChanged(() => SelectedIconId);
+        OnPropertyChanged(() => SelectedIconId);
       }
     }
 
@@ -97,7 +97,7 @@ namespace Renravel.UI.View.ProcessEditor
 
         OnPropertyChanging(nameof(SelectedIconName));
         _selectedIconName = value;
-        RaisePropertyChanged(() => SelectedIconName);
+        OnPropertyChanged(() => SelectedIconName);
       }
     }
 
@@ -110,7 +110,7 @@ namespace Renravel.UI.View.ProcessEditor
 
         OnPropertyChanging(nameof(NotificationMessage));
         _notificationMessage = value;
-        RaisePropertyChanged(() => NotificationMessage);
+        OnPropertyChanged(() => NotificationMessage);
       }
     }
 
@@ -123,7 +123,7 @@ namespace Renravel.UI.View.ProcessEditor
 
         OnPropertyChanging(nameof(Duration));
         _duration = value;
-        RaisePropertyChanged(() => Duration);
+        OnPropertyChanged(() => Duration);
       }
     }
 

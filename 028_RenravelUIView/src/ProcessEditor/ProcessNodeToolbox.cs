@@ -328,7 +328,7 @@ namespace Renravel.UI.View.ProcessEditor
         private bool IsPageOrGadget()
         {
             // True when the owner model type matches Page or Gadget.
-            return viewModel.OwnerModel.ModelType.HasAnyMatch(Common.ModelType.Page, Common.ModelType.Gadget);
+            return viewModel.OwnerModel.ModelType.HasAnyMatch(Renravel.Common.ModelType.Page, Renravel.Common.ModelType.Gadget);
         }
 
         private bool IsBatchProcessingSupported()

@@ -188,7 +188,7 @@ namespace Renravel.UI.View.ProcessEditor
                     return;
                 OnPropertyChanging(() => ShowOptions);
                 _showOptions = value;
-                RaisePropertyChanged(() => ShowOptions);
+                OnPropertyChanged(() => ShowOptions);
             }
         }
         public abstract List<PageInstructionActionDetail> AvailableActions
@@ -235,7 +235,7 @@ namespace Renravel.UI.View.ProcessEditor
                     return;
                 OnPropertyChanging(() => SelectedInstruction);
                 _selectedInstruction = value;
-                RaisePropertyChanged(() => SelectedInstruction);
+                OnPropertyChanged(() => SelectedInstruction);
                 // Unlike SelectedAction, the change notification is raised before the derived hook
                 // and the instruction's callback.
                 OnInstructionActionChanged();
@@ -257,7 +257,7 @@ namespace Renravel.UI.View.ProcessEditor
                     return;
                 OnPropertyChanging(() => OnPropertyChangedAction);
                 _onPropertyChangedAction = value;
-                RaisePropertyChanged(() => OnPropertyChangedAction);
+                OnPropertyChanged(() => OnPropertyChangedAction);
             }
         }
         public PageInstructionNode PageInstructionNode
@@ -274,10 +274,10 @@ namespace Renravel.UI.View.ProcessEditor
                 OnPropertyChanging(() => AvailableVariables);
                 OnPropertyChanging(() => PageInstructionNode);
                 _pageInstructionNode = value;
-                RaisePropertyChanged(() => DiagramContext);
-                RaisePropertyChanged(() => OperatingContext);
-                RaisePropertyChanged(() => AvailableVariables);
-                RaisePropertyChanged(() => PageInstructionNode);
+                OnPropertyChanged(() => DiagramContext);
+                OnPropertyChanged(() => OperatingContext);
+                OnPropertyChanged(() => AvailableVariables);
+                OnPropertyChanged(() => PageInstructionNode);
                 if(_pageInstructionNode != null)
                 {
                     // Derived initialization runs only for a non-null node, after listeners have
@@ -297,7 +297,7 @@ namespace Renravel.UI.View.ProcessEditor
                 if(Equals(ToggleAddModeAction, value))
                     return;
                 _toggleAddModeAction = value;
-                RaisePropertyChanged(() => ToggleAddModeAction);
+                OnPropertyChanged(() => ToggleAddModeAction);
             }
         }
         public Action<bool> ToggleEditModeAction
@@ -309,7 +309,7 @@ namespace Renravel.UI.View.ProcessEditor
                 if(Equals(ToggleEditModeAction, value))
                     return;
                 _toggleEditModeAction = value;
-                RaisePropertyChanged(() => ToggleEditModeAction);
+                OnPropertyChanged(() => ToggleEditModeAction);
             }
         }
         public virtual void PerformAdd()
@@ -336,8 +336,8 @@ namespace Renravel.UI.View.ProcessEditor
                 OnPropertyChanging(() => AllAvailableElements);
                 OnPropertyChanging(() => CurrentViewElementContainer);
                 _currentViewElementContainer = value;
-                RaisePropertyChanged(() => AllAvailableElements);
-                RaisePropertyChanged(() => CurrentViewElementContainer);
+                OnPropertyChanged(() => AllAvailableElements);
+                OnPropertyChanged(() => CurrentViewElementContainer);
             }
         }
 

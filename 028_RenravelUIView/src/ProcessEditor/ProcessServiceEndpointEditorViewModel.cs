@@ -13,6 +13,7 @@ using MiriRa.TypeDefinition;
 using MiriRa.VariableDefinition;
 using Renravel.UI.Common.UserControls.ProcessInputOutputVariablesEditor;
 using Prism.Commands;
+using MiriRa.Services;
 
 namespace Renravel.UI.View.ProcessEditor
 {

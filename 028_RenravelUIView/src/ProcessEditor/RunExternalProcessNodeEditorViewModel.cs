@@ -274,7 +274,7 @@ namespace Renravel.UI.View.ProcessEditor
 			if(ExternalProcessDefinition != null)
             {
 				ExternalProcessParameterCollection inputParameters = ExternalProcessDefinition.InputParameters;
-				inputVariables = InitializeVariablesFromParameters(assignments, inputParameters, VariableType.In);
+				inputVariables = InitializeVariablesFromParameters(assignments, inputParameters, VariableType.Input);
 			}
 
 			InputVariables = inputVariables;
@@ -287,7 +287,7 @@ namespace Renravel.UI.View.ProcessEditor
 			if(ExternalProcessDefinition != null)
 			{
 				ExternalProcessParameterCollection outputParameters = ExternalProcessDefinition.OutputParameters;
-				outputVariables = InitializeVariablesFromParameters(assignments, outputParameters, VariableType.Out);
+				outputVariables = InitializeVariablesFromParameters(assignments, outputParameters, VariableType.Output);
 			}
 
 			OutputVariables = outputVariables;

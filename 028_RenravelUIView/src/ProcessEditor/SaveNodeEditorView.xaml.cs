@@ -32,7 +32,7 @@ namespace Renravel.UI.View.ProcessEditor
           return;
         }
         DataContext = value;
-        OnPropertyChanged(PropertyNames.ViewModel);
+        OnPropertyChanged(nameof(ViewModel));
       }
     }
 

@@ -42,9 +42,9 @@ namespace Renravel.UI.View.ProcessEditor
       private set
       {
         if (Equals(_addButtonCommand, value)) return;
-        OnPropertyChanging(PropertyNames.AddButtonCommand);
+        OnPropertyChanging(nameof(AddButtonCommand));
         _addButtonCommand = value;
-        OnPropertyChanged(PropertyNames.AddButtonCommand);
+        OnPropertyChanged(nameof(AddButtonCommand));
       }
     }
 
@@ -59,12 +59,12 @@ namespace Renravel.UI.View.ProcessEditor
       }
       private set
       {
-        OnPropertyChanging(PropertyNames.RemoveEntityCommand);
+        OnPropertyChanging(nameof(RemoveEntityCommand));
 
         if (Equals(RemoveEntityCommand, value)) return;
 
         _removeEntityCommand = value;
-        OnPropertyChanged(PropertyNames.RemoveEntityCommand);
+        OnPropertyChanged(nameof(RemoveEntityCommand));
       }
     }
 
@@ -80,9 +80,9 @@ namespace Renravel.UI.View.ProcessEditor
       private set
       {
         if (_isAddMode == value) return;
-        OnPropertyChanging(PropertyNames.IsAddMode);
+        OnPropertyChanging(nameof(IsAddMode));
         _isAddMode = value;
-        OnPropertyChanged(PropertyNames.IsAddMode);
+        OnPropertyChanged(nameof(IsAddMode));
         // Add is only enabled outside add mode and OK's rule switches with the mode, so both must
         // re-query when the mode flips.
         AddButtonCommand.RaiseCanExecuteChanged();
@@ -99,9 +99,9 @@ namespace Renravel.UI.View.ProcessEditor
       set
       {
         if (string.Equals(_entityExpressionString, value, StringComparison.Ordinal)) return;
-        OnPropertyChanging(PropertyNames.EntityExpressionString);
+        OnPropertyChanging(nameof(EntityExpressionString));
         _entityExpressionString = value;
-        OnPropertyChanged(PropertyNames.EntityExpressionString);
+        OnPropertyChanged(nameof(EntityExpressionString));
         // OK in add mode depends on the typed text, so every edit re-evaluates it.
         OkButtonCommand.RaiseCanExecuteChanged();
       }
@@ -121,10 +121,10 @@ namespace Renravel.UI.View.ProcessEditor
 
       set
       {
-        OnPropertyChanging(PropertyNames.SourceNode);
+        OnPropertyChanging(nameof(SourceNode));
         if (Equals(SourceNode, value)) return;
         base.SourceNode = value;
-        OnPropertyChanged(PropertyNames.SourceNode);
+        OnPropertyChanged(nameof(SourceNode));
       }
     }
 
@@ -137,9 +137,9 @@ namespace Renravel.UI.View.ProcessEditor
       private set
       {
         if (string.Equals(_currentUserVariableName, value, StringComparison.Ordinal)) return;
-        OnPropertyChanging(PropertyNames.CurrentUserVariableName);
+        OnPropertyChanging(nameof(CurrentUserVariableName));
         _currentUserVariableName = value;
-        OnPropertyChanged(PropertyNames.CurrentUserVariableName);
+        OnPropertyChanged(nameof(CurrentUserVariableName));
       }
     }
     #endregion Public Properties

@@ -33,7 +33,7 @@ namespace Renravel.UI.View.ProcessEditor
           return;
         }
         DataContext = value;
-        OnPropertyChanged(PropertyNames.ViewModel);
+        OnPropertyChanged(nameof(ViewModel));
       }
     }
 

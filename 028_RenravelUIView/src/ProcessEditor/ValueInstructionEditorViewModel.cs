@@ -1058,7 +1058,7 @@ namespace Renravel.UI.View.ProcessEditor
         #region Overridden Methods
 
         /// <inheritdoc />
-        public override void OnPropertyChanged(string propertyName)
+        public override void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {
             base.OnPropertyChanged(propertyName);
 

@@ -633,7 +633,7 @@ namespace Renravel.UI.View.ProjectEditor
                                                                                                   .LibraryDco);
             }
 
-            ProjectWorkspace.InitializeProjectView(ServiceFactory.Current.Create<IRegionManager>(),
+            ProjectChooser.ProjectLoader.LoadProject(ServiceFactory.Current.Create<IRegionManager>(),
                                                    ProjectDefinition.ProjectDco,
                                                    OperatingContext);
 
@@ -655,7 +655,7 @@ namespace Renravel.UI.View.ProjectEditor
             {
                 var lastLoadedProject = ProjectDefinitionService.Current.RetrieveLastLoadedProjectDco();
                 if (lastLoadedProject != null)
-                    ProjectWorkspace.LoadProject(lastLoadedProject, OperatingContext, true);
+                    ProjectChooser.ProjectLoader.LoadProject(lastLoadedProject, OperatingContext, true);
             }
         }
 

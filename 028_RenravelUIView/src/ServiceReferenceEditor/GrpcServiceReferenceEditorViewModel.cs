@@ -12,6 +12,7 @@ using Renravel.UI.Common.UserControls;
 using System.ComponentModel;
 using Renravel.Common.Identifiers;
 using Renravel.UI.View.EntityEditor;
+using MiriRa.Taxonomy;
 
 namespace Renravel.UI.View.ServiceReferenceEditor
 {

@@ -12,6 +12,11 @@ namespace Renravel.UI.View.Settings
 
         public Identifier Id { get; }
 
+        /// <summary>
+        /// The entity property offered; null for the placeholder and system identifier entries.
+        /// </summary>
+        public EntityDefinitionProperty Property { get; }
+
         public PropertyOption(string name, Identifier id = null)
         {
             Name = name;
@@ -21,6 +26,7 @@ namespace Renravel.UI.View.Settings
         public PropertyOption(EntityDefinitionProperty property)
             : this(property.Name, property.Id)
         {
+            Property = property;
         }
     }
 }

@@ -5,6 +5,7 @@ using System.Windows.Media;
 using System.Windows.Interactivity;
 using MiriRa.Validation;
 using Task = System.Threading.Tasks.Task;
+using ValidationResult = MiriRa.Validation.ValidationResult;
 
 namespace Renravel.UI.View.Validation
 {

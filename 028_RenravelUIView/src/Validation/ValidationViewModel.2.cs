@@ -299,7 +299,7 @@ namespace Renravel.UI.View.Validation
                 return;
             }
 
-            var option = SeverityFilterOptions.FirstOrDefault(o => o.Severity == validationSeverity) ?? SeverityFilterOptions.FirstOrDefault(o => o.Severity == ValidationSeverity.None);
+            var option = SeverityFilterOptions.FirstOrDefault(o => o.Severity == validationSeverity) ?? SeverityFilterOptions.FirstOrDefault(o => o.Severity == ValidationSeverity.AllItems);
 
             SeverityFilterOption = option;
         }
@@ -384,7 +384,7 @@ namespace Renravel.UI.View.Validation
         {
             // The current severity is read before Clear so the same filter can be reselected after
             // the options are rebuilt.
-            var severity = SeverityFilterOption?.Severity ?? ValidationSeverity.None;
+            var severity = SeverityFilterOption?.Severity ?? ValidationSeverity.AllItems;
             SeverityFilterOptions.Clear();
             var options = new List<SeverityFilterOption>();
 
@@ -394,7 +394,7 @@ namespace Renravel.UI.View.Validation
                 // counted under each of those flags, so option counts can add up to more than the
                 // total.
                 var count = ValidationResults.Count(result => ((ValidationSeverity) result.Severity).HasFlag((ValidationSeverity) validationSeverity));
-                var isNoneEntry = (ValidationSeverity) validationSeverity == ValidationSeverity.None;
+                var isNoneEntry = (ValidationSeverity) validationSeverity == ValidationSeverity.AllItems;
 
                 // Options with no results are skipped, but "None" is always listed. It serves as
                 // the show-all entry and fallback.
@@ -411,7 +411,7 @@ namespace Renravel.UI.View.Validation
             // Options are sorted by Description, not by enum value.
             SeverityFilterOptions.AddRange(options.OrderBy(option => option.Description));
             var currentOption = SeverityFilterOptions.FirstOrDefault(option => option.Severity == severity);
-            var none = SeverityFilterOptions.FirstOrDefault(option => option.Severity == ValidationSeverity.None);
+            var none = SeverityFilterOptions.FirstOrDefault(option => option.Severity == ValidationSeverity.AllItems);
             // Assigning a different option triggers UpdateFilteredResults. If the previous
             // severity still exists, the option is reselected; if not, the filter falls back to
             // "None".
@@ -601,7 +601,7 @@ namespace Renravel.UI.View.Validation
         /// </summary>
         private bool FilterFunction(ValidationResult o)
         {
-            return (SeverityFilterOption == null) || (SeverityFilterOption.Severity == ValidationSeverity.None) || ((ValidationSeverity) o.Severity).HasFlag((ValidationSeverity) SeverityFilterOption.Severity);
+            return (SeverityFilterOption == null) || (SeverityFilterOption.Severity == ValidationSeverity.AllItems) || ((ValidationSeverity) o.Severity).HasFlag((ValidationSeverity) SeverityFilterOption.Severity);
         }
         #endregion
     }

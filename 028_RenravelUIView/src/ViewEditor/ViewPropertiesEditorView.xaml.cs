@@ -28,7 +28,7 @@ namespace Renravel.UI.View.ViewEditor
                 // property always agree.
                 base.DataContext = value;
 
-                __NotifyChanges(model => model.ViewModel);
+                OnPropertyChanged(nameof(ViewModel));
             }
         }
 

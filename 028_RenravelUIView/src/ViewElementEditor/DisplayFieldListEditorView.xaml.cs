@@ -25,7 +25,7 @@ namespace Renravel.UI.View.ViewElementEditor
 					return;
 				}
 				DataContext = value;
-				FirePropertyChanged (() => ViewModel);
+				OnPropertyChanged(() => ViewModel);
 			}
 		}
 

@@ -23,6 +23,7 @@ using MiriRa.TypeDefinition;
 using Mindscape.WpfDiagramming;
 using Renravel.Infrastructure.Navigation;
 using Renravel.UI.Common.UserControls.ViewEditor;
+using Renravel.Dal.Interface.DataCarrier.Project;
 
 namespace Renravel.UI.View.ViewElementPackEditor
 {

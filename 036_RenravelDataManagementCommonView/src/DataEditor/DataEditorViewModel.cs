@@ -182,7 +182,7 @@ namespace Renravel.DataManagement.Common.View.DataEditor
 				var dependentEntities = new List<INamespaceProvider>();
 				// One-to-one and one-to-many entries belong to their parent entry, so no search is
 				// made for other entities that reference them.
-				if (this.RelationshipType != DataValueColumnType.OneToOne && this.RelationshipType != DataValueColumnType.OneToMany)
+				if (this.RelationshipType != DataValueColumnType.Child && this.RelationshipType != DataValueColumnType.ChildList)
 				{
 					dependentEntities = this.FindDependentEntities(dataEntryToDelete);
 				}
@@ -300,7 +300,7 @@ namespace Renravel.DataManagement.Common.View.DataEditor
 			// Rows in these relationship types come from other entities in the graph, so this
 			// editor never checks out its own entity for them. Edits there always report that no
 			// change is allowed.
-			if (this.RelationshipType == DataValueColumnType.ManyToMany || this.RelationshipType == DataValueColumnType.ManyToOne)
+			if (this.RelationshipType == DataValueColumnType.EntityList || this.RelationshipType == DataValueColumnType.Entity)
 			{
 				return false;
 			}
@@ -417,7 +417,7 @@ namespace Renravel.DataManagement.Common.View.DataEditor
 				if (this.SelectedDataEntryViewItem != null)
 				{
 					this.SelectedDataEntryViewItem.IsPlaceHolder = false;
-					if (this.RelationshipType == DataValueColumnType.ManyToMany)
+					if (this.RelationshipType == DataValueColumnType.EntityList)
 					{
 						this.SelectedDataEntryViewItem.IsSelected = !this.SelectedDataEntryViewItem.IsSelected;
 					}
@@ -444,7 +444,7 @@ namespace Renravel.DataManagement.Common.View.DataEditor
 			{
 				// A simple table gets a blank input row only at the top level. One-to-many always
 				// keeps one placeholder, and one-to-one adds a row only when the list is empty.
-				if (this.RelationshipType == DataValueColumnType.Simple && this.ParentDataEntry == null)
+				if (this.RelationshipType == DataValueColumnType.None && this.ParentDataEntry == null)
 				{
 					// If there isn't already an empty row
 					if (!this.DataEntryViewItems.Any(dataEntryViewItem => dataEntryViewItem.IsPlaceHolder))
@@ -453,7 +453,7 @@ namespace Renravel.DataManagement.Common.View.DataEditor
 					}
 				}
 
-				if (this.RelationshipType == DataValueColumnType.OneToMany)
+				if (this.RelationshipType == DataValueColumnType.ChildList)
 				{
 					// If there isn't already an empty column
 					if (!this.DataEntryViewItems.Any(dataEntryViewItem => dataEntryViewItem.IsPlaceHolder))
@@ -462,7 +462,7 @@ namespace Renravel.DataManagement.Common.View.DataEditor
 					}
 				}
 
-				if (this.RelationshipType == DataValueColumnType.OneToOne)
+				if (this.RelationshipType == DataValueColumnType.Child)
 				{
 					// One-to-one holds at most one related entry, so a placeholder is added only
 					// when there are no rows at all.
@@ -504,7 +504,7 @@ namespace Renravel.DataManagement.Common.View.DataEditor
 				this.Initialize();
 
 				// A simple table is forced read-only when its entity is implicit or derived.
-				if (!this.IsReadOnly && this.RelationshipType == DataValueColumnType.Simple)
+				if (!this.IsReadOnly && this.RelationshipType == DataValueColumnType.None)
 				{
 					var entityType = EntityDefinitionService.Current.DetermineEntityType(this.ModelDefinition, this.OperatingContext);
 
@@ -643,7 +643,7 @@ namespace Renravel.DataManagement.Common.View.DataEditor
 
 			// For simple rows the entry being deleted is removed below through this editor's own
 			// model definition, so it is not added to the entities to check out.
-			if (this.RelationshipType != DataValueColumnType.Simple)
+			if (this.RelationshipType != DataValueColumnType.None)
 			{
 				entities.Add(dataEntryToDelete.Owner);
 				entries.Add(dataEntryToDelete);
@@ -651,7 +651,7 @@ namespace Renravel.DataManagement.Common.View.DataEditor
 
 			AddAllRelatedEntityDataEntries(dataEntryToDelete, entries, entities);
 
-			if (this.RelationshipType == DataValueColumnType.OneToOne || this.RelationshipType == DataValueColumnType.OneToMany)
+			if (this.RelationshipType == DataValueColumnType.Child || this.RelationshipType == DataValueColumnType.ChildList)
 			{
 				// The parent owner must also be checked out, because deleting a child entry
 				// changes the parent's reference value.
@@ -664,7 +664,7 @@ namespace Renravel.DataManagement.Common.View.DataEditor
 				{
 					this.SourceEditor.CheckOut();
 
-					if (this.RelationshipType == DataValueColumnType.OneToOne || this.RelationshipType == DataValueColumnType.OneToMany)
+					if (this.RelationshipType == DataValueColumnType.Child || this.RelationshipType == DataValueColumnType.ChildList)
 					{
 						// The parent owner is added again here, so it can appear twice in the loop
 						// below. The loop's check-out and clone steps then run twice for it.
@@ -715,7 +715,7 @@ namespace Renravel.DataManagement.Common.View.DataEditor
 					// can be changed. The change event still fires either way.
 					if (this.CheckOut())
 					{
-						if (this.RelationshipType == DataValueColumnType.OneToOne || this.RelationshipType == DataValueColumnType.OneToMany)
+						if (this.RelationshipType == DataValueColumnType.Child || this.RelationshipType == DataValueColumnType.ChildList)
 						{
 							dataEntryViewItem.IsSelected = false;
 						}
@@ -797,7 +797,7 @@ namespace Renravel.DataManagement.Common.View.DataEditor
 			// the first value edit, so it is kept and another blank row is added.
 			var dataEntryViewItem = new DataEntryViewItem(dataEntry, this.RelationshipType) { IsPlaceHolder = true };
 
-			if (this.RelationshipType == DataValueColumnType.OneToOne || this.RelationshipType == DataValueColumnType.OneToMany)
+			if (this.RelationshipType == DataValueColumnType.Child || this.RelationshipType == DataValueColumnType.ChildList)
 			{
 				dataEntryViewItem.PropertyChanged += this.DataEntryViewItemPropertyChanged;
 			}
@@ -971,7 +971,7 @@ namespace Renravel.DataManagement.Common.View.DataEditor
 
 			this.DataEntryViewItems = new ObservableCollection<DataEntryViewItem>();
 
-			if (this.RelationshipType == DataValueColumnType.OneToOne || this.RelationshipType == DataValueColumnType.OneToMany)
+			if (this.RelationshipType == DataValueColumnType.Child || this.RelationshipType == DataValueColumnType.ChildList)
 			{
 				// The editor navigates back when the parent no longer holds the property. Binding
 				// then stops, and the change monitors stay paused.
@@ -984,7 +984,7 @@ namespace Renravel.DataManagement.Common.View.DataEditor
 
 				if (dataValue != null && dataValue.Value != null)
 				{
-					if (this.RelationshipType == DataValueColumnType.OneToOne && dataValue.Value != null)
+					if (this.RelationshipType == DataValueColumnType.Child && dataValue.Value != null)
 					{
 						this.BindParentEvent(dataValue.Value);
 					}
@@ -1002,7 +1002,7 @@ namespace Renravel.DataManagement.Common.View.DataEditor
 					}
 				}
 			}
-			else if (this.RelationshipType != DataValueColumnType.ManyToMany && this.RelationshipType != DataValueColumnType.ManyToOne)
+			else if (this.RelationshipType != DataValueColumnType.EntityList && this.RelationshipType != DataValueColumnType.Entity)
 			{
 				foreach (var dataEntry in this.ModelDefinition.DataEntries)
 				{ // Bind to existing data

@@ -207,7 +207,7 @@ namespace Renravel.DataManagement.Common.View.DatabaseSettingsView
                 }
                 catch (Exception ex)
                 {
-                    DatabaseUpdateStatus = DatabaseUpdateStatus.Failure;
+                    DatabaseUpdateStatus = DatabaseUpdateStatus.Error;
                     OnPropertyChanged(nameof(DatabaseUpdateStatus));
 
                     UpdateDatabaseCommand.RaiseCanExecuteChanged();
@@ -227,7 +227,7 @@ namespace Renravel.DataManagement.Common.View.DatabaseSettingsView
             {
                 IsUpdatingDatabase = false;
 
-                DatabaseUpdateStatus = DatabaseUpdateStatus.Failure;
+                DatabaseUpdateStatus = DatabaseUpdateStatus.Error;
                 OnPropertyChanged(nameof(DatabaseUpdateStatus));
 
                 UpdateDatabaseCommand.RaiseCanExecuteChanged();
@@ -244,7 +244,7 @@ namespace Renravel.DataManagement.Common.View.DatabaseSettingsView
             // false for OnBuildRunException and the finish handler.
             IsDatabaseBuildSuccessful = false;
             IsUpdatingDatabase = true;
-            DatabaseUpdateStatus = DatabaseUpdateStatus.Loading;
+            DatabaseUpdateStatus = DatabaseUpdateStatus.Begin;
             OnPropertyChanged(nameof(DatabaseUpdateStatus));
             UpdateDatabaseCommand.RaiseCanExecuteChanged();
 
@@ -274,7 +274,7 @@ namespace Renravel.DataManagement.Common.View.DatabaseSettingsView
                 }
 
                 IsUpdatingDatabase = false;
-                DatabaseUpdateStatus = DatabaseUpdateStatus.Failure;
+                DatabaseUpdateStatus = DatabaseUpdateStatus.Error;
                 OnPropertyChanged(nameof(DatabaseUpdateStatus));
                 UpdateDatabaseCommand.RaiseCanExecuteChanged();
 
@@ -311,11 +311,11 @@ namespace Renravel.DataManagement.Common.View.DatabaseSettingsView
 
             switch (statusDatum.Status)
             {
-                case DatabaseUpdateStatus.Success:
+                case DatabaseUpdateStatus.Complete:
                     IsUpdatingDatabase = false;
                     UpdateDatabaseCommand.RaiseCanExecuteChanged();
                     break;
-                case DatabaseUpdateStatus.Failure:
+                case DatabaseUpdateStatus.Error:
                     IsUpdatingDatabase = false;
                     UpdateDatabaseCommand.RaiseCanExecuteChanged();
                     break;

@@ -144,7 +144,7 @@ namespace Renravel.UI
 							{
 								CompositeEventBase<RenravelStartupStatusEvent, RenravelStartupStatusEventData>.PublishEvent(
 									new RenravelStartupStatusEventData("Loading project " + projectToBeLoaded.Name));
-								ProjectDefinitionService.Current.OpenProject(projectToBeLoaded, GlobalContext.Current);
+								ProjectDefinitionService.Current.LoadProjectDefinition(projectToBeLoaded.LocationDco, projectToBeLoaded, GlobalContext.Current);
 								BackgroundTaskUtil.ExecuteAsync(() => ProjectDefinitionService.Current.EnsureVersionControlConfigured(ProjectDefinition.Current));
 							}
 							else
