@@ -60,7 +60,7 @@ namespace Mindscape.WpfDiagramming
     }
 
     /// <summary>Shows one node: its content is the node.</summary>
-    public partial class DiagramNodeElement : ContentControl
+    public partial class DiagramNodeElement : DiagramElement
     {
         public IDiagramNode Node => Content as IDiagramNode;
     }

@@ -163,7 +163,7 @@ namespace Mindscape.WpfDiagramming.Foundation
     }
 
     /// <summary>Base of nodes and connections: property change notification and the diagram holding them.</summary>
-    public abstract class DiagramElement : IDiagramElement
+    public abstract class DiagramModelElement : IDiagramElement
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -176,7 +176,7 @@ namespace Mindscape.WpfDiagramming.Foundation
     }
 
     /// <summary>A node: bounds, z-order, data and its connection points.</summary>
-    public class DiagramNode : DiagramElement, IDiagramNode
+    public class DiagramNode : DiagramModelElement, IDiagramNode
     {
         private readonly List<DiagramConnectionPoint> _connectionPoints = new List<DiagramConnectionPoint>();
         private Rect _bounds;
@@ -242,7 +242,7 @@ namespace Mindscape.WpfDiagramming.Foundation
     /// A connection between two connection points. While it belongs to a diagram it is listed in the
     /// Connections of both its points.
     /// </summary>
-    public class DiagramConnection : DiagramElement, IDiagramConnection
+    public class DiagramConnection : DiagramModelElement, IDiagramConnection
     {
         private DiagramConnectionPoint _fromConnectionPoint;
         private DiagramConnectionPoint _toConnectionPoint;

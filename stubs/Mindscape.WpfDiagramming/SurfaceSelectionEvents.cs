@@ -7,7 +7,7 @@ using System.Windows.Input;
 
 namespace Mindscape.WpfDiagramming
 {
-    public class MarqueeDragDeltaEventArgs : EventArgs
+    public partial class MarqueeDragDeltaEventArgs : EventArgs
     {
         public MarqueeDragDeltaEventArgs(Rect marquee) { Marquee = marquee; }
         public Rect Marquee { get; }
@@ -31,7 +31,7 @@ namespace Mindscape.WpfDiagramming
         public event EventHandler<MarqueeDragCompletedEventArgs> MarqueeDragCompleted;
 
         /// <summary>Raises SelectedElementChanged and SelectedElementsChanged after the selection changed.</summary>
-        protected void OnSelectionChanged()
+        protected internal void OnSelectionChanged()
         {
             SelectedElementChanged?.Invoke(this, new PropertyChangedEventArgs("SelectedElement"));
             SelectedElementsChanged?.Invoke(this, EventArgs.Empty);
@@ -48,7 +48,9 @@ namespace Mindscape.WpfDiagramming
             base.OnMouseMove(e);
             if (marqueeStart is Point start && e.LeftButton == MouseButtonState.Pressed)
             {
-                MarqueeDragDelta?.Invoke(this, new MarqueeDragDeltaEventArgs(new Rect(start, e.GetPosition(this))));
+                var args = new MarqueeDragDeltaEventArgs(new Rect(start, e.GetPosition(this)));
+                FindContainedElements(args);
+                MarqueeDragDelta?.Invoke(this, args);
             }
         }
 

@@ -116,9 +116,9 @@ namespace Mindscape.WpfDiagramming
 
         private void OnNodesChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            foreach (var node in (e.OldItems ?? new object[0]).OfType<DiagramElement>())
+            foreach (var node in (e.OldItems ?? new object[0]).OfType<DiagramModelElement>())
                 node.Diagram = null;
-            foreach (var node in (e.NewItems ?? new object[0]).OfType<DiagramElement>())
+            foreach (var node in (e.NewItems ?? new object[0]).OfType<DiagramModelElement>())
                 node.Diagram = this;
         }
 

@@ -28,6 +28,13 @@ namespace MiriRa.Process
         Display = 8192,
         Language = 16384,
         WriteToEntity = 32768,
-        ReadFromEntity = 65536
+        ReadFromEntity = 65536,
+        ActionProcess = 131072,
+        Api = 262144,
+        EventMappings = 524288,
+        HeaderEvents = 1048576,
+        QueryService = 2097152,
+        Representational = 4194304,
+        UserInterface = 8388608
     }
 }

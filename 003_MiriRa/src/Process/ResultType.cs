@@ -17,6 +17,7 @@ namespace MiriRa.Process
         Array,
         Default = 3,
         All = 4,
-        Last = 5
+        Last = 5,
+        SingleOrDefault = 6
     }
 }

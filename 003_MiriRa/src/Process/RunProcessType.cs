@@ -46,6 +46,12 @@ namespace MiriRa.Process
         DataTransferInstance,
 
         [FriendlyName("process that belongs to an external reference")]
-        ExternalReference
+        ExternalReference,
+
+        [FriendlyName("process that belongs to a state machine.")]
+        StateMachineProcessType,
+
+        [FriendlyName("process on an specific instance of a state machine.")]
+        StateMachineProcessInstance
     }
 }

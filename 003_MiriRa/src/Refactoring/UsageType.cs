@@ -22,6 +22,8 @@ namespace MiriRa.Refactoring
         ReferenceDescendant = 512,
         ReverseStandardAssociationsOnly = 1024,
         Runtime = 2048,
-        Type = 4096
+        Type = 4096,
+        ExternalProcessUsage = 8192,
+        Simple = 16384
     }
 }

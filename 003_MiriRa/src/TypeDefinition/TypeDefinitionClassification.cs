@@ -96,6 +96,13 @@ namespace MiriRa.TypeDefinition
         DataTransfer = 0x00080000,
         ConstSimple = 0x00100000,
         Enumerations = 0x00200000,
-        ServicesEnumerations = 0x00400000
+        ServicesEnumerations = 0x00400000,
+        // Names 028 uses.
+        Audit = 0x00800000,
+        Complex = 0x01000000,
+        ComplexNullable = 0x02000000,
+        EnumerationEntity = 0x04000000,
+        Interface = 0x08000000,
+        Version = 0x10000000
     }
 }

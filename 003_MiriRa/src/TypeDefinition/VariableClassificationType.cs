@@ -23,5 +23,22 @@ namespace MiriRa.TypeDefinition
         IdentityToken = 0x80,
         Nested = 0x100,
         Internal = 0x200,
+        // Names 028 uses.
+        Backing = 0x400,
+        Context = 0x800,
+        EnumerableList = 0x1000,
+        FormElement = 0x2000,
+        InputOrOutput = 0x4000,
+        IsRemotable = 0x8000,
+        IsSystemProvided = 0x10000,
+        List = 0x20000,
+        OnceCreated = 0x40000,
+        PersistKey = 0x80000,
+        Public = 0x100000,
+        Reference = 0x200000,
+        ReturnFromAction = 0x400000,
+        Transient = 0x800000,
+        ValidationInfo = 0x1000000,
+        Validations = 0x2000000,
     }
 }

@@ -37,6 +37,18 @@ namespace MiriRa.WebService
 
         #endregion
 
+        /// <summary>
+        /// An item for the given parameter type (a type definition or data transfer), under its id.
+        /// </summary>
+        public ParameterTypeItem(IIdentifierProvider parameterType, string name, string displayName, typedef.NamespaceInfo @namespace)
+            : base(parameterType.Id)
+        {
+            ParameterType = parameterType;
+            Name = name;
+            DisplayName = displayName;
+            Namespace = @namespace;
+        }
+
         public virtual string QualifiedName
         {
             get

@@ -144,7 +144,15 @@ namespace Renravel.Infrastructure.Composition
 		/// <param name="collectionToMonitor">The collection to monitor.</param>
 		public void MonitorCollection<TCollection, TItem>(TCollection collectionToMonitor)
 			where TCollection : IEnumerable<TItem>, INotifyCollectionChanged
-			where TItem : INotifyPropertyChanged
+		{
+			MonitorCollection((INotifyCollectionChanged)collectionToMonitor);
+		}
+
+		/// <summary>
+		/// Monitors the provided collection and those of its items that notify property changes.
+		/// </summary>
+		/// <param name="collectionToMonitor">The collection to monitor.</param>
+		public void MonitorCollection(INotifyCollectionChanged collectionToMonitor)
 		{
 			try
 			{
@@ -157,7 +165,7 @@ namespace Renravel.Infrastructure.Composition
 				if (!CollectionsBeingMonitored.Contains(collectionToMonitor))
 				{
 					CollectionsBeingMonitored.Add(collectionToMonitor);
-					StartItemMonitoring(collectionToMonitor, NotifyCollectionChangedAction.Add);
+					StartItemMonitoring((IEnumerable)collectionToMonitor, NotifyCollectionChangedAction.Add);
 				}
 			}
 			catch (Exception ex)

@@ -410,6 +410,53 @@ namespace Renravel.Infrastructure.Composition
             OnPropertyChanging(PropertyNameOf(propertyExpression));
         }
 
+        /// <summary>
+        /// Writes the field and raises PropertyChanging/PropertyChanged when the value changes.
+        /// </summary>
+        protected bool SetProperty<T>(ref T storage, T value, [CallerMemberName] string propertyName = null)
+        {
+            if (EqualityComparer<T>.Default.Equals(storage, value))
+            {
+                return false;
+            }
+            OnPropertyChanging(propertyName);
+            storage = value;
+            OnPropertyChanged(propertyName);
+            return true;
+        }
+
+        /// <summary>
+        /// As above; also raises PropertyChanged for the properties that depend on this one.
+        /// </summary>
+        protected bool SetProperty<T>(ref T storage, T value, Expression<Func<object>> dependentProperty, Expression<Func<object>> otherDependentProperty = null, [CallerMemberName] string propertyName = null)
+        {
+            if (!SetProperty(ref storage, value, propertyName))
+            {
+                return false;
+            }
+            OnPropertyChanged(dependentProperty);
+            if (otherDependentProperty != null)
+            {
+                OnPropertyChanged(otherDependentProperty);
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Hands a changed value to the setter of the model that holds it, raising PropertyChanging/PropertyChanged.
+        /// </summary>
+        protected bool SetProperty<TValue, TTarget>(TValue currentValue, TValue value, TTarget target, Action<TTarget, TValue> setter, [CallerMemberName] string propertyName = null)
+        {
+            if (EqualityComparer<TValue>.Default.Equals(currentValue, value))
+            {
+                return false;
+            }
+            OnPropertyChanging(propertyName);
+            setter(target, value);
+            OnPropertyChanged(propertyName);
+            return true;
+        }
+
         static string PropertyNameOf<TProperty>(Expression<Func<TProperty>> propertyExpression)
         {
             var body = propertyExpression.Body is UnaryExpression unary ? unary.Operand : propertyExpression.Body;

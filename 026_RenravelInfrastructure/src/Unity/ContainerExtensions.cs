@@ -59,9 +59,8 @@ namespace Unity
                         viewModelClassName = viewModelClassName.Remove(0, 1);
                     }
 
-                    // Every "Model" is removed, not just the suffix: OrderViewModel becomes
-                    // OrderView, but ModelEditorViewModel becomes EditorView.
-                    var viewClassName = viewModelClassName.Replace("Model", string.Empty);
+                    // Only the trailing "Model" of "ViewModel" is removed: OrderViewModel becomes OrderView.
+                    var viewClassName = viewModelClassName.EndsWith("ViewModel") ? viewModelClassName.Remove(viewModelClassName.Length - 5) : viewModelClassName;
                     var nameSpaceName = viewModelInterfaceType.Namespace;
                     var viewModelFullName = nameSpaceName + "." + viewModelClassName;
                     var viewFullName = nameSpaceName + "." + viewClassName;

@@ -61,7 +61,7 @@ namespace Renravel.UI.View.EntityEditor
             base.InitializeModel(navigationContext);
 
             var navParams = new CategoryIconEditorNavigationParameters(navigationContext.Parameters);
-            var tag = new Tag(navParams.CategoryName, TagType.FixedTag);
+            var tag = new Tag(navParams.CategoryName, TagType.Category);
             var library =
                 ProjectDefinition.Current.Libraries.FirstOrDefault(libraryDefinition => libraryDefinition.Id == navParams.LibraryId)
                     .IfNotNull(_ => _.LibraryDco);

@@ -1137,7 +1137,7 @@ namespace Renravel.UI.View.EntityEditor
                                        };
 
             // We need to fill in the tag details here (version and token)
-            entityDefinition.Tags.Add(new Tag(parameters.CategoryName, TagType.System));
+            entityDefinition.Tags.Add(new Tag(parameters.CategoryName, TagType.Category));
             entityDefinition.Refresh();
 
             this.UpdateProperties(entityDefinition);

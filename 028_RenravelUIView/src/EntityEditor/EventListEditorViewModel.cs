@@ -460,7 +460,7 @@ namespace Renravel.UI.View.EntityEditor
 
 			if (this.SourceEditor.SelectedProperty != null)
 			{
-				this.OnDeleteProcess((EventDefinition) o, CorrectionType.Reverse);
+				this.OnDeleteProcess((EventDefinition) o, CorrectionType.Reversal);
 			}
 		}
 
@@ -487,7 +487,7 @@ namespace Renravel.UI.View.EntityEditor
 		private void OnNavigateToReversalProcess(IEntityDataItem o)
 		{
 			var currentEvent = o as EventDefinition;
-			this.NavigateToProcessEditor(currentEvent, CorrectionType.Reverse);
+			this.NavigateToProcessEditor(currentEvent, CorrectionType.Reversal);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -554,7 +554,7 @@ namespace Renravel.UI.View.EntityEditor
 
 			// An existing correction process is opened by its Id. Otherwise a fresh Guid is
 			// passed, so the editor works on a process that does not exist yet.
-			if (drCorrectionType == CorrectionType.Reverse && eventDefinition.ReversalProcessDefinition != null)
+			if (drCorrectionType == CorrectionType.Reversal && eventDefinition.ReversalProcessDefinition != null)
 			{
 				processId = eventDefinition.ReversalProcessDefinition.Id;
 			}
@@ -602,7 +602,7 @@ namespace Renravel.UI.View.EntityEditor
 
 						if (currentEvent != null)
 						{
-							if (drCorrectionType == CorrectionType.Reverse)
+							if (drCorrectionType == CorrectionType.Reversal)
 							{
 								// The "as" cast leaves the reference null when the added process
 								// is not an ICorrectionProcessDefinition.

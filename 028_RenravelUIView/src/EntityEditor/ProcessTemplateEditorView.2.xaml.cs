@@ -503,7 +503,7 @@ namespace Renravel.UI.View.EntityEditor
                 OwnerEntity.LibraryDefinition.LibraryDco,OwnerEntity) { IsSignatureProvider = true};
                 
             ProcessDefinition.AddInputOutput("Validations", new ListTypeDefinition(new ValidationResultTypeDefinition()),
-                VariableType.Output, VariableClassificationType.Regular, false);
+                VariableType.Output, VariableClassificationType.None, false);
              
             var processModel = ProcessDefinition.RetrieveProcessModel();
             // The diagram context is pointed back at the definition before nodes are created on

@@ -223,7 +223,7 @@ namespace Renravel.UI.View.EntityEditor
                 });
             
             // Adding a tag is enabled only while a category tag exists (see CanAddTag).
-            this.AddTagCommand = new DelegateCommand(() => AddEditTag(null, TagType.Tag), CanAddTag);
+            this.AddTagCommand = new DelegateCommand(() => AddEditTag(null, TagType.Default), CanAddTag);
             // The current Category is passed in, so the dialog edits it when present and adds one
             // when it is null.
             this.EditCategoryCommand = new DelegateCommand(() => AddEditTag(Category, TagType.Category));

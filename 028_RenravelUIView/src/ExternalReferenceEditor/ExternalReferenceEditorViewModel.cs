@@ -639,7 +639,7 @@ namespace Renravel.UI.View.ExternalReferenceEditor
             var externalReferenceDefinition = new ExternalReferenceDefinition(null, id, libraryDefinition.LibraryDco, namespaceInfo);
 
             // Add the behavior category tag given by the navigation parameters
-            externalReferenceDefinition.Tags.Add(new Tag(navigationParameters.CategoryName, TagType.BehaviorCategory));
+            externalReferenceDefinition.Tags.Add(new Tag(navigationParameters.CategoryName, TagType.Category));
 
             InternalSetModelDefinition(externalReferenceDefinition);
             // A brand-new definition starts dirty so Save is enabled at once. HasNeverBeenSaved
@@ -708,7 +708,7 @@ namespace Renravel.UI.View.ExternalReferenceEditor
         private void UpdateCategoryTag()
         {
             // The first BehaviorCategory tag wins. With none present, CategoryTag becomes null.
-            CategoryTag = ModelDefinition.Tags.FirstOrDefault(tag => tag.TagType == TagType.BehaviorCategory)?.TagName;
+            CategoryTag = ModelDefinition.Tags.FirstOrDefault(tag => tag.TagType == TagType.Category)?.TagName;
         }
         #endregion
 

@@ -748,10 +748,10 @@ namespace Renravel.UI.View.NamespaceExplorer
             }
 
             // The connection list is materialised first, because removing items from
-            // DiagramModel.Nodes can change the collections being enumerated.
-            foreach (var connection in nsNode.ConnectionPoints.Select(point => point.Connections).ToList())
+            // DiagramModel.Connections can change the collections being enumerated.
+            foreach (var connection in nsNode.ConnectionPoints.SelectMany(point => point.Connections).ToList())
             {
-                DiagramModel.Nodes.Remove(connection);
+                DiagramModel.Connections.Remove(connection);
             }
 
             DiagramModel.Nodes.Remove(nsNode);

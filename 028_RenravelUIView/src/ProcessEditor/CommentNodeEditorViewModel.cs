@@ -94,7 +94,7 @@ namespace Renravel.UI.View.ProcessEditor
 
         private void IsDirtyCheck(object o, PropertyChangedEventArgs s)
         {
-            if (s.WasRaisedForProperty(() => Comment, () => IsTodo))
+            if (s.WasRaisedForProperty(nameof(Comment), nameof(IsTodo)))
                 MarkDirty();
         }
 

@@ -87,7 +87,7 @@ namespace Renravel.UI.View.ProcessEditor
 	/// <summary>
 	///   Gets the ArePropertiesPresent.
 	/// </summary>
-	public bool ArePropertiesPresent => TypeDefinition is {TypeInitializationMode: TypeInitializationMode.Automatic or TypeInitializationMode.Custom};
+	public bool ArePropertiesPresent => TypeDefinition is {TypeInitializationMode: TypeInitializationMode.Simple or TypeInitializationMode.Complex};
     
     /// <summary>
     ///   Initializes a new instance of the <see cref="CreateNodeEditorViewModel" /> class.
@@ -208,7 +208,7 @@ namespace Renravel.UI.View.ProcessEditor
              itemCollection.Add(viewModelItem);
           }
         }
-        else if (TypeDefinition.TypeInitializationMode == TypeInitializationMode.Automatic)
+        else if (TypeDefinition.TypeInitializationMode == TypeInitializationMode.Simple)
         {
           var viewModelItem = new PropertyViewItem("Value", TypeDefinition, string.Empty);
           itemCollection.Add(viewModelItem);

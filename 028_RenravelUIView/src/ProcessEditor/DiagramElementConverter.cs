@@ -1,5 +1,6 @@
 using MiriRa.Process;
 using Mindscape.WpfDiagramming.Foundation;
+using Mindscape.WpfDiagramming;
 using System;
 using System.Globalization;
 using System.Windows.Data;

@@ -514,14 +514,14 @@ namespace Renravel.UI.View.ProcessEditor
         switch (ModelDefinition.ModelType)
         {
           case ModelType.Entity:
-            SourceNode.RunProcessType = SourceNode.ModelVariableExpression != null ? RunProcessType.EntityProcessInstance : RunProcessType.EntityProcessType;
+            SourceNode.RunProcessType = SourceNode.ModelVariableExpression != null ? RunProcessType.EntityInstance : RunProcessType.EntityStatic;
             break;
           case ModelType.View:
           case ModelType.DataTransfer:
-            SourceNode.RunProcessType = RunProcessType.DataTransferProcessInstance;
+            SourceNode.RunProcessType = RunProcessType.DataTransferInstance;
             break;
           case ModelType.ViewElement:
-            SourceNode.RunProcessType = RunProcessType.ViewElementProcessInstance;
+            SourceNode.RunProcessType = RunProcessType.Element;
             break;
           case ModelType.StateMachineDefinition:
             SourceNode.RunProcessType = SourceNode.ModelVariableExpression != null ? RunProcessType.StateMachineProcessInstance : RunProcessType.StateMachineProcessType;

@@ -30,11 +30,11 @@ namespace Renravel.UI.View.ProcessEditor
         public event EventHandler ChangeDetected;
 
         public ProcessDiagramElementChangeMonitor(
-            ObservableCollection<DiagramNode> diagramNodes,
-            ObservableCollection<DiagramConnection> diagramConnections)
+            ObservableCollection<IDiagramNode> diagramNodes,
+            ObservableCollection<IDiagramConnection> diagramConnections)
         {
-            MonitorCollection<ObservableCollection<DiagramNode>, DiagramNode>(diagramNodes);
-            MonitorCollection<ObservableCollection<DiagramConnection>, DiagramConnection>(diagramConnections);
+            MonitorCollection<ObservableCollection<IDiagramNode>, IDiagramNode>(diagramNodes);
+            MonitorCollection<ObservableCollection<IDiagramConnection>, IDiagramConnection>(diagramConnections);
             // Reporting starts enabled; items already in the collections are subscribed by
             // MonitorCollection before any change can arrive.
             this.HasChanges = true;

@@ -261,8 +261,8 @@ namespace Renravel.UI.View.ProcessEditor
                 DiagramNodeElement? nodeElement = boxElement as DiagramNodeElement;
                 DiagramConnectionElement? connectionElement = boxElement as DiagramConnectionElement;
 
-                if( ( nodeElement != null && pastedObjects.Contains( nodeElement.Node ) )
-                    || ( connectionElement != null && pastedObjects.Contains( connectionElement.Connection ) ) )
+                if( ( nodeElement != null && pastedObjects.Contains( nodeElement.Node as ISelectableElement ) )
+                    || ( connectionElement != null && pastedObjects.Contains( connectionElement.Connection as ISelectableElement ) ) )
                 {
                     boxElement.IsSelected = true;
                 }
@@ -385,6 +385,11 @@ namespace Renravel.UI.View.ProcessEditor
         }
 
         /// <summary>
+        /// The viewport can be refreshed once the surface's template (its scroll viewer) is applied.
+        /// </summary>
+        private bool DiagramSurface_CanRefreshViewport() => this.DiagramSurface.ScrollViewer != null;
+
+        /// <summary>
         /// Handles the Refresh Viewport initialization.
         /// </summary>
         private void DiagramSurface_RefreshViewport()
@@ -447,7 +452,7 @@ namespace Renravel.UI.View.ProcessEditor
         {
             if( sender is DiagramSurface surface )
             {
-                DiagramElementSelectableElementConverter converter = new DiagramElementSelectableElementConverter();
+                DiagramElementConverter converter = new DiagramElementConverter();
 
                 // The result is a lazy sequence; it is evaluated each time the view model
                 // enumerates it.

@@ -793,12 +793,12 @@ namespace Renravel.UI.View.ProcessEditor
         {
             switch (operatorType)
             {
-                case BooleanOperatorType.Equal:
-                case BooleanOperatorType.NotEqual:
-                case BooleanOperatorType.Greater:
-                case BooleanOperatorType.GreaterEqual:
-                case BooleanOperatorType.Less:
-                case BooleanOperatorType.LessEqual:
+                case BooleanOperatorType.IsEqualTo:
+                case BooleanOperatorType.IsNotEqualTo:
+                case BooleanOperatorType.IsGreaterThan:
+                case BooleanOperatorType.IsGreaterThanOrEqualTo:
+                case BooleanOperatorType.IsLessThan:
+                case BooleanOperatorType.IsLessThanOrEqualTo:
                 case BooleanOperatorType.Contains:
                 case BooleanOperatorType.StartsWith:
                 case BooleanOperatorType.EndsWith:

@@ -147,7 +147,7 @@ namespace Renravel.UI.View.ProcessEditor
                     // when the condition handler runs.
                     WhileCondition.LeftHandSideExpression = null;
                     WhileCondition.RightHandSideExpression = null;
-                    WhileCondition.OperatorType = BooleanOperatorType.NotEquals;
+                    WhileCondition.OperatorType = BooleanOperatorType.IsNotEqualTo;
                 }
                 else
                 {

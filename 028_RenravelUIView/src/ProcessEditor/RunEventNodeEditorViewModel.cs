@@ -48,10 +48,10 @@ namespace Renravel.UI.View.ProcessEditor
                 // screen, source or date is not shown or checked against the wrong type.
                 switch (RunEventType)
                 {
-                    case RunEventType.Event:
+                    case RunEventType.Entity:
                         ViewDefinition = null;
                         break;
-                    case RunEventType.BoundObjectEvent:
+                    case RunEventType.View:
                         // Setting EventSourceId to null also clears the parsed source variable,
                         // rebuilds the property list and clears the selected property.
                         EventSourceId = null;
@@ -59,7 +59,7 @@ namespace Renravel.UI.View.ProcessEditor
                         break;
                     // Navigation uses only the event source, so the screen, the selected property
                     // and the date are all cleared.
-                    case RunEventType.BoundObjectNavigation:
+                    case RunEventType.All:
                         ViewDefinition = null;
                         SelectedProcessProperty = null;
                         EffectiveDate = null;
@@ -280,7 +280,7 @@ namespace Renravel.UI.View.ProcessEditor
             // Initialize values for selected run event type
             switch (RunEventType)
             {
-                case RunEventType.Event:
+                case RunEventType.Entity:
                     {
                         SourceNode.EventSourceVariable = EventSourceVariable;
                         SourceNode.ProcessProperty = SelectedProcessProperty;
@@ -289,7 +289,7 @@ namespace Renravel.UI.View.ProcessEditor
                         SourceNode.InputVariableAssignments = ExtractInputVariablesForProcess();
                     }
                     break;
-                case RunEventType.BoundObjectEvent:
+                case RunEventType.View:
                     {
                         SourceNode.ViewDefinition = ViewDefinition;
                         SourceNode.ProcessProperty = SelectedProcessProperty;
@@ -297,7 +297,7 @@ namespace Renravel.UI.View.ProcessEditor
                         SourceNode.InputVariableAssignments = ExtractInputVariablesForProcess();
                     }
                     break;
-                case RunEventType.BoundObjectNavigation:
+                case RunEventType.All:
                     {
                         SourceNode.RegisterTargetVariableFromName(TargetVariable);
                         SourceNode.EventSourceVariable = EventSourceVariable;
@@ -314,7 +314,7 @@ namespace Renravel.UI.View.ProcessEditor
             
             switch (RunEventType)
             {
-                case RunEventType.Event:
+                case RunEventType.Entity:
                     {
                         // An empty property list fails even with a selection, so a selection left
                         // over from an earlier source cannot be confirmed.
@@ -322,12 +322,12 @@ namespace Renravel.UI.View.ProcessEditor
                             !ProcessProperties.IsNullOrEmpty() && (SelectedProcessProperty != null) && !string.IsNullOrWhiteSpace(EffectiveDate);
                     }
                     break;
-                case RunEventType.BoundObjectEvent:
+                case RunEventType.View:
                     {
                         result &= (ViewDefinition != null) && !ProcessProperties.IsNullOrEmpty() && (SelectedProcessProperty != null);
                     }
                     break;
-                case RunEventType.BoundObjectNavigation:
+                case RunEventType.All:
                     {
                         result &= (EventSourceVariable != null);
                             
@@ -341,7 +341,7 @@ namespace Renravel.UI.View.ProcessEditor
         protected override void InitializeNodeEditorViewModel()
         {
             AvailableEventTypes = (ProcessOwnerModelType == ModelType.Module ? 
-                EnumDescription.RetrieveEnumDescriptions(new List<RunEventType>() { RunEventType.BoundObjectEvent }, true) :
+                EnumDescription.RetrieveEnumDescriptions(new List<RunEventType>() { RunEventType.View }, true) :
                 EnumDescription.RetrieveEnumDescriptions<RunEventType>()).ToObservable();
             // The backing field is set directly so the setter does not clear the values that are
             // loaded from the node below.
@@ -350,7 +350,7 @@ namespace Renravel.UI.View.ProcessEditor
 
             switch (RunEventType)
             {
-                case RunEventType.Event:
+                case RunEventType.Entity:
                     {
                         EventSourceVariable = SourceNode.EventSourceVariable;
                         // Backing fields are used for the source text and the property so the
@@ -366,7 +366,7 @@ namespace Renravel.UI.View.ProcessEditor
                         InitializeInputVariables(SourceNode.InputVariableAssignments);
                     }
                     break;
-                case RunEventType.BoundObjectEvent:
+                case RunEventType.View:
                     {
                         viewDefinition = SourceNode.ViewDefinition;
                         selectedProcessProperty = SourceNode.ProcessProperty;
@@ -374,7 +374,7 @@ namespace Renravel.UI.View.ProcessEditor
                         InitializeInputVariables(SourceNode.InputVariableAssignments);
                     }
                     break;
-                case RunEventType.BoundObjectNavigation:
+                case RunEventType.All:
                     {
                         EventSourceVariable = SourceNode.EventSourceVariable;
                         eventSourceId = SourceNode.EventSourceVariable.IfNotNull(Convert.ToString);
@@ -467,7 +467,7 @@ namespace Renravel.UI.View.ProcessEditor
 
             switch (RunEventType)
             {
-                case RunEventType.Event:
+                case RunEventType.Entity:
                     {
                         if ((EventSourceVariable != null) && (EventSourceVariable.DataType != null) && EventSourceVariable.DataType.IsEntity())
                         {
@@ -478,7 +478,7 @@ namespace Renravel.UI.View.ProcessEditor
                         }
                     }
                     break;
-                case RunEventType.BoundObjectEvent:
+                case RunEventType.View:
                     {
                         if (ViewDefinition != null)
                         {
@@ -499,7 +499,7 @@ namespace Renravel.UI.View.ProcessEditor
             // The name prefix comes from the screen for bound-object events and otherwise from the
             // source variable's model. For example, a model named Order with property Shipped
             // gives "OrderShippedResult".
-            IModelDefinition property = (RunEventType == RunEventType.BoundObjectEvent) ? 
+            IModelDefinition property = (RunEventType == RunEventType.View) ? 
                 ViewDefinition : EventSourceVariable?.DataType?.ModelDefinition;
 
             if ((property != null) && (SelectedProcessProperty != null))

@@ -304,7 +304,7 @@ namespace Renravel.UI.View.ProcessEditor
 			var inputVariables = new List<VariableAssignmentData>();
 			if (ServiceProcessDefinition != null)
 			{
-				inputVariables = PopulateFromAssignments(assignments, ServiceProcessDefinition.RetrieveInputParameters(), VariableType.ServiceReferenceInput);
+				inputVariables = PopulateFromAssignments(assignments, ServiceProcessDefinition.RetrieveInputParameters(), VariableType.ServiceInput);
 			}
 
 			InputVariables = inputVariables;
@@ -315,7 +315,7 @@ namespace Renravel.UI.View.ProcessEditor
 			var outputVariables = new List<VariableAssignmentData>();
 			if (ServiceProcessDefinition != null)
 			{
-				outputVariables = PopulateFromAssignments(assignments, ServiceProcessDefinition.RetrieveOutputParameters(), VariableType.ServiceReferenceOutput);				
+				outputVariables = PopulateFromAssignments(assignments, ServiceProcessDefinition.RetrieveOutputParameters(), VariableType.ServiceOutput);				
 			}
 			OutputVariables = outputVariables;
 		}

@@ -1147,7 +1147,7 @@ namespace Renravel.UI.View.ProcessEditor
                 {
                     return ((IPropertiesProviderModelDefinition)SelectedBehaviorViewElementContainer).ProcessProperties
                         .Where(property => property.ProcessDefinition.Classification.HasAnyFlag(
-                            ProcessClassificationType.ViewBehavior, ProcessClassificationType.ViewElementBehavior))
+                            ProcessClassificationType.View, ProcessClassificationType.ViewElement))
                         .OrderBy(processProperty => processProperty.Name)
                         .ToObservable();
                 }

@@ -27,7 +27,7 @@ namespace Renravel.UI.View.ProcessEditor
     public void BuildBehavior()
     {
       // Unit tests need to have an output variable of Tests.
-      var tests = new VariableDefinition(name: "Tests", type: new ListTypeDefinition(new TestTypeDefinition()), variableType: VariableType.OutputParameter, classificationType: VariableClassificationType.OnceCreated)
+      var tests = new VariableDefinition(name: "Tests", type: new ListTypeDefinition(new TestTypeDefinition()), variableType: VariableType.Output, classificationType: VariableClassificationType.OnceCreated)
       {
         IsOptional = false
       };
@@ -37,7 +37,7 @@ namespace Renravel.UI.View.ProcessEditor
       this.processEditorViewModel.ProcessDefinition.IsUnitTest = true;
 
       // Add a Validations variable so previous UI doesn't break
-      this.processEditorViewModel.ProcessDefinition.AddInputOutput(name: "Validations", type: new ListTypeDefinition(new ValidationResultTypeDefinition()), variableType: VariableType.OutputParameter, classificationType: VariableClassificationType.OnceCreated);
+      this.processEditorViewModel.ProcessDefinition.AddInputOutput(name: "Validations", type: new ListTypeDefinition(new ValidationResultTypeDefinition()), variableType: VariableType.Output, classificationType: VariableClassificationType.OnceCreated);
 
       // Build an initial unit test process
       var builder = ServiceFactory.Current.Create<IProcessDiagramModelBuilder>();
@@ -46,13 +46,13 @@ namespace Renravel.UI.View.ProcessEditor
       builder.AppendNode<StartNode>();
       // Each create node's type must match the list type of the variable it targets, which must
       // already be added to the process definition above.
-      builder.AppendNode<CreateNode>(true, editAction: (createNode) =>
+      builder.AppendNode<CreateNode>(true, configurationAction: (createNode) =>
       {
         createNode.TypeDefinition = new ListTypeDefinition(new ValidationResultTypeDefinition());
         // Resolved by name, so this string must match the Validations output added earlier.
         createNode.RegisterTargetVariableFromName(name: "Validations");
       });
-      builder.AppendNode<CreateNode>(true, editAction: createNode => 
+      builder.AppendNode<CreateNode>(true, configurationAction: createNode => 
       {
         createNode.TypeDefinition = new ListTypeDefinition(new TestTypeDefinition());
         // Resolved by name, so this string must match the Tests output added earlier.

@@ -1368,7 +1368,7 @@ namespace Renravel.UI.View.ServiceProcess
                 var outputs = RestServiceProcessDefinitionService.Current.DetermineOutputs(SelectedRestMethodInformation, ServiceInformation);
 
                 //output getting mapped
-                CreateInputsOrOutputsParametersForLambda(outputs, RestProcessParameterType.ReturnValue, ModelDefinition.OutputParameters);
+                CreateInputsOrOutputsParametersForLambda(outputs, RestProcessParameterType.Output, ModelDefinition.OutputParameters);
             }
             else
             {
@@ -1380,7 +1380,7 @@ namespace Renravel.UI.View.ServiceProcess
             validationListParameterType = FindTypeItem("ValidationResult");
 
             ModelDefinition.OutputParameters.Add(
-                new RestServiceProcessParameter(ModelDefinition, RestProcessParameterType.ReturnValue)
+                new RestServiceProcessParameter(ModelDefinition, RestProcessParameterType.Output)
                     {
                         Name = "Validations",
                         ParameterTypeItem = validationListParameterType,
@@ -1423,11 +1423,11 @@ namespace Renravel.UI.View.ServiceProcess
             )
             {
                 //get method inputs
-                CreateAndDisplayInputs(SelectedRestMethodInformation, RestProcessParameterType.MessageBody);
-                CreateAndDisplayInputs(SelectedRestMethodInformation, RestProcessParameterType.FormPost);
-                CreateAndDisplayInputs(SelectedRestMethodInformation, RestProcessParameterType.QueryParameter);
-                CreateAndDisplayInputs(SelectedRestMethodInformation, RestProcessParameterType.RoutingParameter);
-                CreateAndDisplayInputs(SelectedRestMethodInformation, RestProcessParameterType.HeaderParameter); 
+                CreateAndDisplayInputs(SelectedRestMethodInformation, RestProcessParameterType.Content);
+                CreateAndDisplayInputs(SelectedRestMethodInformation, RestProcessParameterType.Form);
+                CreateAndDisplayInputs(SelectedRestMethodInformation, RestProcessParameterType.Query);
+                CreateAndDisplayInputs(SelectedRestMethodInformation, RestProcessParameterType.Path);
+                CreateAndDisplayInputs(SelectedRestMethodInformation, RestProcessParameterType.Header); 
             }
             else
             {

@@ -158,7 +158,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
 			// of the first category-member tag, or null when there is none.
 			ExecuteAddDataTransferCommand(new DataTransferEditorNavigationParameters(ModelDefinition.LibraryDefinition.Id, ModelDefinition.Id)
 			{
-				CategoryName = ModelDefinition.Tags.FirstOrDefault(tag => tag.TagType == TagType.CategoryMember)?.TagName
+				CategoryName = ModelDefinition.Tags.FirstOrDefault(tag => tag.TagType == TagType.Category)?.TagName
 			});
 		}
 	}

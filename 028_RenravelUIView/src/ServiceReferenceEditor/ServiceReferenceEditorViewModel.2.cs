@@ -482,7 +482,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
         {
             get
             {
-                return ModelDefinition.ReferenceType == ServiceReferenceType.Web;
+                return ModelDefinition.ReferenceType == ServiceReferenceType.Rest;
             }
         }
 

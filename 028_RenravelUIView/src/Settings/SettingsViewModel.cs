@@ -2852,7 +2852,7 @@ namespace Renravel.UI.View.Settings
         {
             // Data transfer definitions are system identities. Every other model is a model
             // identity.
-            SelectedIdentityType = SelectedIdentityModel is DataTransferDefinition ? IdentityType.System : IdentityType.Model;
+            SelectedIdentityType = SelectedIdentityModel is DataTransferDefinition ? IdentityType.DataTransfer : IdentityType.Entity;
 
             // The empty option stands for "none". It is always in the list and is the fallback
             // when the stored id matches no option, so the selection is never null.
@@ -2864,7 +2864,7 @@ namespace Renravel.UI.View.Settings
 
             options.Add(diagnosticsOption);
 
-            if (SelectedIdentityType == IdentityType.Model)
+            if (SelectedIdentityType == IdentityType.Entity)
             {
                 // The "[Identifier]" pseudo option is offered only for model identities. Process
                 // matching recognises it by this name and expects an Integer input for it.

@@ -911,7 +911,7 @@ namespace Renravel.UI.View.Shell
         {
             // With no empty categories, exit is allowed without asking.
             var discard = true;
-            if (TagAggregationService.Current.FindOrphanedTags(TagType.Categorization, OperatingContext).Any())
+            if (TagAggregationService.Current.FindOrphanedTags(TagType.Category, OperatingContext).Any())
             {
                 // A nested dispatcher frame keeps the UI responsive while this method waits for
                 // the dialog callback. The callback ends the frame, and only then is the answer

@@ -30,7 +30,7 @@ namespace Renravel.UI.View.ViewEditorCommon
                                                                                                               .Classification
                                                                                                               .HasAnyFlag(
                                                                                                               TypeDefinitionClassification
-                                                                                                                  .ConcreteEntity,
+                                                                                                                  .Entity,
                                                                                                               TypeDefinitionClassification
                                                                                                                   .EnumerationEntity),
                                                                                                       operatingContext

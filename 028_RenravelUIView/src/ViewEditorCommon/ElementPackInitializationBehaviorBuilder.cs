@@ -56,11 +56,11 @@ namespace Renravel.UI.View.ViewEditorCommon
             var processModelBuilder = ServiceFactory.Current.Create<IProcessDiagramModelBuilder>();
             processModelBuilder.ProcessDiagramModel = processDiagramModel;
 
-            processModelBuilder.AppendNode<StartNode>(layOut: true);
+            processModelBuilder.AppendNode<StartNode>(connectToPrevious: true);
             // Creates an empty validation list into "Validations" so later steps can add results
             // without a null check; the name must match the output declared above.
-            processModelBuilder.AppendNode<CreateNode>(layOut: true,
-                action: createNode =>
+            processModelBuilder.AppendNode<CreateNode>(connectToPrevious: true,
+                configurationAction: createNode =>
                 {
                     createNode.TypeDefinition =
                         new ListTypeDefinition(
@@ -69,7 +69,7 @@ namespace Renravel.UI.View.ViewEditorCommon
                 });
 
             // Only the end node skips layout, unlike the nodes before it.
-            processModelBuilder.AppendNode<EndNode>(layOut: false);
+            processModelBuilder.AppendNode<EndNode>(connectToPrevious: false);
         }
     }
 }

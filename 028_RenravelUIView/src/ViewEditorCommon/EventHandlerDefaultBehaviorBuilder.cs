@@ -111,7 +111,7 @@ namespace Renravel.UI.View.ViewEditorCommon
                     parameterName, 
                     parameterDataType, 
                     behaviorParameter.ParameterType, 
-                    VariableClassificationType.Default)
+                    VariableClassificationType.None)
                 {
                     IsOptional = behaviorParameter.IsOptional,
                     SendUiParameters = behaviorParameter.SendUiParameters
@@ -123,13 +123,13 @@ namespace Renravel.UI.View.ViewEditorCommon
             var processDiagramModelBuilder = ServiceFactory.Current.Create<IProcessDiagramModelBuilder>();
             processDiagramModelBuilder.ProcessDiagramModel = processDiagramModel;
             processDiagramModelBuilder.AppendNode<StartNode>();
-            processDiagramModelBuilder.AppendNode<CreateNode>(createNode => 
+            processDiagramModelBuilder.AppendNode<CreateNode>(configurationAction: createNode => 
             {
                 createNode.TypeDefinition =
                     new ListTypeDefinition(TypeDefinitionService.Current.FindByName("ValidationResult", operatingContext));
                 createNode.RegisterTargetVariableFromName("Validations");
             });
-            processDiagramModelBuilder.AppendNode<CreateNode>(createNode =>
+            processDiagramModelBuilder.AppendNode<CreateNode>(configurationAction: createNode =>
             {
                 createNode.TypeDefinition =
                     new ListTypeDefinition(TypeDefinitionService.Current.FindByName("UiAction", operatingContext));

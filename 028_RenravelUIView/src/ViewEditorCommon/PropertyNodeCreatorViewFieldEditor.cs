@@ -157,7 +157,7 @@ namespace Renravel.UI.View.ViewEditorCommon
                 var property = GetPropertyToEdit(viewElementDiagramNode, viewElementDisplayField);
                 // Nodes are only created for properties whose data type carries the Enumeration
                 // classification flag; for any other property the add command does nothing.
-                if (property != null && property.DataType.Classification.HasFlag(TypeDefinitionClassification.Enumeration))
+                if (property != null && property.DataType.Classification.HasFlag(TypeDefinitionClassification.Enum))
                 {
                     // design effort is small so we are allowed to create nodes through the container
                     var viewElementNodeBuilder = ServiceFactory.Current.Create<IViewElementNodeBuilder>();

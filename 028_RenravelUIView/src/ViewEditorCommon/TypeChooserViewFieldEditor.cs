@@ -69,8 +69,8 @@ namespace Renravel.UI.View.ViewEditorCommon
             // entities and enumerations.
             if (result.IsNullOrEmpty())
             {
-                result.Add(TypeDefinitionClassification.EntityDefinition);
-                result.Add(TypeDefinitionClassification.Enumerable);
+                result.Add(TypeDefinitionClassification.Entity);
+                result.Add(TypeDefinitionClassification.List);
             }
             return result.ToArray();
         }

@@ -1383,7 +1383,7 @@ namespace Renravel.UI.View.ViewEditorCommon
         public void Save()
         {
             this.ExecuteSaveCommand();
-            this.OnPropertyChanged(model => model.Behaviors);
+            this.OnPropertyChanged(nameof(this.Behaviors));
         }
 
         public void UpdateAutoRefreshPreviewSetting()
@@ -1716,7 +1716,7 @@ namespace Renravel.UI.View.ViewEditorCommon
 
             // On a selection change the panel title is reset first; an empty selection clears the
             // panel; the panel shown depends on the type of the first selected node.
-            if (eventArgs.WasRaisedForProperty(() => this.SelectedNodes))
+            if (eventArgs.WasRaisedForProperty(nameof(this.SelectedNodes)))
             {
                 this.PropertiesPanelTitle = "Properties";
                 if (this.SelectedNodes != null)
@@ -1776,7 +1776,7 @@ namespace Renravel.UI.View.ViewEditorCommon
 
                         // HasChildren depends on the connections, so it is re-raised here for the
                         // node template even when nothing else about the node changes.
-                        rootNode.RaisePropertyChanged(node => node.HasChildren);
+                        rootNode.RaisePropertyChanged(nameof(rootNode.HasChildren));
 
                         // Hidden children take no space; only visible outbound nodes are laid out,
                         // in connection order.
@@ -1970,7 +1970,7 @@ namespace Renravel.UI.View.ViewEditorCommon
             if (owner.ModelType == this.ViewElementContainerDefinition.ModelType &&
                 Equals(owner, this.ViewElementContainerDefinition))
             {
-                this.OnPropertyChanged(model => model.Behaviors);
+                this.OnPropertyChanged(nameof(this.Behaviors));
             }
         }
 
@@ -1986,7 +1986,7 @@ namespace Renravel.UI.View.ViewEditorCommon
         /// </summary>
         private void ArrangeDiagramChild(ViewDiagramNode childNode, ViewDiagramNode parentNode, ViewDiagramNode previousNode)
         {
-            childNode.RaisePropertyChanged(node => node.HasChildren);
+            childNode.RaisePropertyChanged(nameof(childNode.HasChildren));
             parentNode.BottomConnectionXPosition = 20;
 
             // For the first child the reference is the parent's own Bounds, not its

@@ -49,11 +49,11 @@ namespace Renravel.UI.View.ViewEditorCommon
 			var processModelBuilder = ServiceFactory.Current.Create<IProcessDiagramModelBuilder>();
 			processModelBuilder.ProcessDiagramModel = processDiagramModel;
 
-			processModelBuilder.AppendNode<StartNode>(layOut: true);
+			processModelBuilder.AppendNode<StartNode>(connectToPrevious: true);
 			// Fills "Validations" with an empty list; the target name must match the output
 			// declared above.
-			processModelBuilder.AppendNode<CreateNode>(layOut: true,
-				action: createNode =>
+			processModelBuilder.AppendNode<CreateNode>(connectToPrevious: true,
+				configurationAction: createNode =>
 				{
 					createNode.TypeDefinition =
 						new ListTypeDefinition(
@@ -62,8 +62,8 @@ namespace Renravel.UI.View.ViewEditorCommon
 				});
 			// Builds the view instance into the "View" output, with the view's name in the node
 			// title.
-			processModelBuilder.AppendNode<CreateNode>(layOut: true, title:$"Create the {_viewDefinition.Name} view",
-				action: node =>
+			processModelBuilder.AppendNode<CreateNode>(connectToPrevious: true, description: $"Create the {_viewDefinition.Name} view",
+				configurationAction: node =>
 				{
 					node.TypeDefinition = new LazyComplexTypeDefinition(_viewDefinition.Id);
 					node.RegisterTargetVariableFromName("View");

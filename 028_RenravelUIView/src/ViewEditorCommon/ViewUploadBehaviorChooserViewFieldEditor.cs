@@ -13,7 +13,7 @@ namespace Renravel.UI.View.ViewEditorCommon
             get
             {
                 // Keeps the base classification flags and adds the upload flag.
-                return base.DefaultProcessClassificationType | ProcessClassificationType.ViewUploadBehavior; 
+                return base.DefaultProcessClassificationType | ProcessClassificationType.Upload; 
             }
         }
 

@@ -418,7 +418,7 @@ namespace Renravel.UI.View.ViewElementPackEditor
                 // every saved pack carries "Element Pack" once.
                 if (ViewElementPackDefinition.Tags.All(o => o.TagName != "Element Pack"))
                 {
-                    ViewElementPackDefinition.Tags.Add(new Tag("Element Pack", TagType.System));
+                    ViewElementPackDefinition.Tags.Add(new Tag("Element Pack", TagType.Category));
                 }
                 // Subscribers run after the tag is ensured and before the save, so they see the
                 // final tag list.
@@ -586,7 +586,7 @@ namespace Renravel.UI.View.ViewElementPackEditor
                 }
                 // A new pack gets the system tag here, and an optional category tag from the
                 // navigation parameters just before it.
-                ViewElementPackDefinition.Tags.Add(new Tag("Element Pack", TagType.System));
+                ViewElementPackDefinition.Tags.Add(new Tag("Element Pack", TagType.Category));
             }
             else
             {
@@ -596,7 +596,7 @@ namespace Renravel.UI.View.ViewElementPackEditor
                 SetDefinition((IViewElementPackDefinition)((ICloneable)ExistingModelDefinition).Clone());
                 if (ViewElementPackDefinition.Tags.All(o => o.TagName != "Element Pack"))
                 {
-                    ViewElementPackDefinition.Tags.Add(new Tag("Element Pack", TagType.System));
+                    ViewElementPackDefinition.Tags.Add(new Tag("Element Pack", TagType.Category));
                 }
                 InitializeDiagramLayout(ViewElementPackDefinition.ViewDiagramModel);
             }

@@ -15,14 +15,14 @@ namespace Renravel.UI.View.ExternalProcessEditor.ExternalProcessParameterEditor
         protected override void AddNewParameter()
         {
             // Variable types other than web-service input or output add nothing.
-            if (VariableType == VariableType.WebServiceInputParameter)
+            if (VariableType == VariableType.ServiceInput)
             {
                 // The stored type is wrapped from IsList and from !IsRequired, so an optional
                 // parameter gets a nullable data type.
                 ModelDefinition.InputParameters.Add(new ExternalProcessParameter(ModelDefinition, Name, ContractName, ParameterTypeItem.DisplayName, ParameterTypeItem.DetermineSanitizedDataType(IsList, !IsRequired)));
             }
 
-            if (VariableType == VariableType.WebServiceOutputParameter)
+            if (VariableType == VariableType.ServiceOutput)
             {
                 // Built the same way as an input parameter, only added to OutputParameters.
                 ModelDefinition.OutputParameters.Add(new ExternalProcessParameter(ModelDefinition, Name, ContractName, ParameterTypeItem.DisplayName, ParameterTypeItem.DetermineSanitizedDataType(IsList, !IsRequired)));

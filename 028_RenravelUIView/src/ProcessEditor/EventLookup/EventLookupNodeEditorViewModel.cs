@@ -102,7 +102,7 @@ namespace Renravel.UI.View.ProcessEditor.EventLookup
             {
                 // A single-result lookup is given a list of event details. Every other result type
                 // gets a single event detail.
-                if (ResultType == ResultType.SingleResult)
+                if (ResultType == ResultType.Single)
                 {
                     return new ListTypeDefinition(new EventDetailTypeDefinition());
                 }

@@ -35,7 +35,7 @@ namespace Renravel.UI.View.ServiceProcess.GrpcParameterEditor
         {
             // The parameter is added only for gRPC input or output. Any other variable type adds
             // nothing.
-            if (VariableType == VariableType.GrpcServiceInput)
+            if (VariableType == VariableType.ServiceInput)
             {
                 // Optionality is stored in the data type: a parameter that is not required gets a
                 // nullable type, and a list gets a list type.
@@ -44,7 +44,7 @@ namespace Renravel.UI.View.ServiceProcess.GrpcParameterEditor
 
             // This is a separate check rather than an else, but the two types exclude each other,
             // so at most one collection is changed.
-            if (VariableType == VariableType.GrpcServiceOutput)
+            if (VariableType == VariableType.ServiceOutput)
             {
                 ModelDefinition.OutputParameters.Add(new GrpcServiceProcessParameter(ModelDefinition, Name, ContractName, ParameterTypeItem.DisplayName, ParameterTypeItem.DetermineSanitizedDataType(IsList, !IsRequired)));
             }

@@ -49,7 +49,7 @@ namespace Renravel.UI.View.ServiceProcess.RestParameterEditor
                 var type = SelectedInputType.ToEnum<RestProcessParameterType>();
 
                 ModelDefinition.InputParameters.Add(
-                    new RestServiceProcessParameter(ModelDefinition, RestProcessParameterType.ServiceInput | type) {
+                    new RestServiceProcessParameter(ModelDefinition, RestProcessParameterType.Input | type) {
                         Name = Name,
                         ContractName = ContractName,
                         ContractType = ParameterTypeItem.DisplayName,
@@ -63,7 +63,7 @@ namespace Renravel.UI.View.ServiceProcess.RestParameterEditor
             // output adds nothing.
             if (VariableType == VariableType.ServiceOutput) {
                 ModelDefinition.OutputParameters.Add(
-                    new RestServiceProcessParameter(ModelDefinition, RestProcessParameterType.ServiceOutput) {
+                    new RestServiceProcessParameter(ModelDefinition, RestProcessParameterType.Output) {
                         Name = Name,
                         ContractName = ContractName,
                         ContractType = ParameterTypeItem.DisplayName,
@@ -80,7 +80,7 @@ namespace Renravel.UI.View.ServiceProcess.RestParameterEditor
             if (IsServiceInput) {
                 // Recombines ServiceInput with the currently selected source, replacing whatever
                 // source flag the parameter held before.
-                ServiceParameterItem.ProcessParameter.ParameterType = RestProcessParameterType.ServiceInput | CollectInputType();
+                ServiceParameterItem.ProcessParameter.ParameterType = RestProcessParameterType.Input | CollectInputType();
             }
         }
 
@@ -89,15 +89,15 @@ namespace Renravel.UI.View.ServiceProcess.RestParameterEditor
             ObservableCollection<RestProcessParameterType> availableHttpInputTypes =
                 new ObservableCollection<RestProcessParameterType>
                 {
-                    RestProcessParameterType.FromRoute,
-                    RestProcessParameterType.FromForm,
-                    RestProcessParameterType.FromQuery,
-                    RestProcessParameterType.FromHeader,
-                    RestProcessParameterType.FromBody
+                    RestProcessParameterType.Path,
+                    RestProcessParameterType.Form,
+                    RestProcessParameterType.Query,
+                    RestProcessParameterType.Header,
+                    RestProcessParameterType.Content
                 };
 
-            // Sources are listed alphabetically by name, not in declaration order: FromBody,
-            // FromForm, FromHeader, FromQuery, FromRoute.
+            // Sources are listed alphabetically by name, not in declaration order: Content,
+            // Form, Header, Path, Query.
             AvailableInputTypes.AddRange(availableHttpInputTypes.Select(type => type.ToString()).OrderBy(type => type));
         }
 
@@ -106,20 +106,20 @@ namespace Renravel.UI.View.ServiceProcess.RestParameterEditor
             // Matches only the exact ServiceInput plus single-source combinations; any other flag
             // value leaves SelectedInputType unchanged from its previous value.
             switch (ServiceParameterItem.ProcessParameter.ParameterType) {
-                case RestProcessParameterType.ServiceInput | RestProcessParameterType.FromRoute:
-                    SelectedInputType = RestProcessParameterType.FromRoute.ToString();
+                case RestProcessParameterType.Input | RestProcessParameterType.Path:
+                    SelectedInputType = RestProcessParameterType.Path.ToString();
                     break;
-                case RestProcessParameterType.ServiceInput | RestProcessParameterType.FromForm:
-                    SelectedInputType = RestProcessParameterType.FromForm.ToString();
+                case RestProcessParameterType.Input | RestProcessParameterType.Form:
+                    SelectedInputType = RestProcessParameterType.Form.ToString();
                     break;
-                case RestProcessParameterType.ServiceInput | RestProcessParameterType.FromQuery:
-                    SelectedInputType = RestProcessParameterType.FromQuery.ToString();
+                case RestProcessParameterType.Input | RestProcessParameterType.Query:
+                    SelectedInputType = RestProcessParameterType.Query.ToString();
                     break;
-                case RestProcessParameterType.ServiceInput | RestProcessParameterType.FromHeader:
-                    SelectedInputType = RestProcessParameterType.FromHeader.ToString();
+                case RestProcessParameterType.Input | RestProcessParameterType.Header:
+                    SelectedInputType = RestProcessParameterType.Header.ToString();
                     break;
-                case RestProcessParameterType.ServiceInput | RestProcessParameterType.FromBody:
-                    SelectedInputType = RestProcessParameterType.FromBody.ToString();
+                case RestProcessParameterType.Input | RestProcessParameterType.Content:
+                    SelectedInputType = RestProcessParameterType.Content.ToString();
                     break;
             }
         }

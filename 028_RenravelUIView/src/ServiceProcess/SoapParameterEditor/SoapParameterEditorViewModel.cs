@@ -23,8 +23,8 @@ namespace Renravel.UI.View.ServiceProcess.SoapParameterEditor
 		{
 			// Request parameters go to the inputs and every other kind to the outputs, but only
 			// the two branches below add anything, so any other VariableType adds nothing.
-			var currentParameterSet = VariableType == VariableType.RequestParameter ? ModelDefinition.InputParameters : ModelDefinition.OutputParameters;
-			if (VariableType == VariableType.RequestParameter)
+			var currentParameterSet = VariableType == VariableType.ServiceInput ? ModelDefinition.InputParameters : ModelDefinition.OutputParameters;
+			if (VariableType == VariableType.ServiceInput)
 			{
 				currentParameterSet.Add(new SoapServiceProcessParameter(ModelDefinition, 
 					Name, 
@@ -32,7 +32,7 @@ namespace Renravel.UI.View.ServiceProcess.SoapParameterEditor
 					ParameterTypeItem.DisplayName, 
 					ParameterTypeItem.DetermineSanitizedDataType(IsList, !IsRequired)));
 			}
-			if (VariableType == VariableType.ResponseParameter)
+			if (VariableType == VariableType.ServiceOutput)
 			{
 				currentParameterSet.Add(new SoapServiceProcessParameter(ModelDefinition, 
 					Name, 
