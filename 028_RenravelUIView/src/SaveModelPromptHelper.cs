@@ -56,7 +56,7 @@ namespace Renravel.UI.View
             {
                 // With dirty editors present, the action is not run here. Only the dialog is
                 // shown.
-                ConfirmationDialogService.Current.Show(ConfirmationType.Alert, _warningMessage, dirtyProviders);
+                ConfirmationDialogService.Current.Show(ConfirmationType.Alert, _warningMessage, dirtyProviders, null);
             }
             else
             {

@@ -35,5 +35,6 @@ namespace MiriRa.VariableDefinition
         ComplexProperty = 13,
         EventHandlerField = 14,
         Property = 15,
+        RootProperty = 16,
     }
 }

@@ -1013,7 +1013,7 @@ namespace Renravel.UI.View.BuildProject {
 				// enabling collection synchronization with _synchRoot on the dispatcher lets WPF
 				// bind to it while items are added. It runs after Clear so the clear is not racing
 				// a bound view.
-				Dispatcher.ExecAction(() => { CompatibilityUtil.EnableCollectionSynchronization(Errors, _synchRoot); });
+				Dispatcher.ExecAction(() => { System.Windows.Data.BindingOperations.EnableCollectionSynchronization(Errors, _synchRoot); });
 
 				OnPropertyChanged("BuildStatusText");
 				OnPropertyChanged("BuildErrorStatusText");

@@ -326,7 +326,7 @@ namespace Renravel.UI.View.DataTransferCreator
 
             if (OriginatorModel != null)
             {
-               dataTransfers.AddRange(DataTransferDefinitionService.Current.FindDefinitionsForOriginator(OriginatorModel, contextProvider: OperatingContext));
+               dataTransfers.AddRange(DataTransferDefinitionService.Current.FindDefinitionsForOriginator(OriginatorModel, excludedDataTransfer: null, operatingContext: OperatingContext));
             }
 
             return dataTransfers;
@@ -437,7 +437,7 @@ namespace Renravel.UI.View.DataTransferCreator
       {
          // Names are compared with ordinal, case-sensitive equality, so "Orders" and "orders"
          // count as different names. Only contracts of the selected originator are searched.
-         if (DataTransferDefinitionService.Current.FindDefinitionsForOriginator(OriginatorModel, contextProvider: OperatingContext).Any(o => o.Name == DataTransferName))
+         if (DataTransferDefinitionService.Current.FindDefinitionsForOriginator(OriginatorModel, excludedDataTransfer: null, operatingContext: OperatingContext).Any(o => o.Name == DataTransferName))
          {
             ConfirmationDialogService.Current.Show(ConfirmationType.Information,
                                                    $"A Data Contract named {DataTransferName} already exists.",

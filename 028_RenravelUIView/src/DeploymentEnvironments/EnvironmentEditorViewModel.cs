@@ -33,6 +33,11 @@ namespace Renravel.UI.View.DeploymentEnvironments
     /// </summary>
     public class EnvironmentEditorViewModel : DataEditorViewModel, IEnvironmentEditorViewModel
     {
+        /// <summary>
+        ///     The default environment as it was when the editor was opened.
+        /// </summary>
+        private DeploymentEnvironment DefaultEnvironment { get; set; }
+
         #region Constructors and Destructors  ---------------------------------
 
         /// <summary>
@@ -322,11 +327,11 @@ namespace Renravel.UI.View.DeploymentEnvironments
                 // The list holds the value passed to RetrieveEnumDescriptions, which the comment
                 // above says leaves SQL Server authentication as the only choice for Azure.
                 var deploymentTypeString = new List<DatabaseAuthenticationType> { DatabaseAuthenticationType.IntegratedSecurity };
-                this.DatabaseAuthenticationDescriptions = deploymentTypeString.RetrieveEnumDescriptions<DatabaseAuthenticationType>().ToObservable();
+                this.DatabaseAuthenticationDescriptions = EnumDescription.RetrieveEnumDescriptions(deploymentTypeString).ToObservable();
             }
             else
             {
-                this.DatabaseAuthenticationDescriptions = Enumerable.Empty<DatabaseAuthenticationType>().RetrieveEnumDescriptions<DatabaseAuthenticationType>().ToObservable();
+                this.DatabaseAuthenticationDescriptions = EnumDescription.RetrieveEnumDescriptions(Enumerable.Empty<DatabaseAuthenticationType>()).ToObservable();
             }
         }
 
@@ -798,12 +803,12 @@ namespace Renravel.UI.View.DeploymentEnvironments
             // applied through the DeploymentType setter in PopulateFields is kept.
             if (this.DeploymentTypeDescriptions.IsNullOrEmpty())
             {
-                this.DeploymentTypeDescriptions = Enumerable.Empty<DeploymentType>().RetrieveEnumDescriptions<DeploymentType>().ToObservable();
+                this.DeploymentTypeDescriptions = EnumDescription.RetrieveEnumDescriptions(Enumerable.Empty<DeploymentType>()).ToObservable();
             }
 
             if (this.DatabaseAuthenticationDescriptions.IsNullOrEmpty())
             {
-                this.DatabaseAuthenticationDescriptions = Enumerable.Empty<DatabaseAuthenticationType>().RetrieveEnumDescriptions<DatabaseAuthenticationType>().ToObservable();
+                this.DatabaseAuthenticationDescriptions = EnumDescription.RetrieveEnumDescriptions(Enumerable.Empty<DatabaseAuthenticationType>()).ToObservable();
             }
         }
 
@@ -1210,7 +1215,7 @@ namespace Renravel.UI.View.DeploymentEnvironments
                 (propertyName == this.GetPropertyName(viewModel => viewModel.RemotePortNumber)) ||
                 (propertyName == this.GetPropertyName(viewModel => viewModel.AzurePublishSettingsFileContent)) ||
                 (propertyName == this.GetPropertyName(viewModel => viewModel.AzureWebSite)) ||
-                ((sender.GetType() == typeof(EnvironmentWebConfigParameter)) && (propertyName == ((EnvironmentWebConfigParameter)sender).GetNameFor(webConfigParameter => webConfigParameter.ParameterValue))))
+                ((sender.GetType() == typeof(EnvironmentWebConfigParameter)) && (propertyName == ((EnvironmentWebConfigParameter)sender).GetPropertyName(webConfigParameter => webConfigParameter.ParameterValue))))
             {
                 this.OkButtonCommand.RaiseCanExecuteChanged();
             }

@@ -6,7 +6,7 @@ namespace Renravel.UI.View.EntityCreator
     using System.Diagnostics.CodeAnalysis;
     using System.Runtime.CompilerServices;
     using Renravel.Common.Identifiers;
-    using Common.Utility;
+    using Renravel.Common.Utility;
     using Infrastructure.Navigation;
     using Prism.Regions;
 
@@ -63,7 +63,7 @@ namespace Renravel.UI.View.EntityCreator
         {
             //// Validate
 
-            navigationUriQueryParameters.NullArgument("navigationUriQueryParameters");
+            Guard.NullArgument(navigationUriQueryParameters, "navigationUriQueryParameters");
 
             //// Determine
 
@@ -147,7 +147,7 @@ namespace Renravel.UI.View.EntityCreator
         {
             //// Validate
 
-            libraryId.NullArgument("libraryId");
+            Guard.NullArgument(libraryId, "libraryId");
 
             //// Apply
 

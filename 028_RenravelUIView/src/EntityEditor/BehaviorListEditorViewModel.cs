@@ -450,7 +450,7 @@ namespace Renravel.UI.View.EntityEditor
 
             // Every item is cast to BehaviorViewItem elsewhere, so only BehaviorViewItem instances
             // may be put in Behaviors.
-            properties.ForEach(property => Behaviors.Add(new BehaviorViewItem(property, projectVersionControlStatus)));
+            properties.ToList().ForEach(property => Behaviors.Add(new BehaviorViewItem(property, projectVersionControlStatus)));
 
             BackgroundUpdateVersionControlStatus();
 

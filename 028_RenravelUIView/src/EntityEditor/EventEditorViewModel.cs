@@ -327,6 +327,7 @@ namespace Renravel.UI.View.EntityEditor
                     // The new event keeps the process property by Id. ProcessProperty is non-null
                     // here only because the OK command requires it.
                     var eventDefinition = new EventDefinition(
+                        Renravel.Common.Identifiers.GuidIdentifier.NewGuid,
                         this.DisplayName,
                         this.EntityDefinition,
                         this.ProcessProperty.Id,

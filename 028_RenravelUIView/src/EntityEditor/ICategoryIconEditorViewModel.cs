@@ -13,7 +13,7 @@ namespace Renravel.UI.View.EntityEditor
     /// <summary>
     /// The members of <see cref="CategoryIconEditorViewModel"/> its view and callers use.
     /// </summary>
-    public interface ICategoryIconEditorViewModel : IEditorViewModel
+    public interface ICategoryIconEditorViewModel : IEditorViewModel, Renravel.Infrastructure.Navigation.IAcceptsParameters<CategoryIconEditorNavigationParameters>
     {
         CategoryIcon CategoryIcon { get; set; }
     }

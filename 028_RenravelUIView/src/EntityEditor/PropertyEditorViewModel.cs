@@ -289,7 +289,7 @@ namespace Renravel.UI.View.EntityEditor
 			// nearest matching child property is owned by an entity with the entered name.
 			if (ModelDefinition.ModelType == ModelType.Code)
 			{
-				var nearestMatchingChildProperty = EntityDefinitionService.Current.FindNearestMatchingChildProperty (ModelDefinition, OperatingContext);
+				var nearestMatchingChildProperty = EntityDefinitionService.Current.FindNearestMatchingChildProperty ((IEntityDefinition)ModelDefinition, OperatingContext);
 
 				if (nearestMatchingChildProperty != null)
 				{

@@ -388,9 +388,8 @@ namespace Renravel.UI.View.EnumerationEntityEditor
             }
             else
             {
-                enumeration = new EnumerationEntityDefinition(id:null, 
-                                                              identifier:p_Id,
-                                                              dco:lib.LibraryDco)
+                enumeration = new EnumerationEntityDefinition(identifier:p_Id,
+                                                              libraryDco:lib.LibraryDco)
                 {
                     Name      = p_Name,
                     Namespace = new NamespaceInfo(p.NamespaceExtension, lib, ModelType.EnumerationEntity)
@@ -405,7 +404,7 @@ namespace Renravel.UI.View.EnumerationEntityEditor
                 enumeration.Properties.AddSimpleProperty(nameof(IModelDefinition.Description),
                                                          GuidIdentifier.NewGuid,
                                                          new EnumerationIndicatorTypeDefinition(),
-                                                         isNullable:false);
+                                                         isOptional:false);
                 enumeration.CreateEnumerationEntryCollection(nameof(IModelDefinition.Description));
             }
 

@@ -38,7 +38,7 @@ namespace Renravel.UI.View.EnumerationEntityEditor
 				if (Object.Equals(ViewModel, value))
 					return;
 				DataContext = value;
-				value.InitializeView(this);
+				value.View = this;
 			}
 		}
 

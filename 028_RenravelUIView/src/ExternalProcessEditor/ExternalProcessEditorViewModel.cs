@@ -1100,7 +1100,7 @@ namespace Renravel.UI.View.ExternalProcessEditor
       }
 
       ConfirmationDialogService.Current.Show(ConfirmationType.Ok,
-                                             "The following Data Contract errors were detected", allErrors);
+                                             "The following Data Contract errors were detected", allErrors, null);
     }
 
     private bool IsShowNewDataTransfersCommandEnabled()
@@ -1114,7 +1114,7 @@ namespace Renravel.UI.View.ExternalProcessEditor
       // contract.
       var dtNames = _dataTransferGenerationResult.GeneratedDataTransferMap.Keys.Select(dt => dt.Name).ToList();
       ConfirmationDialogService.Current.Show(ConfirmationType.Ok, "The following Data Contracts were auto-generated",
-                                             dtNames);
+                                             dtNames, null);
     }
 
     private ExternalReferenceDetailInformation GetReferenceDetail()

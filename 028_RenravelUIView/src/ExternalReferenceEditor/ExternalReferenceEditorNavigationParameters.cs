@@ -22,6 +22,13 @@ namespace Renravel.UI.View.ExternalReferenceEditor {
             ExternalReferenceId = externalReferenceId ?? GuidIdentifier.NewGuid;
         }
 
+        /// <summary>
+        /// A new external reference in the library, under the given namespace extension.
+        /// </summary>
+        public ExternalReferenceEditorNavigationParameters(Identifier libraryId, string namespaceExtension) : this(libraryId, (Identifier)null) {
+            NamespaceExtension = namespaceExtension;
+        }
+
         public ExternalReferenceEditorNavigationParameters(NavigationParameters navigationUriQueryParameters) : base(navigationUriQueryParameters) {
             // Keys that are missing or empty leave the matching property unset instead of parsing
             // an empty string.

@@ -92,7 +92,7 @@ namespace Renravel.UI.View.Home
 				var changedFiles = BatchChangeManagementService.Current.BatchChanges.Where(batch => batch.BatchType == BatchType.UpdateDependencies).SelectMany(batch => batch.Files.Select(file => file.FilePath));
 				// Editability is judged against the files that pending dependency-update batches
 				// touch.
-				var projectEditabilityStatus = ProjectEditor.ProjectEditorHelper.IsProjectEditable(ProjectDefinition.Current, changedFiles);
+				var projectEditabilityStatus = ProjectEditor.ProjectEditabilityStatusAssistant.GenerateFrom(ProjectDefinition.Current, changedFiles);
 				if (!projectEditabilityStatus.IsProjectEditable)
 				{
 					ConfirmationDialogService.Current.Show(ConfirmationType.Error, projectEditabilityStatus.ErrorMessage, projectEditabilityStatus.ErrorDescription);

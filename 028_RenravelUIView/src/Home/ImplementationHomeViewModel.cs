@@ -1171,7 +1171,7 @@ namespace Renravel.UI.View.Home
         {
             // Editing is blocked, for example under version control, with the reason shown instead
             // of the editor.
-            var status = ProjectEditabilityHelper.IsProjectEditable(ProjectDefinition);
+            var status = ProjectEditabilityStatusAssistant.GenerateFrom(ProjectDefinition);
             if (status.IsProjectEditable)
             {
                 NavigationService.Current.NavigateTo<ProjectEditorNavigationParameters, IProjectEditorViewModel>(RegionNames.PrimaryWorkSpace, new ProjectEditorNavigationParameters(ProjectEditorMode.Modify));

@@ -212,7 +212,7 @@ namespace Renravel.UI.View.Home
                                from file in batch.Files
                                select file.FilePath;
 
-      var status = ProjectEditabilityService.Current.IsProjectEditable(ProjectDefinition, modifiedComponents);
+      var status = ProjectEditabilityStatusAssistant.GenerateFrom(ProjectDefinition, modifiedComponents);
 
       if ( status.IsProjectEditable )
       {
@@ -228,7 +228,7 @@ namespace Renravel.UI.View.Home
 
     private void EditProjectCommand_Executed()
     {
-      ProjectEditabilityStatus status = ProjectEditabilityService.Current.IsProjectEditable( ProjectDefinition );
+      ProjectEditabilityStatus status = ProjectEditabilityStatusAssistant.GenerateFrom( ProjectDefinition );
       if ( status.IsProjectEditable )
       {
         NavigationService.Current.NavigateTo<ProjectEditorNavigationParameters, IProjectEditorViewModel>( RegionNames.PrimaryWorkSpace, new ProjectEditorNavigationParameters( ProjectEditorMode.Modify ) );

@@ -128,7 +128,7 @@ namespace Renravel.UI.View.InheritanceDiagram
                 // Any type other than Class searches interfaces.
                 if (InheritanceModelType != ModelType.Class)
                     return QuickSearchResultType.Interface;
-                return QuickSearchResultType.Class;
+                return QuickSearchResultType.Entity;
             }
         }
 

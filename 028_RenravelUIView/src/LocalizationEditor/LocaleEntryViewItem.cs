@@ -11,8 +11,10 @@ namespace Renravel.UI.View.LocalizationEditor
 	/// marked DoNotNotify, so bound grid cells refresh on edit.
 	/// </summary>
 	[AddINotifyPropertyChangedInterface]
-	public class LocaleEntryViewItem
+	public class LocaleEntryViewItem : System.ComponentModel.INotifyPropertyChanged
 	{
+		public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
 		[AllowNull]
 		public string TranslationKey { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
 

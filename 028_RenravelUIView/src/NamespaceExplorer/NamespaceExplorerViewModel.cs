@@ -916,7 +916,7 @@ namespace Renravel.UI.View.NamespaceExplorer
 
         private void CreateRootNamespace()
         {
-            RootNamespace = new NamespaceViewItem(new NamespaceInfo(LibraryDefinition));
+            RootNamespace = new NamespaceViewItem(new NamespaceInfo(LibraryDefinition, ModelType.None));
 
             GetNamespaces(RootNamespace);
         }

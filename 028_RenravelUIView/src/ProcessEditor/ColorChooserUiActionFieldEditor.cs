@@ -28,7 +28,7 @@ namespace Renravel.UI.View.ProcessEditor
             {
                 Source = viewModel,
                 Path = new PropertyPath(
-                    $"{this.DisplayFieldDataPropertyName}[{uiActionDisplayField.Name}].{nameof(IUiActionNodeEditorViewModel.FieldData.ValueExpressionText)}")
+                    $"{this.DisplayFieldDataPropertyName}[{uiActionDisplayField.Name}].{nameof(MiriRa.Process.UiActionNodeStaticUiParameterFieldNameExpression.ValueExpressionText)}")
             });
 
             container.Children.Add(uiElement);

@@ -27,7 +27,7 @@ namespace Renravel.UI.View.ProcessEditor
                 OnPropertyChanging(nameof(FilesExpressionText));
 
                 _FilesExpressionText = value;
-                this.RaisePropertyChanged(this, nameof(FilesExpressionText));
+                this.RaisePropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(nameof(FilesExpressionText)));
             }
         }
 

@@ -26,7 +26,7 @@ namespace Renravel.UI.View.ProcessEditor
             {
                 Source = viewModel,
                 Path = new PropertyPath(
-                    $"{this.DisplayFieldDataPropertyName}[{uiActionDisplayField.Name}].{nameof(IUiActionNodeEditorViewModel.FieldData.AdditionalValueText)}"),
+                    $"{this.DisplayFieldDataPropertyName}[{uiActionDisplayField.Name}].{nameof(MiriRa.Process.UiActionNodeStaticUiParameterFieldNameExpression.AdditionalValueText)}"),
                 Mode = BindingMode.TwoWay,
                 UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
             });
@@ -37,7 +37,7 @@ namespace Renravel.UI.View.ProcessEditor
             {
                 Source = viewModel,
                 Path = new PropertyPath(
-                    $"{this.DisplayFieldDataPropertyName}[{uiActionDisplayField.Name}].{nameof(IUiActionNodeEditorViewModel.FieldData.ValueExpressionText)}"),
+                    $"{this.DisplayFieldDataPropertyName}[{uiActionDisplayField.Name}].{nameof(MiriRa.Process.UiActionNodeStaticUiParameterFieldNameExpression.ValueExpressionText)}"),
                 Mode = BindingMode.TwoWay,
                 UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
             });

@@ -106,7 +106,7 @@ namespace Renravel.UI.View.ProcessEditor
                         // Keyed by the copied ids, which must be unique within the clipboard or
                         // ToDictionary throws; parents are resolved here before any id is
                         // reassigned.
-                        Dictionary<Identifier, ProcessNodeBase> elementDictionary = newNodes.ToDictionary(nodeBase => ((ISelectableElement)nodeBase).Id);
+                        Dictionary<Identifier, ProcessNodeBase> elementDictionary = newNodes.ToDictionary(nodeBase => nodeBase.Id);
                         foreach (ProcessNodeBase newNode in newNodes)
                         {
                             // The parent id is read from the stored XML rather than the node, and
@@ -119,7 +119,7 @@ namespace Renravel.UI.View.ProcessEditor
                                 Identifier parentIdentifier = Identifier.Parse(parentId);
                                 if (elementDictionary.ContainsKey(parentIdentifier))
                                 {
-                                    newNode.SetParent(elementDictionary[parentIdentifier]);
+                                    ((INestableNode)newNode).SetParent(elementDictionary[parentIdentifier]);
                                 }
                             }
                             // A fresh id is given after links and parents are resolved, so the
@@ -128,9 +128,9 @@ namespace Renravel.UI.View.ProcessEditor
                             // Shifting by 10 in both directions keeps the pasted steps visible
                             // next to the originals; a step at (100, 40) is pasted at (110, 50)
                             // with the same size.
-                            newNode.Bounds = new Rect(((ISelectableElement)newNode).Bounds.X + 10,
-                                ((ISelectableElement)newNode).Bounds.Y + 10,
-                                ((ISelectableElement)newNode).Bounds.Width, ((ISelectableElement)newNode).Bounds.Height);
+                            newNode.Bounds = new Rect(newNode.Bounds.X + 10,
+                                newNode.Bounds.Y + 10,
+                                newNode.Bounds.Width, newNode.Bounds.Height);
 
                             ProcessNodeBase node = newNode;
                             node.ZOrder = node.ZOrder + 1;

@@ -1590,7 +1590,7 @@ namespace Renravel.UI.View.ProcessEditor
             // the owner id in the navigation parameters.
             if (OwnerModel == null)
             {
-                OwnerModel = ModelDefinitionServicesUtil.FindModelById(processNavigationParams.OwnerModelId);
+                OwnerModel = (IPropertiesProviderModelDefinition)ModelDefinitionServicesUtil.FindModelById(processNavigationParams.OwnerModelId);
             }
 
             _serialisedProcess = ProcessDefinitionService.Current.FindById(processId);

@@ -353,6 +353,55 @@ namespace Renravel.UI.View.ProcessEditor {
 		}
 
 		/// <summary>
+		/// Adds every node that leads into the node, through its inbound connections.
+		/// </summary>
+		private void CollectAncestors(IProcessNode node, List<IProcessNode> ancestors) {
+			foreach (var parent in node.InboundConnections.Select(connection => connection.FromConnectionPoint?.Connectable).OfType<IProcessNode>()) {
+				if (ancestors.Contains(parent)) continue;
+				ancestors.Add(parent);
+				this.CollectAncestors(parent, ancestors);
+			}
+		}
+
+		/// <summary>
+		/// Adds every node the node leads to, through its outbound connections.
+		/// </summary>
+		private void CollectDescendants(IProcessNode node, List<IProcessNode> descendants) {
+			foreach (var child in node.OutboundConnections.Select(connection => connection.ToConnectionPoint?.Connectable).OfType<IProcessNode>()) {
+				if (descendants.Contains(child)) continue;
+				descendants.Add(child);
+				this.CollectDescendants(child, descendants);
+			}
+		}
+
+		/// <summary>
+		/// Walks up from the node, nearest first, and returns the first node that is in the candidates.
+		/// </summary>
+		private IProcessNode FindLowestCommonAncestor(IProcessNode node, List<IProcessNode> candidates) {
+			return this.FindNearest(node, candidates, current => current.InboundConnections.Select(connection => connection.FromConnectionPoint?.Connectable));
+		}
+
+		/// <summary>
+		/// Walks down from the node, nearest first, and returns the first node that is in the candidates.
+		/// </summary>
+		private IProcessNode FindHighestCommonDescendant(IProcessNode node, List<IProcessNode> candidates) {
+			return this.FindNearest(node, candidates, current => current.OutboundConnections.Select(connection => connection.ToConnectionPoint?.Connectable));
+		}
+
+		private IProcessNode FindNearest(IProcessNode node, List<IProcessNode> candidates, Func<IProcessNode, IEnumerable<object>> next) {
+			var visited = new HashSet<IProcessNode>();
+			var queue = new Queue<IProcessNode>();
+			queue.Enqueue(node);
+			while (queue.Count > 0) {
+				var current = queue.Dequeue();
+				if (!visited.Add(current)) continue;
+				if (candidates.Contains(current)) return current;
+				foreach (var following in next(current).OfType<IProcessNode>()) queue.Enqueue(following);
+			}
+			return null;
+		}
+
+		/// <summary>
 		/// Shifts a branch of nodes away from the edge it is connected to.
 		/// </summary>
 		/// <param name="nodesToShift">The nodes to shift.</param>
@@ -900,6 +949,19 @@ namespace Renravel.UI.View.ProcessEditor {
 			#endregion
 
 			#region Methods and Private Methods
+
+			/// <summary>
+			/// Adds the node and, along its outbound connections, the nodes after it up to the end node.
+			/// </summary>
+			private void CollectNodes(IProcessNode node) {
+				if (node == null || m_nodes.Contains(node)) return;
+				m_nodes.Add(node);
+				if (node == m_endNode) return;
+				foreach (IDiagramConnection connection in node.OutboundConnections) {
+					m_connections.Add(connection);
+					this.CollectNodes(connection.ToConnectionPoint?.Connectable as IProcessNode);
+				}
+			}
 
 			/// <summary>
 			/// Moves the nodes by the given offset.

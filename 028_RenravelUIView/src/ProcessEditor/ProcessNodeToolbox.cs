@@ -1,3 +1,4 @@
+using MiriRa.TypeDefinition;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -303,7 +304,7 @@ namespace Renravel.UI.View.ProcessEditor
             // Save is offered when an input or output variable is an identity token, or when a
             // property or root property variable of data type "User" named "CurrentUser" exists.
             // RetrieveInputOutputVariables is called once per alternative.
-            return viewModel.DiagramModel.DiagramContext.RetrieveInputOutputVariables().FirstOrDefault(variable => variable.IsIdentityToken) != null || viewModel.DiagramModel.DiagramContext.RetrieveInputOutputVariables().FirstOrDefault(variable => variable.VariableType is VariableDefinition.VariableType.Property or VariableDefinition.VariableType.RootProperty && variable.DataType.Name == "User" && variable.MemberName == "CurrentUser") != null;
+            return viewModel.DiagramModel.DiagramContext.RetrieveInputOutputVariables().FirstOrDefault(variable => variable.IsIdentityToken) != null || viewModel.DiagramModel.DiagramContext.RetrieveInputOutputVariables().FirstOrDefault(variable => variable.VariableType is MiriRa.VariableDefinition.VariableType.Property or MiriRa.VariableDefinition.VariableType.RootProperty && variable.DataType.Name == "User" && variable.MemberName == "CurrentUser") != null;
         }
 
         private bool IsUiActionsParameterSupported()

@@ -181,7 +181,7 @@ namespace Renravel.UI.View.ProcessEditor
 
       foreach (var entity in this.ExcludedEntities)
       {
-        this.SourceNode.AddExcludedEntity(entity: entity);
+        this.SourceNode.AddExcludedEntity(entityDefinition: entity);
       }
     }
 
@@ -203,12 +203,12 @@ namespace Renravel.UI.View.ProcessEditor
       // The handler is attached only while active and removed on deactivate, so a closed editor
       // stops reacting to list changes.
       this.AutoCleanupAction(
-        onActivate: () => 
+        action: () => 
         {
           ExcludedEntities.CollectionChanged += this.OnExcludedEntitiesCollectionChanged;
         },
 
-        onDeactivate: () => 
+        cleanupAction: () => 
         {
           ExcludedEntities.CollectionChanged -= this.OnExcludedEntitiesCollectionChanged;
         });
@@ -240,7 +240,7 @@ namespace Renravel.UI.View.ProcessEditor
       // Only add an entity if we ARE in add mode.
       if (this.IsAddMode)
       {
-        var entity = EntityDefinitionService.Current.FindByName(name: this.EntityName, operatingContext: this.OperatingContext);
+        var entity = EntityDefinitionService.Current.FindByName(entityName: this.EntityName, operatingContext: this.OperatingContext);
         // An unknown name or one already excluded leaves the editor in add mode with the text
         // kept, so the user can correct it.
         if (entity != null && !this.ExcludedEntities.Contains(entity))

@@ -45,7 +45,7 @@ namespace Renravel.UI.View.ProcessEditor
             {
                 Source = viewModel,
                 Path = new PropertyPath(
-                    $"{this.DisplayFieldDataPropertyName}[{uiActionDisplayField.Name}].{nameof(IUiActionNodeEditorViewModel.FieldData.Text)}")
+                    $"{this.DisplayFieldDataPropertyName}[{uiActionDisplayField.Name}].{nameof(MiriRa.Process.UiActionNodeStaticUiParameterFieldNameExpression.Text)}")
             });
 
             // The adapter, not the combo box, is added and returned, so it becomes the element the

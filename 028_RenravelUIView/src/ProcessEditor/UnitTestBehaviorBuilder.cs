@@ -27,17 +27,17 @@ namespace Renravel.UI.View.ProcessEditor
     public void BuildBehavior()
     {
       // Unit tests need to have an output variable of Tests.
-      var tests = new VariableDefinition(name: "Tests", type: new ListTypeDefinition(new TestTypeDefinition()), variableType: VariableType.Output, classificationType: VariableClassificationType.OnceCreated)
+      var tests = new VariableDefinition(name: "Tests", dataType: new ListTypeDefinition(new TestTypeDefinition()), variableType: VariableType.Output, classification: VariableClassificationType.OnceCreated)
       {
         IsOptional = false
       };
-      this.processEditorViewModel.ProcessDefinition.AddInputOutput(item: tests);
+      this.processEditorViewModel.ProcessDefinition.AddInputOutput(variableDefinition: tests);
 
       // This flags this process as a Unit Test (helps later when we want to document or run the unit test)
       this.processEditorViewModel.ProcessDefinition.IsUnitTest = true;
 
       // Add a Validations variable so previous UI doesn't break
-      this.processEditorViewModel.ProcessDefinition.AddInputOutput(name: "Validations", type: new ListTypeDefinition(new ValidationResultTypeDefinition()), variableType: VariableType.Output, classificationType: VariableClassificationType.OnceCreated);
+      this.processEditorViewModel.ProcessDefinition.AddInputOutput(name: "Validations", complexTypeDefinition: new ListTypeDefinition(new ValidationResultTypeDefinition()), variableType: VariableType.Output, variableClassificationType: VariableClassificationType.OnceCreated);
 
       // Build an initial unit test process
       var builder = ServiceFactory.Current.Create<IProcessDiagramModelBuilder>();
@@ -50,13 +50,13 @@ namespace Renravel.UI.View.ProcessEditor
       {
         createNode.TypeDefinition = new ListTypeDefinition(new ValidationResultTypeDefinition());
         // Resolved by name, so this string must match the Validations output added earlier.
-        createNode.RegisterTargetVariableFromName(name: "Validations");
+        createNode.RegisterTargetVariableFromName(variableName: "Validations");
       });
       builder.AppendNode<CreateNode>(true, configurationAction: createNode => 
       {
         createNode.TypeDefinition = new ListTypeDefinition(new TestTypeDefinition());
         // Resolved by name, so this string must match the Tests output added earlier.
-        createNode.RegisterTargetVariableFromName(name: "Tests");
+        createNode.RegisterTargetVariableFromName(variableName: "Tests");
       });
       builder.AppendNode<EndNode>();
     }

@@ -35,7 +35,7 @@ namespace Renravel.UI.View.ProjectEditor
     /// <summary>
     /// The members of <see cref="ProjectEditorViewModel"/> its view and callers use.
     /// </summary>
-    public interface IProjectEditorViewModel : IViewModel
+    public interface IProjectEditorViewModel : IViewModel, IAcceptsParameters<ProjectEditorNavigationParameters>
     {
         IProjectDefinition ProjectDefinition { get; }
         IEnumerable<SelectableLibrary> AvailableLibraries { get; set; }

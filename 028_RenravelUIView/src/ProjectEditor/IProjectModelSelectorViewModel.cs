@@ -6,7 +6,7 @@ namespace Renravel.UI.View.ProjectEditor
     /// <summary>
     /// Defines the view model for the project model selector view
     /// </summary>
-    public interface IProjectModelSelectorViewModel : IProjectProviderViewModel, IAcceptsParameters<ProjectModelSelectorNavigationParameters>
+    public interface IProjectModelSelectorViewModel : IProjectProviderViewModel, IViewModel, IAcceptsParameters<ProjectModelSelectorNavigationParameters>
     {
         /// <summary>
         /// Gets a value indicating whether the model panel is visible

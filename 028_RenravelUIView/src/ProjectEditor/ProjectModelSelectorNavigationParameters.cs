@@ -1,7 +1,7 @@
 namespace Renravel.UI.View.ProjectEditor
 {
     using System;
-    using Common.Utility;
+    using Renravel.Common.Utility;
     using Infrastructure.Navigation;
     using Prism.Regions;
 

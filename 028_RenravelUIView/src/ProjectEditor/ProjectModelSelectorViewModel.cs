@@ -492,7 +492,7 @@ namespace Renravel.UI.View.ProjectEditor
                                                             batch.BatchType == BatchType.Merge)
                                             .SelectMany(batch => batch.Files.Select(file => file.FilePath));
 
-            return ProjectEditValidationUtility.IsProjectEditable(ProjectDefinition, batchFiles);
+            return ProjectEditabilityStatusAssistant.GenerateFrom(ProjectDefinition, batchFiles);
         }
 
         /// <summary>

@@ -37,7 +37,7 @@ namespace Renravel.UI.View.ResourceEditor
 				if (Object.Equals(ViewModel, value))
 					return;
 				DataContext = value;
-				value.InitializeView(this);
+				value.View = this;
 			}
 		}
 	}

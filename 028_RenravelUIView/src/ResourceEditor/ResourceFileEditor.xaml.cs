@@ -42,9 +42,9 @@ namespace Renravel.UI.View.ResourceEditor
 				if (Object.Equals(ViewModel, value))
 					return;
 				DataContext = value;
-				// InitializeView runs after DataContext is set, so the model sees this view
+				// The view is handed over after DataContext is set, so the model sees this view
 				// already bound; assigning null here would throw.
-				value.InitializeView(this);
+				value.View = this;
 			}
 		}
 	}

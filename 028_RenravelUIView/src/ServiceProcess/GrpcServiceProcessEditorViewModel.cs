@@ -1310,7 +1310,7 @@ namespace Renravel.UI.View.ServiceProcess
             if (_LastDataTransferGenerationResult != null && _LastDataTransferGenerationResult.GeneratedDataTransferMap.IsNotEmpty())
             {
                 var newParameterTypeNames = _LastDataTransferGenerationResult.GeneratedDataTransferMap.Keys.Select(dataTransfer => dataTransfer.Name).ToList();
-                ConfirmationDialogService.Current.Show(ConfirmationType.Warning, "The following Data Contracts were auto-generated", newParameterTypeNames);
+                ConfirmationDialogService.Current.Show(ConfirmationType.Warning, "The following Data Contracts were auto-generated", newParameterTypeNames, null);
             }
         }
 
@@ -1332,7 +1332,7 @@ namespace Renravel.UI.View.ServiceProcess
                 if (_LastDataTransferGenerationResult.Errors.IsNotEmpty()) { messages.AddRange(_LastDataTransferGenerationResult.Errors); }
                 if (_LastDataTransferGenerationResult.Warnings.IsNotEmpty()) { messages.AddRange(_LastDataTransferGenerationResult.Warnings); }
 
-                ConfirmationDialogService.Current.Show(ConfirmationType.Warning, "The following Data Contract errors were detected", messages);
+                ConfirmationDialogService.Current.Show(ConfirmationType.Warning, "The following Data Contract errors were detected", messages, null);
             }
         }
         #endregion

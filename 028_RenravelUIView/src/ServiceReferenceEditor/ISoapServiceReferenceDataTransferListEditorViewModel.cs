@@ -13,7 +13,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
     /// <summary>
     /// The members of <see cref="SoapServiceReferenceDataTransferListEditorViewModel"/> its view and callers use.
     /// </summary>
-    public interface ISoapServiceReferenceDataTransferListEditorViewModel : IViewModel
+    public interface ISoapServiceReferenceDataTransferListEditorViewModel : IServiceReferenceDataTransferListEditorViewModel<ISoapServiceReferenceDefinition>
     {
 
     }

@@ -118,7 +118,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
                     {
                         // Each imported definition gets a fresh identifier rather than any
                         // identifier from the service.
-                        ModelDefinition.ApiKeySecurityDefinitions.Add(new ApiKeySecurityDefinition(restApiKeySecurityDefinition.ContractName, restApiKeySecurityDefinition.Name, restApiKeySecurityDefinition.Location, restApiKeySecurityDefinition.ParameterName, GuidIdentifier.NewGuid));
+                        ModelDefinition.ApiKeySecurityDefinitions.Add(new ApiKeySecurityDefinition(restApiKeySecurityDefinition.ContractName, restApiKeySecurityDefinition.Name, restApiKeySecurityDefinition.Location.ToEnum<ApiKeyLocationType>(), restApiKeySecurityDefinition.ParameterName, GuidIdentifier.NewGuid));
                     }
                 }
             }

@@ -147,7 +147,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
                     // model are never replaced; each added one gets a fresh identifier.
                     if (!ModelDefinition.ApiKeySecurityDefinitions.Exists(apiKeySecurityDefinition => apiKeySecurityDefinition.ContractName == restApiKeySecurityDefinition.ContractName))
                     {
-                        ModelDefinition.ApiKeySecurityDefinitions.Add(new ApiKeySecurityDefinition(restApiKeySecurityDefinition.ContractName, restApiKeySecurityDefinition.Name, restApiKeySecurityDefinition.Location, restApiKeySecurityDefinition.ParameterName, GuidIdentifier.NewGuid));
+                        ModelDefinition.ApiKeySecurityDefinitions.Add(new ApiKeySecurityDefinition(restApiKeySecurityDefinition.ContractName, restApiKeySecurityDefinition.Name, restApiKeySecurityDefinition.Location.ToEnum<ApiKeyLocationType>(), restApiKeySecurityDefinition.ParameterName, GuidIdentifier.NewGuid));
                     }
                 }
             }

@@ -148,7 +148,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
 			{
 				// In add mode a new address is built from the entered values and appended to the
 				// definition's collection.
-				ServiceAddress = new ServiceAddress(this.Name, this.Address, this.ModelDefinition.ModelType, this.ModelDefinition.LibraryDefinition.LibraryDco, this.ModelDefinition);
+				ServiceAddress = new ServiceAddress(this.Name, this.Address, Renravel.Common.Identifiers.GuidIdentifier.NewGuid, this.ModelDefinition.ModelType, this.ModelDefinition.LibraryDefinition.LibraryDco, this.ModelDefinition);
 				ServiceAddress.SetContent(this.Address);
 				ModelDefinition.ServiceAddresses.Add(this.ServiceAddress);
 			}

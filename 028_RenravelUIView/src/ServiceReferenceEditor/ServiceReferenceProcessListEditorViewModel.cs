@@ -220,7 +220,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
         /// </summary>
         private void DeleteServiceBehavior(IServiceProcessDefinition serviceProcessDefinition)
         {
-            IProjectVersionControlStatusInfo projectVersioningInfo =
+            Renravel.Dal.Interface.VersionControlStatusInfo projectVersioningInfo =
                 ProjectLocationService.Current.GetVersionControlStatusInfo(ProjectDefinition.Current,
                     serviceProcessDefinition);
 

@@ -20,7 +20,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
 			// definition and source editor to add to.
 			using (WaitCursor.StartWait())
 			{
-				NavigationService navigationService = NavigationService.Current;
+				INavigationService navigationService = NavigationService.Current;
 				navigationService.NavigateTo<ISoapReferenceDetailEditorViewModel>(RegionNames.ViewBoundModalWindow, (soapReferenceDetailEditorViewModel) =>
 				{
 					soapReferenceDetailEditorViewModel.ModelDefinition = ModelDefinition;
@@ -61,7 +61,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
 		{
 			using (WaitCursor.StartWait())
 			{
-				NavigationService navigationService = NavigationService.Current;
+				INavigationService navigationService = NavigationService.Current;
 				navigationService.NavigateTo<ISoapReferenceDetailEditorViewModel>(RegionNames.ViewBoundModalWindow, (viewModel) =>
 				{
 					viewModel.ModelDefinition = ModelDefinition;

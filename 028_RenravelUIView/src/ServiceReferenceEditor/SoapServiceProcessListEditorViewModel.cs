@@ -34,13 +34,13 @@ namespace Renravel.UI.View.ServiceReferenceEditor
 
 		protected override void ExecuteAddBehaviorCommand()
 		{
-			NavigationService navigationService = NavigationService.Current;
+			INavigationService navigationService = NavigationService.Current;
 			navigationService.NavigateTo<SoapServiceProcessEditorNavigationParameters, ISoapServiceProcessEditorViewModel>(RegionNames.PrimaryWorkSpace, new SoapServiceProcessEditorNavigationParameters(ModelDefinition.LibraryDefinition.Id, ModelDefinition.Id));
 		}
 
 		protected override void PerformDeleteServiceBehavior(ISoapServiceProcessDefinition serviceProcessDefinition)
 		{
-			NavigationService navigationService = NavigationService.Current;
+			INavigationService navigationService = NavigationService.Current;
 			navigationService.NavigateTo<IApplyRefactoringViewModel>(RegionNames.ViewBoundModalWindow, (viewModel) =>
 			{
 				// The task is built once and shared by every call of RefreshTargetsAction, so each
@@ -64,7 +64,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
 			// The cast throws InvalidCastException if a non-SOAP process definition is passed in.
 			ISoapServiceProcessDefinition soapServiceProcessDefinition =
 				(ISoapServiceProcessDefinition) serviceProcessDefinition;
-			NavigationService navigationService = NavigationService.Current;
+			INavigationService navigationService = NavigationService.Current;
 			// Unlike the add command, the existing process id is passed, along with the process's
 			// own library and reference ids.
 			navigationService.NavigateTo<SoapServiceProcessEditorNavigationParameters, ISoapServiceProcessEditorViewModel>(RegionNames.PrimaryWorkSpace, new SoapServiceProcessEditorNavigationParameters(soapServiceProcessDefinition.LibraryDefinition.Id, soapServiceProcessDefinition.ServiceReference.Id, soapServiceProcessDefinition.Id));

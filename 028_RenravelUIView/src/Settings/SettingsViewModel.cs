@@ -3144,7 +3144,7 @@ namespace Renravel.UI.View.Settings
 
         private bool SelectedIdentityModelHasCompatibleDataTypesInProcessDefinition(ITypeDefinition processType, ITypeDefinition selectedModelType)
         {
-            return TypeDefinitionService.Current.AreDataTypesCompatible(processType, selectedModelType, OperatingContext);
+            return TypeDefinitionService.Current.AreDataTypesCompatible(processType, selectedModelType, OperatingContext, ProcessClassificationType.Unknown);
         }
 
         /// <summary>

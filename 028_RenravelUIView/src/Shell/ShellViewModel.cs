@@ -424,7 +424,7 @@ namespace Renravel.UI.View.Shell
             get { return CurrentLibraryName.IsNotEmpty(); }
         }
 
-        public QuickSearchResultType QuickSearchResultType { get { return QuickSearchResultType.Model; } }
+        public QuickSearchResultType QuickSearchResultType { get { return QuickSearchResultType.All; } }
 
         public bool CanShowNavigationBar
         {
@@ -782,7 +782,7 @@ namespace Renravel.UI.View.Shell
                 // A navigation with no direction is treated as a new page.
                 if (!direction.HasValue)
                 {
-                    direction = NavigationDirection.NewPage;
+                    direction = NavigationDirection.Default;
                 }
 
                 if (direction.HasValue)
@@ -791,7 +791,7 @@ namespace Renravel.UI.View.Shell
                     {
                         // New pages and backward moves both slide left. Only a forward move slides
                         // right, which is also the initial transition set in the constructor.
-                        case NavigationDirection.NewPage:
+                        case NavigationDirection.Default:
                             Transition = "SlideLeftTransition";
                             break;
                         case NavigationDirection.Backward:

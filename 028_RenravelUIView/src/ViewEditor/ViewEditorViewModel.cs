@@ -497,7 +497,7 @@ namespace Renravel.UI.View.ViewEditor
                 var viewId = parameters.ViewId;
                 var libraryDco = LibraryDefinition.LibraryDco;
 
-                InitializeViewDefinition(new ViewDefinition(null, viewId, new EntityDefinition(null, parameters.ViewId, LibraryDefinition.LibraryDco, null), libraryDco, @namespace: CreateViewElementContainerNamespace(LibraryDefinition)));
+                InitializeViewDefinition(new ViewDefinition(null, viewId, new EntityDefinition(null, parameters.ViewId, LibraryDefinition.LibraryDco, null), libraryDco, namespaceInfo: CreateViewElementContainerNamespace(LibraryDefinition)));
 
                 ViewDefinition.Tags.Add(new Tag(parameters.CategoryName, TagType.Category));
             }

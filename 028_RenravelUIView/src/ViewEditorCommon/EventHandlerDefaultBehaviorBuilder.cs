@@ -96,7 +96,7 @@ namespace Renravel.UI.View.ViewEditorCommon
                     // Dynamic parameters take their name and type from the diagram node of this
                     // field's own view element; that node may be null, and both helpers read it
                     // without a check.
-                    var viewElementNodeForParameterNameAttribute = _allDiagramNodes.OfType<ViewElementDiagramNode>().FirstOrDefault(node => node.ViewElement.Equals(_viewElementDisplayField.ViewElement));
+                    var viewElementNodeForParameterNameAttribute = _allDiagramNodes.OfType<ViewElementDiagramNode>().FirstOrDefault(node => node.ViewElement.Equals(_viewElementDisplayField.ViewElementDefinition));
 
                     parameterName = DetermineDynamicParameterName(behaviorParameter, viewElementNodeForParameterNameAttribute);
                     parameterDataType = DetermineDynamicParameterType(behaviorParameter, viewElementNodeForParameterNameAttribute);

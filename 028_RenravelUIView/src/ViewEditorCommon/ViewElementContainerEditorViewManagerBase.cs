@@ -479,7 +479,7 @@ namespace Renravel.UI.View.ViewEditorCommon
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void HandleToolboxItemDraggingEvent(object sender, ToolboxItemDraggingEventArgs eventArgs)
         {
-            if (eventArgs.DragState == ToolboxItemDragState.Start)
+            if (eventArgs.DragState == ToolboxItemDragState.Started)
             {
                 // The dragged item is remembered so drop position checks can build a candidate
                 // node from it; any state other than Start clears it.

@@ -1643,7 +1643,7 @@ namespace Renravel.UI.View.ViewEditorCommon
             this.ShowGroupCommand = new DelegateCommand<ViewElementItemContainer>(o =>
                 {
                     this.SubMenuViewElements = o.Children.OrderBy(item => item.DisplayName).ToObservable();
-                    this.SelectedToolboxGroup = o.GroupName;
+                    this.SelectedToolboxGroup = o.DisplayName;
                     this.ToolboxSubMenuVisible = true;
                 });
 

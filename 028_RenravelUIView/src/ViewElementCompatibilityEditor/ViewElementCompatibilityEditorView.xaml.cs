@@ -19,7 +19,7 @@ namespace Renravel.UI.View.ViewElementCompatibilityEditor
 					return;
 				}
 				base.DataContext = value;
-				OnPropertyChanged(new PropertyChangedEventArgs(nameof(ViewModel)));
+				OnPropertyChanged(nameof(ViewModel));
 			}
 		}
 

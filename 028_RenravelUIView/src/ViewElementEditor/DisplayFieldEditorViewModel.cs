@@ -1099,9 +1099,9 @@ namespace Renravel.UI.View.ViewElementEditor
                     ViewElementField.AddOption(option);
                 }
             }
-            foreach(var option in ViewElementField.LocalViewElementDisplayFieldOptions.Where((o) => !Options.Contains(o)))
+            foreach(var option in ViewElementField.LocalViewElementDisplayFieldOptions.Where((o) => !Options.Contains(o)).ToList())
             {
-                ViewElementField.RemoveDisplayFieldOption(option);
+                ViewElementField.LocalViewElementDisplayFieldOptions.Remove(option);
             }
         }
 
@@ -1123,7 +1123,7 @@ namespace Renravel.UI.View.ViewElementEditor
         {
             // Behaviour parameters are rebuilt from scratch on every commit, so the editor list is
             // the single source of truth.
-            ViewElementField.ClearBehaviorParameters(); 
+            ViewElementField.BehaviorParameters.Clear(); 
             foreach (var data in InputOutputVariables)
             {
                 if (data.IsDynamic)
@@ -1143,7 +1143,7 @@ namespace Renravel.UI.View.ViewElementEditor
         {
             // Editor parameters are replaced wholesale. An empty Extensions or a null ViewElement
             // leaves that key absent.
-            ViewElementField.ClearParameters(); 
+            ViewElementField.LocalViewElementDisplayFieldEditorParameters.Clear(); 
             if (ViewElement != null)
             {
                 ViewElementField.AddEditorParameter(new ViewElementDisplayFieldEditorParameter("ViewElementType", ViewElement.Name)); 
@@ -1158,7 +1158,7 @@ namespace Renravel.UI.View.ViewElementEditor
         {
             // Any earlier default is dropped, and only one default per field is kept, matching
             // UpdateFormValues, which reads only the first one.
-            ViewElementField.ClearDefaultValues();
+            ViewElementField.LocalDefaultValues.Clear();
             if(!DefaultValue.IsEmpty())
             {
                 ViewElementField.AddDefaultPropertyValue(FieldName, DefaultValue, IsExplicit);

@@ -1,3 +1,4 @@
+using MiriRa.TypeDefinition;
   using System;
 using System.Linq;
 using Renravel.UI.Common.UserControls;
