@@ -6,6 +6,8 @@ namespace MiriRa.Process
     public enum ProcessType
     {
         Normal,
-        Derived
+        Derived,
+        UiAction,
+        Implementation
     }
 }

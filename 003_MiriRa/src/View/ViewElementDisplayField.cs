@@ -15,7 +15,7 @@ namespace MiriRa.View
     /// set on it. A field of a base view element is shown on a derived element as a derived field, which
     /// reads the base field's settings wherever it sets none of its own.
     /// </summary>
-    public class ViewElementDisplayField : INotifyPropertyChanged, ICloneable
+    public class ViewElementDisplayField : INotifyPropertyChanged, ICloneable, MiriRa.Entity.IEntityDataItem
     {
         private string fieldName;
         private string editorType;

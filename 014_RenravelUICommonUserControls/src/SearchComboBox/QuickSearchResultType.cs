@@ -7,6 +7,7 @@ namespace Renravel.UI.Common.UserControls.SearchComboBox
 	{
 		Entity,
 		ViewElement,
-		All
+		All,
+		Interface
 	}
 }

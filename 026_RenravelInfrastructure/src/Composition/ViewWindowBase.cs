@@ -37,6 +37,14 @@ namespace Renravel.Infrastructure.Composition
         {
         }
 
+        /// <summary>
+        /// Raises PropertyChanged for the named property; without a name, for the calling property.
+        /// </summary>
+        protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public virtual void InitializeView()
         {

@@ -184,7 +184,7 @@ namespace Renravel.UI.View.DataTransferEditor
             {
                var descendants = TypeDefinitionService
                   .Current
-                  .FindDescendants(inPolicyModelTypeDefinition, OperatingContext, aggregateArchived: true)
+                  .FindDescendants(inPolicyModelTypeDefinition, OperatingContext)
                   .ToList();
                if (descendants.IsNotEmpty())
                {

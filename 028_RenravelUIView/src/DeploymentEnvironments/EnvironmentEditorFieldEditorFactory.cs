@@ -107,7 +107,7 @@ namespace Renravel.UI.View.DeploymentEnvironments
                 new System.Windows.Data.Binding
                 {
                     Source = viewModel,
-                    Path = new System.Windows.PropertyPath($"{DisplayFieldDataPropertyName}[{displayField.ParameterName}].{nameof(EnvironmentWebConfigParameterViewItem.ParameterValue)}")
+                    Path = new System.Windows.PropertyPath($"{DisplayFieldDataPropertyName}[{displayField.ParameterName}].{nameof(EnvironmentWebConfigParameter.ParameterValue)}")
                 });
         }
 

@@ -20,7 +20,7 @@ namespace Renravel.UI.View.DeploymentEnvironments
                 if (!Equals(ViewModel, value))
                 {
                     DataContext = value;
-                    ConfigureViewModel((IEnvironmentListEditorViewModel) ViewModel);
+                    OnViewModelChanged(ViewModel);
                 }
             }
         }

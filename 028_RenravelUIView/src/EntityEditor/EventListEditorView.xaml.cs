@@ -24,7 +24,7 @@ namespace Renravel.UI.View.EntityEditor
                 // binding call runs only on an actual change.
                 this.DataContext = value;
 
-                this.ViewModelBindingFix(ViewModel);
+                this.OnViewModelChanged(ViewModel);
             }
         }
     }

@@ -17,9 +17,9 @@ namespace Renravel.UI.View.EntityEditor
                     return;
 
                 base.DataContext = value;
-                // The variables editor binds to the nested view model, not the outer one; a null
+                // The variables editor binds to the view model that holds the variables; a null
                 // value throws here.
-                this.InputOutputVariablesEditor.DataContext = value.ViewModel;
+                this.InputOutputVariablesEditor.DataContext = value;
             }
         }
 

@@ -314,7 +314,7 @@ namespace Renravel.UI.View.EnumerationEntityEditor
                 var editor = RegionManager.Regions[selectedEditorRegionName].ActiveViews.OfType<IEntityEditorComponentViewModel>()
                                           .FirstOrDefault();
 
-                editor?.Refresh(ModelDefinition, fromInitialization: false);
+                editor?.Refresh(ModelDefinition);
             }
 
             // While the editor is initializing, only the selected tab editor is refreshed and the

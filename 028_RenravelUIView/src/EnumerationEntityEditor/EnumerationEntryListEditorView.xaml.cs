@@ -82,7 +82,7 @@ namespace Renravel.UI.View.EnumerationEntityEditor
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnCellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
 		{
-			((EnumerationEntryListEditorViewModel)ViewModel).UpdateEntry((EnumerationEntryViewItem)e.Row.Item);
+			((EnumerationEntryListEditorViewModel)ViewModel).ValidatePropertyUpdate((EnumerationEntryViewItem)e.Row.Item);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -54,7 +54,7 @@ namespace Renravel.UI.View.Home
 
       // Subscribes to its own PropertyChanged and registers the matching unsubscribe for cleanup,
       // so the handler is not left attached.
-      this.AutoCleanupAction(() => PropertyChanged += OnPropertyChanged, () => PropertyChanged -= OnPropertyChanged);
+      this.AutoCleanupAction(() => PropertyChanged += HandlePropertyChanged, () => PropertyChanged -= HandlePropertyChanged);
     }
 
     public string LibraryName
@@ -198,7 +198,7 @@ namespace Renravel.UI.View.Home
       return ParentLibrary.LocalizationLibraries.ContainsKey(CountryCode) == false;
     }
 
-    private void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
+    private void HandlePropertyChanged(object sender, PropertyChangedEventArgs e)
     {
       string propertyName = e.PropertyName;
 

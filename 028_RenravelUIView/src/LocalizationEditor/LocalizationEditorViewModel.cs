@@ -604,7 +604,7 @@ namespace Renravel.UI.View.LocalizationEditor
                //Filter only referenced elements
                if ((ProjectDefinition.Current.ProjectType == ProjectType.Database) &&
                    (XHTMLDbElementKey != null && XHTMLDbElementKey.Contains(valuePair.Key)) || 
-                  (NonXHTMLDbElementKey != null && NonXHTMLDbElementKey.Contains(valuePair.Key)))
+                  (FileSystemElementKey != null && FileSystemElementKey.Contains(valuePair.Key)))
                {
                   //Account for UI elements being deleted
                   var entryViewItem = Entries.FirstOrDefault(entry => entry.TranslationKey == valuePair.Key);

@@ -22,7 +22,7 @@ namespace Renravel.UI.View.ProcessEditor
                 DataContext = value;
                 // Runs only when the instance actually changes, so the same view model is not
                 // re-attached.
-                SourceDataContextChanged( ViewModel );
+                OnViewModelChanged( ViewModel );
             }
         }
 

@@ -165,8 +165,8 @@ namespace Renravel.UI.View.ProcessEditor
         }
       }
 
-      AutoCleanupAction(() => PropertyChanged += OnPropertyChanged,
-        () => PropertyChanged -= OnPropertyChanged);
+      AutoCleanupAction(() => PropertyChanged += HandlePropertyChanged,
+        () => PropertyChanged -= HandlePropertyChanged);
     }
 
     void SynchronizeTypeDefinition()
@@ -288,7 +288,7 @@ namespace Renravel.UI.View.ProcessEditor
       }
     }
 
-    private void OnPropertyChanged(object? o, PropertyChangedEventArgs s)
+    private void HandlePropertyChanged(object? o, PropertyChangedEventArgs s)
     {
       // Only these properties affect whether Ok can run or whether the editor counts as changed.
       if (ObjectExtensions.WasRaisedForProperty(s, nameof(TargetVariable), nameof(SelectedDataType), nameof(IsList), nameof(Description), nameof(TypeDefinition), nameof(IsDynamic), nameof(DynamicTypeProvider)))

@@ -166,7 +166,7 @@ namespace Renravel.UI.View.ProcessEditor
 			MaximumResults = Convert.ToString(SourceNode.MaximumResults);
 			// The handler is subscribed only after every field is loaded, so the initial
 			// assignments neither mark the editor dirty nor refresh OK.
-			AutoCleanupAction(() => PropertyChanged += OnPropertyChanged, () => PropertyChanged -= OnPropertyChanged);
+			AutoCleanupAction(() => PropertyChanged += HandlePropertyChanged, () => PropertyChanged -= HandlePropertyChanged);
 		}
 
 		protected override void UpdateNode()
@@ -243,7 +243,7 @@ namespace Renravel.UI.View.ProcessEditor
 			}
 		}
 
-		private void OnPropertyChanged(object o, System.ComponentModel.PropertyChangedEventArgs s)
+		private void HandlePropertyChanged(object o, System.ComponentModel.PropertyChangedEventArgs s)
 		{
 			// Only these properties enable OK and mark the editor dirty; a newly bound property
 			// must be added here to be saved.

@@ -140,7 +140,7 @@ namespace Renravel.UI.View.ProcessEditor
             MaximumResults = Convert.ToString(SourceNode.MaximumResults);
             // Subscribed last so the assignments above do not mark the editor dirty;
             // AutoCleanupAction is given the matching unsubscribe.
-            AutoCleanupAction(() => PropertyChanged += OnPropertyChanged, () => PropertyChanged -= OnPropertyChanged);
+            AutoCleanupAction(() => PropertyChanged += HandlePropertyChanged, () => PropertyChanged -= HandlePropertyChanged);
         }
 
         /// <summary>
@@ -226,7 +226,7 @@ namespace Renravel.UI.View.ProcessEditor
 
         private IExpression RetrieveSource() => !string.IsNullOrWhiteSpace(Source) ? DiagramContext.ParseExpression(Source) : null;
 
-        private void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void HandlePropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // Only these properties dirty the editor; changes to others, such as
             // IsSortCriteriaDynamic, do not pass through this handler.

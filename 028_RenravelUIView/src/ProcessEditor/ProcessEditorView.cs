@@ -57,7 +57,7 @@ namespace Renravel.UI.View.ProcessEditor
             get => (IProcessEditorViewModel)this.DataContext;
             set
             {
-                // Assigning the same view model again is a no-op, so delegates are not bound
+                // Assigning the same view model again is a no-op, so bindings are not told
                 // twice.
                 if( Equals( this.ViewModel, value ) )
                 {
@@ -65,9 +65,9 @@ namespace Renravel.UI.View.ProcessEditor
                 }
 
                 this.DataContext = value;
-                // Delegates are bound to the new view model only after DataContext has been
+                // Bindings are told of the new view model only after DataContext has been
                 // replaced, so the getter returns the new value.
-                this.BindActionsToDelegates( this.ViewModel );
+                this.OnViewModelChanged( this.ViewModel );
             }
         }
 

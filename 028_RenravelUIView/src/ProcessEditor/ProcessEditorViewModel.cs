@@ -1688,7 +1688,7 @@ namespace Renravel.UI.View.ProcessEditor
                     var containedNodes = DiagramModel.Nodes.Cast<object>().OfType<INestableNode>().Where(currentNode => currentNode.Parent == oldParentNode).ToList();
                     foreach (var nestableNode in containedNodes)
                     {
-                        NodeNestingService.UpdateParent(DiagramModel, nestableNode, nestableNode.Bounds.Location, updateOrphanState: false);
+                        NodeNestingService.UpdateParent(DiagramModel, nestableNode, nestableNode.Bounds.Location, updateConnections: false);
                     }
 
                     var nodeLayoutManager = new ProcessNodeLayoutManager(_diagramModel);

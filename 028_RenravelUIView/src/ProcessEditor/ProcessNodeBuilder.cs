@@ -19,13 +19,11 @@ namespace Renravel.UI.View.ProcessEditor
 		{
 			get
 			{
-				// Link nodes use the base offset; every other node type is moved 15 units right
-				// and down from the drop point.
-				if (NodeType != typeof(ProcessLinkNode) && NodeType !=typeof(EventLinkNode)) return new Point(x: 15, y: 15);
-				return base.PositionOffset;
+				// Every node type is moved 15 units right and down from the drop point (the link
+				// nodes of another version, which used the base offset, are not in this one).
+				return new Point(x: 15, y: 15);
 			}
-			// The getter never returns the stored value for non-link node types, so setting it has
-			// no effect on them.
+			// The getter never returns the stored value, so setting it has no effect.
 			set { base.PositionOffset = value; }
 		}
 
@@ -36,8 +34,7 @@ namespace Renravel.UI.View.ProcessEditor
 		{
 			get
 			{
-				if (NodeType == typeof(ProcessLinkNode) || NodeType == typeof(EventLinkNode)) return DesiredSize;
-				// Non-link nodes report 30 wider and 34 taller than DesiredSize, for example
+				// Nodes report 30 wider and 34 taller than DesiredSize, for example
 				// 100x50 becomes 130x84.
 				return new Size(width: DesiredSize.Width + 30, height: DesiredSize.Height + 34);
 			}

@@ -22,7 +22,7 @@ namespace Renravel.UI.View.ProcessEditor
 				DataContext = value;
 				// Subscription happens after DataContext is set, since the getter reads the model
 				// back from DataContext.
-				SubscribeToEvents(ViewModel);
+				OnViewModelChanged(ViewModel);
 			}
 		}
 

@@ -28,13 +28,13 @@ namespace Renravel.UI.View.ProcessEditor
                 AvailableResources = availableResources
             };
 
-            // The path uses a member name of ResourceChooserViewDefinition, so the field entry
+            // The path uses a member name of the parameter entry, so the field entry
             // must expose SelectedResource.
             BindingOperations.SetBinding(uiElement, RenravelViewResourceChooser.SelectedResourceProperty, new Binding
             {
                 Source = viewModel,
                 Path = new PropertyPath(
-                    $"{this.DisplayFieldDataPropertyName}[{uiActionDisplayField.Name}].{nameof(ResourceChooserViewDefinition.SelectedResource)}")
+                    $"{this.DisplayFieldDataPropertyName}[{uiActionDisplayField.Name}].{nameof(MiriRa.Process.UiActionNodeStaticUiParameterFieldNameExpression.SelectedResource)}")
             });
 
             container.Children.Add(uiElement);

@@ -514,7 +514,7 @@ namespace Renravel.UI.View.ProcessEditor
             }
         }
 
-        private void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void HandlePropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // Only fields that affect validity or the saved node re-check OK and mark the editor
             // dirty; list and expansion changes do not.
@@ -529,12 +529,12 @@ namespace Renravel.UI.View.ProcessEditor
 
         private void RegisterForEvents()
         {
-            this.PropertyChanged += this.OnPropertyChanged;
+            this.PropertyChanged += this.HandlePropertyChanged;
         }
 
         private void UnregisterForEvents()
         {
-            this.PropertyChanged -= this.OnPropertyChanged;
+            this.PropertyChanged -= this.HandlePropertyChanged;
         }
     }
 }

@@ -22,7 +22,7 @@ namespace Renravel.UI.View.ProcessEditor
                 }
 
                 DataContext = value;
-                OnDataContextChanged(ViewModel);
+                OnViewModelChanged(ViewModel);
             }
         }
 

@@ -303,8 +303,8 @@ namespace Renravel.UI.View.ProcessEditor
 			// The change handler is attached only after initialization, so loading values from the
 			// node does not mark the editor dirty.
 			AutoCleanupAction(
-				() => PropertyChanged += OnPropertyChanged,
-				() => PropertyChanged -= OnPropertyChanged
+				() => PropertyChanged += HandlePropertyChanged,
+				() => PropertyChanged -= HandlePropertyChanged
 					);
 		}
 
@@ -497,7 +497,7 @@ namespace Renravel.UI.View.ProcessEditor
 			}
 		}
 
-		private void OnPropertyChanged(object sender, PropertyChangedEventArgs propertyChangedEventArgs)
+		private void HandlePropertyChanged(object sender, PropertyChangedEventArgs propertyChangedEventArgs)
 		{
 			// Changes to these properties affect whether OK is allowed, so each one also marks the
 			// editor dirty. The names are literal strings and must match the property names

@@ -95,10 +95,10 @@ namespace Renravel.UI.View.ProcessEditor
             // Attaching is paired with detaching, so the handler is removed again during cleanup.
             AutoCleanupAction(() =>
             {
-                PropertyChanged += OnPropertyChanged;
+                PropertyChanged += HandlePropertyChanged;
             }, () =>
             {
-                PropertyChanged -= OnPropertyChanged;
+                PropertyChanged -= HandlePropertyChanged;
             });
         }
 
@@ -108,7 +108,7 @@ namespace Renravel.UI.View.ProcessEditor
             SourceNode.TestConditionVariable = TestConditionVariable;
         }
 
-        private void OnPropertyChanged(object o, PropertyChangedEventArgs s)
+        private void HandlePropertyChanged(object o, PropertyChangedEventArgs s)
         {
             // Only the condition variable and the description decide whether OK is allowed and
             // whether there are unsaved changes.

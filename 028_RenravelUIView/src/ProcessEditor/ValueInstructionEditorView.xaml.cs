@@ -25,7 +25,7 @@ namespace Renravel.UI.View.ProcessEditor
                 DataContext = value;
                 // The component is injected only after DataContext is set, so it sees the new view
                 // model.
-                ExportInjectComponent(o => o.ViewModel);
+                OnViewModelChanged(ViewModel);
             }
         }
 

@@ -24,13 +24,13 @@ namespace Renravel.UI.View.ProcessEditor
                 ShowBehaviorChooser = false
             };
 
-            // The path uses SelectedViewDefinition from ViewChooserViewDefinition, so the field
+            // The path uses SelectedViewDefinition of the parameter entry, so the field
             // entry must expose that member.
             BindingOperations.SetBinding(uiElement, RenravelViewBehaviorChooser.SelectedViewDefinitionProperty, new Binding
             {
                 Source = viewModel,
                 Path = new PropertyPath(
-                    $"{this.DisplayFieldDataPropertyName}[{uiActionDisplayField.Name}].{nameof(ViewChooserViewDefinition.SelectedViewDefinition)}")
+                    $"{this.DisplayFieldDataPropertyName}[{uiActionDisplayField.Name}].{nameof(MiriRa.Process.UiActionNodeStaticUiParameterFieldNameExpression.SelectedViewDefinition)}")
             });
 
             container.Children.Add(uiElement);

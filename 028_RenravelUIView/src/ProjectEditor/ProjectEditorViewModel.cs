@@ -873,7 +873,7 @@ namespace Renravel.UI.View.ProjectEditor
             newImportedLibraries.Add(CurrentProject.ImplementationLibrary.LibraryDco);
          }
 
-         PublishConfigurationChangesEvent(newImportedLibraries);
+         ProjectChooser.ProjectLoader.ReloadFromLibraryPaths(newImportedLibraries);
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
@@ -1138,7 +1138,7 @@ namespace Renravel.UI.View.ProjectEditor
                      {
                         try
                         {
-                           ModelModificationService.Current.CreateImplementationLayerProject(newProject, OperatingContext);
+                           ProjectChooser.ProjectLoader.LoadProject(newProject, OperatingContext);
                         }
                         catch (Exception)
                         {
@@ -1160,7 +1160,7 @@ namespace Renravel.UI.View.ProjectEditor
                      {
                         try
                         {
-                           ModelModificationService.Current.CreateRegularProject(ServiceFactory.Current.Create<IRegionManager>(), newProject, OperatingContext);
+                           ProjectChooser.ProjectLoader.LoadProject(ServiceFactory.Current.Create<IRegionManager>(), newProject, OperatingContext);
                         }
                         catch (Exception)
                         {
@@ -1177,9 +1177,9 @@ namespace Renravel.UI.View.ProjectEditor
 
                         _isCreated = false;
 
-                        // BuildMode runs after the commit and the committed event, so it sees the
-                        // new project.
-                        ModeService.Current.BuildMode();
+                        // The project home opens after the commit and the committed event, so it
+                        // sees the new project.
+                        ProjectChooser.ProjectLoader.NavigateToProjectHome();
                         ExecuteCloseCommand();
                      }
                   }

@@ -150,7 +150,7 @@ namespace Renravel.UI.View.ProjectEditor
     /// </summary>
     /// <returns>Name of the country given in the object's <see cref="LibraryDco" />.</returns>
     public string LocalizationCountry => LibraryDco.LocalizationCountryCode == null ? null :
-      Localization.GetCountryNameForCode(LibraryDco.LocalizationCountryCode);
+      new System.Globalization.RegionInfo(LibraryDco.LocalizationCountryCode).DisplayName;
 
     /// <summary>
     /// Gets the parent <see cref="SelectableLibrary" />.

@@ -44,7 +44,7 @@ namespace Renravel.UI.View.Refactoring
 
                 // The view model is read back through the named root control after DataContext is
                 // set, so the value passed is the one now bound rather than the raw argument.
-                this.ViewModelUpdated(this.ApplyRefactoringViewControl.ViewModel);
+                this.OnViewModelChanged(this.ApplyRefactoringViewControl.ViewModel);
             }
         }
     }

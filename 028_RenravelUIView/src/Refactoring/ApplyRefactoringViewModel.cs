@@ -402,7 +402,7 @@ namespace Renravel.UI.View.Refactoring
         /// <param name="usageLocation">The refactoring target usage location.</param>
         private void ExecuteNavigateToLocation(IUsageLocation usageLocation)
         {
-            usageLocation.Accept(new NavigateToLocationVisitor());
+            usageLocation.Accept(new global::UsageNavigation.UsageLocationNavigator());
         }
     }
 }

@@ -173,8 +173,8 @@ namespace Renravel.UI.View.ServiceExplorer
         {
             // Subscribes to the view model's own change events; the paired removal is handed to
             // AutoCleanupAction.
-            AutoCleanupAction(() => PropertyChanged += OnPropertyChanged,
-                              () => PropertyChanged -= OnPropertyChanged);
+            AutoCleanupAction(() => PropertyChanged += HandlePropertyChanged,
+                              () => PropertyChanged -= HandlePropertyChanged);
         }
 
         protected override void ConfigureCommands()
@@ -378,7 +378,7 @@ namespace Renravel.UI.View.ServiceExplorer
             return ownerModelViewItem;
         }
 
-        private void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void HandlePropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             var propertyName = e.PropertyName;
 

@@ -35,8 +35,8 @@ namespace Renravel.UI.View.ServiceProcess
 
                 DataContext = value;
                 // The new DataContext is activated straight away. A value that is not an
-                // IViewModel passes null to Activate.
-                RestProcessSecurityEditorViewControl.Activate(DataContext as IViewModel);
+                // IViewModel passes null.
+                RestProcessSecurityEditorViewControl.OnViewModelChanged(DataContext as IViewModel);
             }
         }
 

@@ -203,7 +203,7 @@ namespace Renravel.UI.View.ServiceProcess
           viewModel.AdditionalInitializationAction = () =>
           {
             viewModel.DefaultTabItem = ModelEditorTabItemType.Security;
-            viewModel.View.SelectTabItem();
+            ((IServiceReferenceEditorView)viewModel.View).SelectTabItem();
           };
         });
     }

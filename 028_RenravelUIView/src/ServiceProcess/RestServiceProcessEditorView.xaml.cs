@@ -22,14 +22,8 @@ namespace Renravel.UI.View.ServiceProcess
           return;
         }
 
-        // Setting DataContext first makes the getter return the new view model, which the hint
-        // link below relies on.
         DataContext = value;
-        // The pending hint is cleared so one from the previous view model is not shown for the new
-        // one.
-        hintManager.HintToShow = null;
-        // Throws if the value is null, since ViewModel then reads back as null.
-        hintManager.Link(ViewModel.View);
+        OnViewModelChanged(ViewModel);
       }
     }
 

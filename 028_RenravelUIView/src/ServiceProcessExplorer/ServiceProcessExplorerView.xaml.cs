@@ -31,7 +31,7 @@ namespace Renravel.UI.View.ServiceProcessExplorer
 				}
 
 				DataContext = value;
-				OnViewModelDataContextChanged( ViewModel );
+				OnViewModelChanged( ViewModel );
 			}
 		}
 

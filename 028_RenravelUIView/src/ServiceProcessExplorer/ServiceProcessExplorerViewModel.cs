@@ -86,12 +86,12 @@ namespace Renravel.UI.View.ServiceProcessExplorer
 
 		private void OnAddAutoCleanupActions()
 		{
-			PropertyChanged += OnPropertyChanged;
+			PropertyChanged += HandlePropertyChanged;
 		}
 
 		private void OnRemoveAutoCleanupActions()
 		{
-			PropertyChanged -= OnPropertyChanged;
+			PropertyChanged -= HandlePropertyChanged;
 		}
 
 		protected override void OnViewInitiallyLoaded()
@@ -216,7 +216,7 @@ namespace Renravel.UI.View.ServiceProcessExplorer
 		/// Rebuilds the diagram whenever DiagramModel is replaced after the first load; before that
 		/// the first load builds it.
 		/// </summary>
-		private void OnPropertyChanged( object sender, PropertyChangedEventArgs args )
+		private void HandlePropertyChanged( object sender, PropertyChangedEventArgs args )
 		{
 			if( !args.WasRaisedForProperty( "DiagramModel" ) )
 			{

@@ -25,7 +25,7 @@ namespace Renravel.UI.View.ServiceReferenceCreator
                 }
 
                 DataContext = value;
-                ViewModelChangedUpdateViewHelper( ViewModel );
+                OnViewModelChanged( ViewModel );
             }
         }
         #endregion

@@ -2304,12 +2304,11 @@ namespace Renravel.UI.View.Settings
                         () =>
                             {
                                 // The previous build status is reset before the directory is
-                                // cleared. Ignored files and the core directory are deleted too.
+                                // cleared. The preview output is deleted too.
                                 BuildService.Current.ResetPreviousBuildStatus(ProjectDefinition.Current);
                                 BuildService.Current.ClearBuildDirectory(
                                     ProjectDefinition.Current,
-                                    deleteIgnoredFiles: true,
-                                    deleteCoreDirectory: true);
+                                    removePreview: true);
 
                                 // Both figures are recalculated, because the purge frees space on
                                 // the build drive.
@@ -3508,6 +3507,20 @@ namespace Renravel.UI.View.Settings
             SaveModelPromptHelper.TryPerformAction(
                 "All changes must be saved before updating.  Save the following items to continue.",
                 HandleProjectSaveComplete);
+        }
+
+        /// <summary>
+        /// Once everything is saved, the project takes this Renravel's version as its approved version.
+        /// </summary>
+        private void HandleProjectSaveComplete()
+        {
+            var projectDco = (ProjectDco)ProjectDefinition.Current.ProjectDco.Clone();
+            projectDco.RenravelVersion = ApplicationVersion;
+            if (ProjectLocationService.Current.TryUpdateProjectSettings(ProjectDefinition.Current, projectDco))
+            {
+                OnPropertyChanged(() => ApprovedVersion);
+                UpdateApprovedVersionCommand.RaiseCanExecuteChanged();
+            }
         }
 
         /// <summary>

@@ -75,6 +75,14 @@ namespace Renravel.UI.View.Synchronization
     /// </summary>
     public BatchChangeDco BatchChangeDco { get { return batchChangeDco; } set { if (Equals(batchChangeDco, value)) return; batchChangeDco = value; OnPropertyChanged("ComponentTypeDescription"); OnPropertyChanged(); } }
 
+    /// <summary>
+    /// A batch with no owner model and no children of its own.
+    /// </summary>
+    public BatchPendingChangeViewItem(BatchChangeDco batchChange, PropertyChangedEventHandler propertyChangedHandler)
+      : this(batchChange, Enumerable.Empty<PendingChangeViewItem>(), propertyChangedHandler, null)
+    {
+    }
+
     public BatchPendingChangeViewItem(BatchChangeDco batchChange,
                                       IEnumerable<PendingChangeViewItem> children,
                                       PropertyChangedEventHandler propertyChangedHandler,

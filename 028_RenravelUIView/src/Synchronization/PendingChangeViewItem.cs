@@ -149,6 +149,19 @@ namespace Renravel.UI.View.Synchronization
     }
 
     /// <summary>
+    /// Describes a changed model from the component itself: its name, its file and its component type.
+    /// </summary>
+    public PendingChangeViewItem(ComponentChangeType changeType,
+                                 PropertyChangedEventHandler propertyChangedHandler,
+                                 IEditableComponent editableComponent)
+      : this(editableComponent?.Id, editableComponent?.DisplayName, editableComponent?.PersistencePathDetails.GetPersistencePath(),
+             editableComponent == null ? null : Renravel.Common.Utility.EnumFriendlyNameRetriever.RetrieveFriendlyName(editableComponent.ComponentType),
+             changeType, propertyChangedHandler)
+    {
+      this.editableComponent = editableComponent;
+    }
+
+    /// <summary>
     /// This path never subscribes a handler, so Dispose has nothing to detach for such items.
     /// </summary>
     public PendingChangeViewItem(SynchronizedFileDco synchronizedFile)

@@ -23,7 +23,7 @@ namespace Renravel.UI.View.UnitTest
                 // tree.
                 if (Equals(ViewModel, value)) return;
                 DataContext = value;
-                VerifyValueIsSet(nameof(ViewModel));
+                OnPropertyChanged(nameof(ViewModel));
             }
         }
 

@@ -74,7 +74,7 @@ namespace Renravel.UI.View.ViewEditorCommon
                 // rebind every binding in the view.
                 if (Equals(ViewModel, value)) return;
                 DataContext = value;
-                VerifyValueIsSet(nameof(ViewModel));
+                OnPropertyChanged(nameof(ViewModel));
             }
         }
 
@@ -324,7 +324,7 @@ namespace Renravel.UI.View.ViewEditorCommon
                 // if existing definition exists then initialize
                 // designer with it
                 if (ViewModel.ExistingModelDefinition != null && !ViewModel.HasInitialPreviewLoaded)
-                    ViewModel.InitializeViewFromDefinition();
+                    ViewModel.RefreshPreview();
 
                 // The manager is passed to the view model only after initialization from an
                 // existing definition has run.

@@ -37,7 +37,7 @@ namespace Renravel.UI.View.ViewEditorCommon
                 DataContext = value;
                 // DataContext is already set when the data-item hook runs, so it sees the new view
                 // model.
-                OnDataItemChanged(ViewModel);
+                OnViewModelChanged(ViewModel);
             }
         }
 

@@ -26,8 +26,8 @@ public partial class ExternalReferenceBehaviorListEditorView : ViewUserControlBa
 
             DataContext = value;
             // Runs only when the value actually changes, so reassigning the same view model does
-            // not call OnDataContext again.
-            OnDataContext(ViewModel);
+            // not call OnViewModelChanged again.
+            OnViewModelChanged(ViewModel);
         }
     }
 

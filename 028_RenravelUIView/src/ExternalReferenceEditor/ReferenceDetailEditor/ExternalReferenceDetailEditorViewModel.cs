@@ -954,8 +954,7 @@ namespace Renravel.UI.View.ExternalReferenceEditor.ReferenceDetailEditor
                ConfirmationType.ConfirmationRetry,
                $"Do you want to remove {externalReferenceResource.Name} as well?",
                message,
-               OnAfterDeleteResource(externalReferenceResource, onCompleted),
-               showCancelButton: true);
+               OnAfterDeleteResource(externalReferenceResource, onCompleted));
          }
          else
          {

@@ -178,10 +178,10 @@ namespace Renravel.UI.View.ProcessEditor.EventLookup
             // Add custom handling for this Editor
             AutoCleanupAction(() =>
             {
-                PropertyChanged += OnPropertyChanged;
+                PropertyChanged += HandlePropertyChanged;
             }, () =>
             {
-                PropertyChanged -= OnPropertyChanged;
+                PropertyChanged -= HandlePropertyChanged;
             });
         }
 
@@ -265,7 +265,7 @@ namespace Renravel.UI.View.ProcessEditor.EventLookup
             return null;
         }
 
-        private void OnPropertyChanged(object o, PropertyChangedEventArgs s)
+        private void HandlePropertyChanged(object o, PropertyChangedEventArgs s)
         {
             // The property names are taken from lambdas, so they stay in step with renamed
             // properties. Only these properties affect OK and the dirty state.
