@@ -31,7 +31,6 @@ namespace Renravel.Dal.Interface
 		CheckInRequired = 32768,
 		Current = 65536,
 		Exclusive = 131072,
-		Ignored = 262144,
 		Invalid = 524288,
 		Managed = 1048576,
 		PendingCheckOut = 2097152,
@@ -56,5 +55,6 @@ namespace Renravel.Dal.Interface
 		PendingChanges = Pending,
 		UnderVersionControlOutdated = LaterVersionExists,
 		Unmanaged = NotTracked,
+		Ignored = NotTracked,
 	}
 }

@@ -10,6 +10,39 @@ namespace Service.Tests
 {
     public class LocalBuildManagementServiceTests
     {
+        public LocalBuildManagementServiceTests()
+        {
+            // As the service's Main does, before anything loads MSBuild.
+            MsBuildWrapperUtil.RegisterMsBuild();
+        }
+
+        [Fact]
+        public void BuildProjectCompilesTheProjectAndGivesItsCompilerErrors()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            var projectFile = Path.Combine(folder, "Sample.csproj");
+            File.WriteAllText(projectFile, "<Project ToolsVersion=\"14.0\" DefaultTargets=\"Build\" xmlns=\"http://schemas.microsoft.com/developer/msbuild/2003\"><PropertyGroup><OutputType>Library</OutputType><AssemblyName>Sample</AssemblyName><TargetFrameworkVersion>v4.5</TargetFrameworkVersion><OutputPath>bin\\$(Configuration)\\</OutputPath></PropertyGroup><ItemGroup><Compile Include=\"Greeter.cs\" /></ItemGroup><Import Project=\"$(MSBuildToolsPath)\\Microsoft.CSharp.targets\" /></Project>");
+            File.WriteAllText(Path.Combine(folder, "Greeter.cs"), "public class Greeter { public string Hello() { return \"hi\"; } }");
+            var service = new LocalBuildManagementService();
+
+            var result = service.BuildProject(projectFile, "Build", "Debug");
+
+            Assert.True(result.BuildSuccessful);
+            Assert.Empty(result.BuildErrors);
+            Assert.True(File.Exists(Path.Combine(folder, "bin", "Debug", "Sample.dll")));
+
+            File.WriteAllText(Path.Combine(folder, "Greeter.cs"), "public class Greeter {\n public string Hello() { return missing; } }");
+
+            var failed = service.BuildProject(projectFile, "Rebuild", "Debug");
+
+            Assert.False(failed.BuildSuccessful);
+            var error = Assert.Single(failed.BuildErrors);
+            Assert.Contains("missing", error.ErrorMessage);
+            Assert.Equal(2, error.LineNumber);
+            Directory.Delete(folder, true);
+        }
+
         [Fact]
         public void PurgeDirectoryContentsEmptiesTheFolder()
         {

@@ -482,6 +482,7 @@ namespace MiriRa.Project
             description = libraryDco.Description;
             localizationCountryCode = libraryDco.LocalizationCountryCode;
             parentLibraryId = libraryDco.ParentLibraryId;
+            dependentUponLibraryIdsCache = libraryDco.DependentUponLibraryIds;
         }
 
         private readonly string localizationCountryCode;

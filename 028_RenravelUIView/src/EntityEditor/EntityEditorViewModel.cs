@@ -563,6 +563,7 @@ namespace Renravel.UI.View.EntityEditor
 
         public void HandleEntityEditorTabControlOnSelectionChanged(ModelEditorTabItem selectedEntityEditorTabItem)
         {
+            this.SelectedEntityEditorTabItem = selectedEntityEditorTabItem;
             using (WaitCursor.StartWait())
             {
                 this.HandleEntityEditorTabItemSelectionCondition(selectedEntityEditorTabItem.TabItemType);
@@ -861,8 +862,8 @@ namespace Renravel.UI.View.EntityEditor
 
         private void UpdateProperties(IEntityDefinition o)
         {
-            this.cachedEntityDefinition = o;
-            this.UpdateLinkedProperties(this.cachedEntityDefinition);
+            this.ModelDefinition = o;
+            this.UpdateLinkedProperties(this.ModelDefinition);
         }
 
         /// <summary>

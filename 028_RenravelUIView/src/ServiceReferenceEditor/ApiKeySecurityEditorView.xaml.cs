@@ -1,3 +1,4 @@
+using System.Windows;
 using Renravel.Infrastructure.Composition;
 
 namespace Renravel.UI.View.ServiceReferenceEditor
@@ -21,6 +22,17 @@ namespace Renravel.UI.View.ServiceReferenceEditor
 
                 DataContext = value;
                 ApiKeySecurityEditorViewControl.OnViewModelChanged(DataContext as IViewModel);
+            }
+        }
+
+        /// <summary>
+        /// A PasswordBox cannot be bound, so the typed value is handed to the view model here.
+        /// </summary>
+        private void OnApiKeyPasswordBoxPasswordChanged(object sender, RoutedEventArgs e)
+        {
+            if (ViewModel != null)
+            {
+                ViewModel.ApiKey = ApiKeyPasswordBox.SecurePassword;
             }
         }
     }

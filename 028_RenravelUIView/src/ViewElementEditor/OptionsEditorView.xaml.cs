@@ -42,7 +42,7 @@ namespace Renravel.UI.View.ViewElementEditor
                 return;
             }
             _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/Renravel;component/view/viewelementeditor/optionseditor/optionseditorview.xam" +
+            System.Uri resourceLocater = new System.Uri("/Renravel;component/src/viewelementeditor/optionseditorview.xam" +
                     "l", System.UriKind.Relative);
             System.Windows.Application.LoadComponent(this, resourceLocater);
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Renravel.LocalAuthorizationService.Api;
+using Microsoft.Build.Construction;
 using Microsoft.Build.Execution;
 using Microsoft.Build.Framework;
 using Microsoft.Build.Logging;
@@ -27,13 +28,16 @@ namespace Renravel.LocalAuthorizationService.Utility
                 Verbosity = LoggerVerbosity.Detailed
             };
 
-            var buildParams = new BuildParameters(new Microsoft.Build.Evaluation.ProjectCollection())
+            var projectCollection = new Microsoft.Build.Evaluation.ProjectCollection();
+            var buildParams = new BuildParameters(projectCollection)
             {
-                Loggers = new ILogger[] { new ConsoleLogger(LoggerVerbosity.Detailed), logger },
+                // Mono's Microsoft.Build has no working ConfigurableForwardingLogger (its Initialize throws NotImplementedException).
+                Loggers = new ILogger[] { new ConsoleLogger(LoggerVerbosity.Detailed), Type.GetType("Mono.Runtime") != null ? new ErrorForwardingLogger(logger.BuildEventRedirector) : (ILogger)logger },
                 EnableNodeReuse = false
             };
 
-            var buildRequestData = new BuildRequestData(projectPath, globalProperty, null, new[] { target }, null);
+            // The project is opened first: Mono's Microsoft.Build evaluates a project named only by its path as an empty one.
+            var buildRequestData = new BuildRequestData(new ProjectInstance(ProjectRootElement.Open(projectPath), globalProperty, null, projectCollection), new[] { target });
             var result = BuildManager.DefaultBuildManager.Build(buildParams, buildRequestData);
             return new ProjectBuildResult { BuildSuccessful = result.OverallResult == BuildResultCode.Success, BuildErrors = standardErrorMessages };
         }

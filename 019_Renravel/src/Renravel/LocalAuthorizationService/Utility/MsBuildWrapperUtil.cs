@@ -33,6 +33,13 @@ namespace Renravel.LocalAuthorizationService.Utility
             if (Type.GetType("Mono.Runtime") != null)
             {
                 MSBuildLocator.RegisterMSBuildPath(Path.Combine(RuntimeEnvironment.GetRuntimeDirectory(), "..", "xbuild", "14.0", "bin"));
+
+                // Its Microsoft.Build can't import by wildcard (the NuGet ImportBefore/ImportAfter folders of its targets).
+                foreach (var wildcardImport in new[] { "ImportByWildcardBeforeMicrosoftCommonProps", "ImportByWildcardAfterMicrosoftCommonProps", "ImportByWildcardBeforeMicrosoftCommonTargets", "ImportByWildcardAfterMicrosoftCommonTargets" })
+                {
+                    Environment.SetEnvironmentVariable(wildcardImport, "false");
+                }
+
                 return;
             }
 

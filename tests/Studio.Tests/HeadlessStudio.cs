@@ -1,0 +1,114 @@
+using System;
+using System.IO;
+using System.Linq;
+using Castle.DynamicProxy;
+using MiriRa.BoundedContext;
+using MiriRa.Project;
+using Prism.Regions;
+using Renravel.Common;
+using Renravel.Common.Configuration;
+using Renravel.Common.Identifiers;
+using Renravel.Dal.Interface.DataCarrier.Project;
+using Renravel.Infrastructure;
+using Renravel.Infrastructure.Composition;
+using Unity;
+using Xunit;
+
+// The studio keeps its services, project and application object in statics: one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Studio.Tests
+{
+    /// <summary>
+    /// The studio's own start-up (Bootstrapper's container, Prism's defaults, the service locator) without its WPF shell:
+    /// the regions its views declare are added by hand and every view is a headless user control that only holds its view model.
+    /// </summary>
+    internal class HeadlessStudio : Renravel.UI.Bootstrapper, IDisposable
+    {
+        private static readonly ProxyGenerator Proxies = new ProxyGenerator();
+
+        private static readonly string[] ShellRegions = { RegionNames.PrimaryWorkSpace, RegionNames.DialogRegion, RegionNames.MessageRegion, RegionNames.HiddenRegion };
+
+        public readonly string Root = Path.Combine(Path.GetTempPath(), "Studio.Tests." + Guid.NewGuid().ToString("N"));
+
+        public HeadlessStudio()
+        {
+            // The application object App.xaml makes, on this test's thread; view models reach their dispatcher through it.
+            new System.Windows.Application().Resources["RenravelWaitCursorProviderElement"] = new System.Windows.FrameworkElement();
+            // A new process each time: no singletons from an earlier test.
+            Renravel.Common.ServiceLocation.ServiceFactory.Current = null;
+            Logger = CreateLogger();
+            Container = CreateContainer();
+            // Settings' constructor roots its default folders at the Windows system drive, which Mono does not have.
+            var settings = (MiriRa.Configuration.Settings)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(MiriRa.Configuration.Settings));
+            typeof(MiriRa.Configuration.Settings).GetProperty("BuildPath").SetValue(settings, Path.Combine(Root, "build"));
+            Container.RegisterInstance<Renravel.Common.Configuration.ISettings>(settings);
+            ConfigureContainer(true);
+            ConfigureServiceLocator();
+            var regionManager = Container.Resolve<IRegionManager>();
+            // The shell's regions; each view declares the others in the region manager its view model is given.
+            foreach (var name in ShellRegions)
+                regionManager.Regions.Add(new Region { Name = name });
+
+            var views = Container.Registrations.Where(registration => registration.RegisteredType.IsInterface && typeof(IView).IsAssignableFrom(registration.RegisteredType)).Select(registration => registration.RegisteredType).ToList();
+            foreach (var view in views)
+                Container.RegisterFactory(view, container => Proxies.CreateClassProxy(typeof(System.Windows.Controls.UserControl), new[] { view }, new HeadlessView()));
+        }
+
+        public IRegion Region(string name) => Container.Resolve<IRegionManager>().Regions[name];
+
+        /// <summary>Writes project Acme/Shop with library Sales through the Dal and opens it as the studio does.</summary>
+        public IProjectDefinition OpenProject()
+        {
+            var location = new LocationSettings(LocationType.Local, "Local") { LocalProjectPath = Path.Combine(Root, "projects") };
+            var libraryDco = new LibraryDco(LibraryType.Library, Identifier.Parse(Guid.NewGuid().ToString()), "Sales");
+            var projectDco = new ProjectDco(ProjectType.Project, Identifier.Parse(Guid.NewGuid().ToString()), "Shop", "Acme")
+            {
+                LocationDco = LocationDco.FromLocationSettings(location),
+                DefaultTheme = "washington",
+                AttachedLibraryIds = new[] { libraryDco.Id },
+            };
+            var locationDao = Container.Resolve<Renravel.Dal.Interface.ILocationDaoFactory>().Create(projectDco.LocationDco);
+            locationDao.CreateProject(projectDco);
+            locationDao.CreateLibrary(projectDco, libraryDco);
+            return ProjectDefinitionService.Current.LoadProjectDefinition(projectDco.LocationDco, projectDco, GlobalContext.Current);
+        }
+
+        public void Dispose()
+        {
+            if (Directory.Exists(Root)) Directory.Delete(Root, true);
+        }
+
+        /// <summary>
+        /// A view without a window: keeps the view model it is given and, as its markup would, declares the editors'
+        /// regions in the region manager its view model is given.
+        /// </summary>
+        private class HeadlessView : IInterceptor
+        {
+            private object _viewModel;
+
+            public void Intercept(IInvocation invocation)
+            {
+                switch (invocation.Method.Name)
+                {
+                    case "set_ViewModel":
+                        _viewModel = invocation.Arguments[0];
+                        if (_viewModel is IViewModel viewModel)
+                            viewModel.PropertyChanged += (sender, args) =>
+                            {
+                                if (args.PropertyName != nameof(IViewModel.RegionManager) || viewModel.RegionManager == null) return;
+                                foreach (var name in typeof(RegionNames).GetProperties().Select(property => (string)property.GetValue(null)).Except(ShellRegions))
+                                    if (!viewModel.RegionManager.Regions.ContainsRegionWithName(name))
+                                        viewModel.RegionManager.Regions.Add(new Region { Name = name });
+                            };
+                        break;
+                    case "get_ViewModel": invocation.ReturnValue = _viewModel; break;
+                    default:
+                        if (invocation.Method.ReturnType.IsValueType && invocation.Method.ReturnType != typeof(void))
+                            invocation.ReturnValue = Activator.CreateInstance(invocation.Method.ReturnType);
+                        break;
+                }
+            }
+        }
+    }
+}
