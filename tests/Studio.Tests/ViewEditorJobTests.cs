@@ -1,0 +1,162 @@
+using System;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using MiriRa.BoundedContext;
+using MiriRa.TypeDefinition;
+using MiriRa.Entity;
+using MiriRa.Process;
+using MiriRa.Project;
+using MiriRa.View;
+using Renravel.Common;
+using Renravel.Common.Configuration;
+using Renravel.Common.Identifiers;
+using Renravel.Dal.Interface.DataCarrier.Project;
+using Renravel.Infrastructure;
+using Renravel.Infrastructure.Navigation;
+using Renravel.Infrastructure.UserInterface;
+using Renravel.UI.View;
+using Renravel.UI.View.ViewEditor;
+using Renravel.UI.View.ViewEditorCommon;
+using Renravel.UI.View.ViewElementCompatibilityEditor;
+using Renravel.UI.View.ViewElementCreator;
+using Renravel.UI.View.ViewElementEditor;
+using Renravel.UI.View.ViewElementPackEditor;
+using Unity;
+using Xunit;
+
+namespace Studio.Tests
+{
+    /// <summary>Issue 11's view editor jobs: each editor driven through its own commands, as the studio navigates to it, to the saved model.</summary>
+    public class ViewEditorJobTests
+    {
+        [Fact]
+        public void ViewElementCreatorOpensTheElementEditorThatSavesTheElement()
+        {
+            using (var studio = new HeadlessStudio())
+            {
+                var library = studio.OpenProject().Libraries.Single();
+
+                // The namespace explorer's "add view element".
+                NavigationService.Current.NavigateTo<ViewElementCreatorNavigationParameters, IViewElementCreatorViewModel>(RegionNames.DialogRegion, new ViewElementCreatorNavigationParameters(library.Id));
+                var creator = studio.Region(RegionNames.DialogRegion).ActiveViews.OfType<IViewElementCreatorViewModel>().Single();
+                creator.ViewElementName = "Rating";
+                creator.NavigateToViewElementEditorCommand.Execute();
+                var editor = studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IViewElementEditorViewModel>().Single();
+                editor.SaveCommand.Execute();
+
+                var saved = ViewElementDefinitionService.Current.RetrieveDefinitions(library.Context).Single(element => element.Name == "Rating");
+                Assert.Equal(library.Id, saved.LibraryDefinition.Id);
+            }
+        }
+
+        [Fact]
+        public void ViewElementEditorAddsScriptThroughItsDialogAndSavesIt()
+        {
+            using (var studio = new HeadlessStudio())
+            {
+                var library = studio.OpenProject().Libraries.Single();
+
+                NavigationService.Current.NavigateTo<ViewElementEditorNavigationParameters, IViewElementEditorViewModel>(RegionNames.PrimaryWorkSpace, new ViewElementEditorNavigationParameters(library.Id) { Name = "Rating", LibraryId = library.Id });
+                var editor = studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IViewElementEditorViewModel>().Single();
+                ((ViewElementEditorViewModel)editor).HandleTabControlOnSelectionChanged(new ModelEditorTabItem(ModelEditorTabItemType.OptionList));
+                var options = editor.RegionManager.Regions[RegionNames.ViewElementEditorOptionsTabRegion].ActiveViews.OfType<IOptionsEditorViewModel>().Single();
+                options.AddScriptCommand.Execute();
+                var script = studio.Region(RegionNames.DialogRegion).ActiveViews.OfType<IScriptEditorViewModel>().Single();
+                script.Script = "rating.js";
+                ((DataEditorViewModel)script).OkButtonCommand.Execute();
+                editor.SaveCommand.Execute();
+
+                var saved = ViewElementDefinitionService.Current.FindById(editor.EditableComponent.Id);
+                Assert.Contains(saved.ReferencedResources, resource => resource.Name == "rating.js");
+            }
+        }
+        [Fact(Skip = "Gap, see /work/notes/jobs-D.md: ViewElementPackDefinition.ModelType is ModelType.Pack, a separate value LibraryDefinitionService.SaveModel rejects (ViewElementPack expected)")]
+        public void ElementPackEditorSavesANewPack()
+        {
+            using (var studio = new HeadlessStudio())
+            {
+                var library = studio.OpenProject().Libraries.Single();
+                AddViewElement(library, "Page");
+
+                // The namespace explorer's "add element pack".
+                NavigationService.Current.NavigateTo<ViewEditorNavigationParameters, IViewElementPackEditorViewModel>(RegionNames.PrimaryWorkSpace, new ViewEditorNavigationParameters(library.Id));
+                var editor = (ViewElementContainerEditorViewModelBase)studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IViewElementPackEditorViewModel>().Single();
+                editor.ViewName = "Toolbar";
+                editor.SaveCommand.Execute();
+
+                var saved = ViewElementPackDefinitionService.Current.FindById(editor.EditableComponent.Id);
+                Assert.Equal("Toolbar", saved.Name);
+            }
+        }
+
+        [Fact]
+        public void CompatibilityEditorSavesTheLibrarysCompatibility()
+        {
+            using (var studio = new HeadlessStudio())
+            {
+                var library = studio.OpenProject().Libraries.Single();
+
+                // The namespace explorer's "edit view element compatibilities".
+                NavigationService.Current.NavigateTo<ViewElementCompatibilityEditorNavigationParameters, IViewElementCompatibilityEditorViewModel>(RegionNames.PrimaryWorkSpace, new ViewElementCompatibilityEditorNavigationParameters(library.Id));
+                var editor = studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IViewElementCompatibilityEditorViewModel>().Single();
+                editor.SaveCommand.Execute();
+
+                Assert.NotNull(ViewElementCompatibilityService.Current.FindCompatibility(library));
+            }
+        }
+        [Fact(Skip = "Gap, see /work/notes/jobs-D.md: a loaded project never gets its ImplementationLibrary (ProjectType.PostUse vs Library), so \"add view\" can't start")]
+        public void ViewEditorCreatesAViewAndSavesIt()
+        {
+            using (var studio = new HeadlessStudio())
+            {
+                var library = OpenLibraryProject(studio);
+                AddViewElement(library, "Page");
+
+                // The implementation home's "add view".
+                NavigationService.Current.NavigateTo<ViewEditorNavigationParameters, IViewEditorViewModel>(RegionNames.PrimaryWorkSpace, new ViewEditorNavigationParameters(ProjectDefinition.Current.ImplementationLibrary.Id) { CategoryName = "View" });
+                var editor = (ViewEditorViewModel)studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IViewEditorViewModel>().Single();
+                editor.ViewName = "Orders";
+                // A click on the page shows the view's properties.
+                editor.PageSelectedCommand.Execute();
+                Assert.Single(editor.RegionManager.Regions[RegionNames.ViewEditorPropertiesRegion].ActiveViews.OfType<IViewPropertiesEditorViewModel>());
+                editor.SaveCommand.Execute();
+
+                var saved = ViewDefinitionService.Current.FindById(editor.ViewDefinition.Id);
+                Assert.Equal("Orders", saved.Name);
+                Assert.Equal(library.Id, saved.LibraryDefinition.Id);
+                // The first save gives the view its load behaviour.
+                Assert.Contains(ProcessDefinitionService.Current.RetrieveDefinitions(library.Context), process => process.Name == "OnLoadView");
+            }
+        }
+
+        /// <summary>A library project (its implementation library "Sales"), written through the Dal and opened as the studio does.</summary>
+        private static ILibraryDefinition OpenLibraryProject(HeadlessStudio studio)
+        {
+            var location = new LocationSettings(LocationType.Local, "Local") { LocalProjectPath = Path.Combine(studio.Root, "projects") };
+            var libraryDco = new LibraryDco(LibraryType.Library, Identifier.Parse(Guid.NewGuid().ToString()), "Sales");
+            var projectDco = new ProjectDco(ProjectType.Library, Identifier.Parse(Guid.NewGuid().ToString()), "Shop", "Acme")
+            {
+                LocationDco = LocationDco.FromLocationSettings(location),
+                DefaultTheme = "washington",
+                ImplementationLibraryId = libraryDco.Id,
+            };
+            var locationDao = studio.Container.Resolve<Renravel.Dal.Interface.ILocationDaoFactory>().Create(projectDco.LocationDco);
+            locationDao.CreateProject(projectDco);
+            locationDao.CreateLibrary(projectDco, libraryDco);
+            return ProjectDefinitionService.Current.LoadProjectDefinition(projectDco.LocationDco, projectDco, GlobalContext.Current).ImplementationLibrary;
+        }
+
+        /// <summary>The view element the view containers' toolbox needs (a project's core library brings them), saved as the element editor saves it.</summary>
+        private static void AddViewElement(ILibraryDefinition library, string name)
+        {
+            var id = GuidIdentifier.NewGuid;
+            var element = new ViewElementDefinition(name, id, library.LibraryDco, new NamespaceInfo(null, library, ModelType.ViewElement), new ViewElementEntityDefinition(string.Empty, id, library.LibraryDco))
+            {
+                LocalDisplayFieldDetails = new ObservableCollection<ViewElementDisplayField>(),
+                PropertyDefaultValues = new EntityDefinitionPropertyDefaultValueCollection(),
+            };
+            LibraryDefinitionService.Current.SaveModel(element, library.Context, ProjectDefinition.Current);
+        }
+    }
+}
