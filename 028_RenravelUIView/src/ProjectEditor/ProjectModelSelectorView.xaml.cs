@@ -32,7 +32,7 @@ namespace Renravel.UI.View.ProjectEditor
 					this.DataContext = value;
 					// Read back through the getter so the hosted control gets the same instance as
 					// the DataContext.
-					this.EntityChooserViewControl.ViewModel = this.ViewModel;
+					this.EntityChooserViewControl.DataContext = this.ViewModel;
 				}
 			}
 		}
