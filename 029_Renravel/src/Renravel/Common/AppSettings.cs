@@ -351,7 +351,6 @@ namespace Renravel.Common
         DataOperation,
         DataProcess,
         DataService,
-        DataStructure,
         DataTransferDiagram,
         DataTransferObject,
         DataTransformation,
@@ -375,7 +374,6 @@ namespace Renravel.Common
         ExternalService,
         ExternalServiceDiagram,
         ExternalServiceModel,
-        ExternalServiceReference,
         FixedEntity,
         Flow,
         FolderDeprecated,
@@ -427,7 +425,6 @@ namespace Renravel.Common
         RestProvider,
         RestReference,
         RestServiceModel,
-        RootEntity,
         Rule,
         ScheduledEvent,
         Schema,
@@ -516,6 +513,9 @@ namespace Renravel.Common
         [Renravel.Common.Attribute.FriendlyName("Query Service")] Query = QueryService,
         [Renravel.Common.Attribute.FriendlyName("Query Service")] QueryDefinition = QueryService,
         [Renravel.Common.Attribute.FriendlyName("View")] ViewElementContainer = View,
+        [Renravel.Common.Attribute.FriendlyName("Entity")] RootEntity = Entity,
+        [Renravel.Common.Attribute.FriendlyName("Data Contract")] DataStructure = DataTransfer,
+        [Renravel.Common.Attribute.FriendlyName("External Reference")] ExternalServiceReference = ExternalReference,
     }
 
 
