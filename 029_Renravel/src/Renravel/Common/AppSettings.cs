@@ -346,7 +346,6 @@ namespace Renravel.Common
         ComponentType,
         Connection,
         DataClass,
-        DataContract,
         DataContractDiagram,
         DataOperation,
         DataProcess,
@@ -385,7 +384,6 @@ namespace Renravel.Common
         Gadget,
         Graph,
         GrpcProvider,
-        GrpcReference,
         GrpcServiceModel,
         GrpcServiceReferenceProcess,
         HalDevice,
@@ -423,7 +421,6 @@ namespace Renravel.Common
         Proxy,
         Report,
         RestProvider,
-        RestReference,
         RestServiceModel,
         Rule,
         ScheduledEvent,
@@ -441,7 +438,6 @@ namespace Renravel.Common
         ServiceReferenceGeneric,
         ServiceSettings,
         SoapProvider,
-        SoapReference,
         SoapWebServiceDefinition,
         StateMachineDefinition,
         Structure,
@@ -516,6 +512,10 @@ namespace Renravel.Common
         [Renravel.Common.Attribute.FriendlyName("Entity")] RootEntity = Entity,
         [Renravel.Common.Attribute.FriendlyName("Data Contract")] DataStructure = DataTransfer,
         [Renravel.Common.Attribute.FriendlyName("External Reference")] ExternalServiceReference = ExternalReference,
+        [Renravel.Common.Attribute.FriendlyName("Data Contract")] DataContract = DataTransfer,
+        [Renravel.Common.Attribute.FriendlyName("Soap Service Reference")] SoapReference = SoapServiceReference,
+        [Renravel.Common.Attribute.FriendlyName("Rest Service Reference")] RestReference = RestServiceReference,
+        [Renravel.Common.Attribute.FriendlyName("gRPC Service Reference")] GrpcReference = GrpcServiceReference,
     }
 
 
