@@ -266,6 +266,7 @@ namespace Renravel.UI.View.ProjectChooser
                     {
                         ProjectLoader.LoadProject(_regionManager, _projectToBeOpened, GlobalContext.Current);
                         CompositeEventBase<ProjectLoadedEvent, ProjectLoadedEventData>.PublishEvent(new ProjectLoadedEventData(MiriRa.Project.ProjectDefinition.Current, ProjectOpenedStatus.Succeeded));
+                        ProjectLoader.NavigateToProjectHome();
                     }
         }
 

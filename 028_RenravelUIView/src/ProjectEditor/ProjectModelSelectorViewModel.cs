@@ -636,6 +636,7 @@ namespace Renravel.UI.View.ProjectEditor
             ProjectChooser.ProjectLoader.LoadProject(ServiceFactory.Current.Create<IRegionManager>(),
                                                    ProjectDefinition.ProjectDco,
                                                    OperatingContext);
+            ProjectChooser.ProjectLoader.NavigateToProjectHome();
 
             // The commit happens after the project view has been initialized.
             // ProjectCommittedEvent is published only once the commit has returned.
