@@ -40,7 +40,11 @@ namespace System.Windows
         public event RoutedEventHandler Unloaded;
     }
 
-    public class Window : Controls.ContentControl { }
+    public class Window : Controls.ContentControl
+    {
+        // No windows headless.
+        public static Window GetWindow(DependencyObject dependencyObject) => null;
+    }
 
     public class ResourceDictionary
     {
