@@ -94,5 +94,31 @@ namespace Studio.Tests
                 Assert.Equal("Orders", home.SelectedCategory.Name);
             }
         }
+
+        [Fact]
+        public void ImplementationHomeListsCategoryEntityAndOffersItsRemoval()
+        {
+            using (var studio = new HeadlessStudio())
+            {
+                var library = OpenProject(studio, "Sales").Libraries.Single(l => l.Name == "Sales");
+                NavigationService.Current.NavigateTo<Renravel.UI.View.EntityEditor.EntityEditorNavigationParameters, Renravel.UI.View.EntityEditor.IEntityEditorViewModel>(RegionNames.PrimaryWorkSpace, new Renravel.UI.View.EntityEditor.EntityEditorNavigationParameters(library.Id) { Name = "Customer", CategoryName = "Orders" });
+                var editor = studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<Renravel.UI.View.EntityEditor.IEntityEditorViewModel>().Single();
+                editor.SaveCommand.Execute();
+                var id = editor.EntityDefinition.Id;
+
+                NavigationService.Current.NavigateTo<IImplementationHomeViewModel>(RegionNames.PrimaryWorkSpace);
+                var home = (ImplementationHomeViewModel)studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IImplementationHomeViewModel>().Single();
+                home.ClickCategoryCommand.Execute(home.CategoryTags.Single(tag => tag.Name == "Orders"));
+                // The entity tab lists the category's entities (the home filters on ModelType.RootEntity).
+                var customer = home.SelectedCategoryModelDefinitions.Single();
+                Assert.Equal(id, customer.Id);
+
+                // Delete goes to the refactoring dialog with this entity as its source.
+                home.DeleteModelCommand.Execute(customer);
+                var refactoring = studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<Renravel.Infrastructure.Composition.IViewModel>()
+                    .SelectMany(view => view.RegionManager.Regions[RegionNames.ViewBoundModalWindow].ActiveViews.OfType<Renravel.UI.View.Refactoring.IApplyRefactoringViewModel>()).Single();
+                Assert.Equal(id, refactoring.RefactoringSource.Id);
+            }
+        }
     }
 }
