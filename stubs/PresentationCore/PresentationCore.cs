@@ -15,6 +15,10 @@ namespace System.Windows
         public Media.Effects.Effect Effect { get; set; }
 
         public Input.CommandBindingCollection CommandBindings { get; } = new Input.CommandBindingCollection();
+
+        public static readonly DependencyProperty OpacityProperty = DependencyProperty.Register("Opacity", typeof(double), typeof(UIElement));
+
+        public void BeginAnimation(DependencyProperty dp, Media.Animation.AnimationTimeline animation) { }
     }
 }
 
@@ -190,7 +194,7 @@ namespace System.Windows.Media
 
 namespace System.Windows.Media.Animation
 {
-    public class DoubleAnimation { }
+    public class DoubleAnimation : AnimationTimeline { }
 }
 
 namespace System.Windows.Media.Imaging
@@ -219,5 +223,34 @@ namespace System.Windows.Media.Animation
         public void BeginAnimation(DependencyProperty dp, AnimationTimeline animation) { }
     }
 
-    public class AnimationTimeline { }
+    public class AnimationTimeline : Timeline { }
+}
+
+namespace System.Windows
+{
+    public sealed class DataFormat
+    {
+        public DataFormat(string name, int id)
+        {
+            Name = name;
+            Id = id;
+        }
+
+        public string Name { get; }
+
+        public int Id { get; }
+    }
+
+    public static class DataFormats
+    {
+        public static DataFormat GetDataFormat(string format) => new DataFormat(format, 0);
+    }
+}
+
+namespace System.Windows.Media.Animation
+{
+    public class Timeline
+    {
+        public event EventHandler Completed;
+    }
 }

@@ -40,7 +40,11 @@ namespace System.Windows
         public event RoutedEventHandler Unloaded;
     }
 
-    public class Window : Controls.ContentControl { }
+    public class Window : Controls.ContentControl
+    {
+        // No windows headless.
+        public static Window GetWindow(DependencyObject dependencyObject) => null;
+    }
 
     public class ResourceDictionary
     {
@@ -255,4 +259,33 @@ namespace System.Windows.Shapes
 namespace System.Windows.Controls
 {
     public class DataGridBeginningEditEventArgs : RoutedEventArgs { }
+}
+
+// Group E (resource editor): the file picker its resource file editor opens. No screen headless: a test stands in for the
+// user by naming the file the next dialog returns (none named: the user cancels).
+namespace Microsoft.Win32
+{
+    public abstract class CommonDialog
+    {
+        public bool? ShowDialog() => RunDialog();
+
+        protected abstract bool RunDialog();
+    }
+
+    public abstract class FileDialog : CommonDialog
+    {
+        public string FileName { get; set; }
+    }
+
+    public sealed class OpenFileDialog : FileDialog
+    {
+        public static string NextFileName { get; set; }
+
+        protected override bool RunDialog()
+        {
+            FileName = NextFileName;
+            NextFileName = null;
+            return FileName != null;
+        }
+    }
 }

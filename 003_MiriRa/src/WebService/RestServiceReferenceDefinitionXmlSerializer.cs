@@ -135,11 +135,16 @@ namespace MiriRa.WebService
                     }
 
                     apiKeySecurityDefinitionElement.Add(new XAttribute("Id", definition.Id));
-                    // Location and ParameterName are always written, while ContractName and ApiKey
-                    // are skipped when empty; on read, ParameterName is optional and Location
-                    // falls back to Unknown.
+                    // Location is always written, while ContractName, ParameterName and ApiKey
+                    // are skipped when empty (a definition added in the API key dialog has no
+                    // parameter name); on read, ParameterName is optional and Location falls back
+                    // to Unknown.
                     apiKeySecurityDefinitionElement.Add(new XAttribute("Location", definition.Location));
-                    apiKeySecurityDefinitionElement.Add(new XAttribute("ParameterName", definition.ParameterName));
+
+                    if (definition.ParameterName.IsNotEmpty())
+                    {
+                        apiKeySecurityDefinitionElement.Add(new XAttribute("ParameterName", definition.ParameterName));
+                    }
 
                     if ((definition.ApiKey != null) && (definition.ApiKey.Length > 0))
                     {

@@ -28,7 +28,7 @@ namespace MiriRa.WebService
 
 		public override ModelType ModelType
 		{
-			get { return ModelType.SoapWebServiceDefinition; }
+			get { return ModelType.SoapServiceReference; }
 		}
 
 		public ServiceReferenceType ReferenceType
