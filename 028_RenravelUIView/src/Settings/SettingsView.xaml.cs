@@ -1,3 +1,5 @@
+using System.Windows.Controls;
+
 namespace Renravel.UI.View.Settings
 {
 	/// <summary>
@@ -11,6 +13,18 @@ namespace Renravel.UI.View.Settings
 		public SettingsView()
 		{
 			InitializeComponent();
+		}
+
+		/// <summary>
+		/// Hands a change of tab to the view model (the debug tab shows the Remove All button).
+		/// </summary>
+		private void SettingsTabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
+		{
+			// SelectionChanged bubbles from the selectors inside the tabs: only the tab control's own change counts.
+			if (e.OriginalSource == sender && DataContext is ISettingsViewModel viewModel)
+			{
+				viewModel.HandleSettingsTabControlSelectionChanged(e.AddedItems.Count > 0 ? e.AddedItems[0] as TabItem : null, e.RemovedItems.Count > 0 ? e.RemovedItems[0] as TabItem : null);
+			}
 		}
 	}
 }

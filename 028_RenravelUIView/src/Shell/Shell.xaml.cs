@@ -1,3 +1,5 @@
+using System.Windows;
+
 namespace Renravel.UI.View.Shell
 {
 	/// <summary>
@@ -17,5 +19,13 @@ namespace Renravel.UI.View.Shell
 				WindowState = System.Windows.WindowState.Normal;
 			}
 		}
+
+		private IShellViewModel ShellViewModel => (IShellViewModel)DataContext;
+
+		private void OnBuildClick(object sender, RoutedEventArgs e) => ShellViewModel.ExecuteNavigateBuildCommand();
+
+		private void OnUnitTestClick(object sender, RoutedEventArgs e) => ShellViewModel.ExecuteNavigateUnitTestCommand();
+
+		private void OnSettingsClick(object sender, RoutedEventArgs e) => ShellViewModel.ExecuteNavigateToSettingsCommand();
 	}
 }
