@@ -27,5 +27,9 @@ namespace Renravel.UI.View.Shell
 		private void OnUnitTestClick(object sender, RoutedEventArgs e) => ShellViewModel.ExecuteNavigateUnitTestCommand();
 
 		private void OnSettingsClick(object sender, RoutedEventArgs e) => ShellViewModel.ExecuteNavigateToSettingsCommand();
+
+		private void OnEnvironmentsClick(object sender, RoutedEventArgs e) => ShellViewModel.ExecuteNavigateToEnvironmentsCommand();
+
+		private void OnInheritanceDiagramClick(object sender, RoutedEventArgs e) => ShellViewModel.ExecuteNavigateToEntityInheritanceDiagramCommand();
 	}
 }
