@@ -1,0 +1,118 @@
+using System;
+using System.Linq;
+using MiriRa.Entity;
+using MiriRa.Validation;
+using Renravel.Common;
+using Renravel.Infrastructure;
+using Renravel.Infrastructure.Navigation;
+using Renravel.UI.Common.UserControls.SearchComboBox;
+using Renravel.UI.View.EntityEditor;
+using Renravel.UI.View.ExceptionPresenter;
+using Renravel.UI.View.Validation;
+using Xunit;
+
+namespace Studio.Tests
+{
+    /// <summary>Issue 11, group F: the shell's screens (warnings, quick search, back/forward, exception presenter) driven as the shell and their views drive them.</summary>
+    public class FJobTests
+    {
+        public FJobTests()
+        {
+            // ViewModelBase keeps the workspace region it first finds in a static (one shell per process): a fresh studio each test.
+            typeof(Renravel.Infrastructure.Composition.ViewModelBase).GetField("mPrimaryWorkspaceRegion", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+        }
+
+        /// <summary>Saves entity <paramref name="name"/> through the entity editor, as the user would before using the shell's screens.</summary>
+        private static IEntityEditorViewModel SaveEntity(MiriRa.Project.ILibraryDefinition library, string name, params string[] propertyNames)
+        {
+            NavigationService.Current.NavigateTo<EntityEditorNavigationParameters, IEntityEditorViewModel>(RegionNames.PrimaryWorkSpace, new EntityEditorNavigationParameters(library.Id) { Name = name });
+            var editor = NavigationServiceActive<IEntityEditorViewModel>().Single(e => e.EntityDefinition.Name == name);
+            foreach (var propertyName in propertyNames)
+                editor.EntityDefinition.Properties.AddSimpleProperty(propertyName, new MiriRa.TypeDefinition.TextTypeDefinition(), false);
+            editor.SaveCommand.Execute();
+            return editor;
+        }
+
+        private static System.Collections.Generic.IEnumerable<T> NavigationServiceActive<T>() =>
+            Renravel.Common.ServiceLocation.ServiceFactory.Current.Create<Prism.Regions.IRegionManager>().Regions[RegionNames.PrimaryWorkSpace].ActiveViews.OfType<T>();
+
+        [Fact]
+        public void QuickSearchFindsEntityAndOpensItsEditor()
+        {
+            using (var studio = new HeadlessStudio())
+            {
+                var library = studio.OpenProject().Libraries.Single();
+                var customer = SaveEntity(library, "Customer").EntityDefinition;
+                NavigationService.Current.Close(NavigationServiceActive<IEntityEditorViewModel>().Single());
+
+                // The shell's search box: the timer tick searches with the shell's QuickSearchResultType (All), Enter navigates
+                // through the shell's NavigateToSearchResultCommand (ModelNavigationService.Navigate).
+                var search = new SearchComboBoxViewModel();
+                search.PerformSearch("Cust", QuickSearchResultType.All);
+                Renravel.UI.ModelNavigationService.Current.Navigate((MiriRa.Common.IModelDefinition)search.SelectedItem.Result, MiriRa.Project.ProjectDefinition.Current.Context);
+
+                Assert.Equal(customer.Id, NavigationServiceActive<IEntityEditorViewModel>().Single().EntityDefinition.Id);
+            }
+        }
+
+        [Fact]
+        public void BackAndForwardWalkTheWorkspaceJournal()
+        {
+            using (var studio = new HeadlessStudio())
+            {
+                var library = studio.OpenProject().Libraries.Single();
+                NavigationService.Current.NavigateTo<EntityEditorNavigationParameters, IEntityEditorViewModel>(RegionNames.PrimaryWorkSpace, new EntityEditorNavigationParameters(library.Id) { Name = "Customer" });
+                NavigationService.Current.NavigateTo<IValidationViewModel>(RegionNames.PrimaryWorkSpace);
+                var journal = studio.Region(RegionNames.PrimaryWorkSpace).NavigationService.Journal;
+                var warningsUri = journal.CurrentEntry.Uri;
+
+                // The shell's Back and Forward buttons.
+                NavigationService.Current.NavigateBackward();
+                Assert.StartsWith("EntityEditorViewModel", journal.CurrentEntry.Uri.OriginalString);
+                Assert.True(journal.CanGoForward);
+                NavigationService.Current.NavigateForward();
+                Assert.Equal(warningsUri, journal.CurrentEntry.Uri);
+            }
+        }
+
+        [Fact]
+        public void WarningsScreenShowsTheProjectsValidationResults()
+        {
+            using (var studio = new HeadlessStudio())
+            {
+                var library = studio.OpenProject().Libraries.Single();
+                // Two properties of one name: an error the warnings screen must list.
+                SaveEntity(library, "Customer", "Email", "Email");
+                var expected = new ValidationService().Validate(MiriRa.Project.ProjectDefinition.Current.Context).Select(result => result.Message).ToList();
+
+                // The shell's Warnings button.
+                NavigationService.Current.NavigateTo<IValidationViewModel>(RegionNames.PrimaryWorkSpace, model => model.SetFilterOption(ValidationSeverity.Warning));
+                var warnings = (ValidationViewModel)NavigationServiceActive<IValidationViewModel>().Single();
+                warnings.RefreshCommand.Execute();
+
+                Assert.Contains(expected, message => message.Contains("'Email' is defined more than once"));
+                // No warning option among the results: the filter falls back to all items, so the error is shown.
+                Assert.Equal(expected, warnings.VisibleValidationResults.Select(result => result.Message));
+                Assert.Equal(expected.Count, warnings.WarningsCount);
+            }
+        }
+
+        [Fact]
+        public void ExceptionPresenterShowsTheLoggedException()
+        {
+            using (var studio = new HeadlessStudio())
+            {
+                ExceptionLogger.Clear();
+                ExceptionLogger.LogException(new InvalidOperationException("Disk full"), "saving [Customer]");
+
+                // What App's unhandled-exception handlers do.
+                NavigationService.Current.NavigateTo<IExceptionViewModel>(RegionNames.DialogRegion);
+                var presenter = (ExceptionViewModel)studio.Region(RegionNames.DialogRegion).ActiveViews.OfType<IExceptionViewModel>().Single();
+
+                Assert.Contains("Disk full", presenter.StackTrace);
+                Assert.False(string.IsNullOrEmpty(presenter.TopExceptionMessage));
+                // (OK closes the dialog through NavigationService's fade-out, which needs WPF's animation types: not run here.)
+            }
+        }
+    }
+}
