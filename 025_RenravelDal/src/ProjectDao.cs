@@ -232,10 +232,10 @@ namespace Renravel.Dal
 
 		private void AddImplementationLibrary(ProjectDco projectDco, XElement projectElement)
 		{
-			// Only library projects get an ImplementationLibrary element.
-			// GetImplementationLibraryId requires this element for libraries and ignores it for
+			// Only implementation projects get an ImplementationLibrary element.
+			// GetImplementationLibraryId requires this element for them and ignores it for
 			// any other type.
-			if (projectDco.ProjectType == ProjectType.Library)
+			if (projectDco.ProjectType == ProjectType.Implementation)
 			{
 				var libraryElement = new XElement("ImplementationLibrary");
 
@@ -479,7 +479,7 @@ namespace Renravel.Dal
 		{
 			Identifier implementationLibraryId = null;
 
-			if (projectType == ProjectType.Library)
+			if (projectType == ProjectType.Implementation)
 			{
 				XElement projectImplementationLibrary = project.RequiredElement("ImplementationLibrary");
 				implementationLibraryId = Identifier.Parse(projectImplementationLibrary.RequiredAttribute("LibraryId"));
@@ -529,9 +529,9 @@ namespace Renravel.Dal
 
 		private void DeserializeProjectEncryption(XElement project, ProjectDco projectDco)
 		{
-			// Only library projects read the encryption key back. Other project types keep their
+			// Only implementation projects read the encryption key back. Other project types keep their
 			// default key even if the file has EncryptionSettings.
-			if (projectDco.ProjectType == ProjectType.Library)
+			if (projectDco.ProjectType == ProjectType.Implementation)
 			{
 				XElement projectEncryptionElement = project.Element("EncryptionSettings");
 

@@ -71,13 +71,14 @@ namespace Studio.Tests
                 Assert.Contains(saved.ReferencedResources, resource => resource.Name == "rating.js");
             }
         }
-        [Fact(Skip = "Gap, see /work/notes/jobs-D.md: ViewElementPackDefinition.ModelType is ModelType.Pack, a separate value LibraryDefinitionService.SaveModel rejects (ViewElementPack expected)")]
+        [Fact]
         public void ElementPackEditorSavesANewPack()
         {
             using (var studio = new HeadlessStudio())
             {
                 var library = studio.OpenProject().Libraries.Single();
-                AddViewElement(library, "Page");
+                // The generic pack element every pack copies its type from (a project's core library brings it).
+                AddViewElement(library, "ElementPack");
 
                 // The namespace explorer's "add element pack".
                 NavigationService.Current.NavigateTo<ViewEditorNavigationParameters, IViewElementPackEditorViewModel>(RegionNames.PrimaryWorkSpace, new ViewEditorNavigationParameters(library.Id));
@@ -105,13 +106,15 @@ namespace Studio.Tests
                 Assert.NotNull(ViewElementCompatibilityService.Current.FindCompatibility(library));
             }
         }
-        [Fact(Skip = "Gap, see /work/notes/jobs-D.md: a loaded project never gets its ImplementationLibrary (ProjectType.PostUse vs Library), so \"add view\" can't start")]
+        [Fact]
         public void ViewEditorCreatesAViewAndSavesIt()
         {
             using (var studio = new HeadlessStudio())
             {
-                var library = OpenLibraryProject(studio);
-                AddViewElement(library, "Page");
+                var library = OpenImplementationProject(studio);
+                // The page regions a new view has (a project's core library brings their elements).
+                foreach (var region in new[] { "Header", "Region", "Content", "Footer" })
+                    AddViewElement(library, region);
 
                 // The implementation home's "add view".
                 NavigationService.Current.NavigateTo<ViewEditorNavigationParameters, IViewEditorViewModel>(RegionNames.PrimaryWorkSpace, new ViewEditorNavigationParameters(ProjectDefinition.Current.ImplementationLibrary.Id) { CategoryName = "View" });
@@ -130,21 +133,30 @@ namespace Studio.Tests
             }
         }
 
-        /// <summary>A library project (its implementation library "Sales"), written through the Dal and opened as the studio does.</summary>
-        private static ILibraryDefinition OpenLibraryProject(HeadlessStudio studio)
+        /// <summary>An implementation project (its implementation library "Sales", as the project editor creates it), written through the Dal and opened as the studio does.</summary>
+        private static ILibraryDefinition OpenImplementationProject(HeadlessStudio studio)
         {
             var location = new LocationSettings(LocationType.Local, "Local") { LocalProjectPath = Path.Combine(studio.Root, "projects") };
-            var libraryDco = new LibraryDco(LibraryType.Library, Identifier.Parse(Guid.NewGuid().ToString()), "Sales");
-            var projectDco = new ProjectDco(ProjectType.Library, Identifier.Parse(Guid.NewGuid().ToString()), "Shop", "Acme")
+            var coreDco = new LibraryDco(LibraryType.Library, Identifier.Parse(Guid.NewGuid().ToString()), "Core");
+            var libraryDco = new LibraryDco(LibraryType.Implementation, Identifier.Parse(Guid.NewGuid().ToString()), "Sales");
+            var projectDco = new ProjectDco(ProjectType.Implementation, Identifier.Parse(Guid.NewGuid().ToString()), "Shop", "Acme")
             {
                 LocationDco = LocationDco.FromLocationSettings(location),
                 DefaultTheme = "washington",
                 ImplementationLibraryId = libraryDco.Id,
+                // the project's user entity, saved below
+                IdentityTokenDco = new IdentityTokenDco { Type = "Entity", ModelId = Identifier.Parse(Guid.NewGuid().ToString()) },
+                // the core library an implementation project is created with
+                ReferencedLibraryIds = new[] { coreDco.Id },
             };
             var locationDao = studio.Container.Resolve<Renravel.Dal.Interface.ILocationDaoFactory>().Create(projectDco.LocationDco);
             locationDao.CreateProject(projectDco);
+            locationDao.CreateLibrary(projectDco, coreDco);
             locationDao.CreateLibrary(projectDco, libraryDco);
-            return ProjectDefinitionService.Current.LoadProjectDefinition(projectDco.LocationDco, projectDco, GlobalContext.Current).ImplementationLibrary;
+            var library = ProjectDefinitionService.Current.LoadProjectDefinition(projectDco.LocationDco, projectDco, GlobalContext.Current).ImplementationLibrary;
+            var user = new EntityDefinition("User", projectDco.IdentityTokenDco.ModelId, library.LibraryDco) { Namespace = new NamespaceInfo(library, ModelType.Entity) };
+            LibraryDefinitionService.Current.SaveModel(user, library.Context, ProjectDefinition.Current);
+            return library;
         }
 
         /// <summary>The view element the view containers' toolbox needs (a project's core library brings them), saved as the element editor saves it.</summary>

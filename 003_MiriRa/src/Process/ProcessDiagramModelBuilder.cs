@@ -79,11 +79,11 @@ namespace MiriRa.Process
 
                 ProcessDiagramModel.Nodes.Add(newNode);
 
-                // First throws when the last node has no bottom connection point. The first node
-                // in a diagram is never connected.
+                // A node without a bottom connection point (the start node) connects from its
+                // default one. The first node in a diagram is never connected.
                 if (connectToPrevious && lastProcessNode != null)
                     new DiagramConnectionBuilder().CreateConnection(ProcessDiagramModel,
-                        lastProcessNode.ConnectionPoints.First(connectionPoint => connectionPoint.Edge == Edge.Bottom),
+                        lastProcessNode.ConnectionPoints.FirstOrDefault(connectionPoint => connectionPoint.Edge == Edge.Bottom) ?? lastProcessNode.DefaultConnectionPoint,
                         newNode.DefaultConnectionPoint);
 
                 return this;

@@ -11,13 +11,13 @@ namespace Renravel.Dal.Interface.DataCarrier.Project
         Implementation,
 
         // Names the callers use.
-        Aggregate,
-        Auto,
         Custom,
         Extension,
         Localization,
         Public,
         Resource,
         Standard = Library,
+        Aggregate = Implementation,
+        Auto = Implementation,
     }
 }

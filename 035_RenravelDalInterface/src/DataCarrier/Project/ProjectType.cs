@@ -10,7 +10,6 @@ namespace Renravel.Dal.Interface.DataCarrier.Project
         Implementation,
 
         // Names the callers use.
-        Aggregate,
         Application,
         ApplicationLogic,
         Client,
@@ -27,10 +26,7 @@ namespace Renravel.Dal.Interface.DataCarrier.Project
         ImplementationBase,
         Interface,
         Local,
-        Managed,
         PortalConfiguration,
-        PostUse,
-        Project,
         Renravel,
         Resource,
         Shared,
@@ -38,5 +34,9 @@ namespace Renravel.Dal.Interface.DataCarrier.Project
         Standard,
         TranslationProject,
         ImplementationProject = Implementation,
+        Aggregate = Implementation,
+        Managed = Implementation,
+        PostUse = Implementation,
+        Project = Library,
     }
 }
