@@ -103,6 +103,7 @@ namespace Studio.Tests
                 var library = OpenProject(studio, "Sales").Libraries.Single(l => l.Name == "Sales");
                 NavigationService.Current.NavigateTo<Renravel.UI.View.EntityEditor.EntityEditorNavigationParameters, Renravel.UI.View.EntityEditor.IEntityEditorViewModel>(RegionNames.PrimaryWorkSpace, new Renravel.UI.View.EntityEditor.EntityEditorNavigationParameters(library.Id) { Name = "Customer", CategoryName = "Orders" });
                 var editor = studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<Renravel.UI.View.EntityEditor.IEntityEditorViewModel>().Single();
+                HeadlessStudio.AwaitEditorStatus();
                 editor.SaveCommand.Execute();
                 var id = editor.EntityDefinition.Id;
 

@@ -28,6 +28,7 @@ namespace Studio.Tests
                 property.Name = "Email";
                 property.SelectedDataType = property.DataTypes.OfType<TextTypeDefinition>().First();
                 ((Renravel.Infrastructure.UserInterface.DataEditorViewModel)property).OkButtonCommand.Execute();
+                HeadlessStudio.AwaitEditorStatus();
                 editor.SaveCommand.Execute();
 
                 var saved = EntityDefinitionService.Current.FindById(editor.EntityDefinition.Id);

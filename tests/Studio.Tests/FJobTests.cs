@@ -29,6 +29,7 @@ namespace Studio.Tests
             var editor = NavigationServiceActive<IEntityEditorViewModel>().Single(e => e.EntityDefinition.Name == name);
             foreach (var propertyName in propertyNames)
                 editor.EntityDefinition.Properties.AddSimpleProperty(propertyName, new MiriRa.TypeDefinition.TextTypeDefinition(), false);
+            HeadlessStudio.AwaitEditorStatus();
             editor.SaveCommand.Execute();
             return editor;
         }

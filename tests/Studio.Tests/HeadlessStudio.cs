@@ -57,6 +57,17 @@ namespace Studio.Tests
 
         public IRegion Region(string name) => Container.Resolve<IRegionManager>().Regions[name];
 
+        /// <summary>
+        /// Waits for the version-control status an editor queries in the background when it opens: a user saves seconds
+        /// later, a test at once (before it arrives the status is Unknown and the save is skipped).
+        /// </summary>
+        public static void AwaitEditorStatus()
+        {
+            var cooperationLock = (System.Threading.AutoResetEvent)typeof(EditorViewModelBase).GetField("libraryDefinitionCooperationLock", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            cooperationLock.WaitOne();
+            cooperationLock.Set();
+        }
+
         /// <summary>Writes project Acme/Shop with library Sales through the Dal and opens it as the studio does.</summary>
         public IProjectDefinition OpenProject()
         {

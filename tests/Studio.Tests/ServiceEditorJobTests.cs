@@ -38,6 +38,7 @@ namespace Studio.Tests
                 editor.HandleQueryServiceEditorTabControlOnSelectionChanged(new ModelEditorTabItem(ModelEditorTabItemType.Query));
                 var query = editor.RegionManager.Regions[RegionNames.QueryServiceEditorQueryTabRegion].ActiveViews.OfType<IQueryServiceQueryEditorViewModel>().Single();
                 ((QueryServiceQueryEditorViewModel)query).Query = "select Id from Orders";
+                HeadlessStudio.AwaitEditorStatus();
                 editor.SaveCommand.Execute();
 
                 var saved = QueryServiceDefinitionService.Current.FindById(editor.ModelDefinition.Id);
@@ -63,6 +64,7 @@ namespace Studio.Tests
 
                 var editor = OpenedServiceReferenceEditor<ISoapServiceReferenceEditorViewModel>(studio);
                 AddServiceAddress<ISoapServiceReferenceDefinition, ISoapReferenceDetailListEditorViewModel, ISoapReferenceDetailEditorViewModel>(editor, "Billing", wsdl);
+                HeadlessStudio.AwaitEditorStatus();
                 editor.SaveCommand.Execute();
 
                 var saved = SoapServiceReferenceDefinitionService.Current.FindById(((SoapServiceReferenceEditorViewModel)editor).ModelDefinition.Id);
@@ -87,6 +89,7 @@ namespace Studio.Tests
                 var model = ((RestServiceReferenceEditorViewModel)editor).ModelDefinition;
                 AddServiceAddress<IRestServiceReferenceDefinition, IRestReferenceDetailListEditorViewModel, IRestReferenceDetailEditorViewModel>(editor, "Orders", openApi);
                 // Its security schemes are applied through Dispatcher.Invoke(Action, DispatcherPriority), which Mono's WindowsBase lacks: not asserted.
+                HeadlessStudio.AwaitEditorStatus();
                 editor.SaveCommand.Execute();
                 // A second tab in one editor compares tab items with Equals, which Mono's DependencyObject does not implement:
                 // the reference is reopened (as the explorer opens it) and its Security tab is the first one chosen.
@@ -105,6 +108,7 @@ namespace Studio.Tests
                 var basic = Dialog<IBasicSecurityEditorViewModel>(editor);
                 basic.Password = Secret("p-456");
                 ((DataEditorViewModel)(object)basic).OkButtonCommand.Execute();
+                HeadlessStudio.AwaitEditorStatus();
                 editor.SaveCommand.Execute();
 
                 var saved = RestServiceReferenceDefinitionService.Current.FindById(model.Id);
@@ -125,6 +129,7 @@ namespace Studio.Tests
                 NavigationService.Current.NavigateTo<ServiceReferenceEditorNavigationParameters, IGrpcServiceReferenceEditorViewModel>(RegionNames.PrimaryWorkSpace, new ServiceReferenceEditorNavigationParameters(library.Id, ServiceReferenceType.Grpc) { ServiceReferenceName = "Stock", CategoryName = "Services" });
                 var editor = OpenedServiceReferenceEditor<IGrpcServiceReferenceEditorViewModel>(studio);
                 AddServiceAddress<IGrpcServiceReferenceDefinition, IGrpcReferenceDetailListEditorViewModel, IGrpcReferenceDetailEditorViewModel>(editor, "Stock", proto);
+                HeadlessStudio.AwaitEditorStatus();
                 editor.SaveCommand.Execute();
 
                 var saved = GrpcServiceReferenceDefinitionService.Current.FindById(((GrpcServiceReferenceEditorViewModel)editor).ModelDefinition.Id);
@@ -186,6 +191,7 @@ namespace Studio.Tests
                 row.TranslationKey = "Greeting";
                 row.CurrentValue = "Hello";
                 Assert.True(editor.SaveCommand.CanExecute());
+                HeadlessStudio.AwaitEditorStatus();
                 editor.SaveCommand.Execute();
 
                 var saved = LocaleDefinitionService.Current.FindLocaleDefinition(library, editor.LocaleCode);
@@ -221,6 +227,7 @@ namespace Studio.Tests
         private static TEditor OpenedServiceReferenceEditor<TEditor>(HeadlessStudio studio) where TEditor : IServiceReferenceEditorViewModel
         {
             var editor = studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<TEditor>().Single();
+            HeadlessStudio.AwaitEditorStatus();
             editor.SaveCommand.Execute();
             return editor;
         }

@@ -43,6 +43,7 @@ namespace Studio.Tests
                 creator.ViewElementName = "Rating";
                 creator.NavigateToViewElementEditorCommand.Execute();
                 var editor = studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IViewElementEditorViewModel>().Single();
+                HeadlessStudio.AwaitEditorStatus();
                 editor.SaveCommand.Execute();
 
                 var saved = ViewElementDefinitionService.Current.RetrieveDefinitions(library.Context).Single(element => element.Name == "Rating");
@@ -65,6 +66,7 @@ namespace Studio.Tests
                 var script = studio.Region(RegionNames.DialogRegion).ActiveViews.OfType<IScriptEditorViewModel>().Single();
                 script.Script = "rating.js";
                 ((DataEditorViewModel)script).OkButtonCommand.Execute();
+                HeadlessStudio.AwaitEditorStatus();
                 editor.SaveCommand.Execute();
 
                 var saved = ViewElementDefinitionService.Current.FindById(editor.EditableComponent.Id);
@@ -84,6 +86,7 @@ namespace Studio.Tests
                 NavigationService.Current.NavigateTo<ViewEditorNavigationParameters, IViewElementPackEditorViewModel>(RegionNames.PrimaryWorkSpace, new ViewEditorNavigationParameters(library.Id));
                 var editor = (ViewElementContainerEditorViewModelBase)studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IViewElementPackEditorViewModel>().Single();
                 editor.ViewName = "Toolbar";
+                HeadlessStudio.AwaitEditorStatus();
                 editor.SaveCommand.Execute();
 
                 var saved = ViewElementPackDefinitionService.Current.FindById(editor.EditableComponent.Id);
@@ -101,6 +104,7 @@ namespace Studio.Tests
                 // The namespace explorer's "edit view element compatibilities".
                 NavigationService.Current.NavigateTo<ViewElementCompatibilityEditorNavigationParameters, IViewElementCompatibilityEditorViewModel>(RegionNames.PrimaryWorkSpace, new ViewElementCompatibilityEditorNavigationParameters(library.Id));
                 var editor = studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IViewElementCompatibilityEditorViewModel>().Single();
+                HeadlessStudio.AwaitEditorStatus();
                 editor.SaveCommand.Execute();
 
                 Assert.NotNull(ViewElementCompatibilityService.Current.FindCompatibility(library));
@@ -123,6 +127,7 @@ namespace Studio.Tests
                 // A click on the page shows the view's properties.
                 editor.PageSelectedCommand.Execute();
                 Assert.Single(editor.RegionManager.Regions[RegionNames.ViewEditorPropertiesRegion].ActiveViews.OfType<IViewPropertiesEditorViewModel>());
+                HeadlessStudio.AwaitEditorStatus();
                 editor.SaveCommand.Execute();
 
                 var saved = ViewDefinitionService.Current.FindById(editor.ViewDefinition.Id);
