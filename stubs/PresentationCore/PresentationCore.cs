@@ -15,6 +15,10 @@ namespace System.Windows
         public Media.Effects.Effect Effect { get; set; }
 
         public Input.CommandBindingCollection CommandBindings { get; } = new Input.CommandBindingCollection();
+
+        public static readonly DependencyProperty OpacityProperty = DependencyProperty.Register("Opacity", typeof(double), typeof(UIElement));
+
+        public void BeginAnimation(DependencyProperty dp, Media.Animation.AnimationTimeline animation) { }
     }
 }
 
@@ -138,7 +142,12 @@ namespace System.Windows
 
     public enum TextWrapping { }
 
-    public struct Duration { }
+    public struct Duration
+    {
+        public Duration(TimeSpan timeSpan) => TimeSpan = timeSpan;
+
+        public TimeSpan TimeSpan { get; }
+    }
 
     public struct FontWeight { }
 }
@@ -190,7 +199,12 @@ namespace System.Windows.Media
 
 namespace System.Windows.Media.Animation
 {
-    public class DoubleAnimation { }
+    public class DoubleAnimation : AnimationTimeline
+    {
+        public double? From { get; set; }
+
+        public double? To { get; set; }
+    }
 }
 
 namespace System.Windows.Media.Imaging
@@ -219,5 +233,40 @@ namespace System.Windows.Media.Animation
         public void BeginAnimation(DependencyProperty dp, AnimationTimeline animation) { }
     }
 
-    public class AnimationTimeline { }
+    public class AnimationTimeline : Timeline { }
+}
+
+namespace System.Windows
+{
+    /// <summary>Clipboard formats by name (the process editor's clipboard names its own at type load).</summary>
+    public static class DataFormats
+    {
+        public static DataFormat GetDataFormat(string format) => new DataFormat(format, 0);
+    }
+
+    public sealed class DataFormat
+    {
+        public DataFormat(string name, int id)
+        {
+            Name = name;
+            Id = id;
+        }
+
+        public string Name { get; }
+
+        public int Id { get; }
+    }
+}
+
+namespace System.Windows.Media.Animation
+{
+    /// <summary>Never runs: Completed is kept but not raised.</summary>
+    public class Timeline : Animatable
+    {
+        public Duration Duration { get; set; }
+
+        public bool AutoReverse { get; set; }
+
+        public event EventHandler Completed;
+    }
 }

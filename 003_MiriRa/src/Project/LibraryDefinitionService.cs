@@ -537,7 +537,7 @@ namespace MiriRa.Project
 					case ModelType.ExternalProcess:
 						ExternalProcessDefinitionService.Current.Save((IExternalProcessDefinition)editableComponent, operatingContext);
 						break;
-					case ModelType.DataTransformation:
+					case ModelType.DataTransfer:
 						DataTransferDefinitionService.Current.Save((IDataTransferDefinition)editableComponent, operatingContext);
 						break;
 					default:

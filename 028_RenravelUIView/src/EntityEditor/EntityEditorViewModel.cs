@@ -862,6 +862,13 @@ namespace Renravel.UI.View.EntityEditor
 
         private void UpdateProperties(IEntityDefinition o)
         {
+            // A reloaded clone has the id of the model it replaces, which the setter's equality
+            // check counts as unchanged, so the old instance is let go first.
+            if (!ReferenceEquals(this.modelDefinition, o))
+            {
+                this.modelDefinition = null;
+            }
+
             this.ModelDefinition = o;
             this.UpdateLinkedProperties(this.ModelDefinition);
         }
