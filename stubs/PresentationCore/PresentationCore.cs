@@ -142,7 +142,12 @@ namespace System.Windows
 
     public enum TextWrapping { }
 
-    public struct Duration { }
+    public struct Duration
+    {
+        public Duration(TimeSpan timeSpan) => TimeSpan = timeSpan;
+
+        public TimeSpan TimeSpan { get; }
+    }
 
     public struct FontWeight { }
 }
@@ -194,7 +199,12 @@ namespace System.Windows.Media
 
 namespace System.Windows.Media.Animation
 {
-    public class DoubleAnimation : AnimationTimeline { }
+    public class DoubleAnimation : AnimationTimeline
+    {
+        public double? From { get; set; }
+
+        public double? To { get; set; }
+    }
 }
 
 namespace System.Windows.Media.Imaging
@@ -228,6 +238,12 @@ namespace System.Windows.Media.Animation
 
 namespace System.Windows
 {
+    /// <summary>Clipboard formats by name (the process editor's clipboard names its own at type load).</summary>
+    public static class DataFormats
+    {
+        public static DataFormat GetDataFormat(string format) => new DataFormat(format, 0);
+    }
+
     public sealed class DataFormat
     {
         public DataFormat(string name, int id)
@@ -240,17 +256,17 @@ namespace System.Windows
 
         public int Id { get; }
     }
-
-    public static class DataFormats
-    {
-        public static DataFormat GetDataFormat(string format) => new DataFormat(format, 0);
-    }
 }
 
 namespace System.Windows.Media.Animation
 {
-    public class Timeline
+    /// <summary>Never runs: Completed is kept but not raised.</summary>
+    public class Timeline : Animatable
     {
+        public Duration Duration { get; set; }
+
+        public bool AutoReverse { get; set; }
+
         public event EventHandler Completed;
     }
 }
