@@ -221,3 +221,25 @@ namespace System.Windows.Media.Animation
 
     public class AnimationTimeline { }
 }
+
+// Group C (process editor): its clipboard manager names its data format when the type loads.
+namespace System.Windows
+{
+    public static class DataFormats
+    {
+        public static DataFormat GetDataFormat(string format) => new DataFormat(format, 0);
+    }
+
+    public sealed class DataFormat
+    {
+        public DataFormat(string name, int id)
+        {
+            Name = name;
+            Id = id;
+        }
+
+        public string Name { get; }
+
+        public int Id { get; }
+    }
+}

@@ -159,7 +159,14 @@ namespace System.Windows.Data
         object[] ConvertBack(object value, Type[] targetTypes, object parameter, Globalization.CultureInfo culture);
     }
 
-    public class CollectionViewSource { }
+    public class CollectionViewSource
+    {
+        public object Source { get; set; }
+
+        public Collections.ObjectModel.ObservableCollection<ComponentModel.GroupDescription> GroupDescriptions { get; } = new Collections.ObjectModel.ObservableCollection<ComponentModel.GroupDescription>();
+
+        public ComponentModel.ICollectionView View => new CollectionView((Collections.IEnumerable)Source);
+    }
 }
 
 namespace System.Windows.Documents
@@ -255,4 +262,88 @@ namespace System.Windows.Shapes
 namespace System.Windows.Controls
 {
     public class DataGridBeginningEditEventArgs : RoutedEventArgs { }
+}
+
+// Group C (process editor): its toolbox lists are collection views of the node list, grouped.
+namespace System.Windows.Data
+{
+    public class PropertyGroupDescription : ComponentModel.GroupDescription
+    {
+        public PropertyGroupDescription(string propertyName)
+        {
+            PropertyName = propertyName;
+        }
+
+        public string PropertyName { get; set; }
+
+        public override object GroupNameFromItem(object item, int level, Globalization.CultureInfo culture) => item?.GetType().GetProperty(PropertyName)?.GetValue(item);
+    }
+
+    /// <summary>The source's items that pass the filter; no currency, sorting or grouping.</summary>
+    public class CollectionView : ComponentModel.ICollectionView
+    {
+        public CollectionView(Collections.IEnumerable collection)
+        {
+            SourceCollection = collection;
+        }
+
+        public Collections.IEnumerable SourceCollection { get; }
+
+        public Predicate<object> Filter { get; set; }
+
+        public bool CanFilter => true;
+
+        public bool CanGroup => false;
+
+        public bool CanSort => false;
+
+        public Globalization.CultureInfo Culture { get; set; }
+
+        public object CurrentItem => null;
+
+        public int CurrentPosition => -1;
+
+        public Collections.ObjectModel.ObservableCollection<ComponentModel.GroupDescription> GroupDescriptions { get; } = new Collections.ObjectModel.ObservableCollection<ComponentModel.GroupDescription>();
+
+        public Collections.ObjectModel.ReadOnlyObservableCollection<object> Groups => null;
+
+        public bool IsCurrentAfterLast => false;
+
+        public bool IsCurrentBeforeFirst => true;
+
+        public bool IsEmpty => !GetEnumerator().MoveNext();
+
+        public ComponentModel.SortDescriptionCollection SortDescriptions { get; } = new ComponentModel.SortDescriptionCollection();
+
+        public event EventHandler CurrentChanged;
+
+        public event ComponentModel.CurrentChangingEventHandler CurrentChanging;
+
+        public event Collections.Specialized.NotifyCollectionChangedEventHandler CollectionChanged;
+
+        public bool Contains(object item) => Linq.Enumerable.Contains(Linq.Enumerable.Cast<object>(this), item);
+
+        public IDisposable DeferRefresh() => new Deferral();
+
+        public bool MoveCurrentTo(object item) => false;
+
+        public bool MoveCurrentToFirst() => false;
+
+        public bool MoveCurrentToLast() => false;
+
+        public bool MoveCurrentToNext() => false;
+
+        public bool MoveCurrentToPosition(int position) => false;
+
+        public bool MoveCurrentToPrevious() => false;
+
+        public void Refresh() => CollectionChanged?.Invoke(this, new Collections.Specialized.NotifyCollectionChangedEventArgs(Collections.Specialized.NotifyCollectionChangedAction.Reset));
+
+        public Collections.IEnumerator GetEnumerator() => Linq.Enumerable.Where(Linq.Enumerable.Cast<object>(SourceCollection), item => Filter == null || Filter(item)).GetEnumerator();
+
+        private class Deferral : IDisposable
+        {
+            public void Dispose() { }
+        }
+    }
 }

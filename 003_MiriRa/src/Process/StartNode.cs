@@ -94,7 +94,7 @@ namespace MiriRa.Process
                     new ProcessNodeConnectionPoint
                     (
                         this,
-                        Edge.Right
+                        Edge.Bottom
                     )
                 );
         }

@@ -366,6 +366,8 @@ namespace Renravel.UI.View.ProcessEditor
 
                 _selectedElements = value;
                 OnPropertyChanged();
+                // The diagram hands its selection here; editing (double click) reads the selected element.
+                SelectedElement = value?.FirstOrDefault();
             }
         }
 

@@ -1,0 +1,127 @@
+using System.Linq;
+using MiriRa.Entity;
+using MiriRa.Process;
+using Renravel.Infrastructure;
+using Renravel.Infrastructure.Navigation;
+using Renravel.Infrastructure.UserInterface;
+using Renravel.UI.View;
+using Renravel.UI.View.EntityEditor;
+using Renravel.UI.View.ProcessEditor;
+using Renravel.UI.View.ProcessExplorer;
+using Renravel.UI.View.InheritanceDiagram;
+using MiriRa.Common;
+using System.Windows;
+using Xunit;
+
+namespace Studio.Tests
+{
+    /// <summary>Issue 11's process jobs (group C): process, service-process and external editors, explorers and diagrams.</summary>
+    public class ProcessEditorJobTests
+    {
+        [Fact]
+        public void ProcessEditorEditsNodeOfNewBehaviorAndSavesIt()
+        {
+            using (var studio = NewStudio())
+            {
+                var entity = SavedEntity(studio, "Customer");
+                var behaviors = OpenTab<IEntityBehaviorListEditorViewModel>(entity, ModelEditorTabItemType.BehaviorList, RegionNames.ModelEditorBehaviorListTabRegion);
+                behaviors.AddCommand.Execute();
+                var editor = studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IProcessEditorViewModel>().Single();
+                editor.ProcessName = "Validate";
+                // The diagram's selection, then its double click (the view's code-behind).
+                editor.SelectedElements = editor.DiagramModel.Nodes.OfType<CreateNode>().ToList();
+                editor.EditNodeCommand.Execute();
+                var node = editor.RegionManager.Regions[RegionNames.ViewBoundModalWindow].ActiveViews.OfType<ICreateNodeEditorViewModel>().Single();
+                ((ProcessNodeViewModelBase)node).Description = "Collect the validations";
+                ((DataEditorViewModel)node).OkButtonCommand.Execute();
+                editor.SaveCommand.Execute();
+
+                var saved = ProcessDefinitionService.Current.FindById(editor.ProcessDefinition.Id);
+                Assert.Equal("Validate", saved.Name);
+                Assert.Equal("Collect the validations", saved.RetrieveProcessModel().Nodes.OfType<CreateNode>().Single().Description);
+            }
+        }
+
+        [Fact]
+        public void ProcessExplorerShowsBehaviorDiagram()
+        {
+            using (var studio = NewStudio())
+            {
+                var process = SavedBehavior(studio, "Validate");
+                NavigationService.Current.NavigateTo<ProcessExplorerNavigationParameters, IProcessExplorerViewModel>(RegionNames.PrimaryWorkSpace, new ProcessExplorerNavigationParameters(process.Id));
+                var explorer = studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IProcessExplorerViewModel>().Single();
+                explorer.DiagramModel = ViewDiagram();
+                explorer.RaiseViewLoaded();
+
+                Assert.Equal(process.Id, explorer.DiagramModel.Nodes.OfType<ProcessHierarchicalNode>().Single().CurrentModelDefinition.Id);
+            }
+        }
+
+        [Fact]
+        public void InheritanceDiagramConnectsDerivedEntityToItsBase()
+        {
+            using (var studio = NewStudio())
+            {
+                var customer = SavedEntity(studio, "Customer").EntityDefinition;
+                NavigationService.Current.NavigateTo<EntityEditorNavigationParameters, IEntityEditorViewModel>(RegionNames.PrimaryWorkSpace, new EntityEditorNavigationParameters(customer.LibraryDefinition.Id) { Name = "Member" });
+                var member = studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IEntityEditorViewModel>().Single(editor => editor.EntityDefinition.Name == "Member");
+                ((EntityEditorViewModel)member).IsDerived = true;
+                ((EntityEditorViewModel)member).BaseEntity = ((EntityEditorViewModel)member).BaseEntities.Single(entity => entity.Name == "Customer");
+                member.SaveCommand.Execute();
+                // As the shell's entity inheritance diagram command does.
+                NavigationService.Current.NavigateTo<InheritanceDiagramNavigationParameters, IInheritanceDiagramViewModel>(RegionNames.PrimaryWorkSpace, new InheritanceDiagramNavigationParameters(Renravel.Common.ModelType.EntityDefinition));
+                var diagram = studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IInheritanceDiagramViewModel>().Single();
+                diagram.DiagramModel = ViewDiagram();
+                diagram.RaiseViewLoaded();
+
+                var connection = diagram.DiagramModel.Connections.Single();
+                Assert.Equal("Customer", ((InheritableModelHierarchicalNode)connection.FromConnectionPoint.Connectable).Name);
+                Assert.Equal("Member", ((InheritableModelHierarchicalNode)connection.ToConnectionPoint.Connectable).Name);
+            }
+        }
+
+        /// <summary>
+        /// The headless studio, without what an earlier test's studio left in statics: the services' singletons (the
+        /// studio's start-up asks for some, e.g. EntityDefinitionService.Current, while the service locator still holds
+        /// the earlier container) and ViewModelBase's primary workspace region (its view models' OperatingContext).
+        /// </summary>
+        private static HeadlessStudio NewStudio()
+        {
+            var studio = new HeadlessStudio();
+            Renravel.Common.ServiceLocation.ServiceFactory.Current = null;
+            typeof(Renravel.Infrastructure.Composition.ViewModelBase).GetField("mPrimaryWorkspaceRegion", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            return studio;
+        }
+
+        /// <summary>A behavior added to a new entity through its behavior list and saved from the process editor.</summary>
+        private static IProcessDefinition SavedBehavior(HeadlessStudio studio, string name)
+        {
+            var behaviors = OpenTab<IEntityBehaviorListEditorViewModel>(SavedEntity(studio, "Customer"), ModelEditorTabItemType.BehaviorList, RegionNames.ModelEditorBehaviorListTabRegion);
+            behaviors.AddCommand.Execute();
+            var editor = studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IProcessEditorViewModel>().Single();
+            editor.ProcessName = name;
+            editor.SaveCommand.Execute();
+            return ProcessDefinitionService.Current.FindById(editor.ProcessDefinition.Id);
+        }
+
+        /// <summary>The diagram model a diagram view gives its view model when it is set up (before it is loaded).</summary>
+        private static HierarchicalDiagramModel ViewDiagram() => new HierarchicalDiagramModel(() => new Rect(0, 0, 1000, 800), viewport => { });
+
+        /// <summary>An entity created and saved through its editor; returns the open editor.</summary>
+        private static IEntityEditorViewModel SavedEntity(HeadlessStudio studio, string name)
+        {
+            var library = studio.OpenProject().Libraries.Single();
+            NavigationService.Current.NavigateTo<EntityEditorNavigationParameters, IEntityEditorViewModel>(RegionNames.PrimaryWorkSpace, new EntityEditorNavigationParameters(library.Id) { Name = name });
+            var editor = studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IEntityEditorViewModel>().Single();
+            editor.SaveCommand.Execute();
+            return editor;
+        }
+
+        /// <summary>The tab the user selects in a model editor (the view hands it to its view model).</summary>
+        private static T OpenTab<T>(IEntityEditorViewModel editor, ModelEditorTabItemType tab, string region)
+        {
+            ((EntityEditorViewModel)editor).HandleEntityEditorTabControlOnSelectionChanged(new ModelEditorTabItem(tab));
+            return editor.RegionManager.Regions[region].ActiveViews.OfType<T>().Single();
+        }
+    }
+}
