@@ -9,6 +9,7 @@ using Renravel.UI.View.EntityEditor;
 using Renravel.UI.View.ProcessEditor;
 using Renravel.UI.View.ProcessExplorer;
 using Renravel.UI.View.InheritanceDiagram;
+using Renravel.UI.View.ExternalReferenceEditor;
 using MiriRa.Common;
 using System.Windows;
 using Xunit;
@@ -91,6 +92,22 @@ namespace Studio.Tests
             Renravel.Common.ServiceLocation.ServiceFactory.Current = null;
             typeof(Renravel.Infrastructure.Composition.ViewModelBase).GetField("mPrimaryWorkspaceRegion", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             return studio;
+        }
+
+        [Fact]
+        public void ExternalReferenceEditorSavesNewReference()
+        {
+            using (var studio = NewStudio())
+            {
+                var library = studio.OpenProject().Libraries.Single();
+                // As the implementation home's new external reference does.
+                NavigationService.Current.NavigateTo<ExternalReferenceEditorNavigationParameters, IExternalReferenceEditorViewModel>(RegionNames.PrimaryWorkSpace, new ExternalReferenceEditorNavigationParameters(library.Id, string.Empty));
+                var editor = (ExternalReferenceEditorViewModel)studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IExternalReferenceEditorViewModel>().Single();
+                editor.Name = "Payments";
+                editor.SaveCommand.Execute();
+
+                Assert.Equal("Payments", MiriRa.ExternalService.ExternalReferenceDefinitionService.Current.FindById(editor.ModelDefinition.Id).Name);
+            }
         }
 
         /// <summary>A behavior added to a new entity through its behavior list and saved from the process editor.</summary>
