@@ -1,5 +1,4 @@
 using System.Linq;
-using MiriRa.Entity;
 using MiriRa.Process;
 using Renravel.Infrastructure;
 using Renravel.Infrastructure.Navigation;
@@ -81,19 +80,6 @@ namespace Studio.Tests
             }
         }
 
-        /// <summary>
-        /// The headless studio, without what an earlier test's studio left in statics: the services' singletons (the
-        /// studio's start-up asks for some, e.g. EntityDefinitionService.Current, while the service locator still holds
-        /// the earlier container) and ViewModelBase's primary workspace region (its view models' OperatingContext).
-        /// </summary>
-        private static HeadlessStudio NewStudio()
-        {
-            var studio = new HeadlessStudio();
-            Renravel.Common.ServiceLocation.ServiceFactory.Current = null;
-            typeof(Renravel.Infrastructure.Composition.ViewModelBase).GetField("mPrimaryWorkspaceRegion", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-            return studio;
-        }
-
         [Fact]
         public void ExternalReferenceEditorSavesNewReference()
         {
@@ -108,6 +94,19 @@ namespace Studio.Tests
 
                 Assert.Equal("Payments", MiriRa.ExternalService.ExternalReferenceDefinitionService.Current.FindById(editor.ModelDefinition.Id).Name);
             }
+        }
+
+        /// <summary>
+        /// The headless studio, without what an earlier test's studio left in statics: the services' singletons (the
+        /// studio's start-up asks for some, e.g. EntityDefinitionService.Current, while the service locator still holds
+        /// the earlier container) and ViewModelBase's primary workspace region (its view models' OperatingContext).
+        /// </summary>
+        private static HeadlessStudio NewStudio()
+        {
+            var studio = new HeadlessStudio();
+            Renravel.Common.ServiceLocation.ServiceFactory.Current = null;
+            typeof(Renravel.Infrastructure.Composition.ViewModelBase).GetField("mPrimaryWorkspaceRegion", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            return studio;
         }
 
         /// <summary>A behavior added to a new entity through its behavior list and saved from the process editor.</summary>
