@@ -16,12 +16,6 @@ namespace Studio.Tests
     /// <summary>Issue 11, group F: the shell's screens (warnings, quick search, back/forward, exception presenter) driven as the shell and their views drive them.</summary>
     public class FJobTests
     {
-        public FJobTests()
-        {
-            // ViewModelBase keeps the workspace region it first finds in a static (one shell per process): a fresh studio each test.
-            typeof(Renravel.Infrastructure.Composition.ViewModelBase).GetField("mPrimaryWorkspaceRegion", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-        }
-
         /// <summary>Saves entity <paramref name="name"/> through the entity editor, as the user would before using the shell's screens.</summary>
         private static IEntityEditorViewModel SaveEntity(MiriRa.Project.ILibraryDefinition library, string name, params string[] propertyNames)
         {

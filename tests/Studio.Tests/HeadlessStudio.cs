@@ -35,8 +35,6 @@ namespace Studio.Tests
         {
             // The application object App.xaml makes, on this test's thread; view models reach their dispatcher through it.
             new System.Windows.Application().Resources["RenravelWaitCursorProviderElement"] = new System.Windows.FrameworkElement();
-            // A new process each time: no singletons from an earlier test.
-            Renravel.Common.ServiceLocation.ServiceFactory.Current = null;
             Logger = CreateLogger();
             Container = CreateContainer();
             // Settings' constructor roots its default folders at the Windows system drive, which Mono does not have.
@@ -45,6 +43,9 @@ namespace Studio.Tests
             Container.RegisterInstance<Renravel.Common.Configuration.ISettings>(settings);
             ConfigureContainer(true);
             ConfigureServiceLocator();
+            // A new process each time: no singletons, nor the workspace region, from an earlier test's studio.
+            Renravel.Common.ServiceLocation.ServiceFactory.Current = null;
+            typeof(ViewModelBase).GetField("mPrimaryWorkspaceRegion", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             var regionManager = Container.Resolve<IRegionManager>();
             // The shell's regions; each view declares the others in the region manager its view model is given.
             foreach (var name in ShellRegions)

@@ -78,7 +78,7 @@ namespace Studio.Tests
         {
             using (var studio = new HeadlessStudio())
             {
-                var library = studio.OpenProject().Libraries.Single();
+                var library = OpenImplementationProject(studio);
                 // The generic pack element every pack copies its type from (a project's core library brings it).
                 AddViewElement(library, "ElementPack");
 
