@@ -69,6 +69,8 @@ namespace System.Windows.Input
 
         public string Name { get; }
 
+        public InputGestureCollection InputGestures { get; } = new InputGestureCollection();
+
         public event EventHandler CanExecuteChanged;
 
         public bool CanExecute(object parameter) => false;
@@ -268,5 +270,37 @@ namespace System.Windows.Media.Animation
         public bool AutoReverse { get; set; }
 
         public event EventHandler Completed;
+    }
+}
+
+namespace System.Windows.Input
+{
+    /// <summary>Key gestures of routed commands (the shell adds Ctrl+W to Close): kept, never matched.</summary>
+    public class InputGesture { }
+
+    public class KeyGesture : InputGesture
+    {
+        public KeyGesture(Key key, ModifierKeys modifiers)
+        {
+            Key = key;
+            Modifiers = modifiers;
+        }
+
+        public Key Key { get; }
+
+        public ModifierKeys Modifiers { get; }
+    }
+
+    public sealed class InputGestureCollection
+    {
+        private readonly Collections.Generic.List<InputGesture> _gestures = new Collections.Generic.List<InputGesture>();
+
+        public int Count => _gestures.Count;
+
+        public int Add(InputGesture inputGesture)
+        {
+            _gestures.Add(inputGesture);
+            return _gestures.Count - 1;
+        }
     }
 }

@@ -44,6 +44,9 @@ namespace System.Windows
     {
         // No windows headless.
         public static Window GetWindow(DependencyObject dependencyObject) => null;
+
+        // Never closed headless: kept but not raised.
+        public event ComponentModel.CancelEventHandler Closing;
     }
 
     public class ResourceDictionary
