@@ -55,6 +55,7 @@ namespace Renravel.Dal.Interface
 		PendingChanges = Pending,
 		UnderVersionControlOutdated = LaterVersionExists,
 		Unmanaged = NotTracked,
-		Ignored = NotTracked,
+		// what a local folder reports for every file: no version control (moves and deletes are allowed)
+		Ignored = None,
 	}
 }

@@ -170,6 +170,8 @@ namespace System.Windows.Data
         public Collections.ObjectModel.ObservableCollection<ComponentModel.GroupDescription> GroupDescriptions { get; } = new Collections.ObjectModel.ObservableCollection<ComponentModel.GroupDescription>();
 
         public ComponentModel.ICollectionView View => new CollectionView((Collections.IEnumerable)Source);
+
+        public event FilterEventHandler Filter;
     }
 }
 

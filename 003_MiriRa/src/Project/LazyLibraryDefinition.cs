@@ -68,7 +68,8 @@ namespace MiriRa.Project
 		public void RefreshDependencies() => Inner.RefreshDependencies();
 		public void RefreshDependencies(IEnumerable<Identifier> dependentUponLibraryIds) => Inner.RefreshDependencies(dependentUponLibraryIds);
 		public ILibraryDefinition TryGetLocalizedLibrary(string localizationCountryCode) => Inner.TryGetLocalizedLibrary(localizationCountryCode);
-		public ILibraryDefinition Unwrap() => Inner.Unwrap();
+		// null while its library is not loaded (ModelDefinitionServiceBase tests Unwrap() for null)
+		public ILibraryDefinition Unwrap() => Inner?.Unwrap();
 
 		public bool Equals(IIdentifierProvider other) => other != null && Id == other.Id;
 

@@ -14,7 +14,8 @@ namespace Renravel.UI.Common.UserControls.Refactoring
 	public class RefactoringRequest : IRefactoringRequest
 	{
 		private readonly IOperatingContext operatingContext;
-		private bool isRefactoringAllowed;
+		// allowed unless a builder or the user's check box says otherwise (the homes and explorers build removals as they are)
+		private bool isRefactoringAllowed = true;
 
 		public event PropertyChangedEventHandler PropertyChanged;
 

@@ -30,13 +30,14 @@ namespace Renravel.Dal.Interface.DataCarrier.Project
         Renravel,
         Resource,
         Shared,
-        Specification,
         Standard,
         TranslationProject,
         ImplementationProject = Implementation,
         Aggregate = Implementation,
         Managed = Implementation,
         PostUse = Implementation,
+        // the project extensions are generated in (ImplementationManagementService)
+        Specification = Implementation,
         Project = Library,
     }
 }

@@ -571,8 +571,9 @@ namespace Renravel.Common.Configuration
         Unchecked,
         Upgradeable,
         VersionControlMissing,
-        WritableLocation,
         Available = Online,
+        // a local folder: always there (the homes and the shell count Available as reachable)
+        WritableLocation = Online,
     }
 
     public enum LocationType
