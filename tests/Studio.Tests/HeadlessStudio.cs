@@ -43,8 +43,9 @@ namespace Studio.Tests
             Container.RegisterInstance<Renravel.Common.Configuration.ISettings>(settings);
             ConfigureContainer(true);
             ConfigureServiceLocator();
-            // A new process each time: no singletons, nor the workspace region, from an earlier test's studio.
+            // A new process each time: no singletons, workspace region or open project from an earlier test's studio.
             Renravel.Common.ServiceLocation.ServiceFactory.Current = null;
+            ProjectDefinition.Current = null;
             typeof(ViewModelBase).GetField("mPrimaryWorkspaceRegion", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             var regionManager = Container.Resolve<IRegionManager>();
             // The shell's regions; each view declares the others in the region manager its view model is given.
