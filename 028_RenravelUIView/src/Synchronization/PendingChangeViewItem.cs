@@ -149,13 +149,13 @@ namespace Renravel.UI.View.Synchronization
     }
 
     /// <summary>
-    /// Describes a changed model from the component itself: its name, its file and its component type.
+    /// Describes a changed model from the component itself: its name, its file and its component type as the synchronization log describes it.
     /// </summary>
     public PendingChangeViewItem(ComponentChangeType changeType,
                                  PropertyChangedEventHandler propertyChangedHandler,
                                  IEditableComponent editableComponent)
       : this(editableComponent?.Id, editableComponent?.DisplayName, editableComponent?.PersistencePathDetails.GetPersistencePath(),
-             editableComponent == null ? null : Renravel.Common.Utility.EnumFriendlyNameRetriever.RetrieveFriendlyName(editableComponent.ComponentType),
+             editableComponent == null ? null : MiriRa.Project.SynchronizationLoggingService.GetComponentTypeDescription(editableComponent),
              changeType, propertyChangedHandler)
     {
       this.editableComponent = editableComponent;
