@@ -1,5 +1,6 @@
 // Stands in for WPF's PresentationCore (Mono has none) so that the studio's view models load in headless tests: only
-// the types their fields, bases and signatures name, empty. Headless tests only; the studio builds against the real WPF.
+// the types their fields, bases and signatures name, empty but for the few members that run without a screen. Headless
+// tests only; the studio builds against the real WPF.
 using System.Reflection;
 
 [assembly: AssemblyVersion("4.0.0.0")]
@@ -30,15 +31,11 @@ namespace System.Windows.Input
     {
         private readonly Collections.Generic.List<CommandBinding> _bindings = new Collections.Generic.List<CommandBinding>();
 
-        public int Count => _bindings.Count;
-
         public int Add(CommandBinding commandBinding)
         {
             _bindings.Add(commandBinding);
             return _bindings.Count - 1;
         }
-
-        public void Remove(CommandBinding commandBinding) => _bindings.Remove(commandBinding);
 
         public Collections.IEnumerator GetEnumerator() => _bindings.GetEnumerator();
     }
@@ -243,20 +240,17 @@ namespace System.Windows
     /// <summary>Clipboard formats by name (the process editor's clipboard names its own at type load).</summary>
     public static class DataFormats
     {
-        public static DataFormat GetDataFormat(string format) => new DataFormat(format, 0);
+        public static DataFormat GetDataFormat(string format) => new DataFormat(format);
     }
 
     public sealed class DataFormat
     {
-        public DataFormat(string name, int id)
+        public DataFormat(string name)
         {
             Name = name;
-            Id = id;
         }
 
         public string Name { get; }
-
-        public int Id { get; }
     }
 }
 
@@ -275,27 +269,19 @@ namespace System.Windows.Media.Animation
 
 namespace System.Windows.Input
 {
-    /// <summary>Key gestures of routed commands (the shell adds Ctrl+W to Close): kept, never matched.</summary>
+    /// <summary>Key gestures of routed commands (the shell adds Ctrl+W to Close): no keyboard here, never matched.</summary>
     public class InputGesture { }
 
     public class KeyGesture : InputGesture
     {
         public KeyGesture(Key key, ModifierKeys modifiers)
         {
-            Key = key;
-            Modifiers = modifiers;
         }
-
-        public Key Key { get; }
-
-        public ModifierKeys Modifiers { get; }
     }
 
     public sealed class InputGestureCollection
     {
         private readonly Collections.Generic.List<InputGesture> _gestures = new Collections.Generic.List<InputGesture>();
-
-        public int Count => _gestures.Count;
 
         public int Add(InputGesture inputGesture)
         {

@@ -1,5 +1,6 @@
 // Stands in for the rest of WPF's PresentationFramework (Mono has none) so that the studio's view models and views load in
-// headless tests: only the types their fields, bases and signatures name, empty. Headless tests only.
+// headless tests: only the types their fields, bases and signatures name, empty but for the few members that run without
+// a screen. Headless tests only.
 namespace System.Windows
 {
     /// <summary>The application object: made current by its constructor, on a dispatcher of its own thread (never run).</summary>
@@ -20,8 +21,6 @@ namespace System.Windows
         public event ExitEventHandler Exit;
 
         public object TryFindResource(object resourceKey) => Resources.Contains(resourceKey) ? Resources[resourceKey] : null;
-
-        public void Shutdown() => Exit?.Invoke(this, new ExitEventArgs());
     }
 
     public delegate void ExitEventHandler(object sender, ExitEventArgs e);
@@ -60,8 +59,6 @@ namespace System.Windows
         }
 
         public bool Contains(object key) => _resources.ContainsKey(key);
-
-        public void Add(object key, object value) => _resources.Add(key, value);
     }
 
     public struct Thickness { }
@@ -273,7 +270,7 @@ namespace System.Windows.Controls
     public class DataGridBeginningEditEventArgs : RoutedEventArgs { }
 }
 
-// Group E (resource editor): the file picker its resource file editor opens. No screen headless: a test stands in for the
+// The file picker the resource file editor opens. No screen headless: a test stands in for the
 // user by naming the file the next dialog returns (none named: the user cancels).
 namespace Microsoft.Win32
 {

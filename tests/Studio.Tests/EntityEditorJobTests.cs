@@ -68,7 +68,7 @@ namespace Studio.Tests
             {
                 var editor = SavedEntity(studio);
 
-                var tags = Tab<IEntityTagListEditorViewModel>(editor, ModelEditorTabItemType.TagList, RegionNames.ModelEditorTagListTabRegion);
+                var tags = HeadlessStudio.Tab<IEntityTagListEditorViewModel>(editor, ModelEditorTabItemType.TagList, RegionNames.ModelEditorTagListTabRegion);
                 ((TagListEditorViewModel<IEntityDefinition>)tags).AddTagCommand.Execute();
                 var tag = (TagEditorViewModel)studio.Region(RegionNames.DialogRegion).ActiveViews.OfType<ITagEditorViewModel>().Single();
                 tag.TagName = "Important";
@@ -94,7 +94,7 @@ namespace Studio.Tests
                 NavigationService.Current.NavigateTo<EntityEditorNavigationParameters, IEntityEditorViewModel>(RegionNames.PrimaryWorkSpace, new EntityEditorNavigationParameters(editor.EntityDefinition.LibraryDefinition.Id) { EntityId = editor.EntityDefinition.Id });
                 editor = Settled(studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IEntityEditorViewModel>().Single());
 
-                var events = (EventListEditorViewModel)Tab<IEventListEditorViewModel>(editor, ModelEditorTabItemType.EventList, RegionNames.EntityEditorEventListTabRegion);
+                var events = (EventListEditorViewModel)HeadlessStudio.Tab<IEventListEditorViewModel>(editor, ModelEditorTabItemType.EventList, RegionNames.EntityEditorEventListTabRegion);
                 events.AddCommand.Execute();
                 var @event = (EventEditorViewModel)studio.Region(RegionNames.DialogRegion).ActiveViews.OfType<IEventEditorViewModel>().Single();
                 @event.DisplayName = "Approved";
@@ -115,7 +115,7 @@ namespace Studio.Tests
             {
                 var editor = SavedEntity(studio);
 
-                var diagram = (EntityDetailDiagramViewModel)Tab<IEntityDetailDiagramViewModel>(editor, ModelEditorTabItemType.Diagram, RegionNames.EntityEditorDiagramTabRegion);
+                var diagram = (EntityDetailDiagramViewModel)HeadlessStudio.Tab<IEntityDetailDiagramViewModel>(editor, ModelEditorTabItemType.Diagram, RegionNames.EntityEditorDiagramTabRegion);
                 // What the view's code-behind does: its arrange command, then on load the surface's size and LoadDiagram.
                 diagram.ArrangeDiagramCommand = new Prism.Commands.DelegateCommand(() => { });
                 diagram.DiagramHeight = 400;
@@ -151,7 +151,7 @@ namespace Studio.Tests
             {
                 var editor = SavedEntity(studio);
 
-                var templates = (EntityBehaviorListEditorViewModel)Tab<IEntityBehaviorListEditorViewModel>(editor, ModelEditorTabItemType.TemplateList, RegionNames.EntityEditorTemplateListTabRegion);
+                var templates = (EntityBehaviorListEditorViewModel)HeadlessStudio.Tab<IEntityBehaviorListEditorViewModel>(editor, ModelEditorTabItemType.TemplateList, RegionNames.EntityEditorTemplateListTabRegion);
                 templates.AddCommand.Execute();
                 var template = Settled((ProcessTemplateEditorViewModel)studio.Region(RegionNames.DialogRegion).ActiveViews.OfType<IProcessTemplateEditorViewModel>().Single());
                 template.ProcessName = "Check";
@@ -234,14 +234,7 @@ namespace Studio.Tests
         }
 
         /// <summary>A new entity Customer, saved through its editor (EditorJobTests' path), its editor still open.</summary>
-        private static IEntityEditorViewModel SavedEntity(HeadlessStudio studio)
-        {
-            var library = studio.OpenProject().Libraries.Single();
-            NavigationService.Current.NavigateTo<EntityEditorNavigationParameters, IEntityEditorViewModel>(RegionNames.PrimaryWorkSpace, new EntityEditorNavigationParameters(library.Id) { Name = "Customer", CategoryName = "Sales" });
-            var editor = Settled(studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IEntityEditorViewModel>().Single());
-            editor.SaveCommand.Execute();
-            return editor;
-        }
+        private static IEntityEditorViewModel SavedEntity(HeadlessStudio studio) => studio.SaveEntity(studio.OpenProject().Libraries.Single(), "Customer");
 
         /// <summary>
         /// An opened editor asks for its version-control status in the background, and Save writes nothing until it is in
@@ -252,18 +245,10 @@ namespace Studio.Tests
             System.Threading.SpinWait.SpinUntil(() => editor.VersionControlStatusInfo.VersionControlStatus != Renravel.Dal.Interface.VersionControlStatus.Unknown, 10000);
             return editor;
         }
-
-        /// <summary>The tab the user selects, as the view hands it to its view model, and the editor it opens.</summary>
-        private static T Tab<T>(IEntityEditorViewModel editor, ModelEditorTabItemType tab, string region)
-        {
-            ((EntityEditorViewModel)editor).HandleEntityEditorTabControlOnSelectionChanged(new ModelEditorTabItem(tab));
-            return editor.RegionManager.Regions[region].ActiveViews.OfType<T>().Single();
-        }
-
         /// <summary>The behaviour tab's Add: a process editor for a new behaviour, named and saved.</summary>
         private static IProcessEditorViewModel AddBehavior(HeadlessStudio studio, IEntityEditorViewModel editor, string name)
         {
-            var behaviors = (EntityBehaviorListEditorViewModel)Tab<IEntityBehaviorListEditorViewModel>(editor, ModelEditorTabItemType.BehaviorList, RegionNames.ModelEditorBehaviorListTabRegion);
+            var behaviors = (EntityBehaviorListEditorViewModel)HeadlessStudio.Tab<IEntityBehaviorListEditorViewModel>(editor, ModelEditorTabItemType.BehaviorList, RegionNames.ModelEditorBehaviorListTabRegion);
             behaviors.AddCommand.Execute();
             var process = Settled((ProcessEditorViewModel)studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IProcessEditorViewModel>().Single());
             process.ProcessName = name;

@@ -16,18 +16,6 @@ namespace Studio.Tests
     /// <summary>Issue 11, group F: the shell's screens (warnings, quick search, back/forward, exception presenter) driven as the shell and their views drive them.</summary>
     public class FJobTests
     {
-        /// <summary>Saves entity <paramref name="name"/> through the entity editor, as the user would before using the shell's screens.</summary>
-        private static IEntityEditorViewModel SaveEntity(MiriRa.Project.ILibraryDefinition library, string name, params string[] propertyNames)
-        {
-            NavigationService.Current.NavigateTo<EntityEditorNavigationParameters, IEntityEditorViewModel>(RegionNames.PrimaryWorkSpace, new EntityEditorNavigationParameters(library.Id) { Name = name });
-            var editor = NavigationServiceActive<IEntityEditorViewModel>().Single(e => e.EntityDefinition.Name == name);
-            foreach (var propertyName in propertyNames)
-                editor.EntityDefinition.Properties.AddSimpleProperty(propertyName, new MiriRa.TypeDefinition.TextTypeDefinition(), false);
-            HeadlessStudio.AwaitEditorStatus();
-            editor.SaveCommand.Execute();
-            return editor;
-        }
-
         private static System.Collections.Generic.IEnumerable<T> NavigationServiceActive<T>() =>
             Renravel.Common.ServiceLocation.ServiceFactory.Current.Create<Prism.Regions.IRegionManager>().Regions[RegionNames.PrimaryWorkSpace].ActiveViews.OfType<T>();
 
@@ -37,7 +25,7 @@ namespace Studio.Tests
             using (var studio = new HeadlessStudio())
             {
                 var library = studio.OpenProject().Libraries.Single();
-                var customer = SaveEntity(library, "Customer").EntityDefinition;
+                var customer = studio.SaveEntity(library, "Customer").EntityDefinition;
                 NavigationService.Current.Close(NavigationServiceActive<IEntityEditorViewModel>().Single());
 
                 // The shell's search box: the timer tick searches with the shell's QuickSearchResultType (All), Enter navigates
@@ -77,7 +65,7 @@ namespace Studio.Tests
             {
                 var library = studio.OpenProject().Libraries.Single();
                 // Two properties of one name: an error the warnings screen must list.
-                SaveEntity(library, "Customer", "Email", "Email");
+                studio.SaveEntity(library, "Customer", "Email", "Email");
                 var expected = new ValidationService().Validate(MiriRa.Project.ProjectDefinition.Current.Context).Select(result => result.Message).ToList();
 
                 // The shell's Warnings button.

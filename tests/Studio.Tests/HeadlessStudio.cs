@@ -59,6 +59,25 @@ namespace Studio.Tests
 
         public IRegion Region(string name) => Container.Resolve<IRegionManager>().Regions[name];
 
+        /// <summary>Saves entity <paramref name="name"/> (with text properties) through the entity editor, as a user would.</summary>
+        public Renravel.UI.View.EntityEditor.IEntityEditorViewModel SaveEntity(ILibraryDefinition library, string name, params string[] textProperties)
+        {
+            Renravel.Infrastructure.Navigation.NavigationService.Current.NavigateTo<Renravel.UI.View.EntityEditor.EntityEditorNavigationParameters, Renravel.UI.View.EntityEditor.IEntityEditorViewModel>(RegionNames.PrimaryWorkSpace, new Renravel.UI.View.EntityEditor.EntityEditorNavigationParameters(library.Id) { Name = name });
+            var editor = Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<Renravel.UI.View.EntityEditor.IEntityEditorViewModel>().Single(open => open.EntityDefinition.Name == name);
+            foreach (var property in textProperties)
+                editor.EntityDefinition.Properties.AddSimpleProperty(property, new MiriRa.TypeDefinition.TextTypeDefinition(), false);
+            AwaitEditorStatus();
+            editor.SaveCommand.Execute();
+            return editor;
+        }
+
+        /// <summary>The tab the user selects in an entity editor, as the view hands it to its view model, and the editor it opens.</summary>
+        public static T Tab<T>(Renravel.UI.View.EntityEditor.IEntityEditorViewModel editor, Renravel.UI.View.ModelEditorTabItemType tab, string region)
+        {
+            ((Renravel.UI.View.EntityEditor.EntityEditorViewModel)editor).HandleEntityEditorTabControlOnSelectionChanged(new Renravel.UI.View.ModelEditorTabItem(tab));
+            return editor.RegionManager.Regions[region].ActiveViews.OfType<T>().Single();
+        }
+
         /// <summary>
         /// Waits for the version-control status an editor queries in the background when it opens: a user saves seconds
         /// later, a test at once (before it arrives the status is Unknown and the save is skipped).

@@ -24,7 +24,7 @@ namespace Studio.Tests
             using (var studio = new HeadlessStudio())
             {
                 var entity = SavedEntity(studio, "Customer");
-                var behaviors = OpenTab<IEntityBehaviorListEditorViewModel>(entity, ModelEditorTabItemType.BehaviorList, RegionNames.ModelEditorBehaviorListTabRegion);
+                var behaviors = HeadlessStudio.Tab<IEntityBehaviorListEditorViewModel>(entity, ModelEditorTabItemType.BehaviorList, RegionNames.ModelEditorBehaviorListTabRegion);
                 behaviors.AddCommand.Execute();
                 var editor = studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IProcessEditorViewModel>().Single();
                 editor.ProcessName = "Validate";
@@ -99,7 +99,7 @@ namespace Studio.Tests
         /// <summary>A behavior added to a new entity through its behavior list and saved from the process editor.</summary>
         private static IProcessDefinition SavedBehavior(HeadlessStudio studio, string name)
         {
-            var behaviors = OpenTab<IEntityBehaviorListEditorViewModel>(SavedEntity(studio, "Customer"), ModelEditorTabItemType.BehaviorList, RegionNames.ModelEditorBehaviorListTabRegion);
+            var behaviors = HeadlessStudio.Tab<IEntityBehaviorListEditorViewModel>(SavedEntity(studio, "Customer"), ModelEditorTabItemType.BehaviorList, RegionNames.ModelEditorBehaviorListTabRegion);
             behaviors.AddCommand.Execute();
             var editor = studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IProcessEditorViewModel>().Single();
             editor.ProcessName = name;
@@ -111,20 +111,6 @@ namespace Studio.Tests
         private static HierarchicalDiagramModel ViewDiagram() => new HierarchicalDiagramModel(() => new Rect(0, 0, 1000, 800), viewport => { });
 
         /// <summary>An entity created and saved through its editor; returns the open editor.</summary>
-        private static IEntityEditorViewModel SavedEntity(HeadlessStudio studio, string name)
-        {
-            var library = studio.OpenProject().Libraries.Single();
-            NavigationService.Current.NavigateTo<EntityEditorNavigationParameters, IEntityEditorViewModel>(RegionNames.PrimaryWorkSpace, new EntityEditorNavigationParameters(library.Id) { Name = name });
-            var editor = studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IEntityEditorViewModel>().Single();
-            editor.SaveCommand.Execute();
-            return editor;
-        }
-
-        /// <summary>The tab the user selects in a model editor (the view hands it to its view model).</summary>
-        private static T OpenTab<T>(IEntityEditorViewModel editor, ModelEditorTabItemType tab, string region)
-        {
-            ((EntityEditorViewModel)editor).HandleEntityEditorTabControlOnSelectionChanged(new ModelEditorTabItem(tab));
-            return editor.RegionManager.Regions[region].ActiveViews.OfType<T>().Single();
-        }
+        private static IEntityEditorViewModel SavedEntity(HeadlessStudio studio, string name) => studio.SaveEntity(studio.OpenProject().Libraries.Single(), name);
     }
 }
