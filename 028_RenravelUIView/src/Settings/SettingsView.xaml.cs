@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Windows.Controls;
 
 namespace Renravel.UI.View.Settings
@@ -24,6 +25,18 @@ namespace Renravel.UI.View.Settings
 			if (e.OriginalSource == sender && DataContext is ISettingsViewModel viewModel)
 			{
 				viewModel.HandleSettingsTabControlSelectionChanged(e.AddedItems.Count > 0 ? e.AddedItems[0] as TabItem : null, e.RemovedItems.Count > 0 ? e.RemovedItems[0] as TabItem : null);
+			}
+		}
+
+		/// <summary>
+		/// A PasswordBox cannot be bound, so the typed key is handed to the view model here and marked as changed.
+		/// </summary>
+		private void OnEncryptionKeyPasswordBoxPasswordChanged(object sender, RoutedEventArgs e)
+		{
+			if (DataContext is ISettingsViewModel viewModel)
+			{
+				viewModel.EncryptionKey = EncryptionKeyPasswordBox.SecurePassword;
+				viewModel.IsEncryptionKeyChanged = true;
 			}
 		}
 	}
