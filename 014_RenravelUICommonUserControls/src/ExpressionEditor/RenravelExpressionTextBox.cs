@@ -84,6 +84,7 @@ namespace Renravel.UI.Common.UserControls.ExpressionEditor
       // Overridden here so changes to IsReadOnly reach the hosted editor's document after the
       // template has been applied.
       IsReadOnlyProperty.OverrideMetadata(typeof(RenravelExpressionTextBox), new FrameworkPropertyMetadata(OnIsReadOnlyPropertyChanged));
+      TextProperty.OverrideMetadata(typeof(RenravelExpressionTextBox), new FrameworkPropertyMetadata(OnTextPropertyChanged));
     }
     public override void OnApplyTemplate()
     {
@@ -111,8 +112,17 @@ namespace Renravel.UI.Common.UserControls.ExpressionEditor
         _syntaxEditor.Document.Language = new Language(Lexer.Current, parser);
         _syntaxEditor.Document.Language.RegisterService(new TokenTaggerProvider(classificationTypeProvider));
         _syntaxEditor.Document.Language.RegisterService<IRenravelCompletionProvider>(completionProvider);
+        // The hosted editor shows and edits this text box's Text.
+        _syntaxEditor.Text = Text ?? string.Empty;
         _syntaxEditor.DocumentTextChanged += OnSyntaxEditorDocumentTextChanged;
       }
+    }
+
+    private static void OnTextPropertyChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
+    {
+      SyntaxEditor syntaxEditor = ((RenravelExpressionTextBox)o)._syntaxEditor;
+      string text = (string)e.NewValue ?? string.Empty;
+      if (syntaxEditor != null && syntaxEditor.Text != text) syntaxEditor.Text = text;
     }
 
     private static void OnIsReadOnlyPropertyChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
@@ -179,6 +189,7 @@ namespace Renravel.UI.Common.UserControls.ExpressionEditor
     private void OnSyntaxEditorDocumentTextChanged(object s, EditorSnapshotChangedEventArgs e)
     {
       SyntaxEditor control = (SyntaxEditor)s;
+      if (Text != control.Text) Text = control.Text;
       // Only a typed "." or ":" can start a completion; other edits are ignored.
       if (e.TypedText == "." || e.TypedText == ":")
       {
