@@ -44,7 +44,7 @@ namespace Debugging.Tests
             return condition();
         }
 
-        // A generated process: one variable, then instructions i1 and i2 (the breakpoint).
+        // A generated process: two variables, then instructions i1 and i2 (the breakpoint).
         static Thread RunProcess()
         {
             var thread = new Thread(() =>
@@ -52,6 +52,7 @@ namespace Debugging.Tests
                 var worker = DebugWorker.Current;
                 worker.BeginProcess();
                 worker.SetVariableValue("count", 3);
+                worker.SetVariableValue("note", "rush order #5");
                 worker.BeginInstruction("p1", "i1");
                 worker.BeginInstruction("p1", "i2");
                 worker.EndProcess();
@@ -78,6 +79,7 @@ namespace Debugging.Tests
             Variable[] variables = null;
             controller.GetAvailableVariables(v => variables = v.ToArray(), true);
             Assert.Equal(3, Convert.ToInt32(variables.Single(v => v.Name == "count").Value));
+            Assert.Equal("rush order #5", variables.Single(v => v.Name == "note").Value);
 
             controller.Continue();
             Assert.True(process.Join(Wait));

@@ -232,8 +232,8 @@ namespace Debugging
         private static bool IsValidCollection(object instance)
         {
             // Only enumerables that implement a generic enumerable interface over a primitive type
-            // count as collections; a string qualifies because it enumerates chars.
-            if (instance is IEnumerable)
+            // count as collections; a string is a value, not a collection of chars.
+            if (instance is IEnumerable && !(instance is string))
             {
                 if (instance.GetType().GetInterfaces()
                     .Where(type => type.IsGenericType && typeof(IEnumerable).IsAssignableFrom(type))
