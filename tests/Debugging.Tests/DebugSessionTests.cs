@@ -16,6 +16,7 @@ namespace Debugging.Tests
         readonly DebugController controller = new DebugController();
         readonly AutoResetEvent stopped = new AutoResetEvent(false);
         Instruction current;
+        Exception failure;
 
         public DebugSessionTests()
         {
@@ -44,18 +45,23 @@ namespace Debugging.Tests
             return condition();
         }
 
-        // A generated process: two variables, then instructions i1 and i2 (the breakpoint).
-        static Thread RunProcess()
+        // A generated process: two variables, then instructions i1 and i2 (the breakpoint); what it
+        // throws is kept in failure.
+        Thread RunProcess()
         {
             var thread = new Thread(() =>
             {
-                var worker = DebugWorker.Current;
-                worker.BeginProcess();
-                worker.SetVariableValue("count", 3);
-                worker.SetVariableValue("note", "rush order #5");
-                worker.BeginInstruction("p1", "i1");
-                worker.BeginInstruction("p1", "i2");
-                worker.EndProcess();
+                try
+                {
+                    var worker = DebugWorker.Current;
+                    worker.BeginProcess();
+                    worker.SetVariableValue("count", 3);
+                    worker.SetVariableValue("note", "rush order #5");
+                    worker.BeginInstruction("p1", "i1");
+                    worker.BeginInstruction("p1", "i2");
+                    worker.EndProcess();
+                }
+                catch (Exception e) { failure = e; }
             }) { IsBackground = true };
             thread.Start();
             return thread;
@@ -84,9 +90,13 @@ namespace Debugging.Tests
             controller.Continue();
             Assert.True(process.Join(Wait));
 
+            process = RunProcess();
+            Assert.True(stopped.WaitOne(Wait));
             controller.Detach();
             Assert.False(controller.IsAttachedToWorker);
             Assert.True(Until(() => !DebugWorker.Current.ClientAttached));
+            Assert.True(process.Join(Wait));
+            Assert.Null(failure);
         }
 
         [Fact]
@@ -101,6 +111,7 @@ namespace Debugging.Tests
 
             Assert.True(Until(() => !DebugWorker.Current.ClientAttached));
             Assert.True(process.Join(Wait));
+            Assert.Null(failure);
         }
 
         [Fact]

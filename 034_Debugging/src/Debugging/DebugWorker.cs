@@ -175,16 +175,16 @@ namespace Debugging
 
         private void HandleDetachCommand()
         {
-            // The old handler gets HandleDetach, not Dispose, before it is replaced with a
-            // detached one.
+            // The detached handler takes over before the old one gets HandleDetach, not Dispose, so
+            // a request thread it resumes runs on with the detached handler.
             ClientAttached = false;
-
-            if (_handler != null)
-            {
-                _handler.HandleDetach();
-            }
-
+            DebugWorkerHandler handler = _handler;
             _handler = new DetachedDebugWorkerHandler(Server, _checksum);
+
+            if (handler != null)
+            {
+                handler.HandleDetach();
+            }
         }
     }
 }
