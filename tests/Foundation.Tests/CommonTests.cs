@@ -71,6 +71,8 @@ service Orders { rpc GetOrder (OrderRequest) returns (OrderReply); }";
 
             var request = information.Entities.Single(entity => entity.Name == "OrderRequest");
             Assert.Equal(new[] { "orderId", "customerName" }, request.Properties.Select(property => property.VariableName));
+            var error = Assert.Throws<Exception>(() => GrpcServiceUtil.GetGrpcServiceInformation("Shop", proto.Replace("string status", "Status status"), "http://127.0.0.1:5001"));
+            Assert.Equal("type not found: 'Status'", error.Message);
         }
 
         [Fact]

@@ -57,7 +57,7 @@ namespace Renravel.Common.Utility.ExternalBehavior.GrpcService
             }
             catch (Exception e)
             {
-                ExceptionLogger.LogException(e, $"getting gRPC service information for {protoContent}");
+                ExceptionLogger.LogException(e, "getting gRPC service information for {0}", protoContent);
                 throw;
             }
         }
