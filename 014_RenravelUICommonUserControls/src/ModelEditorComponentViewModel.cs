@@ -221,7 +221,7 @@ namespace Renravel.UI.Common.UserControls
                 // Non-short-circuit &: a status fails the check only when it is unavailable and is
                 // not locked by another user. Items locked by another user therefore do not block
                 // the result.
-                if (statusFlags.Any(status => !status.Value.IsAvailable() & !status.Value.HasFlag(VersionControlStatus.LockedByAnotherUser)))
+                if (statusFlags.Any(status => !status.Value.IsAvailable() & !status.Value.HasFlag(VersionControlStatus.Unavailable)))
                 {
                     return false;
                 }
@@ -288,7 +288,7 @@ namespace Renravel.UI.Common.UserControls
                         else
                         {
                             ConfirmationDialogService.Current.Show(
-                                ConfirmationType.OkOnly,
+                                ConfirmationType.Ok,
                                 "The item cannot be checked out for editing.",
                                 "It is not the latest version. Sync this project and try again.");
                         }

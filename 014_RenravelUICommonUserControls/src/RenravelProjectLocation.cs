@@ -36,7 +36,7 @@ namespace Renravel.UI.Common.UserControls
         {
             get
             {
-                return ProjectDefinition != null && ProjectDefinition.LocationDco.LocationType == Renravel.Common.Configuration.LocationType.VersionControl;
+                return ProjectDefinition != null && ProjectDefinition.LocationDco.LocationType == Renravel.Common.Configuration.LocationType.TeamFoundationServer;
             }
         }
 

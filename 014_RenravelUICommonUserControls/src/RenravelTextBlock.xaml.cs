@@ -61,7 +61,7 @@ namespace Renravel.UI.Common.UserControls
 				nameof(TextTrimmingLocationType),
 				typeof(TextTrimmingLocationType),
 				typeof(RenravelTextBlock),
-				new PropertyMetadata(TextTrimmingLocationType.End));
+				new PropertyMetadata(TextTrimmingLocationType.Right));
 
 			TextTrimmingWordDelimiterProperty = DependencyProperty.Register(
 				nameof(TextTrimmingWordDelimiter),

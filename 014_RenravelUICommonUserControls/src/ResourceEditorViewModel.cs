@@ -191,7 +191,7 @@ namespace Renravel.UI.Common.UserControls
                         else
                         {
                             ConfirmationDialogService.Current.Show(
-                                ConfirmationType.OkOnly,
+                                ConfirmationType.Ok,
                                 "The item cannot be checked out for editing.",
                                 "It is not the latest version. Sync this project and try again.");
                         }

@@ -51,7 +51,7 @@ namespace Renravel.Dal
 
                 // Change histories carry no name or namespace extension, so both are passed as
                 // null.
-                return new ModelDefinitionDco(ModelType.ChangeHistory, modelId, null, null, projectDco, libraryDco, doc);
+                return new ModelDefinitionDco(ModelType.ChangeLog, modelId, null, null, projectDco, libraryDco, doc);
             }
             catch (Exception ex)
             {

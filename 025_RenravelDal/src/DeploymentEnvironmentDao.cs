@@ -292,7 +292,7 @@ namespace Renravel.Dal
 			}
 			else
 			{
-				environment.DatabaseAuthenticationType = DatabaseAuthenticationType.WindowsAuthentication;
+				environment.DatabaseAuthenticationType = DatabaseAuthenticationType.Windows;
 			}
 
 			environment.MaxJsonLength = element.Element("MaxJsonLength").IfNotNull(el => el.Value) ?? string.Empty;
@@ -316,7 +316,7 @@ namespace Renravel.Dal
 			// AzureSettings are only read for Azure environments, while SerializeAzureSettings
 			// writes them for any environment that has them; for other types they are dropped on
 			// the next load.
-			if (environment.DeploymentType == DeploymentType.Azure)
+			if (environment.DeploymentType == DeploymentType.MicrosoftAzure)
 			{
 				this.DeserializeAzureSettings(environment, element);
 			}
@@ -409,7 +409,7 @@ namespace Renravel.Dal
 							   WebSite = element.OptionalElement<string>("WebSite"),
 							   WebServer = element.OptionalElement<string>("WebServer")
 						   };
-				case DeploymentType.Azure:
+				case DeploymentType.MicrosoftAzure:
 					return new AzureEnvironment(id)
 						   {
 							   AzurePublishSettingsFileContent = element.OptionalElement<string>("AzurePublishSettingsFileContent"),
@@ -445,7 +445,7 @@ namespace Renravel.Dal
 					break;
 				// AzurePublishSettingsFile is read back for Azure environments but is not written
 				// here, so a load followed by a save drops it.
-				case DeploymentType.Azure:
+				case DeploymentType.MicrosoftAzure:
 					var azure = (AzureEnvironment)environment;
 					environmentElement.Add(new XElement("AzurePublishSettingsFileContent", azure.AzurePublishSettingsFileContent));
 					environmentElement.Add(new XElement("AzureWebSite", azure.AzureWebSite));

@@ -51,7 +51,7 @@ namespace Renravel.Dal
                 // element or attribute, is caught and logged below and then rethrown.
                 var id = Identifier.Parse( externalProcessEle.RequiredAttribute( "ExternalProcessId" ) );
 
-                return new ModelDefinitionDco( ModelType.ExternalProcessDefinition, id, name, null, projectDco, libraryDco, externalProcessDocument );
+                return new ModelDefinitionDco( ModelType.ExternalProcess, id, name, null, projectDco, libraryDco, externalProcessDocument );
             }
             catch( Exception exception )
             {

@@ -48,7 +48,7 @@ namespace Renravel.Dal
             var namespaceExtension = externalReferenceEle.OptionalAttribute( "NamespaceExtension" );
             var id = Identifier.Parse( externalReferenceEle.RequiredAttribute( "Id" ) );
 
-            return new ModelDefinitionDco( ModelType.ExternalReferenceDefinition, id, name, namespaceExtension, projectDco, libraryDco, externalReferenceDocument );
+            return new ModelDefinitionDco( ModelType.ExternalReference, id, name, namespaceExtension, projectDco, libraryDco, externalReferenceDocument );
         }
     }
 }

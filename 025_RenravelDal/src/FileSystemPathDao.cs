@@ -86,7 +86,7 @@ namespace Renravel.Dal {
                 // extension of "il", this gives "C:\B\Orders.Entity\Model\Entity.il".
                 // GetLastEntityILBuildPath searches for this same extension, so both must read the
                 // same setting.
-                return Path.Combine(modelPath, "Entity." + this.settings.GetBuildOutputFileExtension(ModelType.IL));
+                return Path.Combine(modelPath, "Entity." + this.settings.GetBuildOutputFileExtension(ModelType.Entity));
             }
             catch (Exception exception) {
                 ExceptionLogger.LogException(
@@ -537,7 +537,7 @@ namespace Renravel.Dal {
             try {
                 // The call delegates to the shared switch below, so the view display folder is
                 // defined in one place.
-                return GetModelBuildPath(ModelType.ViewDisplay, projectBuildPath, libraryName);
+                return GetModelBuildPath(ModelType.View, projectBuildPath, libraryName);
             }
             catch (Exception exception) {
                 ExceptionLogger.LogException(exception, "building view display build path");
@@ -925,7 +925,7 @@ namespace Renravel.Dal {
                 // ServiceSettings all go to "Service", and ViewElement and ViewRoot both go to
                 // "View\Element". Files from those types must therefore not collide by name.
                 switch (modelType) {
-                    case ModelType.BusinessProcess:
+                    case ModelType.Process:
                         return Path.Combine(projectBuildPath, libraryName, "Process");
                     case ModelType.Service:
                     case ModelType.ServiceAddress:
@@ -934,13 +934,13 @@ namespace Renravel.Dal {
                     case ModelType.ViewElement:
                     case ModelType.ViewRoot:
                         return Path.Combine(projectBuildPath, libraryName, "View", "Element");
-                    case ModelType.ViewDisplay:
+                    case ModelType.View:
                         return Path.Combine(projectBuildPath, libraryName, "View");
-                    case ModelType.ViewLocale:
+                    case ModelType.Locale:
                         // Locale output is placed by reusing the ViewDisplay path, so it always
                         // stays under the View folder even if that folder changes:
                         // "<build>\<library>\View\Locale".
-                        string viewBuildPath = this.GetModelBuildPath(ModelType.ViewDisplay, projectBuildPath, libraryName);
+                        string viewBuildPath = this.GetModelBuildPath(ModelType.View, projectBuildPath, libraryName);
                         return Path.Combine(viewBuildPath, "Locale");
                     case ModelType.UdpMenuTransfer:
                         return Path.Combine(projectBuildPath, libraryName, "External");
@@ -976,7 +976,7 @@ namespace Renravel.Dal {
                     // DirectoryNotFoundException, which is logged and rethrown.
                     string[] files = Directory.GetFiles(
                         lastProjectBuildPath,
-                        "*." + this.settings.GetBuildOutputFileExtension(ModelType.IL),
+                        "*." + this.settings.GetBuildOutputFileExtension(ModelType.Entity),
                         SearchOption.AllDirectories);
 
                     if (files.IsNotEmpty()) {

@@ -222,7 +222,7 @@ namespace Renravel.Dal
 				var libraryDco = DeserializeLibraryData( serializedLibraryModelFile );
 
 				// only use this library if it or its parent is referenced by the project, or if it is an automatic library
-				if( referencedLibraryIds.Contains( libraryDco.Id ) || libraryDco.LibraryType == LibraryType.Auto || ( libraryDco.ParentLibraryId != null && referencedLibraryIds.Contains( libraryDco.ParentLibraryId ) ) )
+				if( referencedLibraryIds.Contains( libraryDco.Id ) || libraryDco.LibraryType == LibraryType.Implementation || ( libraryDco.ParentLibraryId != null && referencedLibraryIds.Contains( libraryDco.ParentLibraryId ) ) )
 				{
 					result.Add( libraryDco );
 				}

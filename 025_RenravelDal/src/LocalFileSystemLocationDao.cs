@@ -23,7 +23,7 @@ namespace Renravel.Dal
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                return LocationAvailability.WritableLocation;
+                return LocationAvailability.Online;
             }
         }
 
@@ -47,7 +47,7 @@ namespace Renravel.Dal
             {
                 // The try/catch only logs before rethrowing. Every file is reported as Ignored,
                 // meaning untracked.
-                return new VersionControlStatusInfo(VersionControlStatus.Ignored);
+                return new VersionControlStatusInfo(VersionControlStatus.None);
             }
             catch (Exception exception)
             {
@@ -64,7 +64,7 @@ namespace Renravel.Dal
             {
                 // ToDictionary throws on duplicate keys, so repeated path entries make this fail.
                 // A null sequence also throws.
-                return modelPathComponentDcos.ToDictionary(modelPathComponent => modelPathComponent, modelPathComponent => new VersionControlStatusInfo(VersionControlStatus.Ignored));
+                return modelPathComponentDcos.ToDictionary(modelPathComponent => modelPathComponent, modelPathComponent => new VersionControlStatusInfo(VersionControlStatus.None));
             }
             catch (Exception exception)
             {

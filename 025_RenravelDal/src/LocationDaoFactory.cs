@@ -38,9 +38,9 @@ namespace Renravel.Dal
         {
             try
             {
-                switch (locationDco?.LocationType ?? LocationType.File)
+                switch (locationDco?.LocationType ?? LocationType.LocalFileSystem)
                 {
-                    case LocationType.Tfs:
+                    case LocationType.TeamFoundationServer:
                         Func<ILocationDao> tfsLocationDaoFactory = () =>
                         {
                             // Tfs locations must carry TfsLocationDco details; any other carrier
@@ -56,7 +56,7 @@ namespace Renravel.Dal
 
                         return tfsLocationDaoFactory();
                     
-                    case LocationType.File:
+                    case LocationType.LocalFileSystem:
                     default:
                         return new LocalFileSystemLocationDao(locationDco, m_Settings, m_ProjectDao, m_LibraryDao, m_FileSystemPathDao);
                 }

@@ -69,7 +69,7 @@ namespace Renravel.Dal
                 }
 
                 return new ModelDefinitionDco(
-                    ModelType.Step,
+                    ModelType.Process,
                     processId,
                     processName,
                     null,

@@ -165,7 +165,7 @@ namespace Renravel.Dal
 				if (location != null)
 				{
 					// A file without ProjectType is read as an ordinary Project.
-					ProjectType projectType = project.OptionalAttribute("ProjectType", Convert.ToString(ProjectType.Project)).ToEnum<ProjectType>();
+					ProjectType projectType = project.OptionalAttribute("ProjectType", Convert.ToString(ProjectType.Library)).ToEnum<ProjectType>();
 					string name = project.RequiredAttribute("Name");
 					string group = project.RequiredAttribute("Group");
 					string projectId = project.RequiredAttribute("ProjectId");
@@ -290,7 +290,7 @@ namespace Renravel.Dal
 		{
 			IEnumerable<Identifier> attachedLibraries = Enumerable.Empty<Identifier>();
 
-			if (projectType == ProjectType.Project)
+			if (projectType == ProjectType.Library)
 			{
 				var attachedProjects = project.Element("AttachedLibraries");
 

@@ -49,7 +49,7 @@ namespace Renravel.Dal
                 var namespaceExtension = rootElement.OptionalAttribute("NamespaceExtension");
                 var modelId = Identifier.Parse(rootElement.RequiredAttribute("QueryServiceId"));
 
-                var dataCarrier = new ModelDefinitionDco(ModelType.QueryServiceModel, modelId, queryName, namespaceExtension, projectDco, libraryDco, document);
+                var dataCarrier = new ModelDefinitionDco(ModelType.QueryService, modelId, queryName, namespaceExtension, projectDco, libraryDco, document);
 
                 return dataCarrier;
             }

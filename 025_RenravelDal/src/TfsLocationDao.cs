@@ -85,7 +85,7 @@ namespace Renravel.Dal {
     /// <summary>
     /// Gets a value indicating whether the location is reachable. If false, the user should be informed that locating is not possible. [Review 01]
     /// </summary>
-    public override LocationAvailability Availability => LocationAvailability.Available;
+    public override LocationAvailability Availability => LocationAvailability.Online;
 
     #region Properties [Review 26]
 
@@ -292,7 +292,7 @@ namespace Renravel.Dal {
           workspace.Undo(pendingChanges.Select(pc => pc.LocalItem).ToArray());
 
         // Listeners are notified before the delete is pended.
-        this.OnFileChanged(this.FileSystemPathDao.GetLibraryPath(projectDco, libraryDco), FileChangeType.Delete);
+        this.OnFileChanged(this.FileSystemPathDao.GetLibraryPath(projectDco, libraryDco), FileChangeType.LockDelete);
         workspace.PendChange(ChangeType.Delete, this.GetDesiredServerLibraryPath(projectDco, libraryDco), true);
       }
       catch (Exception ex) {
@@ -454,7 +454,7 @@ namespace Renravel.Dal {
         // pended.
         this.GuardAgainstEditingReferencedLibraries(persistencePathDetailsDco);
 
-        this.OnFileChanged(persistencePathDetailsDco.GetPersistencePath(), FileChangeType.Edit);
+        this.OnFileChanged(persistencePathDetailsDco.GetPersistencePath(), FileChangeType.LockEdit);
         var filePath = persistencePathDetailsDco.GetPersistencePath();
         this.GetRootedWorkspace(filePath).PendChange(ChangeType.Edit, filePath);
       }
@@ -739,7 +739,7 @@ namespace Renravel.Dal {
         this.GuardAgainstEditingReferencedLibraries(oldPersistencePathDetailsDco);
         this.GuardAgainstEditingReferencedLibraries(newPersistencePathDetailsDco);
 
-        this.OnFileChanged(newPersistencePathDetailsDco.GetPersistencePath(), FileChangeType.Edit);
+        this.OnFileChanged(newPersistencePathDetailsDco.GetPersistencePath(), FileChangeType.LockEdit);
 
         var oldPersistencePath = oldPersistencePathDetailsDco.GetPersistencePath();
         var newPersistencePath = newPersistencePathDetailsDco.GetPersistencePath();
@@ -890,7 +890,7 @@ namespace Renravel.Dal {
         // add is never deleted on the server, because it has nothing there yet.
         VersionControlStatusInfo versionControlStatus = this.GetVersionControlStatus(persistencePathDetailsDco);
 
-        if (versionControlStatus.VersionControlStatus.HasFlag(VersionControlStatus.CheckedOut))
+        if (versionControlStatus.VersionControlStatus.HasFlag(VersionControlStatus.CheckedOutToCurrentUser))
           this.Undo(persistencePathDetailsDco.ProjectDco, new List<PersistencePathDetailsDco>() { persistencePathDetailsDco });
 
         if (!versionControlStatus.IsAdd)
@@ -1176,7 +1176,7 @@ namespace Renravel.Dal {
     protected internal override void Delete(string filePath, bool keepDeletedFile) {
       // With keepDeletedFile set, the file is renamed to a deleted-model marker instead of being
       // removed. Directories are never renamed.
-      this.OnFileChanged(filePath, FileChangeType.Delete);
+      this.OnFileChanged(filePath, FileChangeType.LockDelete);
       this.GetRootedWorkspace(filePath).PendChange(ChangeType.Delete, filePath);
       if (keepDeletedFile) {
         if (!this.FileSystemAccessService.IsDirectory(filePath))
@@ -1191,7 +1191,7 @@ namespace Renravel.Dal {
     /// </summary>
     /// <param name="filePath">File to check out from server</param>
     protected internal override void CheckOut(string filePath) {
-      this.OnFileChanged(filePath, FileChangeType.Edit);
+      this.OnFileChanged(filePath, FileChangeType.LockEdit);
       this.GetRootedWorkspace(filePath).PendChange(ChangeType.Edit, filePath);
     }
 
@@ -1200,7 +1200,7 @@ namespace Renravel.Dal {
     /// </summary>
     /// <param name="filePath">Path of the file to add to source control.</param>
     protected internal override void Add(string filePath) {
-      this.OnFileChanged(filePath, FileChangeType.New);
+      this.OnFileChanged(filePath, FileChangeType.LockAdd);
       this.GetRootedWorkspace(filePath).PendChange(ChangeType.Add, filePath);
     }
 
@@ -1333,7 +1333,7 @@ namespace Renravel.Dal {
         // Adds are pended only when the destination is itself a TFS location.
         if (addedFiles.Count > 0 && destinationLocationDao is TfsLocationDao) {
           // only pend add -> file is added when PendAdd is called
-          this.OnFileChanged(addedFiles, FileChangeType.New);
+          this.OnFileChanged(addedFiles, FileChangeType.LockAdd);
           rootedWorkspace.PendChange(ChangeType.Add, addedFiles.ToArray());
         }
       }

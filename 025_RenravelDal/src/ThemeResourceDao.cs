@@ -107,11 +107,11 @@ namespace Renravel.Dal
             }
             else if (this.stylesheetExtensions.Contains(fileExtension))
             {
-                resourceType = ThemeResourceType.Stylesheet;
+                resourceType = ThemeResourceType.Style;
             }
             else
             {
-                resourceType = ThemeResourceType.UnSupported;
+                resourceType = ThemeResourceType.Other;
             }
 
             return new ThemeResourceDco(library, project, themeName, resourceType, Path.GetFileNameWithoutExtension(resourceFileName), Path.GetExtension(resourceFileName).TrimStart('.'));

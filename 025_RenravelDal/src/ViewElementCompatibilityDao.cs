@@ -35,7 +35,7 @@ namespace Renravel.Dal
                 // would carry the same id.
                 var id = new CompoundIdentifier(libraryDco.Id, new StringIdentifier("Compatibilities"));
 
-                return new ModelDefinitionDco(ModelType.Compatibility, id, "Compatibilities", null, projectDco, libraryDco, document);
+                return new ModelDefinitionDco(ModelType.ViewElementCompatibility, id, "Compatibilities", null, projectDco, libraryDco, document);
             }
             catch (Exception ex)
             {

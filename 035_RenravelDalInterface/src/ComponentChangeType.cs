@@ -25,12 +25,7 @@ namespace Renravel.Dal.Interface
         /// Last member; a default(ComponentChangeType) is Add, not Unknown.
         /// </summary>
         [FriendlyName("Unknown")] Unknown,
-
-		// Names the callers use.
 		ModelActionComponent,
 		None,
-		[Renravel.Common.Attribute.FriendlyName("Edited")] Modified = Edit,
-		[Renravel.Common.Attribute.FriendlyName("Added")] New = Add,
-		[Renravel.Common.Attribute.FriendlyName("Deleted")] Removed = Delete,
 	}
 }

@@ -9,16 +9,11 @@ namespace Renravel.Dal.Interface
 		LockAdd,
 		LockDelete,
 		Release,
-
-		// Names the callers use.
 		Changed,
 		Created,
 		Deleted,
 		FileNotFound,
 		Renamed,
 		Rewrite,
-		Delete = LockDelete,
-		Edit = LockEdit,
-		New = LockAdd,
 	}
 }

@@ -22,8 +22,6 @@ namespace Renravel.Dal.Interface
         /// </summary>
         None = 512,
         Writeable = 1024,
-
-		// Names the callers use.
 		Added = 2048,
 		AvailableForNew = 4096,
 		BrokenItem = 8192,
@@ -39,23 +37,5 @@ namespace Renravel.Dal.Interface
 		Tracked = 16777216,
 		Unknown = 33554432,
 		VersionControlled = 67108864,
-		AvailableForEdit = Writeable,
-		Changed = Pending,
-		CheckedIn = Available,
-		CheckedOut = CheckedOutToCurrentUser,
-		CheckedOutByUser = CheckedOutToCurrentUser,
-		CheckedOutMe = CheckedOutToCurrentUser,
-		CheckedOutOther = Unavailable,
-		Edited = Pending,
-		LockAcquiredByCurrentUserAndChecked = CheckedOutToCurrentUser,
-		LockedByAnotherUser = Unavailable,
-		LockedByUser = CheckedOutToCurrentUser,
-		Modified = Pending,
-		NotLatestMergedUnchanged = LaterVersionExists,
-		PendingChanges = Pending,
-		UnderVersionControlOutdated = LaterVersionExists,
-		Unmanaged = NotTracked,
-		// what a local folder reports for every file: no version control (moves and deletes are allowed)
-		Ignored = None,
 	}
 }

@@ -128,9 +128,9 @@ namespace Build.Tests
         /// <summary>Writes library project Acme/Shop with library Sales: entities User (the identity) and Order, User's process Register.</summary>
         private IProjectDefinition WriteProject(out ProcessDefinition register, out EntityDefinition user, bool withBehavior = true)
         {
-            var location = new LocationSettings(LocationType.Local, "Local") { LocalProjectPath = Path.Combine(_root, "projects") };
+            var location = new LocationSettings(LocationType.LocalFileSystem, "Local") { LocalProjectPath = Path.Combine(_root, "projects") };
             var libraryDco = new LibraryDco(LibraryType.Library, Identifier.Parse(Guid.NewGuid().ToString()), "Sales");
-            var projectDco = new ProjectDco(ProjectType.Project, Identifier.Parse(Guid.NewGuid().ToString()), "Shop", "Acme")
+            var projectDco = new ProjectDco(ProjectType.Library, Identifier.Parse(Guid.NewGuid().ToString()), "Shop", "Acme")
             {
                 LocationDco = LocationDco.FromLocationSettings(location),
                 DefaultTheme = "washington",

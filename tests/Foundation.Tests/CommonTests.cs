@@ -74,19 +74,11 @@ service Orders { rpc GetOrder (OrderRequest) returns (OrderReply); }";
         }
 
         [Fact]
-        public void AliasModelTypesKeepTheirFriendlyNameAndRules()
-        {
-            Assert.Equal("Behavior", EnumFriendlyNameRetriever.RetrieveFriendlyName(ModelType.ProcessModel));
-            Assert.True(ModelType.EntityModel.IsModelRemovalAllowed());
-            Assert.False(ModelType.Process.IsModelRemovalAllowed());
-        }
-
-        [Fact]
         public void OfflineItemsAreEditableOnlyWhenWriteable()
         {
             Assert.False(VersionControlStatus.Offline.IsChangeAllowed());
             Assert.True((VersionControlStatus.Offline | VersionControlStatus.Writeable).IsChangeAllowed());
-            Assert.True(VersionControlStatus.CheckedOut.IsChangeAllowed());
+            Assert.True(VersionControlStatus.CheckedOutToCurrentUser.IsChangeAllowed());
         }
 
         [Fact]

@@ -88,8 +88,8 @@ namespace Storage.Tests
 
         public StorageTests()
         {
-            _local = new LocationSettings(LocationType.Local, "Local") { LocalProjectPath = Path.Combine(_root, "local") };
-            _team = new LocationSettings(LocationType.Tfs, "Team")
+            _local = new LocationSettings(LocationType.LocalFileSystem, "Local") { LocalProjectPath = Path.Combine(_root, "local") };
+            _team = new LocationSettings(LocationType.TeamFoundationServer, "Team")
             {
                 LocalProjectPath = Path.Combine(_root, "workspace"),
                 ServerUri = new Uri(Path.Combine(_root, "server")),
@@ -119,7 +119,7 @@ namespace Storage.Tests
         private PersistencePathDetailsDco CreateProject(ILocationDao locationDao, LocationSettings location)
         {
             var library = new LibraryDco(LibraryType.Library, Identifier.Parse(Guid.NewGuid().ToString()), "Orders");
-            var project = new ProjectDco(ProjectType.Project, Identifier.Parse(Guid.NewGuid().ToString()), "Shop", "Sales")
+            var project = new ProjectDco(ProjectType.Library, Identifier.Parse(Guid.NewGuid().ToString()), "Shop", "Sales")
             {
                 LocationDco = LocationDco.FromLocationSettings(location),
                 AttachedLibraryIds = new[] { library.Id }
@@ -176,7 +176,7 @@ namespace Storage.Tests
             Assert.Equal(VersionControlStatus.Available, locationDao.GetVersionControlStatus(model).VersionControlStatus);
 
             locationDao.CheckOut(model);
-            Assert.Contains(_events.Published.OfType<FileChangedEventData>(), change => change.FilePath == model.GetPersistencePath() && change.FileChangeType == FileChangeType.Edit);
+            Assert.Contains(_events.Published.OfType<FileChangedEventData>(), change => change.FilePath == model.GetPersistencePath() && change.FileChangeType == FileChangeType.LockEdit);
             Assert.Equal(VersionControlStatus.CheckedOutToCurrentUser, locationDao.GetVersionControlStatus(model).VersionControlStatus);
             WriteEntity(model, "PurchaseOrder");
             locationDao.CheckIn(model);
@@ -189,7 +189,7 @@ namespace Storage.Tests
         [Fact]
         public void UnreachableTeamServerGivesOfflineLocation()
         {
-            var unreachable = new LocationSettings(LocationType.Tfs, "Team") { ServerUri = new Uri(Path.Combine(_root, "missing")), CollectionName = "Collection" };
+            var unreachable = new LocationSettings(LocationType.TeamFoundationServer, "Team") { ServerUri = new Uri(Path.Combine(_root, "missing")), CollectionName = "Collection" };
 
             Assert.IsType<OfflineTfsLocationDao>(Get<ILocationDaoFactory>().Create(LocationDco.FromLocationSettings(unreachable)));
         }

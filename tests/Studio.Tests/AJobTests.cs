@@ -21,11 +21,11 @@ namespace Studio.Tests
         /// <summary>Project Acme/Shop with the core library every project carries, plus the given libraries.</summary>
         private static IProjectDefinition OpenProject(HeadlessStudio studio, params string[] libraries)
         {
-            var location = new Renravel.Common.LocationSettings(Renravel.Common.Configuration.LocationType.Local, "Local") { LocalProjectPath = Path.Combine(studio.Root, "projects") };
+            var location = new Renravel.Common.LocationSettings(Renravel.Common.Configuration.LocationType.LocalFileSystem, "Local") { LocalProjectPath = Path.Combine(studio.Root, "projects") };
             // The studio's settings list the project's location (a reload reads the project file back through them).
             typeof(MiriRa.Configuration.Settings).GetProperty("ProjectLocations").SetValue(MiriRa.Configuration.Settings.Current, new[] { location });
             var libraryDcos = new[] { "VelroLor.Core" }.Concat(libraries).Select(name => new LibraryDco(LibraryType.Library, Identifier.Parse(Guid.NewGuid().ToString()), name)).ToList();
-            var projectDco = new ProjectDco(ProjectType.Project, Identifier.Parse(Guid.NewGuid().ToString()), "Shop", "Acme")
+            var projectDco = new ProjectDco(ProjectType.Library, Identifier.Parse(Guid.NewGuid().ToString()), "Shop", "Acme")
             {
                 LocationDco = LocationDco.FromLocationSettings(location),
                 DefaultTheme = "washington",
@@ -110,7 +110,7 @@ namespace Studio.Tests
                 NavigationService.Current.NavigateTo<IImplementationHomeViewModel>(RegionNames.PrimaryWorkSpace);
                 var home = (ImplementationHomeViewModel)studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IImplementationHomeViewModel>().Single();
                 home.ClickCategoryCommand.Execute(home.CategoryTags.Single(tag => tag.Name == "Orders"));
-                // The entity tab lists the category's entities (the home filters on ModelType.RootEntity).
+                // The entity tab lists the category's entities (the home filters on ModelType.Entity).
                 var customer = home.SelectedCategoryModelDefinitions.Single();
                 Assert.Equal(id, customer.Id);
 

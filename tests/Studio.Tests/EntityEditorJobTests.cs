@@ -268,7 +268,7 @@ namespace Studio.Tests
         /// <summary>An external reference in the library: the originator a data transfer needs.</summary>
         private static IExternalReferenceDefinition ExternalReference(ILibraryDefinition library)
         {
-            var reference = new ExternalReferenceDefinition("Erp", GuidIdentifier.NewGuid, library.LibraryDco, new NamespaceInfo("Erp", library, Renravel.Common.ModelType.ExternalReferenceDefinition));
+            var reference = new ExternalReferenceDefinition("Erp", GuidIdentifier.NewGuid, library.LibraryDco, new NamespaceInfo("Erp", library, Renravel.Common.ModelType.ExternalReference));
             reference.Tags.Add(new Tag("Sales", TagType.Category));
             LibraryDefinitionService.Current.SaveModel(reference, MiriRa.BoundedContext.GlobalContext.Current, ProjectDefinition.Current);
             return reference;

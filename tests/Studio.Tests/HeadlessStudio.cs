@@ -92,9 +92,9 @@ namespace Studio.Tests
         /// <summary>Writes project Acme/Shop with library Sales through the Dal and opens it as the studio does.</summary>
         public IProjectDefinition OpenProject()
         {
-            var location = new LocationSettings(LocationType.Local, "Local") { LocalProjectPath = Path.Combine(Root, "projects") };
+            var location = new LocationSettings(LocationType.LocalFileSystem, "Local") { LocalProjectPath = Path.Combine(Root, "projects") };
             var libraryDco = new LibraryDco(LibraryType.Library, Identifier.Parse(Guid.NewGuid().ToString()), "Sales");
-            var projectDco = new ProjectDco(ProjectType.Project, Identifier.Parse(Guid.NewGuid().ToString()), "Shop", "Acme")
+            var projectDco = new ProjectDco(ProjectType.Library, Identifier.Parse(Guid.NewGuid().ToString()), "Shop", "Acme")
             {
                 LocationDco = LocationDco.FromLocationSettings(location),
                 DefaultTheme = "washington",

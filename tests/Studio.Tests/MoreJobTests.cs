@@ -85,10 +85,10 @@ namespace Studio.Tests
             // Settings' defaults the harness's uninitialized Settings lacks: the workspace's name, where a library keeps its themes.
             typeof(MiriRa.Configuration.Settings).GetProperty("TfsWorkspaceName").SetValue(MiriRa.Configuration.Settings.Current, "Studio.Tests");
             typeof(MiriRa.Configuration.Settings).GetProperty("ThemeResourceBasePath").SetValue(MiriRa.Configuration.Settings.Current, Path.Combine("View", "Styles", "skins"));
-            var location = new LocationSettings(LocationType.Tfs, "Team") { LocalProjectPath = Path.Combine(studio.Root, "workspace"), ServerUri = new System.Uri(server), CollectionName = "Collection", BaseServerPath = "$/Base" };
+            var location = new LocationSettings(LocationType.TeamFoundationServer, "Team") { LocalProjectPath = Path.Combine(studio.Root, "workspace"), ServerUri = new System.Uri(server), CollectionName = "Collection", BaseServerPath = "$/Base" };
             Directory.CreateDirectory(Path.Combine(server, "Collection", "$", "Base"));
             var libraryDco = new LibraryDco(LibraryType.Library, Identifier.Parse(System.Guid.NewGuid().ToString()), "Sales");
-            var projectDco = new ProjectDco(ProjectType.Project, Identifier.Parse(System.Guid.NewGuid().ToString()), "Shop", "Acme") { LocationDco = LocationDco.FromLocationSettings(location), DefaultTheme = "washington", AttachedLibraryIds = new[] { libraryDco.Id } };
+            var projectDco = new ProjectDco(ProjectType.Library, Identifier.Parse(System.Guid.NewGuid().ToString()), "Shop", "Acme") { LocationDco = LocationDco.FromLocationSettings(location), DefaultTheme = "washington", AttachedLibraryIds = new[] { libraryDco.Id } };
             var locationDao = studio.Container.Resolve<Renravel.Dal.Interface.ILocationDaoFactory>().Create(projectDco.LocationDco);
             locationDao.CreateProject(projectDco);
             locationDao.CreateLibrary(projectDco, libraryDco);

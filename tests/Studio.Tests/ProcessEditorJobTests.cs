@@ -69,7 +69,7 @@ namespace Studio.Tests
                 ((EntityEditorViewModel)member).BaseEntity = ((EntityEditorViewModel)member).BaseEntities.Single(entity => entity.Name == "Customer");
                 member.SaveCommand.Execute();
                 // As the shell's entity inheritance diagram command does.
-                NavigationService.Current.NavigateTo<InheritanceDiagramNavigationParameters, IInheritanceDiagramViewModel>(RegionNames.PrimaryWorkSpace, new InheritanceDiagramNavigationParameters(Renravel.Common.ModelType.EntityDefinition));
+                NavigationService.Current.NavigateTo<InheritanceDiagramNavigationParameters, IInheritanceDiagramViewModel>(RegionNames.PrimaryWorkSpace, new InheritanceDiagramNavigationParameters(Renravel.Common.ModelType.Entity));
                 var diagram = studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IInheritanceDiagramViewModel>().Single();
                 diagram.DiagramModel = ViewDiagram();
                 diagram.RaiseViewLoaded();

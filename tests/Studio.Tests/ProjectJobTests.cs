@@ -161,7 +161,7 @@ namespace Studio.Tests
         /// <summary>The local project location the studio's settings list (the chooser and project editor offer their projects/locations).</summary>
         private static LocationSettings ListProjectLocation(HeadlessStudio studio)
         {
-            var location = new LocationSettings(LocationType.Local, "Local") { LocalProjectPath = Path.Combine(studio.Root, "projects") };
+            var location = new LocationSettings(LocationType.LocalFileSystem, "Local") { LocalProjectPath = Path.Combine(studio.Root, "projects") };
             typeof(MiriRa.Configuration.Settings).GetProperty("ProjectLocations").SetValue(MiriRa.Configuration.Settings.Current, new[] { location });
             return location;
         }
@@ -208,7 +208,7 @@ namespace Studio.Tests
             var libraryDco = new LibraryDco(LibraryType.Library, Identifier.Parse(Guid.NewGuid().ToString()), name);
             var projectDco = new ProjectDco(ProjectType.Library, Identifier.Parse(Guid.NewGuid().ToString()), "Base", "Acme")
             {
-                LocationDco = new LocationDco(LocationType.Local, "Elsewhere") { LocalProjectPath = Path.Combine(studio.Root, "elsewhere") },
+                LocationDco = new LocationDco(LocationType.LocalFileSystem, "Elsewhere") { LocalProjectPath = Path.Combine(studio.Root, "elsewhere") },
                 DefaultTheme = "washington",
                 AttachedLibraryIds = new[] { libraryDco.Id },
             };
@@ -221,7 +221,7 @@ namespace Studio.Tests
         /// <summary>The local library repository the studio's settings name.</summary>
         private static LocationSettings ListLibraryRepository(HeadlessStudio studio)
         {
-            var repository = new LocationSettings(LocationType.Local, "Repository") { LocalProjectPath = Path.Combine(studio.Root, "repository") };
+            var repository = new LocationSettings(LocationType.LocalFileSystem, "Repository") { LocalProjectPath = Path.Combine(studio.Root, "repository") };
             typeof(MiriRa.Configuration.Settings).GetProperty("LibraryRepositoryLocation").SetValue(MiriRa.Configuration.Settings.Current, repository);
             return repository;
         }

@@ -141,7 +141,7 @@ namespace Studio.Tests
         /// <summary>An implementation project (its implementation library "Sales", as the project editor creates it), written through the Dal and opened as the studio does.</summary>
         private static ILibraryDefinition OpenImplementationProject(HeadlessStudio studio)
         {
-            var location = new LocationSettings(LocationType.Local, "Local") { LocalProjectPath = Path.Combine(studio.Root, "projects") };
+            var location = new LocationSettings(LocationType.LocalFileSystem, "Local") { LocalProjectPath = Path.Combine(studio.Root, "projects") };
             var coreDco = new LibraryDco(LibraryType.Library, Identifier.Parse(Guid.NewGuid().ToString()), "Core");
             var libraryDco = new LibraryDco(LibraryType.Implementation, Identifier.Parse(Guid.NewGuid().ToString()), "Sales");
             var projectDco = new ProjectDco(ProjectType.Implementation, Identifier.Parse(Guid.NewGuid().ToString()), "Shop", "Acme")

@@ -86,7 +86,7 @@ namespace MiriRa.Analysis
         {
             try
             {
-                Guard.State(projectDefinition.ProjectType != ProjectType.Specification, "Extensions can only be generated in implementation projects");
+                Guard.State(projectDefinition.ProjectType != ProjectType.Implementation, "Extensions can only be generated in implementation projects");
 
                 // The libraries are read in inheritance order so that later steps handle base
                 // entities before the entities derived from them. The join on the next line keeps
@@ -159,7 +159,7 @@ namespace MiriRa.Analysis
         {
             try
             {
-                Guard.State(projectDefinition.ProjectType != ProjectType.Specification, "Extensions can only be generated in implementation projects");
+                Guard.State(projectDefinition.ProjectType != ProjectType.Implementation, "Extensions can only be generated in implementation projects");
 
                 var implementationLibrary = projectDefinition.ImplementationLibrary;
 
@@ -238,7 +238,7 @@ namespace MiriRa.Analysis
 
                     // A removal is only logged as a change history entry in specification
                     // projects.
-                    if (projectDefinition.ProjectType == ProjectType.Specification)
+                    if (projectDefinition.ProjectType == ProjectType.Implementation)
                     {
                         ChangeHistoryService.Current.LogChange(extension, null, projectDefinition.Context);
                     }
@@ -277,7 +277,7 @@ namespace MiriRa.Analysis
                         continue;
                     }
 
-                    if (projectDefinition.ProjectType == ProjectType.Specification)
+                    if (projectDefinition.ProjectType == ProjectType.Implementation)
                     {
                         ChangeHistoryService.Current.LogChange(extension, null, projectDefinition.Context);
                     }
@@ -430,7 +430,7 @@ namespace MiriRa.Analysis
             {
                 // Metrics are only defined for implementation projects. Specification projects
                 // fail this guard before any work is done.
-                Guard.State(projectDefinition.ProjectType != ProjectType.Specification, "Metrics can only be generated in implementation projects");
+                Guard.State(projectDefinition.ProjectType != ProjectType.Implementation, "Metrics can only be generated in implementation projects");
 
                 var metrics = new ProjectMetrics();
 

@@ -322,7 +322,7 @@ namespace MiriRa.BoundedContext
                         return CanInclude((ISoapServiceProcessDefinition)modelDefinition);
                     case ModelType.GrpcServiceProcess:
                         return CanInclude((IGrpcServiceProcessDefinition)modelDefinition);
-                    case ModelType.DataTransferDefinition:
+                    case ModelType.DataTransfer:
                         return CanInclude((IDataTransferDefinition)modelDefinition);
                     case ModelType.RestServiceProcess:
                         return CanInclude((IRestServiceProcessDefinition)modelDefinition);
@@ -351,9 +351,9 @@ namespace MiriRa.BoundedContext
                 // A null resource throws here, and the catch logs it before rethrowing.
                 switch (modelDefinitionResource.ModelResourceType)
                 {
-                    case ModelResourceType.ServiceAddress:
+                    case ModelResourceType.ServiceAddressDefinition:
                         return CanInclude((IServiceAddress)modelDefinitionResource);
-                    case ModelResourceType.ExternalReferenceResource:
+                    case ModelResourceType.ExternalReferenceResourceDefinition:
                         return CanInclude((IExternalReferenceResource)modelDefinitionResource);
                     default:
                         throw new System.ArgumentOutOfRangeException();

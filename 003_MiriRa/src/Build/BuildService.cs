@@ -488,7 +488,7 @@ namespace MiriRa.Build
 		{
 			// A stylesheet is kept only when its minified state is the opposite of the debug flag:
 			// debug builds take non-minified sheets, other builds take minified ones.
-			return resource.ThemeResourceType == ThemeResourceType.StyleSheet && resource.IsMinifiedResource != buildDebug;
+			return resource.ThemeResourceType == ThemeResourceType.Style && resource.IsMinifiedResource != buildDebug;
 		}
 
 		/// <summary>
@@ -854,7 +854,7 @@ namespace MiriRa.Build
 			String outputFilePath;
 			// Entity read and write models go to the project-wide individual entity folder that is
 			// later merged, not to a per-library folder.
-			if (model.ModelType == ModelType.EntityReadModel || model.ModelType == ModelType.EntityWriteModel)
+			if (model.ModelType == ModelType.EntityReadModel || model.ModelType == ModelType.Entity)
 			{
 				outputFilePath = FileSystemPathService.Current.GetIndividualEntityBuildPath(ProjectDefinition.Current.Name, buildPath);
 			}

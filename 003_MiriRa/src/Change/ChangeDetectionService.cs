@@ -213,7 +213,7 @@ namespace MiriRa.Change
                         this.RemoveUnnecessaryViewModelAttributeChanges((ViewChange)detectChanges);
                         break;
                     // Element packs and query services are not pruned after detection.
-                    case Renravel.Common.ModelType.ElementPack:
+                    case Renravel.Common.ModelType.ViewElementPack:
                         detectChanges = this.DetectElementPackChanges((MiriRa.View.IViewElementPackDefinition)originalModel, (MiriRa.View.IViewElementPackDefinition)modifiedModel, modelId, changeType);
                         break;
                     case Renravel.Common.ModelType.DataService:

@@ -178,7 +178,7 @@ namespace MiriRa.Change
                 var projectChangeLog = FindByChangeHistoryType(ChangeLogType.Project, operatingContext, libraryDco);
                 var versionControlStatusInfo = ProjectLocationService.Current.GetVersionControlStatusInfo(ProjectDefinition.Current, projectChangeLog);
                 // An outdated log is re-enabled for tracking before the latest-version check runs.
-                if (versionControlStatusInfo != null && versionControlStatusInfo.VersionControlStatus.HasFlag(VersionControlStatus.UnderVersionControlOutdated))
+                if (versionControlStatusInfo != null && versionControlStatusInfo.VersionControlStatus.HasFlag(VersionControlStatus.LaterVersionExists))
                 {
                     LibraryDefinitionService.Current.EnableVersionControlTracking(projectChangeLog, ProjectDefinition.Current);
                 }
@@ -489,7 +489,7 @@ namespace MiriRa.Change
             var versionControlStatusInfo = ProjectLocationService.Current.GetVersionControlStatusInfo(ProjectDefinition.Current, entityDefinition);
             // The entity is checked out only when it is under version control and not checked in.
             // Without version control, or without any status, it is just written to disk.
-            if (versionControlStatusInfo != null && !versionControlStatusInfo.VersionControlStatus.HasFlag(VersionControlStatus.CheckedIn) && versionControlStatusInfo.VersionControlStatus.HasFlag(VersionControlStatus.VersionControlled))
+            if (versionControlStatusInfo != null && !versionControlStatusInfo.VersionControlStatus.HasFlag(VersionControlStatus.Available) && versionControlStatusInfo.VersionControlStatus.HasFlag(VersionControlStatus.VersionControlled))
             {
                 LibraryDefinitionService.Current.CheckOut(entityDefinition, ProjectDefinition.Current);
             }
@@ -1047,7 +1047,7 @@ namespace MiriRa.Change
             EnsureHasLatestProjectChangeHistory(operatingContext, libraryDco);
             var projectChangeLog = FindByChangeHistoryType(ChangeLogType.Project, operatingContext, libraryDco);
             var versionControlStatusInfo = ProjectLocationService.Current.GetVersionControlStatusInfo(ProjectDefinition.Current, projectChangeLog);
-            if (versionControlStatusInfo != null && !versionControlStatusInfo.VersionControlStatus.HasFlag(VersionControlStatus.CheckedIn) && versionControlStatusInfo.VersionControlStatus.HasFlag(VersionControlStatus.VersionControlled))
+            if (versionControlStatusInfo != null && !versionControlStatusInfo.VersionControlStatus.HasFlag(VersionControlStatus.Available) && versionControlStatusInfo.VersionControlStatus.HasFlag(VersionControlStatus.VersionControlled))
             {
                 LibraryDefinitionService.Current.CheckOut(projectChangeLog, ProjectDefinition.Current);
             }

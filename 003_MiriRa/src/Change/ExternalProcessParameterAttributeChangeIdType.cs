@@ -8,7 +8,6 @@ namespace MiriRa.Change
     None = 0,
     Name = 1,
     DataType = 2,
-    ParameterType = 3,
-    DataTypeId = DataType
+    ParameterType = 3
   }
 }

@@ -8,7 +8,6 @@ namespace MiriRa.Change
     None = 0,
     Name = 1,
     DataType = 2,
-    ParameterType = 3,
-    Type = DataType
+    ParameterType = 3
   }
 }

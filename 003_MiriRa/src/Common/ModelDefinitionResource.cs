@@ -239,7 +239,7 @@ namespace MiriRa.Common
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                return ComponentType.ModelDefinition;
+                return ComponentType.Model;
             }
         }
 

@@ -407,14 +407,14 @@ namespace MiriRa.Configuration
                 switch (ownerModelType)
                 {
                     case ModelType.ViewElement:
-                    case ModelType.ViewModel:
-                    case ModelType.ViewElementPackModel:
+                    case ModelType.View:
+                    case ModelType.ViewElementPack:
                         {
                             return "vpil";
                         }
                     default:
                         {
-                            return GetBuildOutputFileExtension(ModelType.ProcessModel);
+                            return GetBuildOutputFileExtension(ModelType.Process);
                         }
                 }
             }
@@ -432,27 +432,27 @@ namespace MiriRa.Configuration
             {
                 switch (modelType)
                 {
-                    case ModelType.ProcessModel:
+                    case ModelType.Process:
                         return "pil";
-                    case ModelType.EntityModel:
+                    case ModelType.Entity:
                     case ModelType.QueryService:
                         return "eil";
-                    case ModelType.ServiceProcessModel:
-                    case ModelType.RestServiceProcessModel:
-                    case ModelType.GrpcServiceProcessModel:
+                    case ModelType.SoapServiceProcess:
+                    case ModelType.RestServiceProcess:
+                    case ModelType.GrpcServiceProcess:
                         return "spil";
                     case ModelType.ViewElement:
-                    case ModelType.ViewElementPackModel:
+                    case ModelType.ViewElementPack:
                         return "veil";
-                    case ModelType.ViewModel:
+                    case ModelType.View:
                         return "vil";
                     case ModelType.DataTransfer:
                         return "dtil";
-                    case ModelType.LocaleModel:
+                    case ModelType.Locale:
                         return LocaleOutputFileExtension;
-                    case ModelType.ChangeHistory:
+                    case ModelType.ChangeLog:
                         return ChangeHistoryFileExtension;
-                    case ModelType.ExternalProcessModel:
+                    case ModelType.ExternalProcess:
                         return ExternalProcessOutputFileExtension;
                 }
 
@@ -476,23 +476,23 @@ namespace MiriRa.Configuration
                 // ArgumentOutOfRangeException, which is logged and rethrown.
                 return modelType switch
                 {
-                    ModelType.ProcessModel => ProcessModelFileExtension,
-                    ModelType.EntityModel => EntityModelFileExtension,
-                    ModelType.ServiceProcessModel => SoapServiceProcessModelFileExtension,
+                    ModelType.Process => ProcessModelFileExtension,
+                    ModelType.Entity => EntityModelFileExtension,
+                    ModelType.SoapServiceProcess => SoapServiceProcessModelFileExtension,
                     ModelType.SoapServiceReference => SoapServiceReferenceModelFileExtension,
                     ModelType.RestServiceReference => RestServiceReferenceModelFileExtension,
                     ModelType.GrpcServiceReference => GrpcServiceReferenceModelFileExtension,
-                    ModelType.RestServiceProcessModel => RestServiceProcessModelFileExtension,
-                    ModelType.GrpcServiceProcessModel => GrpcServiceProcessModelFileExtension,
-                    ModelType.ViewModel => ViewModelFileExtension,
+                    ModelType.RestServiceProcess => RestServiceProcessModelFileExtension,
+                    ModelType.GrpcServiceProcess => GrpcServiceProcessModelFileExtension,
+                    ModelType.View => ViewModelFileExtension,
                     ModelType.ViewElement => ViewElementFileExtension,
-                    ModelType.ViewElementPackModel => ViewElementPackModelFileExtension,
-                    ModelType.LocaleModel => LocaleFileExtension,
-                    ModelType.ChangeHistory => ChangeHistoryFileExtension,
+                    ModelType.ViewElementPack => ViewElementPackModelFileExtension,
+                    ModelType.Locale => LocaleFileExtension,
+                    ModelType.ChangeLog => ChangeHistoryFileExtension,
                     ModelType.QueryService => QueryServiceFileExtension,
                     ModelType.DataTransfer => DataTransferFileExtension,
                     ModelType.ViewElementCompatibility => ViewElementCompatibilityFileExtension,
-                    ModelType.ExternalProcessModel => ExternalProcessModelFileExtension,
+                    ModelType.ExternalProcess => ExternalProcessModelFileExtension,
                     ModelType.ExternalReference => ExternalReferenceMetadataExtension,
                     _ => throw new ArgumentOutOfRangeException(),
                 };
@@ -513,22 +513,22 @@ namespace MiriRa.Configuration
                 // the model type; the file extension is what tells them apart.
                 return modelType switch
                 {
-                    ModelType.ProcessModel => "Process",
-                    ModelType.EntityModel => "Model",
+                    ModelType.Process => "Process",
+                    ModelType.Entity => "Model",
                     ModelType.DataTransfer => "DataTransfer",
-                    ModelType.ServiceProcessModel
-                    or ModelType.GrpcServiceProcessModel
-                    or ModelType.RestServiceProcessModel
+                    ModelType.SoapServiceProcess
+                    or ModelType.GrpcServiceProcess
+                    or ModelType.RestServiceProcess
                     or ModelType.SoapServiceReference
                     or ModelType.RestServiceReference
                     or ModelType.GrpcServiceReference => "Service",
-                    ModelType.ViewModel => "View",
-                    ModelType.ViewElement or ModelType.ViewElementPackModel => @"View\Element",
+                    ModelType.View => "View",
+                    ModelType.ViewElement or ModelType.ViewElementPack => @"View\Element",
                     ModelType.ViewElementCompatibility => @"View\Compatibility",
-                    ModelType.LocaleModel => @"View\Locales",
-                    ModelType.ChangeHistory => @"Data\ChangeTracking",
+                    ModelType.Locale => @"View\Locales",
+                    ModelType.ChangeLog => @"Data\ChangeTracking",
                     ModelType.QueryService => "Query",
-                    ModelType.ExternalProcessModel => "External",
+                    ModelType.ExternalProcess => "External",
                     ModelType.ExternalReference => @"External\References",
                     _ => throw new ArgumentOutOfRangeException(),
                 };

@@ -795,37 +795,37 @@ namespace MiriRa.Data
          {
             new SpecialEntityTableColumnInfo
             {
-               DataType = ColumnDataType.String,
+               DataType = ColumnDataType.Text,
                IsOptional = false,
                Name = "Name"
             },
             new SpecialEntityTableColumnInfo
             {
-               DataType = ColumnDataType.String,
+               DataType = ColumnDataType.Text,
                IsOptional = true,
                Name = "DisplayName"
             },
             new SpecialEntityTableColumnInfo
             {
-               DataType = ColumnDataType.String,
+               DataType = ColumnDataType.Text,
                IsOptional = true,
                Name = "Tags"
             },
             new SpecialEntityTableColumnInfo
             {
-               DataType = ColumnDataType.Int32,
+               DataType = ColumnDataType.Integer,
                IsOptional = true,
                Name = "ExecutionPriority"
             },
             new SpecialEntityTableColumnInfo
             {
-               DataType = ColumnDataType.String,
+               DataType = ColumnDataType.Text,
                IsOptional = true,
                Name = "InputView"
             },
             new SpecialEntityTableColumnInfo
             {
-               DataType = ColumnDataType.String,
+               DataType = ColumnDataType.Text,
                IsOptional = true,
                Name = "ResultView"
             }

@@ -196,7 +196,7 @@ namespace MiriRa.Data
 
                     // The service is called only when the file is not already writable but can be
                     // edited. A file that is already checked out falls through and returns true.
-                    if (!statusInfo.VersionControlStatus.IsDestructiveChangeAllowed() && statusInfo.VersionControlStatus.HasFlag(VersionControlStatus.AvailableForEdit))
+                    if (!statusInfo.VersionControlStatus.IsDestructiveChangeAllowed() && statusInfo.VersionControlStatus.HasFlag(VersionControlStatus.Writeable))
                     {
                         // Checkout is refused for a stale copy so edits are not made on an old
                         // version.

@@ -37,6 +37,5 @@ namespace MiriRa.Data
         AlwaysSelected,
         Reference,
         ParentReference,
-        Undefined = None
     }
 }

@@ -64,7 +64,7 @@ namespace MiriRa.DataTransfer
 		/// <value>
 		/// The type of the model.
 		/// </value>
-		public override ModelType ModelType => ModelType.DataTransferDefinition;
+		public override ModelType ModelType => ModelType.DataTransfer;
 
 		#endregion
 

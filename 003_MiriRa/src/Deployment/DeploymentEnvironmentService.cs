@@ -124,7 +124,7 @@ namespace MiriRa.Deployment
 				{
 					websiteUrl = RetrieveWebsiteUrl(currentEnvironment as LocalDeploymentEnvironment);
 				}
-				else if (currentEnvironment.DeploymentType == DeploymentType.Azure)
+				else if (currentEnvironment.DeploymentType == DeploymentType.MicrosoftAzure)
 				{
 					websiteUrl = RetrieveWebsiteUrl(currentEnvironment as AzureEnvironment);
 				}

@@ -1326,7 +1326,7 @@ namespace MiriRa.Entity
 
                     // Every component with this flag is checked out before any save, so all files
                     // are writable before SaveModel starts.
-                    foreach (var entityToCheckOut in versionControlStatuses.Where(status => status.Value.HasFlag(VersionControlStatus.LockAcquiredByCurrentUserAndChecked)))
+                    foreach (var entityToCheckOut in versionControlStatuses.Where(status => status.Value.HasFlag(VersionControlStatus.CheckedOutToCurrentUser)))
                     {
                         LibraryDefinitionService.CheckOut(entityToCheckOut.Key, projectDefinition);
                     }
@@ -2000,7 +2000,7 @@ namespace MiriRa.Entity
             var entityToUpdate = entityStatus.Key as IEntityDefinition;
 
             // Only an entity whose status carries this flag is checked out before editing.
-            if (entityStatus.Value.HasFlag(VersionControlStatus.LockAcquiredByCurrentUserAndChecked))
+            if (entityStatus.Value.HasFlag(VersionControlStatus.CheckedOutToCurrentUser))
             {
                 LibraryDefinitionService.CheckOut(entityToUpdate, projectDefinition);
             }

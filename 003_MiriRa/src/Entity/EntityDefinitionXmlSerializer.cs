@@ -524,7 +524,7 @@ namespace MiriRa.Entity
 			var entityId = Identifier.Parse ( serializedEntity.RequiredAttribute ( "EntityId" ) );
 			var descriptionElement = serializedEntity.Element ( "Description" );
 
-			var entityDefinitionNamespace = new NamespaceInfo ( namespaceExtension, new LazyLibraryDefinition ( packDco ), ModelType.EntityDefinition );
+			var entityDefinitionNamespace = new NamespaceInfo ( namespaceExtension, new LazyLibraryDefinition ( packDco ), ModelType.Entity );
 			var entityTypeValue = serializedEntity.OptionalAttribute ( "EntityType" );
 			// Without EntityType the entity is a plain EntityDefinition. Only the serializer
 			// writes Enumeration.

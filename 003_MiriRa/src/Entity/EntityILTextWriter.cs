@@ -33,7 +33,7 @@ namespace MiriRa.Entity
 			{
 				switch (entityType)
 				{
-					case EntityType.Entity:
+					case EntityType.Root:
 						// Only a plain Entity gets the Entity block. All three derived kinds share
 						// the DerivedEntity block. Child and ChildList are rejected here and are
 						// only valid in WriteEntityProperty.

@@ -55,7 +55,6 @@ namespace MiriRa.Entity
         /// </summary>
         [Description("Derived Child List Entity")]
         DerivedChildList = Child | List | Derived, // 111 = Derived : 4 && Child : 1 && List : 2
-        Entity = Root,
         Implicit = 16
     }
 }

@@ -17,8 +17,5 @@ namespace MiriRa.Events
         /// </summary>
         Cancelled = 3,
 
-        // Names the studio uses.
-        Succeeded = Success,
-        Failed = Fail
     }
 }

@@ -39,7 +39,7 @@ namespace MiriRa.Events
                 case ModelType.ServiceDiagram:
                 case ModelType.ExternalServiceDiagram:
                 case ModelType.DataTransferDiagram:
-                case ModelType.ExternalProcessDefinition:
+                case ModelType.ExternalProcess:
                 case ModelType.ServiceDefinition:
                     Status = "Loading services";
                     break;
@@ -52,10 +52,10 @@ namespace MiriRa.Events
                 case ModelType.ViewDiagram:
                     Status = "Loading views";
                     break;
-                case ModelType.ElementPack:
+                case ModelType.ViewElementPack:
                     Status = "Loading element packs";
                     break;
-                case ModelType.QueryDefinition:
+                case ModelType.QueryService:
                     Status = "Loading queries";
                     break;
                 // None deliberately leaves Status unset rather than falling to the default text.

@@ -291,7 +291,7 @@ namespace MiriRa.Expression
 
 				if (string.IsNullOrWhiteSpace(LeftHandSideExpression)) { return false; }
 				// An Unspecified operator is invalid even when the left side has text.
-				if (OperatorType == BooleanOperatorType.Unspecified) { return false; }
+				if (OperatorType == BooleanOperatorType.None) { return false; }
 				// The missing checks are unary, so a left side is enough and the right side is
 				// ignored.
 				if (OperatorType.HasAnyFlag(BooleanOperatorType.IsMissing, BooleanOperatorType.IsNotMissing)) { return true; }

@@ -29,7 +29,7 @@ namespace MiriRa.Expression
 				_operatorType = value;
 				switch (value)
 				{
-				case BooleanOperatorType.Unspecified:
+				case BooleanOperatorType.None:
 				case BooleanOperatorType.IsMissing:
 				case BooleanOperatorType.IsNotMissing:
 					RightHandSideExpression = null;

@@ -13,8 +13,8 @@ namespace MiriRa.Expression
             {
                 switch (operatorType)
                 {
-                    case BooleanOperatorType.IsNull:
-                    case BooleanOperatorType.IsNotNull:
+                    case BooleanOperatorType.IsMissing:
+                    case BooleanOperatorType.IsNotMissing:
                     case BooleanOperatorType.IsEmpty:
                     case BooleanOperatorType.IsEqualTo:
                     case BooleanOperatorType.IsNotEqualTo:
@@ -25,8 +25,8 @@ namespace MiriRa.Expression
                     case BooleanOperatorType.StartsWith:
                     case BooleanOperatorType.EndsWith:
                     case BooleanOperatorType.Contains:
-                    case BooleanOperatorType.IsOfType:
-                    case BooleanOperatorType.IsNotOfType:
+                    case BooleanOperatorType.IsInstanceOfType:
+                    case BooleanOperatorType.IsNotInstanceOfType:
                         return true;
 
                     default:
@@ -98,8 +98,8 @@ namespace MiriRa.Expression
                     case BooleanOperatorType.Contains:
                         return true;      
 
-                    case BooleanOperatorType.IsOfType:
-                    case BooleanOperatorType.IsNotOfType:
+                    case BooleanOperatorType.IsInstanceOfType:
+                    case BooleanOperatorType.IsNotInstanceOfType:
                         return !excludeTypeOperands;
 
                     default:

@@ -48,16 +48,5 @@ namespace MiriRa.Expression
         [Description("Is Instance Of Type")] IsInstanceOfType = 16,
         [Description("Is Not Instance Of Type")] IsNotInstanceOfType = 17,
         [Description("Is Empty")] IsEmpty = 18,
-        Unspecified = None,
-        IsNull = IsMissing,
-        IsNotNull = IsNotMissing,
-        IsOfType = IsInstanceOfType,
-        IsNotOfType = IsNotInstanceOfType,
-        NotSpecified = None,
-        Is = IsInstanceOfType,
-        IsA = IsInstanceOfType,
-        IsNot = IsNotInstanceOfType,
-        HasError = ErrorsExist,
-        HasNoError = ErrorsDoNotExist
     }
 }

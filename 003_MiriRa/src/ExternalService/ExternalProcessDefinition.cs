@@ -27,7 +27,7 @@ namespace MiriRa.ExternalService
         private ExternalProcessParameterCollection outputParameters;
         private ComplexTypeDefinition typeDefinition;
 
-        public override ModelType ModelType => ModelType.ExternalProcessDefinition;
+        public override ModelType ModelType => ModelType.ExternalProcess;
 
         public override bool IsImmutable => base.IsImmutable;
 

@@ -43,7 +43,7 @@ namespace MiriRa.ExternalService
 
         public override ModelType ModelType
         {
-            get { return ModelType.ExternalProcessDefinition; }
+            get { return ModelType.ExternalProcess; }
         }
 
         #endregion

@@ -30,7 +30,7 @@ namespace MiriRa.ExternalService
         public override ModelType ModelType
         {
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            get { return ModelType.ExternalReferenceDefinition; }
+            get { return ModelType.ExternalReference; }
         }
 
         /// <summary>Gets a value indicating whether this instance is immutable.</summary>
@@ -48,7 +48,7 @@ namespace MiriRa.ExternalService
             {
                 // A new namespace is built on each read. The result changes with Name, because
                 // Name is qualified under the ExternalReference namespace.
-                NamespaceInfo nonStandardReferenceNamespace = new NamespaceInfo(@"ExternalReference", ModelType.ExternalReferenceDefinition);
+                NamespaceInfo nonStandardReferenceNamespace = new NamespaceInfo(@"ExternalReference", ModelType.ExternalReference);
                 return nonStandardReferenceNamespace.QualifyName(Name);
             }
         }

@@ -29,7 +29,7 @@ namespace MiriRa.ExternalService
             _externalReferenceResourceDao = externalReferenceResourceDao;
         }
 
-        public override ModelResourceType ModelResourceType => ModelResourceType.ExternalReference;
+        public override ModelResourceType ModelResourceType => ModelResourceType.ExternalReferenceResourceDefinition;
 
         #region IEditableComponentService Implementation
 

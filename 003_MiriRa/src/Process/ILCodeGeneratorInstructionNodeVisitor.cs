@@ -2056,7 +2056,7 @@ namespace MiriRa.Process
 		{
 			switch (webServiceProcessDefinition.ModelType)
 			{
-				case ModelType.SOAPWebServiceProcess:
+				case ModelType.SoapServiceProcess:
 					return webServiceProcessDefinition.IsRenravelWebService ? RunProcessType.RenravelServiceProcess : RunProcessType.ServiceProcess;
 
 				case ModelType.GrpcServiceProcess:

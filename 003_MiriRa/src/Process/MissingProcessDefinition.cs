@@ -79,7 +79,7 @@ namespace MiriRa.Process
                         break;
                     // A query owner maps to DataTransfer rather than to a classification of its
                     // own name.
-                    case ModelType.Query:
+                    case ModelType.QueryService:
                         Classification = ProcessClassificationType.DataTransfer;
                         break;
                 }

@@ -71,13 +71,13 @@ namespace MiriRa.Process
                 case ModelType.Entity:
                     Classification = ProcessClassificationType.Entity;
                     break;
-                case ModelType.ViewDataContainer:
+                case ModelType.ViewElement:
                     Classification = ProcessClassificationType.ViewElement;
                     break;
                 case ModelType.View:
                     Classification = ProcessClassificationType.View;
                     break;
-                case ModelType.ViewDataElementPack:
+                case ModelType.ViewElementPack:
                     Classification = ProcessClassificationType.ViewElementPack;
                     break;
                 case ModelType.DataTransfer:

@@ -64,7 +64,7 @@ namespace MiriRa.Process
 
                 // Members of kinds other than a variable definition under this name are reported
                 // as not found.
-                if (member != null && member.MemberType == TypeDefinition.MemberType.VariableDefinition)
+                if (member != null && member.MemberType == TypeDefinition.MemberType.Variable)
                     return (MiriRa.TypeDefinition.IVariableDefinition)member;
 
                 return null;

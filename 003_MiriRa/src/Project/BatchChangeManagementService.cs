@@ -308,7 +308,7 @@ namespace MiriRa.Project
                     batch.BatchType != BatchType.Project &&
                     batch.BatchType != BatchType.Other &&
                     batch.BatchType != BatchType.Dependency &&
-                    batch.BatchType != BatchType.Merged &&
+                    batch.BatchType != BatchType.Merge &&
                     batch.Files.Count() > 1);
 
                 mergedBatches.AddRange(remainingBatches);
@@ -356,7 +356,7 @@ namespace MiriRa.Project
                 if (libraryBatches.Any())
                 {
                     var unionBatch = projectBatch.Files.Union(libraryBatches.SelectMany(batch => batch.Files));
-                    var otherBatch = new BatchChangeDco(BatchType.Merged, unionBatch);
+                    var otherBatch = new BatchChangeDco(BatchType.Merge, unionBatch);
                     mergedBatches.Add(otherBatch);
                     return true;
                 }
@@ -401,13 +401,13 @@ namespace MiriRa.Project
             switch (obj.FileChangeType)
             {
                 case FileChangeType.Created:
-                    this.AddChange(obj.FilePath, BatchFileChangeType.Added);
+                    this.AddChange(obj.FilePath, BatchFileChangeType.Add);
                     break;
                 case FileChangeType.Deleted:
-                    this.AddChange(obj.FilePath, BatchFileChangeType.Deleted);
+                    this.AddChange(obj.FilePath, BatchFileChangeType.Delete);
                     break;
                 case FileChangeType.Changed:
-                    this.AddChange(obj.FilePath, BatchFileChangeType.Modified);
+                    this.AddChange(obj.FilePath, BatchFileChangeType.Edit);
                     // A modified file stays attributed only to the open batch; every other batch
                     // forgets it. With no open batch nothing is recorded and all batches lose the
                     // file.

@@ -1130,7 +1130,7 @@ namespace MiriRa.Project
 				// placed by the dependency walk above are not visited a second time.
 				var standardLibraryDcos = libraryDcos
 					.Except(sortedLibraryDcos)
-					.Where(currentLibraryDco => currentLibraryDco.LibraryType == LibraryType.Standard)
+					.Where(currentLibraryDco => currentLibraryDco.LibraryType == LibraryType.Library)
 					.ToList();
 
 				if (standardLibraryDcos.IsNotEmpty())

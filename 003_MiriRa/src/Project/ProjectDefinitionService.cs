@@ -201,7 +201,7 @@ namespace MiriRa.Project
             {
                 var result = new List<EditedComponent>();
                 List<ILibraryDefinition> libraryDefinitions;
-                if (projectDefinition.ProjectType == ProjectType.PostUse && projectDefinition.ImplementationLibrary != null)
+                if (projectDefinition.ProjectType == ProjectType.Implementation && projectDefinition.ImplementationLibrary != null)
                 {
                     libraryDefinitions = new List<ILibraryDefinition> { projectDefinition.ImplementationLibrary };
                 }
@@ -271,10 +271,10 @@ namespace MiriRa.Project
                     case ModelType.SoapProvider:
                         component = FindMissingSoapServiceReference(findLibrary(file.EditableComponent), file.EditableComponent);
                         break;
-                    case ModelType.SoapService:
+                    case ModelType.SoapServiceProcess:
                         component = FindMissingSoapService(findLibrary(file.EditableComponent), file.EditableComponent);
                         break;
-                    case ModelType.RestService:
+                    case ModelType.RestServiceProcess:
                         component = FindMissingRestService(findLibrary(file.EditableComponent), file.EditableComponent);
                         break;
                     case ModelType.RestProvider:
@@ -289,7 +289,7 @@ namespace MiriRa.Project
                     case ModelType.GrpcProvider:
                         component = FindMissingGrpcServiceReference(findLibrary(file.EditableComponent), file.EditableComponent);
                         break;
-                    case ModelType.GrpcService:
+                    case ModelType.GrpcServiceProcess:
                         component = FindMissingGrpcService(findLibrary(file.EditableComponent), file.EditableComponent);
                         break;
                     default:
@@ -427,13 +427,13 @@ namespace MiriRa.Project
                     var nonModelFilesAffected = synchronizationResult.NonModelFilesAffected;
                     // Query models are left out here and in AddSynchronizedFilesToResult, so they
                     // never appear in the result.
-                    var missingFiles = synchronizationResult.DeletedFiles.Where(file => file.EditableComponent.ModelType != ModelType.Query).ToList();
+                    var missingFiles = synchronizationResult.DeletedFiles.Where(file => file.EditableComponent.ModelType != ModelType.QueryService).ToList();
                     AddEditedComponentsForDeletedFilesToResult(missingFiles, component => ProjectDefinition.Current.Libraries.FirstOrDefault(library => component.Library.Equals(library.LibraryDco)), editedComponents);
                     ReloadProject(projectDefinition);
                     // New and modified files are resolved after the reload, because their
                     // definitions exist only once the updated files are loaded.
-                    AddSynchronizedFilesToResult(synchronizationResult.NewFiles, editedComponents, ComponentChangeType.New);
-                    AddSynchronizedFilesToResult(synchronizationResult.ModifiedFiles, editedComponents, ComponentChangeType.Modified);
+                    AddSynchronizedFilesToResult(synchronizationResult.NewFiles, editedComponents, ComponentChangeType.Add);
+                    AddSynchronizedFilesToResult(synchronizationResult.ModifiedFiles, editedComponents, ComponentChangeType.Edit);
                     if(!nonModelFilesAffected)
                     {
                         // When the file counts differ from the number of resolved components, some
@@ -651,7 +651,7 @@ namespace MiriRa.Project
 
                 ProjectDefinition.Current.ReferencedLibraries = referencedLibraries;
                 ProjectDefinition.Current.AttachedLibraries = attachedLibraries;
-                if(projectDco.ProjectType == ProjectType.PostUse)
+                if(projectDco.ProjectType == ProjectType.Implementation)
                 {
                     // First throws when the implementation library id is not among the loaded
                     // libraries. That failure goes through the catch, and Current ends up null.
@@ -720,7 +720,7 @@ namespace MiriRa.Project
                 var component = ModelDefinitionServicesUtil.FindModelByFilePath(filePath);
                 if(component != null)
                 {
-                    if(component.ModelType != ModelType.Query)
+                    if(component.ModelType != ModelType.QueryService)
                     {
                         result.Add(new EditedComponent(component, changeType));
                     }

@@ -183,8 +183,8 @@ namespace MiriRa.Project
                 // project and that library to be of the aggregate type. Otherwise the
                 // implementation library argument is ignored.
                 var isPartialAggregateProject = implementationLibrary != null && 
-                    projectDco.ProjectType == ProjectType.Aggregate && 
-                    implementationLibrary.LibraryType == LibraryType.Aggregate;
+                    projectDco.ProjectType == ProjectType.Implementation && 
+                    implementationLibrary.LibraryType == LibraryType.Implementation;
 
                 // The location is set on the project first, because later calls that take this
                 // project resolve their DAO from projectDco.LocationDco.
@@ -789,7 +789,7 @@ namespace MiriRa.Project
                 // For aggregate projects, entities and view element packs merged from this library
                 // are removed from the implementation library before the library itself is
                 // deleted.
-                if (projectDefinition.ProjectType == ProjectType.Aggregate)
+                if (projectDefinition.ProjectType == ProjectType.Implementation)
                 {
                     // remove reference to custom entities and view elements from the implementation library
                     var entities = projectDefinition.ImplementationLibrary.EntityDefinitions.OfType<IExtendedEntityDefinition>().Where(

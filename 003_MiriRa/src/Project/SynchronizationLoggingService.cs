@@ -238,7 +238,7 @@ namespace MiriRa.Project
                 return true;
             }
 
-            if (editableComponent.ModelType == ModelType.Compatibility)
+            if (editableComponent.ModelType == ModelType.ViewElementCompatibility)
             {
                 specialCaseDesc = "Compatibility";
                 return true;

@@ -305,7 +305,7 @@ namespace MiriRa.Refactoring
         {
           service.SaveAll(modelsToSave.Where(model => model.ModelType == service.ModelType), operatingContext, savedModel =>
           {
-            BatchChangeManagementService.Current.AddChange(batchChangeId, savedModel.PersistencePathDetails.GetPersistencePath(), BatchFileChangeType.Updated);
+            BatchChangeManagementService.Current.AddChange(batchChangeId, savedModel.PersistencePathDetails.GetPersistencePath(), BatchFileChangeType.Edit);
           });
         });
       }
@@ -366,7 +366,7 @@ namespace MiriRa.Refactoring
           {
             service.SaveAll(resourcesToSave.Where(modelResource => modelResource.ModelResourceType == service.ModelResourceType), operatingContext, savedModel =>
             {
-              BatchChangeManagementService.Current.AddChange(batchChangeId, savedModel.PersistencePathDetails.GetPersistencePath(), BatchFileChangeType.Updated);
+              BatchChangeManagementService.Current.AddChange(batchChangeId, savedModel.PersistencePathDetails.GetPersistencePath(), BatchFileChangeType.Edit);
             });
           });
         }
@@ -390,7 +390,7 @@ namespace MiriRa.Refactoring
     private void CheckoutModelDefinitions(IEnumerable<IModelDefinition> models)
     {
       var modelEntries = ProjectLocationService.Current.GetVersionControlStatuses(ProjectDefinition.Current, models);
-      foreach (var statusModel in modelEntries.Where(entry => entry.Value.HasFlag(VersionControlStatus.CheckedIn)).Select(entry => entry.Key))
+      foreach (var statusModel in modelEntries.Where(entry => entry.Value.HasFlag(VersionControlStatus.Available)).Select(entry => entry.Key))
       {
         ProjectLocationService.Current.CheckOut(ProjectDefinition.Current, statusModel);
       }
@@ -426,7 +426,7 @@ namespace MiriRa.Refactoring
     private void CheckoutModelDefinitionResources(IEnumerable<IModelDefinitionResource> models)
     {
       var modelEntries = ProjectLocationService.Current.GetVersionControlStatuses(ProjectDefinition.Current, models);
-      foreach (var statusModel in modelEntries.Where(entry => entry.Value.HasFlag(VersionControlStatus.CheckedIn)).Select(entry => entry.Key))
+      foreach (var statusModel in modelEntries.Where(entry => entry.Value.HasFlag(VersionControlStatus.Available)).Select(entry => entry.Key))
       {
         ProjectLocationService.Current.CheckOut(ProjectDefinition.Current, statusModel);
       }

@@ -21,7 +21,7 @@ namespace MiriRa.Refactoring
             m_Process = processToFind;
             // Computed once, so a later change to the owner's type does not affect this scope. A
             // null process or owner throws here.
-            m_ProcessInViewOrIsViewElementPack = m_Process.Owner.ModelType.HasAnyMatch(ModelType.ViewModel, ModelType.ViewElementPackModel);
+            m_ProcessInViewOrIsViewElementPack = m_Process.Owner.ModelType.HasAnyMatch(ModelType.View, ModelType.ViewElementPack);
         }
 
         protected override bool InScope(IProcessDefinition processDefinition)
@@ -30,7 +30,7 @@ namespace MiriRa.Refactoring
             // process inside a view or pack.
             return !m_ProcessInViewOrIsViewElementPack
                    ||
-                   processDefinition.Owner.ModelType.HasAnyMatch(ModelType.ViewModel, ModelType.ViewElementPackModel);
+                   processDefinition.Owner.ModelType.HasAnyMatch(ModelType.View, ModelType.ViewElementPack);
         }
 
         protected override bool InScope(IViewDefinition viewDefinition)

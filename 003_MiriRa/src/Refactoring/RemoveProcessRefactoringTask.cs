@@ -140,7 +140,7 @@ namespace MiriRa.Refactoring
 
          foreach (var targetUsage in foundUsages.Where(currentUsage => currentUsage.IsActionable()))
          {
-            if (targetUsage.TargetModelDefinition.ModelType == ModelType.EntityDefinition)
+            if (targetUsage.TargetModelDefinition.ModelType == ModelType.Entity)
             {
                if (ancestorProperty != null)
                {
@@ -164,7 +164,7 @@ namespace MiriRa.Refactoring
                         // Extension libraries are searched before standard ones; the first
                         // ancestor found wins.
                         var foundAncestor = FindFirstAncestorForSameLibraryType(ancestorGraph, candidateProcessDefinition, LibraryType.Extension)
-                                            ?? FindFirstAncestorForSameLibraryType(ancestorGraph, candidateProcessDefinition, LibraryType.Standard);
+                                            ?? FindFirstAncestorForSameLibraryType(ancestorGraph, candidateProcessDefinition, LibraryType.Library);
                         if (foundAncestor != null)
                         {
                            // First throws if the found ancestor has no property equal to the

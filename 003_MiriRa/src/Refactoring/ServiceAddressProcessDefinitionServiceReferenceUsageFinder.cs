@@ -17,7 +17,7 @@ namespace MiriRa.Refactoring
 
         public override ModelType[] ModelTypes
         {
-            get { return new[] { ModelType.ProcessDefinition, ModelType.ScheduledEvent, ModelType.TimedEvent }; }
+            get { return new[] { ModelType.Process, ModelType.ScheduledEvent, ModelType.TimedEvent }; }
         }
 
         public ServiceAddressProcessDefinitionServiceReferenceUsageFinder(

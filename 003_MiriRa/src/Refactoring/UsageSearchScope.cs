@@ -57,41 +57,41 @@ namespace MiriRa.Refactoring
         {
             switch (modelDefinition.ModelType)
             {
-                case ModelType.ProcessModel:
+                case ModelType.Process:
                     return InScope((IProcessDefinition)modelDefinition);
-                case ModelType.EntityModel:
+                case ModelType.Entity:
                     return InScope((IEntityDefinition)modelDefinition);
                 case ModelType.ServiceModel:
                     return InScope((ISoapServiceProcessDefinition)modelDefinition);
                 // ServiceReferenceModel is cast to the REST reference interface, and the call
                 // binds to the most specific InScope overload for that type.
-                case ModelType.ServiceReferenceModel:
+                case ModelType.ServiceReference:
                     return InScope((IRestServiceReferenceDefinition)modelDefinition);
-                case ModelType.SoapServiceReferenceModel:
+                case ModelType.SoapServiceReference:
                     return InScope((ISoapServiceReferenceDefinition)modelDefinition);
                 case ModelType.RestServiceModel:
                     return InScope((IRestServiceProcessDefinition)modelDefinition);
-                case ModelType.GrpcServiceReferenceModel:
+                case ModelType.GrpcServiceReference:
                     return InScope((IGrpcServiceReferenceDefinition)modelDefinition);
                 case ModelType.GrpcServiceModel:
                     return InScope((IGrpcServiceProcessDefinition)modelDefinition);
                 case ModelType.ExternalServiceModel:
                     return InScope((IExternalProcessDefinition)modelDefinition);
-                case ModelType.ExternalReferenceModel:
+                case ModelType.ExternalReference:
                     return InScope((IExternalReferenceDefinition)modelDefinition);
-                case ModelType.ViewElementModel:
+                case ModelType.ViewElement:
                     return InScope((IViewElementDefinition)modelDefinition);
-                case ModelType.ViewModel:
+                case ModelType.View:
                     return InScope((IViewDefinition)modelDefinition);
-                case ModelType.ViewElementPackModel:
+                case ModelType.ViewElementPack:
                     return InScope((IViewElementPackDefinition)modelDefinition);
-                case ModelType.LocaleModel:
+                case ModelType.Locale:
                     return InScope((ILocaleDefinition)modelDefinition);
-                case ModelType.QueryServiceModel:
+                case ModelType.QueryService:
                     return InScope((IQueryServiceDefinition)modelDefinition);
-                case ModelType.ViewElementCompatibilityModel:
+                case ModelType.ViewElementCompatibility:
                     return InScope((IViewElementCompatibility)modelDefinition);
-                case ModelType.DataTransferModel:
+                case ModelType.DataTransfer:
                     return InScope((IDataTransferDefinition)modelDefinition);
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -106,9 +106,9 @@ namespace MiriRa.Refactoring
         {
             switch (modelDefinitionResource.ModelResourceType)
             {
-                case ModelResourceType.ServiceAddress:
+                case ModelResourceType.ServiceAddressDefinition:
                     return InScope((IServiceAddress)modelDefinitionResource);
-                case ModelResourceType.ExternalReferenceResource:
+                case ModelResourceType.ExternalReferenceResourceDefinition:
                     return InScope((IExternalReferenceResource)modelDefinitionResource);
                 default:
                     throw new ArgumentOutOfRangeException();

@@ -24,7 +24,7 @@ namespace MiriRa.Refactoring
         public override ModelType[] ModelTypes
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get { return new[] { ModelType.ViewElementDefinition, ModelType.WebPartViewElementContainer }; }
+            get { return new[] { ModelType.ViewElement, ModelType.WebPartViewElementContainer }; }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -22,7 +22,7 @@ namespace MiriRa.Refactoring
         /// A new array is built on each read, so callers may change it without affecting this
         /// finder.
         /// </summary>
-        public override ModelType[] ModelTypes => new[] {ModelType.ViewModel, ModelType.ViewElementPackModel};
+        public override ModelType[] ModelTypes => new[] {ModelType.View, ModelType.ViewElementPack};
         /// <summary>
         /// No null guard here, unlike the process finder. A null criterion fails only when a usage
         /// is matched.

@@ -402,7 +402,7 @@ namespace MiriRa.Taxonomy
             currentScope = operatingContext;
 
             // Load all entity tags
-            UpdateTagsForModelType<IEntityDefinition>(operatingContext, ModelType.FixedEntity, operatingContextChanged);
+            UpdateTagsForModelType<IEntityDefinition>(operatingContext, ModelType.Entity, operatingContextChanged);
 
             // Load all view tags
             UpdateTagsForModelType<IViewDefinition>(operatingContext, ModelType.View, operatingContextChanged);

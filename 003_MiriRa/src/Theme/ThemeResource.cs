@@ -237,7 +237,7 @@ namespace MiriRa.View
         /// Should this resource be displayed as a minified version of itself?
         /// For instance, should theme-all.css be displayed at theme.css
         /// </summary>
-        public bool IsMinifiedResource => ThemeResourceType == ThemeResourceType.ThemeCss &&
+        public bool IsMinifiedResource => ThemeResourceType == ThemeResourceType.Style &&
                                           Name.EndsWith(Settings.Current.MinifiedResourceSuffix);
 
         private string extension;

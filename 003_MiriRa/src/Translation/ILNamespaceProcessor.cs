@@ -174,7 +174,7 @@ namespace MiriRa.Translation
                     case ModelType.Entity:
                         return ProcessIlKeywordProviderService.Entity;
 
-                    case ModelType.ViewElementContainer:
+                    case ModelType.View:
                         return ProcessIlKeywordProviderService.View;
 
                     case ModelType.ViewElement:

@@ -81,17 +81,17 @@ namespace MiriRa.Translation
                         code = entityCodeGenerator.Generate((IEntityDefinition)modelDefinition, operatingContext);
                         break;
 
-                    case ModelType.SoapService:
+                    case ModelType.SoapServiceProcess:
                         var soapServiceCodeGenerator = ServiceFactory.Current.Create<ISoapServiceProcessCodeGenerator>();
                         code = soapServiceCodeGenerator.Generate((ISoapServiceProcessDefinition)modelDefinition, operatingContext);
                         break;
 
-                    case ModelType.RestService:
+                    case ModelType.RestServiceProcess:
                         var restServiceCodeGenerator = ServiceFactory.Current.Create<IRestServiceProcessCodeGenerator>();
                         code = restServiceCodeGenerator.Generate((IRestServiceProcessDefinition)modelDefinition, operatingContext);
                         break;
 
-                    case ModelType.GrpcService:
+                    case ModelType.GrpcServiceProcess:
                         var grpcServiceCodeGenerator = ServiceFactory.Current.Create<IGrpcServiceProcessCodeGenerator>();
                         code = grpcServiceCodeGenerator.Generate((IGrpcServiceProcessDefinition)modelDefinition, operatingContext);
                         break;
@@ -111,7 +111,7 @@ namespace MiriRa.Translation
                         code = viewElementPackCodeGenerator.Generate((IViewElementPackDefinition)modelDefinition, operatingContext);
                         break;
 
-                    case ModelType.ViewElementContainer:
+                    case ModelType.View:
                         var viewCodeGenerator = ServiceFactory.Current.Create<IViewCodeGenerator>();
                         code = viewCodeGenerator.Generate((IViewDefinition)modelDefinition, operatingContext);
                         break;

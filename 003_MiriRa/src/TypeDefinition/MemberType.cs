@@ -13,8 +13,5 @@ namespace MiriRa.TypeDefinition
         /// Member is a method
         /// </summary>
         Method,
-        Member = Variable,
-        VariableDefinition = Variable,
-        Complex = Variable
     }
 }

@@ -491,7 +491,7 @@ namespace MiriRa.TypeDefinition
 
             switch (ModelType)
             {
-                case ModelType.ViewModel: 
+                case ModelType.View: 
                     extensionRoot = "View";
                     break;
                 case ModelType.ViewAssembler:

@@ -73,7 +73,7 @@ namespace MiriRa.VariableDefinition
 				}
 
 				// Explicitly test for member variables
-				if ( variableDefinition != null && variableDefinition.MemberType == MemberType.Member )
+				if ( variableDefinition != null && variableDefinition.MemberType == MemberType.Variable )
 				{
 					var fullName = memberText;
 					// Only the plain qualifier is used here, so enum-qualified text gives a single
@@ -84,7 +84,7 @@ namespace MiriRa.VariableDefinition
 					{
 						var unqualifiedVariableDefinition = rootCollection[ components[ 0 ] ];
 
-						if ( unqualifiedVariableDefinition != null && unqualifiedVariableDefinition.MemberType == MemberType.Member )
+						if ( unqualifiedVariableDefinition != null && unqualifiedVariableDefinition.MemberType == MemberType.Variable )
 						{
 							// Wraps the resolved member together with its root variable and the
 							// full text, so callers get the whole path rather than only the last

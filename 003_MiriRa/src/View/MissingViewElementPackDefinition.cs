@@ -254,7 +254,7 @@ namespace MiriRa.View
         }
 
         public MissingViewElementPackDefinition(Identifier elementPackId, LibraryDco libraryDco, int missingModelIndex)
-            : base(elementPackId, ModelType.ElementPack, missingModelIndex)
+            : base(elementPackId, ModelType.ViewElementPack, missingModelIndex)
         {
             this.entityDefinition = new EntityDefinition(elementPackId, libraryDco);
             this.libraryDco = libraryDco;

@@ -66,7 +66,7 @@ namespace MiriRa.View
         public override ModelType ModelType
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get { return ModelType.ViewModel; }
+            get { return ModelType.View; }
         }
 
         #endregion

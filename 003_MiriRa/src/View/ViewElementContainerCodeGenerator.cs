@@ -379,7 +379,7 @@ namespace MiriRa.View
                 // preview use the minified name.
                 string scriptName = ProjectDefinition.Current.Name;
                 if (!viewElementContainerDefinition.IsPreview && 
-                    MiriRa.Configuration.Settings.Current.UserSettings.BuildMode == Renravel.Common.Configuration.ProjectBuildMode.Optimized)
+                    MiriRa.Configuration.Settings.Current.UserSettings.BuildMode == Renravel.Common.Configuration.ProjectBuildMode.Release)
                 {
                     scriptName = $"{ProjectDefinition.Current.Name}{MiriRa.Configuration.Settings.Current.MinifiedResourceSuffix}";
                 }

@@ -59,7 +59,7 @@ namespace MiriRa.View
          [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
          get
          {
-            return ModelType.ViewElementDefinition;
+            return ModelType.ViewElement;
          }
       }
 

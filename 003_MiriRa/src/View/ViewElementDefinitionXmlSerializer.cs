@@ -424,7 +424,7 @@ namespace MiriRa.View
 
             // One NamespaceInfo instance is shared by the inner entity definition and the view
             // element definition.
-            NamespaceInfo viewElementNamespace = new NamespaceInfo(namespaceExtension, new LazyLibraryDefinition(libraryDco), ModelType.ViewElementDefinition);
+            NamespaceInfo viewElementNamespace = new NamespaceInfo(namespaceExtension, new LazyLibraryDefinition(libraryDco), ModelType.ViewElement);
 
             string viewElementDescription = root.OptionalElement<string>("Description");
 

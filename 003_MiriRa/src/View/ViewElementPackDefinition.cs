@@ -44,7 +44,7 @@ namespace MiriRa.View
         }
 
         /// <inheritdoc />
-        public override ModelType ModelType => ModelType.Pack;
+        public override ModelType ModelType => ModelType.ViewElementPack;
 
         ///<inheritdoc />
         public ViewElementPackDefinitionProperties ViewElementPackDefinitionProperties

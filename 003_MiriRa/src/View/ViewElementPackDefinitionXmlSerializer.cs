@@ -311,7 +311,7 @@ namespace MiriRa.View
 
             var namespaceInfo = new NamespaceInfo(viewElementPackDefinitionElement.OptionalAttribute(RenravelXmlNames.NamespaceExtension),
                                                   new LazyLibraryDefinition(libraryDco),
-                                                  ModelType.ElementPack);
+                                                  ModelType.ViewElementPack);
 
             var extensionId = viewElementPackDefinitionElement.OptionalAttribute(RenravelXmlNames.MergedFrom);
             if (extensionId.IsEmpty())

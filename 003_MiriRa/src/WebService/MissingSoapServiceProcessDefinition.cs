@@ -33,7 +33,7 @@ namespace MiriRa.WebService
 		/// The missing index goes to the base class along with the id and the model type. Clone
 		/// passes the same index on to the copy.
 		/// </summary>
-		public MissingSoapServiceProcessDefinition( Identifier modelId, LibraryDco libraryDco, int missingModelIndex ) : base( modelId , ModelType.SoapServiceProcessDefinition , missingModelIndex )
+		public MissingSoapServiceProcessDefinition( Identifier modelId, LibraryDco libraryDco, int missingModelIndex ) : base( modelId , ModelType.SoapServiceProcess , missingModelIndex )
 		{
 			this.libraryDco = libraryDco;
 

@@ -287,7 +287,7 @@ namespace MiriRa.WebService
         /// </summary>
         private IRestServiceProcessDefinitionXmlSerializer XmlSerializer => _xmlSerializer ?? (_xmlSerializer = ServiceFactory.Current.Create<IRestServiceProcessDefinitionXmlSerializer>());
 
-        public override ModelType ModelType => ModelType.Rest;
+        public override ModelType ModelType => ModelType.RestServiceProcess;
 
         public override bool IsImmutable => base.IsImmutable;
 

@@ -54,7 +54,7 @@ namespace MiriRa.WebService
         public override ModelType ModelType
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get { return ModelType.RestServiceReferenceDefinition; }
+            get { return ModelType.RestServiceReference; }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -247,13 +247,13 @@ namespace MiriRa.WebService
         {
             switch (modelType)
             {
-                case ModelType.RestServiceReferenceDefinition:
+                case ModelType.RestServiceReference:
                     return "json";
 
-                case ModelType.SoapServiceReferenceDefinition:
+                case ModelType.SoapServiceReference:
                     return "wsdl";
 
-                case ModelType.GrpcServiceReferenceDefinition:
+                case ModelType.GrpcServiceReference:
                     return "proto";
 
                 default:

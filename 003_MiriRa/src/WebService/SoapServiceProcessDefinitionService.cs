@@ -81,7 +81,7 @@ namespace MiriRa.WebService
 
 		#region Public Methods
 
-		public override ModelType ModelType => ModelType.SoapService;
+		public override ModelType ModelType => ModelType.SoapServiceProcess;
 
 		/// <summary>
 		/// A definition that does not exist yet is stored as given and then frozen. An existing one

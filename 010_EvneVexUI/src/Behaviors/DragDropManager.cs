@@ -12,7 +12,7 @@ namespace EvneVex.UI.Behaviors
             "IsDragSource", typeof(bool), typeof(DragDropManager), new FrameworkPropertyMetadata(false));
 
         public static readonly DependencyProperty DropScrollingModeProperty = DependencyProperty.RegisterAttached(
-            "DropScrollingMode", typeof(DragDropScrollingMode), typeof(DragDropManager), new FrameworkPropertyMetadata(DragDropScrollingMode.Enabled, FrameworkPropertyMetadataOptions.Inherits));
+            "DropScrollingMode", typeof(DragDropScrollingMode), typeof(DragDropManager), new FrameworkPropertyMetadata(DragDropScrollingMode.Both, FrameworkPropertyMetadataOptions.Inherits));
 
         public static readonly DependencyProperty AllowDirectDropProperty = DependencyProperty.RegisterAttached(
             "AllowDirectDrop", typeof(bool), typeof(DragDropManager), new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.Inherits));

@@ -24,10 +24,5 @@ namespace EvneVex.UI.Behaviors
         /// Allow both horizontal and vertical scrolling.
         /// </summary>
         Both,
-
-        /// <summary>
-        /// Scrolling in both directions (same as Both).
-        /// </summary>
-        Enabled = Both,
     }
 }

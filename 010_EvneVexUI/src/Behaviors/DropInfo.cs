@@ -40,7 +40,7 @@ namespace EvneVex.UI.Behaviors
                 this.TargetScrollViewer = this.VisualTarget?.FirstDescendantOfType<ScrollViewer>();
             }
             // Without a visual target, scrolling defaults to Enabled.
-            this.TargetScrollingMode = this.VisualTarget == null ? DragDropScrollingMode.Enabled : DragDropManager.GetDropScrollingMode(this.VisualTarget);
+            this.TargetScrollingMode = this.VisualTarget == null ? DragDropScrollingMode.Both : DragDropManager.GetDropScrollingMode(this.VisualTarget);
 
             this.DropPosition = e.GetPosition(this.VisualTarget);
 

@@ -77,7 +77,7 @@ namespace Renravel.UI.Common.UserControls.MessageBox
             this.ConfirmButtonText = "Yes";
             this.DiscardButtonText = "No";
             this.CancelButtonText = "Cancel";
-            this.ConfirmationType = ConfirmationType.YesNoCancel;
+            this.ConfirmationType = ConfirmationType.ConfirmDiscardCancel;
         }
 
         protected override void ConfigureCommands()

@@ -242,11 +242,11 @@ namespace Renravel.UI.Common.UserControls.Refactoring
           locationName = GetLocationDisplayNameForTypeWebService(modelDefinition, usageLocation, locationName);
           break;
 
-        case ModelType.RestService:
+        case ModelType.RestServiceProcess:
           locationName = GetLocationDisplayNameForTypeRestService(modelDefinition, usageLocation, locationName);
           break;
 
-        case ModelType.GrpcService:
+        case ModelType.GrpcServiceProcess:
           locationName = GetLocationDisplayNameForTypeGrpcService(modelDefinition, usageLocation, locationName);
           break;
 
@@ -262,7 +262,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
           locationName = GetLocationDisplayNameForTypeProcess(modelDefinition, usageLocation, locationName);
           break;
 
-        case ModelType.EntityDefinition:
+        case ModelType.Entity:
           // Die Ortskoordinate ist ein EventDefinition
           var eventDefinition = usageLocation.Location as EventDefinition;
           if (eventDefinition != null)
@@ -457,11 +457,11 @@ namespace Renravel.UI.Common.UserControls.Refactoring
       // Resource types without a case keep the plain resource name.
       switch (modelDefinitionResource.ModelResourceType)
       {
-        case ModelResourceType.ServiceAddress:
+        case ModelResourceType.ServiceAddressDefinition:
           locationName = GetLocationDisplayNameForTypeServiceAddress(modelDefinitionResource, locationName);
           break;
 
-        case ModelResourceType.ExternalReference:
+        case ModelResourceType.ExternalReferenceResourceDefinition:
           locationName = GetLocationDisplayNameForTypeExternalReference(modelDefinitionResource, locationName);
           break;
       }

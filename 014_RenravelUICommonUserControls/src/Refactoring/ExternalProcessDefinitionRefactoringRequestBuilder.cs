@@ -51,7 +51,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
             foreach (var changedParameter in change.GetParameterTypeUpdateChanges().ToList())
             {
                 var attributeChange =
-                    changedParameter.GetAttributeChange(ExternalProcessParameterAttributeChangeIdType.DataTypeId);
+                    changedParameter.GetAttributeChange(ExternalProcessParameterAttributeChangeIdType.DataType);
                 if (attributeChange is not null)
                 {
                     var previousDatatype = (ITypeDefinition)attributeChange.FromValue;
@@ -74,7 +74,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
             foreach (var changedparameter in change.GetParameterUpdateChanges())
             {
                 var dataTypeIdAttributeChange =
-                    changedparameter.GetAttributeChange(ExternalProcessParameterAttributeChangeIdType.DataTypeId);
+                    changedparameter.GetAttributeChange(ExternalProcessParameterAttributeChangeIdType.DataType);
 
                 if (dataTypeIdAttributeChange is not null)
                 {

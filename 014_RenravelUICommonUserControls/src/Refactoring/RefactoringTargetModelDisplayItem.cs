@@ -140,7 +140,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
         /// </summary>
         public bool IsCheckedOutToCurrentUser =>
             VersionControlStatusInfo.VersionControlStatus
-                .HasFlag(VersionControlStatus.CheckedOutByUser);
+                .HasFlag(VersionControlStatus.CheckedOutToCurrentUser);
 
         // The targets that need updating.
         public ObservableCollection<RefactoringTargetLocationDisplayItem> TargetLocationItems

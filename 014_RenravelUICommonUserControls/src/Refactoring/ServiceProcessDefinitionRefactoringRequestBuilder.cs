@@ -94,7 +94,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
       foreach (ServiceParameterChange parameterTypeUpdateChange in parameterTypeUpdateChanges)
       {
         ServiceParameterAttributeChange typeChange =
-          parameterTypeUpdateChange.GetAttributeChange(ServiceParameterAttributeChangeIdType.Type);
+          parameterTypeUpdateChange.GetAttributeChange(ServiceParameterAttributeChangeIdType.DataType);
         if (typeChange != null)
         {
           var oldParameterType = (MiriRa.TypeDefinition.ITypeDefinition) typeChange.FromValue;
@@ -182,7 +182,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
       foreach (ServiceParameterChange parameterUpdateChange in parameterUpdateChanges)
       {
         ServiceParameterAttributeChange typeChange =
-          parameterUpdateChange.GetAttributeChange(ServiceParameterAttributeChangeIdType.Type);
+          parameterUpdateChange.GetAttributeChange(ServiceParameterAttributeChangeIdType.DataType);
         if (typeChange != null)
         {
           var oldParameterType = (MiriRa.TypeDefinition.ITypeDefinition) typeChange.FromValue;

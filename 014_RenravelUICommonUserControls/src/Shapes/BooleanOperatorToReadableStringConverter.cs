@@ -25,10 +25,10 @@ namespace Renravel.UI.Common.UserControls.Shapes
                 {
                     // Is and IsNot get their own labels ("is a", "is not a") because their enum
                     // names alone would not read as type checks.
-                    case BooleanOperatorType.Is:
+                    case BooleanOperatorType.IsInstanceOfType:
                         stringValue = "is a";
                         break;
-                    case BooleanOperatorType.IsNot:
+                    case BooleanOperatorType.IsNotInstanceOfType:
                         stringValue = "is not a";
                         break;
                     default:

@@ -80,7 +80,7 @@ namespace Renravel.UI.Common.UserControls.SyntaxEditor
                     // type that has at least one member to list.
                     if ( member != null && EnumVariableSearchPredicate( member as IVariableDefinition ) )
                     {
-                         canComplete = member.MemberType == MemberType.Complex && member.Members.Any();
+                         canComplete = member.MemberType == MemberType.Variable && member.Members.Any();
                     }
 
                     if ( canComplete == false )

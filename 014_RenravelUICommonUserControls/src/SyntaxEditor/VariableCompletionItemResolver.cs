@@ -68,7 +68,7 @@ namespace Renravel.UI.Common.UserControls.SyntaxEditor
         public IRenravelExpressionCompletionItem CreateCompletionItem(IBasicVariableDefinition memberDefinition)
         {
             // Every member type other than Member is offered as a method item.
-            if (memberDefinition.MemberType != MemberType.Member)
+            if (memberDefinition.MemberType != MemberType.Variable)
                 return UserControls.ExpressionEditor.CompletionItems.Method(memberDefinition.MemberName);
 
             return UserControls.ExpressionEditor.CompletionItems.Property(memberDefinition.MemberName);
@@ -190,7 +190,7 @@ namespace Renravel.UI.Common.UserControls.SyntaxEditor
                 if (isMethod)
                     retVal = memberDefinition.MemberType == MemberType.Method && memberDefinition.Members.Any();
                 else
-                    retVal = memberDefinition.MemberType == MemberType.Member && memberDefinition.Members.Any();
+                    retVal = memberDefinition.MemberType == MemberType.Variable && memberDefinition.Members.Any();
             }
 
             return retVal;

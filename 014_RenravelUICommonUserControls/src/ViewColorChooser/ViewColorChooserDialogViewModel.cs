@@ -387,7 +387,7 @@ namespace Renravel.UI.Common.UserControls.ViewColorChooser
         {
             // The stop's text is always stored as hex, whatever format the color was loaded in.
             CurrentGradient.Color = SelectedColor;
-            CurrentGradient.ColorText = ColorUtil.ConvertToString(SelectedColor, ColorType.Hex);
+            CurrentGradient.ColorText = ColorUtil.ConvertToString(SelectedColor, ColorType.Hexadecimal);
             CurrentGradient.IsSelected = false;
             CurrentGradient = null;
         }
@@ -410,8 +410,8 @@ namespace Renravel.UI.Common.UserControls.ViewColorChooser
                 Gradients = new ObservableCollection<ViewColorGradientData>();
             }
 
-            var start = ColorUtil.ConvertToString(startColor, ColorType.Hex);
-            var stop = ColorUtil.ConvertToString(stopColor, ColorType.Hex);
+            var start = ColorUtil.ConvertToString(startColor, ColorType.Hexadecimal);
+            var stop = ColorUtil.ConvertToString(stopColor, ColorType.Hexadecimal);
             Gradients.Add(new ViewColorGradientData("Start", startColor, start));
             Gradients.Add(new ViewColorGradientData("Stop", stopColor, stop));
         }

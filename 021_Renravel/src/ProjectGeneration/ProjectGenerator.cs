@@ -166,7 +166,7 @@ namespace ProjectGeneration
                 // Remote deployments are generated with publish properties but are not published
                 // here. Only Local and Azure run the WebPublish target.
                 if (settings.DeploymentEnvironment.DeploymentType == DeploymentType.Local ||
-                    settings.DeploymentEnvironment.DeploymentType == DeploymentType.Azure)
+                    settings.DeploymentEnvironment.DeploymentType == DeploymentType.MicrosoftAzure)
                 {
                     var mode = settings.DebugMode ? "Debug" : "Release";
                     var buildResult = client.LocalBuildManagementService.BuildProject(csProject.FullPath, "WebPublish", mode);
@@ -304,7 +304,7 @@ namespace ProjectGeneration
                     localWebPublishProperties += "Username=;";
                     localWebPublishProperties += "PublishProfile=.\\Properties\\PublishProfiles\\" + settings.DeploymentEnvironment.Name + ".pubxml;";
                 }
-                else if (settings.DeploymentEnvironment.DeploymentType == DeploymentType.Azure)
+                else if (settings.DeploymentEnvironment.DeploymentType == DeploymentType.MicrosoftAzure)
                 {
                     var azureDeploymentEnvironment = (AzureEnvironment)settings.DeploymentEnvironment;
 
@@ -1429,7 +1429,7 @@ namespace ProjectGeneration
                 publishProfileTokenValues.Add("Password", string.Empty);
                 publishProfileTokenValues.Add("AuthenticationType", "NTLM");
             }
-            else if (settings.DeploymentEnvironment.DeploymentType == DeploymentType.Azure)
+            else if (settings.DeploymentEnvironment.DeploymentType == DeploymentType.MicrosoftAzure)
             {
                 var endPoint = $"{Settings.Current.DefaultKey}{databaseUserName}";
 
@@ -1598,7 +1598,7 @@ namespace ProjectGeneration
             var prefix = useAppSettingPrefix ? "AppSettings" : string.Empty;
 
             // Azure always uses the Azure SQL template, whatever the authentication type.
-            if (settings.DeploymentEnvironment.DeploymentType == DeploymentType.Azure)
+            if (settings.DeploymentEnvironment.DeploymentType == DeploymentType.MicrosoftAzure)
             {
                 return BuildTemplate.GetTemplate(prefix + "ConnectionStringAzureSQLAuthentication");
             }

@@ -576,7 +576,7 @@ namespace Renravel.Infrastructure.Composition
 
                 // The first save of an untracked item puts it under version control before the
                 // status refresh that follows.
-                if (this.VersionControlStatusInfo.VersionControlStatus.HasFlag(VersionControlStatus.Unmanaged))
+                if (this.VersionControlStatusInfo.VersionControlStatus.HasFlag(VersionControlStatus.NotTracked))
                 {
                     LibraryDefinitionService.Current.EnableVersionControlTracking(this.EditableComponent, ProjectDefinition.Current);
                 }
@@ -810,7 +810,7 @@ namespace Renravel.Infrastructure.Composition
         protected void EnableVersionControlTracking(IEditableComponent currentComponent)
         {
             var currentDalStatus = this.GetVersionControlStatus(currentComponent);
-            if (currentDalStatus != null && currentDalStatus.VersionControlStatus.HasFlag(VersionControlStatus.Unmanaged))
+            if (currentDalStatus != null && currentDalStatus.VersionControlStatus.HasFlag(VersionControlStatus.NotTracked))
             {
                 LibraryDefinitionService.Current.EnableVersionControlTracking(currentComponent, ProjectDefinition.Current);
             }

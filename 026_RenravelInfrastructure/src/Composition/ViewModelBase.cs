@@ -99,7 +99,7 @@ namespace Renravel.Infrastructure.Composition
                 if (ProjectDefinition.Current != null)
                 {
                     var activeViewModel = PrimaryWorkspaceRegion.ActiveViews.OfType<ILibraryProviderViewModel>().FirstOrDefault();
-                    if (activeViewModel != null && ProjectDefinition.Current.ProjectType == ProjectType.Project)
+                    if (activeViewModel != null && ProjectDefinition.Current.ProjectType == ProjectType.Library)
                         return activeViewModel.LibraryDefinition.Context;
                 }
 

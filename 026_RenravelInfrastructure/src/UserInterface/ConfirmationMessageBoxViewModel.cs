@@ -24,10 +24,6 @@ namespace Renravel.Infrastructure.UserInterface
         Discard,
         OkaySave,
         None,
-        Yes = Confirm,
-        Ok = Confirm,
-        DeleteAction = Confirm,
-        No = Discard
     }
 
     public enum ConfirmationType
@@ -54,14 +50,6 @@ namespace Renravel.Infrastructure.UserInterface
         Warning,
         YesCancel,
         YesNoWarning,
-        OK = Ok,
-        OkOnly = Ok,
-        Error = Ok,
-        OkAndCancel = OkCancel,
-        ConfirmationCancel = ConfirmCancel,
-        YesNoCancel = ConfirmDiscardCancel,
-        Info = Information,
-        Warn = Warning
     }
 
     public interface IConfirmationMessageBoxViewModel : IViewModel

@@ -9,6 +9,5 @@ namespace Renravel.Infrastructure.Utility
         Center,
         Right,
         None,
-        End = Right
     }
 }

@@ -809,7 +809,7 @@ namespace Renravel.UI.View.BuildProject {
 		protected void HandlePurgeAction(ConfirmationResult confirmationResult) {
 			// The flag disables purge and build before the work is queued at background priority,
 			// so the wait cursor and disabled buttons show before clearing starts.
-			if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Yes) {
+			if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Confirm) {
 				using (WaitCursor.StartWait()) {
 					_isClearingPreviousBuilds = true;
 					PurgeCommand.RaiseCanExecuteChanged();
@@ -1083,13 +1083,13 @@ namespace Renravel.UI.View.BuildProject {
 			var buildDetail = args.BuildDetail;
 			if (buildDetail != null) {
 				switch (buildDetail.Type) {
-					case RenravelBuildEventType.Progress:
+					case RenravelBuildEventType.Information:
 						BuildProgressText = buildDetail.Message;
 						break;
-					case RenravelBuildEventType.Start:
+					case RenravelBuildEventType.Begin:
 						ProcessStageStart(buildDetail);
 						break;
-					case RenravelBuildEventType.Complete:
+					case RenravelBuildEventType.End:
 						ProcessStageComplete(buildDetail);
 						break;
 				}
@@ -1105,20 +1105,20 @@ namespace Renravel.UI.View.BuildProject {
 		/// </summary>
 		private void ProcessStageStart(RenravelBuildDetail args) {
 			switch (args.Stage) {
-				case RenravelBuildStage.GenerateIl:
+				case RenravelBuildStage.GeneratingIl:
 					GeneratingIlStageState = BuildStageState.Active;
 					CompilingModelIlStageState = BuildStageState.Default;
 					BuildingProjectStageState = BuildStageState.Default;
 					DeployingWebsiteStageState = BuildStageState.Default;
 					CompleteStageState = BuildStageState.Default;
 					break;
-				case RenravelBuildStage.CompileModelIl:
+				case RenravelBuildStage.CompilingIl:
 					CompilingModelIlStageState = BuildStageState.Active;
 					break;
-				case RenravelBuildStage.BuildProject:
+				case RenravelBuildStage.BuildingProject:
 					BuildingProjectStageState = BuildStageState.Active;
 					break;
-				case RenravelBuildStage.DeployWebsite:
+				case RenravelBuildStage.DeployingWebsite:
 					DeployingWebsiteStageState = BuildStageState.Active;
 					break;
 			}
@@ -1129,13 +1129,13 @@ namespace Renravel.UI.View.BuildProject {
 		private void ProcessStageComplete(RenravelBuildDetail args) {
 			if (args.Complete) {
 				switch (args.Stage) {
-					case RenravelBuildStage.GenerateIl:
+					case RenravelBuildStage.GeneratingIl:
 						GeneratingIlStageState = BuildStageState.Complete;
 						break;
-					case RenravelBuildStage.CompileModelIl:
+					case RenravelBuildStage.CompilingIl:
 						CompilingModelIlStageState = BuildStageState.Complete;
 						break;
-					case RenravelBuildStage.BuildProject:
+					case RenravelBuildStage.BuildingProject:
 						BuildingProjectStageState = BuildStageState.Complete;
 						// A Test build has no deployment stage, so the final stage is marked
 						// complete once the project build finishes.
@@ -1144,7 +1144,7 @@ namespace Renravel.UI.View.BuildProject {
 						}
 
 						break;
-					case RenravelBuildStage.DeployWebsite:
+					case RenravelBuildStage.DeployingWebsite:
 						DeployingWebsiteStageState = BuildStageState.Complete;
 						CompleteStageState = BuildStageState.Complete;
 						break;
@@ -1154,16 +1154,16 @@ namespace Renravel.UI.View.BuildProject {
 				// Any stage reported as not complete is marked Error; the Complete stage only has
 				// an error state here.
 				switch (args.Stage) {
-					case RenravelBuildStage.GenerateIl:
+					case RenravelBuildStage.GeneratingIl:
 						GeneratingIlStageState = BuildStageState.Error;
 						break;
-					case RenravelBuildStage.CompileModelIl:
+					case RenravelBuildStage.CompilingIl:
 						CompilingModelIlStageState = BuildStageState.Error;
 						break;
-					case RenravelBuildStage.BuildProject:
+					case RenravelBuildStage.BuildingProject:
 						BuildingProjectStageState = BuildStageState.Error;
 						break;
-					case RenravelBuildStage.DeployWebsite:
+					case RenravelBuildStage.DeployingWebsite:
 						DeployingWebsiteStageState = BuildStageState.Error;
 						break;
 					case RenravelBuildStage.Complete:

@@ -208,7 +208,7 @@ namespace Renravel.UI.View.DataTransferEditor
       private ITypeDefinition DetermineYesNoQuestionTypeDefinition()
       {
          var yesNoQuestion = TypeDefinitionService.Current.FindById(MiriRa.Configuration.Settings.Current.YesNoQuestionIdentifier);
-         if (ProjectDefinition.Current.ProjectType == Dal.Interface.DataCarrier.Project.ProjectType.ImplementationProject)
+         if (ProjectDefinition.Current.ProjectType == Dal.Interface.DataCarrier.Project.ProjectType.Implementation)
          {
             return ImplementationManagementService.Current.GetImplementationVersionOfDataType(
                ProjectDefinition.Current.ImplementationLibrary, yesNoQuestion);

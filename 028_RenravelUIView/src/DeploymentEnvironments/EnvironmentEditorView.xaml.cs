@@ -490,7 +490,7 @@ namespace Renravel.UI.View.DeploymentEnvironments
 
             // Subscriptions are fetched only for Azure targets. For other targets the handler only
             // resets the authentication type.
-            if (this.ViewModel.DeploymentType == DeploymentType.Azure)
+            if (this.ViewModel.DeploymentType == DeploymentType.MicrosoftAzure)
             {
                 // The wait cursor covers the script call, which runs synchronously on the UI
                 // thread.

@@ -100,7 +100,7 @@ namespace Renravel.UI.View.DeploymentEnvironments
             this.RetrieveServiceEndpoints();
             // Azure dropdowns are filled from saved data only when editing an existing Azure
             // environment. A new one gets them from the publish settings file.
-            if ((this.Editee != null) && (this.Editee.DeploymentType == DeploymentType.Azure))
+            if ((this.Editee != null) && (this.Editee.DeploymentType == DeploymentType.MicrosoftAzure))
             {
                 this.PopulateAzureDropDown();
             }
@@ -126,7 +126,7 @@ namespace Renravel.UI.View.DeploymentEnvironments
             // A null RemotePassword on an Azure environment is what triggers creation of a new web
             // app. An existing Azure environment loaded in PopulateFields gets a non-null
             // password, so it skips this step.
-            if ((this.DeploymentType == DeploymentType.Azure) && (this.RemotePassword == null))
+            if ((this.DeploymentType == DeploymentType.MicrosoftAzure) && (this.RemotePassword == null))
             {
                 var appName = this.AzureApplicationName;
                 // The script path is built from the application base directory, then the artifact
@@ -297,7 +297,7 @@ namespace Renravel.UI.View.DeploymentEnvironments
                     this.RemotePassword = null;
                     this.RemotePortNumber = null;
                     break;
-                case DeploymentType.Azure:
+                case DeploymentType.MicrosoftAzure:
                     this.WebServer = null;
                     this.WebSite = null;
                     this.RemoteUserName = null;
@@ -322,11 +322,11 @@ namespace Renravel.UI.View.DeploymentEnvironments
         {
             // Integrated Authentication is not supported for Azure environments,
             // Therefore, filter the combo source to only include SQL Server Authentication.
-            if (this.DeploymentType == DeploymentType.Azure)
+            if (this.DeploymentType == DeploymentType.MicrosoftAzure)
             {
                 // The list holds the value passed to RetrieveEnumDescriptions, which the comment
                 // above says leaves SQL Server authentication as the only choice for Azure.
-                var deploymentTypeString = new List<DatabaseAuthenticationType> { DatabaseAuthenticationType.IntegratedSecurity };
+                var deploymentTypeString = new List<DatabaseAuthenticationType> { DatabaseAuthenticationType.Windows };
                 this.DatabaseAuthenticationDescriptions = EnumDescription.RetrieveEnumDescriptions(deploymentTypeString).ToObservable();
             }
             else
@@ -358,7 +358,7 @@ namespace Renravel.UI.View.DeploymentEnvironments
             // Standard security needs a database name, a user name and a non-empty password, plus
             // a server name for non-Azure or a selected SQL server for Azure. Integrated security
             // needs only the name and the server.
-            if (this.IsDatabaseEnabled && (this.DatabaseAuthenticationType == DatabaseAuthenticationType.StandardSecurity))
+            if (this.IsDatabaseEnabled && (this.DatabaseAuthenticationType == DatabaseAuthenticationType.SqlServer))
             {
                 canDoOkCommand =
                      this.DatabaseName.IsNotEmpty() &&
@@ -371,7 +371,7 @@ namespace Renravel.UI.View.DeploymentEnvironments
                      (this.DatabasePassword != null) &&
                      (this.DatabasePassword.Length > 0);
             }
-            else if (this.IsDatabaseEnabled && (this.DatabaseAuthenticationType == DatabaseAuthenticationType.IntegratedSecurity))
+            else if (this.IsDatabaseEnabled && (this.DatabaseAuthenticationType == DatabaseAuthenticationType.Windows))
             {
                 canDoOkCommand =
                     this.DatabaseName.IsNotEmpty() &&
@@ -429,7 +429,7 @@ namespace Renravel.UI.View.DeploymentEnvironments
 
                     break;
 
-                case DeploymentType.Azure:
+                case DeploymentType.MicrosoftAzure:
                     {
                         var azureEnvironment = (AzureEnvironment)this.Editee;
                         this.AzurePublishSettingsFileContent = azureEnvironment.AzureSettings.AzurePublishSettingsFileContent;
@@ -818,7 +818,7 @@ namespace Renravel.UI.View.DeploymentEnvironments
         /// <param name="confirmationResult">The result of the confirmation dialog.</param>
         private void HandleChangeDefaultConfirmation(ConfirmationResult confirmationResult)
         {
-            if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Ok)
+            if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Confirm)
             {
                 // The save is sent through the dispatcher, so it runs on the UI thread from the
                 // dialog callback.
@@ -897,12 +897,12 @@ namespace Renravel.UI.View.DeploymentEnvironments
                     deploymentEnvironment = new LocalDeploymentEnvironment(this.EnvironmentId) { WebServer = this.WebServer, WebSite = this.WebSite, DeploymentType = DeploymentType.Local };
                     break;
 
-                case DeploymentType.Azure:
+                case DeploymentType.MicrosoftAzure:
                     // The Azure database server name is built from the selected SQL server as
                     // "<server>.database.windows.net". With no server selected it becomes just
                     // ".database.windows.net". StoreEnvironmentGeneralInformation later overwrites
                     // it with DatabaseServerName.
-                    deploymentEnvironment = new AzureEnvironment(this.EnvironmentId) { AzurePublishSettingsFileContent = this.AzurePublishSettingsFileContent, AzureWebSite = this.AzureWebSite, AzurePublishSettingsFile = this.AzurePublishSettingsFile, DeploymentType = DeploymentType.Azure, AzureRemotePassword = this.EncryptSecureString(this.RemotePassword, this.IsRemotePasswordChanged), DatabaseServerName = $"{this.SelectedAzureSqlServer?.ServerName}.database.windows.net"};
+                    deploymentEnvironment = new AzureEnvironment(this.EnvironmentId) { AzurePublishSettingsFileContent = this.AzurePublishSettingsFileContent, AzureWebSite = this.AzureWebSite, AzurePublishSettingsFile = this.AzurePublishSettingsFile, DeploymentType = DeploymentType.MicrosoftAzure, AzureRemotePassword = this.EncryptSecureString(this.RemotePassword, this.IsRemotePasswordChanged), DatabaseServerName = $"{this.SelectedAzureSqlServer?.ServerName}.database.windows.net"};
                     break;
 
                 default:
@@ -915,13 +915,13 @@ namespace Renravel.UI.View.DeploymentEnvironments
             }
 
             // Any value other than StandardSecurity is stored as IntegratedSecurity.
-            if (this.DatabaseAuthenticationType == DatabaseAuthenticationType.StandardSecurity)
+            if (this.DatabaseAuthenticationType == DatabaseAuthenticationType.SqlServer)
             {
-                deploymentEnvironment.DatabaseAuthenticationType = DatabaseAuthenticationType.StandardSecurity;
+                deploymentEnvironment.DatabaseAuthenticationType = DatabaseAuthenticationType.SqlServer;
             }
             else
             {
-                deploymentEnvironment.DatabaseAuthenticationType = DatabaseAuthenticationType.IntegratedSecurity;
+                deploymentEnvironment.DatabaseAuthenticationType = DatabaseAuthenticationType.Windows;
             }
 
             return deploymentEnvironment;
@@ -1035,7 +1035,7 @@ namespace Renravel.UI.View.DeploymentEnvironments
         {
             // Cleared first so that a non-Azure environment never carries Azure settings.
             deploymentEnvironment.AzureSettings = null;
-            if (deploymentEnvironment.DeploymentType == DeploymentType.Azure)
+            if (deploymentEnvironment.DeploymentType == DeploymentType.MicrosoftAzure)
             {
                 deploymentEnvironment.AzureSettings = new AzureSettings { AzureDatabaseName = this.DatabaseName, AzureDatabaseServer = this.DatabaseServerName, AzureWebSite = this.AzureWebSite };
                 if (this.SelectedAzureSubscription != null)
@@ -1583,7 +1583,7 @@ namespace Renravel.UI.View.DeploymentEnvironments
                 case DeploymentType.Local:
                     validWebSite = this.WebServer.IsNotEmpty() && this.WebSite.IsNotEmpty();
                     break;
-                case DeploymentType.Azure:
+                case DeploymentType.MicrosoftAzure:
                     validWebSite = this.AzureWebSite.IsNotEmpty() && this.SelectedAzureSubscription != null;
                     break;
                 default:
@@ -2356,7 +2356,7 @@ namespace Renravel.UI.View.DeploymentEnvironments
         /// <summary>
         ///     Gets a value indicating whether this instance is local environment.
         /// </summary>
-        public bool IsLocalEnvironment => this.DeploymentType != DeploymentType.Azure;
+        public bool IsLocalEnvironment => this.DeploymentType != DeploymentType.MicrosoftAzure;
 
         /// <summary>
         ///     Gets a value indicating whether this instance is remote environment.
@@ -2371,12 +2371,12 @@ namespace Renravel.UI.View.DeploymentEnvironments
         /// <summary>
         ///     Gets a value indicating whether this instance is database credentials enabled.
         /// </summary>
-        public bool IsDatabaseCredentialsEnabled => this.IsDatabaseEnabled && (this.DatabaseAuthenticationType == DatabaseAuthenticationType.StandardSecurity);
+        public bool IsDatabaseCredentialsEnabled => this.IsDatabaseEnabled && (this.DatabaseAuthenticationType == DatabaseAuthenticationType.SqlServer);
 
         /// <summary>
         ///     Gets a value indicating whether this instance is azure environment.
         /// </summary>
-        public bool IsAzureEnvironment => this.DeploymentType == DeploymentType.Azure;
+        public bool IsAzureEnvironment => this.DeploymentType == DeploymentType.MicrosoftAzure;
 
         /// <summary>
         ///     Gets the environment identifier.

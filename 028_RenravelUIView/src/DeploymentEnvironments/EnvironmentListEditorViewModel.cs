@@ -268,7 +268,7 @@ namespace Renravel.UI.View.DeploymentEnvironments
                         message,
                         confirmationResult =>
                         {
-                            if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Yes)
+                            if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Confirm)
                             {
                                 // The dialog answer may arrive off the UI thread; the update and
                                 // reload go through the Dispatcher because the reload touches the
@@ -326,7 +326,7 @@ namespace Renravel.UI.View.DeploymentEnvironments
                         "This cannot be undone.",
                         confirmationResult =>
                         {
-                            if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Yes)
+                            if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Confirm)
                             {
                                 // Runs on the Dispatcher because the reload afterwards changes the
                                 // bound collection.

@@ -446,7 +446,7 @@ namespace Renravel.UI.View.EntityEditor
             // Local projects are not under version control, so every item starts as Added. Remote
             // items start as None until the background refresh fills in real statuses.
             var projectVersionControlStatus =
-                ProjectDefinition.Current.LocationDco.LocationType == LocationType.Local ? VersionControlStatus.Added : VersionControlStatus.None;
+                ProjectDefinition.Current.LocationDco.LocationType == LocationType.LocalFileSystem ? VersionControlStatus.Added : VersionControlStatus.None;
 
             // Every item is cast to BehaviorViewItem elsewhere, so only BehaviorViewItem instances
             // may be put in Behaviors.
@@ -471,8 +471,8 @@ namespace Renravel.UI.View.EntityEditor
 
             var property = behavior.ProcessProperty;
             var checkInInfo = ProjectLocationService.Current.GetVersionControlStatusInfo(ProjectDefinition.Current, property.ProcessDefinition);
-            bool hasLocalCheckout = checkInInfo.VersionControlStatus.HasFlag(VersionControlStatus.Edited);
-            bool isLocalProject = ProjectDefinition.Current.LocationDco.LocationType == LocationType.Local;
+            bool hasLocalCheckout = checkInInfo.VersionControlStatus.HasFlag(VersionControlStatus.Pending);
+            bool isLocalProject = ProjectDefinition.Current.LocationDco.LocationType == LocationType.LocalFileSystem;
 
             // Local projects and local checkouts have no remote copy to restore from, so the user
             // must confirm. Otherwise removal goes straight to the refactoring dialog.
@@ -531,7 +531,7 @@ namespace Renravel.UI.View.EntityEditor
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void DeleteConfirmation_Handler(ConfirmationResult confirmationResult)
         {
-            if (confirmationResult.ConfirmationResultType != ConfirmationResultType.Yes) return;
+            if (confirmationResult.ConfirmationResultType != ConfirmationResultType.Confirm) return;
 
             // The selection is read again when the dialog closes, so a change of selection while
             // it is open deletes the newly selected item. If nothing is selected now, nothing is

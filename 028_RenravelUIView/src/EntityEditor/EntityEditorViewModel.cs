@@ -1073,7 +1073,7 @@ namespace Renravel.UI.View.EntityEditor
                                 viewModel.ParentDataEntry = null;
                                 viewModel.ParentPropertyId = null;
                                 viewModel.IsList = false;
-                                viewModel.RelationshipType = DataValueColumnType.Undefined;
+                                viewModel.RelationshipType = DataValueColumnType.None;
                                 viewModel.BreadcrumbPrefix = null;
                                 viewModel.Refresh(this.EntityDefinition);
                             });

@@ -369,7 +369,7 @@ namespace Renravel.UI.View.EntityEditor
 			if (_changes.Any(change => change.Description.IsNotEmpty()))
 			{
 				var descriptions = _changes.Where(change => change.Description.IsNotEmpty()).Select(change => change.Description).ToList();
-				ConfirmationDialogService.Current.Show(ConfirmationType.YesNoCancel, "Do you want to update the property and related data?", descriptions, OnMessageDismissed, false);
+				ConfirmationDialogService.Current.Show(ConfirmationType.ConfirmDiscardCancel, "Do you want to update the property and related data?", descriptions, OnMessageDismissed, false);
 			}
 			else
 			{
@@ -420,10 +420,10 @@ namespace Renravel.UI.View.EntityEditor
 			{
 				// Only Yes applies the changes; No closes the editor without applying them, and
 				// Cancel falls through and leaves the editor open.
-				case ConfirmationResultType.Yes:
+				case ConfirmationResultType.Confirm:
 					PerformChanges();
 					break;
-				case ConfirmationResultType.No:
+				case ConfirmationResultType.Discard:
 					if (CloseCommand.CanExecute())
 					{
 						CloseCommand.Execute();

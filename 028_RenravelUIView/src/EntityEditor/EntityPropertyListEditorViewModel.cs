@@ -212,7 +212,7 @@ namespace Renravel.UI.View.EntityEditor
                         "Deleting this property may result in data loss.",
                         result =>
                             {
-                                if (result.ConfirmationResultType == ConfirmationResultType.Yes)
+                                if (result.ConfirmationResultType == ConfirmationResultType.Confirm)
                                 {
                                     // The selection is read again when the dialog returns, so the
                                     // property selected at that moment is the one deleted.

@@ -345,7 +345,7 @@ namespace Renravel.UI.View.EntityEditor
 							? "This event has pending changes which will be lost."
 							: "Deleting an event in a local project cannot be undone.", confirmationResult =>
 							{
-								if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Yes)
+								if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Confirm)
 								{
 									// The selection is re-read when the user answers rather than
 									// reusing s, so the event deleted is whatever is selected at
@@ -398,7 +398,7 @@ namespace Renravel.UI.View.EntityEditor
 						? "This process has pending changes which will be lost."
 						: "Deleting a process in a local project cannot be undone.", confirmationResult =>
 						{
-							if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Yes)
+							if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Confirm)
 							{
 								DeleteProcess(o, CorrectionType);
 

@@ -505,7 +505,7 @@ namespace Renravel.UI.View.ExternalReferenceEditor
             if (IsDuplicateName())
             {
                 ConfirmationDialogService.Current.Show(
-                    ConfirmationType.Error,
+                    ConfirmationType.Ok,
                     $"An External Reference named {ModelDefinition.Name} already exists.",
                     "Enter a unique name and try again.");
                 return;
@@ -634,7 +634,7 @@ namespace Renravel.UI.View.ExternalReferenceEditor
             var libraryDefinition = LibraryDefinitionService.Current.FindById(navigationParameters.LibraryId);
             // The library is looked up again by id and its LibraryDco is used directly, so a
             // library id that is not found fails here.
-            var namespaceInfo = new NamespaceInfo(navigationParameters.NamespaceExtension, new LazyLibraryDefinition(libraryDefinition.LibraryDco), ModelType.ExternalReferenceDefinition);
+            var namespaceInfo = new NamespaceInfo(navigationParameters.NamespaceExtension, new LazyLibraryDefinition(libraryDefinition.LibraryDco), ModelType.ExternalReference);
 
             var externalReferenceDefinition = new ExternalReferenceDefinition(null, id, libraryDefinition.LibraryDco, namespaceInfo);
 

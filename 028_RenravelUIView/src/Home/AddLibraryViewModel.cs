@@ -154,7 +154,7 @@ namespace Renravel.UI.View.Home
         // LibraryName is ignored on this path.
         if (IsLocalized)
         {
-          libraryDto = new LibraryDco(LibraryType.Standard, GuidIdentifier.NewGuid, ParentLibrary.Name)
+          libraryDto = new LibraryDco(LibraryType.Library, GuidIdentifier.NewGuid, ParentLibrary.Name)
           {
             ParentLibraryId = ParentLibrary.Id,
             LocalizationCountryCode = CountryCode,
@@ -165,7 +165,7 @@ namespace Renravel.UI.View.Home
         else
         {
           // A new standalone library always depends on the project's core library.
-          libraryDto = new LibraryDco(LibraryType.Standard, GuidIdentifier.NewGuid, LibraryName)
+          libraryDto = new LibraryDco(LibraryType.Library, GuidIdentifier.NewGuid, LibraryName)
           {
             Description = LibraryDescription,
             DependentUponLibraryIds = new List<Identifier> { ProjectDefinition.Current.CoreLibrary.Id }

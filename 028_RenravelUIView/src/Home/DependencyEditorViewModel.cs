@@ -95,7 +95,7 @@ namespace Renravel.UI.View.Home
 				var projectEditabilityStatus = ProjectEditor.ProjectEditabilityStatusAssistant.GenerateFrom(ProjectDefinition.Current, changedFiles);
 				if (!projectEditabilityStatus.IsProjectEditable)
 				{
-					ConfirmationDialogService.Current.Show(ConfirmationType.Error, projectEditabilityStatus.ErrorMessage, projectEditabilityStatus.ErrorDescription);
+					ConfirmationDialogService.Current.Show(ConfirmationType.Ok, projectEditabilityStatus.ErrorMessage, projectEditabilityStatus.ErrorDescription);
 					return;
 				}
 
@@ -116,7 +116,7 @@ namespace Renravel.UI.View.Home
 				{
 					if (!IsAcyclicRelationship(libraryDco, out var errorMessage))
 					{
-						ConfirmationDialogService.Current.Show(ConfirmationType.Error, "Cyclical dependencies prohibited", errorMessage);
+						ConfirmationDialogService.Current.Show(ConfirmationType.Ok, "Cyclical dependencies prohibited", errorMessage);
 						return;
 					}
 				}

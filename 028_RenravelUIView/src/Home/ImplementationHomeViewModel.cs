@@ -89,7 +89,7 @@ namespace Renravel.UI.View.Home
         {
             // Reads the current project directly rather than the ProjectDefinition property, with
             // the same result.
-            get { return MiriRa.Project.ProjectDefinition.Current.LocationDco.LocationType == LocationType.VersionControl; }
+            get { return MiriRa.Project.ProjectDefinition.Current.LocationDco.LocationType == LocationType.TeamFoundationServer; }
         }
 
         public bool IsLocationAvailable
@@ -453,19 +453,19 @@ namespace Renravel.UI.View.Home
                 // kinds never reach here because the setter collapses them.
                 switch (this.FilteredModelType)
                 {
-                    case ModelType.RootEntity:
+                    case ModelType.Entity:
                         return this.EntityModelCountDescription;
-                    case ModelType.ElementPack:
+                    case ModelType.ViewElementPack:
                         return this.ElementPackModelCountDescription;
                     case ModelType.View:
                         return this.ViewModelCountDescription;
-                    case ModelType.Query:
+                    case ModelType.QueryService:
                         return this.QueryServiceModelCountDescription;
-                    case ModelType.ExternalServiceReference:
+                    case ModelType.ExternalReference:
                         return this.ExternalReferenceModelCountDescription;
                     case ModelType.ServiceReference:
                         return this.ServiceReferenceModelCountDescription;
-                    case ModelType.DataStructure:
+                    case ModelType.DataTransfer:
                         return this.DataTransferModelCountDescription;
 
                     default:
@@ -481,7 +481,7 @@ namespace Renravel.UI.View.Home
             {
                 // Recomputed on every read from the tag service. Missing models are excluded, and
                 // the count is 0 when no category is selected.
-                var entityCount = this.GetCategoryModels().Count(model => model.ModelType == ModelType.RootEntity);
+                var entityCount = this.GetCategoryModels().Count(model => model.ModelType == ModelType.Entity);
 
                 return "Entities (" + entityCount.ToString() + ")";
             }
@@ -491,7 +491,7 @@ namespace Renravel.UI.View.Home
         {
             get
             {
-                var elementPackCount = this.GetCategoryModels().Count(model => model.ModelType == ModelType.ElementPack);
+                var elementPackCount = this.GetCategoryModels().Count(model => model.ModelType == ModelType.ViewElementPack);
 
                 return "Element Packs (" + elementPackCount.ToString() + ")";
             }
@@ -511,7 +511,7 @@ namespace Renravel.UI.View.Home
         {
             get
             {
-                var queryServiceCount = this.GetCategoryModels().Count(model => model.ModelType == ModelType.Query);
+                var queryServiceCount = this.GetCategoryModels().Count(model => model.ModelType == ModelType.QueryService);
 
                 return "Query Services (" + queryServiceCount.ToString() + ")";
             }
@@ -522,7 +522,7 @@ namespace Renravel.UI.View.Home
             get
             {
                 var dataContractCount =
-                    this.GetCategoryModels().Count(model => model.ModelType == ModelType.DataStructure);
+                    this.GetCategoryModels().Count(model => model.ModelType == ModelType.DataTransfer);
 
                 return "Data Contracts (" + dataContractCount.ToString() + ")";
             }
@@ -546,7 +546,7 @@ namespace Renravel.UI.View.Home
         {
             get
             {
-                var externalReferenceCount = this.GetCategoryModels().Count(model => model.ModelType == ModelType.ExternalServiceReference);
+                var externalReferenceCount = this.GetCategoryModels().Count(model => model.ModelType == ModelType.ExternalReference);
 
                 return "External References (" + externalReferenceCount.ToString() + ")";
             }
@@ -678,7 +678,7 @@ namespace Renravel.UI.View.Home
                 // Entities and enumerations cannot be added to a category whose listed models
                 // include views or element packs. Only the models under the current filter tab are
                 // examined.
-                return !this.SelectedCategoryModelDefinitions.Any(modelDefinition => modelDefinition.ModelType.HasAnyMatch(ModelType.View, ModelType.ElementPack));
+                return !this.SelectedCategoryModelDefinitions.Any(modelDefinition => modelDefinition.ModelType.HasAnyMatch(ModelType.View, ModelType.ViewElementPack));
             }
         }
 
@@ -715,7 +715,7 @@ namespace Renravel.UI.View.Home
             {
                 // Views are offered outside the Service and Query categories, and only when the
                 // listed models are empty or already include a view or element pack.
-                return !this.CanAddServices && !CanAddQueryService && (!this.SelectedCategoryModelDefinitions.Any() || this.SelectedCategoryModelDefinitions.Any(modelDefinition => modelDefinition.ModelType.HasAnyMatch(ModelType.View, ModelType.ElementPack)));
+                return !this.CanAddServices && !CanAddQueryService && (!this.SelectedCategoryModelDefinitions.Any() || this.SelectedCategoryModelDefinitions.Any(modelDefinition => modelDefinition.ModelType.HasAnyMatch(ModelType.View, ModelType.ViewElementPack)));
             }
         }
 
@@ -759,7 +759,7 @@ namespace Renravel.UI.View.Home
             PopulateImplementationCategoryTags();
             _CategorizedModelDefinitions = new ObservableCollection<IModelDefinition>();
             // Default tab. Setting it here raises the initial notifications for the description.
-            FilteredModelType = ModelType.RootEntity;
+            FilteredModelType = ModelType.Entity;
 
             // Each subscription is paired with its unsubscribe, so the handlers are released when
             // this view model is cleaned up.
@@ -843,7 +843,7 @@ namespace Renravel.UI.View.Home
         {
             // Upgradeable counts as available. Any other availability state disables
             // location-dependent actions.
-            IsLocationAvailable = data.Availability == LocationAvailability.Available ||
+            IsLocationAvailable = data.Availability == LocationAvailability.Online ||
                                   data.Availability == LocationAvailability.Upgradeable;
         }
 
@@ -876,16 +876,16 @@ namespace Renravel.UI.View.Home
                 case ModelType.View:
                     RemoveViewRefactoring(model as IViewDefinition);
                     break;
-                case ModelType.ElementPack:
+                case ModelType.ViewElementPack:
                     RemoveElementPackRefactoring(model as IViewElementPackDefinition);
                     break;
-                case ModelType.RootEntity:
+                case ModelType.Entity:
                     RemoveEntityRefactoring(model as IEntityDefinition);
                     break;
-                case ModelType.Query:
+                case ModelType.QueryService:
                     RemoveQueryServiceRefactoring(model as MiriRa.QueryService.IQueryServiceDefinition);
                     break;
-                case ModelType.ExternalServiceReference:
+                case ModelType.ExternalReference:
                     RemoveExternalReferenceRefactoring(model as MiriRa.ExternalService.IExternalReferenceDefinition);
                     break;
                 case ModelType.RestServiceReference:
@@ -897,7 +897,7 @@ namespace Renravel.UI.View.Home
                 case ModelType.SoapServiceReference:
                     RemoveSoapReferenceRefactoring(model as ISoapServiceReferenceDefinition);
                     break;
-                case ModelType.DataStructure:
+                case ModelType.DataTransfer:
                     RemoveDataTransferRefactoring(model as IDataTransferDefinition);
                     break;
                 default:
@@ -1358,7 +1358,7 @@ namespace Renravel.UI.View.Home
             o.IsSelected = true;
             this.SelectedCategory = o;
 
-            this.FilteredModelType = ModelType.RootEntity;
+            this.FilteredModelType = ModelType.Entity;
 
             foreach (var type in Enum.GetValues(typeof (ModelType)))
             {

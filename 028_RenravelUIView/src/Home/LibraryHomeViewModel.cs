@@ -55,7 +55,7 @@ namespace Renravel.UI.View.Home
     /// <summary>
     /// Only the version-control location type counts; any other location type yields false.
     /// </summary>
-    public bool IsProjectUnderVersionControl { get { return MiriRa.Project.ProjectDefinition.Current.LocationDco.LocationType == LocationType.VersionControl; } }
+    public bool IsProjectUnderVersionControl { get { return MiriRa.Project.ProjectDefinition.Current.LocationDco.LocationType == LocationType.TeamFoundationServer; } }
     private bool _locationIsAvailable;
     public bool IsLocationAvailable
     {
@@ -298,7 +298,7 @@ namespace Renravel.UI.View.Home
           var description = $"Publishing a library cannot be undone.  Are you sure you want to publish?";
           ConfirmationDialogService.Current.Show( ConfirmationType.Question, question, description, confirmationResult =>
             {
-              if ( confirmationResult.ConfirmationResultType == ConfirmationResultType.Yes )
+              if ( confirmationResult.ConfirmationResultType == ConfirmationResultType.Confirm )
               {
                 // The outer wait cursor may already be gone by the time the user answers, so the
                 // callback starts its own wait cursor around the publish.
@@ -327,7 +327,7 @@ namespace Renravel.UI.View.Home
     {
       // An Unchecked location counts as available, so publishing is not blocked before any check
       // has run.
-      IsLocationAvailable = ( obj.Availability == LocationAvailability.Available || obj.Availability == LocationAvailability.Unchecked );
+      IsLocationAvailable = ( obj.Availability == LocationAvailability.Online || obj.Availability == LocationAvailability.Unchecked );
     }
 
     private void ProjectReloadEndEvent_Handler( ProjectReloadEndEventData obj )

@@ -211,7 +211,7 @@ namespace Renravel.UI.View.LocalizationEditor
                {
                   switch (c.ConfirmationResultType)
                   {
-                     case ConfirmationResultType.Yes:
+                     case ConfirmationResultType.Confirm:
                         // The work is queued on the dispatcher rather than done inside the dialog
                         // callback, so the reload and the property notification run after the
                         // dialog has finished.
@@ -639,7 +639,7 @@ namespace Renravel.UI.View.LocalizationEditor
                {
                   case ConfirmationResultType.Cancel:
                      break;
-                  case ConfirmationResultType.Yes:
+                  case ConfirmationResultType.Confirm:
                      NavigationService.Current.Close(this);
                      break;
                   default:

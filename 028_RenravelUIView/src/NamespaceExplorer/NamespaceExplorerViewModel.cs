@@ -477,9 +477,9 @@ namespace Renravel.UI.View.NamespaceExplorer
             {
                 // Service references span three model types, so the "Web Services" count adds all
                 // of them.
-                var nsModelCount = GetSelectedNamespaceModels().Count(model => model.ModelType == ModelType.SoapReference ||
-                                                                               model.ModelType == ModelType.RestReference ||
-                                                                               model.ModelType == ModelType.GrpcReference);
+                var nsModelCount = GetSelectedNamespaceModels().Count(model => model.ModelType == ModelType.SoapServiceReference ||
+                                                                               model.ModelType == ModelType.RestServiceReference ||
+                                                                               model.ModelType == ModelType.GrpcServiceReference);
 
                 return $"Web Services ({nsModelCount})";
             }
@@ -499,7 +499,7 @@ namespace Renravel.UI.View.NamespaceExplorer
         {
             get
             {
-                var nsModelCount = GetSelectedNamespaceModels().Count(model => model.ModelType == ModelType.DataContract);
+                var nsModelCount = GetSelectedNamespaceModels().Count(model => model.ModelType == ModelType.DataTransfer);
 
                 return $"Data Contracts ({nsModelCount})";
             }
@@ -509,7 +509,7 @@ namespace Renravel.UI.View.NamespaceExplorer
         {
             get
             {
-                var nsModelCount = GetSelectedNamespaceModels().Count(model => model.ModelType == ModelType.ElementPack);
+                var nsModelCount = GetSelectedNamespaceModels().Count(model => model.ModelType == ModelType.ViewElementPack);
 
                 return $"Element Packs ({nsModelCount})";
             }
@@ -537,7 +537,7 @@ namespace Renravel.UI.View.NamespaceExplorer
                 {
                     case ModelType.Entity:
                         return EntityModelCountDescription;
-                    case ModelType.ElementPack:
+                    case ModelType.ViewElementPack:
                         return ElementPackModelCountDescription;
                     case ModelType.ViewElement:
                         return ViewElementModelCountDescription;
@@ -545,7 +545,7 @@ namespace Renravel.UI.View.NamespaceExplorer
                         return ExternalReferenceModelCountDescription;
                     case ModelType.ServiceReference:
                         return ServiceReferenceModelCountDescription;
-                    case ModelType.DataContract:
+                    case ModelType.DataTransfer:
                         return DataTransferModelCountDescription;
                     default:
                         return "Error, Invalid Model Type Selected.";
@@ -563,9 +563,9 @@ namespace Renravel.UI.View.NamespaceExplorer
                 // Soap, Rest and Grpc references are stored as the single ServiceReference filter.
                 // SelectedModelTypeDescription and RefreshNamespaceModelsCollection only know that
                 // combined value.
-                if (value == ModelType.SoapReference ||
-                    value == ModelType.RestReference ||
-                    value == ModelType.GrpcReference)
+                if (value == ModelType.SoapServiceReference ||
+                    value == ModelType.RestServiceReference ||
+                    value == ModelType.GrpcServiceReference)
                 {
                     OnPropertyChanging(nameof(SelectedModelTypeDescription));
                     OnPropertyChanging(nameof(FilteredModelType));
@@ -1075,7 +1075,7 @@ namespace Renravel.UI.View.NamespaceExplorer
                 namespaceModels.AddRange(ViewElementDefinitionService.Current.RetrieveDefinitions(OperatingContext).Where(element => element.Namespace.Equals(SelectedNamespace)));
             }
 
-            if (FilteredModelType == ModelType.ElementPack)
+            if (FilteredModelType == ModelType.ViewElementPack)
             {
                 namespaceModels.AddRange(ViewElementPackDefinitionService.Current.RetrieveDefinitions(OperatingContext).Where(pack => pack.Namespace.Equals(SelectedNamespace)));
             }
@@ -1094,7 +1094,7 @@ namespace Renravel.UI.View.NamespaceExplorer
                 namespaceModels.AddRange(GrpcServiceReferenceDefinitionService.Current.RetrieveDefinitions(OperatingContext).Where(reference => reference.Namespace.Equals(SelectedNamespace)));
             }
 
-            if (FilteredModelType == ModelType.DataContract)
+            if (FilteredModelType == ModelType.DataTransfer)
             {
                 namespaceModels.AddRange(DataTransferDefinitionService.Current.RetrieveDefinitions(OperatingContext).Where(reference => reference.Namespace.Equals(SelectedNamespace)));
             }
@@ -1208,18 +1208,18 @@ namespace Renravel.UI.View.NamespaceExplorer
                 case ModelType.Entity:
                     TriggerEntityDeleteRefactoring(model);
                     break;
-                case ModelType.ElementPack:
+                case ModelType.ViewElementPack:
                     TriggerElementPackDeleteRefactoring(model);
                     break;
                 case ModelType.ExternalReference:
                     TriggerExternalReferenceDeleteRefactoring(model);
                     break;
-                case ModelType.SoapReference:
-                case ModelType.RestReference:
-                case ModelType.GrpcReference:
+                case ModelType.SoapServiceReference:
+                case ModelType.RestServiceReference:
+                case ModelType.GrpcServiceReference:
                     TriggerServiceReferenceDeleteRefactoring(model);
                     break;
-                case ModelType.DataContract:
+                case ModelType.DataTransfer:
                     TriggerDataContractDeleteRefactoring(model);
                     break;
             }

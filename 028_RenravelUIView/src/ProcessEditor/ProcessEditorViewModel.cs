@@ -1188,9 +1188,9 @@ namespace Renravel.UI.View.ProcessEditor
                 {
                     switch (confirmationResult.ConfirmationResultType)
                     {
-                        case ConfirmationResultType.No:
+                        case ConfirmationResultType.Discard:
                             break;
-                        case ConfirmationResultType.Yes:
+                        case ConfirmationResultType.Confirm:
                             base.ExecuteCloseCommand();
                             break;
                         default:
@@ -1646,7 +1646,7 @@ namespace Renravel.UI.View.ProcessEditor
                 ConfirmationDialogService.Current.Show(ConfirmationType.YesNo, "Debugging is not currently enabled for this project",
                     "Do you want to enable it?", confirmationResult =>
                     {
-                        if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Yes)
+                        if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Confirm)
                         {
                             MiriRa.Configuration.Settings.Current.UserSettings.SetBuildMode(ProjectBuildMode.Debug);
                         }

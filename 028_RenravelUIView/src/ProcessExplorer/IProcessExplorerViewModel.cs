@@ -24,12 +24,7 @@ namespace Renravel.UI.View.ProcessExplorer
         /// <summary>
         /// Ancestor of the query process
         /// </summary>
-        Ancestor,
-
-        /// <summary>
-        /// The name callers use for <see cref="Root"/>.
-        /// </summary>
-        None = Root
+        Ancestor
     }
 
     /// <summary>

@@ -138,7 +138,7 @@ namespace Renravel.UI.View.ProcessExplorer
             return nodes;
          }
 
-         if (processHierarchicalNode.DirectionOfCall == DirectionOfCall.None ||
+         if (processHierarchicalNode.DirectionOfCall == DirectionOfCall.Root ||
              processHierarchicalNode.DirectionOfCall == DirectionOfCall.Descendant)
          {
             if (processHierarchicalNode.ImplementationProcessDefinition != null)
@@ -172,7 +172,7 @@ namespace Renravel.UI.View.ProcessExplorer
             }
          }
 
-         if (processHierarchicalNode.DirectionOfCall == DirectionOfCall.None ||
+         if (processHierarchicalNode.DirectionOfCall == DirectionOfCall.Root ||
              processHierarchicalNode.DirectionOfCall == DirectionOfCall.Ancestor)
          {
             foreach (var callingProcess in processHierarchicalNode.CallingProcesses)

@@ -248,7 +248,7 @@ namespace Renravel.UI.View.ProjectChooser
 
         private void ConfirmVersionMatch(ConfirmationResult result)
         {
-            if (result.ConfirmationResultType == ConfirmationResultType.Yes)
+            if (result.ConfirmationResultType == ConfirmationResultType.Confirm)
             {
                 LoadProject();
             }
@@ -265,7 +265,7 @@ namespace Renravel.UI.View.ProjectChooser
                     if (KeepAlive)
                     {
                         ProjectLoader.LoadProject(_regionManager, _projectToBeOpened, GlobalContext.Current);
-                        CompositeEventBase<ProjectLoadedEvent, ProjectLoadedEventData>.PublishEvent(new ProjectLoadedEventData(MiriRa.Project.ProjectDefinition.Current, ProjectOpenedStatus.Succeeded));
+                        CompositeEventBase<ProjectLoadedEvent, ProjectLoadedEventData>.PublishEvent(new ProjectLoadedEventData(MiriRa.Project.ProjectDefinition.Current, ProjectOpenedStatus.Success));
                         ProjectLoader.NavigateToProjectHome();
                     }
         }
@@ -292,7 +292,7 @@ namespace Renravel.UI.View.ProjectChooser
         {
             switch (result.ConfirmationResultType)
             {
-                case ConfirmationResultType.Yes:
+                case ConfirmationResultType.Confirm:
                     // Content is the same list passed to the dialog in
                     // ShowConfirmationForDirtyItems.
                     var dirtyItems = (List<INamespaceProvider>) result.Content;
@@ -324,7 +324,7 @@ namespace Renravel.UI.View.ProjectChooser
                     break;
 
                 // Declining cancels the switch and returns to the chooser tiles.
-                case ConfirmationResultType.No:
+                case ConfirmationResultType.Discard:
                     ShowProjectChooserTiles = true;
                     break;
             }
@@ -334,7 +334,7 @@ namespace Renravel.UI.View.ProjectChooser
         {
             // Any answer other than Yes leaves the current project loaded and does not bring the
             // tiles back.
-            if (result.ConfirmationResultType == ConfirmationResultType.Yes)
+            if (result.ConfirmationResultType == ConfirmationResultType.Confirm)
             {
                 AutoLoadProject();
             }
@@ -399,7 +399,7 @@ namespace Renravel.UI.View.ProjectChooser
                 {
                     ShowProjectChooserTiles = true;
                     if (view.SelectedProject.Equals(ProjectDefinition.ProjectDco))
-                        CompositeEventBase<ProjectLoadedEvent, ProjectLoadedEventData>.PublishEvent(new ProjectLoadedEventData(ProjectDefinition, ProjectOpenedStatus.Succeeded));
+                        CompositeEventBase<ProjectLoadedEvent, ProjectLoadedEventData>.PublishEvent(new ProjectLoadedEventData(ProjectDefinition, ProjectOpenedStatus.Success));
                 }
             }
         }

@@ -70,7 +70,7 @@ namespace Renravel.UI.View.ProjectChooser
             }
             else
                 CompositeEventBase<ProjectLoadedEvent, ProjectLoadedEventData>.PublishEvent(
-                    new ProjectLoadedEventData(null, ProjectOpenedStatus.Failed));
+                    new ProjectLoadedEventData(null, ProjectOpenedStatus.Fail));
         }
 
         public static void Reload()

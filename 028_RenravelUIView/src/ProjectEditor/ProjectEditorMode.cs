@@ -13,11 +13,6 @@ namespace Renravel.UI.View.ProjectEditor
         /// <summary>
         /// Modifying an existing project
         /// </summary>
-        Modify,
-
-        /// <summary>
-        /// The name callers use for <see cref="Create"/>.
-        /// </summary>
-        New = Create
+        Modify
     }
 }

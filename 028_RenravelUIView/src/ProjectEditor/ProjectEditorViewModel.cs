@@ -1218,7 +1218,7 @@ namespace Renravel.UI.View.ProjectEditor
             "Are you sure you want to synchronize " + library.Name + "?",
             confirmationResult =>
             {
-               if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Yes)
+               if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Confirm)
                {
                   SynchronizeLibraryAction(library);
                }

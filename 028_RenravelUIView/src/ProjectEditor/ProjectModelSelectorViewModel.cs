@@ -461,7 +461,7 @@ namespace Renravel.UI.View.ProjectEditor
 
                     CloseHomeViews();
 
-                    if (ProjectEditorMode == ProjectEditorMode.New) CreateProject();
+                    if (ProjectEditorMode == ProjectEditorMode.Create) CreateProject();
                     else UpdateProject();
                 }
                 catch (Exception)
@@ -506,7 +506,7 @@ namespace Renravel.UI.View.ProjectEditor
 
             if (!status.IsProjectEditable)
             {
-                ConfirmationDialogService.Current.Show(ConfirmationType.Error, status.ErrorMessage, status.ErrorDescription);
+                ConfirmationDialogService.Current.Show(ConfirmationType.Ok, status.ErrorMessage, status.ErrorDescription);
                 return;
             }
 
@@ -618,7 +618,7 @@ namespace Renravel.UI.View.ProjectEditor
                                                                            MiriRa.Project.ProjectDefinition.Current);
 
             // Update the Change History File of the implementation library.
-            if (models.IsNotEmpty() && MiriRa.Project.ProjectDefinition.Current.ProjectType == ProjectType.Managed)
+            if (models.IsNotEmpty() && MiriRa.Project.ProjectDefinition.Current.ProjectType == ProjectType.Implementation)
             {
                 ChangeHistoryService.Current.UpdateProjectChangeHistory(OperatingContext,
                                                                         MiriRa.Project.ProjectDefinition.Current.ImplementationLibrary.LibraryDco,
@@ -729,7 +729,7 @@ namespace Renravel.UI.View.ProjectEditor
             if (errorMessages.IsNotEmpty())
             {
                 var errorMessagesString = errorMessages.Select(selector: o => o.Message).ToList();
-                ConfirmationDialogService.Current.Show(ConfirmationType.Error, "Errors in selected items", errorMessagesString, _ => { }, false);
+                ConfirmationDialogService.Current.Show(ConfirmationType.Ok, "Errors in selected items", errorMessagesString, _ => { }, false);
                 return;
             }
 
@@ -1011,7 +1011,7 @@ namespace Renravel.UI.View.ProjectEditor
                 // ProjectEditorMode is set fixes the context for the default mode. New projects
                 // use the global context; modified projects use the implementation library's
                 // dependency context.
-                return ProjectEditorMode == ProjectEditorMode.New
+                return ProjectEditorMode == ProjectEditorMode.Create
                            ? _operatingContext ?? (_operatingContext = GlobalContext.Current)
                            : _operatingContext ?? (_operatingContext = new LibraryDependencyContext(
                                                        ProjectDefinition.ImplementationLibrary,
@@ -1242,7 +1242,7 @@ namespace Renravel.UI.View.ProjectEditor
         /// selections.
         /// </summary>
         private List<IEntityDefinition> ExistingExtendedEntities =>
-            ProjectEditorMode == ProjectEditorMode.New
+            ProjectEditorMode == ProjectEditorMode.Create
                 ? null
                 : _existingExtendedEntities ?? (_existingExtendedEntities = ProjectDefinition
                                                                                    .ImplementationLibrary
@@ -1259,7 +1259,7 @@ namespace Renravel.UI.View.ProjectEditor
                  _implementationManagementService.FindServiceParameterEntities(OperatingContext).ToHashSet());
 
         private List<IViewElementPackDefinition> ExistingExtendedElementPacks =>
-            ProjectEditorMode == ProjectEditorMode.New
+            ProjectEditorMode == ProjectEditorMode.Create
                 ? null
                 : _existingExtendedElementPacks ?? (_existingExtendedElementPacks = ProjectDefinition
                                                            .ImplementationLibrary.ViewElementPackDefinitions

@@ -305,25 +305,25 @@ namespace Renravel.UI.View.QueryServiceEditor
 		{
 			if (SaveAsDuplicateNameExists())
 			{
-				ConfirmationDialogService.Current.Show(ConfirmationType.Error, $"A Query Service named {ModelDefinition.Name} already exists.", "Enter a unique name and try again.");
+				ConfirmationDialogService.Current.Show(ConfirmationType.Ok, $"A Query Service named {ModelDefinition.Name} already exists.", "Enter a unique name and try again.");
 				return;
 			}
 
 			if (ModelDefinition.Name == LibraryDefinition.Name)
 			{
-				ConfirmationDialogService.Current.Show(ConfirmationType.Error, $"A Query Service cannot be named the same as the Project ({ModelDefinition.Name}).", "Enter a different name and try again.");
+				ConfirmationDialogService.Current.Show(ConfirmationType.Ok, $"A Query Service cannot be named the same as the Project ({ModelDefinition.Name}).", "Enter a different name and try again.");
 				return;
 			}
 
 			if (EntityDefinitionService.Current.IsDuplicateName(ModelDefinition.Name, LibraryDefinition, OperatingContext))
 			{
-				ConfirmationDialogService.Current.Show(ConfirmationType.Error, $"A Query Service cannot be named {ModelDefinition.Name} since one of the following is named the same: Entity, Enumeration, Web Service, Data Contract, External Reference, View, Element Pack.", "Enter a unique name and try again.");
+				ConfirmationDialogService.Current.Show(ConfirmationType.Ok, $"A Query Service cannot be named {ModelDefinition.Name} since one of the following is named the same: Entity, Enumeration, Web Service, Data Contract, External Reference, View, Element Pack.", "Enter a unique name and try again.");
 				return;
 			}
 
 			if (AnyPropertyWithUnknownDataType())
 			{
-				ConfirmationDialogService.Current.Show(ConfirmationType.Error, "Review properties.", "Review and update the types as some are not valid.");
+				ConfirmationDialogService.Current.Show(ConfirmationType.Ok, "Review properties.", "Review and update the types as some are not valid.");
 				return;
 			}
 

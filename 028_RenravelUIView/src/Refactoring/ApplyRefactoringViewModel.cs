@@ -374,7 +374,7 @@ namespace Renravel.UI.View.Refactoring
                     this.CancelButtonCommand.Execute();
                     break;
 
-                case ConfirmationResultType.Ok:
+                case ConfirmationResultType.Confirm:
                     this.CheckForDirtyModelsAndCommitChanges();
                     break;
             }

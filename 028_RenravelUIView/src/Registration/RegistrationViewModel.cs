@@ -322,7 +322,7 @@ namespace Renravel.UI.View.Registration
                 {
                     // Shown whenever the token lacks the Authorized flag. The dialog stays open so
                     // the user can verify or reregister.
-                    ConfirmationDialogService.Current.Show(ConfirmationType.Error, "Unable to open Renravel Studio at this time.", "Renravel Studio verification incomplete.");
+                    ConfirmationDialogService.Current.Show(ConfirmationType.Ok, "Unable to open Renravel Studio at this time.", "Renravel Studio verification incomplete.");
                 }
             }
         }
@@ -363,11 +363,11 @@ namespace Renravel.UI.View.Registration
             var result = RegistrationVerificationService.Current.ReregisterRenravel(RegistrationCompany, RegistrationFirstName, RegistrationLastName, RegistrationEmail);
             if (result.IsSuccessStatusCode)
             {
-                ConfirmationDialogService.Current.Show(ConfirmationType.OK, "Registration email has been sent.", "Registration email sent.");
+                ConfirmationDialogService.Current.Show(ConfirmationType.Ok, "Registration email has been sent.", "Registration email sent.");
             }
             else
             {
-                ConfirmationDialogService.Current.Show(ConfirmationType.Error, "Unable to reregister Renravel Studio at this time.", "Reregister Renravel Studio failed.");
+                ConfirmationDialogService.Current.Show(ConfirmationType.Ok, "Unable to reregister Renravel Studio at this time.", "Reregister Renravel Studio failed.");
             }
 
             WaitCursor.EndWait();
@@ -396,11 +396,11 @@ namespace Renravel.UI.View.Registration
                     regKey.SetValue("Encrypted Activation Id", encryptedRegistrationID, RegistryValueKind.String);
                 }
 
-                ConfirmationDialogService.Current.Show(ConfirmationType.OK, "Congratulations you have successfully activated Renravel Studio.", "Activate Renravel Studio successful.");
+                ConfirmationDialogService.Current.Show(ConfirmationType.Ok, "Congratulations you have successfully activated Renravel Studio.", "Activate Renravel Studio successful.");
             }
             else
             {
-                ConfirmationDialogService.Current.Show(ConfirmationType.Error, "Unable to activate Renravel Studio at this time.", "Activate Renravel Studio failed.");
+                ConfirmationDialogService.Current.Show(ConfirmationType.Ok, "Unable to activate Renravel Studio at this time.", "Activate Renravel Studio failed.");
             }
 
             WaitCursor.EndWait();

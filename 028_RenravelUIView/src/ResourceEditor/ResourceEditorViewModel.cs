@@ -284,12 +284,12 @@ namespace Renravel.UI.View.ResourceEditor
         {
             // Bitmap resources other than svg get a 100-pixel thumbnail from their file; svg and
             // non-resource files use the shared generic icon.
-            var thumbnailImage = resource.ThemeResourceType == ThemeResourceType.Resource && resource.Extension != "svg"
+            var thumbnailImage = resource.ThemeResourceType == ThemeResourceType.Image && resource.Extension != "svg"
                 ? Renravel.Common.Utility.BitmapUtil.CreateThumbnail(resource.PersistencePathDetails.GetPersistencePath(), 100)
                 : (System.Windows.Media.Imaging.BitmapImage)System.Windows.Application.Current.Resources["IconGenericFileImage"];
             // Resource items show only their name; other files show name plus extension, e.g.
             // "style" and "css" give "style.css".
-            var title = resource.ThemeResourceType == ThemeResourceType.Resource ? resource.Name : $"{resource.Name}.{resource.Extension}";
+            var title = resource.ThemeResourceType == ThemeResourceType.Image ? resource.Name : $"{resource.Name}.{resource.Extension}";
             return new Thumbnail { ThumbnailImage = thumbnailImage, Title = title, Resource = resource };
         }
 

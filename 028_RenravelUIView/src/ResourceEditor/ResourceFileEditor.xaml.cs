@@ -183,7 +183,7 @@ namespace Renravel.UI.View.ResourceEditor
 							{
 								// The replace path runs inside the dialog callback, so Cancel
 								// leaves the existing resource untouched.
-								if (result.ConfirmationResultType == ConfirmationResultType.Ok)
+								if (result.ConfirmationResultType == ConfirmationResultType.Confirm)
 								{
 									using (WaitCursor.StartWait())
 									{

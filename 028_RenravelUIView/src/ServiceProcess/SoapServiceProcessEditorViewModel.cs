@@ -697,7 +697,7 @@ namespace Renravel.UI.View.ServiceProcess
         {
             if (SoapServiceProcessDefinitionService.Current.IsDuplicateName(ModelDefinition, OperatingContext))
             {
-                ConfirmationDialogService.Current.Show(ConfirmationType.Warn, "Duplicate name.", "Review and update the duplicate name.");
+                ConfirmationDialogService.Current.Show(ConfirmationType.Warning, "Duplicate name.", "Review and update the duplicate name.");
                 return false;
             }
             return true;
@@ -788,7 +788,7 @@ namespace Renravel.UI.View.ServiceProcess
             // warned and nothing is fetched.
             if (string.IsNullOrEmpty(SelectedServiceAddress.Content))
             {
-                ConfirmationDialogService.Current.Show(ConfirmationType.Warn, "WSDL Document not found", "Please refresh the service URL in the reference tab");
+                ConfirmationDialogService.Current.Show(ConfirmationType.Warning, "WSDL Document not found", "Please refresh the service URL in the reference tab");
                 return;
             }
 
@@ -860,7 +860,7 @@ namespace Renravel.UI.View.ServiceProcess
         {
             if (string.IsNullOrEmpty(SelectedServiceAddress.Content))
             {
-                ConfirmationDialogService.Current.Show(ConfirmationType.Warn, "WSDL Document not found", "Please refresh the service URL in the reference tab");
+                ConfirmationDialogService.Current.Show(ConfirmationType.Warning, "WSDL Document not found", "Please refresh the service URL in the reference tab");
                 return;
             }
 
@@ -1184,7 +1184,7 @@ namespace Renravel.UI.View.ServiceProcess
             if (generationResult != null && generationResult.GeneratedDataTransferMap.IsNotEmpty())
             {
                 var dataTransferNames = generationResult.GeneratedDataTransferMap.Keys.Select(dataTransfer => dataTransfer.Name).ToList();
-                ConfirmationDialogService.Current.Show(ConfirmationType.Warn, "The following Data Contracts were auto-generated", dataTransferNames, null, false);
+                ConfirmationDialogService.Current.Show(ConfirmationType.Warning, "The following Data Contracts were auto-generated", dataTransferNames, null, false);
             }
         }
 
@@ -1209,7 +1209,7 @@ namespace Renravel.UI.View.ServiceProcess
                 {
                     messages.AddRange(generationResult.Warnings);
                 }
-                ConfirmationDialogService.Current.Show(ConfirmationType.Warn, "The following Data Contract errors were detected", messages, null, false);
+                ConfirmationDialogService.Current.Show(ConfirmationType.Warning, "The following Data Contract errors were detected", messages, null, false);
             }
         }
         #endregion

@@ -226,13 +226,13 @@ namespace Renravel.UI.View.ServiceReferenceEditor
 		{
 			// Deletion asks for confirmation when the project is local or the address has pending
 			// version-control changes. The dialog text explains which of the two cases applies.
-			var isModified = MiriRa.Project.ProjectLocationService.Current.GetVersionControlStatusInfo(MiriRa.Project.ProjectDefinition.Current, serviceAddress).VersionControlStatus.HasFlag(Dal.Interface.VersionControlStatus.Modified);
-			if ((MiriRa.Project.ProjectDefinition.Current.LocationDco.LocationType == Renravel.Common.Configuration.LocationType.Local) || isModified)
+			var isModified = MiriRa.Project.ProjectLocationService.Current.GetVersionControlStatusInfo(MiriRa.Project.ProjectDefinition.Current, serviceAddress).VersionControlStatus.HasFlag(Dal.Interface.VersionControlStatus.Pending);
+			if ((MiriRa.Project.ProjectDefinition.Current.LocationDco.LocationType == Renravel.Common.Configuration.LocationType.LocalFileSystem) || isModified)
 			{
 				Infrastructure.Navigation.ConfirmationDialogService.Current.Show(ConfirmationType.DeleteCancel,
 					"Are you sure you want to delete this service address?",
 					isModified ? "This service address has pending changes which will be lost." : "Deleting a service address in a local project cannot be undone.",
-					confirmationResult => { if (confirmationResult.ConfirmationResultType == ConfirmationResultType.DeleteAction) { this.ExecuteAddReferenceCommandImplementation(serviceAddress); } });
+					confirmationResult => { if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Confirm) { this.ExecuteAddReferenceCommandImplementation(serviceAddress); } });
 
 			}
 			else

@@ -633,7 +633,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
             if (IsDuplicateNameDetected())
             {
                 ConfirmationDialogService.Current.Show(
-                    ConfirmationType.Error,
+                    ConfirmationType.Ok,
                     String.Format("A Web Service named {0} already exists.", ModelDefinition.Name),
                     "Enter a unique name and try again.");
                 return;
@@ -643,7 +643,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
             if (ModelDefinition.Name == LibraryDefinition.Name)
             {
                 ConfirmationDialogService.Current.Show(
-                    ConfirmationType.Error,
+                    ConfirmationType.Ok,
                     String.Format("A Web Service cannot be named the same as the Project ({0}).", ModelDefinition.Name),
                     "Enter a different name and try again.");
                 return;

@@ -224,9 +224,9 @@ namespace Renravel.UI.View.ServiceReferenceEditor
                 ProjectLocationService.Current.GetVersionControlStatusInfo(ProjectDefinition.Current,
                     serviceProcessDefinition);
 
-            bool hasPendingChanges = projectVersioningInfo.VersionControlStatus.HasFlag(VersionControlStatus.Changed);
+            bool hasPendingChanges = projectVersioningInfo.VersionControlStatus.HasFlag(VersionControlStatus.Pending);
 
-            if (ProjectDefinition.Current.LocationDco.LocationType == Renravel.Common.Configuration.LocationType.Local ||
+            if (ProjectDefinition.Current.LocationDco.LocationType == Renravel.Common.Configuration.LocationType.LocalFileSystem ||
                 hasPendingChanges)
                 ConfirmationDialogService.Current.Show(Infrastructure.UserInterface.ConfirmationType.YesNo,
                     "Are you sure you want to delete this behavior?",
@@ -236,7 +236,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
                     confirmationResult =>
                     {
                         if (confirmationResult.ConfirmationResultType ==
-                            ConfirmationResultType.Yes)
+                            ConfirmationResultType.Confirm)
                         {
                             // The confirmation callback may not run on the UI thread, so the
                             // delete is marshalled through the Dispatcher.

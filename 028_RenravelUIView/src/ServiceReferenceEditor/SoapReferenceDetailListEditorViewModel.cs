@@ -46,7 +46,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
 				}
 				else
 				{
-					ConfirmationDialogService.Current.Show(ConfirmationType.OK, "No api changes found.",
+					ConfirmationDialogService.Current.Show(ConfirmationType.Ok, "No api changes found.",
 						"Please confirm service address URI is correct if changes were expected.");
 				}
 			}

@@ -1866,7 +1866,7 @@ namespace Renravel.UI.View.Settings
             get
             {
                 // Any location other than a local drive counts as version control.
-                var result = !(ProjectDefinition.Current.ProjectDco.LocationDco.LocationType == LocationType.LocalDrive);
+                var result = !(ProjectDefinition.Current.ProjectDco.LocationDco.LocationType == LocationType.LocalFileSystem);
                 return result;
             }
         }
@@ -2034,7 +2034,7 @@ namespace Renravel.UI.View.Settings
                     if (!ProjectLocationService.Current.IsLatestVersion(ProjectDefinition.Current))
                     {
                         ConfirmationDialogService.Current.Show(
-                            ConfirmationType.OK,
+                            ConfirmationType.Ok,
                                 "The project settings cannot be updated.",
                                 "The project is not the latest version. Sync this project and try again.");
                     }
@@ -2054,7 +2054,7 @@ namespace Renravel.UI.View.Settings
                             if (ProjectLocationService.Current.GetVersionControlStatusInfo(ProjectDefinition.Current, allViews).Values.ToList().Any(versionControlStatusInfo => !versionControlStatusInfo.VersionControlStatus.IsAvailableForCheckout()))
                             {
                                 ConfirmationDialogService.Current.Show(
-                                        ConfirmationType.OK,
+                                        ConfirmationType.Ok,
                                         "View element level security cannot be updated.",
                                         "There are views or element packs with pending changes in the project.");
                             }
@@ -2120,7 +2120,7 @@ namespace Renravel.UI.View.Settings
                     if (!wasUpdated)
                     {
                         ConfirmationDialogService.Current.Show(
-                            ConfirmationType.OK,
+                            ConfirmationType.Ok,
                             "The project settings cannot be updated.",
                             "Updating the project failed.");
                     }
@@ -2168,7 +2168,7 @@ namespace Renravel.UI.View.Settings
                     if (!projectWasUpdated)
                     {
                         ConfirmationDialogService.Current.Show(
-                            ConfirmationType.OK,
+                            ConfirmationType.Ok,
                             "The project settings cannot be updated.",
                             "Updating the project failed.");
                     }
@@ -2290,7 +2290,7 @@ namespace Renravel.UI.View.Settings
         /// <param name="confirmationResult">The confirmation result.</param>
         protected void HandlePurgeConfirmationResult(ConfirmationResult confirmationResult)
         {
-            if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Yes)
+            if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Confirm)
             {
                 using (Infrastructure.UserInterface.WaitCursor.StartWait())
                 {
@@ -2327,7 +2327,7 @@ namespace Renravel.UI.View.Settings
         /// <param name="confirmationResult">The confirmation result.</param>
         protected void HandlePurgeLogConfirmationResult(ConfirmationResult confirmationResult)
         {
-            if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Yes)
+            if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Confirm)
             {
                 using (Infrastructure.UserInterface.WaitCursor.StartWait())
                 {
@@ -2343,7 +2343,7 @@ namespace Renravel.UI.View.Settings
                     catch (IOException)
                     {
                         ConfirmationDialogService.Current.Show(
-                            ConfirmationType.OK,
+                            ConfirmationType.Ok,
                             "The trace log cannot be purged at his time.",
                             "The log file is currently in use.");
                     }
@@ -2427,7 +2427,7 @@ namespace Renravel.UI.View.Settings
                     // A non-success status shows a dialog but does not throw. The caller then
                     // still stamps the timestamp and commits whatever the licence file holds.
                     ConfirmationDialogService.Current.Show(
-                    ConfirmationType.OK,
+                    ConfirmationType.Ok,
                     "Unable to extend trial license at this time.",
                     "Extending Trial License failed.");
                 }
@@ -2441,7 +2441,7 @@ namespace Renravel.UI.View.Settings
         private static void HandleExtendTrialLicenseFailure(Exception exception)
         {
             ConfirmationDialogService.Current.Show(
-                ConfirmationType.OK,
+                ConfirmationType.Ok,
                 "Unable to extend trial license at this time.",
                 "Extending Trial License failed: " + exception.Message);
             // Pairs with the StartWait in ExtendTrialLicenseConfirmationResult, so the cursor is
@@ -2553,7 +2553,7 @@ namespace Renravel.UI.View.Settings
             else
             {
                 ConfirmationDialogService.Current.Show(
-                    ConfirmationType.OK,
+                    ConfirmationType.Ok,
                     "Unable to activate VelroLor at this time.",
                     "Activate VelroLor failed.");
             }
@@ -2587,7 +2587,7 @@ namespace Renravel.UI.View.Settings
                 else
                 {
                     ConfirmationDialogService.Current.Show(
-                        ConfirmationType.OK,
+                        ConfirmationType.Ok,
                         "Unable to reregister VelroLor at this time.",
                         "Reregister VelroLor failed.");
                 }
@@ -2608,7 +2608,7 @@ namespace Renravel.UI.View.Settings
             if (reply.Status != IPStatus.Success)
             {
                 ConfirmationDialogService.Current.Show(
-                    ConfirmationType.OK,
+                    ConfirmationType.Ok,
                     "Unable to establish internet connection.",
                     "Internet connection failed.");
                 return false;
@@ -3227,7 +3227,7 @@ namespace Renravel.UI.View.Settings
         /// <param name="result">The result.</param>
         private void HandleViewElementSecurityChanged(ConfirmationResult result)
         {
-            if (result.ConfirmationResultType == ConfirmationResultType.Yes)
+            if (result.ConfirmationResultType == ConfirmationResultType.Confirm)
             {
                 PerformCommitChanges();
             }
@@ -3243,11 +3243,11 @@ namespace Renravel.UI.View.Settings
             // closes. Cancel does nothing and stays on this view.
             switch (result.ConfirmationResultType)
             {
-                case ConfirmationResultType.Yes:
+                case ConfirmationResultType.Confirm:
                     ExecuteOkCommand();
                     ModelNavigationService.Current.Navigate(processToNavigate, OperatingContext);
                     break;
-                case ConfirmationResultType.No:
+                case ConfirmationResultType.Discard:
                     ExecuteCancelCommand();
                     ModelNavigationService.Current.Navigate(processToNavigate, OperatingContext);
                     break;
@@ -3264,11 +3264,11 @@ namespace Renravel.UI.View.Settings
             // navigation.
             switch (result.ConfirmationResultType)
             {
-                case ConfirmationResultType.Yes:
+                case ConfirmationResultType.Confirm:
                     ExecuteOkCommand();
                     ModelNavigationService.Current.Navigate(processToNavigate.Owner, OperatingContext);
                     break;
-                case ConfirmationResultType.No:
+                case ConfirmationResultType.Discard:
                     ExecuteCancelCommand();
                     ModelNavigationService.Current.Navigate(processToNavigate.Owner, OperatingContext);
                     break;
@@ -3431,7 +3431,7 @@ namespace Renravel.UI.View.Settings
         /// <param name="result">The result.</param>
         private void ExtendTrialLicenseConfirmationResult(ConfirmationResult result)
         {
-            if (result.ConfirmationResultType == ConfirmationResultType.Yes)
+            if (result.ConfirmationResultType == ConfirmationResultType.Confirm)
             {
                 Infrastructure.UserInterface.WaitCursor.StartWait();
                 // Runs the request off the UI thread. The commit runs on success, and the failure
@@ -3602,7 +3602,7 @@ namespace Renravel.UI.View.Settings
             if (isUpdated)
             {
                 ConfirmationDialogService.Current.Show(
-                                    ConfirmationType.YesNoCancel,
+                                    ConfirmationType.ConfirmDiscardCancel,
                                     "Would you like to save before viewing the process?",
                                     "The settings view will be closed.",
                                     HandleProcessNavigationResult);
@@ -3625,7 +3625,7 @@ namespace Renravel.UI.View.Settings
             if (isUpdated)
             {
                 ConfirmationDialogService.Current.Show(
-                                    ConfirmationType.YesNoCancel,
+                                    ConfirmationType.ConfirmDiscardCancel,
                                     "Would you like to save before viewing the entity?",
                                     "The settings view will be closed.",
                                     HandleEntityNavigationResult);

@@ -578,7 +578,7 @@ namespace Renravel.UI.View.Shell
 
         public void ExecuteNavigateToEntityInheritanceDiagramCommand()
         {
-            var navigationParameters = new InheritanceDiagramNavigationParameters(ModelType.EntityDefinition);
+            var navigationParameters = new InheritanceDiagramNavigationParameters(ModelType.Entity);
             NavigationService.Current.NavigateTo<InheritanceDiagramNavigationParameters, IInheritanceDiagramViewModel>(RegionNames.PrimaryWorkSpace, navigationParameters);
         }
 
@@ -692,7 +692,7 @@ namespace Renravel.UI.View.Shell
             {
                 // A project counts as under version control only when it has a location of type
                 // VersionControl. A missing location counts as not under version control.
-                IsProjectUnderVersionControl = project.LocationDco != null && project.LocationDco.LocationType == LocationType.VersionControl;
+                IsProjectUnderVersionControl = project.LocationDco != null && project.LocationDco.LocationType == LocationType.TeamFoundationServer;
             }
             else
             {
@@ -919,7 +919,7 @@ namespace Renravel.UI.View.Shell
                 m_DispatcherFrame = new DispatcherFrame(true);
                 ConfirmationDialogService.Current.Show(ConfirmationType.YesNo, "Discard empty categories?", "One or more categories are empty and will be discarded.", confirmationResult =>
                 {
-                    discard = confirmationResult.ConfirmationResultType == ConfirmationResultType.Yes;
+                    discard = confirmationResult.ConfirmationResultType == ConfirmationResultType.Confirm;
                     m_DispatcherFrame.Continue = false;
                 });
                 Dispatcher.PushFrame(m_DispatcherFrame);
@@ -931,7 +931,7 @@ namespace Renravel.UI.View.Shell
         {
             // A missing version control system still leaves the location usable. Any other
             // availability state marks it unavailable.
-            IsLocationAvailable = o.Availability == LocationAvailability.Available || o.Availability == LocationAvailability.VersionControlMissing;
+            IsLocationAvailable = o.Availability == LocationAvailability.Online || o.Availability == LocationAvailability.VersionControlMissing;
         }
         
         private void HandleProjectLoadedEvent(ProjectLoadedEventData o)

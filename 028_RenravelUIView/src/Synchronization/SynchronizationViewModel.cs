@@ -392,7 +392,7 @@ namespace Renravel.UI.View.Synchronization
         protected void HandleUndoChangesResult(ConfirmationResult confirmationResult)
         {
             // Cancel leaves the list and the project unchanged.
-            if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Ok)
+            if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Confirm)
             {
                 using (WaitCursor.StartWait())
                 {
@@ -517,7 +517,7 @@ namespace Renravel.UI.View.Synchronization
 
                     // A view batch whose owner view was removed is dropped, while other batch
                     // types still show when their owner was removed.
-                    if (editedComponent != null && (batchChangeDco.BatchType != BatchType.View || editedComponent.ChangeType != ComponentChangeType.Removed))
+                    if (editedComponent != null && (batchChangeDco.BatchType != BatchType.View || editedComponent.ChangeType != ComponentChangeType.Delete))
                     {
                         var batchContainedModels = new List<PendingChangeViewItem>();
                         foreach (BatchFileDco fileDco in batchChangeDco.Files)
@@ -689,7 +689,7 @@ namespace Renravel.UI.View.Synchronization
                     var status = ProjectLocationService.Current.GetVersionControlStatusInfo(ProjectDefinition.Current, localChange);
                     // The local change log is checked in only when version control reports it as
                     // modified.
-                    if (status != null && status.VersionControlStatus.HasFlag(VersionControlStatus.Modified))
+                    if (status != null && status.VersionControlStatus.HasFlag(VersionControlStatus.Pending))
                     {
                         temporaryProjectData.Add(localChange);
                     }
@@ -721,7 +721,7 @@ namespace Renravel.UI.View.Synchronization
 
                     var localChange = ChangeHistoryService.Current.FindByChangeHistoryType(ChangeLogType.Local, OperatingContext, ProjectDefinition.Current.ImplementationLibrary.LibraryDco);
                     var status = ProjectLocationService.Current.GetVersionControlStatusInfo(ProjectDefinition.Current, localChange);
-                    if (status != null && status.VersionControlStatus.HasFlag(VersionControlStatus.Modified))
+                    if (status != null && status.VersionControlStatus.HasFlag(VersionControlStatus.Pending))
                     {
                         // The change log is added by its path, because this check-in works on file
                         // paths rather than components.
@@ -944,7 +944,7 @@ namespace Renravel.UI.View.Synchronization
                     {
                         string heading = $"Approved VelroLor version for {ProjectDefinition.Current.Group} {ProjectDefinition.Current.Name} is now {ProjectDefinition.Current.RenravelVersion}.";
                         string message = $"You are using version {MiriRa.Configuration.Settings.Current.RenravelVersion}, which may be unstable for this project.  It is recommended that you use the approved version.";
-                        ConfirmationDialogService.Current.Show(ConfirmationType.OkOnly, heading, message);
+                        ConfirmationDialogService.Current.Show(ConfirmationType.Ok, heading, message);
                     }
                 }
                 else
@@ -963,7 +963,7 @@ namespace Renravel.UI.View.Synchronization
         {
             // The undo only happens in HandleUndoChangesResult, and only when the user confirms
             // with OK.
-            ConfirmationDialogService.Current.Show(ConfirmationType.OkAndCancel, "Are you sure you want to undo your changes?", "The selected changes will be lost.", HandleUndoChangesResult);
+            ConfirmationDialogService.Current.Show(ConfirmationType.OkCancel, "Are you sure you want to undo your changes?", "The selected changes will be lost.", HandleUndoChangesResult);
         }
 
         /// <summary>

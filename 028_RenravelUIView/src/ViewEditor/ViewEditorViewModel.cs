@@ -554,19 +554,19 @@ namespace Renravel.UI.View.ViewEditor
         {
             if (ViewDefinitionService.Current.IsDuplicateName(ViewDefinition, OperatingContext))
             {
-                ConfirmationDialogService.Current.Show(ConfirmationType.Error, $"A View named {ViewDefinition.DisplayName} already exists.", "Enter a unique name and try again.");
+                ConfirmationDialogService.Current.Show(ConfirmationType.Ok, $"A View named {ViewDefinition.DisplayName} already exists.", "Enter a unique name and try again.");
                 return false;
             }
 
             if (ViewDefinition.DisplayName == LibraryDefinition.Name)
             {
-                ConfirmationDialogService.Current.Show(ConfirmationType.Error, $"A View cannot be named the same as the Project ({ViewDefinition.DisplayName}).", "Enter a different name and try again.");
+                ConfirmationDialogService.Current.Show(ConfirmationType.Ok, $"A View cannot be named the same as the Project ({ViewDefinition.DisplayName}).", "Enter a different name and try again.");
                 return false;
             }
 
             if (ViewElementPackDefinitionService.Current.IsDuplicateName(ViewDefinition, OperatingContext))
             {
-                ConfirmationDialogService.Current.Show(ConfirmationType.Error, $"A View cannot be named {ViewDefinition.DisplayName} since there is an Element Pack named the same.", "Enter a unique name and try again.");
+                ConfirmationDialogService.Current.Show(ConfirmationType.Ok, $"A View cannot be named {ViewDefinition.DisplayName} since there is an Element Pack named the same.", "Enter a unique name and try again.");
                 return false;
             }
 

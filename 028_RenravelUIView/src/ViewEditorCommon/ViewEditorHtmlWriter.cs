@@ -256,7 +256,7 @@ namespace Renravel.UI.View.ViewEditorCommon
         private static bool GenerateMinifiedFilesDifferently(ThemeResource o, bool s)
         {
             // s is inverted: passing true selects CSS files that are not minified.
-            return o.ThemeResourceType == Dal.Interface.DataCarrier.ThemeResourceType.CSS_FILE && o.IsMinifiedResource == !s;
+            return o.ThemeResourceType == Dal.Interface.DataCarrier.ThemeResourceType.Style && o.IsMinifiedResource == !s;
         }
         #endregion
     }

@@ -467,7 +467,7 @@ namespace Renravel.UI.View.ViewEditorCommon
 
         public override string Title => this.EditableComponent.Name;
 
-        public bool IsElementPack => this.ViewElementContainerDefinition.ModelType == ModelType.ElementPack;
+        public bool IsElementPack => this.ViewElementContainerDefinition.ModelType == ModelType.ViewElementPack;
 
         public bool HasInitialPreviewLoaded
         {
@@ -1617,9 +1617,9 @@ namespace Renravel.UI.View.ViewEditorCommon
                     bool hasPendingChanges = ProjectLocationService.Current.GetVersionControlStatusInfo(
                         this.ProjectDefinition,
                         o.ProcessDefinition)
-                        .VersionControlStatus.HasFlag(VersionControlStatus.PendingChanges);
+                        .VersionControlStatus.HasFlag(VersionControlStatus.Pending);
 
-                    if (this.ProjectDefinition.LocationDco.LocationType == LocationType.Local || hasPendingChanges)
+                    if (this.ProjectDefinition.LocationDco.LocationType == LocationType.LocalFileSystem || hasPendingChanges)
                     {
                         ConfirmationDialogService.Current.Show(
                             ConfirmationType.Warning,
@@ -1627,7 +1627,7 @@ namespace Renravel.UI.View.ViewEditorCommon
                             hasPendingChanges ? "This behavior has pending changes which will be lost." : "Deleting a behavior in a local project cannot be undone.",
                             confirmationResult =>
                             {
-                                if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Yes)
+                                if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Confirm)
                                 {
                                     this.PerformDeleteBehavior(o);
                                 }

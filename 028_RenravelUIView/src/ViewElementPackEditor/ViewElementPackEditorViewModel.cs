@@ -536,7 +536,7 @@ namespace Renravel.UI.View.ViewElementPackEditor
             var duplicateName = ViewElementPackDefinitionService.Current.IsDuplicateName(ViewElementPackDefinition, OperatingContext);
             if (duplicateName)
             {
-                ConfirmationDialogService.Current.Show(ConfirmationType.Error,
+                ConfirmationDialogService.Current.Show(ConfirmationType.Ok,
                     "An Element Pack named " + ViewElementPackDefinition.DisplayName + " already exists.",
                     "Enter a unique name and try again.");
                 return false;
@@ -544,7 +544,7 @@ namespace Renravel.UI.View.ViewElementPackEditor
             //check that the element pack name is not the same as the project name
             if (ViewElementPackDefinition.DisplayName == LibraryDefinition.Name)
             {
-                ConfirmationDialogService.Current.Show(ConfirmationType.Error,
+                ConfirmationDialogService.Current.Show(ConfirmationType.Ok,
                     "An Element Pack cannot be named the same as the Project (" +
                     ViewElementPackDefinition.DisplayName + ").",
                     "Enter a different name and try again.");
@@ -553,7 +553,7 @@ namespace Renravel.UI.View.ViewElementPackEditor
             //Element packs cannot have the same name as views (due to ArrangeAll).
             if (ViewDefinitionService.Current.IsDuplicateName(ViewElementPackDefinition.DisplayName, LibraryDefinition, OperatingContext))
             {
-                ConfirmationDialogService.Current.Show(ConfirmationType.Error, 
+                ConfirmationDialogService.Current.Show(ConfirmationType.Ok, 
                     string.Format("An View named {0} already exists.", ViewElementPackDefinition.DisplayName),
                     "Enter a unique name and try again.");
                 return false;

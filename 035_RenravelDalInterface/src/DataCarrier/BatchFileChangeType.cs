@@ -10,12 +10,6 @@ namespace Renravel.Dal.Interface.DataCarrier
 
         Delete,
 
-        Edit,
-
-        // Names the callers use.
-        Added = Add,
-        Deleted = Delete,
-        Modified = Edit,
-        Updated = Edit,
+        Edit
     }
 }

@@ -26,8 +26,6 @@ namespace Renravel.Dal.Interface.DataCarrier
         [FriendlyName("Project")] ProjectLibrary,
 
         [FriendlyName("Refactor")] Refactoring,
-
-        // Names the callers use.
         CategoryIcon,
         Created,
         Dependency,
@@ -45,6 +43,5 @@ namespace Renravel.Dal.Interface.DataCarrier
         SelectedLibraryNormal,
         UpdateDependencies,
         View,
-        Merged = Merge,
     }
 }

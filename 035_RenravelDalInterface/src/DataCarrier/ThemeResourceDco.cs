@@ -44,7 +44,7 @@ namespace Renravel.Dal.Interface.DataCarrier
             {
                 // With no explicit extension, icons default to "png" and every other resource type
                 // to "css".
-                return this.extension ?? (this.ThemeResourceType == ThemeResourceType.Icon ? "png" : "css");
+                return this.extension ?? (this.ThemeResourceType == ThemeResourceType.Image ? "png" : "css");
             }
 
             private set

@@ -9,14 +9,5 @@ namespace Renravel.Dal.Interface.DataCarrier
         Image,
         Style,
         Other,
-
-        // Names the callers use.
-        CSS_FILE = Style,
-        Icon = Image,
-        Resource = Image,
-        StyleSheet = Style,
-        Stylesheet = Style,
-        ThemeCss = Style,
-        UnSupported = Other,
     }
 }

@@ -138,7 +138,7 @@ namespace Renravel.DataManagement.Common.View.DataEditor
 		{
 			get
 			{
-				return this.VersionControlStatusInfo != null && this.VersionControlStatusInfo.VersionControlStatus.HasFlag(VersionControlStatus.CheckedOutMe);
+				return this.VersionControlStatusInfo != null && this.VersionControlStatusInfo.VersionControlStatus.HasFlag(VersionControlStatus.CheckedOutToCurrentUser);
 			}
 		}
 
@@ -155,9 +155,9 @@ namespace Renravel.DataManagement.Common.View.DataEditor
 				// when the entity is behind the latest merged version and the status saved before
 				// that state was reached did not include a check-out by the current user.
 				return this.ModelDefinition.LibraryDefinition.IsReadOnly
-				       || this.VersionControlStatusInfo.VersionControlStatus.HasFlag(VersionControlStatus.CheckedOutOther)
-				       || (this.VersionControlStatusInfo.VersionControlStatus.HasFlag(VersionControlStatus.NotLatestMergedUnchanged)
-				           && !this.versionControlStatus.HasFlag(VersionControlStatus.CheckedOutMe));
+				       || this.VersionControlStatusInfo.VersionControlStatus.HasFlag(VersionControlStatus.Unavailable)
+				       || (this.VersionControlStatusInfo.VersionControlStatus.HasFlag(VersionControlStatus.LaterVersionExists)
+				           && !this.versionControlStatus.HasFlag(VersionControlStatus.CheckedOutToCurrentUser));
 			}
 		}
 
@@ -279,7 +279,7 @@ namespace Renravel.DataManagement.Common.View.DataEditor
 			{
 				// Keep the last status that was not behind the latest version. IsLocked reads this
 				// saved value to tell whether the current user already held the check-out.
-				if (!this.VersionControlStatusInfo.VersionControlStatus.HasFlag(VersionControlStatus.NotLatestMergedUnchanged))
+				if (!this.VersionControlStatusInfo.VersionControlStatus.HasFlag(VersionControlStatus.LaterVersionExists))
 				{
 					this.versionControlStatus = this.VersionControlStatusInfo.VersionControlStatus;
 				}
@@ -315,7 +315,7 @@ namespace Renravel.DataManagement.Common.View.DataEditor
 					// checked out the entity meanwhile. A check-out is tried only when the entity
 					// is still checked in.
 					if (!this.VersionControlStatusInfo.VersionControlStatus.IsChangeAllowed()
-					    && this.VersionControlStatusInfo.VersionControlStatus.HasFlag(VersionControlStatus.CheckedIn))
+					    && this.VersionControlStatusInfo.VersionControlStatus.HasFlag(VersionControlStatus.Available))
 					{
 						// An entity that is not at the latest version is not checked out. The user
 						// is told to sync, and the editor turns read-only.
@@ -675,7 +675,7 @@ namespace Renravel.DataManagement.Common.View.DataEditor
 					{
 						// The status is read again after the check-out, so an entity that has just
 						// been checked out is edited in this same pass.
-						if (this.GetVersionControlStatus(entity).VersionControlStatus.HasFlag(VersionControlStatus.CheckedIn))
+						if (this.GetVersionControlStatus(entity).VersionControlStatus.HasFlag(VersionControlStatus.Available))
 						{
 							LibraryDefinitionService.Current.CheckOut(entity, ProjectDefinition.Current);
 						}
@@ -814,7 +814,7 @@ namespace Renravel.DataManagement.Common.View.DataEditor
 					var parentStatus = this.GetVersionControlStatus(this.ParentDataEntry.Owner);
 
 					// If necessary, perform a check-out of the parent for the most recent version.
-					if (parentStatus.VersionControlStatus.HasFlag(VersionControlStatus.CheckedIn) && !parentStatus.LaterVersionExists)
+					if (parentStatus.VersionControlStatus.HasFlag(VersionControlStatus.Available) && !parentStatus.LaterVersionExists)
 					{
 						using (WaitCursor.StartWait())
 						{

@@ -150,7 +150,7 @@ namespace Renravel.DataManagement.Common.View.DatabaseSettingsView
 
         void OnConfirmRegenerateDatabaseResult(ConfirmationResult result)
         {
-            if (result.ConfirmationResultType == ConfirmationResultType.Yes)
+            if (result.ConfirmationResultType == ConfirmationResultType.Confirm)
             {
                 var projectDefinition = ProjectDefinition.Current;
 
@@ -173,7 +173,7 @@ namespace Renravel.DataManagement.Common.View.DatabaseSettingsView
             // Offline source control stops the update before any confirmation prompt is shown.
             if (ProjectLocationService.Current.GetVersionControlConnectionStatus(ProjectDefinition.Current) == LocationAvailability.Offline)
             {
-                ConfirmationDialogService.Current.Show(ConfirmationType.OK, "Update Database for a project in source control cannot be performed while Offline.", "To Update Database, please reconnect to source control.");
+                ConfirmationDialogService.Current.Show(ConfirmationType.Ok, "Update Database for a project in source control cannot be performed while Offline.", "To Update Database, please reconnect to source control.");
                 return;
             }
 

@@ -20,8 +20,6 @@ namespace VelroLor.DataMaintenance.Interface
         EventRegistration,
         Timestamp,
         ALDENORFile,
-        SecuredText,
-        String = Text,
-        Int32 = Integer
+        SecuredText
     }
 }

@@ -10,11 +10,6 @@ namespace Renravel.Build
         Information,
         Begin,
         End,
-
-        // Names the studio uses.
-        Progress = Information,
-        Start = Begin,
-        Complete = End,
     }
 
     /// <summary>
@@ -28,11 +23,5 @@ namespace Renravel.Build
         BuildingProject,
         DeployingWebsite,
         Complete,
-
-        // Names the studio uses.
-        GenerateIl = GeneratingIl,
-        CompileModelIl = CompilingIl,
-        BuildProject = BuildingProject,
-        DeployWebsite = DeployingWebsite,
     }
 }

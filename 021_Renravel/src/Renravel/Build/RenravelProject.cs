@@ -511,7 +511,7 @@ namespace Renravel.Build
         {
             // A null list stays null and is passed on as-is to the entity classification settings.
             if (uiEntities == null) return null;
-            var xVCoreLibrary = LibraryDefinitionService.Current.RetrieveLibraries().FirstOrDefault(library => library.LibraryType == Renravel.Dal.Interface.DataCarrier.Project.LibraryType.Standard);
+            var xVCoreLibrary = LibraryDefinitionService.Current.RetrieveLibraries().FirstOrDefault(library => library.LibraryType == Renravel.Dal.Interface.DataCarrier.Project.LibraryType.Library);
             // With no standard library present, the names pass through unchanged.
             if (xVCoreLibrary == null) return uiEntities;
 
@@ -1225,7 +1225,7 @@ namespace Renravel.Build
         private void BuildServiceOnBuildError(object sender, BuildServiceErrorEventArgs buildServiceErrorEventArgs)
         {
             // Behavior models are labelled "Behavior". Every other model type uses its enum name.
-            var category = buildServiceErrorEventArgs.ModelDefinition.ModelType == Common.ModelType.Behavior ? "Behavior" : Convert.ToString(buildServiceErrorEventArgs.ModelDefinition.ModelType);
+            var category = buildServiceErrorEventArgs.ModelDefinition.ModelType == Common.ModelType.Process ? "Behavior" : Convert.ToString(buildServiceErrorEventArgs.ModelDefinition.ModelType);
             var renravelErrorDetail = new RenravelErrorDetail()
             {
                 Category = category,

@@ -210,18 +210,18 @@ public class ExternalReferenceBehaviorListEditorViewModel : ModelEditorComponent
         // The version-control lock status is read per behavior, independent of the reference
         // editor's own lock.
         var isLocked = ProjectLocationService.Current.GetVersionControlStatusInfo(ProjectDefinition.Current, independentExternalServiceDefinition).VersionControlStatus
-                .HasFlag(Dal.Interface.VersionControlStatus.LockedByUser);
+                .HasFlag(Dal.Interface.VersionControlStatus.CheckedOutToCurrentUser);
 
         // Local projects and behaviors locked by the user ask for confirmation first; the message
         // warns of lost pending changes when locked, otherwise that a local delete cannot be
         // undone.
-        if (ProjectDefinition.Current.LocationDco.LocationType == LocationType.Local || isLocked)
+        if (ProjectDefinition.Current.LocationDco.LocationType == LocationType.LocalFileSystem || isLocked)
         {
             ConfirmationDialogService.Current.Show(ConfirmationType.YesNo, $"Are you sure you want to delete this external behavior?", isLocked
                 ? "This behavior has pending changes which will be lost."
                 : "Deleting a behavior in a local project cannot be undone.",
                 confirmationResult => {
-                    if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Yes)
+                    if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Confirm)
                         Dispatcher.ExecAction(() => InitiateDeletionRefactoring(independentExternalServiceDefinition));
                 });
         }

@@ -309,18 +309,18 @@ namespace Renravel.UI.View.ExternalReferenceEditor.ReferenceDetailEditor
             if (IsConflictingReference(filePath))
             {
                ConfirmationDialogService.Current.Show(
-                  ConfirmationType.YesNoCancel,
+                  ConfirmationType.ConfirmDiscardCancel,
                   "A resource/dependency with the same name already exists.",
                   "Do you want to update the existing resource/dependency with the new one?",
                   confirmationResult =>
                   {
                      switch (confirmationResult.ConfirmationResultType)
                      {
-                        case ConfirmationResultType.Yes:
+                        case ConfirmationResultType.Confirm:
                            AddDependency(filePath, true);
                            break;
 
-                        case ConfirmationResultType.No:
+                        case ConfirmationResultType.Discard:
                            AddDependency(filePath, false);
                            break;
                      }
@@ -353,7 +353,7 @@ namespace Renravel.UI.View.ExternalReferenceEditor.ReferenceDetailEditor
                   var message = $"The resource is currently being used by {externalReferenceDefinition.Name}.";
 
                   ConfirmationDialogService.Current.Show(
-                      ConfirmationType.ConfirmationCancel,
+                      ConfirmationType.ConfirmCancel,
                       "A resource with the same name already exists.",
                       message);
 
@@ -361,18 +361,18 @@ namespace Renravel.UI.View.ExternalReferenceEditor.ReferenceDetailEditor
                }
 
                ConfirmationDialogService.Current.Show(
-                    ConfirmationType.YesNoCancel,
+                    ConfirmationType.ConfirmDiscardCancel,
                     "A dependency with the same name already exists.",
                     "Do you want to update the existing dependency with the new one?",
                     confirmationResult =>
                     {
                        switch (confirmationResult.ConfirmationResultType)
                        {
-                          case ConfirmationResultType.Yes:
+                          case ConfirmationResultType.Confirm:
                              UpdateExternalReference(filePath, true);
                              break;
 
-                          case ConfirmationResultType.No:
+                          case ConfirmationResultType.Discard:
                              UpdateExternalReference(filePath, false);
                              break;
                        }
@@ -417,7 +417,7 @@ namespace Renravel.UI.View.ExternalReferenceEditor.ReferenceDetailEditor
                $"External Reference usages may need to be updated",
                confirmationResult =>
                {
-                  if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Yes)
+                  if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Confirm)
                   {
                      DeleteResource(selectedDependency.Reference, OnDependencyDeletionCompleted);
                   }
@@ -445,7 +445,7 @@ namespace Renravel.UI.View.ExternalReferenceEditor.ReferenceDetailEditor
             $"External Reference usages may need to be updated",
             confirmationResult =>
             {
-               if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Yes)
+               if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Confirm)
                {
                   DeleteResource(Reference, OnReferenceDeletionCompleted);
                }
@@ -472,7 +472,7 @@ namespace Renravel.UI.View.ExternalReferenceEditor.ReferenceDetailEditor
                   $"Do you want to replace {selectedDependency.Reference.Name} with {fileName}?",
                   confirmationResult =>
                   {
-                     if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Yes)
+                     if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Confirm)
                      {
                         UpdateExternalReference(filePath, fileName, selectedDependency);
                      }
@@ -499,7 +499,7 @@ namespace Renravel.UI.View.ExternalReferenceEditor.ReferenceDetailEditor
                   $"Do you want to replace {ReferenceName} with {fileName}?",
                   confirmationResult =>
                   {
-                     if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Yes)
+                     if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Confirm)
                      {
                         UpdateExternalReference(filePath, fileName);
                      }
@@ -521,7 +521,7 @@ namespace Renravel.UI.View.ExternalReferenceEditor.ReferenceDetailEditor
 
          // Status is a flag set, so CheckedOut may be combined with other states and still adds
          // the warning.
-         if (versionControlStatus.VersionControlStatus.HasFlag(VersionControlStatus.CheckedOut))
+         if (versionControlStatus.VersionControlStatus.HasFlag(VersionControlStatus.CheckedOutToCurrentUser))
          {
             message.Add("Pending changes on the resource will be undone");
          }
@@ -600,7 +600,7 @@ namespace Renravel.UI.View.ExternalReferenceEditor.ReferenceDetailEditor
                                break;
                             }
 
-                         case ConfirmationResultType.Yes:
+                         case ConfirmationResultType.Confirm:
                             {
                                using (WaitCursor.StartWait())
                                {
@@ -717,18 +717,18 @@ namespace Renravel.UI.View.ExternalReferenceEditor.ReferenceDetailEditor
             if (newReference != null)
             {
                ConfirmationDialogService.Current.Show(
-                  ConfirmationType.YesNoCancel,
+                  ConfirmationType.ConfirmDiscardCancel,
               $"{fileName} already exists.",
                   "Do you want to update the existing reference with the new one?",
                   confirmationResult =>
                   {
                      switch (confirmationResult.ConfirmationResultType)
                      {
-                        case ConfirmationResultType.Yes:
+                        case ConfirmationResultType.Confirm:
                            UpdateExternalReference(filePath, true, newReference);
                            break;
 
-                        case ConfirmationResultType.No:
+                        case ConfirmationResultType.Discard:
                            UpdateExternalReference(filePath, false, newReference);
                            break;
                      }
@@ -872,18 +872,18 @@ namespace Renravel.UI.View.ExternalReferenceEditor.ReferenceDetailEditor
             if (newReference != null)
             {
                ConfirmationDialogService.Current.Show(
-                  ConfirmationType.YesNoCancel,
+                  ConfirmationType.ConfirmDiscardCancel,
                   $"{fileName} already exists.",
                   "Do you want to update the existing dependency with the new one?",
                   confirmationResult =>
                   {
                      switch (confirmationResult.ConfirmationResultType)
                      {
-                        case ConfirmationResultType.Yes:
+                        case ConfirmationResultType.Confirm:
                            AddDependency(filePath, true, newReference);
                            break;
 
-                        case ConfirmationResultType.No:
+                        case ConfirmationResultType.Discard:
                            AddDependency(filePath, false, newReference);
                            break;
                      }

@@ -105,7 +105,7 @@ namespace Renravel.UI.View.ProcessEditor.Debugging
             if (m_ViewModel.IsDebuggingActive &&
                 DebuggerControlService.CurrentSession.BreakpointProcessDefinition.Id == m_ViewModel.Id)
             {
-                ConfirmationDialogService.Current.Show(ConfirmationType.OK, "Debugging in progress",
+                ConfirmationDialogService.Current.Show(ConfirmationType.Ok, "Debugging in progress",
                     "This behavior is currently being debugged and cannot be closed.");
                 return false;
             }

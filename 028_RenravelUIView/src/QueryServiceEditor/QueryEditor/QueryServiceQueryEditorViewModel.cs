@@ -92,7 +92,7 @@ namespace Renravel.UI.View.QueryServiceEditor.QueryEditor
             var properties = QueryServiceDefinitionService.Current.DetermineQueryResultPropertyNames(Query).AsNullSafe().ToList();
             if (properties.IsNullOrEmpty())
             {
-                ConfirmationDialogService.Current.Show(ConfirmationType.Info, "The properties cannot be updated.", "Unable to determine resulting properties from the query. Update the query and try again.");
+                ConfirmationDialogService.Current.Show(ConfirmationType.Information, "The properties cannot be updated.", "Unable to determine resulting properties from the query. Update the query and try again.");
                 return;
             }
 
@@ -101,7 +101,7 @@ namespace Renravel.UI.View.QueryServiceEditor.QueryEditor
             var duplicates = properties.DuplicatesBy(propertyName => propertyName);
             if (duplicates.IsNotEmpty())
             {
-                ConfirmationDialogService.Current.Show(ConfirmationType.Info, "The properties cannot be updated.", "Duplicate properties found in the query. Update the query and try again.");
+                ConfirmationDialogService.Current.Show(ConfirmationType.Information, "The properties cannot be updated.", "Duplicate properties found in the query. Update the query and try again.");
                 return;
             }
 
@@ -114,7 +114,7 @@ namespace Renravel.UI.View.QueryServiceEditor.QueryEditor
             // modified.
             SourceEditor.ChangeMonitor.RaiseChangeDetectedEvent();
 
-            ConfirmationDialogService.Current.Show(ConfirmationType.Info, "Review properties.", "Properties have been updated. Review and update the types.");
+            ConfirmationDialogService.Current.Show(ConfirmationType.Information, "Review properties.", "Properties have been updated. Review and update the types.");
         }
 
         private void UpdatePropertyDefinition(List<string> properties)
@@ -159,7 +159,7 @@ namespace Renravel.UI.View.QueryServiceEditor.QueryEditor
 
         private void ConfirmReplaceDataPropertiesCallback(ConfirmationResult confirmationResult)
         {
-            if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Yes)
+            if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Confirm)
             {
                 // Run through the dispatcher after the dialog callback rather than inside it.
                 Dispatcher.ExecAction(DoUpdateQueryProperties);

@@ -171,15 +171,10 @@ namespace Renravel.Common
         /// </summary>
         [Renravel.Common.Attribute.FriendlyName("External Reference Dll")]
         ExternalReferenceResourceDefinition = 1,
-
-        // Names the callers use.
         Collection,
         Default,
         Developer,
         Program,
-        [Renravel.Common.Attribute.FriendlyName("External Reference Dll")] ExternalReference = ExternalReferenceResourceDefinition,
-        [Renravel.Common.Attribute.FriendlyName("External Reference Dll")] ExternalReferenceResource = ExternalReferenceResourceDefinition,
-        [Renravel.Common.Attribute.FriendlyName("Service Address")] ServiceAddress = ServiceAddressDefinition,
     }
 
 
@@ -316,8 +311,6 @@ namespace Renravel.Common
         /// </summary>
         [Renravel.Common.Attribute.FriendlyName("Service Resource")]
         ServiceResource,
-
-        // Names the callers use.
         AccessRule,
         Acl,
         Action,
@@ -459,63 +452,6 @@ namespace Renravel.Common
         WebTask,
         Workflow,
         WorkflowDefinition,
-        [Renravel.Common.Attribute.FriendlyName("Behavior")] Behavior = Process,
-        [Renravel.Common.Attribute.FriendlyName("Behavior")] BusinessProcess = Process,
-        [Renravel.Common.Attribute.FriendlyName("Change Log")] ChangeHistory = ChangeLog,
-        [Renravel.Common.Attribute.FriendlyName("View Element Compatibility")] Compatibility = ViewElementCompatibility,
-        [Renravel.Common.Attribute.FriendlyName("Data Contract")] DataTransferDefinition = DataTransfer,
-        [Renravel.Common.Attribute.FriendlyName("Data Contract")] DataTransferModel = DataTransfer,
-        [Renravel.Common.Attribute.FriendlyName("Element Pack")] ElementPack = ViewElementPack,
-        [Renravel.Common.Attribute.FriendlyName("Element Pack")] Pack = ViewElementPack,
-        [Renravel.Common.Attribute.FriendlyName("Element Pack")] ViewDataElementPack = ViewElementPack,
-        [Renravel.Common.Attribute.FriendlyName("Entity")] EntityDefinition = Entity,
-        [Renravel.Common.Attribute.FriendlyName("Entity")] EntityModel = Entity,
-        [Renravel.Common.Attribute.FriendlyName("Entity")] EntityWriteModel = Entity,
-        [Renravel.Common.Attribute.FriendlyName("Entity")] IL = Entity,
-        [Renravel.Common.Attribute.FriendlyName("External Process")] ExternalProcessDefinition = ExternalProcess,
-        [Renravel.Common.Attribute.FriendlyName("External Process")] ExternalProcessModel = ExternalProcess,
-        [Renravel.Common.Attribute.FriendlyName("External Reference")] ExternalReferenceDefinition = ExternalReference,
-        [Renravel.Common.Attribute.FriendlyName("External Reference")] ExternalReferenceModel = ExternalReference,
-        [Renravel.Common.Attribute.FriendlyName("gRPC Process")] GrpcServiceProcessModel = GrpcServiceProcess,
-        [Renravel.Common.Attribute.FriendlyName("gRPC Service Reference")] GrpcServiceReferenceDefinition = GrpcServiceReference,
-        [Renravel.Common.Attribute.FriendlyName("gRPC Service Reference")] GrpcServiceReferenceModel = GrpcServiceReference,
-        [Renravel.Common.Attribute.FriendlyName("Locale")] LocaleModel = Locale,
-        [Renravel.Common.Attribute.FriendlyName("Behavior")] ProcessDefinition = Process,
-        [Renravel.Common.Attribute.FriendlyName("Behavior")] ProcessModel = Process,
-        [Renravel.Common.Attribute.FriendlyName("Behavior")] Step = Process,
-        [Renravel.Common.Attribute.FriendlyName("Query Service")] QueryServiceModel = QueryService,
-        [Renravel.Common.Attribute.FriendlyName("REST Process")] RestServiceProcessModel = RestServiceProcess,
-        [Renravel.Common.Attribute.FriendlyName("Rest Service Reference")] RestServiceReferenceDefinition = RestServiceReference,
-        [Renravel.Common.Attribute.FriendlyName("Rest Service Reference")] RestServiceReferenceModel = RestServiceReference,
-        [Renravel.Common.Attribute.FriendlyName("SOAP Process")] SOAPWebServiceProcess = SoapServiceProcess,
-        [Renravel.Common.Attribute.FriendlyName("SOAP Process")] ServiceProcessModel = SoapServiceProcess,
-        [Renravel.Common.Attribute.FriendlyName("Service Reference")] ServiceReferenceModel = ServiceReference,
-        [Renravel.Common.Attribute.FriendlyName("SOAP Process")] SoapServiceProcessDefinition = SoapServiceProcess,
-        [Renravel.Common.Attribute.FriendlyName("Soap Service Reference")] SoapServiceReferenceDefinition = SoapServiceReference,
-        [Renravel.Common.Attribute.FriendlyName("Soap Service Reference")] SoapServiceReferenceModel = SoapServiceReference,
-        [Renravel.Common.Attribute.FriendlyName("View")] ViewDisplay = View,
-        [Renravel.Common.Attribute.FriendlyName("View Element Compatibility")] ViewElementCompatibilityModel = ViewElementCompatibility,
-        [Renravel.Common.Attribute.FriendlyName("View Element")] ViewElementDefinition = ViewElement,
-        [Renravel.Common.Attribute.FriendlyName("View Element")] ViewElementModel = ViewElement,
-        [Renravel.Common.Attribute.FriendlyName("View Element")] ViewDataContainer = ViewElement,
-        [Renravel.Common.Attribute.FriendlyName("Element Pack")] ViewElementPackModel = ViewElementPack,
-        [Renravel.Common.Attribute.FriendlyName("Locale")] ViewLocale = Locale,
-        [Renravel.Common.Attribute.FriendlyName("View")] ViewModel = View,
-        [Renravel.Common.Attribute.FriendlyName("REST Process")] Rest = RestServiceProcess,
-        [Renravel.Common.Attribute.FriendlyName("REST Process")] RestService = RestServiceProcess,
-        [Renravel.Common.Attribute.FriendlyName("SOAP Process")] SoapService = SoapServiceProcess,
-        [Renravel.Common.Attribute.FriendlyName("gRPC Process")] GrpcService = GrpcServiceProcess,
-        [Renravel.Common.Attribute.FriendlyName("Query Service")] Query = QueryService,
-        [Renravel.Common.Attribute.FriendlyName("Query Service")] QueryDefinition = QueryService,
-        [Renravel.Common.Attribute.FriendlyName("View")] ViewElementContainer = View,
-        [Renravel.Common.Attribute.FriendlyName("Entity")] RootEntity = Entity,
-        [Renravel.Common.Attribute.FriendlyName("Entity")] FixedEntity = Entity,
-        [Renravel.Common.Attribute.FriendlyName("Data Contract")] DataStructure = DataTransfer,
-        [Renravel.Common.Attribute.FriendlyName("External Reference")] ExternalServiceReference = ExternalReference,
-        [Renravel.Common.Attribute.FriendlyName("Data Contract")] DataContract = DataTransfer,
-        [Renravel.Common.Attribute.FriendlyName("Soap Service Reference")] SoapReference = SoapServiceReference,
-        [Renravel.Common.Attribute.FriendlyName("Rest Service Reference")] RestReference = RestServiceReference,
-        [Renravel.Common.Attribute.FriendlyName("gRPC Service Reference")] GrpcReference = GrpcServiceReference,
     }
 
 

@@ -9,15 +9,10 @@ namespace Renravel.Dal.Interface.DataCarrier.Project
         Library,
 
         Implementation,
-
-        // Names the callers use.
         Custom,
         Extension,
         Localization,
         Public,
         Resource,
-        Standard = Library,
-        Aggregate = Implementation,
-        Auto = Implementation,
     }
 }

@@ -88,7 +88,7 @@ namespace Renravel.Dal.Interface.DataCarrier.Project
         {
             Guard.NullArgument(locationSettings);
 
-            if (locationSettings.LocationType == LocationType.Tfs)
+            if (locationSettings.LocationType == LocationType.TeamFoundationServer)
             {
                 return new TfsLocationDco(locationSettings.LocationType, locationSettings.Name)
                 {
@@ -98,7 +98,7 @@ namespace Renravel.Dal.Interface.DataCarrier.Project
                     ServerUri = locationSettings.ServerUri
                 };
             }
-            else if (locationSettings.LocationType == LocationType.Local)
+            else if (locationSettings.LocationType == LocationType.LocalFileSystem)
             {
                 return new LocationDco(locationSettings.LocationType, locationSettings.Name)
                 {

@@ -8,8 +8,6 @@ namespace Renravel.Dal.Interface.DataCarrier.Project
         Library,
 
         Implementation,
-
-        // Names the callers use.
         Application,
         ApplicationLogic,
         Client,
@@ -32,12 +30,5 @@ namespace Renravel.Dal.Interface.DataCarrier.Project
         Shared,
         Standard,
         TranslationProject,
-        ImplementationProject = Implementation,
-        Aggregate = Implementation,
-        Managed = Implementation,
-        PostUse = Implementation,
-        // the project extensions are generated in (ImplementationManagementService)
-        Specification = Implementation,
-        Project = Library,
     }
 }

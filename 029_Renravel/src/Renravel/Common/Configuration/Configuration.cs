@@ -32,8 +32,6 @@ namespace Renravel.Common.Configuration
         /// The resource definition component
         /// </summary>
         Resource,
-
-        // Names the callers use.
         BusinessModel,
         CategoryIcon,
         ComplexType,
@@ -53,7 +51,6 @@ namespace Renravel.Common.Configuration
         Undefined,
         View,
         ViewDefinition,
-        ModelDefinition = Model,
     }
 
     public enum DatabaseAuthenticationType
@@ -63,11 +60,6 @@ namespace Renravel.Common.Configuration
 
         [Renravel.Common.Attribute.FriendlyName("SQL Server Authentication")]
         SqlServer,
-
-        // Names the callers use.
-        [Renravel.Common.Attribute.FriendlyName("Windows Authentication")] IntegratedSecurity = Windows,
-        [Renravel.Common.Attribute.FriendlyName("SQL Server Authentication")] StandardSecurity = SqlServer,
-        [Renravel.Common.Attribute.FriendlyName("Windows Authentication")] WindowsAuthentication = Windows,
     }
 
     /// <summary>
@@ -90,12 +82,9 @@ namespace Renravel.Common.Configuration
 
         [Renravel.Common.Attribute.FriendlyName("Microsoft Azure")]
         MicrosoftAzure,
-
-        // Names the callers use.
         PreProduction,
         Production,
         Test,
-        [Renravel.Common.Attribute.FriendlyName("Microsoft Azure")] Azure = MicrosoftAzure,
     }
 
     public enum DiagnosticMode
@@ -563,33 +552,21 @@ namespace Renravel.Common.Configuration
         Online,
         Offline,
         Local,
-
-        // Names the callers use.
         FetchInProgress,
         OfflineAndOnline,
         SotreOk,
         Unchecked,
         Upgradeable,
         VersionControlMissing,
-        Available = Online,
-        // a local folder: always there (the homes and the shell count Available as reachable)
-        WritableLocation = Online,
     }
 
     public enum LocationType
     {
         TeamFoundationServer,
         LocalFileSystem,
-
-        // Names the callers use.
         Memory,
         Offline,
         SandboxFolder,
-        File = LocalFileSystem,
-        Local = LocalFileSystem,
-        LocalDrive = LocalFileSystem,
-        Tfs = TeamFoundationServer,
-        VersionControl = TeamFoundationServer,
     }
 
     public enum OperatingMode
@@ -602,10 +579,7 @@ namespace Renravel.Common.Configuration
     {
         Release,
         Debug,
-
-        // Names the callers use.
         Incremental,
-        Optimized = Release,
     }
 
     public static class UIConstantsHelper

@@ -38,8 +38,6 @@ namespace Renravel.Common.ServiceLocation
         /// Executes before the shell has been initialized.
         /// </summary>
         PreInitializeShell,
-
-        // Names the callers use.
         ApplicationStartupComplete,
         ApplicationStartupInitialized,
         OnLogin,

@@ -12,7 +12,6 @@ namespace Renravel.Common.Utility
         NamedColor = 2,
         RgbModel = 4,
         AlphaChannel = 8,
-        Hex = Hexadecimal,
     }
 }
 
