@@ -15,7 +15,6 @@ namespace MiriRa.Events
         /// <summary>
         /// No project was opened because the user (or the studio at start) chose none.
         /// </summary>
-        Cancelled = 3,
-
+        Cancelled = 3
     }
 }

@@ -20,8 +20,6 @@ namespace MiriRa.Process
         Upload = 128,
         Initialization = 256,
         DataTransfer = 512,
-
-        // Names 021 and 028 use.
         CreateInvocationProcess = 1024,
         ReadInvocationProcess = 2048,
         Service = 4096,

@@ -97,7 +97,6 @@ namespace MiriRa.TypeDefinition
         ConstSimple = 0x00100000,
         Enumerations = 0x00200000,
         ServicesEnumerations = 0x00400000,
-        // Names 028 uses.
         Audit = 0x00800000,
         Complex = 0x01000000,
         ComplexNullable = 0x02000000,

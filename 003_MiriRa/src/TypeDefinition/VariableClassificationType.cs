@@ -23,7 +23,6 @@ namespace MiriRa.TypeDefinition
         IdentityToken = 0x80,
         Nested = 0x100,
         Internal = 0x200,
-        // Names 028 uses.
         Backing = 0x400,
         Context = 0x800,
         EnumerableList = 0x1000,

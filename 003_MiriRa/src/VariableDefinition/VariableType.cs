@@ -29,7 +29,6 @@ namespace MiriRa.VariableDefinition
         ExternalProcessInput = 8,
         Shortcut = 9,
         Global = 10,
-        // Names 028 uses.
         ActionUiInput = 11,
         ActionUiOutput = 12,
         ComplexProperty = 13,

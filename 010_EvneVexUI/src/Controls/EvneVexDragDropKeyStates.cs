@@ -9,12 +9,5 @@ namespace EvneVex.UI.Controls
     [Flags]
     public enum EvneVexDragDropKeyStates
     {
-        None = 0,
-        LeftMouseButton = 1,
-        RightMouseButton = 2,
-        ShiftKey = 4,
-        ControlKey = 8,
-        MiddleMouseButton = 16,
-        AltKey = 32,
     }
 }
