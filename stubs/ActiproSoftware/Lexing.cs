@@ -55,7 +55,6 @@ namespace ActiproSoftware.Text.Lexing
     public enum MatchType
     {
         NoMatch,
-        PartialMatch,
         ExactMatch
     }
 

@@ -28,8 +28,6 @@ namespace ActiproSoftware.Text.Parsing
 
     public enum ParseErrorLevel
     {
-        Info,
-        Warning,
         Error
     }
 

@@ -58,7 +58,7 @@ namespace ActiproSoftware.Text
         }
     }
 
-    public enum TextOffsetTrackingMode { Default, Negative, Positive }
+    public enum TextOffsetTrackingMode { Default }
 
     public struct TextSnapshotOffset
     {
@@ -241,7 +241,7 @@ namespace ActiproSoftware.Text.Utility
         public OrderPlacement Placement { get; }
     }
 
-    public enum OrderPlacement { Before, After }
+    public enum OrderPlacement { }
 }
 
 namespace ActiproSoftware.Text.Searching

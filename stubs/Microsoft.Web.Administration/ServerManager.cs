@@ -10,8 +10,7 @@ namespace Microsoft.Web.Administration
 {
     public enum ManagedPipelineMode
     {
-        Integrated,
-        Classic
+        Integrated
     }
 
     public sealed class ServerManager : IDisposable

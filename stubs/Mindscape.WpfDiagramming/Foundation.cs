@@ -103,8 +103,7 @@ namespace Mindscape.WpfDiagramming.Foundation
 
     public enum ConnectionEnd
     {
-        Source,
-        Destination
+        Source
     }
 
     public enum ConnectionPointDirection

@@ -147,8 +147,7 @@ namespace Mindscape.WpfDiagramming
 {
     public enum NodeTextPositionType
     {
-        Inside,
-        Below
+        Inside
     }
 
     /// <summary>Marks the node property shown as the node's text, and where the text is drawn.</summary>

@@ -86,8 +86,6 @@ namespace Xilium.CefGlue
     [Flags]
     public enum CefEventFlags : uint
     {
-        None = 0,
-        CapsLockOn = 1 << 0,
         ShiftDown = 1 << 1,
         ControlDown = 1 << 2,
         AltDown = 1 << 3,
@@ -106,67 +104,47 @@ namespace Xilium.CefGlue
     public enum CefKeyEventType
     {
         RawKeyDown,
-        KeyDown,
         KeyUp,
         Char
     }
 
     public enum CefPaintElementType
     {
-        View,
-        Popup
+        View
     }
 
     public enum CefReturnValue
     {
         Cancel,
-        Continue,
-        ContinueAsync
+        Continue
     }
 
     public enum CefState
     {
-        Default,
-        Enabled,
-        Disabled
+        Enabled
     }
 
     public enum CefLogSeverity
     {
-        Default,
-        Verbose,
-        Info,
-        Warning,
-        Error,
         Disable = 99
     }
 
     [Flags]
     public enum CefSchemeOptions
     {
-        None = 0,
-        Standard = 1 << 0,
         Local = 1 << 1,
-        DisplayIsolated = 1 << 2,
-        Secure = 1 << 3,
-        CorsEnabled = 1 << 4,
-        CspBypassing = 1 << 5,
-        FetchEnabled = 1 << 6
+        CspBypassing = 1 << 5
     }
 
     public enum CefErrorCode
     {
-        None = 0,
-        Aborted = -3
     }
 
     public enum CefTransitionType
     {
-        Link = 0
     }
 
     public enum CefCursorType
     {
-        Pointer = 0
     }
 }

@@ -3,17 +3,11 @@ namespace Prism.Logging
 {
     public enum Category
     {
-        Debug,
-        Exception,
-        Info,
-        Warn
+        Debug
     }
 
     public enum Priority
     {
-        None,
-        High,
-        Medium,
         Low
     }
 
