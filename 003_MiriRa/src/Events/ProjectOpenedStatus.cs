@@ -15,10 +15,6 @@ namespace MiriRa.Events
         /// <summary>
         /// No project was opened because the user (or the studio at start) chose none.
         /// </summary>
-        Cancelled = 3,
-
-        // Names the studio uses.
-        Succeeded = Success,
-        Failed = Fail
+        Cancelled = 3
     }
 }
