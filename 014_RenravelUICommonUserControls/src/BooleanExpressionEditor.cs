@@ -606,7 +606,7 @@ namespace Renravel.UI.Common.UserControls
             var binaryComputeExpressionEditor = (BooleanExpressionEditor)o;
             // Only the two type-check operators, IsA and Is, show the type chooser and the
             // type-check watermark.
-            if (binaryComputeExpressionEditor.OperatorType == BooleanOperatorType.IsInstanceOfType || binaryComputeExpressionEditor.OperatorType == BooleanOperatorType.IsInstanceOfType)
+            if (binaryComputeExpressionEditor.OperatorType == BooleanOperatorType.IsInstanceOfType)
             {
                 binaryComputeExpressionEditor.ShowTypeChooser = true;
                 // The watermark is read from TypeCheckLeftHandWatermarkText at the moment the
@@ -628,7 +628,7 @@ namespace Renravel.UI.Common.UserControls
             // Type checks and error checks are never optional, so IsOptional is forced off for
             // IsA, Is, HasError and HasNoError. For any other operator, IsOptional keeps whatever
             // value it already had.
-            if (binaryComputeExpressionEditor.OperatorType == BooleanOperatorType.IsInstanceOfType || binaryComputeExpressionEditor.OperatorType == BooleanOperatorType.IsInstanceOfType || binaryComputeExpressionEditor.OperatorType == BooleanOperatorType.ErrorsExist || binaryComputeExpressionEditor.OperatorType == BooleanOperatorType.ErrorsDoNotExist)
+            if (binaryComputeExpressionEditor.OperatorType == BooleanOperatorType.IsInstanceOfType || binaryComputeExpressionEditor.OperatorType == BooleanOperatorType.ErrorsExist || binaryComputeExpressionEditor.OperatorType == BooleanOperatorType.ErrorsDoNotExist)
             {
                 binaryComputeExpressionEditor.IsOptional = false;
             }
