@@ -5,7 +5,7 @@ namespace Renravel.UI.View.DataTransferEditor
     using Renravel.UI.View.EntityEditor;
 
     /// <summary>
-    /// The members of <see cref="DataTransferBehaviorListEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the data transfer behavior list editor
     /// </summary>
     public interface IDataTransferBehaviorListEditorViewModel : IBehaviorListEditorViewModel<IDataTransferDefinition>
     {

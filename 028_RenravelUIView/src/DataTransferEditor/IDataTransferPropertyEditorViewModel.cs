@@ -16,7 +16,7 @@ namespace Renravel.UI.View.DataTransferEditor
     using Renravel.UI.View.EntityEditor;
 
     /// <summary>
-    /// The members of <see cref="DataTransferPropertyEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the data transfer property editor
     /// </summary>
     public interface IDataTransferPropertyEditorViewModel : IPropertyEditorViewModel<IDataTransferDefinition>
     {

@@ -13,7 +13,7 @@ namespace Renravel.UI.View.DataTransferEditor
     using Renravel.Infrastructure.UserInterface;
 
     /// <summary>
-    /// The members of <see cref="DataTransferPropertyListEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the data transfer property list editor
     /// </summary>
     public interface IDataTransferPropertyListEditorViewModel : IPropertyListEditorViewModel<IDataTransferDefinition>
     {

@@ -6,7 +6,7 @@ namespace Renravel.UI.View.DataTransferEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="DataTransferTagListEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the data transfer tag list editor
     /// </summary>
     public interface IDataTransferTagListEditorViewModel : ITagListEditorViewModel<IDataTransferDefinition>
     {

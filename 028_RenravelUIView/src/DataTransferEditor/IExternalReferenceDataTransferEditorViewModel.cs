@@ -5,7 +5,7 @@ namespace Renravel.UI.View.DataTransferEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="ExternalReferenceDataTransferEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the data transfer editor of an external reference
     /// </summary>
     public interface IExternalReferenceDataTransferEditorViewModel : IDataTransferEditorViewModel
     {

@@ -8,7 +8,7 @@ namespace Renravel.UI.View.DataTransferEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="GrpcServiceReferenceDataTransferEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the data transfer editor of a gRPC service reference
     /// </summary>
     public interface IGrpcServiceReferenceDataTransferEditorViewModel : IDataTransferEditorViewModel
     {

@@ -16,7 +16,7 @@ namespace Renravel.UI.View.Debugging
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="DebuggerWatchViewModel"/> its view and callers use.
+    /// Defines the view model for the debugger watch view
     /// </summary>
     public interface IDebuggerWatchViewModel : IDataEditorViewModel
     {

@@ -15,7 +15,7 @@ namespace Renravel.UI.View.DeploymentEnvironments
     using Prism.Regions;
 
     /// <summary>
-    /// The members of <see cref="EnvironmentListEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the deployment environment list editor
     /// </summary>
     public interface IEnvironmentListEditorViewModel : IViewModel
     {

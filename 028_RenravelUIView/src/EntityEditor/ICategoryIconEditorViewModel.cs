@@ -11,7 +11,7 @@ namespace Renravel.UI.View.EntityEditor
     using Prism.Regions;
 
     /// <summary>
-    /// The members of <see cref="CategoryIconEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the category icon editor
     /// </summary>
     public interface ICategoryIconEditorViewModel : IEditorViewModel, Renravel.Infrastructure.Navigation.IAcceptsParameters<CategoryIconEditorNavigationParameters>
     {

@@ -5,7 +5,7 @@ namespace Renravel.UI.View.EntityEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="EntityBehaviorListEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the entity behavior list editor
     /// </summary>
     public interface IEntityBehaviorListEditorViewModel : IBehaviorListEditorViewModel<IEntityDefinition>
     {

@@ -16,7 +16,7 @@ namespace Renravel.UI.View.EntityEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="EntityPropertyListEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the entity property list editor
     /// </summary>
     public interface IEntityPropertyListEditorViewModel : IPropertyListEditorViewModel<IEntityDefinition>
     {

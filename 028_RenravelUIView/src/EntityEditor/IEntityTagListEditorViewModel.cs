@@ -8,7 +8,7 @@ namespace Renravel.UI.View.EntityEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="EntityTagListEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the entity tag list editor
     /// </summary>
     public interface IEntityTagListEditorViewModel : ITagListEditorViewModel<IEntityDefinition>
     {

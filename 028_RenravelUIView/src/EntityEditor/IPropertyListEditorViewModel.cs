@@ -14,7 +14,7 @@ namespace Renravel.UI.View.EntityEditor
     using System.Linq;
 
     /// <summary>
-    /// The members of <see cref="PropertyListEditorViewModel"/> its view and callers use.
+    /// Defines the view model for a model's property list editor
     /// </summary>
     public interface IPropertyListEditorViewModel<TModelDefinition> : IModelEditorComponentViewModel<TModelDefinition>
         where TModelDefinition : class, IPropertiesProviderModelDefinition

@@ -16,7 +16,7 @@ namespace Renravel.UI.View.EntityEditor
     using Renravel.Infrastructure;
 
     /// <summary>
-    /// The members of <see cref="TagListEditorViewModel"/> its view and callers use.
+    /// Defines the view model for a model's tag list editor
     /// </summary>
     public interface ITagListEditorViewModel<TModelDefinition> : IModelEditorComponentViewModel<TModelDefinition>
         where TModelDefinition : class, IModelDefinition

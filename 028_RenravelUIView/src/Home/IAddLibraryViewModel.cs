@@ -14,7 +14,7 @@ namespace Renravel.UI.View.Home
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="AddLibraryViewModel"/> its view and callers use.
+    /// Defines the view model for the add library view
     /// </summary>
     public interface IAddLibraryViewModel : IDataEditorViewModel, IAcceptsParameters<AddLibraryNavigationParameters>
     {

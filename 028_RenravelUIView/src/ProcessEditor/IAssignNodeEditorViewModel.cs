@@ -9,7 +9,7 @@ namespace Renravel.UI.View.ProcessEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="AssignNodeEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the assign node editor
     /// </summary>
     public interface IAssignNodeEditorViewModel : IProcessNodeViewModel
     {

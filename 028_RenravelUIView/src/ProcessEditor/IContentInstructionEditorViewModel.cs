@@ -8,7 +8,7 @@ namespace Renravel.UI.View.ProcessEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="ContentInstructionEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the content instruction editor
     /// </summary>
     public interface IContentInstructionEditorViewModel : IPageInstructionEditorViewModel
     {

@@ -14,7 +14,7 @@ namespace Renravel.UI.View.ProcessEditor
     using MiriRa.Process;
 
     /// <summary>
-    /// The members of <see cref="CreateFromNodeEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the create from node editor
     /// </summary>
     public interface ICreateFromNodeEditorViewModel : IProcessNodeViewModel
     {

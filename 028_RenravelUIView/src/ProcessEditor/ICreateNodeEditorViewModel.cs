@@ -14,7 +14,7 @@ namespace Renravel.UI.View.ProcessEditor
     using ObjectExtensions = System.ObjectExtensions;
 
     /// <summary>
-    /// The members of <see cref="CreateNodeEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the create node editor
     /// </summary>
     public interface ICreateNodeEditorViewModel : IProcessNodeViewModel
     {

@@ -14,7 +14,7 @@ namespace Renravel.UI.View.ProcessEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="CreateUiParametersNodeEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the create UI parameters node editor
     /// </summary>
     public interface ICreateUiParametersNodeEditorViewModel : IProcessNodeViewModel
     {

@@ -19,7 +19,7 @@ namespace Renravel.UI.View.ProcessEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="CustomIlNodeEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the custom IL node editor
     /// </summary>
     public interface ICustomIlNodeEditorViewModel : IProcessNodeViewModel
     {

@@ -11,7 +11,7 @@ namespace Renravel.UI.View.ProcessEditor
     using Prism.Commands;
 
     /// <summary>
-    /// The members of <see cref="DataLookupNodeEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the data lookup node editor
     /// </summary>
     public interface IDataLookupNodeEditorViewModel : IProcessNodeViewModel, IVariableOriginatorNodeEditorViewModel
     {

@@ -7,7 +7,7 @@ namespace Renravel.UI.View.ProcessEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="DecisionNodeEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the decision node editor
     /// </summary>
     public interface IDecisionNodeEditorViewModel : IProcessNodeViewModel
     {

@@ -11,7 +11,7 @@ namespace Renravel.UI.View.ProcessEditor
     using Prism.Commands;
 
     /// <summary>
-    /// The members of <see cref="DisplayInstructionEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the display instruction editor
     /// </summary>
     public interface IDisplayInstructionEditorViewModel : IPageInstructionEditorViewModel
     {

@@ -11,7 +11,7 @@ namespace Renravel.UI.View.ProcessEditor
     using System.Runtime.CompilerServices;
 
     /// <summary>
-    /// The members of <see cref="DownloadInstructionEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the download instruction editor
     /// </summary>
     public interface IDownloadInstructionEditorViewModel : IPageInstructionEditorViewModel
     {

@@ -14,7 +14,7 @@ namespace Renravel.UI.View.ProcessEditor
     using CancelEventArgs = System.ComponentModel.CancelEventArgs;
 
     /// <summary>
-    /// The members of <see cref="EventDataLookupNodeEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the event data lookup node editor
     /// </summary>
     public interface IEventDataLookupNodeEditorViewModel : IProcessNodeViewModel, IVariableOriginatorNodeEditorViewModel
     {

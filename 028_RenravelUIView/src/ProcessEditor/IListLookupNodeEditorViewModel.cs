@@ -15,7 +15,7 @@ namespace Renravel.UI.View.ProcessEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="ListLookupNodeEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the list lookup node editor
     /// </summary>
     public interface IListLookupNodeEditorViewModel : IProcessNodeViewModel, IVariableOriginatorNodeEditorViewModel
     {

@@ -10,7 +10,7 @@ namespace Renravel.UI.View.ProcessEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="ListManagementNodeEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the list management node editor
     /// </summary>
     public interface IListManagementNodeEditorViewModel : IProcessNodeViewModel
     {

@@ -11,7 +11,7 @@ namespace Renravel.UI.View.ProcessEditor
     using MiriRa.View;
 
     /// <summary>
-    /// The members of <see cref="NavigateInstructionEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the navigate instruction editor
     /// </summary>
     public interface INavigateInstructionEditorViewModel : IPageInstructionEditorViewModel
     {

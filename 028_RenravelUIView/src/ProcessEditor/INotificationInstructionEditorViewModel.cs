@@ -7,7 +7,7 @@ namespace Renravel.UI.View.ProcessEditor
     using MiriRa.Expression;
 
     /// <summary>
-    /// The members of <see cref="NotificationInstructionEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the notification instruction editor
     /// </summary>
     public interface INotificationInstructionEditorViewModel : IPageInstructionEditorViewModel
     {

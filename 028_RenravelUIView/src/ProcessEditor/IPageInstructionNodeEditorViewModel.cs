@@ -12,7 +12,7 @@ namespace Renravel.UI.View.ProcessEditor
     using MiriRa.View;
 
     /// <summary>
-    /// The members of <see cref="PageInstructionNodeEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the page instruction node editor
     /// </summary>
     public interface IPageInstructionNodeEditorViewModel : IProcessNodeViewModel
     {

@@ -8,7 +8,7 @@ namespace Renravel.UI.View.ProcessEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="RaiseErrorsNodeEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the raise errors node editor
     /// </summary>
     public interface IRaiseErrorsNodeEditorViewModel : IProcessNodeViewModel
     {

@@ -10,7 +10,7 @@ namespace Renravel.UI.View.ProcessEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="RepeatNodeEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the repeat node editor
     /// </summary>
     public interface IRepeatNodeEditorViewModel : IProcessNodeViewModel
     {

@@ -13,7 +13,7 @@ namespace Renravel.UI.View.ProcessEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="RunAsynchronousEventNodeEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the run asynchronous event node editor
     /// </summary>
     public interface IRunAsynchronousEventNodeEditorViewModel : IProcessNodeViewModel
     {

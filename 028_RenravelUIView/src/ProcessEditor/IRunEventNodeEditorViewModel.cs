@@ -16,7 +16,7 @@ namespace Renravel.UI.View.ProcessEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="RunEventNodeEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the run event node editor
     /// </summary>
     public interface IRunEventNodeEditorViewModel : IProcessNodeViewModel
     {

@@ -14,7 +14,7 @@ namespace Renravel.UI.View.ProcessEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="RunExternalProcessNodeEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the run external process node editor
     /// </summary>
     public interface IRunExternalProcessNodeEditorViewModel : IProcessNodeViewModel, IVariableOriginatorNodeEditorViewModel
     {

@@ -15,7 +15,7 @@ namespace Renravel.UI.View.ProcessEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="ScheduleEventNodeEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the schedule event node editor
     /// </summary>
     public interface IScheduleEventNodeEditorViewModel : IProcessNodeViewModel
     {

@@ -19,7 +19,7 @@ namespace Renravel.UI.View.ProcessEditor
     using Renravel.Dal.Interface;
 
     /// <summary>
-    /// The members of <see cref="SelectOptionsNodeEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the select options node editor
     /// </summary>
     public interface ISelectOptionsNodeEditorViewModel : IProcessNodeViewModel, IVariableOriginatorNodeEditorViewModel
     {

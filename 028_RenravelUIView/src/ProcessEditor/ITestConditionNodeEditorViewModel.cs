@@ -12,7 +12,7 @@ namespace Renravel.UI.View.ProcessEditor
     using Prism.Commands;
 
     /// <summary>
-    /// The members of <see cref="TestConditionNodeEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the test condition node editor
     /// </summary>
     public interface ITestConditionNodeEditorViewModel : IProcessNodeViewModel
     {

@@ -11,7 +11,7 @@ namespace Renravel.UI.View.ProcessEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="TestDecisionNodeEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the test decision node editor
     /// </summary>
     public interface ITestDecisionNodeEditorViewModel : IProcessNodeViewModel
     {

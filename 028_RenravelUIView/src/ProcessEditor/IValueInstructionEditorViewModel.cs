@@ -15,7 +15,7 @@ namespace Renravel.UI.View.ProcessEditor
     using System.Linq.Expressions;
 
     /// <summary>
-    /// The members of <see cref="ValueInstructionEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the value instruction editor
     /// </summary>
     public interface IValueInstructionEditorViewModel : IPageInstructionEditorViewModel
     {

@@ -19,8 +19,7 @@ namespace Renravel.UI.View.ProcessEditor
 		{
 			get
 			{
-				// Every node type is moved 15 units right and down from the drop point (the link
-				// nodes of another version, which used the base offset, are not in this one).
+				// Every node type is moved 15 units right and down from the drop point.
 				return new Point(x: 15, y: 15);
 			}
 			// The getter never returns the stored value, so setting it has no effect.

@@ -30,7 +30,7 @@ namespace Renravel.UI.View.ProjectChooser
     using Prism.Regions;
 
     /// <summary>
-    /// The members of <see cref="ProjectChooserViewModel"/> its view and callers use.
+    /// Defines the view model for the project chooser view
     /// </summary>
     public interface IProjectChooserViewModel : IViewModel
     {

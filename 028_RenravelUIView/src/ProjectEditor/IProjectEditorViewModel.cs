@@ -33,7 +33,7 @@ namespace Renravel.UI.View.ProjectEditor
     using Prism.Regions;
 
     /// <summary>
-    /// The members of <see cref="ProjectEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the project editor view
     /// </summary>
     public interface IProjectEditorViewModel : IViewModel, IAcceptsParameters<ProjectEditorNavigationParameters>
     {

@@ -12,7 +12,7 @@ namespace Renravel.UI.View.QueryServiceEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="QueryServicePropertyListEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the query service property list editor
     /// </summary>
     public interface IQueryServicePropertyListEditorViewModel : IPropertyListEditorViewModel<IQueryServiceDefinition>
     {

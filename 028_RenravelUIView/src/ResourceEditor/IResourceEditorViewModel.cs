@@ -20,7 +20,7 @@ namespace Renravel.UI.View.ResourceEditor
     using PropertyChanged;
 
     /// <summary>
-    /// The members of <see cref="ResourceEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the resource editor view
     /// </summary>
     public interface IResourceEditorViewModel : IViewModel
     {

@@ -5,7 +5,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="GrpcReferenceDetailEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the gRPC reference detail editor
     /// </summary>
     public interface IGrpcReferenceDetailEditorViewModel : IServiceReferenceDetailEditorViewModel<IGrpcServiceReferenceDefinition>
     {

@@ -11,7 +11,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
     using Renravel.UI.Common;
 
     /// <summary>
-    /// The members of <see cref="GrpcReferenceDetailListEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the gRPC reference detail list editor
     /// </summary>
     public interface IGrpcReferenceDetailListEditorViewModel : IServiceReferenceDetailListEditorViewModel<IGrpcServiceReferenceDefinition>
     {

@@ -17,7 +17,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
     using Renravel.UI.View.Refactoring;
 
     /// <summary>
-    /// The members of <see cref="GrpcServiceProcessListEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the gRPC service process list editor
     /// </summary>
     public interface IGrpcServiceProcessListEditorViewModel : IServiceReferenceProcessListEditorViewModel<IGrpcServiceReferenceDefinition>
     {

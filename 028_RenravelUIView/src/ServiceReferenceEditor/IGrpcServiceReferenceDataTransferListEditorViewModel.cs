@@ -7,7 +7,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="GrpcServiceReferenceDataTransferListEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the gRPC service reference data transfer list editor
     /// </summary>
     public interface IGrpcServiceReferenceDataTransferListEditorViewModel : IServiceReferenceDataTransferListEditorViewModel<IGrpcServiceReferenceDefinition>
     {

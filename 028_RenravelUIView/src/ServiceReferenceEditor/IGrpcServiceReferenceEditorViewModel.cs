@@ -16,7 +16,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
     using Renravel.UI.View.EntityEditor;
 
     /// <summary>
-    /// The members of <see cref="GrpcServiceReferenceEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the gRPC service reference editor view
     /// </summary>
     public interface IGrpcServiceReferenceEditorViewModel : IServiceReferenceEditorViewModel
     {

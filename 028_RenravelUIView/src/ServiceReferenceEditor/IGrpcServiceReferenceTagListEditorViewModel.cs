@@ -7,7 +7,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
     using MiriRa.WebService;
 
     /// <summary>
-    /// The members of <see cref="GrpcServiceReferenceTagListEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the gRPC service reference tag list editor
     /// </summary>
     public interface IGrpcServiceReferenceTagListEditorViewModel : IServiceReferenceTagListEditorViewModel<IGrpcServiceReferenceDefinition>
     {

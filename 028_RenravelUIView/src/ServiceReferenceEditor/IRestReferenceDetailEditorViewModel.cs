@@ -11,7 +11,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="RestReferenceDetailEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the REST reference detail editor
     /// </summary>
     public interface IRestReferenceDetailEditorViewModel : IServiceReferenceDetailEditorViewModel<IRestServiceReferenceDefinition>
     {

@@ -14,7 +14,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="RestReferenceDetailListEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the REST reference detail list editor
     /// </summary>
     public interface IRestReferenceDetailListEditorViewModel : IServiceReferenceDetailListEditorViewModel<IRestServiceReferenceDefinition>
     {

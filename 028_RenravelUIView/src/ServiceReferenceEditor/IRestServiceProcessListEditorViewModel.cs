@@ -17,7 +17,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="RestServiceProcessListEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the REST service process list editor
     /// </summary>
     public interface IRestServiceProcessListEditorViewModel : IServiceReferenceProcessListEditorViewModel<IRestServiceReferenceDefinition>
     {

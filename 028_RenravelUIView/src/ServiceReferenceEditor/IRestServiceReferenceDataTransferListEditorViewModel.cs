@@ -8,7 +8,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="RestServiceReferenceDataTransferListEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the REST service reference data transfer list editor
     /// </summary>
     public interface IRestServiceReferenceDataTransferListEditorViewModel : IServiceReferenceDataTransferListEditorViewModel<IRestServiceReferenceDefinition>
     {

@@ -18,7 +18,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
     using Renravel.Common.Extension;
 
     /// <summary>
-    /// The members of <see cref="ServiceReferenceProcessListEditorViewModel"/> its view and callers use.
+    /// Defines the view model for a service reference's process list editor
     /// </summary>
     public interface IServiceReferenceProcessListEditorViewModel<TModelDefinition> : IModelEditorComponentViewModel<TModelDefinition>
         where TModelDefinition : class, IServiceReferenceDefinition

@@ -5,7 +5,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="ServiceReferenceTagListEditorViewModel"/> its view and callers use.
+    /// Defines the view model for a service reference's tag list editor
     /// </summary>
     public interface IServiceReferenceTagListEditorViewModel<TModelDefinition> : ITagListEditorViewModel<TModelDefinition>
         where TModelDefinition : class, IServiceReferenceDefinition

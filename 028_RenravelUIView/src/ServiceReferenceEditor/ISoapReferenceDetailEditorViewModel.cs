@@ -7,7 +7,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
     using MiriRa.WebService;
 
     /// <summary>
-    /// The members of <see cref="SoapReferenceDetailEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the SOAP reference detail editor
     /// </summary>
     public interface ISoapReferenceDetailEditorViewModel : IServiceReferenceDetailEditorViewModel<ISoapServiceReferenceDefinition>
     {

@@ -9,7 +9,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="SoapReferenceDetailListEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the SOAP reference detail list editor
     /// </summary>
     public interface ISoapReferenceDetailListEditorViewModel : IServiceReferenceDetailListEditorViewModel<ISoapServiceReferenceDefinition>
     {

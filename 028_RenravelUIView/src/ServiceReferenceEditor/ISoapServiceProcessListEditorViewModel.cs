@@ -13,7 +13,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="SoapServiceProcessListEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the SOAP service process list editor
     /// </summary>
     public interface ISoapServiceProcessListEditorViewModel : IServiceReferenceProcessListEditorViewModel<ISoapServiceReferenceDefinition>
     {

@@ -11,7 +11,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
     using Prism.Commands;
 
     /// <summary>
-    /// The members of <see cref="SoapServiceReferenceDataTransferListEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the SOAP service reference data transfer list editor
     /// </summary>
     public interface ISoapServiceReferenceDataTransferListEditorViewModel : IServiceReferenceDataTransferListEditorViewModel<ISoapServiceReferenceDefinition>
     {

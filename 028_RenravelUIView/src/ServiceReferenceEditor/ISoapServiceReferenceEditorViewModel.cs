@@ -18,7 +18,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="SoapServiceReferenceEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the SOAP service reference editor view
     /// </summary>
     public interface ISoapServiceReferenceEditorViewModel : IServiceReferenceEditorViewModel
     {

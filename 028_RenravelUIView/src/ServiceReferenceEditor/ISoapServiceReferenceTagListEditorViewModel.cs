@@ -5,7 +5,7 @@ namespace Renravel.UI.View.ServiceReferenceEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="SoapServiceReferenceTagListEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the SOAP service reference tag list editor
     /// </summary>
     public interface ISoapServiceReferenceTagListEditorViewModel : IServiceReferenceTagListEditorViewModel<ISoapServiceReferenceDefinition>
     {

@@ -6,7 +6,7 @@ namespace Renravel.UI.View.ViewEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="ViewElementContainerTagListEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the view element container tag list editor
     /// </summary>
     public interface IViewElementContainerTagListEditorViewModel : EntityEditor.ITagListEditorViewModel<MiriRa.View.IViewElementContainerDefinition>
     {

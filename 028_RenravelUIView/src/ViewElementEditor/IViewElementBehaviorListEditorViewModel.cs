@@ -5,7 +5,7 @@ namespace Renravel.UI.View.ViewElementEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="ViewElementBehaviorListEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the view element behavior list editor
     /// </summary>
     public interface IViewElementBehaviorListEditorViewModel : IBehaviorListEditorViewModel<IViewElementDefinition>
     {

@@ -16,7 +16,7 @@ namespace Renravel.UI.View.ViewElementEditor
     using MiriRa;
 
     /// <summary>
-    /// The members of <see cref="ViewElementPropertyEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the view element property editor
     /// </summary>
     public interface IViewElementPropertyEditorViewModel : IPropertyEditorViewModel<IViewElementDefinition>
     {

@@ -14,7 +14,7 @@ namespace Renravel.UI.View.ViewElementEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="ViewElementPropertyListEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the view element property list editor
     /// </summary>
     public interface IViewElementPropertyListEditorViewModel : IPropertyListEditorViewModel<IViewElementDefinition>
     {

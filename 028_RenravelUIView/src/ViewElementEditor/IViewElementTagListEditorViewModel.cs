@@ -7,7 +7,7 @@ namespace Renravel.UI.View.ViewElementEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="ViewElementTagListEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the view element tag list editor
     /// </summary>
     public interface IViewElementTagListEditorViewModel : ITagListEditorViewModel<IViewElementDefinition>
     {

@@ -7,7 +7,7 @@ namespace Renravel.UI.View.ExternalProcessEditor.ExternalProcessParameterEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="ExternalProcessParameterEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the external process parameter editor
     /// </summary>
     public interface IExternalProcessParameterEditorViewModel : ServiceProcess.ParameterEditor.IParameterEditorViewModel<IExternalProcessDefinition, ExternalProcessParameterCollection, ExternalProcessParameter>
     {

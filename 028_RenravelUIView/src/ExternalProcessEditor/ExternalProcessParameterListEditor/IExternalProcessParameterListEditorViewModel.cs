@@ -15,7 +15,7 @@ namespace Renravel.UI.View.ExternalProcessEditor.ExternalProcessParameterListEdi
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="ExternalProcessParameterListEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the external process parameter list editor
     /// </summary>
     public interface IExternalProcessParameterListEditorViewModel : IParameterListEditorViewModel<IExternalProcessDefinition>
     {

@@ -5,7 +5,7 @@ namespace Renravel.UI.View.ExternalReferenceEditor.TagListEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="ExternalReferenceTagListEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the external reference tag list editor
     /// </summary>
     public interface IExternalReferenceTagListEditorViewModel : ITagListEditorViewModel<IExternalReferenceDefinition>
     {

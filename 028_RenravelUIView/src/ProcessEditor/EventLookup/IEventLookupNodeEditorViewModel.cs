@@ -14,7 +14,7 @@ namespace Renravel.UI.View.ProcessEditor.EventLookup
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="EventLookupNodeEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the event lookup node editor
     /// </summary>
     public interface IEventLookupNodeEditorViewModel : IProcessNodeViewModel, IVariableOriginatorNodeEditorViewModel
     {

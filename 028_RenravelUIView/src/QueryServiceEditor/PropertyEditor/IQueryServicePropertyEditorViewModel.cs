@@ -10,7 +10,7 @@ namespace Renravel.UI.View.QueryServiceEditor.PropertyEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="QueryServicePropertyEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the query service property editor
     /// </summary>
     public interface IQueryServicePropertyEditorViewModel : IPropertyEditorViewModel<IQueryServiceDefinition>
     {

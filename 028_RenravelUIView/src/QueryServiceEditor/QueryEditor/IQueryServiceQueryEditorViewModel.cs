@@ -15,7 +15,7 @@ namespace Renravel.UI.View.QueryServiceEditor.QueryEditor
 
     using Renravel.UI.Common.UserControls;
     /// <summary>
-    /// The members of <see cref="QueryServiceQueryEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the query service query editor
     /// </summary>
     public interface IQueryServiceQueryEditorViewModel : IModelEditorComponentViewModel<IQueryServiceDefinition>
     {

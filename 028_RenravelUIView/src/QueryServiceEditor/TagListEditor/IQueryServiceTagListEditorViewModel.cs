@@ -6,7 +6,7 @@ namespace Renravel.UI.View.QueryServiceEditor.TagListEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="QueryServiceTagListEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the query service tag list editor
     /// </summary>
     public interface IQueryServiceTagListEditorViewModel : ITagListEditorViewModel<IQueryServiceDefinition>
     {

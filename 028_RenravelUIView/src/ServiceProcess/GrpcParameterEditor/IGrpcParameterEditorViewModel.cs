@@ -10,7 +10,7 @@ namespace Renravel.UI.View.ServiceProcess.GrpcParameterEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="GrpcParameterEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the gRPC parameter editor
     /// </summary>
     public interface IGrpcParameterEditorViewModel : IParameterEditorViewModel<IGrpcServiceProcessDefinition, GrpcServiceProcessParameterCollection, GrpcServiceProcessParameter>
     {

@@ -13,7 +13,7 @@ namespace Renravel.UI.View.ServiceProcess.GrpcParameterListEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="GrpcParameterListEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the gRPC parameter list editor
     /// </summary>
     public interface IGrpcParameterListEditorViewModel : IParameterListEditorViewModel<IGrpcServiceProcessDefinition>
     {

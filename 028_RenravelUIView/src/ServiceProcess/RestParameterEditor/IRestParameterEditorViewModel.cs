@@ -11,7 +11,7 @@ namespace Renravel.UI.View.ServiceProcess.RestParameterEditor
     using System.Linq;
 
     /// <summary>
-    /// The members of <see cref="RestParameterEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the REST parameter editor
     /// </summary>
     public interface IRestParameterEditorViewModel : ParameterEditor.IParameterEditorViewModel<IRestServiceProcessDefinition, RestServiceProcessParameterCollection, RestServiceProcessParameter>
     {

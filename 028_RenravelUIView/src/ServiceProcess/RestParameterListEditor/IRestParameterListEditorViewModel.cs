@@ -13,7 +13,7 @@ namespace Renravel.UI.View.ServiceProcess.RestParameterListEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="RestParameterListEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the REST parameter list editor
     /// </summary>
     public interface IRestParameterListEditorViewModel : IParameterListEditorViewModel<IRestServiceProcessDefinition>
     {

@@ -9,7 +9,7 @@ namespace Renravel.UI.View.ServiceProcess.SoapParameterEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="SoapParameterEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the SOAP parameter editor
     /// </summary>
     public interface ISoapParameterEditorViewModel : IParameterEditorViewModel<ISoapServiceProcessDefinition, SoapServiceProcessParameterCollection, SoapServiceProcessParameter>
     {

@@ -15,7 +15,7 @@ namespace Renravel.UI.View.ServiceProcess.SoapParameterListEditor
     using Renravel.Infrastructure.Composition;
 
     /// <summary>
-    /// The members of <see cref="SoapParameterListEditorViewModel"/> its view and callers use.
+    /// Defines the view model for the SOAP parameter list editor
     /// </summary>
     public interface ISoapParameterListEditorViewModel : IParameterListEditorViewModel<ISoapServiceProcessDefinition>
     {
