@@ -4,6 +4,7 @@ namespace Renravel.UI.View.Debugging
 
     using System.Collections.ObjectModel;
     using System.ComponentModel;
+    using System.Runtime.CompilerServices;
 
     #endregion
 
@@ -18,17 +19,33 @@ namespace Renravel.UI.View.Debugging
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public ObjectInspectorItem Parent { get; }
+        public ObjectInspectorItem Parent { [MethodImpl(MethodImplOptions.NoInlining)] get; }
 
-        public ObservableCollection<ObjectInspectorItem> Children { get; } = new ObservableCollection<ObjectInspectorItem>();
+        public ObservableCollection<ObjectInspectorItem> Children { [MethodImpl(MethodImplOptions.NoInlining)] get; } = new ObservableCollection<ObjectInspectorItem>();
 
-        public virtual string Name => string.Empty;
+        public virtual string Name
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                return string.Empty;
+            }
+        }
 
-        public virtual string TypeName => string.Empty;
+        public virtual string TypeName
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                return string.Empty;
+            }
+        }
 
         public virtual bool IsExpanded
         {
+            [MethodImpl(MethodImplOptions.NoInlining)]
             get => this.isExpanded;
+            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 if (this.isExpanded == value)
@@ -43,7 +60,9 @@ namespace Renravel.UI.View.Debugging
 
         public virtual bool IsSelected
         {
+            [MethodImpl(MethodImplOptions.NoInlining)]
             get => this.isSelected;
+            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 if (this.isSelected == value)
@@ -56,11 +75,13 @@ namespace Renravel.UI.View.Debugging
             }
         }
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public ObjectInspectorItem(ObjectInspectorItem parent)
         {
             this.Parent = parent;
         }
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
         protected void OnPropertyChanged(string propertyName)
         {
             this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));

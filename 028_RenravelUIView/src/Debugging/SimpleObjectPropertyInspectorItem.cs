@@ -2,6 +2,7 @@ namespace Renravel.UI.View.Debugging
 {
     #region Using Directives
 
+    using System.Runtime.CompilerServices;
     using global::Debugging;
 
     #endregion
@@ -11,8 +12,9 @@ namespace Renravel.UI.View.Debugging
     /// </summary>
     public class SimpleObjectPropertyInspectorItem : VariableObjectPropertyInspectorItem
     {
-        public string Value { get; }
+        public string Value { [MethodImpl(MethodImplOptions.NoInlining)] get; }
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public SimpleObjectPropertyInspectorItem(ObjectInspectorItem parent, Variable variable, string value)
             : base(parent, variable)
         {

@@ -2,6 +2,7 @@ namespace Renravel.UI.View.Debugging
 {
     #region Using Directives
 
+    using System.Runtime.CompilerServices;
     using global::Debugging;
 
     #endregion
@@ -11,12 +12,27 @@ namespace Renravel.UI.View.Debugging
     /// </summary>
     public class VariableObjectPropertyInspectorItem : ObjectInspectorItem
     {
-        public Variable Variable { get; }
+        public Variable Variable { [MethodImpl(MethodImplOptions.NoInlining)] get; }
 
-        public override string Name => this.Variable.Name;
+        public override string Name
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                return this.Variable.Name;
+            }
+        }
 
-        public override string TypeName => this.Variable.Value is TypeReference typeReference ? typeReference.TypeName : this.Variable.Value?.GetType().Name;
+        public override string TypeName
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                return this.Variable.Value is TypeReference typeReference ? typeReference.TypeName : this.Variable.Value?.GetType().Name;
+            }
+        }
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public VariableObjectPropertyInspectorItem(ObjectInspectorItem parent, Variable variable)
             : base(parent)
         {
