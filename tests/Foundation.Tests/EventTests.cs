@@ -5,6 +5,7 @@ using Prism;
 using Prism.Events;
 using Renravel.Common.Events;
 using Renravel.Common.ServiceLocation;
+using Renravel.Infrastructure.Utility;
 using Xunit;
 
 namespace Foundation.Tests
@@ -15,26 +16,6 @@ namespace Foundation.Tests
     }
 
     public class SampleEvent : CompositeEventBase<SampleEvent, SampleEventData> { }
-
-    /// <summary>
-    /// Test double for the studio's IEventManager (026 EventManager): hands on to a Prism event aggregator.
-    /// </summary>
-    internal class AggregatorEventManager : IEventManager
-    {
-        private readonly IEventAggregator _aggregator = new EventAggregator();
-
-        public void Publish<TEvent, TPayload>(TPayload payload) where TEvent : PubSubEvent<TPayload>, new() where TPayload : EventDataBase
-            => _aggregator.GetEvent<TEvent>().Publish(payload);
-
-        public SubscriptionToken Subscribe<TEvent, TPayload>(Action<TPayload> eventHandler, Predicate<TPayload> filter, ThreadOption threadOption) where TEvent : PubSubEvent<TPayload>, new() where TPayload : EventDataBase
-            => _aggregator.GetEvent<TEvent>().Subscribe(eventHandler, threadOption, true, filter);
-
-        public SubscriptionToken SubscribeWhenActive<TEvent, TPayload>(IActiveAware activeAwareObject, Action<TPayload> eventHandler, Predicate<TPayload> filter) where TEvent : PubSubEvent<TPayload>, new() where TPayload : EventDataBase
-            => Subscribe<TEvent, TPayload>(payload => { if (activeAwareObject.IsActive) eventHandler(payload); }, filter, ThreadOption.PublisherThread);
-
-        public void Unsubscribe<TEvent>(SubscriptionToken token) where TEvent : EventBase, new()
-            => _aggregator.GetEvent<TEvent>().Unsubscribe(token);
-    }
 
     internal class SingleServiceLocator : ServiceLocatorImplBase
     {
@@ -51,7 +32,7 @@ namespace Foundation.Tests
     {
         public EventTests()
         {
-            ServiceLocator.SetLocatorProvider(() => new SingleServiceLocator(new AggregatorEventManager()));
+            ServiceLocator.SetLocatorProvider(() => new SingleServiceLocator(new EventManager(new EventAggregator())));
             ServiceFactory.Current = null;
         }
 
