@@ -15,7 +15,7 @@ using Xunit;
 
 namespace Build.Tests
 {
-    /// <summary>Issue 7's jobs through 003's services, on the project BuildTests writes through the Dal.</summary>
+    /// <summary>Model jobs through 003's services (saving and loading, validation and IL, renaming, search, the build service), on the project BuildTests writes through the Dal.</summary>
     public partial class BuildTests
     {
         /// <summary>Gives User's process Register (Amount in, Total out) the diagram Start -> Total = expression -> End.</summary>

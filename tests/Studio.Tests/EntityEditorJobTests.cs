@@ -23,7 +23,7 @@ using Xunit;
 
 namespace Studio.Tests
 {
-    /// <summary>Issue 11's jobs of the entity, enumeration and data transfer editors and creators, driven as the studio drives them.</summary>
+    /// <summary>Jobs of the entity, enumeration and data transfer editors and creators, driven as the studio drives them.</summary>
     public class EntityEditorJobTests
     {
         [Fact]
@@ -44,6 +44,30 @@ namespace Studio.Tests
                 var saved = EntityDefinitionService.Current.FindById(editor.EntityDefinition.Id);
                 Assert.Equal("Customer", saved.Name);
                 Assert.Contains(saved.Tags, tag => tag.TagType == TagType.Category && tag.TagName == "Orders");
+            }
+        }
+
+        [Fact]
+        public void EntityEditorAddsPropertyAndSavesIt()
+        {
+            using (var studio = new HeadlessStudio())
+            {
+                var library = studio.OpenProject().Libraries.Single();
+
+                NavigationService.Current.NavigateTo<EntityEditorNavigationParameters, IEntityEditorViewModel>(RegionNames.PrimaryWorkSpace, new EntityEditorNavigationParameters(library.Id) { Name = "Customer" });
+                var editor = studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IEntityEditorViewModel>().Single();
+                var properties = HeadlessStudio.Tab<IEntityPropertyListEditorViewModel>(editor, ModelEditorTabItemType.PropertyList, RegionNames.ModelEditorPropertyListTabRegion);
+                properties.AddPropertyCommand.Execute();
+                var property = editor.RegionManager.Regions[RegionNames.ViewBoundModalWindow].ActiveViews.OfType<IEntityPropertyEditorViewModel>().Single();
+                property.Name = "Email";
+                property.SelectedDataType = property.DataTypes.OfType<TextTypeDefinition>().First();
+                ((DataEditorViewModel)property).OkButtonCommand.Execute();
+                HeadlessStudio.AwaitEditorStatus();
+                editor.SaveCommand.Execute();
+
+                var saved = EntityDefinitionService.Current.FindById(editor.EntityDefinition.Id);
+                Assert.Equal("Customer", saved.Name);
+                Assert.IsType<TextTypeDefinition>(((SimpleEntityDefinitionProperty)saved.Properties.Single(p => p.Name == "Email")).DataType);
             }
         }
 
@@ -233,7 +257,7 @@ namespace Studio.Tests
             }
         }
 
-        /// <summary>A new entity Customer, saved through its editor (EditorJobTests' path), its editor still open.</summary>
+        /// <summary>A new entity Customer, saved through its editor, its editor still open.</summary>
         private static IEntityEditorViewModel SavedEntity(HeadlessStudio studio) => studio.SaveEntity(studio.OpenProject().Libraries.Single(), "Customer");
 
         /// <summary>

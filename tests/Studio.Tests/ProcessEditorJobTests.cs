@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using MiriRa.Process;
 using Renravel.Infrastructure;
@@ -10,12 +11,17 @@ using Renravel.UI.View.ProcessExplorer;
 using Renravel.UI.View.InheritanceDiagram;
 using Renravel.UI.View.ExternalReferenceEditor;
 using MiriRa.Common;
+using MiriRa.Project;
+using MiriRa.WebService;
+using Renravel.Common.Identifiers;
+using Renravel.UI.View.ServiceProcessExplorer;
+using Renravel.UI.View.ServiceReferenceEditor;
 using System.Windows;
 using Xunit;
 
 namespace Studio.Tests
 {
-    /// <summary>Issue 11's process jobs (group C): process, service-process and external editors, explorers and diagrams.</summary>
+    /// <summary>Jobs of the process and external reference editors, the process and service-process explorers and the diagrams, driven as the studio drives them.</summary>
     public class ProcessEditorJobTests
     {
         [Fact]
@@ -96,6 +102,32 @@ namespace Studio.Tests
             }
         }
 
+        [Fact]
+        public void ServiceProcessExplorerOpensRestServiceProcessFromItsReference()
+        {
+            using (var studio = new HeadlessStudio())
+            {
+                var reference = SavedRestReference(studio);
+                // The REST service process editor can't choose a method under Mono (it loads the service's methods through Dispatcher.Invoke(Action, DispatcherPriority), which Mono lacks): the process is saved as it would save it.
+                var process = new RestServiceProcessDefinition("GetOrders", GuidIdentifier.NewGuid, reference.LibraryDefinition.LibraryDco) { ServiceReference = reference, MethodName = "GetOrders" };
+                process.ServiceAddressProcessReference.ServiceAddress = reference.ServiceAddresses.Single();
+                RestServiceProcessDefinitionService.Current.Save(process, ProjectDefinition.Current.Context);
+
+                // The reference opened from the explorer, its Behaviors tab, a row's "Call graph" button.
+                Renravel.UI.ModelNavigationService.Current.Navigate(reference, ProjectDefinition.Current.Context);
+                var editor = studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IRestServiceReferenceEditorViewModel>().Single();
+                editor.HandleTabControlOnSelectionChanged(new ModelEditorTabItem(ModelEditorTabItemType.BehaviorList));
+                var behaviors = editor.RegionManager.Regions[RegionNames.ModelEditorBehaviorListTabRegion].ActiveViews.OfType<IRestServiceProcessListEditorViewModel>().Single();
+                behaviors.ProcessCallGraphCommand.Execute((IServiceProcessDefinition)behaviors.Behaviors.Single());
+                var explorer = studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IServiceProcessExplorerViewModel>().Single();
+                // What the view does on load.
+                explorer.DiagramModel = ViewDiagram();
+                explorer.RaiseViewLoaded();
+
+                Assert.Equal(process.Id, explorer.DiagramModel.Nodes.OfType<ServiceProcessHierarchicalNode>().Single().CurrentModelDefinition.Id);
+            }
+        }
+
         /// <summary>A behavior added to a new entity through its behavior list and saved from the process editor.</summary>
         private static IProcessDefinition SavedBehavior(HeadlessStudio studio, string name)
         {
@@ -105,6 +137,31 @@ namespace Studio.Tests
             editor.ProcessName = name;
             editor.SaveCommand.Execute();
             return ProcessDefinitionService.Current.FindById(editor.ProcessDefinition.Id);
+        }
+
+        /// <summary>A REST reference with one local OpenAPI address, saved through its editor.</summary>
+        private static IRestServiceReferenceDefinition SavedRestReference(HeadlessStudio studio)
+        {
+            var library = studio.OpenProject().Libraries.Single();
+            Directory.CreateDirectory(studio.Root);
+            var openApi = Path.Combine(studio.Root, "orders.json");
+            File.WriteAllText(openApi, @"{ ""openapi"": ""3.0.0"", ""info"": { ""title"": ""Orders"", ""version"": ""1"" }, ""servers"": [ { ""url"": ""http://localhost/orders"" } ],
+  ""paths"": { ""/orders"": { ""get"": { ""operationId"": ""GetOrders"", ""responses"": { ""200"": { ""description"": ""ok"" } } } } } }");
+            NavigationService.Current.NavigateTo<ServiceReferenceEditorNavigationParameters, IRestServiceReferenceEditorViewModel>(RegionNames.PrimaryWorkSpace, new ServiceReferenceEditorNavigationParameters(library.Id, ServiceReferenceType.Rest) { ServiceReferenceName = "Orders", CategoryName = "Services" });
+            var editor = studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IRestServiceReferenceEditorViewModel>().Single();
+            HeadlessStudio.AwaitEditorStatus();
+            editor.SaveCommand.Execute();
+            editor.HandleTabControlOnSelectionChanged(new ModelEditorTabItem(ModelEditorTabItemType.Reference));
+            var list = editor.RegionManager.Regions[RegionNames.ServiceReferenceEditorReferenceTabRegion].ActiveViews.OfType<IRestReferenceDetailListEditorViewModel>().Single();
+            list.AddServiceAddressCommand.Execute();
+            var dialog = editor.RegionManager.Regions[RegionNames.ViewBoundModalWindow].ActiveViews.OfType<IRestReferenceDetailEditorViewModel>().Last();
+            dialog.Name = "Orders";
+            dialog.Address = openApi;
+            ((DataEditorViewModel)(object)dialog).OkButtonCommand.Execute();
+            HeadlessStudio.AwaitEditorStatus();
+            editor.SaveCommand.Execute();
+            editor.CloseCommand.Execute();
+            return RestServiceReferenceDefinitionService.Current.FindById(((RestServiceReferenceEditorViewModel)editor).ModelDefinition.Id);
         }
 
         /// <summary>The diagram model a diagram view gives its view model when it is set up (before it is loaded).</summary>

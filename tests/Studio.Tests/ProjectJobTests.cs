@@ -24,7 +24,7 @@ using Xunit;
 
 namespace Studio.Tests
 {
-    /// <summary>Issue 11's project jobs (chooser, project editor, model selector, namespace explorer, refactoring), driven as the studio drives them.</summary>
+    /// <summary>Project jobs (chooser, project editor, model selector, namespace explorer, refactoring), driven as the studio drives them.</summary>
     public class ProjectJobTests
     {
         [Fact]

@@ -21,7 +21,7 @@ using Xunit;
 
 namespace Studio.Tests
 {
-    /// <summary>Issue 11's service editor jobs (query service, service references and their security dialogs, resources, localization, deployment environments) driven as the studio drives them.</summary>
+    /// <summary>Service editor jobs (query service, service references and their security dialogs, resources, localization, deployment environments) driven as the studio drives them.</summary>
     public class ServiceEditorJobTests
     {
         [Fact]

@@ -27,7 +27,7 @@ using Xunit;
 
 namespace Studio.Tests
 {
-    /// <summary>Issue 11's view editor jobs: each editor driven through its own commands, as the studio navigates to it, to the saved model.</summary>
+    /// <summary>View editor jobs: each editor driven through its own commands, as the studio navigates to it, to the saved model.</summary>
     public class ViewEditorJobTests
     {
         [Fact]

@@ -4,17 +4,19 @@ using MiriRa.Entity;
 using MiriRa.Validation;
 using Renravel.Common;
 using Renravel.Infrastructure;
+using Renravel.Infrastructure.Composition;
 using Renravel.Infrastructure.Navigation;
 using Renravel.UI.Common.UserControls.SearchComboBox;
 using Renravel.UI.View.EntityEditor;
 using Renravel.UI.View.ExceptionPresenter;
+using Renravel.UI.View.Shell;
 using Renravel.UI.View.Validation;
 using Xunit;
 
 namespace Studio.Tests
 {
-    /// <summary>Issue 11, group F: the shell's screens (warnings, quick search, back/forward, exception presenter) driven as the shell and their views drive them.</summary>
-    public class FJobTests
+    /// <summary>The shell's screens (warnings, quick search, back/forward, exception presenter, open-views list) driven as the shell and their views drive them.</summary>
+    public class ShellJobTests
     {
         private static System.Collections.Generic.IEnumerable<T> NavigationServiceActive<T>() =>
             Renravel.Common.ServiceLocation.ServiceFactory.Current.Create<Prism.Regions.IRegionManager>().Regions[RegionNames.PrimaryWorkSpace].ActiveViews.OfType<T>();
@@ -95,6 +97,34 @@ namespace Studio.Tests
                 Assert.Contains("Disk full", presenter.StackTrace);
                 Assert.False(string.IsNullOrEmpty(presenter.TopExceptionMessage));
                 // (OK closes the dialog through NavigationService's fade-out, which needs WPF's animation types: not run here.)
+            }
+        }
+
+        [Fact]
+        public void OpenViewsListSwitchesToAndClosesAView()
+        {
+            using (var studio = new HeadlessStudio())
+            {
+                var library = studio.OpenProject().Libraries.Single();
+                // The shell window is the application's first window, made before its view model.
+                System.Windows.Application.Current.MainWindow = new System.Windows.Window();
+                var shell = (ShellViewModel)Renravel.Common.ServiceLocation.ServiceFactory.Current.Create<IShellViewModel>();
+                NavigationService.Current.NavigateTo<EntityEditorNavigationParameters, IEntityEditorViewModel>(RegionNames.PrimaryWorkSpace, new EntityEditorNavigationParameters(library.Id) { Name = "Customer" });
+                NavigationService.Current.NavigateTo<IValidationViewModel>(RegionNames.PrimaryWorkSpace);
+                var workspace = studio.Region(RegionNames.PrimaryWorkSpace);
+                var customer = workspace.Views.OfType<IEntityEditorViewModel>().Single();
+                var warnings = workspace.Views.OfType<IValidationViewModel>().Single();
+
+                // The open-views toggle, then an item of its list and the item's close button.
+                shell.ViewNavigationDisplayVisible = true;
+                Assert.Equal(new IViewModel[] { customer, warnings }, shell.AvailableViews);
+                shell.NavigateToViewCommand.Execute(customer);
+                Assert.StartsWith("EntityEditorViewModel", workspace.NavigationService.Journal.CurrentEntry.Uri.OriginalString);
+                shell.ViewNavigationDisplayVisible = true;
+                shell.CloseViewFromNavigationCommand.Execute(warnings);
+
+                Assert.Equal(new IViewModel[] { customer }, shell.AvailableViews);
+                Assert.DoesNotContain(warnings, workspace.Views.OfType<IValidationViewModel>());
             }
         }
     }

@@ -15,8 +15,8 @@ using Xunit;
 
 namespace Studio.Tests
 {
-    /// <summary>Issue 11's jobs of the project homes, started from the home's own commands, ending in the model services.</summary>
-    public class AJobTests
+    /// <summary>Jobs of the library and implementation homes, started from the home's own commands, ending in the model services.</summary>
+    public class HomeJobTests
     {
         /// <summary>Project Acme/Shop with the core library every project carries, plus the given libraries.</summary>
         private static IProjectDefinition OpenProject(HeadlessStudio studio, params string[] libraries)

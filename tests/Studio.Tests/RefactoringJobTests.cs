@@ -3,21 +3,18 @@ using MiriRa.Entity;
 using MiriRa.Process;
 using MiriRa.Refactoring;
 using Renravel.Infrastructure;
-using Renravel.Infrastructure.Composition;
 using Renravel.Infrastructure.Navigation;
 using Renravel.Infrastructure.UserInterface;
 using Renravel.UI.View;
 using Renravel.UI.View.EntityEditor;
 using Renravel.UI.View.ProcessEditor;
 using Renravel.UI.View.Refactoring;
-using Renravel.UI.View.Shell;
-using Renravel.UI.View.Validation;
 using Xunit;
 
 namespace Studio.Tests
 {
-    /// <summary>Issue 11, group F's tools (second round): refactoring, usage navigation, the shell's open-views list.</summary>
-    public class ToolJobTests
+    /// <summary>The refactoring dialog an entity's rename opens: its impact analysis and its usage navigation.</summary>
+    public class RefactoringJobTests
     {
         [Fact]
         public void RenamingAnEntityRefactorsTheProcessThatUsesIt()
@@ -54,34 +51,6 @@ namespace Studio.Tests
                 dialog.NavigateToLocationCommand.Execute(dialog.RefactoringRequests.Single().Targets.Select(target => target.Usage.UsageLocation).OfType<ProcessDefinitionUsageLocation>().Single());
 
                 Assert.Equal(process.Id, studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IProcessEditorViewModel>().Single().ProcessDefinition.Id);
-            }
-        }
-
-        [Fact]
-        public void OpenViewsListSwitchesToAndClosesAView()
-        {
-            using (var studio = new HeadlessStudio())
-            {
-                var library = studio.OpenProject().Libraries.Single();
-                // The shell window is the application's first window, made before its view model.
-                System.Windows.Application.Current.MainWindow = new System.Windows.Window();
-                var shell = (ShellViewModel)Renravel.Common.ServiceLocation.ServiceFactory.Current.Create<IShellViewModel>();
-                NavigationService.Current.NavigateTo<EntityEditorNavigationParameters, IEntityEditorViewModel>(RegionNames.PrimaryWorkSpace, new EntityEditorNavigationParameters(library.Id) { Name = "Customer" });
-                NavigationService.Current.NavigateTo<IValidationViewModel>(RegionNames.PrimaryWorkSpace);
-                var workspace = studio.Region(RegionNames.PrimaryWorkSpace);
-                var customer = workspace.Views.OfType<IEntityEditorViewModel>().Single();
-                var warnings = workspace.Views.OfType<IValidationViewModel>().Single();
-
-                // The open-views toggle, then an item of its list and the item's close button.
-                shell.ViewNavigationDisplayVisible = true;
-                Assert.Equal(new IViewModel[] { customer, warnings }, shell.AvailableViews);
-                shell.NavigateToViewCommand.Execute(customer);
-                Assert.StartsWith("EntityEditorViewModel", workspace.NavigationService.Journal.CurrentEntry.Uri.OriginalString);
-                shell.ViewNavigationDisplayVisible = true;
-                shell.CloseViewFromNavigationCommand.Execute(warnings);
-
-                Assert.Equal(new IViewModel[] { customer }, shell.AvailableViews);
-                Assert.DoesNotContain(warnings, workspace.Views.OfType<IValidationViewModel>());
             }
         }
 
