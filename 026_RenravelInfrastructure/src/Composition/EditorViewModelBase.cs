@@ -41,7 +41,7 @@ namespace Renravel.Infrastructure.Composition
         /// <summary>
         /// The component modification synchronization lock object.
         /// </summary>
-        private readonly object editorSynchronizationLockObject = new object();
+        protected readonly object editorSynchronizationLockObject = new object();
 
         /// <summary>
         /// The version control status the last time the component was saved.

@@ -863,13 +863,19 @@ namespace Renravel.UI.View.EntityEditor
         private void UpdateProperties(IEntityDefinition o)
         {
             // A reloaded clone has the id of the model it replaces, which the setter's equality
-            // check counts as unchanged, so the old instance is let go first.
-            if (!ReferenceEquals(this.modelDefinition, o))
+            // check counts as unchanged, so the old instance is let go first. The background
+            // version-control status update reads the model under this lock, so it never finds
+            // none in between.
+            lock (this.editorSynchronizationLockObject)
             {
-                this.modelDefinition = null;
+                if (!ReferenceEquals(this.modelDefinition, o))
+                {
+                    this.modelDefinition = null;
+                }
+
+                this.ModelDefinition = o;
             }
 
-            this.ModelDefinition = o;
             this.UpdateLinkedProperties(this.ModelDefinition);
         }
 
