@@ -96,6 +96,7 @@ namespace Studio.Tests
                 NavigationService.Current.NavigateTo<ExternalReferenceEditorNavigationParameters, IExternalReferenceEditorViewModel>(RegionNames.PrimaryWorkSpace, new ExternalReferenceEditorNavigationParameters(library.Id, string.Empty));
                 var editor = (ExternalReferenceEditorViewModel)studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IExternalReferenceEditorViewModel>().Single();
                 editor.Name = "Payments";
+                HeadlessStudio.AwaitEditorStatus();
                 editor.SaveCommand.Execute();
 
                 Assert.Equal("Payments", MiriRa.ExternalService.ExternalReferenceDefinitionService.Current.FindById(editor.ModelDefinition.Id).Name);
@@ -135,6 +136,7 @@ namespace Studio.Tests
             behaviors.AddCommand.Execute();
             var editor = studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IProcessEditorViewModel>().Single();
             editor.ProcessName = name;
+            HeadlessStudio.AwaitEditorStatus();
             editor.SaveCommand.Execute();
             return ProcessDefinitionService.Current.FindById(editor.ProcessDefinition.Id);
         }
