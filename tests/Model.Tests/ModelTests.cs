@@ -36,22 +36,6 @@ namespace Model.Tests
         protected override IEnumerable<object> DoGetAllInstances(Type serviceType) => _container.ResolveAll(serviceType);
     }
 
-    /// <summary>
-    /// Test double for the studio's IEventManager (026 EventManager, not yet built): the same calls on Prism's aggregator.
-    /// </summary>
-    internal class AggregatorEventManager : IEventManager
-    {
-        private readonly EventAggregator _aggregator = new EventAggregator();
-
-        public void Publish<TEvent, TPayload>(TPayload payload) where TEvent : PubSubEvent<TPayload>, new() where TPayload : EventDataBase => _aggregator.GetEvent<TEvent>().Publish(payload);
-
-        public SubscriptionToken Subscribe<TEvent, TPayload>(Action<TPayload> eventHandler, Predicate<TPayload> filter, ThreadOption threadOption) where TEvent : PubSubEvent<TPayload>, new() where TPayload : EventDataBase => _aggregator.GetEvent<TEvent>().Subscribe(eventHandler, threadOption, true, filter);
-
-        public SubscriptionToken SubscribeWhenActive<TEvent, TPayload>(Prism.IActiveAware activeAwareObject, Action<TPayload> eventHandler, Predicate<TPayload> filter) where TEvent : PubSubEvent<TPayload>, new() where TPayload : EventDataBase => Subscribe<TEvent, TPayload>(eventHandler, filter, ThreadOption.PublisherThread);
-
-        public void Unsubscribe<TEvent>(SubscriptionToken token) where TEvent : EventBase, new() => _aggregator.GetEvent<TEvent>().Unsubscribe(token);
-    }
-
     public class ModelTests
     {
         private readonly IUnityContainer _container = new UnityContainer();
@@ -61,7 +45,7 @@ namespace Model.Tests
             ServiceLocator.SetLocatorProvider(() => new UnityLocator(_container));
             _container.RegisterInstance<IServiceFactory>(ServiceFactory.Current);
             ServiceFactory.Current = null;
-            _container.RegisterInstance<IEventManager>(new AggregatorEventManager());
+            _container.RegisterInstance<IEventManager>(new Renravel.Infrastructure.Utility.EventManager(new EventAggregator()));
             new Renravel.Common.AssemblyInitializer(_container).Initialize();
             // Settings' constructor takes its default workspace from Environment.SystemDirectory, empty under Mono.
             _container.RegisterInstance<Renravel.Common.Configuration.ISettings>((MiriRa.Configuration.Settings)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(MiriRa.Configuration.Settings)));
