@@ -27,7 +27,7 @@ namespace Foundation.Tests
         public void TamperedSecretIsRefused()
         {
             var bytes = Convert.FromBase64String(EncryptionUtil.Encrypt("p@ssw0rd", "key"));
-            bytes[bytes.Length - 17] ^= 0x28; // turns the last padding byte 8 into 32
+            bytes[24] ^= 0x28; // the IV's last byte (after the 9-byte signature): turns the last padding byte 8 into 32
 
             Assert.Throws<CryptographicException>(() => EncryptionUtil.Decrypt(Convert.ToBase64String(bytes), "key"));
         }
