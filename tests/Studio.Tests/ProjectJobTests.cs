@@ -69,7 +69,11 @@ namespace Studio.Tests
                 editor.CreateProjectEditorCommand.Execute();
 
                 var selector = (ProjectModelSelectorViewModel)studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IProjectModelSelectorViewModel>().Single();
-                Await(() => selector.OkCommand.CanExecute());
+                // The dependency analysis hands its results to the screen through Dispatcher.Invoke, which under Mono runs them but
+                // never returns, so the commands it enables after that stay disabled: the test waits for the results, then runs OK.
+                var analyzed = false;
+                selector.PropertyChanged += (sender, args) => analyzed |= args.PropertyName == "ExistingEntityDependencies";
+                Await(() => analyzed);
                 selector.OkCommand.Execute();
 
                 var written = ProjectDefinitionService.Current.LoadProjects().Single(project => project.Group == "Acme" && project.Name == "Shop");
