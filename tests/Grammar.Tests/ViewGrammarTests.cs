@@ -44,6 +44,23 @@ namespace Grammar.Tests
             }
         }
 
+        [Fact]
+        public void SameNamedGroupsInTwoBlocksKeepTheirOwnFiles()
+        {
+            using (var harness = new GrammarBuildHarness())
+            {
+                const string group = "        Group<Label> Lines Details {\r\n            Group<Label> Rows Inner {\r\n            }\r\n        }\r\n";
+                harness.WriteIl("View_OrderPage_11.vil", "View Sales.View.OrderPage (Id=\"v11\")\r\n    Title = \"Orders\"\r\n    Header {\r\n" + group +
+                    "    }\r\n    Region {\r\n    }\r\n    Content {\r\n" + group + "    }\r\n    Footer {\r\n    }\r\nEndView");
+
+                Assert.True(Run(new ViewParserGateway(), harness));
+                Assert.Contains("namespace Sales.View.OrderPage.Header.Details.Model {", harness.Output(".Header.DetailsView.cs"));
+                Assert.Contains("namespace Sales.View.OrderPage.Content.Details.Model {", harness.Output(".Content.DetailsView.cs"));
+                // The empty Inner group has no PopulateList, so its setter assigns an empty list.
+                Assert.Contains("Rows = new List<dynamic>();", harness.Output(".OrderPage.HeaderView.cs"));
+            }
+        }
+
         [Theory]
         [InlineData("", true)]
         [InlineData(" (NoSecurity)", false)]

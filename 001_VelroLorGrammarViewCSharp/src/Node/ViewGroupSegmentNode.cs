@@ -156,8 +156,8 @@ namespace VelroLor.Grammar.View.CSharp.Node
 
         private void WritePopulateListMethod(SourceCodeContext sourceCodeContext, TextWriter textWriter)
         {
-            // With no declarations nothing is emitted, so a setter calling PopulateList would not
-            // compile for such a group.
+            // With no declarations nothing is emitted, and the setter written by
+            // WriteVariableDeclaration assigns an empty list instead.
             if (ViewBlockBodyNode.VariableDeclarationAstNodes.Count > 0)
             {
                 textWriter.WriteLine();
@@ -216,7 +216,14 @@ namespace VelroLor.Grammar.View.CSharp.Node
             // Keeps the BaseName list in sync whenever the group instance is replaced. The
             // generated setter calls PopulateList on the new value, so assigning null there throws
             // at run time.
-            textWriter.WriteLine($"{"".PadLeft(sourceCodeContext.CurrentIndentationAmount)}{BaseName} = {VariableName}.PopulateList();");
+            if (ViewBlockBodyNode.VariableDeclarationAstNodes.Count > 0)
+            {
+                textWriter.WriteLine($"{"".PadLeft(sourceCodeContext.CurrentIndentationAmount)}{BaseName} = {VariableName}.PopulateList();");
+            }
+            else
+            {
+                textWriter.WriteLine($"{"".PadLeft(sourceCodeContext.CurrentIndentationAmount)}{BaseName} = new List<dynamic>();");
+            }
             sourceCodeContext.DecreaseTab();
             textWriter.WriteLine($"{"".PadLeft(sourceCodeContext.CurrentIndentationAmount)}}}");
             sourceCodeContext.DecreaseTab();
