@@ -113,5 +113,17 @@ namespace Grammar.Tests
                 Assert.Contains("public class ViewElementFactory {", harness.Output("/Library/Shop/View/Factory/ViewElementFactory.cs"));
             }
         }
+
+        [Fact]
+        public void SingleSignOnBaseControllerReadsTheUserOfTheCoreHttpContext()
+        {
+            using (var harness = new GrammarBuildHarness())
+            {
+                harness.Settings.IdentityToken.IsSingleSignOnEnabled = true;
+                new ViewParserGateway().WriteBaseClasses(harness.Settings);
+
+                Assert.Contains("var identityName = HttpContext.User.Identity.Name;", harness.Output("/Web/Controllers/BaseController.cs"));
+            }
+        }
     }
 }

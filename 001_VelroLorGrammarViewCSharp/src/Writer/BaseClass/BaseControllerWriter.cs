@@ -120,7 +120,7 @@ namespace VelroLor.Grammar.View.CSharp.Writer.BaseClass
             // generated.
             if ( sourceCodeContextClone.IdentityToken.IsSingleSignOnEnabled )
             {
-                output.WriteLine( "".PadLeft( sourceCodeContextClone.CurrentIndentationAmount ) + "var identityName = Request.RequestContext.HttpContext.User.Identity.Name;" );
+                output.WriteLine( "".PadLeft( sourceCodeContextClone.CurrentIndentationAmount ) + "var identityName = HttpContext.User.Identity.Name;" );
 
                 // An empty or missing identity name skips the lookup, and currentUser stays null.
                 output.WriteLine( "".PadLeft( sourceCodeContextClone.CurrentIndentationAmount ) + "if ( !string.IsNullOrEmpty( identityName ) ) {" );
@@ -246,7 +246,7 @@ namespace VelroLor.Grammar.View.CSharp.Writer.BaseClass
             sourceCodeContextClone.DecreaseTab();
             output.WriteLine( "".PadLeft( sourceCodeContextClone.CurrentIndentationAmount ) + "}" );
 
-            output.WriteLine( "".PadLeft( sourceCodeContextClone.CurrentIndentationAmount ) + "uiParameters.Add( new UiParameter( \"UserHostAddress\", Request.Host.ToString() ) );" );
+            output.WriteLine( "".PadLeft( sourceCodeContextClone.CurrentIndentationAmount ) + "uiParameters.Add( new UiParameter( \"UserHostAddress\", HttpContext.Connection.RemoteIpAddress?.ToString() ) );" );
 
             output.WriteLine( "".PadLeft( sourceCodeContextClone.CurrentIndentationAmount ) + "return uiParameters;" );
             sourceCodeContextClone.DecreaseTab();
