@@ -160,7 +160,7 @@ namespace VelroLor.Grammar.View.CSharp.Writer.BaseClass {
 			codeWriter.WriteLine("".PadLeft(sccCopy.CurrentIndentationAmount) + "if ( saveToDisk != \"Yes\" ) {");
 			sccCopy.IncreaseTab();
 			codeWriter.WriteLine("".PadLeft(sccCopy.CurrentIndentationAmount) + "var fileByteArray = new byte[uploadedFile.Length];");
-			codeWriter.WriteLine("".PadLeft(sccCopy.CurrentIndentationAmount) + "uploadedFile.OpenReadStream().Read( fileByteArray, 0, fileByteArray.Length );");
+			codeWriter.WriteLine("".PadLeft(sccCopy.CurrentIndentationAmount) + "using ( var fileStream = uploadedFile.OpenReadStream() ) { var offset = 0; var bytesRead = 0; while ( offset < fileByteArray.Length && ( bytesRead = fileStream.Read( fileByteArray, offset, fileByteArray.Length - offset ) ) > 0 ) { offset += bytesRead; } }");
 			codeWriter.WriteLine("".PadLeft(sccCopy.CurrentIndentationAmount) + "content = Convert.ToBase64String( fileByteArray, 0, fileByteArray.Length );");
 			sccCopy.DecreaseTab();
 			codeWriter.WriteLine("".PadLeft(sccCopy.CurrentIndentationAmount) + "}");
@@ -317,10 +317,10 @@ namespace VelroLor.Grammar.View.CSharp.Writer.BaseClass {
 			codeWriter.WriteLine("".PadLeft(sccCopy.CurrentIndentationAmount) + "// Find UiParameter with original file name");
 			codeWriter.WriteLine("".PadLeft(sccCopy.CurrentIndentationAmount) + "// A GUID may have been added during upload process");
 			// The upload step may have turned "photo.jpg" into "photo_<guid>.jpg", so the entry is
-			// matched by the original base name as a prefix and the lowercased extension as a
-			// suffix, not by equality. First throws when no entry matches. When two uploads share
-			// a base-name prefix, the earliest matching entry is the one used.
-			codeWriter.WriteLine("".PadLeft(sccCopy.CurrentIndentationAmount) + "var mediaUiParameter = mediaFilesUiParameter.UiParameters.First( uiParameter => UiParameter.GetString( uiParameter.UiParameters, \"FileName\" ).StartsWith( originalFileNameWithoutExtension ) && UiParameter.GetString( uiParameter.UiParameters, \"FileName\" ).EndsWith( fileExtension ) );");
+			// matched by the original base name, alone or followed by an underscore and a GUID,
+			// and by the extension as a case-insensitive suffix. First throws when no entry
+			// matches.
+			codeWriter.WriteLine("".PadLeft(sccCopy.CurrentIndentationAmount) + "var mediaUiParameter = mediaFilesUiParameter.UiParameters.First( uiParameter => { var storedFileName = UiParameter.GetString( uiParameter.UiParameters, \"FileName\" ); var storedNameWithoutExtension = Path.GetFileNameWithoutExtension( storedFileName ); return ( storedNameWithoutExtension == originalFileNameWithoutExtension || ( storedNameWithoutExtension.StartsWith( originalFileNameWithoutExtension + \"_\" ) && Guid.TryParse( storedNameWithoutExtension.Substring( originalFileNameWithoutExtension.Length + 1 ), out _ ) ) ) && storedFileName.EndsWith( fileExtension, StringComparison.OrdinalIgnoreCase ); } );");
 			codeWriter.WriteLine();
 			codeWriter.WriteLine("".PadLeft(sccCopy.CurrentIndentationAmount) + "// Create path");
 			codeWriter.WriteLine("".PadLeft(sccCopy.CurrentIndentationAmount) + "var fileName = UiParameter.GetString( mediaUiParameter.UiParameters, \"FileName\" );");
