@@ -267,7 +267,7 @@ namespace VelroLor.Grammar.View.CSharp.Writer
         // This condition must cover every case in which WriteSecurity emits a call that uses
         // securityGroups. Otherwise the generated code refers to a variable that was never
         // declared.
-        if ( sourceCodeContext.CurrentViewId.IsNotEmpty() || (!controllerProcessMapNode.IsViewLoadProcess && sourceCodeContext.IdentityToken.IsViewElementLevelSecurityEnabled) )
+        if ( sourceCodeContext.CurrentViewId.IsNotEmpty() || sourceCodeContext.IdentityToken.IsViewElementLevelSecurityEnabled )
         {
           textWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "var securityGroups = GetSecurityGroups( currentUser );" );
         }
