@@ -59,10 +59,9 @@ internal class ViewWriterBase
             writer.WriteLine("".PadLeft(tempSourceCodeContext.CurrentIndentationAmount) + "}");
 
             string source = SyntaxReplacer.PerformKeywordReplacements(writer.ToString());
-            // The file name uses the block name, but the folder is still the top-level view name,
-            // so all nested files share one folder. Two blocks with the same name would overwrite
-            // each other's file.
-            FileWriter.Write($"{tempSourceCodeContext.OutputPath}\\Library\\{tempSourceCodeContext.LibraryPath}\\{tempSourceCodeContext.CurrentViewName}\\{viewName}View.cs", source);
+            // The file name uses the full nested namespace, while the folder is still the top-level
+            // view name, so nested files share one folder without overwriting each other's file.
+            FileWriter.Write($"{tempSourceCodeContext.OutputPath}\\Library\\{tempSourceCodeContext.LibraryPath}\\{tempSourceCodeContext.CurrentViewName}\\{tempSourceCodeContext.ViewNamespace}View.cs", source);
         }
 
         foreach (ViewSegmentAstNode viewClassNode in viewBlockBodyNode.ViewSegmentAstNodes)
