@@ -45,6 +45,23 @@ namespace Grammar.Tests
         }
 
         [Fact]
+        public void GrpcClientCarriesANullableDate()
+        {
+            using (var harness = new GrammarBuildHarness())
+            {
+                harness.WriteIl("Weather_GetForecast_3.spil",
+                    "RenravelGrpcServiceProcess Sales.Weather.GetForecast\r\n    Method = \"GetForecast\"\r\nEndRenravelGrpcServiceProcess\r\n" +
+                    "RenravelGrpcServiceProcessInputs\r\n    NullableDate Since MapsTo NullableDate since\r\nEndRenravelGrpcServiceProcessInputs\r\n" +
+                    "RenravelGrpcServiceProcessOutputs\r\nEndRenravelGrpcServiceProcessOutputs\r\n");
+
+                Assert.True(Run(harness));
+                var client = harness.Output("/GrpcServiceReference/Weather/Client/GetForecastClient.cs");
+                Assert.Contains("public Timestamp? Externalsince { get; set; }", client);
+                Assert.Contains("set { Externalsince = value.HasValue ? DateTime.SpecifyKind( value.Value, DateTimeKind.Utc ) : value; }", client);
+            }
+        }
+
+        [Fact]
         public void OnlyOneLoggerAtATime()
         {
             using (var first = new GrammarBuildHarness())

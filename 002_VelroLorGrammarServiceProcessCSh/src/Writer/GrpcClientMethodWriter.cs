@@ -644,7 +644,7 @@ namespace VelroLor.Grammar.ServiceProcess.CSharp.Writer
                     // UTC before conversion.
                     if ( variableType.Contains( "DateTime" ) )
                     {
-                        stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "public Timestamp External{0} {{ get; set; }}", variableDeclarationNode.MapToVariableName );
+                        stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "public Timestamp{1} External{0} {{ get; set; }}", variableDeclarationNode.MapToVariableName, variableType.EndsWith( "?" ) ? "?" : string.Empty );
 
                         stringWriter.WriteLine();
 
@@ -749,10 +749,9 @@ namespace VelroLor.Grammar.ServiceProcess.CSharp.Writer
             stringWriter.WriteLine( "".PadLeft( sourceCodeContextCopy.CurrentIndentationAmount ) + "///" );
             stringWriter.WriteLine( "".PadLeft( sourceCodeContextCopy.CurrentIndentationAmount ) + "/// </summary>" );
 
-            // The contract name uses the "ServiceInputs" suffix even for the outputs class, so
-            // inputs and outputs share one DataContract name; changing either side alters the wire
-            // contract name.
-            stringWriter.WriteLine( "".PadLeft( sourceCodeContextCopy.CurrentIndentationAmount ) + "[DataContract( Name = \"{0}\" )]", grpcServiceProcessDeclarationNode.ServiceProcessBodyNode.ServiceMethod.Replace( "Process", string.Empty ) + "ServiceInputs"  );
+            // The contract name is built from the method name with every "Process" substring
+            // removed, plus the "ServiceOutputs" suffix.
+            stringWriter.WriteLine( "".PadLeft( sourceCodeContextCopy.CurrentIndentationAmount ) + "[DataContract( Name = \"{0}\" )]", grpcServiceProcessDeclarationNode.ServiceProcessBodyNode.ServiceMethod.Replace( "Process", string.Empty ) + "ServiceOutputs"  );
 
             stringWriter.WriteLine( "".PadLeft( sourceCodeContextCopy.CurrentIndentationAmount ) + "public class {0}ServiceOutputs : ServiceProcessOutputs {{"
                                   , grpcServiceProcessDeclarationNode.ServiceProcessBodyNode.ServiceMethod
@@ -809,7 +808,7 @@ namespace VelroLor.Grammar.ServiceProcess.CSharp.Writer
                 {
                     if ( variableType.Contains( "DateTime" ) )
                     {
-                        stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "public Timestamp External{0} {{ get; set; }}", outputVariableDeclarationNode.MapToVariableName );
+                        stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "public Timestamp{1} External{0} {{ get; set; }}", outputVariableDeclarationNode.MapToVariableName, variableType.EndsWith( "?" ) ? "?" : string.Empty );
 
                         stringWriter.WriteLine();
 
@@ -819,7 +818,7 @@ namespace VelroLor.Grammar.ServiceProcess.CSharp.Writer
                         stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "get {{ return External{0}; }}", outputVariableDeclarationNode.MapToVariableName );
                         // Marking the value UTC relabels it without changing the ticks; for
                         // example a value of 10:00 with unspecified kind becomes 10:00 UTC.
-                        stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "set {{ External{0} = DateTime.SpecifyKind( value, DateTimeKind.Utc ); }}", outputVariableDeclarationNode.MapToVariableName );
+                        stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + ( variableType.EndsWith( "?" ) ? "set {{ External{0} = value.HasValue ? DateTime.SpecifyKind( value.Value, DateTimeKind.Utc ) : value; }}" : "set {{ External{0} = DateTime.SpecifyKind( value, DateTimeKind.Utc ); }}" ), outputVariableDeclarationNode.MapToVariableName );
 
                         sourceCodeContext.DecreaseTab();
 

@@ -313,7 +313,7 @@ namespace VelroLor.Grammar.ServiceProcess.CSharp.Writer
                 }
                 else if (serviceVariableType.Contains("DateTime"))
                 {
-                    stringWriter.WriteLine("".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "public Timestamp External{0} {{ get; set; }}", variableDeclarationNode.MapToVariableName);
+                    stringWriter.WriteLine("".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "public Timestamp{1} External{0} {{ get; set; }}", variableDeclarationNode.MapToVariableName, serviceVariableType.EndsWith( "?" ) ? "?" : string.Empty);
                     stringWriter.WriteLine();
 
                     stringWriter.WriteLine("".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "public {0} {1} {{", serviceVariableType, variableDeclarationNode.MapToVariableName);
@@ -321,7 +321,7 @@ namespace VelroLor.Grammar.ServiceProcess.CSharp.Writer
                     stringWriter.WriteLine("".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "get {{ return External{0}; }}", variableDeclarationNode.MapToVariableName);
                     // As with the list case, the incoming value is marked as UTC before it is
                     // converted to a Timestamp.
-                    stringWriter.WriteLine("".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "set {{ External{0} = DateTime.SpecifyKind( value, DateTimeKind.Utc ); }}", variableDeclarationNode.MapToVariableName );
+                    stringWriter.WriteLine("".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + ( serviceVariableType.EndsWith( "?" ) ? "set {{ External{0} = value.HasValue ? DateTime.SpecifyKind( value.Value, DateTimeKind.Utc ) : value; }}" : "set {{ External{0} = DateTime.SpecifyKind( value, DateTimeKind.Utc ); }}" ), variableDeclarationNode.MapToVariableName );
                     sourceCodeContext.DecreaseTab();
                     stringWriter.WriteLine("".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "}" );
                     stringWriter.WriteLine();
@@ -398,7 +398,7 @@ namespace VelroLor.Grammar.ServiceProcess.CSharp.Writer
             stringWriter.WriteLine( "".PadLeft( sourceCodeContextCopy.CurrentIndentationAmount ) + "/// </summary>" );
             // The contract name is built from the method name with every "Process" substring
             // removed.
-            stringWriter.WriteLine( "".PadLeft( sourceCodeContextCopy.CurrentIndentationAmount ) + "[DataContract( Name = \"{0}\" )]", grpcServiceProcessDeclarationNode.ServiceProcessBodyNode.ServiceMethod.Replace( "Process", string.Empty ) + "ServiceInputs" );
+            stringWriter.WriteLine( "".PadLeft( sourceCodeContextCopy.CurrentIndentationAmount ) + "[DataContract( Name = \"{0}\" )]", grpcServiceProcessDeclarationNode.ServiceProcessBodyNode.ServiceMethod.Replace( "Process", string.Empty ) + "ServiceOutputs" );
             stringWriter.WriteLine( "".PadLeft( sourceCodeContextCopy.CurrentIndentationAmount ) + "public class {0}ServiceOutputs : ServiceProcessOutputs {{", grpcServiceProcessDeclarationNode.ServiceProcessBodyNode.ServiceMethod );
             sourceCodeContextCopy.IncreaseTab();
 
@@ -449,7 +449,7 @@ namespace VelroLor.Grammar.ServiceProcess.CSharp.Writer
                 }
                 else if (serviceVariableType.Contains("DateTime"))
                 {
-                    stringWriter.WriteLine("".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "public Timestamp External{0} {{ get; set; }}", variableDeclarationNode.MapToVariableName);
+                    stringWriter.WriteLine("".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "public Timestamp{1} External{0} {{ get; set; }}", variableDeclarationNode.MapToVariableName, serviceVariableType.EndsWith( "?" ) ? "?" : string.Empty);
                     stringWriter.WriteLine();
 
                     stringWriter.WriteLine("".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "public {0} {1} {{", serviceVariableType, variableDeclarationNode.MapToVariableName);
