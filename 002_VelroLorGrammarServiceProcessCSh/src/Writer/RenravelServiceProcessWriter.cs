@@ -295,7 +295,7 @@ namespace VelroLor.Grammar.ServiceProcess.CSharp.Writer
                     // type. For example, a string list Names holding "a" renders as <Names>, then
                     // <string>a</string>, then </Names>. Any other item type is written through
                     // its own ToString with no wrapping element.
-                    switch ( variableDeclarationNode.VariableType )
+                    switch ( variableDeclarationNode.ListType )
                     {
                         case "string":
                         case "NullableInteger":

@@ -279,10 +279,10 @@ namespace VelroLor.Grammar.ServiceProcess.CSharp.Writer
                         stringWriter.WriteLine("".PadLeft(outputClassContext.CurrentIndentationAmount) + "xmlStringWriter.WriteLine( \"<{0}>\" );", variableDeclarationNode.VariableName);
                         stringWriter.WriteLine("".PadLeft(outputClassContext.CurrentIndentationAmount) + "foreach ( var item in {0} ) {{", variableDeclarationNode.VariableName);
                         outputClassContext.IncreaseTab();
-                        // This switch compares the declared type with these names, which differ
+                        // This switch compares the list's element type with these names, which differ
                         // from the question-mark names used for construction above. A type that
                         // matches none of them falls through to the default.
-                        switch (variableDeclarationNode.VariableType)
+                        switch (variableDeclarationNode.ListType)
                         {
                             case "string":
                             case "DateTime":
