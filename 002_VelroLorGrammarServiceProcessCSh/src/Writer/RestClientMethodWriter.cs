@@ -743,6 +743,10 @@ namespace VelroLor.Grammar.ServiceProcess.CSharp.Writer
 				{
 					serializationLine = string.Format( "outputs.{0} = JsonUtility.Deserialize{1}( this, responseData );", variableDeclarationNode.MapToVariableName, primitiveVariableTypeCasing );
 				}
+				else if ( variableDeclarationNode.ListDeclarationNode != null && variableType == "bool" )
+				{
+					serializationLine = string.Format( "outputs.{0} = JsonUtility.DeserializeObjects<YesNoQuestion>( this, responseData ).Select( yesNoQuestion => ( bool )yesNoQuestion ).ToList();", variableDeclarationNode.MapToVariableName );
+				}
 				else if ( variableType == "bool" )
 				{
 					serializationLine = string.Format( "outputs.{0} = JsonUtility.DeserializeObject<YesNoQuestion>( this, responseData );", variableDeclarationNode.MapToVariableName );
