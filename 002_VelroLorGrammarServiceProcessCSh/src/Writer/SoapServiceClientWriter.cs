@@ -211,8 +211,11 @@ namespace VelroLor.Grammar.ServiceProcess.CSharp.Writer
             result.WriteLine( "".PadLeft( tempSourceCodeContext.CurrentIndentationAmount ) + "/// <param name=\"remoteAddress\"> The remote address. </param>" );
             result.WriteLine( "".PadLeft( tempSourceCodeContext.CurrentIndentationAmount ) + "public {0}Client( Binding binding, EndpointAddress remoteAddress ) :", soapServiceProcessDeclarationNode.ServiceProcessBodyNode.ServiceAddressName );
             tempSourceCodeContext.IncreaseTab();
-            result.WriteLine( "".PadLeft( tempSourceCodeContext.CurrentIndentationAmount ) + "base( GetEndpointBinding( binding.MessageVersion.Envelope == EnvelopeVersion.Soap11 ? \"SOAP11\" : \"SOAP12\", remoteAddress.Uri.Scheme == Uri.UriSchemeHttps ), remoteAddress ) {}" );
+            result.WriteLine( "".PadLeft( tempSourceCodeContext.CurrentIndentationAmount ) + "base( binding, remoteAddress ) {" );
+            result.WriteLine( "".PadLeft( tempSourceCodeContext.CurrentIndentationAmount ) + "this.Endpoint.Name = \"{0}\";", soapServiceProcessDeclarationNode.ServiceProcessBodyNode.ServiceAddressName );
+            result.WriteLine( "".PadLeft( tempSourceCodeContext.CurrentIndentationAmount ) + "ConfigureEndpoint( this.Endpoint, this.ClientCredentials );" );
             tempSourceCodeContext.DecreaseTab();
+            result.WriteLine( "".PadLeft( tempSourceCodeContext.CurrentIndentationAmount ) + "}" );
             result.WriteLine();
 
             result.WriteLine( "".PadLeft( tempSourceCodeContext.CurrentIndentationAmount ) + "/// <summary>" );
