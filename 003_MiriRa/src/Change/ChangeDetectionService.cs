@@ -697,6 +697,11 @@ namespace MiriRa.Change
             var modifiedDataValues = (KeyedCollection<Identifier, DataValue>)modifiedEntry.DataValues;
             foreach (var originalValue in originalEntry.DataValues)
             {
+                if (!modifiedDataValues.Contains(originalValue.PropertyId))
+                {
+                    return true;
+                }
+
                 if (!object.Equals(originalValue.CurrencyId, modifiedDataValues[originalValue.PropertyId].CurrencyId))
                 {
                     return true;
@@ -1047,11 +1052,11 @@ namespace MiriRa.Change
             var changes = new ServiceProcessChange(modelId, changeType);
             this.DetectModelChanges(originalModel, modifiedModel, changes);
             // Parameters are compared only when a saved model exists. An added service process
-            // records only its model-level change, and a delete needs the modified model as well.
+            // records only its model-level change, and a delete compares against empty modified lists.
             if (originalModel != null)
             {
-                this.DetectSoapParameterChanges(originalModel.InputParameters.ToList(), modifiedModel.InputParameters.ToList(), changes);
-                this.DetectSoapParameterChanges(originalModel.OutputParameters.ToList(), modifiedModel.OutputParameters.ToList(), changes);
+                this.DetectSoapParameterChanges(originalModel.InputParameters.ToList(), modifiedModel != null ? modifiedModel.InputParameters.ToList() : new List<SoapServiceProcessParameter>(), changes);
+                this.DetectSoapParameterChanges(originalModel.OutputParameters.ToList(), modifiedModel != null ? modifiedModel.OutputParameters.ToList() : new List<SoapServiceProcessParameter>(), changes);
             }
 
             return changes;
@@ -1113,8 +1118,8 @@ namespace MiriRa.Change
             this.DetectModelChanges(originalModel, modifiedModel, changes);
             if (originalModel != null)
             {
-                this.DetectRestParameterChanges(originalModel.InputParameters.ToList(), modifiedModel.InputParameters.ToList(), changes);
-                this.DetectRestParameterChanges(originalModel.OutputParameters.ToList(), modifiedModel.OutputParameters.ToList(), changes);
+                this.DetectRestParameterChanges(originalModel.InputParameters.ToList(), modifiedModel != null ? modifiedModel.InputParameters.ToList() : new List<RestServiceProcessParameter>(), changes);
+                this.DetectRestParameterChanges(originalModel.OutputParameters.ToList(), modifiedModel != null ? modifiedModel.OutputParameters.ToList() : new List<RestServiceProcessParameter>(), changes);
             }
 
             return changes;
@@ -1126,8 +1131,8 @@ namespace MiriRa.Change
             this.DetectModelChanges(originalModel, modifiedModel, changes);
             if (originalModel != null)
             {
-                this.DetectGrpcParameterChanges(originalModel.InputParameters.ToList(), modifiedModel.InputParameters.ToList(), changes);
-                this.DetectGrpcParameterChanges(originalModel.OutputParameters.ToList(), modifiedModel.OutputParameters.ToList(), changes);
+                this.DetectGrpcParameterChanges(originalModel.InputParameters.ToList(), modifiedModel != null ? modifiedModel.InputParameters.ToList() : new List<GrpcServiceProcessParameter>(), changes);
+                this.DetectGrpcParameterChanges(originalModel.OutputParameters.ToList(), modifiedModel != null ? modifiedModel.OutputParameters.ToList() : new List<GrpcServiceProcessParameter>(), changes);
             }
 
             return changes;
