@@ -103,6 +103,26 @@ namespace Model.Tests
             Assert.Contains("'Missing' is not defined", unknown.DataTypeErrors);
         }
 
+        [Fact]
+        public void EventExecutionPriorityChangeRoundTripsAsNumber()
+        {
+            var library = new LibraryDco(LibraryType.Library, GuidIdentifier.NewGuid, "Orders");
+            var changeLog = new MiriRa.Change.ChangeLog(GuidIdentifier.NewGuid, MiriRa.Change.ChangeLogType.Local, library);
+            var dataEntryChange = new MiriRa.Change.DataEntryChange(GuidIdentifier.NewGuid, MiriRa.Change.ChangeType.Update, MiriRa.Data.DataEntryType.Event);
+            dataEntryChange.AddDataValueChange(new MiriRa.Change.DataValueChange(Identifier.Parse("ExecutionPriority"), MiriRa.Change.ChangeType.Update) { ToDataTypeId = new IntegerTypeDefinition().Id, ToValue = 5 });
+            var entityChange = new MiriRa.Change.EntityChange(GuidIdentifier.NewGuid, MiriRa.Change.ChangeType.Update);
+            entityChange.AddDataEntryChange(dataEntryChange);
+            var changeSet = new MiriRa.Change.ModelChangeSet(GuidIdentifier.NewGuid);
+            changeSet.AddEntityChange(entityChange);
+            changeLog.AddChangeSet(changeSet);
+            var serializer = new MiriRa.Change.ChangeHistoryXmlSerializer();
+
+            var loaded = serializer.Deserialize(serializer.Serialize(changeLog), library);
+
+            var priority = loaded.OrderedChangeSets.Single().EntityChanges.Single().DataEntryChanges.Single().DataValueChanges.Single();
+            Assert.Equal(5, priority.ToValue);
+        }
+
         /// <summary>A process Calculate(Amount) -> Total whose assign node sets Total, built with the model's own ProcessDiagramModelBuilder.</summary>
         private static ProcessDefinition CreateProcess(string resultExpression, out AssignNode assignNode)
         {

@@ -345,7 +345,7 @@ namespace MiriRa.Change
                             {
                                 dataValueChange.ToDataTypeId = identifierCollection[toElement.RequiredAttribute("DTId")];
 
-                                if (propertyId == "ExecutionPriority")
+                                if (identifierCollection[propertyId].Value == "ExecutionPriority")
                                 {
                                     dataValueChange.ToValue = int.Parse(toElement.Value);
                                 }
