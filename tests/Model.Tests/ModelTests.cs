@@ -123,6 +123,18 @@ namespace Model.Tests
             Assert.Equal(5, priority.ToValue);
         }
 
+        [Fact]
+        public void ChangeSetTakenFromAnotherLogIsReplacedWhenAddedAgain()
+        {
+            var changeLog = new MiriRa.Change.ChangeLog(GuidIdentifier.NewGuid, MiriRa.Change.ChangeLogType.Local, new LibraryDco(LibraryType.Library, GuidIdentifier.NewGuid, "Orders"));
+            var changeSet = new MiriRa.Change.ModelChangeSet(GuidIdentifier.NewGuid);
+            changeLog.UpdateChangeSetsFrom(new[] { changeSet }, GlobalContext.Current, null);
+
+            changeLog.AddChangeSet(new MiriRa.Change.ModelChangeSet(changeSet.Id));
+
+            Assert.Single(changeLog.OrderedChangeSets);
+        }
+
         /// <summary>A process Calculate(Amount) -> Total whose assign node sets Total, built with the model's own ProcessDiagramModelBuilder.</summary>
         private static ProcessDefinition CreateProcess(string resultExpression, out AssignNode assignNode)
         {

@@ -204,6 +204,8 @@ namespace MiriRa.Change
                 // Assigning a new list raises change notifications for the derived ordering and
                 // last-change-set properties.
                 ChangeSets = sourceChangeSets.ToList();
+                _changeSetIdentifiers.Clear();
+                _changeSetIdentifiers.UnionWith(ChangeSets.Select(changeSet => changeSet.Id));
 
                 if (localChangeSets.IsNotEmpty())
                 {
@@ -254,10 +256,12 @@ namespace MiriRa.Change
             // The list is cleared in place and refilled in the source's index order, so the list
             // instance stays the same and no replacement notification is raised.
             ChangeSets.Clear();
+            _changeSetIdentifiers.Clear();
 
             foreach (var changeSet in sourceModelDefinition.OrderedChangeSets)
             {
                 ChangeSets.Add(changeSet);
+                _changeSetIdentifiers.Add(changeSet.Id);
             }
 
         }
@@ -278,6 +282,7 @@ namespace MiriRa.Change
 
             var changeSet = new ModelChangeSet(GuidIdentifier.NewGuid, previousChangeSetId, changeSetIndex + 1, ChangeType.None);
             ChangeSets.Add(changeSet);
+            _changeSetIdentifiers.Add(changeSet.Id);
 
             return changeSet;
         }
