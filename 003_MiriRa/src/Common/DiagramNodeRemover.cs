@@ -44,7 +44,9 @@ namespace MiriRa.Common
                     //repair diagram in case of multiple startnodes
                     for (int count = model.Nodes.OfType<StartNode>().Count(); count > 1; count--)
                     {
-                        StartNode duplicateStartNode = nodes.OfType<StartNode>().First();
+                        StartNode duplicateStartNode = nodes.OfType<StartNode>().FirstOrDefault();
+                        if (duplicateStartNode == null)
+                            break;
                         // Also removed from the caller's list, so the next pass takes a different
                         // start node; the caller sees its list changed.
                         nodes.Remove(duplicateStartNode);
