@@ -430,11 +430,10 @@ namespace MiriRa.Configuration
                 // The attribute is required. EnsureValidConfig is expected to have added it, and
                 // without it this read throws.
                 string currentLogPath = DiagnosticsElement.RequiredAttribute(LogFileNameAttribute);
-                // The returned value is the path read before the fallback. On the first failing
-                // read the caller still gets the old path, while the configuration now holds the
-                // default.
+                // The path is read again after the fallback, so the caller gets the default path
+                // whenever the configuration now holds it.
                 EnsureLocalLogPathVariableIsPopulated(currentLogPath);
-                return currentLogPath;
+                return DiagnosticsElement.RequiredAttribute(LogFileNameAttribute);
             }
         }
 
