@@ -338,6 +338,10 @@ namespace MiriRa.Configuration
                     // siblings can change on each update.
                     User.Add(defaultEnvironmentElement);
                 }
+                else if (defaultEnvironmentElement != null)
+                {
+                    defaultEnvironmentElement.Remove();
+                }
 
                 Save(Document);
             }
@@ -835,12 +839,17 @@ namespace MiriRa.Configuration
 
                 var model = new List<long>();
 
-                foreach (Identifier libraryId in libraryIds)
+                try
                 {
-                    model.Add(GetModelLastUpdateTimestamp(modelType, libraryId));
+                    foreach (Identifier libraryId in libraryIds)
+                    {
+                        model.Add(GetModelLastUpdateTimestamp(modelType, libraryId));
+                    }
                 }
-
-                EndBatchUpdate();
+                finally
+                {
+                    EndBatchUpdate();
+                }
 
                 // The newest timestamp wins. For libraries stamped 100 and 250, the result is 250.
                 return model.Max();
@@ -869,12 +878,17 @@ namespace MiriRa.Configuration
 
                 var model = new List<long>();
 
-                foreach (ModelType modelType in modelTypes)
+                try
                 {
-                    model.Add(GetModelLastUpdateTimestamp(modelType));
+                    foreach (ModelType modelType in modelTypes)
+                    {
+                        model.Add(GetModelLastUpdateTimestamp(modelType));
+                    }
                 }
-
-                EndBatchUpdate();
+                finally
+                {
+                    EndBatchUpdate();
+                }
 
                 return model.Max();
             }
@@ -903,12 +917,17 @@ namespace MiriRa.Configuration
 
                 var model = new List<long>();
 
-                foreach (ModelType modelType in modelTypes)
+                try
                 {
-                    model.Add(GetModelLastUpdateTimestamp(modelType, libraryId));
+                    foreach (ModelType modelType in modelTypes)
+                    {
+                        model.Add(GetModelLastUpdateTimestamp(modelType, libraryId));
+                    }
                 }
-
-                EndBatchUpdate();
+                finally
+                {
+                    EndBatchUpdate();
+                }
 
                 // The newest across the given model types. For Entity at 300 and another type at
                 // 120, the result is 300.
@@ -1272,10 +1291,9 @@ namespace MiriRa.Configuration
         /// <returns>A time stamp.</returns>
         private long GetModelLastUpdateTimestamp(string name)
         {
-            // This overload needs at least one Library element: Max over an empty sequence throws
-            // InvalidOperationException. A library without this attribute counts as 0, so
-            // libraries stamped 100 and 250 plus one unstamped library give 250.
-            long maxTicks = LibrariesElement.Elements("Library").Select(library => long.Parse(library.OptionalAttribute(name, "0"))).Max();
+            // With no Library elements the maximum is 0. A library without this attribute counts
+            // as 0, so libraries stamped 100 and 250 plus one unstamped library give 250.
+            long maxTicks = LibrariesElement.Elements("Library").Select(library => long.Parse(library.OptionalAttribute(name, "0"))).DefaultIfEmpty(0L).Max();
 
             // Zero means no library carries this timestamp. The current time is returned but not
             // written, so each call can return a different value until a timestamp is stored.
