@@ -375,7 +375,6 @@ namespace MiriRa.Data
                 // new owner, not from this entry.
                 var newEntry = new DataEntry(DataEntryType, Id, PropertyIds, newOwner)
                 {
-                    IsImmutable = newOwner.IsImmutable,
                     IsPlaceHolder = IsPlaceHolder,
                     OriginatingViewId = OriginatingViewId,
                     OriginatingElementPackId = OriginatingElementPackId,
@@ -389,6 +388,7 @@ namespace MiriRa.Data
 
                 // Assigning through the property raises PropertyChanged on the new entry.
                 newEntry.DataValues = clonedDataValues;
+                newEntry.IsImmutable = newOwner.IsImmutable;
                 return newEntry;
             }
             catch (Exception ex)
