@@ -104,6 +104,22 @@ namespace Model.Tests
         }
 
         [Fact]
+        public void DataEntriesThatReferenceEachOtherAreOrdered()
+        {
+            var owner = new MiriRa.Entity.EntityDefinition("Partner", new LibraryDco(LibraryType.Library, GuidIdentifier.NewGuid, "Orders"));
+            var partnerId = Identifier.Parse("PartnerId");
+            var first = new MiriRa.Data.DataEntry(MiriRa.Data.DataEntryType.None, GuidIdentifier.NewGuid, new[] { partnerId }, owner);
+            var second = new MiriRa.Data.DataEntry(MiriRa.Data.DataEntryType.None, GuidIdentifier.NewGuid, new[] { partnerId }, owner);
+            first.DataValues[partnerId].Value = second.Id;
+            second.DataValues[partnerId].Value = first.Id;
+
+            var ordering = System.Threading.Tasks.Task.Run(() => MiriRa.Data.DataEntryEntryDependencyEvaluationService.Current.RetrieveDataEntriesInInheritanceOrder(new[] { first, second }));
+
+            Assert.True(ordering.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Equal(2, ordering.Result.Count);
+        }
+
+        [Fact]
         public void EventExecutionPriorityChangeRoundTripsAsNumber()
         {
             var library = new LibraryDco(LibraryType.Library, GuidIdentifier.NewGuid, "Orders");

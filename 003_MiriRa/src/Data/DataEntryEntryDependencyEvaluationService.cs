@@ -46,8 +46,10 @@ namespace MiriRa.Data
                         {
                             // The dependency sets are already transitive, so checking direct
                             // membership in the ordered set is enough to know every referenced
-                            // entry was placed.
-                            if (!orderedDataEntries.Contains(entityDefinition))
+                            // entry was placed. A dependency whose own set contains the current
+                            // entry lies in a cycle with it and is not waited for.
+                            if (!orderedDataEntries.Contains(entityDefinition)
+                                && !dataDependencyAnalysisResult.DependencyMap[entityDefinition].Contains(currentEnqueuedEntity))
                             {
                                 allDependenciesFulfilled = false;
                                 break;
@@ -61,9 +63,8 @@ namespace MiriRa.Data
                     }
                     else
                     {
-                        // A not-yet-ready entry goes to the back of the queue. If entries
-                        // reference each other in a cycle, none of them can ever be placed and
-                        // this loop does not end.
+                        // A not-yet-ready entry goes to the back of the queue. Entries that
+                        // reference each other in a cycle are placed in queue order.
                         enqueuedEntities.Enqueue(currentEnqueuedEntity);
                     }
                 }
