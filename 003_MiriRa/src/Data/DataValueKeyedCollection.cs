@@ -126,12 +126,13 @@ namespace MiriRa.Data
         /// </param>
         protected override void SetItem(int index, DataValue item)
         {
+            var oldItem = this[index];
             // The event fires only after the base call, so handlers see the collection already
             // changed and nothing fires if the base call throws.
             base.SetItem(index, item);
-            // This raises Replace with only the new item, without the replaced one.
+            // This raises Replace with both the new item and the replaced one.
             this.OnCollectionChanged(
-                new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, item, index));
+                new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, item, oldItem, index));
         }
 
         /// <summary>
