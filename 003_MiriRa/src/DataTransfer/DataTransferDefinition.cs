@@ -344,6 +344,7 @@ namespace MiriRa.DataTransfer
             this.basedOn = sourceModelDefinition.BasedOn;
             this.ContractName = sourceModelDefinition.ContractName;
             this.ServiceTargetNamespace = sourceModelDefinition.ServiceTargetNamespace;
+            this.ContractType = sourceModelDefinition.ContractType;
             this.Originator = sourceModelDefinition.Originator;
             this.OriginatorModelType = sourceModelDefinition.OriginatorModelType;
 
