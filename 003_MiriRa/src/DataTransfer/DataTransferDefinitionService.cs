@@ -637,10 +637,12 @@ namespace MiriRa.DataTransfer
 						// Comparing counts before and after the union is the only signal that
 						// drives another pass; a set that gains nothing leaves the flag unchanged.
 						var count = dependencies.Count;
-						// The indexer throws KeyNotFoundException when a dependency is not itself
-						// among the analysed data transfers, for example a base from a library
-						// that was not passed in.
-						dependencies.UnionWith(result[dependency]);
+						// A dependency that is not itself among the analysed data transfers, for
+						// example a base from a library that was not passed in, adds nothing.
+						if (result.TryGetValue(dependency, out var dependencyDependencies))
+						{
+							dependencies.UnionWith(dependencyDependencies);
+						}
 						var newCount = dependencies.Count;
 						if (count != newCount)
 						{
