@@ -49,7 +49,7 @@ namespace MiriRa.DataTransfer
 			try
 			{
 				var originatorDefinition = GetOriginatorDefinition(element, libraryDco, modelLoadContext);
-				var innerEntityDefinition = new DataTransferEntityDefinition(name, id, libraryDco, originatorDefinition.PropertyNamespace);
+				var innerEntityDefinition = new DataTransferEntityDefinition(name, id, libraryDco, originatorDefinition?.PropertyNamespace);
 
 				var definition = new DataTransferDefinition(name, id, originatorDefinition, innerEntityDefinition, libraryDco)
 				{
