@@ -289,12 +289,12 @@ namespace MiriRa.Debugging
         {
             try
             {
-                // At an end node StepOut runs first and clears the breakpoint, and then
-                // StepForward is still sent to the controller, so two commands go out.
-                if (this.currentBreakpoint != null && this.currentBreakpoint.ProcessNode.IsEnd)
+                // At an end node StepOut runs in place of StepForward and clears the breakpoint,
+                // so one command goes out.
+                if (this.currentBreakpoint != null && this.currentBreakpoint.ProcessNode != null && this.currentBreakpoint.ProcessNode.IsEnd)
                     this.StepOut();
-
-                this.debugController.StepForward();
+                else
+                    this.debugController.StepForward();
             }
             catch (Exception ex)
             {
@@ -308,7 +308,7 @@ namespace MiriRa.Debugging
             {
                 // Status is cleared here only at an end node; elsewhere it stays until the next
                 // instruction arrives.
-                if (this.currentBreakpoint != null && this.currentBreakpoint.ProcessNode.IsEnd)
+                if (this.currentBreakpoint != null && this.currentBreakpoint.ProcessNode != null && this.currentBreakpoint.ProcessNode.IsEnd)
                     this.ResetExecutionStatus();
 
                 this.debugController.StepOut();
@@ -338,6 +338,7 @@ namespace MiriRa.Debugging
                             // its start node, sent along with the attach; the query is deferred,
                             // so it runs only when the controller enumerates it.
                             var processIdsToDebug = Settings.Current.UserSettings.GetProcessIdsWithDiagnosticsEnabled(DiagnosticMode.Debug).Select(processId => ProcessDefinitionService.Current.FindById(processId))
+                                                                                                                                         .Where(process => process != null)
                                                                                                                                          .Select(process => CreateBreakpointForProcess(process).ToInstruction());
                             return this.debugController.AttachToDebugWorker(this.host, this.port, processIdsToDebug);
                         }
