@@ -8,7 +8,7 @@ using Renravel.Common.Utility;
 namespace MiriRa.Entity
 {
     /// <summary>
-    /// Default values kept in insertion order. Add and RemoveValue raise CollectionChanged.
+    /// Default values kept in insertion order. Add, RemoveValue and Clear raise CollectionChanged.
     /// </summary>
     public class EntityDefinitionPropertyDefaultValueCollection : IEnumerable<EntityDefinitionPropertyDefaultValue>, INotifyCollectionChanged
     {
@@ -64,6 +64,7 @@ namespace MiriRa.Entity
             try
             {
                 _list.Clear();
+                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
             }
             catch (Exception ex)
             {
