@@ -922,7 +922,7 @@ namespace MiriRa.Entity
 
                     // The queue check only prevents duplicates while waiting; the Contains check
                     // above keeps the result unique.
-                    if (current is IExtendedEntityDefinition extendedDefinition && !queue.Contains(extendedDefinition.MergedFrom))
+                    if (current is IExtendedEntityDefinition extendedDefinition && extendedDefinition.MergedFrom != null && !queue.Contains(extendedDefinition.MergedFrom))
                     {
                         queue.Enqueue(extendedDefinition.MergedFrom);
                     }
@@ -1223,7 +1223,7 @@ namespace MiriRa.Entity
                         // Both the merged-from source and the base are queued, so extensions and
                         // derivations are both walked upward when the entity itself is not a
                         // registered child.
-                        if (current is IExtendedEntityDefinition extended)
+                        if (current is IExtendedEntityDefinition extended && extended.MergedFrom != null)
                         {
                             queue.Enqueue(extended.MergedFrom);
                         }
