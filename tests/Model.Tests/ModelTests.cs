@@ -196,6 +196,22 @@ namespace Model.Tests
         }
 
         [Fact]
+        public void CurrencyListDataRoundTripsThroughXml()
+        {
+            var library = new LibraryDco(LibraryType.Library, GuidIdentifier.NewGuid, "Orders");
+            var entity = new MiriRa.Entity.EntityDefinition("Price", library);
+            var amounts = entity.Properties.AddSimpleProperty("Amounts", new ListTypeDefinition(new CurrencyTypeDefinition()), false);
+            var entry = new MiriRa.Data.DataEntry(MiriRa.Data.DataEntryType.None, GuidIdentifier.NewGuid, new[] { amounts.Id }, entity);
+            entry.DataValues[amounts.Id].Value = new List<object> { 1.5m, 2m };
+            entity.DataEntries.Add(entry);
+            var serializer = new MiriRa.Entity.EntityDefinitionXmlSerializer();
+
+            var loaded = serializer.Deserialize(serializer.Serialize(entity), library, new Dictionary<Identifier, MiriRa.Entity.IEntityDefinition>());
+
+            Assert.Equal(new object[] { 1.5m, 2m }, (IEnumerable<object>)loaded.DataEntries.Single().DataValues[amounts.Id].Value);
+        }
+
+        [Fact]
         public void ProcessDiagramRoundTripsThroughXml()
         {
             var process = CreateProcess("Amount * 2", out _);

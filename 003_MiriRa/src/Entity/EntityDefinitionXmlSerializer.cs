@@ -196,11 +196,10 @@ namespace MiriRa.Entity
 					if (overrideMapping != OverrideMapping.Empty)
 					{
 						// The override's target entity must be resolvable before ApplyOverride
-						// runs. Whether a placeholder may stand in is decided by childEntityId,
-						// not by the target id.
+						// runs. Whether a placeholder may stand in is decided by the target id.
 						if (!LookupDictionary.TryGetValue(overrideMapping.ToId, out _))
 						{
-							if (!IsMissingModel(childEntityId))
+							if (!IsMissingModel(overrideMapping.ToId))
 							{
 								OnUnprocessedDependency(new UnprocessedDependencyEventArgs(currentModelDefinition.QualifiedName, Convert.ToString(overrideMapping.ToId)));
 								return false;
@@ -857,9 +856,9 @@ namespace MiriRa.Entity
 		{
 			if (item != null)
 			{
-				// List items of currency type match no branch here and are written as empty Value
-				// elements, which the reader then drops.
-				if (typeDefinition is DateTypeDefinition)
+				if (typeDefinition is CurrencyTypeDefinition)
+					dataValueElement.Value = Convert.ToString ( Convert.ToDecimal ( item ) );
+				else if (typeDefinition is DateTypeDefinition)
 					dataValueElement.Value = Convert.ToString ( Convert.ToDateTime ( item ).Ticks );
 				else if (typeDefinition is DecimalTypeDefinition)
 					dataValueElement.Value = Convert.ToString ( Convert.ToDecimal ( item ) );
