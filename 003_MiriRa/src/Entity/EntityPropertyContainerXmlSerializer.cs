@@ -232,7 +232,7 @@ namespace MiriRa.Entity
 				{
 					typeDefinition = new LazyComplexTypeDefinition(dataTypeId);
 				}
-				else if (!this.IsMissingModel(dataTypeId))
+				else if (!this.IsMissingModel(primaryIdentifier))
 				{
 					try
 					{
@@ -310,7 +310,7 @@ namespace MiriRa.Entity
 				{
 					typeDefinition = new LazyComplexTypeDefinition(dataTypeId);
 				}
-				else if (!this.IsMissingModel(dataTypeId))
+				else if (!this.IsMissingModel(primaryIdentifier))
 				{
 					try
 					{
