@@ -45,11 +45,14 @@ namespace MiriRa.Entity {
         public EventDefinition this[int index] {
             get => events[index];
             set {
-                // The indexer setter changes an item but raises no CollectionChanged, so bound
-                // views will not refresh.
+                // The indexer setter raises a Replace notification carrying the old item and index.
                 Guard.State(IsImmutable, "Cannot update an immutable collection.");
 
+                EventDefinition oldEvent = events[index];
+
                 events[index] = value;
+
+                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, value, oldEvent, index));
             }
         }
 
@@ -147,9 +150,7 @@ namespace MiriRa.Entity {
             try {
                 events.CopyTo(array, arrayIndex);
 
-                // CopyTo raises an Add notification for the whole target array, including entries
-                // that were there before the copy.
-                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, array));
+                // CopyTo does not change the collection, so it raises no notification.
             }
             catch (Exception exception) {
                 ExceptionLogger.LogException(exception, "copying contents of event collection to the given array");
@@ -162,11 +163,14 @@ namespace MiriRa.Entity {
             try {
                 Guard.State(IsImmutable, "Cannot update an immutable collection.");
 
-                // The Remove notification is raised even when the item was not in the list,
-                // because the result of Remove is ignored.
-                events.Remove(item);
+                // The Remove notification is raised only when the item was in the list.
+                int index = events.IndexOf(item);
 
-                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item));
+                if (index >= 0) {
+                    events.RemoveAt(index);
+
+                    OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, index));
+                }
             }
             catch (Exception exception) {
                 ExceptionLogger.LogException(exception, "removing event [{0}]", item);
@@ -179,8 +183,8 @@ namespace MiriRa.Entity {
             try {
                 Guard.State(IsImmutable, "Cannot update an immutable collection.");
 
-                // A missing id yields null, which RemoveEvent(EventDefinition) then passes to the
-                // list and reports as a removal.
+                // A missing id yields null, which RemoveEvent(EventDefinition) then looks up in the
+                // list and reports only if found.
                 EventDefinition eventDefinition = this[eventDefinitionId];
 
                 RemoveEvent(eventDefinition);
@@ -209,9 +213,9 @@ namespace MiriRa.Entity {
 
                 events.Insert(index, item);
 
-                // The Add notification carries no index, so listeners cannot tell where the item
+                // The Add notification carries the index so listeners can tell where the item
                 // was inserted.
-                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item));
+                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, index));
             }
             catch (Exception exception) {
                 ExceptionLogger.LogException(exception, "inserting event [{0}] at index [{1}]", item, index);
