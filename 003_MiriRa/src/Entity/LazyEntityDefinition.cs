@@ -84,9 +84,9 @@ namespace MiriRa.Entity
         }
 
         /// <summary>
-        /// Reads the same value as Description; it is not taken from the inheritance root.
+        /// Reads the description of the inheritance root from the resolved definition.
         /// </summary>
-        public string RootDescription => EntityDefinition.Description;
+        public string RootDescription => EntityDefinition.RootDescription;
 
         public EnumerationEntryCollection EnumerationEntries
         {
