@@ -23,7 +23,7 @@ namespace MiriRa.Entity
             {
                 mIsImmutable = value;
                 // Reading ProcessProperties here can rebuild the list. A rebuild later on creates
-                // new items that do not get this flag from this setter.
+                // new items, which the rebuild marks immutable when this flag is set.
                 foreach (var processProperty in ProcessProperties)
                 {
                     processProperty.IsImmutable = mIsImmutable;
@@ -41,6 +41,13 @@ namespace MiriRa.Entity
                 if (mLastProcessPropertyRefresh < lastUpdateTimestamp)
                 {
                     mProcessPropertyList = EntityDefinitionPropertyHelper.PrepareProcessProperties(mOwnerEntityDefinition).ToList();
+                    if (mIsImmutable)
+                    {
+                        foreach (var processProperty in mProcessPropertyList)
+                        {
+                            processProperty.IsImmutable = true;
+                        }
+                    }
                     mLastProcessPropertyRefresh = lastUpdateTimestamp;
                 }
                 return mProcessPropertyList;
