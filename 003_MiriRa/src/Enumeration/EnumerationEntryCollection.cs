@@ -114,7 +114,7 @@ namespace MiriRa.Enumeration
 			{
 				Guard.State(IsImmutable, "Cannot modify an immutable entity enumeration collection.");
 
-				var removedItems = enumerationEntries.Where(entry => entry.IsMerged);
+				var removedItems = enumerationEntries.Where(entry => entry.IsMerged).ToList();
                 enumerationEntries.RemoveWhere(entry => entry.IsMerged);
 
 				OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, removedItems));
@@ -132,7 +132,7 @@ namespace MiriRa.Enumeration
 			{
 				Guard.State(IsImmutable, "Cannot modify an immutable entity enumeration collection.");
 
-				var removedItems = enumerationEntries.Where(entry => !entry.IsMerged);
+				var removedItems = enumerationEntries.Where(entry => !entry.IsMerged).ToList();
 				enumerationEntries.RemoveWhere(entry => !entry.IsMerged);
 
 				OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, removedItems));
@@ -158,7 +158,7 @@ namespace MiriRa.Enumeration
 
 				// Entries are matched by their value under Key, not by reference. Every entry
 				// sharing that value is removed, not just existingEntry.
-				var removedItems = enumerationEntries.Where(entry => entry.DataValues[Key]==existingEntry.DataValues[Key]);
+				var removedItems = enumerationEntries.Where(entry => entry.DataValues[Key]==existingEntry.DataValues[Key]).ToList();
 				enumerationEntries.RemoveWhere(entry => entry.DataValues[Key] == existingEntry.DataValues[Key]);
 				// Listeners get a Remove event here and then a separate Add event from Add below.
 				OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, removedItems));
