@@ -316,15 +316,15 @@ namespace MiriRa.Enumeration
                 {
                     return;
                 }
-                // Entries are cleared only when none of them are merged. If even one merged entry
-                // exists, the collection is left unchanged.
+                // The key is reset only when none of the entries are merged. Local entries are
+                // always removed.
                 if (EnumerationEntries.All(entry => !entry.IsMerged))
                 {
                     // The key is reset before the local entries are removed.
                     EnumerationEntries.Key = null;
-
-                    EnumerationEntries.RemoveNonMergedEntries();
                 }
+
+                EnumerationEntries.RemoveNonMergedEntries();
             }
             catch (Exception ex)
             {
