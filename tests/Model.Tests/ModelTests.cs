@@ -104,6 +104,14 @@ namespace Model.Tests
         }
 
         [Fact]
+        public void ExpressionTypingOfDatesAndMembers()
+        {
+            var variables = new VariableDefinitionCollection(new[] { new VariableDefinition("Start", new DateTypeDefinition(), VariableType.Input) });
+
+            Assert.IsType<TimespanTypeDefinition>(ExpressionParser.Current.Parse("Start - Start", variables, GlobalContext.Current).DataType);
+        }
+
+        [Fact]
         public void DataEntriesThatReferenceEachOtherAreOrdered()
         {
             var owner = new MiriRa.Entity.EntityDefinition("Partner", new LibraryDco(LibraryType.Library, GuidIdentifier.NewGuid, "Orders"));

@@ -238,9 +238,16 @@ namespace MiriRa.Expression
                 }
 
                 // Always true at this point, since the check above has already returned for mixed
-                // lists. Date + timespan and timespan - timespan both give a date type.
+                // lists. Date - date and timespan +/- timespan give a timespan; otherwise a date.
                 if (dateNum == s.Count)
                 {
+                    var realDateNum = dates.Count(expr =>
+                        LiftTypeFromNullableWrapperIfNecessary(expr.DataType) is DateTypeDefinition);
+                    if (realDateNum == 0 || (o == OperatorType.Subtraction && realDateNum == 2))
+                    {
+                        return new TimespanTypeDefinition();
+                    }
+
                     return new DateTypeDefinition();
                 }
             }
