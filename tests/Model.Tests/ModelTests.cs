@@ -106,9 +106,10 @@ namespace Model.Tests
         [Fact]
         public void ExpressionTypingOfDatesAndMembers()
         {
-            var variables = new VariableDefinitionCollection(new[] { new VariableDefinition("Start", new DateTypeDefinition(), VariableType.Input) });
+            var variables = new VariableDefinitionCollection(new[] { new VariableDefinition("Start", new DateTypeDefinition(), VariableType.Input), new VariableDefinition("Price", new CurrencyTypeDefinition(), VariableType.Input) });
 
             Assert.IsType<TimespanTypeDefinition>(ExpressionParser.Current.Parse("Start - Start", variables, GlobalContext.Current).DataType);
+            Assert.NotEmpty(ExpressionParser.Current.Parse("Price.Missing", variables, GlobalContext.Current).DataTypeErrors);
         }
 
         [Fact]

@@ -159,7 +159,13 @@ namespace MiriRa.Expression
 				// This assignment is always replaced by the aggregator's result on the next line.
 				expression.DataType = expression.Expression.DataType;
 
-				expression.DataType = new ExpressionDataTypeAggregator(TypeDefinitionService.Current).DetermineDataTypeForOperator(expression.OperatorType, new List<IExpression>() { expression.Expression }, this._operatingContext);
+				ExpressionDataTypeAggregator aggregator = new ExpressionDataTypeAggregator(TypeDefinitionService.Current);
+				expression.DataType = aggregator.DetermineDataTypeForOperator(expression.OperatorType, new List<IExpression>() { expression.Expression }, this._operatingContext);
+
+				if (expression.DataType is InvalidTypeDefinition)
+				{
+					this._errorMessages.Add(aggregator.ErrorMessages.FirstOrDefault());
+				}
 			}
 			catch (Exception ex)
 			{
@@ -212,10 +218,15 @@ namespace MiriRa.Expression
 					{
 						IBasicVariableDefinition member = (expression.ParentExpression.DataType as ITypeMemberContainer).Members.FirstOrDefault(method => method.MemberName == expression.StringValue);
 
-						// An unknown member gets the invalid type but, unlike an unknown variable,
-						// adds no error message.
+						// An unknown member gets the invalid type and, like an unknown variable,
+						// adds an error message.
 						expression.DataType = member != null ? member.DataType : new InvalidTypeDefinition();
 						expression.VariableDefinition = member as IVariableDefinition;
+
+						if (null == member)
+						{
+							this._errorMessages.Add(String.Format("member '{0}' is not defined on type '{1}'", expression.StringValue, Convert.ToString(expression.ParentExpression.DataType)));
+						}
 					}
 				}
 				else
