@@ -327,6 +327,16 @@ namespace MiriRa.ExternalService
             {
                 var targetInputs = this.typeDefinition.Variables.FirstOrDefault(
                     memberDefinition => memberDefinition.MemberName == memberName);
+                if (targetInputs == null && source.Variables.Any(
+                    memberDefinition => memberDefinition.MemberName == memberName))
+                {
+                    this.typeDefinition.AddMember(memberName, new UntrackedTypeDefinition(
+                        this.Name + memberName,
+                        this.typeDefinition.Namespace,
+                        CompoundIdentifier.CreateKeyed(memberName, this.typeDefinition.Id)));
+                    targetInputs = this.typeDefinition.Variables.FirstOrDefault(
+                        memberDefinition => memberDefinition.MemberName == memberName);
+                }
                 if (targetInputs != null)
                 {
                     var targetComplexTypeDefinition = (ComplexTypeDefinition)targetInputs.DataType;
@@ -350,7 +360,7 @@ namespace MiriRa.ExternalService
         /// </summary>
         private void CreateComplexTypeDefinition()
         {
-            this.typeDefinition = new UntrackedTypeDefinition(this.Name, this.Namespace, this.Id);
+            var newTypeDefinition = new UntrackedTypeDefinition(this.Name, this.Namespace, this.Id);
 
             // The Inputs member is added only when there is at least one input parameter.
             // ResetVariables therefore has to cope with the member being absent.
@@ -360,14 +370,14 @@ namespace MiriRa.ExternalService
                 // identifier is keyed "Inputs" under the parent's identifier.
                 var inputType = new UntrackedTypeDefinition(
                     this.Name + "Inputs",
-                    this.typeDefinition.Namespace,
-                    CompoundIdentifier.CreateKeyed("Inputs", this.typeDefinition.Id));
+                    newTypeDefinition.Namespace,
+                    CompoundIdentifier.CreateKeyed("Inputs", newTypeDefinition.Id));
                 foreach (var inputParameter in this.InputParameters)
                 {
                     inputType.AddMember(inputParameter.Name, inputParameter.DataType);
                 }
 
-                this.typeDefinition.AddMember("Inputs", inputType);
+                newTypeDefinition.AddMember("Inputs", inputType);
             }
 
             // Unlike inputs, Outputs is added whenever the collection exists, even when it is
@@ -376,15 +386,17 @@ namespace MiriRa.ExternalService
             {
                 var outputType = new UntrackedTypeDefinition(
                     this.Name + "Outputs",
-                    this.typeDefinition.Namespace,
-                    CompoundIdentifier.CreateKeyed("Outputs", this.typeDefinition.Id));
+                    newTypeDefinition.Namespace,
+                    CompoundIdentifier.CreateKeyed("Outputs", newTypeDefinition.Id));
                 foreach (var outputParameter in this.OutputParameters)
                 {
                     outputType.AddMember(outputParameter.Name, outputParameter.DataType);
                 }
 
-                this.typeDefinition.AddMember("Outputs", outputType);
+                newTypeDefinition.AddMember("Outputs", outputType);
             }
+
+            this.typeDefinition = newTypeDefinition;
         }
     }
 }

@@ -516,6 +516,12 @@ namespace MiriRa.WebService
             {
                 var inputsMemberDefinition = _typeDefinition.Variables.FirstOrDefault(memberDefinition => memberDefinition.MemberName == memberName);
 
+                if (inputsMemberDefinition == null && updatedTypeDefinition.Variables.Any(memberDefinition => memberDefinition.MemberName == memberName))
+                {
+                    _typeDefinition.AddMember(memberName, new UntrackedTypeDefinition(Name + memberName, _typeDefinition.Namespace, CompoundIdentifier.CreateKeyed(memberName, _typeDefinition.Id)));
+                    inputsMemberDefinition = _typeDefinition.Variables.FirstOrDefault(memberDefinition => memberDefinition.MemberName == memberName);
+                }
+
                 if (inputsMemberDefinition != null)
                 {
                     var inputTypeDefinition            = (ComplexTypeDefinition) inputsMemberDefinition.DataType;

@@ -107,7 +107,7 @@ namespace MiriRa.WebService
                 {
                     // The type is cached once it is built. Later parameter changes do not rebuild
                     // it. Only PerformModelSpecificUpdateFrom refreshes the Inputs and Outputs
-                    // members, and only if they already exist.
+                    // members.
                     lock (_lock)
                     {
                         if (_typeDefinition is null)
@@ -259,6 +259,11 @@ namespace MiriRa.WebService
             if (_typeDefinition != null)
             {
                 var member = _typeDefinition.Variables.FirstOrDefault(memberDefinition => ((IBasicVariableDefinition)memberDefinition).MemberName == memberName);
+                if (member == null && sourceTypeDefinition.Variables.Any(memberDefinition => ((IBasicVariableDefinition)memberDefinition).MemberName == memberName))
+                {
+                    _typeDefinition.AddMember(memberName, new UntrackedTypeDefinition(Name + memberName, _typeDefinition.Namespace, CompoundIdentifier.CreateKeyed(memberName, _typeDefinition.Id)));
+                    member = _typeDefinition.Variables.FirstOrDefault(memberDefinition => ((IBasicVariableDefinition)memberDefinition).MemberName == memberName);
+                }
                 if (member != null)
                 {
                     var parameterTypeDefinition = (ComplexTypeDefinition)((IBasicVariableDefinition)member).DataType;

@@ -748,10 +748,10 @@ namespace MiriRa.WebService
         }
 
         /// <summary>
-        /// Does nothing until the composite type has been built once, or when it has no member
-        /// called memberName. If the source type lacks that member, the local member is emptied
-        /// rather than kept stale. For example, a source with no valid outputs empties the local
-        /// "Outputs" member.
+        /// Does nothing until the composite type has been built once. A member called memberName
+        /// that only the source type has is added. If the source type lacks that member, the local
+        /// member is emptied rather than kept stale. For example, a source with no valid outputs
+        /// empties the local "Outputs" member.
         /// </summary>
         private void RecordChancesToTypedefinition(string memberName, ComplexTypeDefinition definition)
         {
@@ -760,6 +760,15 @@ namespace MiriRa.WebService
                 // Members are matched by name, so "Inputs" and "Outputs" here must match the names
                 // used in SetupTypeDefinition.
                 var variableDefinition = typeDefinition.Variables.FirstOrDefault(memberDefinition => memberDefinition.MemberName == memberName);
+                if (variableDefinition == null && definition.Variables.Any(memberDefinition => memberDefinition.MemberName == memberName))
+                {
+                    typeDefinition.AddMember(memberName,
+                        new UntrackedTypeDefinition(Name + memberName,
+                            typeDefinition.Namespace,
+                            CompoundIdentifier.CreateKeyed(memberName,
+                                typeDefinition.Id)));
+                    variableDefinition = typeDefinition.Variables.FirstOrDefault(memberDefinition => memberDefinition.MemberName == memberName);
+                }
                 if (variableDefinition != null)
                 {
                     // This cast assumes every member of the composite type is a
