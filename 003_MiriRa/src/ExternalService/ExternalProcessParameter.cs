@@ -343,6 +343,9 @@ namespace MiriRa.ExternalService
 				// Equals(IIdentifierProvider).
 				var cloned = new ExternalProcessParameter(newOwner, this.Name, this.ContractName, this.ContractType, this.DataType, this.Id)
 				{
+					IsOptional = this.IsOptional,
+					Classification = this.Classification,
+					ParameterTypeItem = this.ParameterTypeItem,
 					IsImmutable = newOwner.IsImmutable
 				};
 

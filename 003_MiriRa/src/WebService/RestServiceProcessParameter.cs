@@ -241,6 +241,7 @@ namespace MiriRa.WebService
                     Id,
                     Classification)
                 {
+                    ParameterTypeItem = ParameterTypeItem,
                     IsImmutable = newOwner.IsImmutable
                 };
                 return copy;
