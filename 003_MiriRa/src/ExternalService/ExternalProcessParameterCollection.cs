@@ -102,9 +102,14 @@ public class ExternalProcessParameterCollection : IProcessParameterCollection<Ex
             Guard.State(isImmutable, "Cannot modify an immutable collection.");
             Guard.State(!Equals(parameter.Owner, ownerExternalProcess), "Invalid owner.");
             // An equal parameter already in the list is dropped first, so there is never a
-            // duplicate and the re-added one moves to the end. Only an Add notification is raised,
-            // and no Remove for the replaced item.
+            // duplicate and the re-added one moves to the end. A replaced item is reported with a
+            // Remove notification before the Add.
+            var replacedParameters = collection.Where(currentDependency => Equals(currentDependency, parameter)).ToList();
             collection.RemoveWhere(currentDependency => Equals(currentDependency, parameter));
+            if (replacedParameters.Any())
+            {
+                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, replacedParameters));
+            }
             collection.Add(parameter);
             OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, parameter));
         }

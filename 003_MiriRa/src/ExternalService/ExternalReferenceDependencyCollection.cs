@@ -69,10 +69,14 @@ namespace MiriRa.ExternalService
                 // definition is refused.
                 Guard.State(Equals(dependency.Owner, _ownerExternalReference) == false, "Invalid owner.");
                 
-                // An existing equal entry is removed and the new one is appended at the end. Only
-                // an Add event is raised for this, with no Remove event for the entry that was
-                // replaced.
+                // An existing equal entry is removed and the new one is appended at the end. A
+                // Remove event is raised for the entry that was replaced, then an Add event.
+                var replacedDependencies = _dependencies.Where((currentDependency) => Equals(currentDependency, dependency)).ToList();
                 _dependencies.RemoveWhere((currentDependency) => Equals(currentDependency, dependency));
+                if (replacedDependencies.Count > 0)
+                {
+                    OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, replacedDependencies));
+                }
 
                 _dependencies.Add(dependency);
                 OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, dependency));
