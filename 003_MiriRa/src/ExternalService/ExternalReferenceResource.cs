@@ -47,7 +47,7 @@ namespace MiriRa.ExternalService
         public override ModelResourceType ModelResourceType
         {
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            get { return ModelResourceType.Default;
+            get { return ModelResourceType.ExternalReferenceResourceDefinition;
             }
         }
 

@@ -20,8 +20,8 @@ namespace MiriRa.Refactoring
 
         public override ModelResourceType[] ModelResourceTypes
         {
-            // This finder applies only to developer resources.
-            get { return new ModelResourceType[] { ModelResourceType.Developer }; }
+            // This finder applies only to external reference resources.
+            get { return new ModelResourceType[] { ModelResourceType.ExternalReferenceResourceDefinition }; }
         }
 
         public ExternalReferenceResourceExternalReferenceUsageFinder([NotNull] ExternalReferenceUsageSearchCriterion externalReferenceUsageSearchCriterion,  [NotNull] IOperatingContext operatingContext)

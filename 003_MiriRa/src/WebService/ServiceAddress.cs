@@ -87,7 +87,7 @@ namespace MiriRa.WebService
             }
         }
 
-        public override ModelResourceType ModelResourceType { get { return ModelResourceType.Collection; } }
+        public override ModelResourceType ModelResourceType { get { return ModelResourceType.ServiceAddressDefinition; } }
 
         /// <summary>
         /// Initializes a new instance of the <see cref="ServiceAddress"/> class.

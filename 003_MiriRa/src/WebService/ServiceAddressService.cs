@@ -47,7 +47,7 @@ namespace MiriRa.WebService
 
 		public override ModelResourceType ModelResourceType
 		{
-			get { return ModelResourceType.Program; }
+			get { return ModelResourceType.ServiceAddressDefinition; }
 		}
 
 		#endregion

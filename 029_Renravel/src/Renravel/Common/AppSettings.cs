@@ -170,11 +170,7 @@ namespace Renravel.Common
         /// References to external assembly (or assemblies).
         /// </summary>
         [Renravel.Common.Attribute.FriendlyName("External Reference Dll")]
-        ExternalReferenceResourceDefinition = 1,
-        Collection,
-        Default,
-        Developer,
-        Program,
+        ExternalReferenceResourceDefinition = 1
     }
 
 
