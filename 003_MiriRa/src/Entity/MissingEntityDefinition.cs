@@ -97,11 +97,11 @@ namespace MiriRa.Entity
             }
             set
             {
-                // The setter never stores the value: it only raises change notifications when the
-                // value differs from the cached namespace, and the getter keeps returning the
-                // lazily built one.
+                // The value is stored and change notifications are raised only when it differs
+                // from the cached namespace.
                 if (Namespace == value)
                     return;
+                mNamespace = value;
                 // QualifiedName and PropertyNamespace are derived from Namespace, so listeners are
                 // told about them too.
                 RaisePropertyChanged(() => QualifiedName);

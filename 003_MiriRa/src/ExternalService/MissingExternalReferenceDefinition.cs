@@ -97,13 +97,15 @@ namespace MiriRa.ExternalService
 			get { return this.m_Namespace ?? (this.m_Namespace = new TypeDefinition.NamespaceInfo(new LazyLibraryDefinition(this.m_LibraryDco), this.ModelType)); }
 			set
 			{
-				// The setter never stores the value: it only raises change notifications when the
+				// The setter stores the value and raises change notifications only when the
 				// value differs from the current one, and that read creates the cached default if
 				// none exists yet.
 				if (this.Namespace == value)
 				{
 					return;
 				}
+
+				this.m_Namespace = value;
 
 				// QualifiedName is derived from Namespace, so both notifications are raised
 				// together.

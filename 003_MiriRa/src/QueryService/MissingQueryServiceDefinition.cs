@@ -91,8 +91,7 @@ namespace MiriRa.QueryService
       /// <value>The namespace.</value>
       public NamespaceInfo Namespace
       {
-         // The namespace is created on first read and then cached. After that it always points at
-         // the library given to the constructor.
+         // The namespace is created on first read and then cached until another one is set.
          get => modelNamespace ?? (modelNamespace = new NamespaceInfo(new LazyLibraryDefinition(libraryDco), ModelType));
          set
          {
@@ -102,6 +101,8 @@ namespace MiriRa.QueryService
             {
                return;
             }
+
+            modelNamespace = value;
 
             // QualifiedName and PropertyNamespace are both derived from Namespace, so they are
             // announced along with it.
