@@ -29,6 +29,7 @@ namespace MiriRa.Process
           return;
         this.OnPropertyChanging(new PropertyChangingEventArgs(nameof (BranchType)));
         this._branchType = value;
+        this.SetBooleanData();
         this.OnPropertyChanged(nameof (BranchType));
       }
     }

@@ -27,6 +27,7 @@ namespace MiriRa.Process {
         OnPropertyChanging(new PropertyChangingEventArgs(
                                nameof(BranchType)));
         _testResultType = value;
+        SetQualityAssuranceData();
         OnPropertyChanged(nameof(BranchType));
       }
     }
@@ -120,7 +121,6 @@ namespace MiriRa.Process {
             }
           }
 
-          // The label text follows the branch; a later change to BranchType does not update Data.
           SetQualityAssuranceData();
         }
       }
