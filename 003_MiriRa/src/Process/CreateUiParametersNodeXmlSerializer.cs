@@ -134,7 +134,7 @@ namespace MiriRa.Process
 			// not just direct children.
 			var parametersElement = serializedElement.Descendants("Parameters").FirstOrDefault();
 
-			var inputVariables = processDefinition.RetrieveInputVariables();
+			var inputVariables = processDefinition?.RetrieveInputVariables();
 
 			var parametersList = new List<ParameterAssignmentItem>();
 			if (parametersElement != null && inputVariables != null)
