@@ -221,6 +221,17 @@ namespace Model.Tests
         }
 
         [Fact]
+        public void ProcessDiagramWithNewCustomIlNodeIsSerialized()
+        {
+            var process = CreateProcess("Amount * 2", out _);
+            new ProcessDiagramModelBuilder { ProcessDiagramModel = process.RetrieveProcessModel() }.AppendNode<CustomIlNode>(false);
+
+            var xml = ServiceFactory.Current.Create<IProcessDiagramXmlSerializer>().SerializeModel(process.RetrieveProcessModel());
+
+            Assert.Equal(string.Empty, xml.Descendants("IL").Single().Value);
+        }
+
+        [Fact]
         public void ProcessDiagramRoundTripsThroughXml()
         {
             var process = CreateProcess("Amount * 2", out _);

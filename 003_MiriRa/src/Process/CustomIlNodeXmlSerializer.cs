@@ -96,7 +96,7 @@ namespace MiriRa.Process
                     throw new ArgumentException(string.Format("Node with ID: {0}, is not of the type CustomIlNode", processNode.Id));
 
                 var ilText = new XElement("IL");
-                ilText.Add(new XCData(FormatIlText(customIlNode.IlText)));
+                ilText.Add(new XCData(FormatIlText(customIlNode.IlText) ?? string.Empty));
 
                 var referencesElement = new XElement("ReferencedModelDefinitions");
                 if (customIlNode.ReferencedModelDefinitions != null)
