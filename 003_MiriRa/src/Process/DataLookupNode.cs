@@ -102,9 +102,9 @@ namespace MiriRa.Process
 				// type.
 				if (this.SourceTypeDefinition != null)
 				{
-					// All and First produce the source type itself; every other result type
+					// First produces the source type itself; every other result type
 					// produces a list of the source type.
-					if ((this.ResultType == ResultType.All) || (this.ResultType == ResultType.First))
+					if (this.ResultType == ResultType.First)
 					{
 						result = this.SourceTypeDefinition;
 					}
