@@ -29,7 +29,7 @@ namespace MiriRa.Process
                 // This stores the expression's string form, which Deserialize parses back against
                 // the diagram's variables. If either attribute is missing on load,
                 // RequiredAttribute fails.
-                serializeElement.Add(new XAttribute("UiEventVariable", lookupNode.UiEventVariable));
+                serializeElement.Add(new XAttribute("UiEventVariable", Convert.ToString(lookupNode.UiEventVariable)));
                 serializeElement.Add(new XAttribute("LookupMode", lookupNode.LookupMode));
 
                 return serializeElement;
