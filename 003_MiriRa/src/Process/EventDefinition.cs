@@ -278,7 +278,7 @@ namespace MiriRa.Process
     
     public bool Equals(IIdentifierProvider other)
     {
-      // Equality is by Id alone, but GetHashCode uses other fields. A null argument throws
+      // Equality is by Id alone, and GetHashCode uses the Id as well. A null argument throws
       // NullReferenceException.
       return Id == other.Id;
     }
@@ -287,13 +287,9 @@ namespace MiriRa.Process
     {
       unchecked
       {
-        // The multiplier 397 spreads the combined fields. Because the hash uses mutable fields, it
-        // changes when they are set, so an instance kept in a hash-based collection should not be
-        // changed.
-        var hashCode = (ProcessPropertyId != null ? ProcessPropertyId.GetHashCode() : 0);
-        hashCode = (hashCode * 397) ^ (Tags != null ? Tags.GetHashCode() : 0);
-        hashCode = (hashCode * 397) ^ ExecutionPriority.GetHashCode();
-        return hashCode;
+        // The hash uses only the read-only Id, matching Equals, so it stays the same when other
+        // fields are set.
+        return m_Id != null ? m_Id.GetHashCode() : 0;
       }
     }
     
