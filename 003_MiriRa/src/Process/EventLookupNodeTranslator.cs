@@ -73,7 +73,7 @@ namespace MiriRa.Process
 			// context's own definitions stay unchanged.
 			var newVariableCollection = (VariableDefinitionCollection)context.VariableContext.VariableDefinitions.Clone();
 
-			newVariableCollection.DefineVariable("ZZZEventLookupAccessorPlaceHolderZZZ", new ListTypeDefinition(lookupNode.EffectiveDataType), VariableType.Local);
+			newVariableCollection.DefineVariable("ZZZEventLookupAccessorPlaceHolderZZZ", new ListTypeDefinition(new EventDetailTypeDefinition()), VariableType.Local);
 
 			return newVariableCollection;
 		}
