@@ -26,7 +26,7 @@ namespace MiriRa.Process
             {
                 // Null when Source is not a complex type, so callers must handle a missing item
                 // type rather than assume one.
-                return ((Source.DataType as IComplexTypeDefinition)?.ListItemTypeDefinition);
+                return ((Source?.DataType as IComplexTypeDefinition)?.ListItemTypeDefinition);
             }
         }
         
