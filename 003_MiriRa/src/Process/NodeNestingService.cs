@@ -260,7 +260,7 @@ namespace MiriRa.Process
         {
             foreach (var connectionPoint in node.ConnectionPoints)
             {
-                foreach (var connection in connectionPoint.Connections)
+                foreach (var connection in connectionPoint.Connections.ToList())
                 {
                     if (connection.FromConnectionPoint != null && connection.ToConnectionPoint != null)
                     {
