@@ -575,9 +575,8 @@ namespace MiriRa.Process
             {
                 return true;
             }
-            // UiParametersCollection is iterated without a null check, so a "Values" instruction
-            // expects the collection to be assigned.
-            if (Instruction == "Values")
+            // A "Values" instruction whose collection is not assigned is not treated as empty.
+            if (Instruction == "Values" && UiParametersCollection != null)
             {
                 foreach (var uiParameter in UiParametersCollection)
                 {
