@@ -488,13 +488,13 @@ namespace MiriRa.Process
                         if (complexTypeDefinition == null)
                         {
                             // create an untracked type definition for the process.
-                            complexTypeDefinition = new UntrackedTypeDefinition(Name, Namespace, Id);
+                            var typeDefinition = new UntrackedTypeDefinition(Name, Namespace, Id);
 
                             // The Inputs and Outputs ids are keyed under the process type id, so
                             // they are the same every time they are built for the same process Id.
                             var inputDefinition =
-                                new UntrackedTypeDefinition(Name + "Inputs", complexTypeDefinition.Namespace,
-                                                            CompoundIdentifier.CreateKeyed("Inputs", complexTypeDefinition.Id));
+                                new UntrackedTypeDefinition(Name + "Inputs", typeDefinition.Namespace,
+                                                            CompoundIdentifier.CreateKeyed("Inputs", typeDefinition.Id));
 
                             // add the member input variables to the process input complex type.
                             foreach (var input in RetrieveInputVariables())
@@ -504,8 +504,8 @@ namespace MiriRa.Process
 
                             // create a complex type for the output variables
                             var outputDefinition =
-                                new UntrackedTypeDefinition(Name + "Outputs", complexTypeDefinition.Namespace,
-                                                            CompoundIdentifier.CreateKeyed("Outputs", complexTypeDefinition.Id));
+                                new UntrackedTypeDefinition(Name + "Outputs", typeDefinition.Namespace,
+                                                            CompoundIdentifier.CreateKeyed("Outputs", typeDefinition.Id));
 
                             foreach (var output in RetrieveOutputVariables())
                             {
@@ -523,8 +523,9 @@ namespace MiriRa.Process
                             }
 
                             // add the input and output complex types to the process complex type.
-                            complexTypeDefinition.AddMember("Inputs", inputDefinition);
-                            complexTypeDefinition.AddMember("Outputs", outputDefinition);
+                            typeDefinition.AddMember("Inputs", inputDefinition);
+                            typeDefinition.AddMember("Outputs", outputDefinition);
+                            complexTypeDefinition = typeDefinition;
                         }
                     }
                 }
