@@ -221,6 +221,19 @@ namespace Model.Tests
         }
 
         [Fact]
+        public void ProcessDiagramWithALoopIsSerialized()
+        {
+            var process = CreateProcess("Amount * 2", out var assignNode);
+            var diagram = process.RetrieveProcessModel();
+            new MiriRa.Common.DiagramConnectionBuilder().CreateConnection(diagram, assignNode.ConnectionPoints[2], ((ProcessNodeBase)diagram.RetrieveStartNode()).ConnectionPoints[0]);
+
+            var save = System.Threading.Tasks.Task.Run(() => ServiceFactory.Current.Create<IProcessDiagramXmlSerializer>().SerializeModel(diagram));
+
+            Assert.True(save.Wait(5000));
+            Assert.Equal(3, save.Result.Descendants("Nodes").Single().Elements().Count());
+        }
+
+        [Fact]
         public void ProcessDiagramWithNewCustomIlNodeIsSerialized()
         {
             var process = CreateProcess("Amount * 2", out _);

@@ -148,6 +148,10 @@ namespace MiriRa.Process
                 {
                     existingListInOrder.Add(dequeuedNode);
                 }
+                else
+                {
+                    continue;
+                }
 
                 // Add inner parent nodes
                 if (dequeuedNode is IParentNode innerParentNode)
