@@ -29,8 +29,8 @@ namespace MiriRa.Process
             nodeSerializerFactory__ = nodeSerializerFactory;
             connectionSerializerFactory__ = connectionSerializerFactory;
 
-            // The parent/child maps are created once here and never cleared, so entries from an
-            // earlier read remain for a later read on the same instance.
+            // The parent/child maps are created here and recreated at the start of each read, so
+            // entries from an earlier read do not carry into a later read on the same instance.
             Initialize();
         }
 
@@ -58,6 +58,7 @@ namespace MiriRa.Process
                     FixInvalidConnectionHandles(serializedModel, "ToIndex");
                 }
 
+                Initialize();
                 Diagram result = Deserialize(new XDocument(serializedModel));
 
                 // Parents are wired only after every node exists, because a child element can
