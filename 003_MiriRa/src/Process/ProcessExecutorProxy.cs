@@ -62,7 +62,7 @@ namespace MiriRa.Process
                     // The limit counts characters of the XML string, not bytes. Output above
                     // 10,048,576 characters is rejected after the process has already run.
                     const long MaximumResultSize = 10048576;
-                    if (!string.IsNullOrEmpty(result.SerializedOutput) && result.SerializedOutput.Length > MaximumResultSize)
+                    if (!string.IsNullOrEmpty(result?.SerializedOutput) && result.SerializedOutput.Length > MaximumResultSize)
                     {
                         throw new NotSupportedException("Output returned by the process exceeds supported limits");
                     }
