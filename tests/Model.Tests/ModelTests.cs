@@ -205,6 +205,16 @@ namespace Model.Tests
         }
 
         [Fact]
+        public void ConnectionEndIsSetWhileTheOtherEndIsOpen()
+        {
+            CreateProcess("Amount * 2", out var assignNode);
+
+            var connection = new ProcessNodeConnection(null, null) { FromConnectionPoint = assignNode.ConnectionPoints[0] };
+
+            Assert.Same(assignNode.ConnectionPoints[0], connection.FromConnectionPoint);
+        }
+
+        [Fact]
         public void CurrencyListDataRoundTripsThroughXml()
         {
             var library = new LibraryDco(LibraryType.Library, GuidIdentifier.NewGuid, "Orders");

@@ -46,7 +46,7 @@ namespace MiriRa.Process
                 // may always be assigned.
                 if (value != null
                     && (ToConnectionPoint == value ||
-                        ToConnectionPoint.Connectable == value.Connectable))
+                        (ToConnectionPoint != null && ToConnectionPoint.Connectable == value.Connectable)))
                 {
                     return;
                 }
@@ -68,7 +68,7 @@ namespace MiriRa.Process
                 // the From step.
                 if (value != null
                     && (FromConnectionPoint == value ||
-                        value.Connectable == FromConnectionPoint.Connectable))
+                        (FromConnectionPoint != null && value.Connectable == FromConnectionPoint.Connectable)))
                 {
                     return;
                 }
