@@ -8,12 +8,6 @@ namespace MiriRa.Process
 {
     public class ProcessNodeTranslatorFactory : IProcessNodeTranslatorFactory
     {
-        /// <summary>
-        /// Static, so the registration snapshot is shared by every factory and taken once from the
-        /// first container used. Registrations added later are never seen.
-        /// </summary>
-        private static IEnumerable<IContainerRegistration> Registrations;
-
         private readonly Dictionary<string, ITranslator> _translatorLookup;
         private readonly IUnityContainer _unityContainer;
 
@@ -33,13 +27,10 @@ namespace MiriRa.Process
                 ITranslator translator = null;
                 if (!(_translatorLookup.TryGetValue(lookupName, out translator)))
                 {
-                    // Assignment only fills the static snapshot on first use; the discard variable
-                    // is not read.
-                    var _ = Registrations ?? (Registrations = _unityContainer.Registrations.ToList());
                     // Checking names first avoids a resolve that would fail for unregistered
                     // names. When none match, null is returned and nothing is cached, so the check
                     // repeats on the next call.
-                    if (Registrations.Any(containerRegistration => containerRegistration.Name == lookupName))
+                    if (_unityContainer.Registrations.Any(containerRegistration => containerRegistration.Name == lookupName))
                     {
                         translator = _unityContainer.Resolve<ITranslator>(lookupName);
                         _translatorLookup[lookupName] = translator;
