@@ -99,8 +99,8 @@ catch (Exception exception)
         /// <returns>A list of validations.</returns>
         private IEnumerable<ValidationResult> Validate(IProcessDefinition processDefinition)
         {
-            // The owner can be null. The messages below read Owner.Name without checking it, so
-            // they assume an owner is present.
+            // The owner can be null. The base and forward behavior messages below read Owner.Name
+            // without checking it, so they assume an owner is present.
             if (processDefinition.Owner != null && processDefinition.Owner.IsMissingModel)
             {
                 yield return ValidationResult.CreateMissingItemError(
@@ -112,7 +112,7 @@ catch (Exception exception)
             {
                 yield return ValidationResult.CreateMissingItemError(
                     processDefinition,
-                    $"The behavior '{processDefinition.Name}' on '{processDefinition.Owner.Name}' is missing.");
+                    $"The behavior '{processDefinition.Name}' on '{processDefinition.Owner?.Name}' is missing.");
             }
 
             var baseProcess = processDefinition.BaseProcessDefinition;
@@ -194,6 +194,8 @@ catch (Exception exception)
 
             //send to every node and get it to validate itself - if validator exists.
             var processDiagram = (ProcessDiagramModel) processDefinition.RetrieveProcessModel();
+            if (processDiagram == null)
+                return result;
 
             var seenWrites = new HashSet<IVariableDefinition>();
             var seenReads = new HashSet<IVariableDefinition>();
