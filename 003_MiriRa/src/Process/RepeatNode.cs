@@ -288,7 +288,7 @@ namespace MiriRa.Process
                     nestableNode,
                     parentNode = nestableNode.Parent as IIdentifierProvider
                 })
-                .Where(o => (o.parentNode != null) && o.parentNode.Id == Id && o.nestableNode.InboundConnections.Count == 0)
+                .Where(o => (o.parentNode != null) && o.parentNode.Id == Id)
                 .Select(o => o.nestableNode))
             {
                 innerNode.SetParent(null);
