@@ -32,8 +32,8 @@ namespace MiriRa.Process
                 {
                     validationResults.AddRange(ValidateExpression(runAsynchronousEventNode.EventSourceVariable, processNode, false));
 
-                    // DataType is read here without a null check, unlike in the translator.
-                    if (!runAsynchronousEventNode.EventSourceVariable.DataType.IsEntity())
+                    // A missing DataType is reported as a non-entity source.
+                    if (runAsynchronousEventNode.EventSourceVariable.DataType == null || !runAsynchronousEventNode.EventSourceVariable.DataType.IsEntity())
                         validationResults.Add(CreateError(processNode, $"the specified entity '{runAsynchronousEventNode.EventSourceVariable}' must be of type entity."));
                     // The process is checked only when an entity is set, so a node with neither
                     // reports only the missing entity.
@@ -50,15 +50,16 @@ namespace MiriRa.Process
 
                         if (processDefinition != null)
                         {
-                            // The process is matched to the entity by name alone. The cast assumes
-                            // that an entity-typed source is always an
-                            // EntityTypeDefinitionAdapter.
+                            // The process is matched to the entity by name alone. Sources that are
+                            // not an EntityTypeDefinitionAdapter are skipped here, as their type
+                            // error is already reported above.
+                            var entityTypeDefinition = runAsynchronousEventNode.EventSourceVariable.DataType as EntityTypeDefinitionAdapter;
                             if (
-                                ((EntityTypeDefinitionAdapter)runAsynchronousEventNode.EventSourceVariable.DataType).ProcessDefinitions.All(process => process.Name != runAsynchronousEventNode.ProcessProperty.Name))
+                                entityTypeDefinition != null && entityTypeDefinition.ProcessDefinitions.All(process => process.Name != runAsynchronousEventNode.ProcessProperty.Name))
                             {
                                 validationResults.Add(
                                     CreateError(processNode,
-                                                $"The specified process '{processDefinition}' is not present on entity '{((EntityTypeDefinitionAdapter)runAsynchronousEventNode.EventSourceVariable.DataType).ModelDefinition}'"));
+                                                $"The specified process '{processDefinition}' is not present on entity '{entityTypeDefinition.ModelDefinition}'"));
                             }
 
                             var processInputOutputVariables = processDefinition.RetrieveInputOutputVariables();

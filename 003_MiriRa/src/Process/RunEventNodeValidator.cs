@@ -144,7 +144,7 @@ namespace MiriRa.Process
             {
                 results.AddRange(ValidateExpression(runEventNode.EventSourceVariable, runEventNode));
 
-                if (!runEventNode.EventSourceVariable.DataType.IsEntity())
+                if (runEventNode.EventSourceVariable.DataType == null || !runEventNode.EventSourceVariable.DataType.IsEntity())
                 {
                     results.Add(CreateError(runEventNode,
                         $"the specified entity '{runEventNode.EventSourceVariable}' must be of type entity."));
@@ -199,7 +199,7 @@ namespace MiriRa.Process
 
             results.AddRange(ValidateExpression(runEventNode.EventSourceVariable, runEventNode));
 
-            if (!runEventNode.EventSourceVariable.DataType.IsEntity())
+            if (runEventNode.EventSourceVariable.DataType == null || !runEventNode.EventSourceVariable.DataType.IsEntity())
             {
                 results.Add(CreateError(runEventNode,
                     $"the specified entity '{runEventNode.EventSourceVariable}' must be of type entity."));

@@ -29,7 +29,7 @@ namespace MiriRa.Process
 
                // The entity check runs after the expression check, so a broken source expression
                // can give both an expression error and a type error.
-               if (!scheduleEventNode.EventSourceVariable.DataType.IsEntity())
+               if (scheduleEventNode.EventSourceVariable.DataType == null || !scheduleEventNode.EventSourceVariable.DataType.IsEntity())
                {
                   result.Add(CreateError(processNode,
                      $"the specified entity '{scheduleEventNode.EventSourceVariable}' must be of type entity."));
