@@ -165,12 +165,12 @@ namespace MiriRa.Process
 
                     if (process != null)
                     {
-                        // The cast follows the IsEntity check, but that check only adds an error
-                        // and does not stop execution before the cast.
-                        EntityTypeDefinitionAdapter entityReferenceDefinition = (EntityTypeDefinitionAdapter) runEventNode.EventSourceVariable.DataType;
+                        // A data type that is not an entity skips the membership check; the
+                        // IsEntity check above has already reported it.
+                        EntityTypeDefinitionAdapter entityReferenceDefinition = runEventNode.EventSourceVariable.DataType as EntityTypeDefinitionAdapter;
                         // Membership on the entity is matched by process name, whereas View runs
                         // match by property Id.
-                        if (entityReferenceDefinition.ProcessDefinitions.All(p => p.Name != runEventNode.ProcessProperty.Name))
+                        if (entityReferenceDefinition != null && entityReferenceDefinition.ProcessDefinitions.All(p => p.Name != runEventNode.ProcessProperty.Name))
                         {
                             string message = $"The specified process '{process}' is not present on entity '{entityReferenceDefinition.ModelDefinition}'";
                             results.Add(CreateError(runEventNode, message));
