@@ -115,7 +115,7 @@ namespace MiriRa.Process
 
                         //Add variable as used if it is output parameter
                         if (isOuput)
-                            ReadVariables.Add(node.DiagramContext.VariableDefinitions.FirstOrDefault(variable => variable.VariableId == variable.VariableId));
+                            ReadVariables.AddRange(node.DiagramContext.VariableDefinitions.Where(variable => variable.VariableId == validateVariable.VariableId).Take(1));
                     }
                 }
             }
