@@ -52,13 +52,14 @@ namespace MiriRa.Process
                   // process gives only the "does not exist" error.
                   if (processDefinition != null)
                   {
-                     // Processes are matched by name, not by identity, and the cast assumes that
-                     // any entity type is this adapter type.
-                     if (((EntityTypeDefinitionAdapter)scheduleEventNode.EventSourceVariable.DataType).ProcessDefinitions.All(
+                     // Processes are matched by name, not by identity. A source that is not an
+                     // entity adapter, such as a non-entity type reported above, skips this check.
+                     var entityTypeDefinition = scheduleEventNode.EventSourceVariable.DataType as EntityTypeDefinitionAdapter;
+                     if (entityTypeDefinition != null && entityTypeDefinition.ProcessDefinitions.All(
                             process => process.Name != scheduleEventNode.ProcessProperty.Name))
                      {
                         result.Add(CreateError(processNode,
-                           $"The specified process '{processDefinition}' is not present on entity '{((EntityTypeDefinitionAdapter)scheduleEventNode.EventSourceVariable.DataType).ModelDefinition}'"));
+                           $"The specified process '{processDefinition}' is not present on entity '{entityTypeDefinition.ModelDefinition}'"));
                      }
 
                      // Only Input and InputOutput entries are used from this list; the filters
