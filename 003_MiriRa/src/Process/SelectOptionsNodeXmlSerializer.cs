@@ -43,7 +43,7 @@ namespace MiriRa.Process
 				{
 					node.SelectFieldVariable = ProcessDiagramContext.ParseExpression(serializedElement.RequiredAttribute(ATTRIBUTE_SELECT_FIELD_VARIABLE_ID));
 
-					if (node.SourceTypeDefinition.ModelDefinition is IPropertiesProviderModelDefinition sourceEntityModelDefinition)
+					if (node.SourceTypeDefinition?.ModelDefinition is IPropertiesProviderModelDefinition sourceEntityModelDefinition)
 					{
 						var variables = new VariableDefinitionCollection(node.DiagramContext.VariableDefinitions.Where(variable => variable.IsStatic && variable.DataType.Namespace == NamespaceInfo.Global));
 
