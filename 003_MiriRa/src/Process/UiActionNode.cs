@@ -784,7 +784,7 @@ namespace MiriRa.Process
 			if (IsDynamicViewElement)
 			{
 				// name of element instance
-				ulDiagramNodeName = SelectedDynamicViewElementName.Trim('\"');
+				ulDiagramNodeName = (SelectedDynamicViewElementName ?? string.Empty).Trim('\"');
 
 				var viewElement = ViewElementDefinitionService.Current.FindById(SelectedDynamicViewElementId);
 				if (viewElement != null)
