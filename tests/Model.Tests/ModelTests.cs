@@ -215,6 +215,19 @@ namespace Model.Tests
         }
 
         [Fact]
+        public void UiActionWithAnUnsetDynamicParameterLoadsBack()
+        {
+            var process = CreateProcess("Amount * 2", out _);
+            new ProcessDiagramModelBuilder { ProcessDiagramModel = process.RetrieveProcessModel() }.AppendNode<UiActionNode>(false,
+                configurationAction: node => node.DynamicUiParametersBuilderCollection = new List<UiActionNodeElementExpression> { new UiActionNodeElementExpression { TargetElementId = GuidIdentifier.NewGuid } });
+            var serializer = ServiceFactory.Current.Create<IProcessDiagramXmlSerializer>();
+
+            var diagram = (IProcessDiagramModel)serializer.DeserializeModel(serializer.SerializeModel(process.RetrieveProcessModel()), process, GlobalContext.Current);
+
+            Assert.Null(Assert.Single(diagram.Nodes.OfType<UiActionNode>().Single().DynamicUiParametersBuilderCollection).ValueExpression);
+        }
+
+        [Fact]
         public void CurrencyListDataRoundTripsThroughXml()
         {
             var library = new LibraryDco(LibraryType.Library, GuidIdentifier.NewGuid, "Orders");

@@ -338,7 +338,7 @@ namespace MiriRa.Process
                     element.Add(staticUiParametersElements);
                 }
 
-                // The read side expects Value on every entry written here.
+                // An entry whose value expression is unset is written without Value.
                 if (uiActionNode.DynamicUiParametersBuilderCollection.IsNotEmpty())
                 {
                     var dynamicUiElements = new XElement("DynamicUiParameters");
@@ -440,12 +440,13 @@ namespace MiriRa.Process
             var dynamicUiParamatersElements = element.Element("DynamicUiParameters");
             if (dynamicUiParamatersElements != null)
             {
-                // TargetId and Value are both required on every entry. One incomplete entry fails
-                // the node, which is then logged and rethrown by Deserialize.
+                // TargetId is required on every entry; a missing or empty Value leaves the value
+                // expression unset. An entry without TargetId fails the node, which is then logged
+                // and rethrown by Deserialize.
                 uiActionNode.DynamicUiParametersBuilderCollection = dynamicUiParamatersElements.Elements("DynamicUiParameter").Select(element1 => new UiActionNodeElementExpression
                 {
                     TargetElementId = Identifier.Parse(element1.RequiredAttribute("TargetId")),
-                    ValueExpression = ProcessDiagramContext.ParseExpression(element1.RequiredAttribute("Value"))
+                    ValueExpression = element1.OptionalAttribute("Value").IsNotEmpty() ? ProcessDiagramContext.ParseExpression(element1.OptionalAttribute("Value")) : null
                 }).ToList();
             }
         }
