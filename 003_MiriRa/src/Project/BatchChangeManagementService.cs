@@ -82,7 +82,7 @@ namespace MiriRa.Project
                     // file changes made while it was open; a batch created by this open is just
                     // removed.
                     this.batchChanges.Remove(this.CurrentBatch);
-                    if (this.valueBatchChangeDco != null)
+                    if (this.valueBatchChangeDco != null && this.valueBatchChangeDco.Id == this.CurrentBatch.Id)
                     {
                         this.batchChanges.Add(this.valueBatchChangeDco);
                         this.valueBatchChangeDco = null;
