@@ -568,9 +568,12 @@ namespace MiriRa.Refactoring
                 // location.
                 foreach (var uiParameterExpression in pageInstructionNode.UiParametersCollection.AsNullSafe())
                 {
-                    var findUsageExpressionVisitor = usageExpressionVisitorFactory(uiParameterExpression.ValueExpression, new ProcessNodeUsageLocation(pageInstructionNode));
-                    uiParameterExpression.ValueExpression.Accept(findUsageExpressionVisitor);
-                    foundUsages.AddRange(findUsageExpressionVisitor.FoundUsages);
+                    if (uiParameterExpression.ValueExpression != null)
+                    {
+                        var findUsageExpressionVisitor = usageExpressionVisitorFactory(uiParameterExpression.ValueExpression, new ProcessNodeUsageLocation(pageInstructionNode));
+                        uiParameterExpression.ValueExpression.Accept(findUsageExpressionVisitor);
+                        foundUsages.AddRange(findUsageExpressionVisitor.FoundUsages);
+                    }
                 }
             }
             catch (Exception ex)
