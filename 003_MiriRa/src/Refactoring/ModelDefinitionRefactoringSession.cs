@@ -345,13 +345,11 @@ namespace MiriRa.Refactoring
       if (withResources)
       {
         // Unlike open models, open resources get no close or reopen requests. Open resources are
-        // only excluded from the save.
-        var openResourceIds = openRefactorInModelResources.AsNullSafe().Select(resource => resource.Id).ToHashSet();
-
+        // saved like closed ones.
         #region Remove Model Resources
 
         var resourcesToSave = new List<IModelDefinitionResource>();
-        resourcesToSave.AddRange(del_updateModelResourceTargets.Where(modelResource => !openResourceIds.Contains(modelResource.Key.Id) && !modelResource.Value).Select(entry => entry.Key));
+        resourcesToSave.AddRange(del_updateModelResourceTargets.Where(modelResource => !modelResource.Value).Select(entry => entry.Key));
 
         if (refactoringResourceSources.IsNotEmpty())
         {
