@@ -528,9 +528,9 @@ namespace MiriRa.Refactoring
                 {
                     UsageType usageType;
                     IViewElementContainerDefinition viewElementContainerDefinition;
-                    // Unlike the other create nodes there is no null check here, so a null
-                    // CreateAsType reaches the criterion's guard and throws.
-                    if (m_viewUsageSearchCriterion.IsMatch(createFromNode.CreateAsType, UsageLocationType.ProcessNode, out usageType, out viewElementContainerDefinition))
+                    // A create-from step with no create-as type is skipped, because the
+                    // criterion rejects a null type.
+                    if ((createFromNode.CreateAsType != null) && m_viewUsageSearchCriterion.IsMatch(createFromNode.CreateAsType, UsageLocationType.ProcessNode, out usageType, out viewElementContainerDefinition))
                     {
                         m_viewUsages.Add(new ViewElementContainerViewUsage(viewElementContainerDefinition, new ProcessNodeUsageLocation(createFromNode), usageType));
                     }
