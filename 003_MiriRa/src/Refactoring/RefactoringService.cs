@@ -35,7 +35,7 @@ namespace MiriRa.Refactoring
                 return ProjectLocationService.Current.GetVersionControlStatuses
                 (
                     ProjectDefinition.Current,
-                    usages.Select(foundUsage => foundUsage.UsageLocation.ModelDefinition).DistinctBy(model => model.Id)
+                    usages.Select(foundUsage => foundUsage.UsageLocation.ModelDefinition).Where(model => model != null).DistinctBy(model => model.Id)
                 )
                 .ToDictionary(entry => (IModelDefinition)entry.Key, entry => entry.Value);
             }
