@@ -34,9 +34,8 @@ namespace MiriRa.Refactoring
 			// unchanged.
 			try
 			{
-				// A null predicate passed to the constructor makes this throw, which is logged and
-				// rethrown.
-				return _isActionablePredicate(Usage);
+				// A null predicate passed to the constructor means the usage is actionable.
+				return _isActionablePredicate?.Invoke(Usage) ?? true;
 			}
 			catch (Exception ex)
 			{
