@@ -124,9 +124,7 @@ namespace MiriRa.Refactoring
                     // Deeper nesting is not followed.
                     IDataTransferDefinition dataTransferDefinition = processDefinition.Owner as IDataTransferDefinition;
 
-                    // Originator is dereferenced without a null check, so a data transfer
-                    // definition with no originator throws here.
-                    if (dataTransferDefinition != null && dataTransferDefinition.Originator.Equals(ExternalReferenceDefinition))
+                    if (dataTransferDefinition != null && Equals(dataTransferDefinition.Originator, ExternalReferenceDefinition))
                     {
                         processToBeExclude.Add(usage);
                     }

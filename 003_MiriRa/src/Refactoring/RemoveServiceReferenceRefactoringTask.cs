@@ -70,7 +70,7 @@ namespace MiriRa.Refactoring
 				if (owningProcess != null)
 				{
 					var transferDefinition = owningProcess.Owner as IDataTransferDefinition;
-					if (transferDefinition != null && transferDefinition.Originator.Equals(ServiceReferenceDefinition))
+					if (transferDefinition != null && Equals(transferDefinition.Originator, ServiceReferenceDefinition))
 					{
 						filteredUsages.Add(usage);
 					}
