@@ -102,6 +102,7 @@ namespace MiriRa.Refactoring
 					// object.Equals on the address itself, so this test depends on how the address
 					// type defines equality.
 					if (webServiceTypeCriteria != null
+					    && webServiceTypeCriteria.ServiceReference != null
 					    && object.Equals(webServiceTypeCriteria.ServiceReference.Id, this.serviceReferenceDefinition.Id)
 					    && object.Equals(webServiceTypeCriteria.ServiceAddressProcessReference.ServiceAddress, this.iServiceAddress))
 					{
