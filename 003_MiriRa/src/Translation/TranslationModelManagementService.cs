@@ -238,11 +238,17 @@ namespace MiriRa.Translation
             try
             {
                 IEntityDefinition result;
-                var contextCache = this.RetrieveReplacementEntityCache(operatingContext);
+                ConcurrentDictionary<Identifier, IEntityDefinition> contextCache;
+                bool isCached;
+                lock (this.replacementEntityCache)
+                {
+                    contextCache = this.RetrieveReplacementEntityCache(operatingContext);
+                    isCached = contextCache.TryGetValue(entityDefinition.Id, out result);
+                }
 
                 // Cache hit skips all resolution; the cache is keyed by entity id within the
                 // single context held by RetrieveReplacementEntityCache.
-                if (!contextCache.TryGetValue(entityDefinition.Id, out result))
+                if (!isCached)
                 {
                     if (ProjectDefinition.Current.ProjectType == ProjectType.GalaxyProject)
                     {
@@ -264,7 +270,13 @@ namespace MiriRa.Translation
 
                     // TryAdd keeps whichever value was stored first if two threads resolve the
                     // same id concurrently.
-                    contextCache.TryAdd(entityDefinition.Id, result);
+                    lock (this.replacementEntityCache)
+                    {
+                        if (Equals(operatingContext, this.replacementEntityCacheContext))
+                        {
+                            contextCache.TryAdd(entityDefinition.Id, result);
+                        }
+                    }
                 }
 
                 return result;
@@ -876,9 +888,8 @@ namespace MiriRa.Translation
 
         /// <summary>
         /// Recursive check guarded by inProcessIds so that entities whose properties refer back to
-        /// each other do not recurse forever. The nested call at the property loop goes through the
-        /// two-argument overload and so starts a fresh guard set; cycles are then broken only by
-        /// the cache once an entry has been stored.
+        /// each other do not recurse forever. The nested call at the property loop passes the same
+        /// guard set, so cycles are broken before any cache entry has been stored.
         /// </summary>
         private bool IsExtensionInUse(IExtendedEntityDefinition entityDefinition, IOperatingContext operatingContext, ICollection<IExtendedEntityDefinition> inProcessIds)
         {
@@ -909,7 +920,7 @@ namespace MiriRa.Translation
                             var propertyEntity = EntityDefinitionService.Current.FindById(propertyType.InnerTypeDefinition.Id) as IExtendedEntityDefinition;
                             if (propertyEntity != null && !inProcessIds.Contains(propertyEntity))
                             {
-                                isInUse = this.IsExtensionInUse(propertyEntity, operatingContext);
+                                isInUse = this.IsExtensionInUse(propertyEntity, operatingContext, inProcessIds);
                                 if (isInUse)
                                 {
                                     break;
