@@ -176,6 +176,7 @@ namespace MiriRa.TypeDefinition
             : base(identifier)
         {
             Guard.NullArgument(modelDefinition, nameof(modelDefinition));
+            this.modelDefinition = modelDefinition;
 
             // The stored name, namespace and friendly name are snapshots of the model at
             // construction. The wrapped complex type keeps these snapshots even if the model is
