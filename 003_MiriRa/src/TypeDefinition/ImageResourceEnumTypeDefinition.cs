@@ -195,8 +195,8 @@ namespace MiriRa.TypeDefinition
                 var clone = (ImageResourceEnumTypeDefinition)this.MemberwiseClone();
 
                 // Uses the field, not the property, so no rebuild happens; if the definition was
-                // never built the field is null and this throws, which is logged and rethrown.
-                clone.realComplexTypeDefinition = (ComplexTypeDefinition)this.realComplexTypeDefinition.Clone();
+                // never built the clone keeps a null field and builds it on first access.
+                clone.realComplexTypeDefinition = (ComplexTypeDefinition)this.realComplexTypeDefinition?.Clone();
 
                 return clone;
             }
