@@ -43,7 +43,7 @@ namespace MiriRa.TypeDefinition
         /// Before resolution this falls back to the name given at construction, which may be null
         /// if the one-argument constructor was used.
         /// </summary>
-        public string Name { get { return ComplexTypeDefinition?.Name ?? m_Name; } set { if (String.Equals(m_Name, value)) return; ComplexTypeDefinition.Name = value; OnPropertyChanged(PropertyNames.Name); } }
+        public string Name { get { return ComplexTypeDefinition?.Name ?? m_Name; } set { if (String.Equals(Name, value)) return; ComplexTypeDefinition.Name = value; OnPropertyChanged(PropertyNames.Name); } }
         public string DisplayName { get { return ComplexTypeDefinition.DisplayName; } }
         public NamespaceInfo Namespace { get { return ComplexTypeDefinition.Namespace; } set { if (Namespace == value) return; ComplexTypeDefinition.Namespace = value; OnPropertyChanged(PropertyNames.Namespace); } }
         public string QualifiedName { get { return ComplexTypeDefinition.QualifiedName; } }
