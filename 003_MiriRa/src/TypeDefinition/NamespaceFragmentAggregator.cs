@@ -43,9 +43,9 @@ namespace MiriRa.TypeDefinition {
                         root = this.fragmentCache[fragment];
                         this.rootFragments.Add(root);
                     }
-                    // The parent becomes the new instance rather than the cached one; the next
-                    // iteration maps it back through the cache.
-                    parent = fragment;
+                    // The parent becomes the canonical cached instance, so the returned fragment
+                    // is the shared node in the tree.
+                    parent = this.fragmentCache[fragment];
                 }
 
                 // Returns the fragment for the last component, or null when the namespace has no
