@@ -96,29 +96,31 @@ namespace MiriRa.TypeDefinition
                             // type are not reflected in it, and Equals, GetHashCode and CompareTo
                             // all depend on it. Example: library "Lib", ViewModel, extension
                             // "Orders", country code "CC" gives "Lib.View.Orders.CC".
-                            _cachedName = NamespaceRoot;
+                            var name = NamespaceRoot;
 
                             // A dot is added only between non-empty parts, so an empty root or
                             // extension never leaves a leading or doubled dot.
                             if (NamespaceExtensionRoot.IsNotEmpty())
                             {
-                                if (_cachedName.IsNotEmpty())
+                                if (name.IsNotEmpty())
                                 {
-                                    _cachedName += ".";
+                                    name += ".";
                                 }
-                                _cachedName += NamespaceExtensionRoot;
+                                name += NamespaceExtensionRoot;
                             }
 
                             // The country code is added here. The constructors strip a trailing
                             // code from the extension so it does not appear twice.
                             if (LocalizationCountryCode.IsNotEmpty())
                             {
-                                if (_cachedName.IsNotEmpty())
+                                if (name.IsNotEmpty())
                                 {
-                                    _cachedName += ".";
+                                    name += ".";
                                 }
-                                _cachedName += LocalizationCountryCode;
+                                name += LocalizationCountryCode;
                             }
+
+                            _cachedName = name;
                         }
                     }
                 }
