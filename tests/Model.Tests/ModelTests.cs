@@ -113,6 +113,12 @@ namespace Model.Tests
         }
 
         [Fact]
+        public void AnUnknownTypeNameIsNotFound()
+        {
+            Assert.Null(TypeDefinitionService.Current.FindByName("Missing", GlobalContext.Current));
+        }
+
+        [Fact]
         public void DataEntriesThatReferenceEachOtherAreOrdered()
         {
             var owner = new MiriRa.Entity.EntityDefinition("Partner", new LibraryDco(LibraryType.Library, GuidIdentifier.NewGuid, "Orders"));

@@ -42,7 +42,7 @@ namespace MiriRa.TypeDefinition
         /// <summary>
         /// Contains a list of cached type definitions grouped by their base type
         /// </summary>
-        private readonly ConcurrentDictionary<Tuple<ITypeDefinition, IOperatingContext>, List<ITypeDefinition>>
+        private readonly ConcurrentDictionary<Tuple<ITypeDefinition, IOperatingContext, bool>, List<ITypeDefinition>>
             typeDefinitionsByBaseType;
 
         /// <summary>
@@ -96,7 +96,7 @@ namespace MiriRa.TypeDefinition
             typeDefinitionsGraphByBaseType =
                 new ConcurrentDictionary<Tuple<ITypeDefinition, IOperatingContext>, List<ITypeDefinition>>();
             typeDefinitionsByBaseType =
-                new ConcurrentDictionary<Tuple<ITypeDefinition, IOperatingContext>, List<ITypeDefinition>>();
+                new ConcurrentDictionary<Tuple<ITypeDefinition, IOperatingContext, bool>, List<ITypeDefinition>>();
             registeredTypeMap = new Dictionary<Identifier, ITypeDefinition>();
 
             missingTypeMap = new ConcurrentDictionary<Identifier, ITypeDefinition>();
@@ -277,7 +277,7 @@ namespace MiriRa.TypeDefinition
 
                 // For entities, the most derived entity with this name replaces the type that was
                 // found. A model that extends an entity therefore resolves to the extension.
-                if (typeDefinition.IsEntity())
+                if (typeDefinition != null && typeDefinition.IsEntity())
                 {
                     var mostEntity = EntityDefinitionService.Current.FindMostDerivedEntity(name, operatingContext);
                     return FindById(mostEntity.Id);
@@ -411,10 +411,9 @@ namespace MiriRa.TypeDefinition
             {
                 List<ITypeDefinition> result;
 
-                // The cache key is the pair of base type and context. It does not include the
-                // inclusive flag, so the first call for a pair fixes the cached result for both
-                // flag values.
-                var cacheKey = new Tuple<ITypeDefinition, IOperatingContext>(baseType, operatingContext);
+                // The cache key is the base type, the context and the inclusive flag, so each
+                // flag value keeps its own cached result.
+                var cacheKey = new Tuple<ITypeDefinition, IOperatingContext, bool>(baseType, operatingContext, inclusive);
 
                 if (!this.typeDefinitionsByBaseType.TryGetValue(cacheKey, out result))
                 {
