@@ -148,7 +148,7 @@ namespace MiriRa.TypeDefinition
         // MemberwiseClone would share the owner with the original; cloning it separately keeps
         // rebuilds on the copy from changing the original's members.
         ViewEnumerationTypeDefinition copy = ((ViewEnumerationTypeDefinition)MemberwiseClone());
-        copy.CompositeMemberOwner = (ComplexTypeDefinition)CompositeMemberOwner.Clone();
+        copy.CompositeMemberOwner = CompositeMemberOwner == null ? null : (ComplexTypeDefinition)CompositeMemberOwner.Clone();
 
         return copy;
       }
