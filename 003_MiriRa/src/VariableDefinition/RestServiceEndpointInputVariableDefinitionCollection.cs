@@ -65,13 +65,12 @@ namespace MiriRa.VariableDefinition
             {
                 // Unlike the single add, duplicates are not removed here, so ids already present
                 // or repeated in the input appear more than once.
-                var newDeclarations = variableDefinitionIds.Select(variableDefinitionId => new RestServiceEndpointInputVariableDeclaration(variableDefinitionId));
+                var newDeclarations = variableDefinitionIds.Select(variableDefinitionId => new RestServiceEndpointInputVariableDeclaration(variableDefinitionId)).ToList();
 
                 _restServiceEndpointInputVariables.AddRange(newDeclarations);
 
-                // The lazy query itself is the event payload, so handlers that enumerate it build
-                // new declaration objects that differ from those stored.
-                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, (object)newDeclarations));
+                // The event reports each stored declaration as a changed item.
+                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, (IList)newDeclarations));
             }
             catch (System.Exception ex)
             {
