@@ -113,6 +113,16 @@ namespace Model.Tests
         }
 
         [Fact]
+        public void RedefiningAVariableReplacesItsType()
+        {
+            var variables = new VariableDefinitionCollection(new[] { new VariableDefinition("Amount", new IntegerTypeDefinition(), VariableType.Input) });
+
+            variables.DefineVariable("Amount", new TextTypeDefinition(), VariableType.Local, VariableClassificationType.None);
+
+            Assert.IsType<TextTypeDefinition>(ExpressionParser.Current.Parse("Amount", variables, GlobalContext.Current).DataType);
+        }
+
+        [Fact]
         public void AnUnknownTypeNameIsNotFound()
         {
             Assert.Null(TypeDefinitionService.Current.FindByName("Missing", GlobalContext.Current));

@@ -186,8 +186,8 @@ namespace MiriRa.VariableDefinition
 				else
 				{
 					// For a name already present, a new definition is skipped only when neither
-					// the old nor the new one can be altered. Any other pair falls through to Add
-					// with an existing key.
+					// the old nor the new one can be altered. Any other pair replaces the existing
+					// entry.
 					if ( variableDefinitions.TryGetValue( variableDefinition.MemberName, out var existingVariableDefinition ) )
 					{
 						// Keep existing 'unable to alter' variables
@@ -197,7 +197,7 @@ namespace MiriRa.VariableDefinition
 						}
 					}
 
-					variableDefinitions.Add( variableDefinition.MemberName, variableDefinition );
+					variableDefinitions[ variableDefinition.MemberName ] = variableDefinition;
 				}
 
 				return this;
