@@ -117,6 +117,11 @@ namespace MiriRa.View
                 }
 
                 _mergedFromId = value;
+                if (_mergedFrom != null && _mergedFrom.Id != value)
+                {
+                    _mergedFrom = null;
+                }
+                _tags = null;
                 // Every property derived from the merge source is announced, since changing the id
                 // changes all of them.
                 OnPropertyChanged(nameof(MergedFrom));
