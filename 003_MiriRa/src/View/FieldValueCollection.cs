@@ -33,8 +33,11 @@ namespace MiriRa.View
                     // Unsubscribe before subscribing so the handler stays attached exactly once,
                     // even for a value set through the setter, which never subscribes. Repeated
                     // reads never stack duplicate handlers.
-                    fieldPropertyValueCollection.CollectionChanged -= PropertyValueCollectionChanged;
-                    fieldPropertyValueCollection.CollectionChanged += PropertyValueCollectionChanged;
+                    if (fieldPropertyValueCollection != null)
+                    {
+                        fieldPropertyValueCollection.CollectionChanged -= PropertyValueCollectionChanged;
+                        fieldPropertyValueCollection.CollectionChanged += PropertyValueCollectionChanged;
+                    }
 
                     return fieldPropertyValueCollection;
                 }
@@ -88,7 +91,7 @@ namespace MiriRa.View
                     FieldDataMapping =
                         FieldDataMapping.ToDictionary(
                             entry => entry.Key,
-                            entry => entry.Value.Clone())
+                            entry => entry.Value != null ? entry.Value.Clone() : null)
                 };
 
                 return result;
