@@ -81,6 +81,7 @@ namespace MiriRa.View
 			{
 				if (this.Namespace == value) return;
 
+				this.namespaceInfo = value;
 				this.RaisePropertyChanged(new PropertyChangedEventArgs(nameof(QualifiedName)));
 				this.RaisePropertyChanged(new PropertyChangedEventArgs(nameof(PropertyNamespace)));
 				this.RaisePropertyChanged(new PropertyChangedEventArgs(nameof(Namespace)));
