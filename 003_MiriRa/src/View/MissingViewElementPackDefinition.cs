@@ -96,6 +96,7 @@ namespace MiriRa.View
                 if (!(Namespace == value))
                 {
                     {
+                        namespaceInfo = value;
                         OnPropertyChanged(t_PropertyChangedEventArgs.QualifiedName);
                         OnPropertyChanged(t_PropertyChangedEventArgs.PropertyNamespace);
                         OnPropertyChanged(t_PropertyChangedEventArgs.Namespace);
