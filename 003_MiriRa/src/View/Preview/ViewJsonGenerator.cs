@@ -384,7 +384,7 @@ namespace MiriRa.View.Preview
         {
             // SettingsParameters is checked before HasValue, so the deployment settings are
             // written even when the property holds no value.
-            if (propertyName == "SettingsParameters" && owningInstance.TypeDefinition.ModelDefinition is ViewElementDefinition viewElementDefinition)
+            if (propertyName == "SettingsParameters" && owningInstance?.TypeDefinition.ModelDefinition is ViewElementDefinition viewElementDefinition)
             {
                 if (viewElementDefinition.IsWebConfigParameterProvider)
                 {
@@ -392,7 +392,7 @@ namespace MiriRa.View.Preview
                 }
             }
 
-            if (!propertyValue.HasValue)
+            if (propertyValue == null || !propertyValue.HasValue)
             {
                 return null;
             }
@@ -553,13 +553,13 @@ namespace MiriRa.View.Preview
         /// </summary>
         private string RetrieveDisplayFieldValue(string name, IViewElementDefinition viewElementDefinition, TypeDefinitionInstance value)
         {
-            if (value.HasValue)
+            if (value != null && value.HasValue)
             {
                 return value.Value; // User specified value takes precedence.
             }
 
             // Check the settings to see if there is a preset default value.
-            var typeDefinedDisplayField = ViewElementDefinitionService.Current.FindById(value.TypeDefinition.Id)?.DisplayFieldDetails.FirstOrDefault(@field => @field.FieldName == name);
+            var typeDefinedDisplayField = value == null ? null : ViewElementDefinitionService.Current.FindById(value.TypeDefinition.Id)?.DisplayFieldDetails.FirstOrDefault(@field => @field.FieldName == name);
             var typeDefinedDefaultValue = typeDefinedDisplayField?.DefaultValues.FirstOrDefault();
             // A default counts only when IsExplicit is true; a null default or IsExplicit false
             // falls through to the inherited defaults.
