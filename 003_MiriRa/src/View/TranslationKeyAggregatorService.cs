@@ -50,14 +50,16 @@ namespace MiriRa.View
                                           // Cheap check outside the lock lets callers skip locking
                                           // when the cache is already newer than the latest View,
                                           // ViewElementPack, Entity or Locale change.
-                                          if (_lastUpdateTimestamp < GetLatestModelUpdateTimestamp())
+                                          IList<string> cachedKeys = _aggregateTranslationKeys;
+                                          if (cachedKeys == null || _lastUpdateTimestamp < GetLatestModelUpdateTimestamp())
                                           {
                                               lock (_syncLock)
                                               {
                                                   // Checked again under the lock because another
                                                   // background task may have rebuilt the cache while
                                                   // this one waited.
-                                                  if (_lastUpdateTimestamp < GetLatestModelUpdateTimestamp())
+                                                  cachedKeys = _aggregateTranslationKeys;
+                                                  if (cachedKeys == null || _lastUpdateTimestamp < GetLatestModelUpdateTimestamp())
                                                   {
                                                       // A HashSet drops keys that more than one of the
                                                       // three services reports.
@@ -65,7 +67,8 @@ namespace MiriRa.View
                                                       aggregateKeys.AddRange(((IViewElementContainerService<IViewDefinition>)ViewDefinitionService.Current).FindAggregateTranslationKeys(operatingContext));
                                                       aggregateKeys.AddRange(((IViewElementContainerService<IViewElementPackDefinition>)ViewElementPackDefinitionService.Current).FindAggregateTranslationKeys(operatingContext));
                                                       aggregateKeys.AddRange(EntityDefinitionService.Current.FindAggregateTranslationKeys(operatingContext));
-                                                      _aggregateTranslationKeys = aggregateKeys.ToList();
+                                                      cachedKeys = aggregateKeys.ToList();
+                                                      _aggregateTranslationKeys = cachedKeys;
                                                       // Stamped with local time after the rebuild, so a
                                                       // model change recorded during the rebuild still
                                                       // counts as newer only if its timestamp is later
@@ -80,7 +83,7 @@ namespace MiriRa.View
                                           {
                                               // Copied so that locale keys added for one library
                                               // never enter the shared cache.
-                                              HashSet<string> temp = new HashSet<string>(_aggregateTranslationKeys);
+                                              HashSet<string> temp = new HashSet<string>(cachedKeys);
 
                                               if (libraryDefinition != null)
                                               {
