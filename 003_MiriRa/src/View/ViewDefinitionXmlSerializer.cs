@@ -97,8 +97,15 @@ namespace MiriRa.View
 
                     if (viewDefinition.ViewDefinitionProperties.IsModalSizeCustom)
                     {
-                        viewDefinitionElement.Add(new XAttribute("ModalHeight", viewDefinition.ViewDefinitionProperties.ModalHeight));
-                        viewDefinitionElement.Add(new XAttribute("ModalWidth", viewDefinition.ViewDefinitionProperties.ModalWidth));
+                        if (viewDefinition.ViewDefinitionProperties.ModalHeight != null)
+                        {
+                            viewDefinitionElement.Add(new XAttribute("ModalHeight", viewDefinition.ViewDefinitionProperties.ModalHeight));
+                        }
+
+                        if (viewDefinition.ViewDefinitionProperties.ModalWidth != null)
+                        {
+                            viewDefinitionElement.Add(new XAttribute("ModalWidth", viewDefinition.ViewDefinitionProperties.ModalWidth));
+                        }
                     }
                 }
 
