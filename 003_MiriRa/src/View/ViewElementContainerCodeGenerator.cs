@@ -74,9 +74,11 @@ namespace MiriRa.View
                                                        viewDefinition.ViewDefinitionProperties.ModalSize,
                                                        viewDefinition.ViewDefinitionProperties.ModalHeight, 
                                                        viewDefinition.ViewDefinitionProperties.ModalWidth);
-                    // DisplaySettings is dereferenced here before its null checks below, so this
-                    // line needs a non-null DisplaySettings.
-                    textWriter.WriteViewSize(displaySettings.DefaultViewSize);
+                    // The view size is written only when DisplaySettings is set.
+                    if (displaySettings != null)
+                    {
+                        textWriter.WriteViewSize(displaySettings.DefaultViewSize);
+                    }
                     if (viewDefinition.ViewDefinitionProperties.IsPrintable && displaySettings != null && displaySettings.PrintTheme.IsNotEmpty())
                     {
                         textWriter.WritePrintableIndicator(displaySettings.PrintTheme);
