@@ -318,8 +318,8 @@ namespace MiriRa.View {
                         || parentInstance.TypeDefinition.Classification.HasFlag(TypeDefinitionClassification.ViewElementList)
                             && !isPreview) {
                     // node may be null on this branch, for example when the instance has no
-                    // diagram node but its definition is a container, and node.Id then throws.
-                    WriteLine("Container<{0}> {1} (Id=\"{2}\") {{", typeDefinitionName, propertyName, node.Id.Value);
+                    // diagram node but its definition is a container, and the Id is then empty.
+                    WriteLine("Container<{0}> {1} (Id=\"{2}\") {{", typeDefinitionName, propertyName, node?.Id.Value);
                 }
                 else if (node != null
                         && ((ITypeDefinition)node.CorrespondingTypeDefinition).Classification.
@@ -328,9 +328,9 @@ namespace MiriRa.View {
                         typeDefinitionName, propertyName, node.Id.Value);
                 }
                 else {
-                    // This fallback also reads node.Id, so an instance that reaches it without a
-                    // diagram node throws.
-                    WriteLine("{0} {1} (Id=\"{2}\") {{", typeDefinitionName, propertyName, node.Id.Value);
+                    // This fallback also reads the Id from node, which is empty for an instance
+                    // that reaches it without a diagram node.
+                    WriteLine("{0} {1} (Id=\"{2}\") {{", typeDefinitionName, propertyName, node?.Id.Value);
                 }
 
                 //increase the indent for the properties
