@@ -413,14 +413,13 @@ namespace MiriRa.View
         public ObservableCollection<ViewElementDisplayField> LocalDisplayFieldDetails
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get { return localDisplayFieldDetails; }
+            get { return localDisplayFieldDetails ?? (localDisplayFieldDetails = new ObservableCollection<ViewElementDisplayField>()); }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 var o = this;
-                // Unlike the other collections, this one has no lazy default, so it stays null
-                // until assigned. DisplayFieldDetails and PropertyDefaultValues-style callers then
-                // read null.
+                // Like the other collections, this one is created empty on first read when it has
+                // not been assigned.
                 if (object.Equals(LocalDisplayFieldDetails, value))
                 {
                     return;
