@@ -893,16 +893,18 @@ namespace MiriRa.View
          // Double-checked build: the unlocked check keeps reads cheap once the cache exists. The
          // second check inside the lock stops two threads from both building it. InvalidateCaches
          // sets the field back to null under the same lock.
-         if (_mDependencyCache == null)
+         var dependencyCache = _mDependencyCache;
+         if (dependencyCache == null)
          {
             lock (_mLock)
             {
-               if (_mDependencyCache == null)
+               dependencyCache = _mDependencyCache;
+               if (dependencyCache == null)
                {
                   // A concurrent dictionary is needed because the direct sets are filled from
                   // several threads at once. Each HashSet is only touched by the thread that
                   // created it in this pass.
-                  _mDependencyCache = new ConcurrentDictionary<IViewElementDefinition, HashSet<IViewElementDefinition>>();
+                  dependencyCache = new ConcurrentDictionary<IViewElementDefinition, HashSet<IViewElementDefinition>>();
                   // First pass: for each definition, record only its direct dependencies. These
                   // are its base definition and every view element used as the inner type of one
                   // of its simple properties. Types that are not view elements make FindById
@@ -912,10 +914,10 @@ namespace MiriRa.View
                                                              // The TryGetValue check stops a definition that
                                                              // somehow appears twice from getting its set
                                                              // rebuilt.
-                                                             if (!_mDependencyCache.TryGetValue(definition, out var ancestors))
+                                                             if (!dependencyCache.TryGetValue(definition, out var ancestors))
                                                              {
                                                                 ancestors = new HashSet<IViewElementDefinition>();
-                                                                _mDependencyCache.TryAdd(definition, ancestors);
+                                                                dependencyCache.TryAdd(definition, ancestors);
 
                                                                 if (definition.BasedOn != null)
                                                                 {
@@ -946,7 +948,7 @@ namespace MiriRa.View
                   do
                   {
                      changed = false;
-                     foreach (KeyValuePair<IViewElementDefinition, HashSet<IViewElementDefinition>> kvp in _mDependencyCache)
+                     foreach (KeyValuePair<IViewElementDefinition, HashSet<IViewElementDefinition>> kvp in dependencyCache)
                      {
                         HashSet<IViewElementDefinition> definitionDependencies = kvp.Value;
                         foreach (IViewElementDefinition dependencyModel in definitionDependencies.ToList())
@@ -956,7 +958,7 @@ namespace MiriRa.View
                            // must already have an entry from the parallel pass above. The caller's
                            // snapshot of the set (ToList) lets this union add to the set while its
                            // earlier members are walked.
-                           definitionDependencies.UnionWith(_mDependencyCache[dependencyModel]);
+                           definitionDependencies.UnionWith(dependencyCache[dependencyModel]);
                            int newSetCount = definitionDependencies.Count;
                            if (count != newSetCount)
                            {
@@ -966,11 +968,13 @@ namespace MiriRa.View
                      }
                   }
                   while (changed);
+
+                  _mDependencyCache = dependencyCache;
                }
             }
          }
 
-         return _mDependencyCache;
+         return dependencyCache;
       }
 
       [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -1043,7 +1047,7 @@ namespace MiriRa.View
       private readonly object _mNonDependentViewElementDefinitionsLock;
       private readonly ConcurrentDictionary<Identifier, IViewElementDefinition> _missingViewElementsById;
       private readonly IViewElementDefinitionXmlSerializer _mViewElementDefinitionXmlSerializer;
-      private ConcurrentDictionary<IViewElementDefinition, HashSet<IViewElementDefinition>> _mDependencyCache;
+      private volatile ConcurrentDictionary<IViewElementDefinition, HashSet<IViewElementDefinition>> _mDependencyCache;
       private int _mMissingIdCounter;
       #endregion
    }
