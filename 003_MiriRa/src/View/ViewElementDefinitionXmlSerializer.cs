@@ -476,9 +476,9 @@ namespace MiriRa.View
                 return;
             }
 
-            viewElementDefinition.FileNamesProperty = viewElementDefinition.Properties.FirstOrDefault(property => property.Name == root.RequiredAttribute("FileNamesProperty"));
-            viewElementDefinition.FileDirectoryProperty = viewElementDefinition.Properties.FirstOrDefault(property => property.Name == root.RequiredAttribute("FileDirectoryProperty"));
-            viewElementDefinition.FileFilterProperty = viewElementDefinition.Properties.FirstOrDefault(property => property.Name == root.RequiredAttribute("FileFilterProperty"));
+            viewElementDefinition.FileNamesProperty = viewElementDefinition.Properties.FirstOrDefault(property => property.Name == root.OptionalAttribute("FileNamesProperty"));
+            viewElementDefinition.FileDirectoryProperty = viewElementDefinition.Properties.FirstOrDefault(property => property.Name == root.OptionalAttribute("FileDirectoryProperty"));
+            viewElementDefinition.FileFilterProperty = viewElementDefinition.Properties.FirstOrDefault(property => property.Name == root.OptionalAttribute("FileFilterProperty"));
         }
 
         /// <summary>
@@ -729,7 +729,7 @@ namespace MiriRa.View
             element.Add(new XAttribute("IsDownload", true));
 
             // Each file property is written only when set. When loading, LoadFileUriProperties
-            // asks for all three attributes whenever IsDownload is true.
+            // reads all three attributes whenever IsDownload is true, and a missing one yields null.
             if (viewElementToSerialize.FileNamesProperty != null)
             {
                 element.Add(new XAttribute("FileNamesProperty", viewElementToSerialize.FileNamesProperty.Name));
