@@ -80,12 +80,13 @@ namespace MiriRa.View
 
                 // Assigning a new element replaces all field values with fresh ones from the
                 // definition, which discards values previously entered on this node. A name is
-                // generated only when the fresh collection has an empty Name text.
+                // generated only when the fresh collection has a Name entry with empty text.
                 if (viewElementValue != null)
                 {
                     DisplayFieldValues = ViewElementHelper.CreateFieldValueCollection(viewElementValue);
 
-                    if (Convert.ToString(DisplayFieldValues["Name"].IfNotNull(propertyValueCollection =>
+                    if (DisplayFieldValues["Name"] != null &&
+                        Convert.ToString(DisplayFieldValues["Name"].IfNotNull(propertyValueCollection =>
                         propertyValueCollection["Text"])).IsEmpty())
                         BuildDynamicName();
                 }
