@@ -179,7 +179,9 @@ namespace MiriRa.View
 						SendUiParameters = SendUiParameters
 					}
 				: new ViewElementDisplayFieldBehaviorParameter(parameterName, parameterDataType, parameterType) {
-						SendUiParameters = SendUiParameters
+						SendUiParameters = SendUiParameters,
+						IsOptional = IsOptional,
+						IsList = IsList
 					};
 			}
 			catch (Exception e) {
