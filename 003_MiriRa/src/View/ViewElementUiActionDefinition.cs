@@ -390,8 +390,8 @@ namespace MiriRa.View
         }
 
         /// <summary>
-        /// Compares only the four text fields, by ordinal value; a null and an empty string count
-        /// as different. Callers reach this only through the public Equals, which has already ruled
+        /// Compares the four text fields by ordinal value, where a null and an empty string count
+        /// as different, and the inputs by their own equality. Callers reach this only through the public Equals, which has already ruled
         /// out null and a different runtime type.
         /// </summary>
         private bool Equals(ViewElementUiActionDefinition other)
@@ -399,7 +399,16 @@ namespace MiriRa.View
             return String.Equals(Instruction, other.Instruction)
                 && String.Equals(Description, other.Description)
                 && String.Equals(Version, other.Version)
-                && String.Equals(PrePostProcessorTag, other.PrePostProcessorTag);
+                && String.Equals(PrePostProcessorTag, other.PrePostProcessorTag)
+                && Object.Equals(ViewElementListInput, other.ViewElementListInput)
+                && Object.Equals(ViewElementInput, other.ViewElementInput)
+                && Object.Equals(ElementNameListInput, other.ElementNameListInput)
+                && Object.Equals(ValueInput, other.ValueInput)
+                && Object.Equals(FileInput, other.FileInput)
+                && Object.Equals(FilesInput, other.FilesInput)
+                && Object.Equals(StaticUiParameterListInput, other.StaticUiParameterListInput)
+                && Object.Equals(DynamicUiParameterListInput, other.DynamicUiParameterListInput)
+                && Object.Equals(BehaviorUiParameterListInput, other.BehaviorUiParameterListInput);
         }
     }
 }
