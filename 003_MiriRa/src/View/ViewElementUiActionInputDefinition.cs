@@ -195,6 +195,12 @@ namespace MiriRa.View
             // stay null.
             Type           = type;
             BehaviorType = behaviorType;
+
+            // The list exists only for a StaticUiParameterList input, as in the other constructors.
+            if( type == ViewElementUiActionInputType.StaticUiParameterList )
+            {
+                m_StaticUiParameters = new List<ViewElementUiActionStaticUiParameterInputDefinition>();
+            }
         }
 
         /// <summary>
@@ -429,8 +435,23 @@ namespace MiriRa.View
 
         private bool Equals( ViewElementUiActionInputDefinition other )
         {
-            // Equality uses ordinal string comparison on the four strings plus Type.
-            return string.Equals( Label, other.Label ) && string.Equals( AdditionalLabel, other.AdditionalLabel ) && string.Equals( Description, other.Description ) && string.Equals( BehaviorType, other.BehaviorType ) && Type == other.Type;
+            // Equality uses ordinal string comparison on the four strings plus Type and the static
+            // parameters in list order.
+            return string.Equals( Label, other.Label ) && string.Equals( AdditionalLabel, other.AdditionalLabel ) && string.Equals( Description, other.Description ) && string.Equals( BehaviorType, other.BehaviorType ) && Type == other.Type
+                && StaticUiParametersEqual( m_StaticUiParameters, other.m_StaticUiParameters );
+        }
+
+        private static bool StaticUiParametersEqual( List<ViewElementUiActionStaticUiParameterInputDefinition> first, List<ViewElementUiActionStaticUiParameterInputDefinition> second )
+        {
+            int firstCount  = first == null ? 0 : first.Count;
+            int secondCount = second == null ? 0 : second.Count;
+            if( firstCount != secondCount ) return false;
+
+            for( int i = 0; i < firstCount; i++ )
+            {
+                if( !object.Equals( first[i], second[i] ) ) return false;
+            }
+            return true;
         }
     }
 }
