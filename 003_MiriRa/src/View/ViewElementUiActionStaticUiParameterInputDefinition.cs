@@ -154,9 +154,9 @@ namespace MiriRa.View
         {
             try
             {
-                // Only the four strings are passed to the new instance; Options is not set on it,
-                // so the clone starts with Options null.
-                return new ViewElementUiActionStaticUiParameterInputDefinition( Name, Label, Description, EditorType );
+                // The four strings are passed to the new instance, and Options is set on it
+                // so the clone shares the same options sequence.
+                return new ViewElementUiActionStaticUiParameterInputDefinition( Name, Label, Description, EditorType ) { Options = Options };
             }
             catch( Exception ex )
             {
