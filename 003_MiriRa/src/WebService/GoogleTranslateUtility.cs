@@ -44,9 +44,9 @@ namespace MiriRa.WebService
                // one result per input in input order.
                for (var innerIndex = 0; innerIndex < list.Count(); innerIndex++)
                   {
-                  // The new entry keeps the key and owner library but is tagged with the shortened
-                  // source language code, not the target code.
-                  itemList.Add(new LocaleEntry(list[innerIndex].TranslationKey, sourceLanguageIsoCode, translatedTexts[innerIndex].TranslatedText, list[innerIndex].OwnerLibrary, true));
+                  // The new entry keeps the key and owner library but is tagged with the
+                  // target language code.
+                  itemList.Add(new LocaleEntry(list[innerIndex].TranslationKey, targetLanguageIsoCode, translatedTexts[innerIndex].TranslatedText, list[innerIndex].OwnerLibrary, true));
                   }
 
                translatedList.AddRange(itemList);
