@@ -546,20 +546,20 @@ namespace MiriRa.WebService
             // The root type reuses this definition's Id. Its Inputs and Outputs members get
             // compound ids keyed on that Id, so for a definition named "Lookup" the member types
             // are named "LookupInputs" and "LookupOutputs".
-            _typeDefinition = new UntrackedTypeDefinition(Name, Namespace, Id);
+            var typeDefinition = new UntrackedTypeDefinition(Name, Namespace, Id);
 
             // With no input parameters the Inputs member is left out entirely, rather than being
             // added as an empty type.
             if (InputParameters != null && InputParameters.Any())
             {
-                var inputTypeDefinition = new UntrackedTypeDefinition(Name + "Inputs", _typeDefinition.Namespace, CompoundIdentifier.CreateKeyed("Inputs", _typeDefinition.Id));
+                var inputTypeDefinition = new UntrackedTypeDefinition(Name + "Inputs", typeDefinition.Namespace, CompoundIdentifier.CreateKeyed("Inputs", typeDefinition.Id));
 
                 foreach (var inputParameter in InputParameters)
                 {
                     inputTypeDefinition.AddMember(inputParameter.Name, inputParameter.DataType);
                 }
 
-                _typeDefinition.AddMember("Inputs", inputTypeDefinition);
+                typeDefinition.AddMember("Inputs", inputTypeDefinition);
             }
 
             // Parameters whose data type is InvalidTypeDefinition are excluded from the outputs,
@@ -567,15 +567,17 @@ namespace MiriRa.WebService
             // type is invalid.
             if (OutputParameters != null && OutputParameters.Any(parameter => parameter.DataType.IsNotInstanceOf<InvalidTypeDefinition>()))
             {
-                var outputTypeDefinition = new UntrackedTypeDefinition(Name + "Outputs", _typeDefinition.Namespace, CompoundIdentifier.CreateKeyed("Outputs", _typeDefinition.Id));
+                var outputTypeDefinition = new UntrackedTypeDefinition(Name + "Outputs", typeDefinition.Namespace, CompoundIdentifier.CreateKeyed("Outputs", typeDefinition.Id));
 
                 foreach (var outputParameter in OutputParameters.Where(parameter => parameter.DataType.IsNotInstanceOf<InvalidTypeDefinition>()))
                 {
                     outputTypeDefinition.AddMember(outputParameter.Name, outputParameter.DataType);
                 }
 
-                _typeDefinition.AddMember("Outputs", outputTypeDefinition);
+                typeDefinition.AddMember("Outputs", outputTypeDefinition);
             }
+
+            _typeDefinition = typeDefinition;
         }
 
         #endregion
