@@ -1183,8 +1183,9 @@ namespace MiriRa.WebService
 		/// Topological sort by re-queueing: an entity is emitted only once every entity in its
 		/// closed dependency set is already emitted, otherwise it goes to the back of the queue.
 		/// This relies on PopulateGrpcEntityQueueFromUniqueEntities having put every dependency
-		/// into the queue. A dependency that never reaches the queue, or a cycle (an entity listed
-		/// among its own dependencies after closure), keeps the loop spinning forever.
+		/// into the queue. A dependency that never reaches the queue keeps the loop spinning forever.
+		/// Entities on a common cycle (each listed among the other's dependencies after closure, or
+		/// an entity among its own) do not wait on each other.
 		/// </summary>
 		private IList<GrpcEntity> OrderByDependency(IEnumerable<GrpcEntity> uniqueEntities,
 			GrpcServiceDataTransferGenerationResult dataTransferGenerationResult)
@@ -1204,7 +1205,8 @@ namespace MiriRa.WebService
 						    out var grpcEntityDependencies)
 					    && grpcEntityDependencies.IsNotEmpty()
 					    && grpcEntityDependencies.Any(
-						    dependency => !sortedEntityList.Contains(dependency)))
+						    dependency => !sortedEntityList.Contains(dependency)
+						                  && !IsInCycleWith(dependency, entity, dataTransferGenerationResult)))
 					{
 						readyToProcess = false;
 					}
@@ -1223,6 +1225,14 @@ namespace MiriRa.WebService
 					"retrieving gRPC entity dependencies in dependency order");
 				throw;
 			}
+		}
+
+		private static bool IsInCycleWith(GrpcEntity dependency, GrpcEntity entity,
+			GrpcServiceDataTransferGenerationResult dataTransferGenerationResult)
+		{
+			return Equals(dependency, entity) ||
+			       dataTransferGenerationResult.DependencyMap.TryGetValue(dependency, out var dependencyEntities) &&
+			       dependencyEntities.Contains(entity);
 		}
 
 		/// <summary>
