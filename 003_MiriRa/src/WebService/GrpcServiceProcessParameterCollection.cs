@@ -98,9 +98,14 @@ namespace MiriRa.WebService
 
                 // Any entry equal to the incoming one, meaning it has the same Id, is removed
                 // first so each Id appears once. Re-adding a parameter therefore moves it to the
-                // end. This removal goes through the list's own RemoveWhere, so it raises no
-                // Remove notification.
+                // end. Any entries removed this way are reported with a Remove notification
+                // before the Add notification.
+                var replacedItems = this.parameters.Where(currentParameter => object.Equals(currentParameter, parameter)).ToList();
                 this.parameters.RemoveWhere(currentParameter => object.Equals(currentParameter, parameter));
+                if (replacedItems.Any())
+                {
+                    this.OnCollectionChanged(new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Remove, replacedItems));
+                }
                 this.parameters.Add(parameter);
                 this.OnCollectionChanged(new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Add, parameter));
             }

@@ -40,10 +40,16 @@ namespace MiriRa.WebService
 				Guard.State(!object.Equals(restSecurityParameter.Owner, this.ownerRestServiceProcess), "Invalid owner.");
 				// Any parameter equal to the new one, that is with the same id, is dropped first,
 				// so the list holds at most one per id and the new entry goes to the end.
+				var replacedParameters = this.restSecurityParameters.Where(currentSecurityDefinition => object.Equals(currentSecurityDefinition, restSecurityParameter)).ToList();
 				this.restSecurityParameters.RemoveWhere(currentSecurityDefinition => object.Equals(currentSecurityDefinition, restSecurityParameter));
+				if (replacedParameters.Any())
+				{
+					this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, replacedParameters));
+				}
+
 				this.restSecurityParameters.Add(restSecurityParameter);
 
-				// The event names only the added item, even when an equal one was replaced above.
+				// A replaced item was reported as removed above; the event names the added item.
 				this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, restSecurityParameter));
 			}
 			catch (Exception exception)

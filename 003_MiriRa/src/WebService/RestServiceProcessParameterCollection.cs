@@ -69,9 +69,14 @@ namespace MiriRa.WebService
                 Guard.State(!Equals(parameter.Owner, _restServiceProcess), "Invalid owner.");
 
                 // Any parameter equal to the new one (same Name, Owner and ParameterType) is
-                // dropped first, so Add acts as a replace and the new item goes to the end. Only
-                // an Add event is raised; no Remove event is raised for the replaced item.
+                // dropped first, so Add acts as a replace and the new item goes to the end. A
+                // replaced item is reported with a Remove event before the Add event.
+                var replacedParameters = _parameters.Where(currentParameter => Equals(currentParameter, parameter)).ToList();
                 _parameters.RemoveWhere(currentParameter => Equals(currentParameter, parameter));
+                if (replacedParameters.Any())
+                {
+                    OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, replacedParameters));
+                }
                 _parameters.Add(parameter);
                 OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, parameter));
             }

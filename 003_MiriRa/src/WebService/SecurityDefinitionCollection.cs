@@ -50,9 +50,14 @@ namespace MiriRa.WebService
             try
             {
                 // An equal definition already present is removed first, so adding a duplicate
-                // replaces it and the list never holds two equal entries; the event still reports
-                // only an Add.
+                // replaces it and the list never holds two equal entries; a replaced entry is
+                // reported with a Remove event before the Add.
+                var replacedSecurityDefinitions = _securityDefinitions.Where(currentSecurityDefinition => Equals(currentSecurityDefinition, securityDefinition)).ToList();
                 _securityDefinitions.RemoveWhere(currentSecurityDefinition => Equals(currentSecurityDefinition, securityDefinition));
+                if (replacedSecurityDefinitions.Any())
+                {
+                    OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, replacedSecurityDefinitions));
+                }
                 _securityDefinitions.Add(securityDefinition);
 
                 OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, securityDefinition));

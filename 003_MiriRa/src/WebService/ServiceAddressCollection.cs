@@ -61,8 +61,13 @@ namespace MiriRa.WebService
             try
             {
                 // Any equal entry is removed before the add, so the same address is never held
-                // twice. Removal does not raise an event; only the Add is reported.
+                // twice. A removed entry is reported with a Remove event before the Add.
+                var replacedServiceAddresses = _serviceAddresses.Where(currentServiceAddress => Equals(currentServiceAddress, serviceAddress)).ToList();
                 _serviceAddresses.RemoveWhere(currentServiceAddress => Equals(currentServiceAddress, serviceAddress));
+                if (replacedServiceAddresses.Any())
+                {
+                    OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, replacedServiceAddresses));
+                }
                 
                 _serviceAddresses.Add(serviceAddress);
                 OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, serviceAddress));

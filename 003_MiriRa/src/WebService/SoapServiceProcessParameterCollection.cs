@@ -99,10 +99,17 @@ namespace MiriRa.WebService
                 // Equals here is the static object.Equals. The class does not override
                 // Equals(object), so this matches only the same instance, not the same Id. It
                 // keeps an instance from being listed twice.
+                var replacedParameters = collection.Where(currentParameter => Equals(currentParameter, parameter)).ToList();
                 collection.RemoveWhere(currentParameter => Equals(currentParameter, parameter));
 
-                // When an entry is replaced, only an Add event is raised. Listeners do not receive
-                // a separate Remove event for the entry that was taken out.
+                // When an entry is replaced, a Remove event for it is raised before the Add event.
+                if (replacedParameters.Any())
+                {
+                    OnCollectionChanged(new NotifyCollectionChangedEventArgs(
+                        NotifyCollectionChangedAction.Remove,
+                        replacedParameters));
+                }
+
                 collection.Add(parameter);
                 OnCollectionChanged(new NotifyCollectionChangedEventArgs(
                     NotifyCollectionChangedAction.Add,
