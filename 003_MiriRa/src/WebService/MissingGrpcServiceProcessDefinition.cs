@@ -601,6 +601,8 @@ namespace MiriRa.WebService
 				{
 					return;
 				}
+
+				this.namespaceInfo = value;
 			}
 		}
 
