@@ -93,6 +93,8 @@ namespace MiriRa.WebService
                     return;
                 }
 
+                @namespace = value;
+
                 // QualifiedName is derived from Namespace, so listeners are told about it as well
                 // as about Namespace itself.
                 RaisePropertyChanged(nameof(QualifiedName));
