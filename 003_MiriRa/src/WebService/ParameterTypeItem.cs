@@ -275,12 +275,12 @@ namespace MiriRa.WebService
                     // returned unchanged rather than failing.
                     if (SupportsNullableWrapper)
                     {
-                        // SupportsNullableWrapper checks the inner definition, yet the cast here
-                        // is on dataType itself. If dataType is not INullableTypeWrappable the
-                        // cast throws, and the exception is logged and rethrown.
+                        // SupportsNullableWrapper checks the inner definition, so when dataType
+                        // itself is not INullableTypeWrappable its inner definition is wrapped.
                         result =
                             new typedef.NullableTypeDefinition(
-                                (typedef.INullableTypeWrappable) dataType);
+                                (dataType as typedef.INullableTypeWrappable) ??
+                                (typedef.INullableTypeWrappable) dataType.InnerTypeDefinition);
                     }
                     else
                     {
