@@ -161,9 +161,8 @@ namespace MiriRa.WebService
 
         public override int GetHashCode()
         {
-            // Reading the name forces the definition lookup, so hashing needs a resolvable owner;
-            // an empty name hashes to 0.
-            var result = (this.RestSecurityDefinition.Name.IsNotEmpty() ? this.RestSecurityDefinition.Name.GetHashCode() : 0);
+            // Hashing uses only the id, matching equality; a missing id hashes to 0.
+            var result = System.Collections.Generic.EqualityComparer<Identifier>.Default.GetHashCode(this.SecurityDefinitionId);
             return result * 397;
         }
 
