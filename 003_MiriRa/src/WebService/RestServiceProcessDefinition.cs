@@ -112,7 +112,7 @@ namespace MiriRa.WebService
                     {
                         if (_typeDefinition is null)
                         {
-                            _typeDefinition = new UntrackedTypeDefinition(Name, Namespace, Id);
+                            var typeDefinition = new UntrackedTypeDefinition(Name, Namespace, Id);
                             // "Inputs" is added only when there is at least one input parameter.
                             // "Outputs" below is added whenever the collection exists, even when
                             // it is empty, so consumers must allow for an absent Inputs member but
@@ -121,23 +121,25 @@ namespace MiriRa.WebService
                             {
                                 // The nested type's id is keyed on the parent id, so "Inputs" and
                                 // "Outputs" get separate ids under the same process.
-                                var inputParameters = new UntrackedTypeDefinition(Name + "Inputs", _typeDefinition.Namespace, CompoundIdentifier.CreateKeyed("Inputs", _typeDefinition.Id));
+                                var inputParameters = new UntrackedTypeDefinition(Name + "Inputs", typeDefinition.Namespace, CompoundIdentifier.CreateKeyed("Inputs", typeDefinition.Id));
                                 foreach (var parameter in InputParameters)
                                 {
                                     inputParameters.AddMember(parameter.Name, parameter.DataType);
                                 }
-                                _typeDefinition.AddMember("Inputs", inputParameters);
+                                typeDefinition.AddMember("Inputs", inputParameters);
                             }
 
                             if (OutputParameters != null)
                             {
-                                var outputParameters = new UntrackedTypeDefinition(Name + "Outputs", _typeDefinition.Namespace, CompoundIdentifier.CreateKeyed("Outputs", _typeDefinition.Id));
+                                var outputParameters = new UntrackedTypeDefinition(Name + "Outputs", typeDefinition.Namespace, CompoundIdentifier.CreateKeyed("Outputs", typeDefinition.Id));
                                 foreach (var parameter in OutputParameters)
                                 {
                                     outputParameters.AddMember(parameter.Name, parameter.DataType);
                                 }
-                                _typeDefinition.AddMember("Outputs", outputParameters);
+                                typeDefinition.AddMember("Outputs", outputParameters);
                             }
+
+                            _typeDefinition = typeDefinition;
                         }
                     }
                 }
