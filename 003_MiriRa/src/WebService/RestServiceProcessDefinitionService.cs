@@ -640,9 +640,9 @@ namespace MiriRa.WebService
                 Queue<RestEntity> restEntitiesToProcess = RetrieveRestEntityDependencies(usedRestEntities, catalogedDataMembers);
 
                 // Entities are re-queued until all their dependencies have been placed, so the
-                // output lists every dependency before its dependents. A dependency that never
-                // enters the processed set, such as one in a cycle (a base class or property type
-                // that refers back), keeps its entity cycling and this loop never ends.
+                // output lists every dependency before its dependents. A dependency that itself
+                // depends on the entity, such as one in a cycle (a base class or property type
+                // that refers back), does not hold the entity back.
                 while (restEntitiesToProcess.Count > 0)
                 {
                     bool stillProcessing = true;
@@ -650,7 +650,7 @@ namespace MiriRa.WebService
 
                     if (catalogedDataMembers.DependencyMap.TryGetValue(currentEntity, out HashSet<RestEntity> dependencies) && dependencies.IsNotEmpty())
                     {
-                        if (dependencies.Any(dependency => !processedRestEntities.Contains(dependency)))
+                        if (dependencies.Any(dependency => !processedRestEntities.Contains(dependency) && !(catalogedDataMembers.DependencyMap.TryGetValue(dependency, out HashSet<RestEntity> dependencyDependencies) && dependencyDependencies.Contains(currentEntity))))
                         {
                             stillProcessing = false;
                         }
