@@ -75,8 +75,9 @@ namespace MiriRa.WebService
             {
                 // Unlike Add, this does no duplicate removal, so equal definitions can end up
                 // listed twice.
-                _securityDefinitions.AddRange(securityDefinitions);
-                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, securityDefinitions));
+                var securityDefinitionsToAdd = securityDefinitions.ToList();
+                _securityDefinitions.AddRange(securityDefinitionsToAdd);
+                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, securityDefinitionsToAdd));
             }
             catch (Exception ex)
             {
