@@ -87,11 +87,11 @@ namespace MiriRa.WebService
         {
             try
             {
-                // Unlike Add, duplicates are not removed here. The event passes the enumerable as
-                // a single changed item, not as a list of items, and enumerating a lazy sequence
-                // again can give different values.
-                _serviceAddresses.AddRange(serviceAddresses);
-                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, serviceAddresses));
+                // Unlike Add, duplicates are not removed here. The sequence is enumerated once and
+                // the event reports the added items as a list of items.
+                var addedServiceAddresses = serviceAddresses.ToList();
+                _serviceAddresses.AddRange(addedServiceAddresses);
+                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, addedServiceAddresses));
             }     
             catch (Exception ex)
             {
