@@ -110,12 +110,11 @@ namespace MiriRa.WebService
 		#region Public Methods and Operators
 
 		/// <summary>
-		/// Relies on ServiceAddress resolving; with no matching address this throws instead of
-		/// returning zero.
+		/// Based on the service address id, as equality is; returns zero when no id is set.
 		/// </summary>
 		public override int GetHashCode()
 		{
-			return ServiceAddress.Name.IsNotEmpty() ? ServiceAddress.Name.GetHashCode() * 397 : 0;
+			return ServiceAddressId != null ? ServiceAddressId.GetHashCode() * 397 : 0;
 		}
 
 		public override string ToString()
