@@ -540,7 +540,7 @@ namespace MiriRa.WebService
 		/// Gets whether the process will make a secure connection.
 		/// </summary>
 		/// <value>Whether the process will make a secure connection.</value>
-		public bool IsSecureConnection => new Uri(this.DefaultAddress).Scheme == Uri.UriSchemeHttps;
+		public bool IsSecureConnection => Uri.TryCreate(this.DefaultAddress, UriKind.Absolute, out var uri) && uri.Scheme == Uri.UriSchemeHttps;
 		#endregion IsSecureConnection
 
 		#region ServiceName

@@ -88,9 +88,9 @@ namespace MiriRa.WebService
 		{
 			get
 			{
-				// Throws when DefaultAddress is null or not an absolute URI, since the Uri
-				// constructor rejects both. Only the exact "https" scheme counts as secure.
-				return new Uri( this.DefaultAddress ).Scheme == Uri.UriSchemeHttps;
+				// False when DefaultAddress is null or not an absolute URI. Only the exact "https"
+				// scheme counts as secure.
+				return Uri.TryCreate( this.DefaultAddress, UriKind.Absolute, out var uri ) && uri.Scheme == Uri.UriSchemeHttps;
 			}
 		}
 

@@ -256,7 +256,7 @@ namespace MiriRa.WebService
         }
 
         /// <inheritdoc />
-        public bool IsSecureConnection => new Uri(DefaultAddress).Scheme == "https";
+        public bool IsSecureConnection => Uri.TryCreate(DefaultAddress, UriKind.Absolute, out var uri) && uri.Scheme == "https";
 
         /// <inheritdoc />
         public string OperationStyle
@@ -795,10 +795,10 @@ namespace MiriRa.WebService
         {
             // This formatted value is not used by the code below.
             var @namespace = string.Format("{0}.{1}",
-                Namespace.Name,
+                Namespace?.Name,
                 ServiceName);
 
-            typeDefinition = new UntrackedTypeDefinition(Name,
+            var typeDefinition = new UntrackedTypeDefinition(Name,
                 Namespace,
                 Id);
 
@@ -846,6 +846,8 @@ namespace MiriRa.WebService
                         structuredTypeDefinition);
                 }
             }
+
+            this.typeDefinition = typeDefinition;
         }
         #endregion Methods
     }
