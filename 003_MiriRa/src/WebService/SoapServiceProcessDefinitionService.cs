@@ -683,8 +683,8 @@ namespace MiriRa.WebService
         #region Dependency Ordering
         /// <summary>
         /// Emits entities so that each one comes after all of its dependencies. An entity whose
-        /// dependencies are not placed yet goes back to the end of the queue. If two entities
-        /// depend on each other, neither can ever be placed and this loop does not end.
+        /// dependencies are not placed yet goes back to the end of the queue. An entity does not
+        /// wait for itself or for an entity that also depends on it.
         /// </summary>
         private IList<SoapEntity> OrderSoapEntitiesByDependencyOrder(IEnumerable<SoapEntity> soapEntities, SoapServiceDataTransferGenerationResult dataTransferGenerationResult)
         {
@@ -702,7 +702,9 @@ namespace MiriRa.WebService
 
 			        if (dataTransferGenerationResult.DependencyMap.TryGetValue(current, out var dependencies) && dependencies.IsNotEmpty())
 			        {
-				        if (dependencies.Any(dependency => !orderedByNoDependencies.Contains(dependency)))
+				        if (dependencies.Any(dependency => !Equals(dependency, current)
+				                                           && !orderedByNoDependencies.Contains(dependency)
+				                                           && !(dataTransferGenerationResult.DependencyMap.TryGetValue(dependency, out var dependencyDependencies) && dependencyDependencies.Contains(current))))
 				        {
 					        addEntity = false;
 				        }
