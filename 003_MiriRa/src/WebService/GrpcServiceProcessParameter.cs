@@ -171,9 +171,8 @@ namespace MiriRa.WebService
         {
             try
             {
-                // The clone keeps the same Id and therefore equals the original. It starts
-                // unlocked and optional, because IsImmutable, IsOptional and ParameterTypeItem are
-                // not passed to the constructor.
+                // The clone keeps the same Id and therefore equals the original. It copies
+                // ParameterTypeItem and IsOptional but not IsImmutable, so it starts unlocked.
                 return new GrpcServiceProcessParameter(
                         this.Owner,
                         this.Name,
@@ -181,7 +180,11 @@ namespace MiriRa.WebService
                         this.ContractType,
                         this.DataType,
                         this.Id,
-                        this.Classification);
+                        this.Classification)
+                {
+                    ParameterTypeItem = this.ParameterTypeItem,
+                    IsOptional = this.IsOptional
+                };
             }
             catch (System.Exception caughtException)
             {

@@ -44,8 +44,7 @@ namespace MiriRa.WebService
             Owner = owner;
             Name = name;
             DataType = dataType;
-            // New parameters default to optional, and Clone keeps that default because it does not
-            // copy IsOptional.
+            // New parameters default to optional.
             IsOptional = true;
         }
 
@@ -212,10 +211,13 @@ namespace MiriRa.WebService
         {
             try
             {
-                // The clone keeps the same Id, so it equals the original. It does not copy
-                // ParameterTypeItem, IsOptional or IsImmutable, so it comes out optional and
-                // unlocked.
-                return new SoapServiceProcessParameter(Owner, Name, ContractName, ContractType, DataType, Id, Classification);
+                // The clone keeps the same Id, so it equals the original. It copies
+                // ParameterTypeItem and IsOptional but not IsImmutable, so it comes out unlocked.
+                return new SoapServiceProcessParameter(Owner, Name, ContractName, ContractType, DataType, Id, Classification)
+                {
+                    ParameterTypeItem = ParameterTypeItem,
+                    IsOptional = IsOptional
+                };
             }
             catch (Exception exception)
             {
