@@ -36,6 +36,20 @@ namespace Grammar.Tests
             }
         }
 
+        [Theory]
+        [InlineData("Outputs.Total = 1 DecimalDividedBy 2", "Outputs.Total = 1.0M * 1 / 2;")]
+        public void StatementBecomesSource(string statement, string source)
+        {
+            using (var harness = new GrammarBuildHarness())
+            {
+                harness.WriteIl("Sales_CalculateTotal.pil", $"Process Shop.Sales.CalculateTotal\n    {statement}\nEndProcess\n" +
+                    "ProcessInputs\n    Date Since\n    Date Until\nEndProcessInputs\nProcessOutputs\n    Integer Total\nEndProcessOutputs\n");
+
+                Assert.True(Run(harness));
+                Assert.Contains(source, harness.Output("/Process/Sales/CalculateTotalProcess.cs"));
+            }
+        }
+
         [Fact]
         public void RestEndpointBecomesControllerAndServiceProcess()
         {

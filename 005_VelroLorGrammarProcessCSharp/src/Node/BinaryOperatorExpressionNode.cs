@@ -48,9 +48,9 @@ namespace VelroLor.Grammar.Process.CSharp.Node {
                         throw new ApplicationException("Unknown Date Operator: " + BinaryOperator);
                 }
             } else if (BinaryOperatorType == "decimal_binary_operator") {
-                // The right operand is followed by a multiplication by 1.0M, which makes the
-                // expression decimal. For example, a Divided by b is emitted as "a / b * 1.0M".
-                return LeftOperand.GenerateSource(sourceCodeContext) + " " + PerformOperatorReplacements(BinaryOperator) + " " + RightOperand.GenerateSource(sourceCodeContext) + " * 1.0M";
+                // The left operand is preceded by a multiplication by 1.0M, which makes the
+                // expression decimal. For example, a Divided by b is emitted as "1.0M * a / b".
+                return "1.0M * " + LeftOperand.GenerateSource(sourceCodeContext) + " " + PerformOperatorReplacements(BinaryOperator) + " " + RightOperand.GenerateSource(sourceCodeContext);
             } else {
                 return LeftOperand.GenerateSource(sourceCodeContext) + " " + PerformOperatorReplacements(BinaryOperator) + " " + RightOperand.GenerateSource(sourceCodeContext);
             }
