@@ -38,6 +38,8 @@ namespace Grammar.Tests
 
         [Theory]
         [InlineData("Outputs.Total = 1 DecimalDividedBy 2", "Outputs.Total = 1.0M * 1 / 2;")]
+        [InlineData("Outputs.Total = Date.MinutesBetween( Inputs.Since, Inputs.Until )", "Outputs.Total = (int)( Inputs.Since - Inputs.Until ).TotalMinutes;")]
+        [InlineData("Test.Add( \"x\", \"y\", Test.IsTrue( Check ) )", "StringValue = \"Test.IsTrue( Check )\",")]
         public void StatementBecomesSource(string statement, string source)
         {
             using (var harness = new GrammarBuildHarness())

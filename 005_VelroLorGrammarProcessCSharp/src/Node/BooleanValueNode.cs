@@ -62,6 +62,11 @@ namespace VelroLor.Grammar.Process.CSharp.Node
             {
                 Source.Write(BooleanExpressionNode.GenerateSourceStringValue(sourceCodeContext));
             }
+            else if (TestMethodCallNode != null)
+            {
+                // A test call has no operand values, so its string value is its own IL text.
+                Source.Write("\"{0}.{1}( {2} )\"", TestMethodCallNode.TestVariableName, TestMethodCallNode.TestMethod, TestMethodCallNode.ExpressionName);
+            }
             else if (BooleanMethodCallNode != null)
             {
                 Source.Write(BooleanMethodCallNode.GenerateSourceStringValue(sourceCodeContext));
