@@ -14,12 +14,12 @@ namespace VelroLor.Grammar.Process.CSharp.Node
 			switch ( MathOperation )
 			{
 				case "MinutesBetween":
-					// TimeSpan.Minutes, Hours and Days are components, not totals: 90 minutes
-					// apart gives Minutes 30, Hours 1.
-					return $"( {FirstParameterValueNode.GenerateSource( sourceCodeContext )} - {SecondParameterValueNode.GenerateSource( sourceCodeContext )} ).Minutes";
+					// Minutes and hours are whole totals, not TimeSpan components: 90 minutes
+					// apart gives 90 minutes and 1 hour. TimeSpan.Days is already the whole days.
+					return $"(int)( {FirstParameterValueNode.GenerateSource( sourceCodeContext )} - {SecondParameterValueNode.GenerateSource( sourceCodeContext )} ).TotalMinutes";
 
 				case "HoursBetween":
-					return $"( {FirstParameterValueNode.GenerateSource( sourceCodeContext )} - {SecondParameterValueNode.GenerateSource( sourceCodeContext )} ).Hours";
+					return $"(int)( {FirstParameterValueNode.GenerateSource( sourceCodeContext )} - {SecondParameterValueNode.GenerateSource( sourceCodeContext )} ).TotalHours";
 
 				case "DaysBetween":
 					return $"( {FirstParameterValueNode.GenerateSource( sourceCodeContext )} - {SecondParameterValueNode.GenerateSource( sourceCodeContext )} ).Days";
