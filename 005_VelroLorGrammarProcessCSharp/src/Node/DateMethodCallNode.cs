@@ -10,9 +10,8 @@ namespace VelroLor.Grammar.Process.CSharp.Node
 			switch ( MethodName )
 			{
 				case "Today":
-					// Formatting to text and parsing back drops the time part, so it depends on
-					// the current culture reading MM/dd/yyyy.
-					return $"Convert.ToDateTime( DateTime.Now.ToString( \"MM/dd/yyyy\" ) )";
+					// Taking the date part drops the time part, independent of the current culture.
+					return $"DateTime.Now.Date";
 
 				case "Now":
 					return $"DateTime.Now";
