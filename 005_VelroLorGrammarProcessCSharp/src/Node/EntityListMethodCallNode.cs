@@ -74,9 +74,8 @@ namespace VelroLor.Grammar.Process.CSharp.Node
                 }
                 else
                 {
-                    // For a plain variable the owner name holds the whole source, since a name
-                    // with no dot has no owner part, so this assigns a new list to it.
-                    listMethodCallSource = $"{listNameQualifiedName.OwnerQualifiedName} = new {GenericListDeclarationNode.GenerateSource( copySourceCodeContext )}()";
+                    // For a stand-alone list this assigns a new list to the whole list source.
+                    listMethodCallSource = $"{updatedListNameParameterValueNodeSource} = new {GenericListDeclarationNode.GenerateSource( copySourceCodeContext )}()";
                 }
                 break;
 
@@ -116,7 +115,7 @@ namespace VelroLor.Grammar.Process.CSharp.Node
                 else
                 {
                     // Replace on a plain variable is a direct assignment, not a method call.
-                    listMethodCallSource = $"{listNameQualifiedName.OwnerQualifiedName} = {InitializerValueNode.GenerateSource( copySourceCodeContext )}";
+                    listMethodCallSource = $"{updatedListNameParameterValueNodeSource} = {InitializerValueNode.GenerateSource( copySourceCodeContext )}";
                 }
                 break;
 
