@@ -131,7 +131,8 @@ namespace VelroLor.Grammar.Process.CSharp.Node
 							variableValue = ComplexQueryWriter.RemoveUnnecessaryPeriods( variableValue );
 						}
 
-						if ( isText )
+						// A literal already carries its single quotes, so only other text values are wrapped.
+						if ( isText && !( searchCriteriaExpressionNode.VariableValueNode != null && searchCriteriaExpressionNode.VariableValueNode.IsLiteral ) )
 						{
 							writer.Write( "".PadLeft( newSourceCodeContext.CurrentIndentationAmount ) + "\"{0} {1} '{2}'\"", variable, booleanOperator, variableValue );
 						}
