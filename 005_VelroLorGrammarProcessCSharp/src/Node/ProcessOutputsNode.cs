@@ -103,9 +103,9 @@ namespace VelroLor.Grammar.Process.CSharp.Node
                     returnValue.WriteLine( "".PadLeft( currentSourceCodeContext.CurrentIndentationAmount ) + "xmlStringWriter.WriteLine( \"<{0}>\" );", variableDeclarationNode.VariableNameNode.FullyQualifiedName );
                     returnValue.WriteLine( "".PadLeft( currentSourceCodeContext.CurrentIndentationAmount ) + "foreach ( var item in {0} ) {{", variableDeclarationNode.VariableNameNode.FullyQualifiedName );
                     currentSourceCodeContext.IncreaseTab();
-                    // The switch tests the variable's type, but the element name written for each
-                    // item comes from ListType.
-                    switch ( variableDeclarationNode.VariableType )
+                    // The switch tests the list's element type, and the element name written for
+                    // each item also comes from ListType.
+                    switch ( variableDeclarationNode.ListType )
                     {
                         case "string":
                         case "int":

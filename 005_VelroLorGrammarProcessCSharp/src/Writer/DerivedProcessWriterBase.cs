@@ -188,7 +188,7 @@ namespace VelroLor.Grammar.Process.CSharp.Writer {
 					// element type. For example, a list Totals of Currency gives
 					// <Totals><Currency>5</Currency>...</Totals>. Any other item type is written
 					// by its own ToString, with no wrapper element.
-					switch( variableDeclarationNode.VariableType ) {
+					switch( variableDeclarationNode.ListType ) {
 						case "string" : 
 						case "Currency" : 
 						case "int" : 

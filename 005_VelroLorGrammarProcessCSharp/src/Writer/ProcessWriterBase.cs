@@ -654,7 +654,7 @@ namespace VelroLor.Grammar.Process.CSharp.Writer {
 
 					outputContext.IncreaseTab( );
 
-					switch ( variableDeclarationNode.VariableType ) {
+					switch ( variableDeclarationNode.ListType ) {
 						case "string":
 						case "DateTime":
 						case "int":

@@ -1249,7 +1249,7 @@ namespace VelroLor.Grammar.Process.CSharp.Writer
                         outputFile.WriteLine(string.Empty.PadLeft(uiSourceCodeContext.CurrentIndentationAmount) + "foreach ( var item in {0} ) {{", variableDeclarationNode.VariableNameNode.FullyQualifiedName);
 
                         uiSourceCodeContext.IncreaseTab();
-                          switch (variableDeclarationNode.VariableType)
+                          switch (variableDeclarationNode.ListType)
                           {
                               case "string":
                               case "int":
