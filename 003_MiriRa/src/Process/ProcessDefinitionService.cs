@@ -494,8 +494,8 @@ public class ProcessDefinitionService : ModelDefinitionServiceBase<IProcessDefin
         try
         {
             Guard.NullArgument(modelDefinition, nameof(modelDefinition));
-            // Only immutable definitions may be saved. New ones are made immutable in
-            // AddLocalModel.
+            // Immutable definitions may not be saved. New ones are made immutable in
+            // AddLocalModel, after their save.
             Guard.State(modelDefinition.IsImmutable, "process definition is immutable.");
 
             var processDefinition = FindById(modelDefinition.Id);

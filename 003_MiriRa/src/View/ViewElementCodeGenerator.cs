@@ -243,8 +243,8 @@ namespace MiriRa.View
             try
             {
                 Guard.NullArgument(property, nameof(property));
-                // Stops with an error when the property is overridden; only properties that are
-                // not overridden get a type change.
+                // Stops with an error when the property is not overridden; only overridden
+                // properties get a type change.
                 Guard.State(!property.IsOverridden, "ChangeType not valid for non-overridden properties");
 
                 if(property.DataType.IsList())
