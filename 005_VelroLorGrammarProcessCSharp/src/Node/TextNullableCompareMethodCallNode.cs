@@ -27,17 +27,28 @@ namespace VelroLor.Grammar.Process.CSharp.Node
             switch (TextCompareOperation)
             {
                 case "NullableCaseInsensitiveContains":
-                    // Despite the operation names, the emitted comparisons use default ordinal
-                    // string methods and the == or != operators.
-                    return string.Format("( {0} == null || ( {0} != null && {1}{2}.Contains( {0} ) ) )", secondText, itemName, firstText);
+                    // In a data lookup the plain string methods and operators are kept, as in
+                    // CaseInsensitiveCompareNode, so the query provider can translate them; elsewhere
+                    // the comparisons ignore letter case with StringComparison.OrdinalIgnoreCase.
+                    if (sourceCodeContext.IsDataLookup)
+                        return string.Format("( {0} == null || ( {0} != null && {1}{2}.Contains( {0} ) ) )", secondText, itemName, firstText);
+                    return string.Format("( {0} == null || ( {0} != null && {1}{2}.IndexOf( {0}, System.StringComparison.OrdinalIgnoreCase ) >= 0 ) )", secondText, itemName, firstText);
                 case "NullableCaseInsensitiveEquals":
-                    return string.Format("( {0} == null || ( {0} != null && {1}{2} == {0} ) )", secondText, itemName, firstText);
+                    if (sourceCodeContext.IsDataLookup)
+                        return string.Format("( {0} == null || ( {0} != null && {1}{2} == {0} ) )", secondText, itemName, firstText);
+                    return string.Format("( {0} == null || ( {0} != null && string.Equals( {1}{2}, {0}, System.StringComparison.OrdinalIgnoreCase ) ) )", secondText, itemName, firstText);
                 case "NullableCaseInsensitiveNotEquals":
-                    return string.Format("( {0} == null || ( {0} != null && {1}{2} != {0} ) )", secondText, itemName, firstText);
+                    if (sourceCodeContext.IsDataLookup)
+                        return string.Format("( {0} == null || ( {0} != null && {1}{2} != {0} ) )", secondText, itemName, firstText);
+                    return string.Format("( {0} == null || ( {0} != null && !string.Equals( {1}{2}, {0}, System.StringComparison.OrdinalIgnoreCase ) ) )", secondText, itemName, firstText);
                 case "NullableCaseInsensitiveEndsWith":
-                    return string.Format("( {0} == null || ( {0} != null && {1}{2}.EndsWith( {0} ) ) )", secondText, itemName, firstText);
+                    if (sourceCodeContext.IsDataLookup)
+                        return string.Format("( {0} == null || ( {0} != null && {1}{2}.EndsWith( {0} ) ) )", secondText, itemName, firstText);
+                    return string.Format("( {0} == null || ( {0} != null && {1}{2}.EndsWith( {0}, System.StringComparison.OrdinalIgnoreCase ) ) )", secondText, itemName, firstText);
                 case "NullableCaseInsensitiveStartsWith":
-                    return string.Format("( {0} == null || ( {0} != null && {1}{2}.StartsWith( {0} ) ) )", secondText, itemName, firstText);
+                    if (sourceCodeContext.IsDataLookup)
+                        return string.Format("( {0} == null || ( {0} != null && {1}{2}.StartsWith( {0} ) ) )", secondText, itemName, firstText);
+                    return string.Format("( {0} == null || ( {0} != null && {1}{2}.StartsWith( {0}, System.StringComparison.OrdinalIgnoreCase ) ) )", secondText, itemName, firstText);
                 default:
                     // An unknown operator fails generation here, unlike the text method node's
                     // fallback.
