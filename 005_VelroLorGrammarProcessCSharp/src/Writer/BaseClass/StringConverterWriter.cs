@@ -189,7 +189,7 @@ namespace VelroLor.Grammar.Process.CSharp.Writer.BaseClass
             context.DecreaseTab();
             inMemoryCache.WriteLine( $"{"".PadLeft( context.CurrentIndentationAmount )}}}" );
             inMemoryCache.WriteLine();
-            inMemoryCache.WriteLine( $"{"".PadLeft( context.CurrentIndentationAmount )}return Convert.ToString( value.RawDecimal );" );
+            inMemoryCache.WriteLine( $"{"".PadLeft( context.CurrentIndentationAmount )}return Convert.ToString( value.RawDecimal, CultureInfo.InvariantCulture );" );
             context.DecreaseTab();
             inMemoryCache.WriteLine( $"{"".PadLeft( context.CurrentIndentationAmount )}}}" );
             inMemoryCache.WriteLine();
