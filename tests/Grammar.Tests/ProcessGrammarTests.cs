@@ -42,6 +42,7 @@ namespace Grammar.Tests
         [InlineData("Test.Add( \"x\", \"y\", Test.IsTrue( Check ) )", "StringValue = \"Test.IsTrue( Check )\",")]
         [InlineData("Test.Add( \"x\", \"y\", Text.NullableCaseInsensitiveEquals( Inputs.Since, \"a\" ) )", "string.Equals( Inputs.Since, \"a\", System.StringComparison.OrdinalIgnoreCase )")]
         [InlineData("Outputs.Total = ComplexQuery.LookupArray { DataGroup IsEqualTo \"Shop.Sales.Order\" JoinQuery { Join { DataGroup IsEqualTo \"Shop.Sales.Line\" Name TextIsEqualTo \"a.b\" } Columns { Name } } }", "\"Line.Name = 'a.b'\"")]
+        [InlineData("Outputs.Total = ComplexQuery.LookupArray { DataGroup IsEqualTo \"Shop.Sales.Order\" JoinQuery { Join { DataGroup IsEqualTo \"Shop.Sales.Line\" Text.CaseInsensitiveStartsWith( Name, \"a\" ) } Columns { Name } } }", "\"Line.Name LIKE '{0}%'\"")]
         public void StatementBecomesSource(string statement, string source)
         {
             using (var harness = new GrammarBuildHarness())

@@ -103,6 +103,14 @@ namespace VelroLor.Grammar.Process.CSharp.Node
 							{
 								writer.Write( "".PadLeft( newSourceCodeContext.CurrentIndentationAmount ) + "string.Format( \"{0} {1} '%{{0}}%'\", System.Convert.ToString( parameter{2} ).Replace( \"'\", \"''\" ) )", variable, booleanOperator, Count );
 							}
+							else if ( booleanOperator == "StartsWith" )
+							{
+								writer.Write( "".PadLeft( newSourceCodeContext.CurrentIndentationAmount ) + "string.Format( \"{0} LIKE '{{0}}%'\", System.Convert.ToString( parameter{1} ).Replace( \"'\", \"''\" ) )", variable, Count );
+							}
+							else if ( booleanOperator == "EndsWith" )
+							{
+								writer.Write( "".PadLeft( newSourceCodeContext.CurrentIndentationAmount ) + "string.Format( \"{0} LIKE '%{{0}}'\", System.Convert.ToString( parameter{1} ).Replace( \"'\", \"''\" ) )", variable, Count );
+							}
 							else
 							{
 								writer.Write( "".PadLeft( newSourceCodeContext.CurrentIndentationAmount ) + "string.Format( \"{0} {1} '{{0}}'\", System.Convert.ToString( parameter{2} ).Replace( \"'\", \"''\" ) )", variable, booleanOperator, Count );

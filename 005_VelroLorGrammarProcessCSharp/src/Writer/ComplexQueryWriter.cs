@@ -300,7 +300,21 @@ namespace VelroLor.Grammar.Process.CSharp.Writer
 
                         if (isCaseInsensitiveComparison)
                         {
-                            returnWriter.Write("".PadLeft((int)context.CurrentIndentationAmount) + "\"{0} {1} '{2}'\"", leftOperand, operatorToUse, rightOperand);
+                            switch (operatorToUse)
+                            {
+                                case "LIKE":
+                                    returnWriter.Write("".PadLeft((int)context.CurrentIndentationAmount) + "\"{0} LIKE '%{1}%'\"", leftOperand, rightOperand);
+                                    break;
+                                case "StartsWith":
+                                    returnWriter.Write("".PadLeft((int)context.CurrentIndentationAmount) + "\"{0} LIKE '{1}%'\"", leftOperand, rightOperand);
+                                    break;
+                                case "EndsWith":
+                                    returnWriter.Write("".PadLeft((int)context.CurrentIndentationAmount) + "\"{0} LIKE '%{1}'\"", leftOperand, rightOperand);
+                                    break;
+                                default:
+                                    returnWriter.Write("".PadLeft((int)context.CurrentIndentationAmount) + "\"{0} {1} '{2}'\"", leftOperand, operatorToUse, rightOperand);
+                                    break;
+                            }
                         }
                         else
                         {
