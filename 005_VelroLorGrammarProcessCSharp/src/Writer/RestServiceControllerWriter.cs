@@ -178,10 +178,9 @@ namespace VelroLor.Grammar.Process.CSharp.Writer
                         outputFile.WriteLine( $"{string.Empty.PadLeft( sourceCodeContextCopy.CurrentIndentationAmount )}using {entityName} = {serviceQualifiedName};" );
                     }
 
-                    // The service qualified name is recorded, but the check above tests the fully
-                    // qualified name, so duplicates are skipped only when those two strings are
-                    // equal.
-                    writtenUsings.Add( serviceQualifiedName );
+                    // The fully qualified name is recorded, matching the check above, so a repeated
+                    // uses statement for the same entity is skipped.
+                    writtenUsings.Add( usesStatementNode.QualifiedNameNode.FullyQualifiedName );
                 }
             }
 
