@@ -282,6 +282,11 @@ namespace VelroLor.Core.Event
         /// remove</param>
         public void RemoveImpactedTable(string entityName)
         {
+            if (_impactedTables == null)
+            {
+                return;
+            }
+
             // find all the impacted tables save for the one we want to remove
             _impactedTables = _impactedTables.FindAll(
                 impactedTable => impactedTable.EntityName != entityName);
