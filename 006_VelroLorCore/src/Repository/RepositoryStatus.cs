@@ -39,20 +39,26 @@ namespace VelroLor.Core.Repository
             {
                 // A context with no entry is allowed to query. Only an explicit false blocks
                 // queries.
-                return QueryingAllowed.ContainsKey(GetContextKey()) == false || QueryingAllowed[GetContextKey()];
+                lock (QueryingAllowed)
+                {
+                    return QueryingAllowed.ContainsKey(GetContextKey()) == false || QueryingAllowed[GetContextKey()];
+                }
             }
 
             set
             {
                 // Both branches perform the same indexer write, which adds the key or overwrites
-                // it. The shared Dictionary is written without a lock here.
-                if (QueryingAllowed.ContainsKey(GetContextKey()))
+                // it. The shared Dictionary is written under its own lock here.
+                lock (QueryingAllowed)
                 {
-                    QueryingAllowed[GetContextKey()] = value;
-                }
-                else
-                {
-                    QueryingAllowed[GetContextKey()] = value;
+                    if (QueryingAllowed.ContainsKey(GetContextKey()))
+                    {
+                        QueryingAllowed[GetContextKey()] = value;
+                    }
+                    else
+                    {
+                        QueryingAllowed[GetContextKey()] = value;
+                    }
                 }
             }
         }
@@ -66,18 +72,24 @@ namespace VelroLor.Core.Repository
             get
             {
                 // A context with no entry is not treated as being in a change audit.
-                return PerformingChangeAudit.ContainsKey(GetContextKey()) && PerformingChangeAudit[GetContextKey()];
+                lock (PerformingChangeAudit)
+                {
+                    return PerformingChangeAudit.ContainsKey(GetContextKey()) && PerformingChangeAudit[GetContextKey()];
+                }
             }
 
             set
             {
-                if (PerformingChangeAudit.ContainsKey(GetContextKey()))
+                lock (PerformingChangeAudit)
                 {
-                    PerformingChangeAudit[GetContextKey()] = value;
-                }
-                else
-                {
-                    PerformingChangeAudit[GetContextKey()] = value;
+                    if (PerformingChangeAudit.ContainsKey(GetContextKey()))
+                    {
+                        PerformingChangeAudit[GetContextKey()] = value;
+                    }
+                    else
+                    {
+                        PerformingChangeAudit[GetContextKey()] = value;
+                    }
                 }
             }
         }
@@ -90,7 +102,7 @@ namespace VelroLor.Core.Repository
         /// </summary>
         public static void SetToQueriesAllowed()
         {
-            // Unlike SetToQueriesNotAllowed, these writes are not taken under the QueryingAllowed
+            // Unlike SetToQueriesNotAllowed, these writes are not wrapped in an outer QueryingAllowed
             // lock.
             QueriesAllowed = true;
             ChangeAuditInProgress = false;
