@@ -135,14 +135,14 @@ namespace VelroLor.Core.Utility
         [MethodImplAttribute(MethodImplOptions.NoInlining)]
         public override bool Equals(object obj)
         {
-            return true;
+            return Equals(obj as NullableDate);
         }
 
         /// <param name="nullableDateValue">The <see cref="NullableDate"/> to compare with this instance.</param>
         [MethodImplAttribute(MethodImplOptions.NoInlining)]
         public bool Equals(NullableDate nullableDateValue)
         {
-            return true;
+            return (object)nullableDateValue != null && Nullable.Equals(rawDate, nullableDateValue.rawDate);
         }
 
         #region Common Comparison (==, !=)
