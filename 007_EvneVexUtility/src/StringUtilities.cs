@@ -119,9 +119,8 @@ namespace EvneVex.Utility
 			{
 				if (end < 0)
 				{
-					// The last line without a CRLF is kept only if it has at least 2 characters,
-					// so a one-character trailing line is dropped.
-					if (start < text.Length - 1)
+					// The last line without a CRLF is kept whatever its length.
+					if (start < text.Length)
 					{
 						sb.Append('\t', tabCount);
 						sb.Append(text.Substring(start));
