@@ -20,14 +20,17 @@ namespace EvneVex.Utility
             this.Id = id;
             this.TransactionFactory = transactionFactory ?? throw new ArgumentNullException(nameof(transactionFactory));
 
-            // The lookup and the insert are separate steps, so two threads opening the same id at
-            // once can each create a transaction, and the later one replaces the earlier in the
-            // map.
-            if (!TransactionScope.MapIdToCurrentTransaction.TryGetValue(id, out ITransaction transaction))
+            // The lookup and the insert run under one lock, so only one scope per id creates and
+            // owns the transaction.
+            ITransaction transaction;
+            lock (TransactionScope.MapIdToCurrentTransaction)
             {
-                transaction = this.TransactionFactory();
-                TransactionScope.MapIdToCurrentTransaction[this.Id] = transaction;
-                this.IsTransactionOwner = true;
+                if (!TransactionScope.MapIdToCurrentTransaction.TryGetValue(id, out transaction))
+                {
+                    transaction = this.TransactionFactory();
+                    TransactionScope.MapIdToCurrentTransaction[this.Id] = transaction;
+                    this.IsTransactionOwner = true;
+                }
             }
             this.Transaction = transaction;
         }
