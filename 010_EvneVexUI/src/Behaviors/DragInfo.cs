@@ -92,7 +92,8 @@ namespace EvneVex.UI.Behaviors
 
                     // If the only item selected is the item we'll be dragging (eg - without holding
                     // ctrl down), treat it as if it were unselected.
-                    if (this.SourceItems.Cast<object>().Count() <= 1)
+                    if (this.SourceItems.Cast<object>().Count() <= 1
+                        || (this.SourceItem != null && !this.SourceItems.Cast<object>().Contains(this.SourceItem)))
                     {
                         this.SourceItems = Enumerable.Repeat(this.SourceItem, 1);
                     }
