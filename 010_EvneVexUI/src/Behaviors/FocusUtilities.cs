@@ -97,10 +97,13 @@ namespace EvneVex.UI.Behaviors
 										// Here ItemPath is matched against ItemId, so for a flat
 										// list it holds a single item id.
 										int itemIndex = viewModel.Items.Cast<IItemViewModel>().IndexOf(item => item.ItemId == args.ItemPath);
-										IItemViewModel child = viewModel.Items[itemIndex];
-										child.BringIntoView();
-										itemIndex = itemsControl.Items.IndexOf(child);
-										(itemsControl.ItemContainerGenerator.ContainerFromIndex(itemIndex) as UIElement)?.Focus();
+										if (itemIndex >= 0)
+										{
+											IItemViewModel child = viewModel.Items[itemIndex];
+											child.BringIntoView();
+											itemIndex = itemsControl.Items.IndexOf(child);
+											(itemsControl.ItemContainerGenerator.ContainerFromIndex(itemIndex) as UIElement)?.Focus();
+										}
 									}
 									else
 									{
