@@ -161,6 +161,7 @@ namespace EvneVex.UI.Behaviors
 			if (oldConnector != null)
 			{
 				grid.RemoveHandler(FrameworkElement.LoadedEvent, LoadedHandler);
+				SetLoadedEventHandler(grid, null);
 				grid.RemoveHandler(FrameworkElement.UnloadedEvent, UnloadedHandler);
 				oldConnector.Getter = null;
 				oldConnector.Setter = null;
