@@ -28,6 +28,7 @@ namespace EvneVex.UI.Behaviors
 			// Raised once the mouse has stayed on the element for its Interval. IsHoveredOver is
 			// set first so BeginHover handlers see it as true, and SetCurrentValue leaves any
 			// binding or style on it in place.
+			Timer.Value.Stop();
 			if (CurrentElementUnderMouse != null)
 			{
 				CurrentElementUnderMouse.SetCurrentValue(IsHoveredOverProperty, true);
@@ -51,6 +52,7 @@ namespace EvneVex.UI.Behaviors
 		{
 			// Entering an element replaces the tracked one and restarts the timer with that
 			// element's Interval.
+			OnMouseLeave(sender, e);
 			CurrentElementUnderMouse = (UIElement)sender;
 			Timer.Value.Interval = GetInterval(CurrentElementUnderMouse);
 			Timer.Value.Start();
