@@ -107,11 +107,15 @@ namespace EvneVex.UI.Behaviors
                     if (node.Parent != null)
                     {
                         node.Parent.IsExpanded = true;
+                        treeView.UpdateLayout();
                         node.BringIntoView();
                     }
 
                     var container = FindContainerForItem(treeView, node);
-                    container.IsSelected = true;
+                    if (container != null)
+                    {
+                        container.IsSelected = true;
+                    }
                 }
             }
             else if (!items.Any())
@@ -125,7 +129,10 @@ namespace EvneVex.UI.Behaviors
             if (treeView.SelectedItem is ILegacyTreeNodeViewModel selectedItem)
             {
                 var container = FindContainerForItem(treeView, selectedItem);
-                container.IsSelected = false;
+                if (container != null)
+                {
+                    container.IsSelected = false;
+                }
             }
         }
 
@@ -139,8 +146,8 @@ namespace EvneVex.UI.Behaviors
             foreach (var ancestorNode in GetAncestorsAndSelf(item).Reverse())
             {
                 // Returns null at any level whose container has not been generated, for example
-                // under a collapsed node, and the next step then throws.
-                currentContainer = (ItemsControl)currentContainer.ItemContainerGenerator.ContainerFromItem(ancestorNode);
+                // under a collapsed node, and every later step then stays null.
+                currentContainer = (ItemsControl)currentContainer?.ItemContainerGenerator.ContainerFromItem(ancestorNode);
             }
             return (TreeViewItem)currentContainer;
         }
