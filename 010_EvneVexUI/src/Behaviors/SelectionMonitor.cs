@@ -48,6 +48,10 @@ namespace EvneVex.UI.Behaviors
         /// </summary>
         private static void OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            if (!ReferenceEquals(e.OriginalSource, sender))
+            {
+                return;
+            }
             var selectedItem = (Selector)sender;
             var args = new SelectionChangedEventConnectorArgs(e.AddedItems, e.RemovedItems);
             var connector = GetSelectionChangedConnector(selectedItem);
