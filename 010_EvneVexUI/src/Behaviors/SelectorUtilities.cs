@@ -42,6 +42,9 @@ namespace EvneVex.UI.Behaviors
             var collectionView = (selector.ItemsSource as ICollectionView) ?? CollectionViewSource.GetDefaultView(selector.ItemsSource);
             if (e.NewValue is ConfirmSelectionConnector)
             {
+                var previousView = GetCollectionView(selector);
+                if (previousView != null)
+                    previousView.CurrentChanging -= GetCurrentChangingHandler(selector);
                 // The view is stored so detaching unsubscribes from the same view that was
                 // subscribed to.
                 SetCollectionView(selector, collectionView);
@@ -60,12 +63,14 @@ namespace EvneVex.UI.Behaviors
                         selector.SelectedItem = collectionView.CurrentItem;
                     }
                 });
-                collectionView.CurrentChanging += GetCurrentChangingHandler(selector);
+                if (collectionView != null)
+                    collectionView.CurrentChanging += GetCurrentChangingHandler(selector);
             }
             else
             {
                 collectionView = GetCollectionView(selector);
-                collectionView.CurrentChanging -= GetCurrentChangingHandler(selector);
+                if (collectionView != null)
+                    collectionView.CurrentChanging -= GetCurrentChangingHandler(selector);
             }
         }
 
