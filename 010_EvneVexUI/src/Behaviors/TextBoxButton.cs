@@ -92,10 +92,10 @@ namespace EvneVex.UI.Behaviors
         public static readonly DependencyProperty TemplateProperty =
             DependencyProperty.RegisterAttached("Template", typeof(ControlTemplate), typeof(TextBoxButton));
 
-        public static double GetTemplate(DependencyObject target) =>
-            (double)target.GetValue(TemplateProperty);
+        public static ControlTemplate GetTemplate(DependencyObject target) =>
+            (ControlTemplate)target.GetValue(TemplateProperty);
 
-        public static void SetTemplate(DependencyObject target, double value) =>
+        public static void SetTemplate(DependencyObject target, ControlTemplate value) =>
             target.SetValue(TemplateProperty, value);
 
         /// <summary>
