@@ -19,7 +19,7 @@ namespace EvneVex.UI.Behaviors
         public static ViewFuncConnector<string> GetGetTextConnector(DependencyObject target) =>
             (ViewFuncConnector<string>)target.GetValue(GetTextConnectorProperty);
 
-        public static void SetGetTextConnector(DependencyObject target, TextChangedEventConnector value) =>
+        public static void SetGetTextConnector(DependencyObject target, ViewFuncConnector<string> value) =>
             target.SetValue(GetTextConnectorProperty, value);
 
         /// <summary>
