@@ -18,7 +18,22 @@ namespace EvneVex.UI.Controls
 		/// Writes an empty string instead of removing the format, which GetItemsPendingCut reads
 		/// back as no items.
 		/// </summary>
-		public static void ClearItemsPendingCut() => Clipboard.SetData(CutPendingClipboardFormat, string.Empty);
+		public static void ClearItemsPendingCut()
+		{
+			var current = Clipboard.GetDataObject();
+			var data = new DataObject();
+			if (current != null)
+			{
+				foreach (var format in current.GetFormats(false))
+				{
+					var value = current.GetData(format, false);
+					if (value != null)
+						data.SetData(format, value);
+				}
+			}
+			data.SetData(CutPendingClipboardFormat, string.Empty);
+			Clipboard.SetDataObject(data, true);
+		}
 
 		/// <summary>
 		/// Reads a comma-separated id list. Empty entries are dropped, so an empty or missing value
