@@ -121,7 +121,10 @@ namespace EvneVex.UI.Controls
 					var tracker = new ItemTracker {
 						DataContext = item
 					};
-					ApplyIsCheckedBindingToTracker(tracker);
+					if (IsCheckedBinding != null)
+					{
+						ApplyIsCheckedBindingToTracker(tracker);
+					}
 					ApplyLabelBinding(tracker);
 					// Uses a weak subscription, so the tracker holds no strong reference back to
 					// this list.
