@@ -363,7 +363,7 @@ namespace EvneVex.UI.Controls
 
             // While a commit is running the view model suspends validation; a focus change caused
             // by that commit must not start a second, re-entrant commit.
-            if(this.ViewModel.SuspendValidation == true)
+            if(this.ViewModel?.SuspendValidation == true)
             {
                 return;
             }
@@ -540,7 +540,7 @@ namespace EvneVex.UI.Controls
             if (!bindingGroup.HasValidationError)
             {
                 // Give the view model a chance to decide whether the edit is committed or cancelled.
-                var commitApproved = this.ViewModel.ShouldCommit();
+                var commitApproved = this.ViewModel?.ShouldCommit() ?? true;
                 // A false answer from ShouldCommit ends the edit as a cancel, discarding the
                 // binding group's changes.
                 this.EndEdit(commitApproved);
@@ -579,7 +579,10 @@ namespace EvneVex.UI.Controls
                             // Prevent SourceUpdated processing on a PropertyChanged event caused by the 
                             // commit that would result in another attempt to commit edits, which could 
                             // result in a re-entrancy loop with validation and error handling.
-                            this.ViewModel.SuspendValidation = true;
+                            if (this.ViewModel != null)
+                            {
+                                this.ViewModel.SuspendValidation = true;
+                            }
 
                             // When the binding group refuses the commit, edit mode is kept and
                             // EditInProgress restored so the user can correct the value; the
@@ -592,7 +595,10 @@ namespace EvneVex.UI.Controls
                         }
                         finally
                         {
-                            this.ViewModel.SuspendValidation = false;
+                            if (this.ViewModel != null)
+                            {
+                                this.ViewModel.SuspendValidation = false;
+                            }
                         }
                     }
                     else
