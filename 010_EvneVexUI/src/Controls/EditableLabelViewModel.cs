@@ -187,16 +187,17 @@ namespace EvneVex.UI.Controls
                 // Note: If the result is invalid, this implies there is an error and OnLabelValidationErrorAsync must be
                 // called to handle that error after exiting validation context (i.e., outside the ValidationRule
                 // call stack). That call is immediately initiated here; after it completes, validation resumes.
+                var dispatcher = Dispatcher.CurrentDispatcher;
                 this.Host.OnLabelValidationErrorAsync().ContinueWith(
                     t =>
                     {
-                        // Faults are rethrown on the dispatcher captured by the continuation's
+                        // Faults are rethrown on the dispatcher captured on the validating
                         // thread rather than lost in the unobserved task; validation resumes
                         // either way.
                         if (t.IsFaulted)
                         {
                             // Rethrow exceptions encountered by asynchronous error handling through the dispatcher.
-                            Dispatcher.CurrentDispatcher.BeginInvoke(
+                            dispatcher.BeginInvoke(
                                 new Action(() => throw t.Exception));
                         }
 
