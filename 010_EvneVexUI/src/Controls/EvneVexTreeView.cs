@@ -2625,11 +2625,12 @@ namespace EvneVex.UI.Controls
 				}
 				else
 				{
-					treeView.SelectedItems.Clear();
 					// This is a copy of the items. The list can be BindableSelectedItems itself,
 					// which OnSelectionChanged clears and refills during each selection change in
 					// this loop.
-					foreach (object item in items.Cast<object>().ToList())
+					var requestedItems = items.Cast<object>().ToList();
+					treeView.SelectedItems.Clear();
+					foreach (object item in requestedItems)
 					{
                         // Need to explicitly expand each item in the path in case they don't have a data binding.
                         void ExpandParentNode(object item1)
