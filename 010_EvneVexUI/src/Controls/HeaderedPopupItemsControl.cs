@@ -189,7 +189,7 @@ namespace EvneVex.UI.Controls
                             Mouse.Capture(control, CaptureMode.SubTree);
                             e.Handled = true;
                         }
-                        else
+                        else if (Mouse.Captured == null || !IsDescendant(control, Mouse.Captured as DependencyObject))
                         {
                             control.Close();
                         }
