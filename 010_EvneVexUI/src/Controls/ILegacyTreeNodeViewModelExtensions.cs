@@ -335,15 +335,14 @@ namespace EvneVex.UI.Controls
         public static IEnumerable<ILegacyTreeNodeViewModel> GetNodesAlongPath(this IEnumerable<ILegacyTreeNodeViewModel> nodes, string path, bool autoLoadChildren)
         {
             var retNodes = new List<ILegacyTreeNodeViewModel>();
-            // Every matched node is collected and the walk always continues. A partly matching
-            // path returns the matched prefix, and a first segment that misses returns an empty
-            // list. The result is never null.
+            // Every matched node is collected and the walk always continues. If any segment
+            // misses, the result is null.
             nodes.VisitNodesAlongPath(path, autoLoadChildren, (node, index) =>
             {
                 retNodes.Add(node);
                 return true;
             });
-            return retNodes;
+            return retNodes.Count == path.Split(new[] { '\\' }, StringSplitOptions.RemoveEmptyEntries).Length ? retNodes : null;
         }
 
         private static IEnumerable<ILegacyTreeNodeViewModel> GetChildNodes(this ILegacyTreeNodeViewModel startNode, bool autoLoadChildren)
@@ -447,10 +446,9 @@ namespace EvneVex.UI.Controls
         /// <param name="autoLoadChildren">Indicates whether DynamicChildren are to be automatically loaded, if not already loaded.</param>
         public static ILegacyTreeNodeViewModel FindDescendant(this ILegacyTreeNodeViewModel node, string path, bool autoLoadChildren)
         {
-            // Returns the deepest node matched. A partly matching path therefore yields an
-            // ancestor of the intended node. The result is null only when the first segment
-            // misses.
-            return node.GetNodesAlongPath(path, autoLoadChildren).LastOrDefault();
+            // Returns the last node on the path. The result is null when any segment misses.
+            var found = node.GetNodesAlongPath(path, autoLoadChildren);
+            return found == null ? null : found.LastOrDefault();
         }
 
         /// <summary>
@@ -461,7 +459,8 @@ namespace EvneVex.UI.Controls
         /// <param name="autoLoadChildren">Indicates whether DynamicChildren are to be automatically loaded, if not already loaded.</param>
         public static ILegacyTreeNodeViewModel FindDescendant(this IEnumerable<ILegacyTreeNodeViewModel> nodes, string path, bool autoLoadChildren)
         {
-            return nodes.GetNodesAlongPath(path, autoLoadChildren).LastOrDefault();
+            var found = nodes.GetNodesAlongPath(path, autoLoadChildren);
+            return found == null ? null : found.LastOrDefault();
         }
 
         /// <summary>

@@ -107,9 +107,8 @@ namespace EvneVex.UI.Controls
                 throw new System.ArgumentNullException("path");
             }
 
-            // As with FindDescendant, a partly matching path returns the deepest node matched
-            // rather than null.
-            return tree.GetNodesAlongPath(path, autoLoadChildren).LastOrDefault();
+            // As with FindDescendant, a partly matching path returns null.
+            return tree.GetNodesAlongPath(path, autoLoadChildren)?.LastOrDefault();
         }
 
         /// <summary>
