@@ -390,10 +390,10 @@ namespace EvneVex.UI.Controls
         /// </summary>
         public static ITreeNodeViewModel FindDescendant(this ITreeNodeViewModel node, string path, bool autoLoadChildren)
         {
-            // LastOrDefault returns the deepest matched node, which may be an ancestor of the
-            // target when the full path does not match; null is returned only when the first
-            // segment fails.
-            return node.GetNodesAlongPath(path, autoLoadChildren).LastOrDefault();
+            // The deepest matched node is returned only when every segment of the path matched;
+            // otherwise null is returned.
+            var nodesAlongPath = node.GetNodesAlongPath(path, autoLoadChildren).ToList();
+            return nodesAlongPath.Count == path.Split(new[] { '\\' }, StringSplitOptions.RemoveEmptyEntries).Length ? nodesAlongPath.LastOrDefault() : null;
         }
 
         /// <summary>
@@ -402,7 +402,8 @@ namespace EvneVex.UI.Controls
         /// </summary>
         public static ITreeNodeViewModel FindDescendant(this IEnumerable<ITreeNodeViewModel> nodes, string path, bool autoLoadChildren)
         {
-            return nodes.GetNodesAlongPath(path, autoLoadChildren).LastOrDefault();
+            var nodesAlongPath = nodes.GetNodesAlongPath(path, autoLoadChildren).ToList();
+            return nodesAlongPath.Count == path.Split(new[] { '\\' }, StringSplitOptions.RemoveEmptyEntries).Length ? nodesAlongPath.LastOrDefault() : null;
         }
 
         /// <summary>

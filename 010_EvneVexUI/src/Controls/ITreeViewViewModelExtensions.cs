@@ -105,7 +105,8 @@ namespace EvneVex.UI.Controls
                 throw new ArgumentNullException(nameof(path));
             }
 
-            return tree.GetNodesAlongPath(path, autoLoadChildren).LastOrDefault();
+            var nodesAlongPath = tree.GetNodesAlongPath(path, autoLoadChildren).ToList();
+            return nodesAlongPath.Count == path.Split(new[] { '\\' }, StringSplitOptions.RemoveEmptyEntries).Length ? nodesAlongPath.LastOrDefault() : null;
         }
 
         /// <summary>
