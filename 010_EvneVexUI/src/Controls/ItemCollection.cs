@@ -210,9 +210,8 @@ namespace EvneVex.UI.Controls
                 this.EnsureItemIdIsUniqueAndAddAndInitializeLabel(item);
 
                 var return_value = ((IList)(this.InnerCollection)).Add(item);
-                // A null item passes the id check but fails here with NullReferenceException after
-                // it was already added.
-                if (item.IsTentativeNewEntry)
+                // A null item passes the id check and is added without changing the selection.
+                if (item != null && item.IsTentativeNewEntry)
                 {
                     this.ItemsControl.ChangeSelection(item);
                 }
@@ -258,7 +257,7 @@ namespace EvneVex.UI.Controls
                 this.EnsureItemIdIsUniqueAndAddAndInitializeLabel(item);
                 
                 this.InnerCollection.Insert(index, item);
-                if (item.IsTentativeNewEntry)
+                if (item != null && item.IsTentativeNewEntry)
                 {
                     this.ItemsControl.ChangeSelection(item);
                 }
