@@ -133,7 +133,7 @@ namespace EvneVex.UI.Controls
 
         private TItem PreviousSelectedItem { get; set; }
 
-        IReadOnlyItemCollection IItemsControlViewModel.Items => this._items;
+        IReadOnlyItemCollection IItemsControlViewModel.Items => this.Items;
         public IItemCollection<TItem> Items
         {
             get
@@ -179,6 +179,13 @@ namespace EvneVex.UI.Controls
                 // clipboard change that follows finds them in ItemsPendingCut.
                 if (isDataCut && this.SelectedItems.Any())
                 {
+                    if (this.ItemsPendingCut != null)
+                    {
+                        foreach (var pending in this.ItemsPendingCut)
+                        {
+                            pending.Item2.IsCutPending = false;
+                        }
+                    }
                     foreach (var item in this.SelectedItems)
                     {
                         item.IsCutPending = true;
