@@ -299,8 +299,12 @@ namespace EvneVex.UI.Controls
                     // LastValidationResult.
                     LastValidationResult = ValidateValue(value);
                     // An unchanged value is not written back to the model, and in that case
-                    // ProvisionalValue stays set to the raw input.
-                    if (!object.Equals(value, lastValue) && IsValid)
+                    // ProvisionalValue is cleared so later reads fall back to the model.
+                    if (object.Equals(value, lastValue))
+                    {
+                        ProvisionalValue = null;
+                    }
+                    else if (IsValid)
                     {
                         try
                         {
