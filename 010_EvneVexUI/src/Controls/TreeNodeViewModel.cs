@@ -381,10 +381,11 @@ namespace EvneVex.UI.Controls
             base.DragMoveCompleted(sourceItems);
 
             // Each source parent is refreshed once, since moved items may have emptied it; a node
-            // without a parent yields null here, and calling it then throws.
+            // without a parent yields null here, and it is skipped.
             var sourceNodes =
                 sourceItems.OfType<ITreeNodeViewModel>()
                     .Select(n => n.Parent)
+                    .Where(n => n != null)
                     .Distinct();
 
             foreach (var sourceNode in sourceNodes)
