@@ -37,7 +37,7 @@ namespace EvneVex.UI.Controls
         }
 
         /// <summary>
-        /// Replaces PathGeometry on each kind change, overwriting any geometry set earlier.
+        /// Replaces PathGeometry on each kind change other than Custom, overwriting any geometry set earlier.
         /// </summary>
         private static void OnButtonKindPropertyChanged(DependencyObject target, DependencyPropertyChangedEventArgs e)
         {
@@ -59,6 +59,9 @@ namespace EvneVex.UI.Controls
 
                 case WindowButtonKind.Maximize:
                     control.PathGeometry = Geometry.Parse("F1M12,12L4,12 4,4 12,4z M3,13L13,13 13,3 3,3z");
+                    break;
+
+                case WindowButtonKind.Custom:
                     break;
 
                 default:
