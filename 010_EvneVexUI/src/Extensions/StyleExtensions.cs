@@ -38,10 +38,10 @@ namespace EvneVex.UI.Extensions
             if (style.BasedOn != null)
             {
                 // Each ancestor gets the next generated key. A style with two ancestors is written
-                // with BasedOn "Style_1", and its base with BasedOn "Style_2".
+                // with BasedOn referring to "Style_1", and its base with BasedOn referring to "Style_2".
                 string basedOnKey = string.Format("Style_{0}", StyleCounter++);
 
-                styleElement.Add(new XAttribute(XNames.BasedOn, basedOnKey));
+                styleElement.Add(new XAttribute(XNames.BasedOn, string.Format("{{StaticResource {0}}}", basedOnKey)));
                 // Base styles go to the document root and are added before the derived style, so
                 // the deepest base ends up first in the output.
                 DumpInternal(parentElement.Document.Root, style.BasedOn, basedOnKey);
@@ -55,7 +55,10 @@ namespace EvneVex.UI.Extensions
                 // written only when it is set.
                 var setterElement = new XElement(XNames.Setter,
                     new XAttribute(XNames.Property, setter.Property.ToString()),
-                    setter.TargetName != null ? new XAttribute(XNames.TargetName, setter.TargetName) : null);
+                    setter.TargetName != null ? new XAttribute(XNames.TargetName, setter.TargetName) : null,
+                    setter.Value == null
+                        ? (object)new XAttribute("Value", "{x:Null}")
+                        : new XElement(WpfNamespace + "Setter.Value", XElement.Parse(XamlWriter.Save(setter.Value))));
                 styleElement.Add(setterElement);
             }
 
@@ -64,11 +67,11 @@ namespace EvneVex.UI.Extensions
 
         private static class XNames
         {
-            internal static XName BasedOn = XamlNamespace + "BasedOn";
+            internal static XName BasedOn = "BasedOn";
 
             internal static XName Key = XamlNamespace + "Key";
 
-            internal static XName Property = XamlNamespace + "Property";
+            internal static XName Property = "Property";
 
             internal static XName ResourceDictionary = WpfNamespace + "ResourceDictionary";
 
@@ -76,7 +79,7 @@ namespace EvneVex.UI.Extensions
 
             internal static XName Style = WpfNamespace + "Style";
 
-            internal static XName TargetName = WpfNamespace + "TargetName";
+            internal static XName TargetName = "TargetName";
 
             internal static XName Trigger = WpfNamespace + "Trigger";
 
