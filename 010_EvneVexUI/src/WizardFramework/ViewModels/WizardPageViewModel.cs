@@ -17,6 +17,7 @@ namespace EvneVex.UI.WizardFramework.ViewModels
         private string _title;
         private bool _visited;
         private int _index;
+        private bool _wasLastPage;
 
         public WizardPageViewModel(TWizard wizard)
         {
@@ -96,10 +97,11 @@ namespace EvneVex.UI.WizardFramework.ViewModels
         {
             // IsLastPage can flip from a change in Count alone, with Index unchanged, so the flags
             // are compared before and after rather than only relying on Index notification.
-            var hadLast = IsLastPage;
+            var hadLast = _wasLastPage;
             var hadFirst = IsFirstPage;
 
             Index = Wizard.Pages.IndexOf(this);
+            _wasLastPage = IsLastPage;
 
             if (hadLast != IsLastPage)
             {
