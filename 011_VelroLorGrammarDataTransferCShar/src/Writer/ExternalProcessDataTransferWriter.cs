@@ -376,14 +376,15 @@ namespace VelroLor.Grammar.DataTransfer.CSharp.Writer
         /// <returns>True if it is a primitive type; otherwise false.</returns>
         private static bool IsPrimitiveType( string propertyType )
         {
-            // Matching is by substring, so any type name containing one of these words, such as
-            // "DateRange" or "TextBlock", is treated as primitive and its list is copied by
-            // reference instead of converted item by item.
-            return propertyType.Contains( "Text" ) ||
-                   propertyType.Contains( "Integer" ) ||
-                   propertyType.Contains( "Date" ) ||
-                   propertyType.Contains( "Decimal" ) ||
-                   propertyType.Contains( "YesNoQuestion" );
+            // Matching is by whole name, ignoring a nullable "?" suffix, so a type such as
+            // "DateRange" or "TextBlock" is converted item by item, while only these built-in
+            // types have their lists copied by reference.
+            var typeName = propertyType.TrimEnd( '?' );
+            return typeName == "Text" ||
+                   typeName == "Integer" ||
+                   typeName == "Date" ||
+                   typeName == "Decimal" ||
+                   typeName == "YesNoQuestion";
         }
 
         /// <summary>
