@@ -67,12 +67,14 @@ namespace Renravel.UI.Common.UserControls.AttachedProperties
                 else
                 {
                     // Deferred to Loaded because the visual parent is only known then. A handler
-                    // is added on every change and never removed, and each load adds the id again.
+                    // is added on every change and never removed, and each load under a new parent
+                    // adds the id again.
+                    DependencyObject registeredParent = null;
                     frameworkElement.Loaded += (sender, loadedEventArgs) =>
                                                {
                                                    var parent = VisualTreeHelper.GetParent(reference: dependencyObject);
 
-                                                   if (parent != null)
+                                                   if (parent != null && parent != registeredParent)
                                                    {
                                                        List<string> idList;
                                                        if (!ParentIdDictionary.TryGetValue(key: parent, value: out idList))
@@ -87,6 +89,7 @@ namespace Renravel.UI.Common.UserControls.AttachedProperties
                                                        var sameIds = idList.Count(predicate: registeredId => registeredId == automationId);
 
                                                        idList.Add(item: automationId);
+                                                       registeredParent = parent;
 
                                                        if (sameIds > 0)
                                                        {
