@@ -21,6 +21,8 @@ namespace Renravel.UI.Common.UserControls.AttachedProperties
         public static readonly DependencyProperty DynamicColumnsProperty;
         public static readonly DependencyProperty DynamicElementEditingStyleProperty;
 
+        private static readonly ConditionalWeakTable<DataGrid, NotifyCollectionChangedEventHandler> CollectionChangedHandlers = new ConditionalWeakTable<DataGrid, NotifyCollectionChangedEventHandler>();
+
         static DataGridDynamicColumns()
         {
             // Cell style applied to columns added after the initial build; columns built on first
@@ -78,6 +80,14 @@ namespace Renravel.UI.Common.UserControls.AttachedProperties
 
             ObservableCollection<PropertyColumn> columns = e.NewValue as ObservableCollection<PropertyColumn>;
 
+            ObservableCollection<PropertyColumn> oldColumns = e.OldValue as ObservableCollection<PropertyColumn>;
+            NotifyCollectionChangedEventHandler oldHandler;
+            if (CollectionChangedHandlers.TryGetValue(dataGrid, out oldHandler))
+            {
+                if (oldColumns != null) { oldColumns.CollectionChanged -= oldHandler; }
+                CollectionChangedHandlers.Remove(dataGrid);
+            }
+
             // Columns are cleared before the null or empty check, so assigning null or an empty
             // collection leaves the grid with no columns.
             dataGrid.Columns.Clear();
@@ -88,12 +98,13 @@ namespace Renravel.UI.Common.UserControls.AttachedProperties
                 dataGrid.Columns.Add(GenerateDataGridColumn(column));
             }
 
-            // The handler captures this grid and is never detached, so a collection that is later
-            // replaced keeps updating the grid it was first given to.
-            columns.CollectionChanged += (sender, collectionChangedEventArgs) =>
+            // The handler captures this grid and is detached when the collection is replaced.
+            NotifyCollectionChangedEventHandler handler = (sender, collectionChangedEventArgs) =>
             {
                 OnPropertyColumnCollectionChanged(dataGrid, collectionChangedEventArgs);
             };
+            columns.CollectionChanged += handler;
+            CollectionChangedHandlers.Add(dataGrid, handler);
         }
 
         [MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
