@@ -21,7 +21,7 @@ namespace Renravel.UI.Common.UserControls.AttachedProperties
                 propertyType: typeof(TemplateCollection),
                 ownerType: typeof(DataTemplateSelector),
                 defaultMetadata: new FrameworkPropertyMetadata(
-                    defaultValue: new TemplateCollection(),
+                    defaultValue: null,
                     flags: FrameworkPropertyMetadataOptions.Inherits));
 
         /// <summary>
@@ -32,7 +32,15 @@ namespace Renravel.UI.Common.UserControls.AttachedProperties
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static TemplateCollection GetTemplates(UIElement element)
         {
-            return (TemplateCollection)element.GetValue(dp: TemplatesProperty);
+            var collection = (TemplateCollection)element.GetValue(dp: TemplatesProperty);
+
+            if (collection == null)
+            {
+                collection = new TemplateCollection();
+                element.SetValue(dp: TemplatesProperty, value: collection);
+            }
+
+            return collection;
         }
 
         /// <summary>
@@ -62,7 +70,9 @@ namespace Renravel.UI.Common.UserControls.AttachedProperties
                 return base.SelectTemplate(item: item, container: container);
             }
 
-            var templates = GetTemplates(element: container as UIElement);
+            // Read without GetTemplates, so no local collection is set on the container that
+            // would hide the one it inherits.
+            var templates = (TemplateCollection)container.GetValue(dp: TemplatesProperty);
 
             if (templates == null || templates.Count == 0)
             {
