@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -234,12 +235,12 @@ namespace Renravel.UI.Common.UserControls.ProcessInputOutputVariablesEditor
             {
                 var pi = (ProcessInputOutputVariablesEditor)o;
 
-                // Detaches every handler on the variable that was replaced, not only the one added
-                // below. This keeps a dropped variable from going on to raise
+                // Detaches the handler added below from the variable that was replaced. This
+                // keeps a dropped variable from going on to raise
                 // PerformUpdateCommand.
                 if (@as.OldValue != null)
                 {
-                    ((ProcessVariableData)@as.OldValue).ClearPropertyChangedHandlers();
+                    ((ProcessVariableData)@as.OldValue).PropertyChanged -= pi.OnCurrentVariablePropertyChanged;
                 }
 
                 // Every property change on the current variable re-evaluates whether
@@ -247,10 +248,7 @@ namespace Renravel.UI.Common.UserControls.ProcessInputOutputVariablesEditor
                 // typing.
                 if (@as.NewValue != null)
                 {
-                    ((ProcessVariableData)@as.NewValue).PropertyChanged += (sender, args) =>
-                    {
-                        if (pi.PerformUpdateCommand != null) pi.PerformUpdateCommand.RaiseCanExecuteChanged();
-                    };
+                    ((ProcessVariableData)@as.NewValue).PropertyChanged += pi.OnCurrentVariablePropertyChanged;
                 }
 
                 // Also re-evaluated when the variable itself is swapped, including to null.
@@ -261,6 +259,11 @@ namespace Renravel.UI.Common.UserControls.ProcessInputOutputVariablesEditor
                     pi.PerformUpdateCommand.RaiseCanExecuteChanged();
                 }
             }
+        }
+
+        private void OnCurrentVariablePropertyChanged(object sender, PropertyChangedEventArgs args)
+        {
+            if (PerformUpdateCommand != null) PerformUpdateCommand.RaiseCanExecuteChanged();
         }
 
         private static void OnModeChanged(DependencyObject o, DependencyPropertyChangedEventArgs @as)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -230,30 +231,32 @@ namespace Renravel.UI.Common.UserControls.ProcessServiceEndpointHeaderInputVaria
 
             var me = (ProcessServiceEndpointHeaderInputVariablesEditor)o;
 
-            // Clearing every handler on the outgoing variable stops it from still raising
-            // CanExecuteChanged on the add/update command after it is replaced.
+            // Detaching the handler added below from the outgoing variable stops it from still
+            // raising CanExecuteChanged on the add/update command after it is replaced.
             if (args.OldValue != null)
             {
-                ((ProcessVariableData)args.OldValue).ClearPropertyChangedHandlers();
+                ((ProcessVariableData)args.OldValue).PropertyChanged -= me.OnCurrentVariablePropertyChanged;
             }
             // Edits to the variable's own fields must re-evaluate the add/update button, because
             // changing the CurrentVariable reference alone would not notify it.
             if (args.NewValue != null)
             {
-                ((ProcessVariableData)args.NewValue).PropertyChanged += (sender, e) =>
-                {
-                    // AddUpdateHeaderInputButtonCommand is supplied from outside and may still be
-                    // null, so each raise is guarded.
-                    if (me.AddUpdateHeaderInputButtonCommand != null)
-                    {
-                        me.AddUpdateHeaderInputButtonCommand.RaiseCanExecuteChanged();
-                    }
-                };
+                ((ProcessVariableData)args.NewValue).PropertyChanged += me.OnCurrentVariablePropertyChanged;
             }
 
             if (me.AddUpdateHeaderInputButtonCommand != null)
             {
                 me.AddUpdateHeaderInputButtonCommand.RaiseCanExecuteChanged();
+            }
+        }
+
+        private void OnCurrentVariablePropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            // AddUpdateHeaderInputButtonCommand is supplied from outside and may still be null, so
+            // each raise is guarded.
+            if (AddUpdateHeaderInputButtonCommand != null)
+            {
+                AddUpdateHeaderInputButtonCommand.RaiseCanExecuteChanged();
             }
         }
 

@@ -5,6 +5,7 @@ using Renravel.Build;
 using System.Windows;
 using System.Windows.Controls;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using Renravel.UI.Common.UserControls.ProcessInputOutputVariablesEditor;
 using Renravel.Infrastructure;
 using System.Collections.Generic;
@@ -198,21 +199,23 @@ namespace Renravel.UI.Common.UserControls.ProcessServiceEndpointQueryInputVariab
       if (Equals(@as.Property, CurrentVariableProperty)) {
         var currentControl = (ProcessServiceEndpointQueryInputVariablesEditor)o;
 
-        // Detach every handler from the outgoing variable so it no longer raises CanExecuteChanged
-        // on this control. Any handler another object added to it is removed as well.
+        // Detach the handler added below from the outgoing variable so it no longer raises
+        // CanExecuteChanged on this control.
         if (@as.OldValue != null) {
-          ((ProcessVariableData)@as.OldValue).ClearPropertyChangedHandlers();
+          ((ProcessVariableData)@as.OldValue).PropertyChanged -= currentControl.OnCurrentVariableChanged;
         }
 
         // Each property change on the variable being edited re-queries the add/update button, so
         // it enables as soon as the edited data changes.
         if (@as.NewValue != null) {
-          ((ProcessVariableData)@as.NewValue).PropertyChanged += (sender, args) => currentControl.AddUpdateQueryInputButtonCommand?.RaiseCanExecuteChanged();
+          ((ProcessVariableData)@as.NewValue).PropertyChanged += currentControl.OnCurrentVariableChanged;
         }
 
         currentControl.AddUpdateQueryInputButtonCommand?.RaiseCanExecuteChanged();
       }
     }
+
+    void OnCurrentVariableChanged(object sender, PropertyChangedEventArgs args) => this.AddUpdateQueryInputButtonCommand?.RaiseCanExecuteChanged();
 
     static void OnSelectedVariableChanged(DependencyObject o, DependencyPropertyChangedEventArgs @as) {
       if (Equals(@as.Property, SelectedVariableProperty)) {
