@@ -91,9 +91,8 @@ namespace Renravel.UI.Common.UserControls.Refactoring
     private static List<RefactoringRequestDisplayItem> GetRefactoringRequestDisplayItemsBeforeOrderBy(ApplyRefactoringDisplay o)
     {
       var request2DisplayItem = new List<RefactoringRequestDisplayItem>();
-      // Returns an empty list when RefactoringRequests is empty; a null collection is not checked
-      // here and the loop would throw on it.
-      foreach (var request in o.RefactoringRequests)
+      // Returns an empty list when RefactoringRequests is empty or null.
+      foreach (var request in o.RefactoringRequests ?? Enumerable.Empty<IRefactoringRequest>())
       {
         var requestDisplayItem =  new RefactoringRequestDisplayItem(request);
         request2DisplayItem.Add(requestDisplayItem);
