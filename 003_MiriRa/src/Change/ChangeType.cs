@@ -9,7 +9,6 @@ namespace MiriRa.Change
     Add = 1,
     Update = 2,
     Delete = 3,
-    Undo = 4,
-    PropertyDeleted = 5
+    Undo = 4
   }
 }

@@ -100,7 +100,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
 
             /* DeleteProperty */
             foreach (var deletedChange in change.PropertyChanges.Where(change =>
-                change.ChangeType == ChangeType.PropertyDeleted))
+                change.ChangeType == ChangeType.Delete))
             {
                 var attributeChange = deletedChange.GetAttributeChange(AttributeChangeIdType.Name);
                 if (attributeChange is not null)
