@@ -121,10 +121,10 @@ namespace Renravel.UI.Common.UserControls.Refactoring
                     return;
 
                 // Every computed status property reads this object, so each one is re-announced
-                // after it is replaced. IsActionable and RefactoringAvailability do not depend on
-                // it and are not raised here.
+                // after it is replaced. IsActionable does not depend on it and is not raised here.
                 _versionControlStatusInfo = value;
                 OnPropertyChanged(nameof(VersionControlStatusInfo));
+                OnPropertyChanged(nameof(RefactoringAvailability));
                 OnPropertyChanged(nameof(IsLocked));
                 OnPropertyChanged(nameof(IsOffline));
                 OnPropertyChanged(nameof(LaterVersionExists));
@@ -168,10 +168,13 @@ namespace Renravel.UI.Common.UserControls.Refactoring
         {
             get
             {
-                // Only two outcomes are produced here: Unavailable when any target is not
-                // actionable, otherwise Automatic.
+                // Unavailable when any target is not actionable, WarnAffectsLockedLibrary when the
+                // model is locked, otherwise Automatic.
                 if (!IsActionable)
                     return RefactoringAvailabilityType.Unavailable;
+
+                if (VersionControlStatusInfo?.IsLocked == true)
+                    return RefactoringAvailabilityType.WarnAffectsLockedLibrary;
 
                 return RefactoringAvailabilityType.Automatic;
             }
