@@ -49,8 +49,8 @@ namespace Renravel.UI.Common.UserControls
 		{
 			var filterableTextBox = (RenravelAdjustableFilterTextBox) o;
 			// A non-empty pattern replaces the filter and attaches the handlers to the inner text
-			// box. Each change to another non-empty pattern attaches them again without detaching
-			// the earlier ones.
+			// box. Any handlers attached by an earlier pattern are detached first, so they are
+			// attached only once.
 			if (filterableTextBox.FilterRegex.IsNotEmpty())
 			{
 				filterableTextBox.AllowedCharactersRegex = new Regex(filterableTextBox.FilterRegex);
@@ -58,6 +58,9 @@ namespace Renravel.UI.Common.UserControls
 				// here and the handlers are left to OnApplyTemplate.
 				if (filterableTextBox.InputTextBox != null)
 				{
+					filterableTextBox.InputTextBox.PreviewKeyDown -= HandlePreviewKeyDownEvent;
+					filterableTextBox.InputTextBox.PreviewTextInput -= HandlePreviewTextInputEvent;
+					DataObject.RemovePastingHandler(filterableTextBox.InputTextBox, filterableTextBox.HandleTextBoxPasteEvent);
 					filterableTextBox.InputTextBox.PreviewKeyDown += HandlePreviewKeyDownEvent;
 					filterableTextBox.InputTextBox.PreviewTextInput += HandlePreviewTextInputEvent;
 					DataObject.AddPastingHandler(filterableTextBox.InputTextBox, filterableTextBox.HandleTextBoxPasteEvent);
