@@ -311,18 +311,28 @@ public class RenravelDialogBox : ContentControl
     {
         this.IsExpanded = false;
 
-        // The size limits come from the main window's root panel at construction time. This
-        // assumes a main window exists and its content is a Panel; otherwise the cast or member
-        // access throws. A layout that has not run yet gives zero, which caps the dialog at zero
-        // size.
-        this.MaxHeight = ((Panel)Application.Current.MainWindow.Content).ActualHeight;
-        this.MaxWidth = ((Panel)Application.Current.MainWindow.Content).ActualWidth;
+        // The size limits come from the main window's root panel when it is a laid-out Panel;
+        // otherwise they are taken again when the dialog loads.
+        UpdateSizeLimits();
 
         // The command is a plain property, not a dependency property, so templates bind to the
         // instance created here; a replacement assigned later raises no change notice.
         this.ResizeButtonCommand = new DelegateCommand(ExecuteResizeButtonCommand, CanExecuteResizeButtonCommand);
 
         Loaded += RenravelDialogBox_Loaded;
+    }
+
+    /// <summary>
+    /// Caps the dialog size at the main window's root panel size when that size is known.
+    /// </summary>
+    private void UpdateSizeLimits()
+    {
+        if (Application.Current?.MainWindow?.Content is Panel mainPanel
+            && mainPanel.ActualWidth > 0 && mainPanel.ActualHeight > 0)
+        {
+            this.MaxHeight = mainPanel.ActualHeight;
+            this.MaxWidth = mainPanel.ActualWidth;
+        }
     }
 
     /// <summary>
@@ -342,6 +352,11 @@ public class RenravelDialogBox : ContentControl
         // is written there.
         if (!this.IsExpanded)
         {
+            if (double.IsInfinity(this.MaxWidth) || double.IsInfinity(this.MaxHeight))
+            {
+                return;
+            }
+
             // Save original dimensions.
             this.originalWidth = this.Width;
             // Width and Height may be NaN when left to auto-size; restoring NaN puts the dialog
@@ -373,6 +388,8 @@ public class RenravelDialogBox : ContentControl
     /// <param name="e">Event arguments.</param>
     private void RenravelDialogBox_Loaded(object sender, EventArgs e)
     {
+        UpdateSizeLimits();
+
         // Cancel doubles as Close when only Cancel is bound, so the close button runs the same
         // command. This runs before the overlay checks, so it happens even when the backdrop is
         // skipped.
