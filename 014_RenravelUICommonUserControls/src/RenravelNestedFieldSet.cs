@@ -54,7 +54,7 @@ namespace Renravel.UI.Common.UserControls
                 // Replaces the selection with a minus and moves the caret past it, as normal
                 // typing would; with no selection, SelectionLength is 0 and the minus is just
                 // inserted. Example: "12|34" with "3" selected becomes "12-4" with the caret at 3.
-                if (eventArgs.OriginalSource is TextBox textBox)
+                if (eventArgs.OriginalSource is TextBox textBox && !textBox.IsReadOnly)
                 {
                     var firstPart = textBox.SelectionStart;
                     var lastPart = firstPart + textBox.SelectionLength;
