@@ -52,9 +52,14 @@ namespace Renravel.UI.Common.UserControls
 
         private static void SetManualVisibility(RenravelRowDefinition o)
         {
-            // The row must belong to a Grid; a row with no parent or a non-Grid parent makes this
-            // cast or the lookup fail.
-            var grid = (Grid)o.Parent;
+            // The row must belong to a Grid; a row with no Grid parent yet is skipped here and
+            // handled when it is loaded.
+            var grid = o.Parent as Grid;
+            if (grid == null)
+            {
+                return;
+            }
+
             var rowIndex = grid.RowDefinitions.IndexOf(o);
 
             // Only children whose Grid.Row equals this row's index are changed. Children spanning
