@@ -62,14 +62,18 @@ namespace Renravel.UI.Common.UserControls
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
-            // Must be named ContentLeft in the template; the callback below uses this field
-            // without a null check.
+            // Must be named ContentLeft in the template; the callback below skips the animation
+            // while this field is null.
             slidingContent = (Control)GetTemplateChild("ContentLeft");
         }
 
         private static void SubMenuVisibilityChangedCallback(DependencyObject o, DependencyPropertyChangedEventArgs args)
         {
             var slideMenu = (RenravelSlideMenu)o;
+            if (slideMenu.slidingContent == null)
+            {
+                return;
+            }
             // The offset uses the pane's current rendered width; for example, a 250-wide pane gets
             // a left margin of -250. Before layout the width is 0 and nothing visibly moves.
             var rightMargin = slideMenu.SubMenuVisible ? new Thickness(-slideMenu.slidingContent.ActualWidth, 0, 0, 0) : new Thickness(0);
