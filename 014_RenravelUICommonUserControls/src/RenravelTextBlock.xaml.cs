@@ -178,7 +178,7 @@ namespace Renravel.UI.Common.UserControls
 					baseTextBlock.TextTrimmingIncludeDelimiter, baseTextBlock.TextTrimmingLocationType);
 
 				actualTextWidth = MeasureTextWidth(text, baseTextBlock, typeface);
-			} while (actualTextWidth > availableWidth);
+			} while (actualTextWidth > availableWidth && textLength / approximationFactor >= 1);
 
 			return (int) (textLength / (approximationFactor / 1.5));
 		}
