@@ -45,13 +45,12 @@ namespace Renravel.UI.Common.UserControls
             );
 
         /// <summary>
-        /// Registered under the name "SelectedType" rather than the CLR property name, so bindings
-        /// by that name resolve to this property.
+        /// Registered under the CLR property name, so bindings by that name resolve to this property.
         /// </summary>
         public static readonly DependencyProperty SelectedTypeDefinitionProperty =
             DependencyProperty.Register
             (
-                "SelectedType",
+                nameof(SelectedTypeDefinition),
                 typeof(ITypeDefinition),
                 typeof(RenravelViewDataSourceChooser),
                 new FrameworkPropertyMetadata
