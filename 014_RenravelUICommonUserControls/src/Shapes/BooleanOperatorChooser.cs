@@ -1,5 +1,6 @@
 namespace Renravel.UI.Common.UserControls.Shapes
 {
+    using System;
     using System.Windows;
     using System.Windows.Controls;
     using MiriRa.Expression;
@@ -39,8 +40,8 @@ namespace Renravel.UI.Common.UserControls.Shapes
 
         public string SelectedOperator
         {
-            get => (string)GetValue(SelectedOperatorProperty);
-            set => SetValue(SelectedOperatorProperty, value);
+            get => ((BooleanOperatorType)GetValue(SelectedOperatorProperty)).ToString();
+            set => SetValue(SelectedOperatorProperty, (BooleanOperatorType)Enum.Parse(typeof(BooleanOperatorType), value));
         }
 
         static BooleanOperatorChooser()
