@@ -31,7 +31,7 @@ namespace Renravel.UI.Common.UserControls.Shapes
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // Unchecking returns null rather than a value, so only the option that becomes checked
+            // Unchecking leaves the source untouched, so only the option that becomes checked
             // writes back its parameter.
             if ((bool)value)
             {
@@ -39,7 +39,7 @@ namespace Renravel.UI.Common.UserControls.Shapes
             }
             else
             {
-                return null;
+                return Binding.DoNothing;
             }
         }
     }
