@@ -38,11 +38,12 @@ namespace Renravel.UI.Common.UserControls.SyntaxEditor
                     // Filters enum-typed variables. A variable is kept when it is not an enum,
                     // when its enum lives in "VelroLor.Core" or the global namespace, or when the
                     // enum's compound id contains the id of a referenced model referenced without
-                    // a process. Throws if ReferencedModelDefinitions is null and the first three
-                    // tests fail.
+                    // a process. When ReferencedModelDefinitions is null, only the first three
+                    // tests can keep a variable.
                     return variable => !( variable.DataType is EnumTypeDefinition ) ||
                                        variable.DataType.Namespace.Name == "VelroLor.Core" ||
                                        variable.DataType.Namespace == NamespaceInfo.Global ||
+                                       ReferencedModelDefinitions != null &&
                                        ReferencedModelDefinitions.Any( definition =>
                                             definition.ProcessDefinition == null &&
                                             variable.DataType.Id is CompoundIdentifier &&
@@ -57,12 +58,16 @@ namespace Renravel.UI.Common.UserControls.SyntaxEditor
           /// <summary>
           /// The enum flag and operating context are ignored here. Unlike the other overloads, this
           /// one does not rebuild the temporary collection first, so it uses whatever collection
-          /// the last rebuild left.
+          /// the last rebuild left, building it only when none exists yet.
           /// </summary>
           public override IEnumerable<IRenravelExpressionCompletionItem> RetrieveCompletionItems( string tokenText,
                                                                                                   bool isEnum,
                                                                                                   IOperatingContext operatingContext )
           {
+               if ( _inputOutputVariableDefinitions == null )
+               {
+                    CreateTemporaryVariableDefinitionCollection();
+               }
                return RetrieveCompletionItems( tokenText );
           }
 
@@ -125,6 +130,7 @@ namespace Renravel.UI.Common.UserControls.SyntaxEditor
                                    ( variable.VariableType != VariableType.Output ) &&
                                    ( variable.VariableType != VariableType.InputOutput ) &&
                                    ( EnumVariableSearchPredicate( variable ) ||
+                                     _referencedModelDefinitions != null &&
                                      _referencedModelDefinitions.Any( modelDefinition =>
                                           modelDefinition.ModelDefinition.Name == variable.MemberName ) )
                              select variable.MemberName ).Distinct()
