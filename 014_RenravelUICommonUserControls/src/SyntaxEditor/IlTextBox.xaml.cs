@@ -197,6 +197,9 @@ namespace Renravel.UI.Common.UserControls.SyntaxEditor
         public IlTextBox()
         {
             InitializeComponent();
+            // Each editor gets a language of its own, so the services registered on it do not
+            // land on the shared plain-text language.
+            SyntaxEditor.Document.Language = new SyntaxLanguage("PlainText");
         }
 
         #endregion
@@ -217,9 +220,14 @@ namespace Renravel.UI.Common.UserControls.SyntaxEditor
             br.CompletionProvider = new CompletionProvider(br.CompletionItemResolver, 
                 br.OperatingContext ?? ProjectDefinition.Current.Context);
 
-            // ContextData and InputOutputVariables may have been set before the resolver existed;
-            // their change handlers skip while it is null, so they are copied onto the new
-            // resolver here.
+            // ContextData, InputOutputVariables and ReferencedModelDefinitions may have been set
+            // before the resolver existed; their change handlers skip while it is null, so they
+            // are copied onto the new resolver here.
+            if (br.ReferencedModelDefinitions != null)
+            {
+                br.CompletionItemResolver.ReferencedModelDefinitions = br.ReferencedModelDefinitions;
+            }
+
             if (br.ContextData != null)
             {
                 br.CompletionItemResolver.SetContextData(br.ContextData as IVariableDefinitionCollection);
@@ -253,7 +261,7 @@ namespace Renravel.UI.Common.UserControls.SyntaxEditor
             }
             else
             {
-                 o.SyntaxEditor.Document.Language = SyntaxLanguage.PlainText;
+                 o.SyntaxEditor.Document.Language = new SyntaxLanguage("PlainText");
             }
         }
 
@@ -302,9 +310,16 @@ namespace Renravel.UI.Common.UserControls.SyntaxEditor
             // This writes the value the property already holds, so it does not raise the change
             // callback again.
             br.ModelType = (ModelType)@as.NewValue;
-            // The completion keywords are not rebuilt here. They still come from the model type
-            // that was current when the operating context was last set.
-            ApplySyntaxLanguage(br);
+            // Once the completion support exists it is rebuilt, so the keywords follow the new
+            // model type and the provider is registered on the resulting language.
+            if (br.CompletionItemResolver != null)
+            {
+                OnOperatingContextChanged(br, @as);
+            }
+            else
+            {
+                ApplySyntaxLanguage(br);
+            }
         }
 
         private static void OnReferencedModelDefinitionsChanged(DependencyObject o, DependencyPropertyChangedEventArgs @as)
