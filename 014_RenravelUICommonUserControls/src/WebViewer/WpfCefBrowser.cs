@@ -503,7 +503,7 @@ namespace Renravel.UI.Common.UserControls.WebViewer
             {
                 string key = Convert.ToString(DateTime.Now.Ticks);
                 string innerScript = $"var $xhr = new XMLHttpRequest();" +
-                                     $"$xhr.open(\"GET\",\"renravel:///callback?key={key}&value=\" + escape(eval('try{{{script.Replace("'", "'")}}}catch($exp){{}}')),false);" +
+                                     $"$xhr.open(\"GET\",\"renravel:///callback?key={key}&value=\" + escape(eval('try{{{script.Replace("'", "\\'")}}}catch($exp){{}}')),false);" +
                                      "try{$xhr.send();}catch($exp){}";
                 RequestHandler.RegisterHandler(key, request =>
                 {
@@ -727,7 +727,7 @@ namespace Renravel.UI.Common.UserControls.WebViewer
                 return;
             }
 
-            // PixelWrite occurs later on the UI thread
+            // PixelWrite occurs on the UI thread
             foreach (CefRectangle rect in dirtyRects)
             {
                 _pendingRects.Enqueue(rect);
@@ -741,7 +741,7 @@ namespace Renravel.UI.Common.UserControls.WebViewer
 
                 // The pixel write is to be run on the UI thread, so the OnPaint call is
                 // forwarded to it here
-                Application.Current.Dispatcher.QueueAction(DispatcherPriority.Normal, () =>
+                Application.Current.Dispatcher.Invoke(() =>
                 {
                     try
                     {
@@ -767,7 +767,7 @@ namespace Renravel.UI.Common.UserControls.WebViewer
                     {
                         _isImageBufferUpdatePending = false;
                     }
-                });
+                }, DispatcherPriority.Normal);
             }
         }
 
