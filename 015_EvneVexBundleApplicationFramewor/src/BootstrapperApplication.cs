@@ -74,9 +74,9 @@ namespace EvneVex.BundleApplicationFramework
 
         protected override void OnSystemShutdown(SystemShutdownEventArgs args)
         {
-            // Let Windows end the session if the shutdown is critical or we are applying.
+            // Let Windows end the session if the shutdown is critical or we are not applying.
             if (((args.Reasons & EndSessionReasons.Critical) == EndSessionReasons.Critical)
-                || this._applying)
+                || !this._applying)
             {
                 args.Result = Result.Ok;
             }
