@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using VelroLor.Grammar.Common.Interface;
 using VelroLor.Grammar.Common.Parser;
 using VelroLor.Grammar.Common.Utility;
@@ -56,7 +57,10 @@ namespace VelroLor.Grammar.Entity.CSharp.Parser
         {
             // The root must be built as the C# entity definition node; any other root type makes
             // this cast throw.
-            var entityDefinitionNode = ( CSharp.Node.EntityDefinitionNode)ParseIl(ilCode).Root.AstNode;
+            var parseTree = ParseIl(ilCode);
+            if (parseTree.Root == null)
+                throw new InvalidOperationException(string.Join(Environment.NewLine, parseTree.ParserMessages.Select(m => m.Location + ": " + m.Message)));
+            var entityDefinitionNode = ( CSharp.Node.EntityDefinitionNode)parseTree.Root.AstNode;
             // Walks the entity declarations once with the C# node types so the returned tree is
             // prepared for writers.
             WriterPreparation<CSharp.Node.ChangeTypeVariableDeclarationNode, CSharp.Node.VariableDeclarationNode, CSharp.Node.QualifiedNameNode, CSharp.Node.ChildEntityListDeclarationNode>.EnumerateEntityDeclarationNodes(new SourceCodeContext(parserSettings), entityDefinitionNode);
