@@ -83,6 +83,8 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
 			// GetOrAdd creates an empty list on the first call for a context, so an empty queue
 			// simply stores nothing.
 			writer.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "var threadSafeList = FilesToWrite.GetOrAdd( contextKey, new List<ALDENORFile>() );" );
+			writer.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "lock ( threadSafeList ) {" );
+			context.IncreaseTab();
 			writer.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "try {" );
 			context.IncreaseTab();
 
@@ -99,6 +101,8 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
 			writer.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "finally {" );
 			context.IncreaseTab();
 			writer.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "FlushFilesToWrite();" );
+			context.DecreaseTab();
+			writer.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "}" );
 			context.DecreaseTab();
 			writer.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "}" );
 			context.DecreaseTab();
@@ -138,7 +142,7 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
 			context.IncreaseTab();
 			writer.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "var contextKey = GetContextKey();" );
 			writer.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "var threadSafeList = FilesToWrite.GetOrAdd( contextKey, new List<ALDENORFile>() );" );
-			writer.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "threadSafeList.Add( file );" );
+			writer.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "lock ( threadSafeList ) { threadSafeList.Add( file ); }" );
 			context.DecreaseTab();
 			writer.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "}" );
 			writer.WriteLine();
@@ -156,7 +160,7 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
 			// queued anything creates no entry.
 			writer.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "if ( FilesToWrite.TryGetValue( GetContextKey(), out threadSafeList ) ) {" );
 			context.IncreaseTab();
-			writer.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "threadSafeList.Clear();" );
+			writer.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "lock ( threadSafeList ) { threadSafeList.Clear(); }" );
 			context.DecreaseTab();
 			writer.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "}" );
 
@@ -196,7 +200,7 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
 			writer.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "var threadSafeList = FilesToWrite.GetOrAdd( contextKey, new List<ALDENORFile>() );" );
 			// Contains uses ALDENORFile equality, which by default is reference equality unless
 			// that type overrides it.
-			writer.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "return threadSafeList.Contains( file );" );
+			writer.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "lock ( threadSafeList ) { return threadSafeList.Contains( file ); }" );
 			context.DecreaseTab();
 			writer.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "}" );
 			writer.WriteLine();
@@ -316,10 +320,10 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
 			context.IncreaseTab();
 			writer.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "if ( file.RelativeFilePath.EndsWith( \".txt\" ) ) {" );
 			context.IncreaseTab();
-			writer.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "var indexOfUnderscore = file.RelativeFilePath.IndexOf( \"_\" );" );
-			// Takes everything from the first underscore to the end. With "report_3.txt" and
+			writer.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "var indexOfUnderscore = file.RelativeFilePath.LastIndexOf( \"_\" );" );
+			// Takes everything from the last underscore to the end. With "report_3.txt" and
 			// NextVersionNumber 4, "_3.txt" becomes "_4.txt", giving "report_4.txt". A .txt path
-			// with no underscore makes IndexOf return -1, and Substring then throws
+			// with no underscore makes LastIndexOf return -1, and Substring then throws
 			// ArgumentOutOfRangeException.
 			writer.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "var currentVersion = file.RelativeFilePath.Substring( indexOfUnderscore );" );
 			writer.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "var newVersion = String.Format( \"_{0}.txt\", file.NextVersionNumber );" );
