@@ -1219,10 +1219,10 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass
             // First pass: registrations whose scheduler has no EventProcessId and that fall on or
             // after the comparison registration in date and priority order. A same-date,
             // lower-priority registration still qualifies when it was added later.
-            // ScheduledByEventRegistration is dereferenced without a null test in this pass.
+            // A registration with no ScheduledByEventRegistration is treated as manually added.
             stringWriter.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "EventRegistrations.Where( eventRegistration => eventRegistration.EventRegistrationId != comparisonEventRegistration.EventRegistrationId" );
             stringWriter.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "&& eventRegistration.EffectiveDate >= comparisonEventRegistration.EffectiveDate" );
-            stringWriter.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "&& eventRegistration.ScheduledByEventRegistration.EventProcessId == null" );
+            stringWriter.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "&& eventRegistration.ScheduledByEventRegistration?.EventProcessId == null" );
             stringWriter.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "&& ( eventRegistration.EventProcess.ExecutionPriority == null ||" );
             stringWriter.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "eventRegistration.EffectiveDate != comparisonEventRegistration.EffectiveDate ||" );
             stringWriter.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "eventRegistration.EventProcess.ExecutionPriority.GetValueOrDefault() >= comparisonEventRegistration.EventProcess.ExecutionPriority ||" );
