@@ -87,12 +87,13 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
             sw.WriteLine();
 
             sw.WriteLine("{0}// Release the lock and return the thread-safe instance of FranklinTermDb", curPad);
+            sw.WriteLine("{0}var result = ContextSpecificCloneTrackingValues[contextKey];", curPad);
             sw.WriteLine("{0}ReleaseLock();", curPad);
 
             sw.WriteLine();
-            // The dictionary is read after ReleaseLock, outside the lock. The key was added above,
-            // so the indexer finds it unless another caller changes the dictionary concurrently.
-            sw.WriteLine("{0}return ContextSpecificCloneTrackingValues[contextKey];", curPad);
+            // The dictionary is read before ReleaseLock, inside the lock. The key was added above,
+            // so the indexer finds it.
+            sw.WriteLine("{0}return result;", curPad);
             srcCodeCtx.DecreaseTab();
             curPad = "".PadLeft(srcCodeCtx.CurrentIndentationAmount);
             sw.WriteLine("{0}}}", curPad);
@@ -165,10 +166,11 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
             sw.WriteLine();
 
             sw.WriteLine("{0}// Release the lock and return the thread-safe instance of FranklinTermDb", curPad);
+            sw.WriteLine("{0}var result = ContextSpecificReversalProcessValues[contextKey];", curPad);
             sw.WriteLine("{0}ReleaseLock();", curPad);
 
             sw.WriteLine();
-            sw.WriteLine("{0}return ContextSpecificReversalProcessValues[contextKey];", curPad);
+            sw.WriteLine("{0}return result;", curPad);
             srcCodeCtx.DecreaseTab();
             curPad = "".PadLeft(srcCodeCtx.CurrentIndentationAmount);
             sw.WriteLine("{0}}}", curPad);
@@ -239,10 +241,11 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
             sw.WriteLine();
 
             sw.WriteLine("{0}// Release the lock and return the thread-safe instance of FranklinTermDb", curPad);
+            sw.WriteLine("{0}var result = ContextSpecificCloningValues[contextKey];", curPad);
             sw.WriteLine("{0}ReleaseLock();", curPad);
 
             sw.WriteLine();
-            sw.WriteLine("{0}return ContextSpecificCloningValues[contextKey];", curPad);
+            sw.WriteLine("{0}return result;", curPad);
             srcCodeCtx.DecreaseTab();
             curPad = "".PadLeft(srcCodeCtx.CurrentIndentationAmount);
             sw.WriteLine("{0}}}", curPad);
