@@ -148,9 +148,9 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass
             // -2.345 gives -2.35, where banker's rounding would give 2.34.
             stringWriter.WriteLine( "".PadLeft( localSourceCodeContext.CurrentIndentationAmount ) + "get { return Math.Round( RawDecimal, NumberOfDecimalPlaces, MidpointRounding.AwayFromZero ); }" );
             // XmlSerializer writes only public properties that have both get and set, so this
-            // setter keeps RoundedDecimal in the XML. A value read back into it is discarded,
-            // because the getter always works it out from RawDecimal.
-            stringWriter.WriteLine( "".PadLeft( localSourceCodeContext.CurrentIndentationAmount ) + "set {}" );
+            // setter keeps RoundedDecimal in the XML. A value read back into it is stored in
+            // RawDecimal, which the getter rounds again.
+            stringWriter.WriteLine( "".PadLeft( localSourceCodeContext.CurrentIndentationAmount ) + "set { RawDecimal = value; }" );
             localSourceCodeContext.DecreaseTab();
             stringWriter.WriteLine( "".PadLeft( localSourceCodeContext.CurrentIndentationAmount ) + "}" );
 
@@ -355,7 +355,7 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass
             stringWriter.WriteLine();
             stringWriter.WriteLine( "".PadLeft( localSourceCodeContext.CurrentIndentationAmount ) + "public override int GetHashCode() {" );
             localSourceCodeContext.IncreaseTab();
-            stringWriter.WriteLine( "".PadLeft( localSourceCodeContext.CurrentIndentationAmount ) + "return RoundedDecimal.GetHashCode() ^ RawDecimal.GetHashCode();" );
+            stringWriter.WriteLine( "".PadLeft( localSourceCodeContext.CurrentIndentationAmount ) + "return RoundedDecimal.GetHashCode();" );
             localSourceCodeContext.DecreaseTab();
             stringWriter.WriteLine( "".PadLeft( localSourceCodeContext.CurrentIndentationAmount ) + "}" );
             stringWriter.WriteLine();
