@@ -1469,10 +1469,10 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass
 
             output.WriteLine();
 
-            // Convert.ToDecimal parses with the current culture. With a culture whose decimal
-            // separator is ".", the text "12.50" gives 12.50. Under a culture using "," the same
-            // text parses differently or fails. Non-numeric text throws FormatException.
-            output.WriteLine("".PadLeft(context.CurrentIndentationAmount) + "return new Currency( System.Convert.ToDecimal( serializedCurrencyXmlNode.InnerText ) );");
+            // Convert.ToDecimal parses with the invariant culture, so the text "12.50" gives 12.50
+            // whatever the current culture's decimal separator is. Non-numeric text throws
+            // FormatException.
+            output.WriteLine("".PadLeft(context.CurrentIndentationAmount) + "return new Currency( System.Convert.ToDecimal( serializedCurrencyXmlNode.InnerText, System.Globalization.CultureInfo.InvariantCulture ) );");
 
             context.DecreaseTab();
 
