@@ -90,8 +90,18 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
 			output.WriteLine();
 
 			// The indexer relies on SetContextInstance having just added or refreshed the entry
-			// for this key.
+			// for this key, and reads it under the lock.
+			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "AcquireLock();" );
+			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "try {" );
+			internalCodeContext.IncreaseTab();
 			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "return ContextInstances[contextKey].DBContext;" );
+			internalCodeContext.DecreaseTab();
+			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "}" );
+			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "finally {" );
+			internalCodeContext.IncreaseTab();
+			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "ReleaseLock();" );
+			internalCodeContext.DecreaseTab();
+			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "}" );
 			internalCodeContext.DecreaseTab();
 
 			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "}" );
@@ -113,16 +123,10 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
 			output.WriteLine();
 
 			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "// Reset the Context instance" );
-			// If this key has no instance, the call does nothing, so resetting twice is harmless.
-			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "if ( ContextInstances.ContainsKey( contextKey ) ) {" );
-			internalCodeContext.IncreaseTab();
-
 			// Disposes and drops this thread's context, so the next GetThreadSafeContext call
-			// builds a fresh one.
+			// builds a fresh one. The key is checked under the lock, so if this key has no
+			// instance the call does nothing, and resetting twice is harmless.
 			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "ImmediatelyRemoveContextInstance( contextKey );" );
-			internalCodeContext.DecreaseTab();
-
-			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "}" );
 			internalCodeContext.DecreaseTab();
 
 			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "}" );
@@ -130,12 +134,18 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
 
 
 			// Creates an instance on a key's first use, otherwise refreshes its idle timer. The
-			// ContainsKey check here runs outside the lock, so AddContextInstance checks again.
+			// lock for the ContainsKey check here is released before AddContextInstance runs, so
+			// AddContextInstance checks again.
 			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "private static void SetContextInstance( string contextKey ) {" );
 			internalCodeContext.IncreaseTab();
 
+			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "AcquireLock();" );
+			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "var hasContextInstance = ContextInstances.ContainsKey( contextKey );" );
+			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "ReleaseLock();" );
+			output.WriteLine();
+
 			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "// If necessary, create a new instance of EntityDbContext" );
-			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "if ( !ContextInstances.ContainsKey( contextKey ) ) {" );
+			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "if ( !hasContextInstance ) {" );
 			internalCodeContext.IncreaseTab();
 
 			// The preprocessor lines are written at the enclosing level and only the assignments
@@ -201,14 +211,24 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
 			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "ReleaseLock();" );
 			output.WriteLine();
 
-			// Removal happens after the lock is released, and ImmediatelyRemoveContextInstance
-			// takes the lock itself for each key.
+			// Removal happens after the lock is released, and the lock is taken again for each key.
 			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "foreach ( var staleContextInstanceKey in staleContextInstanceKeys ) {" );
 			internalCodeContext.IncreaseTab();
 
-			// Another thread may already have removed or reset this key since the list was taken.
-			// The ContainsKey check inside the remove method turns that case into a no-op.
-			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "ImmediatelyRemoveContextInstance( staleContextInstanceKey );" );
+			// Another thread may already have removed, reset or reused this key since the list was
+			// taken. The key is checked again under the lock, so that case becomes a no-op.
+			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "AcquireLock();" );
+			output.WriteLine();
+			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "ContextInstance staleContextInstance;" );
+			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "if ( ContextInstances.TryGetValue( staleContextInstanceKey, out staleContextInstance ) && staleContextInstance.IdleSeconds > 600 ) {" );
+			internalCodeContext.IncreaseTab();
+			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "staleContextInstance.DBContext.Dispose();" );
+			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "ContextInstances.Remove( staleContextInstanceKey );" );
+			internalCodeContext.DecreaseTab();
+			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "}" );
+			output.WriteLine();
+			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "// Release the lock" );
+			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "ReleaseLock();" );
 			internalCodeContext.DecreaseTab();
 
 			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "}" );
@@ -223,11 +243,13 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
 
 			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "// Ensure only 1 thread enters this block of code at one time" );
 			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "AcquireLock();" );
+			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "try {" );
+			internalCodeContext.IncreaseTab();
 			output.WriteLine();
 
 			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "// If necessary, create a new instance of EntityDbContext" );
 			// This is the second check, made under the lock. Two threads with the same key could
-			// both pass the unlocked check in SetContextInstance, and a second Add would throw
+			// both pass the earlier check in SetContextInstance, and a second Add would throw
 			// ArgumentException. When the key already exists, the new instance is not stored.
 			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "if ( !ContextInstances.ContainsKey( contextKey ) ) {" );
 			internalCodeContext.IncreaseTab();
@@ -240,10 +262,17 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
 			internalCodeContext.DecreaseTab();
 
 			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "}" );
-			output.WriteLine();
+			internalCodeContext.DecreaseTab();
+
+			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "}" );
+			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "finally {" );
+			internalCodeContext.IncreaseTab();
 
 			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "// Release the lock" );
 			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "ReleaseLock();" );
+			internalCodeContext.DecreaseTab();
+
+			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "}" );
 			internalCodeContext.DecreaseTab();
 
 			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "}" );
@@ -257,13 +286,26 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
 			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "AcquireLock();" );
 			output.WriteLine();
 
-			// This indexer throws if the key was purged or reset between the unlocked check and
-			// acquiring the lock.
-			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "ContextInstances[contextKey].ResetIdleTimer();" );
+			// If the key was purged or reset before the lock was taken, the instance is created
+			// again after the lock is released.
+			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "ContextInstance contextInstance;" );
+			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "var hasContextInstance = ContextInstances.TryGetValue( contextKey, out contextInstance );" );
+			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "if ( hasContextInstance ) {" );
+			internalCodeContext.IncreaseTab();
+			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "contextInstance.ResetIdleTimer();" );
+			internalCodeContext.DecreaseTab();
+			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "}" );
 			output.WriteLine();
 
 			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "// Release the lock" );
 			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "ReleaseLock();" );
+			output.WriteLine();
+
+			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "if ( !hasContextInstance ) {" );
+			internalCodeContext.IncreaseTab();
+			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "SetContextInstance( contextKey );" );
+			internalCodeContext.DecreaseTab();
+			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "}" );
 			internalCodeContext.DecreaseTab();
 
 			output.WriteLine( "".PadLeft( internalCodeContext.CurrentIndentationAmount ) + "}" );
