@@ -394,9 +394,9 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
 			sw.WriteLine( "".PadLeft( localContext.CurrentIndentationAmount ) + "try {" );
 			localContext.IncreaseTab();
 			// The entry is switched to Modified before the database lookup and stays Modified when
-			// the method returns. GetDatabaseValues returns null when no row exists. Any exception
-			// is also turned into null, and the caller then treats the entity as new and sets it
-			// back to Added.
+			// the method returns. GetDatabaseValues returns null when no row exists, and the caller
+			// then treats the entity as new and sets it back to Added. Any exception is passed on
+			// to the caller.
 			sw.WriteLine( "".PadLeft( localContext.CurrentIndentationAmount ) + "entry.State = EntityState.Modified;" );
 
 			sw.WriteLine( "".PadLeft( localContext.CurrentIndentationAmount ) + "return entry.GetDatabaseValues();" );
@@ -406,7 +406,7 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
 			sw.WriteLine( "".PadLeft( localContext.CurrentIndentationAmount ) + "catch ( Exception exception ) {" );
 			localContext.IncreaseTab();
 
-			sw.WriteLine( "".PadLeft( localContext.CurrentIndentationAmount ) + "return null;" );
+			sw.WriteLine( "".PadLeft( localContext.CurrentIndentationAmount ) + "throw;" );
 
 			localContext.DecreaseTab();
 			sw.WriteLine( "".PadLeft( localContext.CurrentIndentationAmount ) + "}" );
