@@ -82,7 +82,7 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
             sw.WriteLine( $"{"".PadLeft( currentSourceCodeContext.CurrentIndentationAmount )}" + "}" );
             sw.WriteLine();
 
-            sw.WriteLine( $"{"".PadLeft( currentSourceCodeContext.CurrentIndentationAmount )}" + "return CreateEntityUsingReflection( GetFullName( className ) );" );
+            sw.WriteLine( $"{"".PadLeft( currentSourceCodeContext.CurrentIndentationAmount )}" + "return CreateEntity( GetFullName( className ) );" );
 
             currentSourceCodeContext.DecreaseTab();
 
