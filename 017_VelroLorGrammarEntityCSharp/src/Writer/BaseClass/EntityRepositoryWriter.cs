@@ -606,12 +606,11 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
 
             sw.WriteLine( "".PadLeft( sc.CurrentIndentationAmount ) + "private static bool CanWriteDeleteEntry( IntersectionTableEntry intersectionTableEntry, ConcurrentBag<DeletedIntersectionTableEntry> threadSafeCollection, int eventRegistrationId, string tableName ) {" );
             sc.IncreaseTab();
-            // The column-name test and the column-value test each accept either side
-            // independently. A recorded removal on the left column can therefore match an entry
-            // through its right value.
+            // The column-name test and the column-value test must match on the same side. A
+            // recorded removal on the left column matches an entry only through its left value.
             sw.WriteLine( "".PadLeft( sc.CurrentIndentationAmount ) + "return !threadSafeCollection.Any( entry => entry.TableName == tableName && entry.EventRegistrationId == eventRegistrationId" );
-            sw.WriteLine( "".PadLeft( sc.CurrentIndentationAmount ) + "&& ( entry.ColumnName == intersectionTableEntry.LeftColumnName || entry.ColumnName == intersectionTableEntry.RightColumnName )" );
-            sw.WriteLine( "".PadLeft( sc.CurrentIndentationAmount ) + "&& ( entry.ColumnValue == intersectionTableEntry.LeftColumnValue || entry.ColumnValue == intersectionTableEntry.RightColumnValue ) );" );
+            sw.WriteLine( "".PadLeft( sc.CurrentIndentationAmount ) + "&& ( ( entry.ColumnName == intersectionTableEntry.LeftColumnName && entry.ColumnValue == intersectionTableEntry.LeftColumnValue )" );
+            sw.WriteLine( "".PadLeft( sc.CurrentIndentationAmount ) + "|| ( entry.ColumnName == intersectionTableEntry.RightColumnName && entry.ColumnValue == intersectionTableEntry.RightColumnValue ) ) );" );
             sc.DecreaseTab();
             sw.WriteLine( "".PadLeft( sc.CurrentIndentationAmount ) + "}" );
             sw.WriteLine();
@@ -692,15 +691,11 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
             sw.WriteLine( "".PadLeft( sc.CurrentIndentationAmount ) + "}" );
             sw.WriteLine();
 
-            // Looks up the removal records for the current context key.
+            // Discards the removal records for the current context key.
             sw.WriteLine( "".PadLeft( sc.CurrentIndentationAmount ) + "private static void FlushDeletedIntersectionTableEntries() {" );
             sc.IncreaseTab();
             sw.WriteLine( "".PadLeft( sc.CurrentIndentationAmount ) + "ConcurrentBag<DeletedIntersectionTableEntry> threadSafeCollection;" );
-            sw.WriteLine( "".PadLeft( sc.CurrentIndentationAmount ) + "if( DeletedIntersectionTableEntries.TryGetValue( GetContextKey(), out threadSafeCollection ) ) {" );
-            sc.IncreaseTab();
-            sw.WriteLine( "".PadLeft( sc.CurrentIndentationAmount ) + "threadSafeCollection = new ConcurrentBag<DeletedIntersectionTableEntry>();" );
-            sc.DecreaseTab();
-            sw.WriteLine( "".PadLeft( sc.CurrentIndentationAmount ) + "}" );
+            sw.WriteLine( "".PadLeft( sc.CurrentIndentationAmount ) + "DeletedIntersectionTableEntries.TryRemove( GetContextKey(), out threadSafeCollection );" );
             sc.DecreaseTab();
             sw.WriteLine( "".PadLeft( sc.CurrentIndentationAmount ) + "}" );
             sw.WriteLine();
