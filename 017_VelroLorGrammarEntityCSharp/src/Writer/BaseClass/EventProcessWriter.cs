@@ -746,7 +746,7 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
 			Blank();
 			Line( "public override bool Equals( ALDENOREntity other ) {" );
 			Indent();
-			Line( "return Equals( ( EventProcess ) other );" );
+			Line( "return Equals( other as EventProcess );" );
 			Outdent();
 			Line( "}" );
 			Blank();
@@ -755,8 +755,8 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
 			Line( "public bool Equals( EventProcess otherEventProcess ) {" );
 			Indent();
 			Line( "return ReferenceEquals( this, otherEventProcess ) ||" );
-			Line( "Id == otherEventProcess.Id ||" );
-			Line( "ObjectId == otherEventProcess.ObjectId;" );
+			Line( "!ReferenceEquals( otherEventProcess, null ) && ( Id == otherEventProcess.Id ||" );
+			Line( "ObjectId == otherEventProcess.ObjectId );" );
 			Outdent();
 			Line( "}" );
 			Blank();
