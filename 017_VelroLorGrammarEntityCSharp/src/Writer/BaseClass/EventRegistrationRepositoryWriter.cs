@@ -49,6 +49,8 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
       currentSourceCodeContext.IncreaseTab();
       sourceCode.WriteLine( "".PadLeft( currentSourceCodeContext.CurrentIndentationAmount ) + "var previousRepositoryStatus = RepositoryStatus.QueriesAllowed;" );
       sourceCode.WriteLine( "".PadLeft( currentSourceCodeContext.CurrentIndentationAmount ) + "RepositoryStatus.SetToQueriesNotAllowed();" );
+      sourceCode.WriteLine( "".PadLeft( currentSourceCodeContext.CurrentIndentationAmount ) + "try {" );
+      currentSourceCodeContext.IncreaseTab();
       sourceCode.WriteLine( "".PadLeft( currentSourceCodeContext.CurrentIndentationAmount ) + "var eventRegistration = DbContextManager.GetThreadSafeContext().EventRegistration.Include( \"ScheduledEventRegistrations\" ).Single( targetEventRegistration => targetEventRegistration.EventRegistrationId == eventRegistrationId );" );
       sourceCode.WriteLine( "".PadLeft( currentSourceCodeContext.CurrentIndentationAmount ) + "var scheduledEventRegistrations = new List<EventRegistration>().AsQueryable();" );
       sourceCode.WriteLine( "".PadLeft( currentSourceCodeContext.CurrentIndentationAmount ) + "if ( eventRegistration.ScheduledEventRegistrations != null ) {" );
@@ -56,8 +58,14 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
       sourceCode.WriteLine( "".PadLeft( currentSourceCodeContext.CurrentIndentationAmount ) + "scheduledEventRegistrations = eventRegistration.ScheduledEventRegistrations.AsQueryable();" );
       currentSourceCodeContext.DecreaseTab();
       sourceCode.WriteLine( "".PadLeft( currentSourceCodeContext.CurrentIndentationAmount ) + "}" );
-      sourceCode.WriteLine( "".PadLeft( currentSourceCodeContext.CurrentIndentationAmount ) + "RepositoryStatus.QueriesAllowed = previousRepositoryStatus;" );
       sourceCode.WriteLine( "".PadLeft( currentSourceCodeContext.CurrentIndentationAmount ) + "return scheduledEventRegistrations;" );
+      currentSourceCodeContext.DecreaseTab();
+      sourceCode.WriteLine( "".PadLeft( currentSourceCodeContext.CurrentIndentationAmount ) + "}" );
+      sourceCode.WriteLine( "".PadLeft( currentSourceCodeContext.CurrentIndentationAmount ) + "finally {" );
+      currentSourceCodeContext.IncreaseTab();
+      sourceCode.WriteLine( "".PadLeft( currentSourceCodeContext.CurrentIndentationAmount ) + "RepositoryStatus.QueriesAllowed = previousRepositoryStatus;" );
+      currentSourceCodeContext.DecreaseTab();
+      sourceCode.WriteLine( "".PadLeft( currentSourceCodeContext.CurrentIndentationAmount ) + "}" );
       currentSourceCodeContext.DecreaseTab();
       sourceCode.WriteLine( "".PadLeft( currentSourceCodeContext.CurrentIndentationAmount ) + "}" );
       sourceCode.WriteLine();
@@ -65,7 +73,7 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
       currentSourceCodeContext.IncreaseTab();
       sourceCode.WriteLine( "".PadLeft( currentSourceCodeContext.CurrentIndentationAmount ) + "var insertStatement = \"BEGIN TRANSACTION \\r\\nINSERT INTO EventRegistration ( EffectiveDate, ExecutedDate, AddedTime, IsComplete, AddedByUserId, ExecutionStartTime, ExecutedByUserId, EventProcessId, ReversedEventRegistrationId, InputsXml )\";" );
       sourceCode.WriteLine( "".PadLeft( currentSourceCodeContext.CurrentIndentationAmount ) + "insertStatement = string.Format( \"{0} OUTPUT INSERTED.*\", insertStatement );" );
-      sourceCode.WriteLine( "".PadLeft( currentSourceCodeContext.CurrentIndentationAmount ) + "insertStatement = string.Format( \"{0} VALUES( '{1}', '{2}', '{3}', {4}\", insertStatement, eventRegistration.EffectiveDate.ToString( \"yyyy-MM-dd HH:mm:ss.fff\", CultureInfo.InvariantCulture ), eventRegistration.ExecutedDate.GetValueOrDefault().ToString( \"yyyy-MM-dd HH:mm:ss.fff\", CultureInfo.InvariantCulture ), DateTime.Now.ToString( \"yyyy-MM-dd HH:mm:ss.fff\", CultureInfo.InvariantCulture ), 0 );" );
+      sourceCode.WriteLine( "".PadLeft( currentSourceCodeContext.CurrentIndentationAmount ) + "insertStatement = string.Format( \"{0} VALUES( '{1}', {2}, '{3}', {4}\", insertStatement, eventRegistration.EffectiveDate.ToString( \"yyyy-MM-dd HH:mm:ss.fff\", CultureInfo.InvariantCulture ), eventRegistration.ExecutedDate == null ? \"null\" : \"'\" + eventRegistration.ExecutedDate.GetValueOrDefault().ToString( \"yyyy-MM-dd HH:mm:ss.fff\", CultureInfo.InvariantCulture ) + \"'\", DateTime.Now.ToString( \"yyyy-MM-dd HH:mm:ss.fff\", CultureInfo.InvariantCulture ), 0 );" );
       sourceCode.WriteLine();
       sourceCode.WriteLine( "".PadLeft( currentSourceCodeContext.CurrentIndentationAmount ) + "if ( eventRegistration.AddedByUserId == null ) {" );
       currentSourceCodeContext.IncreaseTab();
