@@ -521,12 +521,11 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
             baseModelWriterContext.DecreaseTab();
             output.WriteLine( "".PadLeft( baseModelWriterContext.CurrentIndentationAmount ) + "}" );
             output.WriteLine();
-            // This lookup is gated on this row's own id and filters on
-            // ReversedEventRegistrationId. The audit check above, however, tests
-            // ResetToPendingEventRegistrationId.
-            output.WriteLine( "".PadLeft( baseModelWriterContext.CurrentIndentationAmount ) + "if ( EventRegistrationId != 0 && _resetToPendingEventRegistration == null && RepositoryStatus.QueriesAllowed ) {" );
+            // This lookup loads the registration named by ResetToPendingEventRegistrationId, the
+            // same id tested by the audit check above.
+            output.WriteLine( "".PadLeft( baseModelWriterContext.CurrentIndentationAmount ) + "if ( ResetToPendingEventRegistrationId.GetValueOrDefault() != 0 && _resetToPendingEventRegistration == null && RepositoryStatus.QueriesAllowed ) {" );
             baseModelWriterContext.IncreaseTab();
-            output.WriteLine( "".PadLeft( baseModelWriterContext.CurrentIndentationAmount ) + "_resetToPendingEventRegistration = QueryAll().FirstOrDefault( resettingEventRegistration => resettingEventRegistration.ReversedEventRegistrationId == EventRegistrationId );" );
+            output.WriteLine( "".PadLeft( baseModelWriterContext.CurrentIndentationAmount ) + "_resetToPendingEventRegistration = Load( ResetToPendingEventRegistrationId.GetValueOrDefault() );" );
             baseModelWriterContext.DecreaseTab();
             output.WriteLine( "".PadLeft( baseModelWriterContext.CurrentIndentationAmount ) + "}" );
             output.WriteLine( "".PadLeft( baseModelWriterContext.CurrentIndentationAmount ) + "return _resetToPendingEventRegistration;" );
