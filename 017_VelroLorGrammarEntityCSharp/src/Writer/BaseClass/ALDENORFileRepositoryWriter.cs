@@ -360,7 +360,7 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
 			writer.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "if ( isInWebContext && ContextHelper.HttpContext.Session != null ) {" );
 			context.IncreaseTab();
 			writer.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "// Use the http SessionID if we are operating in a stateful web context" );
-			writer.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "_contextKey = ContextHelper.HttpContext.Session.Id;" );
+			writer.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "return ContextHelper.HttpContext.Session.Id;" );
 			context.DecreaseTab();
 			writer.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "}" );
 			writer.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "else {" );

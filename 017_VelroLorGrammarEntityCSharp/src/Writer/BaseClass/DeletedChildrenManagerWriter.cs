@@ -176,7 +176,7 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
             outputStream.WriteLine("".PadLeft(localCodeContext.CurrentIndentationAmount) + "if( isInWebContext && ContextHelper.HttpContext.Session != null ) {");
 			localCodeContext.IncreaseTab();
             outputStream.WriteLine("".PadLeft(localCodeContext.CurrentIndentationAmount) + "// Use the http SessionID if we are operating in a stateful web context");
-            outputStream.WriteLine("".PadLeft(localCodeContext.CurrentIndentationAmount) + "_contextKey = ContextHelper.HttpContext.Session.Id;");
+            outputStream.WriteLine("".PadLeft(localCodeContext.CurrentIndentationAmount) + "return ContextHelper.HttpContext.Session.Id;");
 			localCodeContext.DecreaseTab();
             outputStream.WriteLine("".PadLeft(localCodeContext.CurrentIndentationAmount) + "}");
             outputStream.WriteLine("".PadLeft(localCodeContext.CurrentIndentationAmount) + "else {");

@@ -661,7 +661,7 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
             sw.WriteLine( "".PadLeft( sc.CurrentIndentationAmount ) + "// Use the http SessionID if we are operating in a stateful web context" );
             // Keying by session id lets all requests of one session share the same removal
             // records.
-            sw.WriteLine( "".PadLeft( sc.CurrentIndentationAmount ) + "_contextKey = ContextHelper.HttpContext.Session.Id;" );
+            sw.WriteLine( "".PadLeft( sc.CurrentIndentationAmount ) + "return ContextHelper.HttpContext.Session.Id;" );
             sc.DecreaseTab();
             sw.WriteLine( "".PadLeft( sc.CurrentIndentationAmount ) + "}" );
             sw.WriteLine( "".PadLeft( sc.CurrentIndentationAmount ) + "else {" );

@@ -248,9 +248,9 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass
             file.WriteLine( string.Empty.PadLeft( baseSourceCodeContext.CurrentIndentationAmount ) + "if ( isInWebContext && ContextHelper.HttpContext.Session != null ) {" );
             baseSourceCodeContext.IncreaseTab();
             file.WriteLine( string.Empty.PadLeft( baseSourceCodeContext.CurrentIndentationAmount ) + "// Use the http SessionID if we are operating in a stateful web context" );
-            // The session id is written into the thread's field. A later non-web call on the same
-            // thread keeps using it, because the field is no longer empty.
-            file.WriteLine( string.Empty.PadLeft( baseSourceCodeContext.CurrentIndentationAmount ) + "_contextKey = ContextHelper.HttpContext.Session.Id;" );
+            // The session id is returned without being written into the thread's field, so a
+            // later non-web call on the same thread does not pick it up.
+            file.WriteLine( string.Empty.PadLeft( baseSourceCodeContext.CurrentIndentationAmount ) + "return ContextHelper.HttpContext.Session.Id;" );
             baseSourceCodeContext.DecreaseTab();
             file.WriteLine( string.Empty.PadLeft( baseSourceCodeContext.CurrentIndentationAmount ) + "}" );
             file.WriteLine( string.Empty.PadLeft( baseSourceCodeContext.CurrentIndentationAmount ) + "else {" );

@@ -524,7 +524,7 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
       stringWriter.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "if ( isInWebContext && ContextHelper.HttpContext.Session != null ) {" );
       context.IncreaseTab();
       stringWriter.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "// Use the http SessionID if we are operating in a stateful web context" );
-      stringWriter.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "_contextKey = ContextHelper.HttpContext.Session.Id;" );
+      stringWriter.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "return ContextHelper.HttpContext.Session.Id;" );
       context.DecreaseTab();
       stringWriter.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "}" );
       stringWriter.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "else {" );
