@@ -243,10 +243,9 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
             contents.WriteLine();
             contents.WriteLine( "".PadLeft( tempContext.CurrentIndentationAmount ) + "public override int GetHashCode() {" );
             tempContext.IncreaseTab();
-            // Mixes in RawDecimal, which Equals ignores. Two values that are equal after rounding
-            // but differ in raw value can hash differently, so such instances may not be found in
-            // hash sets.
-            contents.WriteLine( "".PadLeft( tempContext.CurrentIndentationAmount ) + "return RoundedDecimal.GetHashCode() ^ RawDecimal.GetHashCode();" );
+            // Uses only RoundedDecimal, which Equals compares, so instances that are equal after
+            // rounding hash alike.
+            contents.WriteLine( "".PadLeft( tempContext.CurrentIndentationAmount ) + "return RoundedDecimal.GetHashCode();" );
             tempContext.DecreaseTab();
             contents.WriteLine( "".PadLeft( tempContext.CurrentIndentationAmount ) + "}" );
             contents.WriteLine();
@@ -791,10 +790,10 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
             tempContext.DecreaseTab();
             contents.WriteLine( "".PadLeft( tempContext.CurrentIndentationAmount ) + "}" );
             contents.WriteLine();
-            // Convert.ToDecimal parses with the current culture, so a text like "1,50" reads
-            // differently by locale. Non-numeric text throws FormatException, and out-of-range
+            // Convert.ToDecimal parses with the invariant culture, so the text reads the same on
+            // every locale. Non-numeric text throws FormatException, and out-of-range
             // text throws OverflowException.
-            contents.WriteLine( "".PadLeft( tempContext.CurrentIndentationAmount ) + "return new NullableCurrency( System.Convert.ToDecimal( serializedNullableCurrencyXmlNode.InnerText ) );" );
+            contents.WriteLine( "".PadLeft( tempContext.CurrentIndentationAmount ) + "return new NullableCurrency( System.Convert.ToDecimal( serializedNullableCurrencyXmlNode.InnerText, System.Globalization.CultureInfo.InvariantCulture ) );" );
             tempContext.DecreaseTab();
             contents.WriteLine( "".PadLeft( tempContext.CurrentIndentationAmount ) + "}" );
             contents.WriteLine();
