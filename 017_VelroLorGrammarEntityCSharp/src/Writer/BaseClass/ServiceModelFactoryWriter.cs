@@ -83,9 +83,9 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass
       stringWriter.WriteLine( $"{"".PadLeft( currentSourceCodeContext.CurrentIndentationAmount )}public static void FlushInitializedModels() {{" );
       currentSourceCodeContext.IncreaseTab();
 
-      // Flushing clears only the current context's inner dictionary; the outer entry for the key
-      // stays and is reused by the next CreateServiceModel.
-      stringWriter.WriteLine( $"{"".PadLeft( currentSourceCodeContext.CurrentIndentationAmount )}" + @"if ( ThreadSafeInitializedModels.TryGetValue( GetContextKey(), out var threadSafeInitializedModelsList ) ) {" );
+      // Flushing removes the current context's outer entry and clears its inner dictionary; the
+      // next CreateServiceModel adds a new entry for the key.
+      stringWriter.WriteLine( $"{"".PadLeft( currentSourceCodeContext.CurrentIndentationAmount )}" + @"if ( ThreadSafeInitializedModels.TryRemove( GetContextKey(), out var threadSafeInitializedModelsList ) ) {" );
       currentSourceCodeContext.IncreaseTab();
 
       stringWriter.WriteLine( $"{"".PadLeft( currentSourceCodeContext.CurrentIndentationAmount )}threadSafeInitializedModelsList.Clear();" );
