@@ -40,7 +40,7 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass	{
 			sourceBuilder.WriteLine("".PadLeft(context.CurrentIndentationAmount) + "public static List<ValidationResult> StoreValidationResults( List<ValidationResult> modifiedValidationResults, EventRegistration eventRegistration ) {");		//declare Method
 			context.IncreaseTab();
 			sourceBuilder.WriteLine("".PadLeft(context.CurrentIndentationAmount) + "var sqlStatement = new StringBuilder();");			//SaveValidationResults
-			sourceBuilder.WriteLine("".PadLeft(context.CurrentIndentationAmount) + "sqlStatement.AppendLine( \"BEGIN TRAN \" );");			//Opening Transaction
+			sourceBuilder.WriteLine("".PadLeft(context.CurrentIndentationAmount) + "sqlStatement.AppendLine( \"SET XACT_ABORT ON; BEGIN TRAN \" );");			//Opening Transaction
 			sourceBuilder.WriteLine("".PadLeft(context.CurrentIndentationAmount) + "sqlStatement.AppendLine( BuildDeleteValidationResultsSqlStatement( eventRegistration ) );");			//DELETE current ValidationResult records
 			sourceBuilder.WriteLine("".PadLeft(context.CurrentIndentationAmount) + "sqlStatement.AppendLine( BuildInsertValidationResultsSqlStatement( modifiedValidationResults, eventRegistration ) );");			//INSERT modified ValidationResult records
 			sourceBuilder.WriteLine("".PadLeft(context.CurrentIndentationAmount) + "sqlStatement.AppendLine( \"IF @@ERROR = 0 \" );");			//Open IF/THEN/ELSE
