@@ -261,14 +261,14 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer
 
 				if( decimalVariableDeclarationNode.VariableDataTypeQualifiedNameNode.MarkedAsOptional )
 				{
-					cSharpOutput.WriteLine( "".PadLeft( readOnlyPropertySourceCodeContext.CurrentIndentationAmount ) + ".Property( {0} => {0}.{1}.RawDecimal )",
+					cSharpOutput.WriteLine( "".PadLeft( readOnlyPropertySourceCodeContext.CurrentIndentationAmount ) + ".Property( {0}History => {0}History.{1}.RawDecimal )",
 						entityDeclarationNode.EntityQualifiedNameNode.Name.ToCamelCase(), decimalVariableDeclarationNode.VariableName );
 					cSharpOutput.WriteLine( "".PadLeft( readOnlyPropertySourceCodeContext.CurrentIndentationAmount ) + ".IsOptional()" );
 					cSharpOutput.WriteLine( "".PadLeft( readOnlyPropertySourceCodeContext.CurrentIndentationAmount ) + ".HasColumnName( \"{0}\" )", decimalVariableDeclarationNode.VariableName );
 				}
 				else
 				{
-					cSharpOutput.WriteLine( "".PadLeft( readOnlyPropertySourceCodeContext.CurrentIndentationAmount ) + ".Property( {0} => {0}.{1} )",
+					cSharpOutput.WriteLine( "".PadLeft( readOnlyPropertySourceCodeContext.CurrentIndentationAmount ) + ".Property( {0}History => {0}History.{1} )",
 						entityDeclarationNode.EntityQualifiedNameNode.Name.ToCamelCase(), decimalVariableDeclarationNode.VariableName );
 				}
 				cSharpOutput.WriteLine( "".PadLeft( readOnlyPropertySourceCodeContext.CurrentIndentationAmount ) + ".HasPrecision( 18, 10 );" );
@@ -292,7 +292,7 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer
 				entityDeclarationNode.EntityQualifiedNameNode.Name );
 				readOnlyPropertySourceCodeContext.IncreaseTab();
 
-				cSharpOutput.WriteLine( "".PadLeft( readOnlyPropertySourceCodeContext.CurrentIndentationAmount ) + ".Property( {0} => {0}.{1}.RawInteger )",
+				cSharpOutput.WriteLine( "".PadLeft( readOnlyPropertySourceCodeContext.CurrentIndentationAmount ) + ".Property( {0}History => {0}History.{1}.RawInteger )",
 					entityDeclarationNode.EntityQualifiedNameNode.Name.ToCamelCase(), nullableIntegerVariableDeclarationNode.VariableName );
 
 				cSharpOutput.WriteLine( "".PadLeft( readOnlyPropertySourceCodeContext.CurrentIndentationAmount ) + ".IsOptional()" );
@@ -317,7 +317,7 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer
 				entityDeclarationNode.EntityQualifiedNameNode.Name );
 				readOnlyPropertySourceCodeContext.IncreaseTab();
 
-				cSharpOutput.WriteLine( "".PadLeft( readOnlyPropertySourceCodeContext.CurrentIndentationAmount ) + ".Property( {0} => {0}.{1}.RawDate )",
+				cSharpOutput.WriteLine( "".PadLeft( readOnlyPropertySourceCodeContext.CurrentIndentationAmount ) + ".Property( {0}History => {0}History.{1}.RawDate )",
 					entityDeclarationNode.EntityQualifiedNameNode.Name.ToCamelCase(), nullableDateVariableDeclarationNode.VariableName );
 
 				cSharpOutput.WriteLine( "".PadLeft( readOnlyPropertySourceCodeContext.CurrentIndentationAmount ) + ".IsOptional()" );
@@ -344,7 +344,7 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer
 				entityDeclarationNode.EntityQualifiedNameNode.Name );
 				readOnlyPropertySourceCodeContext.IncreaseTab();
 
-				cSharpOutput.WriteLine( "".PadLeft( readOnlyPropertySourceCodeContext.CurrentIndentationAmount ) + ".Property( {0} => {0}.{1} )",
+				cSharpOutput.WriteLine( "".PadLeft( readOnlyPropertySourceCodeContext.CurrentIndentationAmount ) + ".Property( {0}History => {0}History.{1} )",
 					entityDeclarationNode.EntityQualifiedNameNode.Name.ToCamelCase(), variableDeclarationNode.VariableName );
 
 				cSharpOutput.WriteLine( "".PadLeft( readOnlyPropertySourceCodeContext.CurrentIndentationAmount ) + ".HasColumnType( \"datetime2\" )" );
@@ -375,14 +375,14 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer
 				// Both branches map RawDecimal; they differ only in the IsOptional call.
 				if( currencyVariableDeclarationNode.VariableDataTypeQualifiedNameNode.MarkedAsOptional )
 				{
-					cSharpOutput.WriteLine( "".PadLeft( readOnlyPropertySourceCodeContext.CurrentIndentationAmount ) + ".Property( {0} => {0}.{1}.RawDecimal )",
+					cSharpOutput.WriteLine( "".PadLeft( readOnlyPropertySourceCodeContext.CurrentIndentationAmount ) + ".Property( {0}History => {0}History.{1}.RawDecimal )",
 						entityDeclarationNode.EntityQualifiedNameNode.Name.ToCamelCase(), currencyVariableDeclarationNode.VariableName );
 
 					cSharpOutput.WriteLine( "".PadLeft( readOnlyPropertySourceCodeContext.CurrentIndentationAmount ) + ".IsOptional()" );
 				}
 				else
 				{
-					cSharpOutput.WriteLine( "".PadLeft( readOnlyPropertySourceCodeContext.CurrentIndentationAmount ) + ".Property( {0} => {0}.{1}.RawDecimal )",
+					cSharpOutput.WriteLine( "".PadLeft( readOnlyPropertySourceCodeContext.CurrentIndentationAmount ) + ".Property( {0}History => {0}History.{1}.RawDecimal )",
 						entityDeclarationNode.EntityQualifiedNameNode.Name.ToCamelCase(), currencyVariableDeclarationNode.VariableName );
 				}
 
@@ -396,7 +396,7 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer
 				entityDeclarationNode.EntityQualifiedNameNode.Name );
 				readOnlyPropertySourceCodeContext.IncreaseTab();
 
-				cSharpOutput.WriteLine( "".PadLeft( readOnlyPropertySourceCodeContext.CurrentIndentationAmount ) + ".Property( {0} => {0}.{1}.Id )",
+				cSharpOutput.WriteLine( "".PadLeft( readOnlyPropertySourceCodeContext.CurrentIndentationAmount ) + ".Property( {0}History => {0}History.{1}.Id )",
 					entityDeclarationNode.EntityQualifiedNameNode.Name.ToCamelCase(), currencyVariableDeclarationNode.VariableName );
 				cSharpOutput.WriteLine( "".PadLeft( readOnlyPropertySourceCodeContext.CurrentIndentationAmount ) + ".HasColumnName( \"{0}CurrencyDefinitionId\" );", currencyVariableDeclarationNode.VariableName );
 				readOnlyPropertySourceCodeContext.DecreaseTab();
@@ -419,7 +419,7 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer
 				entityDeclarationNode.EntityQualifiedNameNode.Name );
 				readOnlyPropertySourceCodeContext.IncreaseTab();
 
-				cSharpOutput.WriteLine( "".PadLeft( readOnlyPropertySourceCodeContext.CurrentIndentationAmount ) + ".Property( {0} => {0}.{1}.SequenceValue )",
+				cSharpOutput.WriteLine( "".PadLeft( readOnlyPropertySourceCodeContext.CurrentIndentationAmount ) + ".Property( {0}History => {0}History.{1}.SequenceValue )",
 					entityDeclarationNode.EntityQualifiedNameNode.Name.ToCamelCase(), sequenceVariableDeclrationNode.VariableName );
 
 				if( sequenceVariableDeclrationNode.VariableDataTypeQualifiedNameNode.MarkedAsOptional )
