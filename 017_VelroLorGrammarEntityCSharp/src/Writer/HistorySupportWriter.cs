@@ -192,7 +192,7 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer
 
                     currentSourceCodeContext.IncreaseTab();
 
-                    cSharpOutput.WriteLine("".PadLeft(currentSourceCodeContext.CurrentIndentationAmount) + "return {0}Repository.GetPropertyChanges( {1}, \"{2}\" );", entityDeclarationNode.EntityQualifiedNameNode.Name, entityDeclarationNode.NameOfIdProperty, variableDeclarationNode.PropertyName);
+                    cSharpOutput.WriteLine("".PadLeft(currentSourceCodeContext.CurrentIndentationAmount) + "return {0}Repository.GetPropertyChanges( {1}, \"{2}\" );", entityDeclarationNode.EntityQualifiedNameNode.Name, entityDeclarationNode.NameOfIdProperty, variableDeclarationNode.NameOfParentId.IsNotEmpty() ? variableDeclarationNode.NameOfParentId : variableDeclarationNode.PropertyName);
 
                     currentSourceCodeContext.DecreaseTab();
                 }
