@@ -735,6 +735,7 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer {
 			cSharpOutput.WriteLine( "".PadLeft( newSourceCodeContext.CurrentIndentationAmount ) + "if ( LoadedTime == null ) {" );
 			newSourceCodeContext.IncreaseTab();
 			cSharpOutput.WriteLine( "".PadLeft( newSourceCodeContext.CurrentIndentationAmount ) + "_{0}.AddRange( {1}History.Find{2}History( {3}, EventRegistration.ExecutionEndTime.GetValueOrDefault() ) );", camelCaseVariableName, entityName, listVariableName, internalNameOfIdProperty );
+			cSharpOutput.WriteLine( "".PadLeft( newSourceCodeContext.CurrentIndentationAmount ) + "return;" );
 			newSourceCodeContext.DecreaseTab();
 			cSharpOutput.WriteLine( "".PadLeft( newSourceCodeContext.CurrentIndentationAmount ) + "}" );
 			cSharpOutput.WriteLine( "".PadLeft( newSourceCodeContext.CurrentIndentationAmount ) + "_{0}.AddRange( {1}History.Find{2}History( {3}, LoadedTime.GetValueOrDefault() ) );", camelCaseVariableName, entityName, listVariableName, internalNameOfIdProperty );
