@@ -1214,6 +1214,7 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer {
       // reference, compare by Id. Once either Id is non-zero, the emitted block returns true on a
       // match and false otherwise. ObjectId is only reached when both Ids are 0, meaning neither
       // side has been stored.
+      var keyGuardOpened = true;
       if ( !entityDeclarationNode.RequiresParentId && ( !entityDeclarationNode.IsAChildEntity || DerivedEntityDetail.HasAChildEntityReference( entityDeclarationNode.EntityQualifiedNameNode.Name ) ) ) {
         cSharpOutput.WriteLine( "".PadLeft( indentedSourceCodeContext.CurrentIndentationAmount ) + "if ( Id != 0 || {0}.Id != 0 ) {{", otherEntityName );
 
@@ -1238,12 +1239,17 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer {
 
         cSharpOutput.WriteLine( "".PadLeft( indentedSourceCodeContext.CurrentIndentationAmount ) + "}" );
       }
+      else {
+        keyGuardOpened = false;
+      }
       // This "return false;" and the brace after it end the Id or parent-id guard opened above. A
       // non-zero key that does not match therefore never falls through to the ObjectId test.
-      cSharpOutput.WriteLine( "".PadLeft( indentedSourceCodeContext.CurrentIndentationAmount ) + "return false;" );
-      indentedSourceCodeContext.DecreaseTab();
+      if ( keyGuardOpened ) {
+        cSharpOutput.WriteLine( "".PadLeft( indentedSourceCodeContext.CurrentIndentationAmount ) + "return false;" );
+        indentedSourceCodeContext.DecreaseTab();
 
-      cSharpOutput.WriteLine( "".PadLeft( indentedSourceCodeContext.CurrentIndentationAmount ) + "}" );
+        cSharpOutput.WriteLine( "".PadLeft( indentedSourceCodeContext.CurrentIndentationAmount ) + "}" );
+      }
 
       cSharpOutput.WriteLine( "".PadLeft( indentedSourceCodeContext.CurrentIndentationAmount ) + "if ( ObjectId == {0}.ObjectId ) {{", otherEntityName );
 
