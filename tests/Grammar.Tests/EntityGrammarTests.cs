@@ -80,6 +80,22 @@ namespace Grammar.Tests
         }
 
         [Fact]
+        public void ReadOnlyEntitySelectsTheColumnsItsMaterializerReads()
+        {
+            using (var harness = new GrammarBuildHarness())
+            {
+                harness.WriteIl("Shop_Entity.eil",
+                    "ReadOnlyEntity Shop.Sales.GarageSummary\nStartQuery\nSELECT Address, VehicleId, Rent, RentCurrencyDefinitionId FROM Sales.Garage\nEndQuery\n" +
+                    "Text Address\nShop.Sales.Vehicle Vehicle\nCurrency Rent\nEndReadOnlyEntity\n" +
+                    "Entity Shop.Sales.Vehicle\nText Name\nEndEntity\n");
+
+                Assert.True(Run(harness));
+                var repository = harness.Output("/Repository/GarageSummaryRepository.cs");
+                Assert.Contains("\"SELECT [Address], [VehicleId], [Rent], [RentCurrencyDefinitionId]\"", repository);
+            }
+        }
+
+        [Fact]
         public void IlTextParsesToThePreparedEntityTree()
         {
             using (var harness = new GrammarBuildHarness())

@@ -164,19 +164,15 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer
             foreach ( var masterVariableDeclarationNode in readOnlyEntityDeclarationNode.ReadOnlyEntityDeclarationBodyNode
                 .MasterVariableDeclarationNodes )
             {
-                // Column names are bracketed so the outer SELECT picks each field by name from the
-                // derived table.
-                source += string.Format( " [{0}]", masterVariableDeclarationNode.VariableName );
-
-                // Compares by reference against the last node so only the final column goes
-                // without a trailing comma. With an empty field list the result is just "SELECT"
-                // followed by the FROM clause.
-                if ( ReferenceEquals( masterVariableDeclarationNode,
-                    readOnlyEntityDeclarationNode.ReadOnlyEntityDeclarationBodyNode.MasterVariableDeclarationNodes.Last() ) )
-                    continue;
-
-                source += ",";
+                // Column names are bracketed so the outer SELECT picks each column the materializer
+                // reads by name from the derived table.
+                foreach ( var columnName in GetQueryColumnNames( masterVariableDeclarationNode ) )
+                    source += string.Format( " [{0}],", columnName );
             }
+
+            // The comma after the final column is trimmed. With an empty column list the result
+            // is just "SELECT" followed by the FROM clause.
+            source = source.TrimEnd( ',' );
 
             // Closes the SELECT literal and opens the FROM literal, then leaves a trailing "+ "
             // for the first inner-query piece to attach to.
@@ -189,6 +185,35 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer
             source += "\") Results\"";
 
             return source;
+        }
+
+        private static IEnumerable<string> GetQueryColumnNames( VariableDeclarationNode variableDeclarationNode )
+        {
+            switch ( variableDeclarationNode.VariableDataTypeQualifiedNameNode.Name )
+            {
+                case "Text":
+                case "Decimal":
+                case "Integer":
+                case "Date":
+                case "Sequence":
+                case "Timestamp":
+                    return new[] { variableDeclarationNode.VariableName };
+                case "Currency":
+                    return new[]
+                    {
+                        variableDeclarationNode.VariableName,
+                        variableDeclarationNode.VariableName + "CurrencyDefinitionId"
+                    };
+                default:
+                    if ( variableDeclarationNode.IsAChildListReference ||
+                         variableDeclarationNode.IsAChildEntityReference )
+                        return new string[0];
+                    if ( variableDeclarationNode.VariableDataTypeQualifiedNameNode.MarkedAsOptional )
+                        return new[] { variableDeclarationNode.VariableName + "Id" };
+                    if ( variableDeclarationNode.IsReferenceToTheParentEntity )
+                        return new[] { variableDeclarationNode.NameOfParentId };
+                    return new[] { variableDeclarationNode.VariableName + "Id" };
+            }
         }
 
         private static string ConstructInnerQuery( string queryString )
