@@ -1179,7 +1179,7 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer
             cSharpOutput.WriteLine( "".PadLeft( newSourceCodeContext.CurrentIndentationAmount ) + "sqlText.AppendLine( \"         WHERE StatusId = (SELECT [Id] FROM VelroLorBatch.AsyncStatus WHERE Description = 'Pending')\" );" );
             // Both checks must pass. The effective date must be no later than the application's
             // system date and no later than the database server's clock.
-            cSharpOutput.WriteLine( "".PadLeft( newSourceCodeContext.CurrentIndentationAmount ) + "sqlText.AppendLine( string.Format( \"           AND EffectiveDate <= '{0:MM/dd/yyyy}'\", ( DateTime )SystemDate.DateWithoutTime ) );" );
+            cSharpOutput.WriteLine( "".PadLeft( newSourceCodeContext.CurrentIndentationAmount ) + "sqlText.AppendLine( string.Format( CultureInfo.InvariantCulture, \"           AND EffectiveDate <= '{0:MM/dd/yyyy}'\", ( DateTime )SystemDate.DateWithoutTime ) );" );
             cSharpOutput.WriteLine( "".PadLeft( newSourceCodeContext.CurrentIndentationAmount ) + "sqlText.AppendLine( \"           AND EffectiveDate <= GETDATE()\" );" );
             // ROWCOUNT is reset before commit, so later statements on the connection are not
             // limited.
