@@ -766,7 +766,7 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer
                         }
                         else
                         {
-                            WriteConvertEntityAssignment( cSharpOutput, convertOverloadSourceCodeContext, entityDeclarationNode, changeTypeVariableDeclarationNode.NewPropertyName, changeTypeVariableDeclarationNode.CSharpDataType );
+                            WriteConvertEntityAssignment( cSharpOutput, convertOverloadSourceCodeContext, entityDeclarationNode, changeTypeVariableDeclarationNode.NewPropertyName, changeTypeVariableDeclarationNode.VariableDataTypeQualifiedNameNode.Name );
                         }
                     }
                     else
