@@ -280,7 +280,7 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer
 					case "NullableInteger":
 					case "NullableDate":
 					case "Decimal":
-					case "NullabeDecimal":
+					case "NullableDecimal":
 						{
 							// An optional field reads through the nullable getter, so an optional
 							// "Integer" field emits UiParameter.GetNullableInteger and a required
@@ -479,7 +479,7 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer
 					case "NullableInteger":
 					case "NullableDate":
 					case "Decimal":
-					case "NullabeDecimal":
+					case "NullableDecimal":
 						{
 							// The optional flag, not the case label, chooses the nullable getter.
 							// An optional "Date" emits GetNullableDate.
