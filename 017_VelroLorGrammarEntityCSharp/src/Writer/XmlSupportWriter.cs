@@ -109,9 +109,9 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer {
                 cSharpOutput.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "case \"{0}\":", derivedEntityDeclarationNode.EntityQualifiedNameNode.Name );
                 context.IncreaseTab();
                 // The derived loader expects the wrapper, not the entity element, because it reads
-                // FirstChild itself. Passing ParentNode re-enters at the right level, and it only
-                // round-trips when this element is the parent's first child.
-                cSharpOutput.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "return {0}.LoadFromXmlNode( serialized{1}XmlNode.ParentNode );", derivedEntityDeclarationNode.EntityQualifiedNameNode.ModelSpecificQualifiedName, entityName );
+                // FirstChild itself. A copy of this element is placed alone in a fresh wrapper, so
+                // the derived loader reads this element wherever it sits among its siblings.
+                cSharpOutput.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "return {0}.LoadFromXmlNode( serialized{1}XmlNode.OwnerDocument.CreateElement( entityTypeName ).AppendChild( serialized{1}XmlNode.CloneNode( true ) ).ParentNode );", derivedEntityDeclarationNode.EntityQualifiedNameNode.ModelSpecificQualifiedName, entityName );
                 context.DecreaseTab();
             }
             cSharpOutput.WriteLine( "".PadLeft( context.CurrentIndentationAmount ) + "default:" );
