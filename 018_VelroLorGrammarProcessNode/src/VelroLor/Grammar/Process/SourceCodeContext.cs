@@ -97,9 +97,10 @@ namespace VelroLor.Grammar.Process
         public SourceCodeContext CreateCopy()
         {
             var result = (SourceCodeContext)Clone();
-            // This refreshes this instance, not the copy. The copy still points at the list it was
-            // given, and refreshing swaps in a new dictionary only here.
+            // Each refresh swaps in a new dictionary, so this instance and the copy both get an
+            // up-to-date list of their own, and an exclusion made on the copy stays on the copy.
             RefreshProcessNameReplacementList();
+            result.RefreshProcessNameReplacementList();
 
             // The loop context is unique to each instance
             result.LoopVariableNameSet = new HashSet<string>();
