@@ -75,6 +75,7 @@ namespace Service.Tests
         [Theory]
         [InlineData(@"C:\Build\CSharp\Web\Controllers\Orders\OrderEntryController.cs", "View Behavior", "OrderEntry")]
         [InlineData(@"C:\Build\CSharp\Web\Utility\Formatting.cs", "Web (Utility)", "Formatting")]
+        [InlineData("", "Web", "")]
         public void BuildErrorBecomesErrorMessageOfItsComponent(string file, string subCategory, string component)
         {
             var messages = new System.Collections.Generic.List<CSharpErrorMessage>();

@@ -28,7 +28,9 @@ namespace Renravel.LocalAuthorizationService.Utility
                     Library = Path.GetFileNameWithoutExtension(error.ProjectFile)
                 };
 
-                var segments = error.File.Substring(error.File.IndexOf("CSharp") + 7).Split('\\');
+                var file = error.File ?? string.Empty;
+                var start = file.IndexOf("CSharp") + 7;
+                var segments = (start <= file.Length ? file.Substring(start) : string.Empty).Split('\\');
                 var folder = segments.Length >= 2 ? segments[1] : string.Empty;
                 var folder2 = segments.Length >= 3 ? segments[2] : string.Empty;
                 var folder3 = segments.Length >= 4 ? segments[3] : string.Empty;
