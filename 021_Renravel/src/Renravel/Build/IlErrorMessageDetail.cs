@@ -75,20 +75,20 @@ namespace Renravel.Build
 
         public static IModelDefinition GetEntityModelDefinition(string filePath, int lineNumber)
         {
-            // A negative line number is clamped so at least the first line is read.
-            if (lineNumber < 0)
+            // A line number below one is clamped so at least the first line is read.
+            if (lineNumber < 1)
             {
-                lineNumber = 0;
+                lineNumber = 1;
             }
 
-            var fileLines = ReadFirstLinesFromFile(filePath, lineNumber);
+            var fileLines = ReadFirstLinesFromFile(filePath, lineNumber - 1);
             var entityName = string.Empty;
             // Scanning upward finds the nearest "Entity" declaration above the error; its last
             // dotted word is the entity name, e.g. "Entity Sales.Order" gives "Order".
             for (var i = fileLines.Length - 1; i >= 0; i--)
             {
                 var line = fileLines[i];
-                if (line.StartsWith("Entity"))
+                if (line != null && line.StartsWith("Entity"))
                 {
                     var splitLine = line.Split(' ');
                     var entityTypeFragments = splitLine[splitLine.Length - 1].Split('.');
@@ -113,7 +113,7 @@ namespace Renravel.Build
         private static string[] ReadFirstLinesFromFile(string path, int n)
         {
             // Reads lines 0 through n inclusive; past end of file ReadLine yields null, which the
-            // caller's StartsWith does not handle.
+            // caller skips.
             var lines = new string[n + 1];
             using (var reader = new StreamReader(path))
             {
