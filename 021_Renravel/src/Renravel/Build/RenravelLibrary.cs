@@ -262,10 +262,9 @@ namespace Renravel.Build
             // Copy Process CS
             else if (renravelBuild.LastGraphitBuild != null)
             {
-                // The pattern "{Name}*" matches every folder whose name starts with this library's
-                // name, so a library whose name is a prefix of another's also copies that other
-                // library's output.
-                foreach (var csharpLibraryPath in Directory.GetDirectories(renravelBuild.LastGraphitBuild.CSharpLibraryFolder, $"{this.Name}*"))
+                // The pattern matches only the folder named exactly after this library, so the
+                // output of other libraries is never copied here.
+                foreach (var csharpLibraryPath in Directory.GetDirectories(renravelBuild.LastGraphitBuild.CSharpLibraryFolder, this.Name))
                 {
                     // Copy Process
                     var libraryName = Path.GetFileName(csharpLibraryPath);
@@ -403,7 +402,7 @@ namespace Renravel.Build
             // Copy View CS
             else if (!renravelBuild.IsUnitTestBuild && renravelBuild.LastGraphitBuild != null)
             {
-                foreach (var csharpLibraryPath in Directory.GetDirectories(renravelBuild.LastGraphitBuild.CSharpLibraryFolder, $"{this.Name}*"))
+                foreach (var csharpLibraryPath in Directory.GetDirectories(renravelBuild.LastGraphitBuild.CSharpLibraryFolder, this.Name))
                 {
                     // Copy View
                     var libraryName = Path.GetFileName(csharpLibraryPath);
