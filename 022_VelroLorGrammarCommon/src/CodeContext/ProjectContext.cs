@@ -43,8 +43,8 @@ namespace VelroLor.Grammar.Common.CodeContext
         /// <param name="projectSettings">The project settings to use to create this context</param>
         public ProjectContext(IProjectSettings projectSettings)
         {
-            // With null settings, RenravelProvidedQualifiedNames stays null, and Clone would then
-            // throw.
+            // With null settings, RenravelProvidedQualifiedNames stays null, and Clone keeps it
+            // null.
             if (projectSettings != null)
             {
                 this.ProjectId = projectSettings.ProjectId;
@@ -84,7 +84,7 @@ namespace VelroLor.Grammar.Common.CodeContext
             newProjectContext.ProjectId = originalProjectContext.ProjectId;
             // Each name is cloned as well, so the copy's list and its entries are both separate
             // from the original.
-            newProjectContext.RenravelProvidedQualifiedNames = originalProjectContext.RenravelProvidedQualifiedNames.Select(name => (QualifiedName)name.Clone()).ToList();
+            newProjectContext.RenravelProvidedQualifiedNames = originalProjectContext.RenravelProvidedQualifiedNames?.Select(name => (QualifiedName)name.Clone()).ToList();
             newProjectContext.GroupName = originalProjectContext.GroupName;
             newProjectContext.ProjectName = originalProjectContext.ProjectName;
         }
