@@ -74,9 +74,9 @@ namespace VelroLor.Grammar.Common.Grammar
             // The "M" suffix allows decimal literals such as 1.5M.
             Number = TerminalFactory.CreateCSharpNumber("Number");
             Number.AddSuffix("M");
-            // The "-" prefix lets a negative number be scanned as one token, which works because
+            // Allowing a sign lets a negative number be scanned as one token, which works because
             // "-" is also in the grammar's delimiters.
-            Number.AddPrefix("-", Default);
+            Number.Options |= AllowSign;
             Number.Flags = NoAstNode;
         }
 
