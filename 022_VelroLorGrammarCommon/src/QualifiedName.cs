@@ -353,12 +353,12 @@ namespace VelroLor.Grammar.Common
         }
 
         /// <summary>
-        /// The copy is rebuilt from the name without "?", so the clone is never marked optional
-        /// even if the source was.
+        /// The copy is rebuilt from the name without "?" and takes the optional mark from the
+        /// source.
         /// </summary>
         private static QualifiedName Clone(QualifiedName qualifiedName)
         {
-            return new QualifiedName(qualifiedName.FullyQualifiedName);
+            return new QualifiedName(qualifiedName.FullyQualifiedName) { MarkedAsOptional = qualifiedName.MarkedAsOptional };
         }
 
         /// <summary>
