@@ -10,7 +10,7 @@ namespace VelroLor.Grammar.Common.Utility
         public static void Write(string outputFilePath, string outputContent)
         {
             var directory = Path.GetDirectoryName(outputFilePath);
-            if (directory != null) Directory.CreateDirectory(directory);
+            if (!string.IsNullOrEmpty(directory)) Directory.CreateDirectory(directory);
             File.WriteAllText(outputFilePath, outputContent);
         }
     }
