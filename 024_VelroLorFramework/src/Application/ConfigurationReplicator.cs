@@ -47,7 +47,7 @@ namespace VelroLor.Framework.Application
 			AppSettingNames.ForEach(ReplicateAppSetting);
 			SectionNames.ForEach(ReplicateSection);
 
-			_destinationConfigFile.Save(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
+			_destinationConfigFile.Save(DestinationConfigFilePath ?? AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
 
 			// Refreshing makes ConfigurationManager reread the saved values instead of serving
 			// cached ones.
