@@ -4,6 +4,7 @@ using System.Linq;
 using System.Xml.Linq;
 using Renravel.Common.Exception;
 using VelroLor.Framework;
+using VelroLor.Framework.CodeWriters;
 using VelroLor.Framework.DataStructures;
 using VelroLor.Framework.IO;
 using VelroLor.Framework.Text;
@@ -105,6 +106,19 @@ namespace Foundation.Tests
             Assert.Equal("CustomerId", "CustomerIdId".RemoveLast("Id"));
             Assert.Equal("a, b", "a, b, ".RemoveLast(", "));
             Assert.Equal("entity il", "entity il".From().ToText());
+        }
+
+        [Fact]
+        public void CodeWriterRemovesOnlyTheSeparatorsItsRepeatsWrote()
+        {
+            using (var writer = new CodeWriter())
+            {
+                writer.BeginIndent(2);
+                writer.WriteSeparatedItems("{0}", new System.IConvertible[] { "a", "b" }, ", ", true, CodeWriter.SeparatorPosition.Before);
+                writer.WriteSeparatedItems("{0}", new System.IConvertible[0], ", ", false);
+
+                Assert.Equal("  a" + System.Environment.NewLine + "  , b" + System.Environment.NewLine, writer.ToString());
+            }
         }
     }
 }

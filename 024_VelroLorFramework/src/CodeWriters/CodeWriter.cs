@@ -220,12 +220,12 @@ namespace VelroLor.Framework.CodeWriters
 			{
 				_separatorStack = new Stack<Separator>();
 			}
-			var obj = new Separator { Text = separator, Position = position };
+			var obj = new Separator { Text = separator, Position = position, Index = Length };
 			if(position == SeparatorPosition.Before)
 			{
-				// Records where the repeated block starts, so EndRepeat can remove the separator
-				// written before the first item.
-				obj.Index = Length;
+				// Records where the first separator will be written, so EndRepeat can remove the
+				// separator written before the first item.
+				obj.Index = _writingLine ? Length : Length + (LeadingText + IndentSpace).Length;
 			}            
 			_separatorStack.Push(obj);
 		}
@@ -244,14 +244,17 @@ namespace VelroLor.Framework.CodeWriters
 					// After: only the last separator is removed. If the text no longer ends with
 					// it, for example because a line break followed, the last occurrence is
 					// removed instead: "a,\r\nb,\r\n" becomes "a,\r\nb\r\n".
-					if(text.EndsWith(separator.Text))
+					if(text.EndsWith(separator.Text) && builder.Length - separator.Text.Length >= separator.Index)
 					{
 						builder.Remove(builder.Length - separator.Text.Length, separator.Text.Length);
 					}
 					else
 					{
 						var startIdx = text.LastIndexOf(separator.Text, StringComparison.Ordinal);
-						builder.Remove(startIdx, separator.Text.Length);
+						if(startIdx >= separator.Index)
+						{
+							builder.Remove(startIdx, separator.Text.Length);
+						}
 					}
 					break;
 			}			
