@@ -56,10 +56,9 @@ namespace VelroLor.Framework.DataStructures
 
         public static System.Drawing.Image ToImage(this byte[] array)
         {
-            using (MemoryStream stream = new MemoryStream(array))
-            {
-                return System.Drawing.Image.FromStream(stream);
-            }
+            // The stream must stay open for the lifetime of the image, so it is not disposed here.
+            MemoryStream stream = new MemoryStream(array);
+            return System.Drawing.Image.FromStream(stream);
         }
 
         /// <summary>
