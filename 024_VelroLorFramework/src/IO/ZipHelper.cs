@@ -8,6 +8,17 @@ namespace VelroLor.Framework.IO
     {
         public static void Zip(string sourceFolderPath, string destinationZipFilePath)
         {
+            if (!System.IO.File.Exists(destinationZipFilePath))
+            {
+                // An empty zip archive consists only of the end of central directory record.
+                byte[] emptyZip = new byte[22];
+                emptyZip[0] = 0x50;
+                emptyZip[1] = 0x4B;
+                emptyZip[2] = 0x05;
+                emptyZip[3] = 0x06;
+                System.IO.File.WriteAllBytes(destinationZipFilePath, emptyZip);
+            }
+
             Execute(sourceFolderPath, destinationZipFilePath);
         }
 
