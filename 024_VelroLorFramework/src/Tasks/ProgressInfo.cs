@@ -12,7 +12,7 @@ namespace VelroLor.Framework.Tasks
         /// With Minimum 0, Maximum 200 and Current 50 this gives 25. Equal bounds give infinity or
         /// NaN.
         /// </summary>
-        public float Percentage => Convert.ToSingle(Current) / (Maximum - Minimum) * 100;
+        public float Percentage => Convert.ToSingle(Current - Minimum) / (Maximum - Minimum) * 100;
 
         internal ProgressInfo()
         { }
