@@ -107,11 +107,10 @@ namespace Renravel.Dal
         public override LibraryDco LocateLibraryContainingModelWithId(Identifier identifier)
         {
             // The file name must start with the identifier value for the search pattern to match
-            // it. The filter then keeps only names that contain the lower-cased identifier, so an
-            // identifier with upper-case letters matches only if the file name also contains its
-            // lower-case form.
+            // it. The filter then keeps only names that contain the identifier, compared
+            // case-insensitively.
             string fileName = FileSystemAccessService
-                .EnumerateFileSystemEntries(this.LocationDco.LocalProjectPath, identifier.Value + "*", true).FirstOrDefault(filePath => Path.GetFileName(filePath).Contains(identifier.Value.ToLower()));
+                .EnumerateFileSystemEntries(this.LocationDco.LocalProjectPath, identifier.Value + "*", true).FirstOrDefault(filePath => Path.GetFileName(filePath).ToLower().Contains(identifier.Value.ToLower()));
 
             if (fileName != null)
             {
