@@ -504,6 +504,8 @@ namespace Renravel.Infrastructure.Composition
         {
             try
             {
+                var checkedOut = false;
+
                 lock (this.editorSynchronizationLockObject)
                 {
                     // This is reset first so that an item that is unmanaged or already checked out
@@ -521,13 +523,18 @@ namespace Renravel.Infrastructure.Composition
                         if (this.IsLatestVersion)
                         {
                             LibraryDefinitionService.Current.CheckOut(this.EditableComponent, ProjectDefinition.Current);
-                            this.UpdateVersionControlStatus(true);
+                            checkedOut = true;
                         }
                         else
                         {
                             ConfirmationDialogService.Current.Show(ConfirmationType.Ok, "The item cannot be checked out for editing.", "It is not the latest version. Sync this project and try again.");
                         }
                     }
+                }
+
+                if (checkedOut)
+                {
+                    this.UpdateVersionControlStatus(true);
                 }
             }
             catch (Exception ex)
@@ -723,9 +730,12 @@ namespace Renravel.Infrastructure.Composition
                     }
                     catch (Exception)
                     {
-                        // The current batch is discarded on any failure, including one from
+                        // A batch opened by this call is discarded on any failure, including one from
                         // post-save processing, and the exception is rethrown.
-                        BatchChangeManagementService.Current.Discard();
+                        if (modificationBatchWasOpened)
+                        {
+                            BatchChangeManagementService.Current.Discard();
+                        }
                         throw;
                     }
                 }
