@@ -79,6 +79,7 @@ namespace Renravel.Infrastructure.Composition
                         _viewToTransparencyContainer.Remove(viewToRemove);
                         // Restores full opacity after the fade-out so the next modal added without
                         // animation is not left invisible.
+                        BeginAnimation(OpacityProperty, null);
                         Opacity = 1; // to ensure there's no opacity issue
                     };
 
