@@ -46,9 +46,9 @@ namespace Renravel.Infrastructure.Composition
 
                 if (viewModel?.RegionManager != null)
                 {
-                    // Region name built from this view's hash code; it must match the name given
-                    // when the region was registered or nothing is removed.
-                    viewModel.RegionManager.Regions.Remove("ViewBoundModalWindow" + GetHashCode());
+                    // It must match the name given when the region was registered or nothing is
+                    // removed.
+                    viewModel.RegionManager.Regions.Remove(RegionNames.ViewBoundModalWindow);
                 }
             }
             catch (Exception exception)
@@ -116,7 +116,7 @@ namespace Renravel.Infrastructure.Composition
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void OnViewLoaded()
+        public virtual void OnViewLoaded()
         {
         }
 
