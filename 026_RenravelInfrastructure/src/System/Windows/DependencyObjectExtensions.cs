@@ -126,8 +126,8 @@ namespace System.Windows {
                 for(int i = 0; i < childrenCount; i++) {
                     DependencyObject child = VisualTreeHelper.GetChild(parent, i);
                     // An element that is not TChild is searched depth-first. An element that is
-                    // TChild but has the wrong name is not searched below, so a matching
-                    // descendant under a same-typed element is missed.
+                    // TChild but has the wrong name is also searched below, so a matching
+                    // descendant under a same-typed element is found.
                     if(!(child is TChild)) {
                         foundChild = FindChildByName<TChild>(child, childName);
                         if(foundChild != null) break;
@@ -137,6 +137,8 @@ namespace System.Windows {
                             foundChild = (TChild)child;
                             break;
                         }
+                        foundChild = FindChildByName<TChild>(child, childName);
+                        if(foundChild != null) break;
                     } else {
                         foundChild = (TChild)child;
                         break;
