@@ -205,7 +205,7 @@ namespace Renravel.Utility.TeamFoundation
                                 break;
                             }
 
-                        if (valid)
+                        if (valid && !Directory.EnumerateFileSystemEntries(tracker).Any())
                         {
                             Directory.Delete(tracker);
                             _tfsServer.RaiseItemDeleted(new TfsDeletedItemEventArgs(tracker));
