@@ -414,7 +414,7 @@ namespace Renravel.Utility.TeamFoundation
                 else
                 {
                     //Combine as windows
-                    fullPath = IOPath.GetFullPath(IOPath.Combine(_rootPath, path));
+                    fullPath = IOPath.GetFullPath(IOPath.Combine(_localPath, path));
                 }
             }
             else if (path.StartsWith("$"))
