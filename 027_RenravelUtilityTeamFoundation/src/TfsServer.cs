@@ -470,10 +470,10 @@ namespace Renravel.Utility.TeamFoundation
 			{
 				if (null == tfsServer)
 				{
-					// The connection is built with interactive credentials, not
-					// managedCredentials. managedCredentials is only replaced by what the server
+					// The connection is built with managedCredentials, with interactive prompting
+					// allowed. managedCredentials is only replaced by what the server
 					// accepted after authentication succeeds.
-					var credentials = new TfsClientCredentials { AllowInteractive = true };
+					var credentials = new TfsClientCredentials(new WindowsCredential(managedCredentials)) { AllowInteractive = true };
 
 					tfsServer = new TfsConfigurationServer(server, credentials);
 					EnsureAuthenticatedToTfs();

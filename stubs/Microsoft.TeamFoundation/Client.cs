@@ -1,7 +1,7 @@
 // Stand-in for the connection classes of the Team Foundation client (Microsoft.TeamFoundation.Client and
 // Microsoft.TeamFoundation.Framework.*). A configuration server is a local folder named by a file: URI; each
-// sub-folder is a team project collection. The folder being there is what "reachable and signed in" means;
-// sign-in uses the identity of the process (ambient credentials).
+// sub-folder is a team project collection. The folder being there is what "reachable and signed in" means, and
+// the connection keeps the credentials it is given.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -18,7 +18,24 @@ namespace Microsoft.TeamFoundation.Client
 {
     public class TfsClientCredentials
     {
+        public TfsClientCredentials(WindowsCredential windowsCredential)
+        {
+            WindowsCredential = windowsCredential;
+        }
+
+        public WindowsCredential WindowsCredential { get; }
+
         public bool AllowInteractive { get; set; }
+    }
+
+    public class WindowsCredential
+    {
+        public WindowsCredential(ICredentials credentials)
+        {
+            Credentials = credentials;
+        }
+
+        public ICredentials Credentials { get; }
     }
 
     public class TfsConfigurationServer : IDisposable
@@ -27,6 +44,7 @@ namespace Microsoft.TeamFoundation.Client
         {
             Uri = uri;
             Folder = uri.IsFile ? uri.LocalPath : null;
+            Credentials = credentials.WindowsCredential.Credentials;
             CatalogNode = new CatalogNode(this, null);
         }
 
@@ -36,7 +54,7 @@ namespace Microsoft.TeamFoundation.Client
 
         public bool HasAuthenticated { get; private set; }
 
-        public ICredentials Credentials => CredentialCache.DefaultNetworkCredentials;
+        public ICredentials Credentials { get; }
 
         public CatalogNode CatalogNode { get; }
 
