@@ -47,7 +47,10 @@ namespace Renravel.Utility.TeamFoundation.Utility
         {
             foreach (WorkingFolder workingFolder in workingFolders)
             {
-                if (serverItem.StartsWith(workingFolder.ServerItem))
+                if (serverItem.StartsWith(workingFolder.ServerItem)
+                    && (serverItem.Length == workingFolder.ServerItem.Length
+                        || workingFolder.ServerItem.EndsWith("/")
+                        || serverItem[workingFolder.ServerItem.Length] == '/'))
                 {
                     string relativeServerPath = VersionControlPath.MakeRelative(serverItem, workingFolder.ServerItem);
 
