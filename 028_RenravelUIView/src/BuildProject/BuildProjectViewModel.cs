@@ -1137,9 +1137,9 @@ namespace Renravel.UI.View.BuildProject {
 						break;
 					case RenravelBuildStage.BuildingProject:
 						BuildingProjectStageState = BuildStageState.Complete;
-						// A Test build has no deployment stage, so the final stage is marked
+						// A build without the deployment stage has the final stage marked
 						// complete once the project build finishes.
-						if (BuildType == BuildType.Test) {
+						if (!IsDeploymentPerformed) {
 							CompleteStageState = BuildStageState.Complete;
 						}
 
@@ -1188,7 +1188,9 @@ namespace Renravel.UI.View.BuildProject {
 					// Adding to the collection does not change the BuildStatusText or
 					// BuildErrorStatusText bindings by itself, so they are raised by hand after
 					// every error.
-					Errors.Add(errorDetail);
+					lock (_synchRoot) {
+						Errors.Add(errorDetail);
+					}
 					OnPropertyChanged("Errors");
 					OnPropertyChanged("BuildStatusText");
 					OnPropertyChanged("BuildErrorStatusText");
