@@ -204,6 +204,7 @@ namespace Renravel.UI.View.DataTransferEditor
         protected override void SynchronizeData()
         {
             // Relies on DiagramModel from Initialize, so it must not run before Initialize.
+            DiagramModel.Connections.Clear();
             DiagramModel.Nodes.Clear();
             Nodes.Clear();
 
