@@ -584,7 +584,7 @@ namespace Renravel.UI.View.DataTransferEditor
         {
             // The editor always works on a clone, so edits do not touch the stored definition
             // until they are saved.
-            InitializeModelDefinition((IDataTransferDefinition)_modelDefinitionSource.Clone());
+            ModelDefinition = (IDataTransferDefinition)_modelDefinitionSource.Clone();
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void UpdateModelDependencies()
