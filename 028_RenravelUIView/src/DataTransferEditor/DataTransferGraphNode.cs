@@ -26,8 +26,8 @@ namespace Renravel.UI.View.DataTransferEditor
         /// </summary>
         private readonly Dictionary<IDataTransferDefinition, DataTransferGraphNode> dataTransferGraphNodes;
         /// <summary>
-        /// Null means not yet built; the getter fills it on first read and it is not rebuilt
-        /// afterwards.
+        /// Null means not yet built; the getter fills it on first read and it is rebuilt only
+        /// after the operating context changes.
         /// </summary>
         private IEnumerable<DataTransferGraphNode> inboundConnections;
         private IEnumerable<DataTransferGraphNode> outboundConnections;
@@ -77,8 +77,10 @@ namespace Renravel.UI.View.DataTransferEditor
                     return;
 
                 this.operatingContext = value;
-                // Raised so bindings re-read the connection lists, but the cached lists are not
-                // cleared, so an already built list still reflects the earlier context.
+                this.inboundConnections = null;
+                this.outboundConnections = null;
+                // Raised so bindings re-read the connection lists, which are rebuilt for the new
+                // context.
                 this.OnPropertyChanged("OutboundConnections");
                 this.OnPropertyChanged("InboundConnections");
                 this.OnPropertyChanged("OperatingContext");
