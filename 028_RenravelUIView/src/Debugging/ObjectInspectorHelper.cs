@@ -238,7 +238,7 @@ namespace Renravel.UI.View.Debugging
             {
                 // Walks up the parent chain recursively; a parent that is not a complex item
                 // resolves to null and stops the search.
-                ITypeMemberContainer parentType = GetTypeDefinitionFromTypeReference((ComplexObjectPropertyInspectorItem)(object)item.Parent);
+                ITypeMemberContainer parentType = GetTypeDefinitionFromTypeReference(((object)item.Parent) as ComplexObjectPropertyInspectorItem);
                 if (parentType != null)
                 {
                     foreach (IVariableDefinition variableDefinition in parentType.Variables)
