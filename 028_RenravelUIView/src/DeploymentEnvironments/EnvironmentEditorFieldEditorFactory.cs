@@ -99,7 +99,7 @@ namespace Renravel.UI.View.DeploymentEnvironments
                 editor.WatermarkText = $"The view element {displayField.UsedByViewElementName} may require this value.";
             }
 
-            // Path indexes the WebConfigParameters collection by parameter name, e.g.
+            // Path indexes the WebConfigParameters collection by this entry's key, e.g.
             // "WebConfigParameters[ApiKey].ParameterValue", and binds to that entry's value.
             System.Windows.Data.BindingOperations.SetBinding(
                 editor,
@@ -107,7 +107,7 @@ namespace Renravel.UI.View.DeploymentEnvironments
                 new System.Windows.Data.Binding
                 {
                     Source = viewModel,
-                    Path = new System.Windows.PropertyPath($"{DisplayFieldDataPropertyName}[{displayField.ParameterName}].{nameof(EnvironmentWebConfigParameter.ParameterValue)}")
+                    Path = new System.Windows.PropertyPath($"{DisplayFieldDataPropertyName}[{viewModel.WebConfigParameters.First(entry => entry.Value == displayField).Key}].{nameof(EnvironmentWebConfigParameter.ParameterValue)}")
                 });
         }
 

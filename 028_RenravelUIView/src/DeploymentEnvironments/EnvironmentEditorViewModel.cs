@@ -525,9 +525,10 @@ namespace Renravel.UI.View.DeploymentEnvironments
                     // from the definition.
                     var environmentWebConfigParameter = new EnvironmentWebConfigParameter(wcParameter.ParameterName, parameterValue, viewElement.DisplayName, viewElement.Id, wcParameter.IsValueRequired);
 
-                    // The dictionary is keyed by parameter name alone, so the same name from two
-                    // view elements makes Add throw ArgumentException.
-                    this.WebConfigParameters.Add(wcParameter.ParameterName, environmentWebConfigParameter);
+                    // The dictionary is keyed by parameter name. When another view element already
+                    // added the same name, the key also carries this view element's id.
+                    var parameterKey = this.WebConfigParameters.ContainsKey(wcParameter.ParameterName) ? $"{viewElement.Id}:{wcParameter.ParameterName}" : wcParameter.ParameterName;
+                    this.WebConfigParameters.Add(parameterKey, environmentWebConfigParameter);
 
                     {
                         void HandleWebConfigParameterPropertyChangedAction() => environmentWebConfigParameter.PropertyChanged += this.HandlePropertyChanged;
