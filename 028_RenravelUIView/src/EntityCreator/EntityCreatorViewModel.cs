@@ -237,6 +237,7 @@ namespace Renravel.UI.View.EntityCreator
 				this.OnPropertyChanging("EnumerationEntityDefinitions");
 				this.OnPropertyChanging("LibraryDefinition");
 				libraryDefinition = value;
+				enumerationEntityDefinitions = null;
 				this.OnPropertyChanged("NamespaceRoot");
 				this.OnPropertyChanged("CountryCodes");
 				this.OnPropertyChanged("IsLocalizationAvailable");
@@ -286,7 +287,7 @@ namespace Renravel.UI.View.EntityCreator
 			get
 			{
 				// The list is cached on first read. It is filled from the library set at that
-				// moment and is not rebuilt when the library changes.
+				// moment and is rebuilt on the next read after the library changes.
 				return enumerationEntityDefinitions
 					?? (enumerationEntityDefinitions = EntityDefinitionService.Current
 						.RetrieveDefinitions(LibraryDefinition.Context)
