@@ -623,7 +623,7 @@ namespace Renravel.UI.View.EntityEditor
                 // An override of an inherited behavior may already be open; reusing its process id
                 // reopens that editor instead of starting a second override. Entries whose target
                 // was collected or disposed are skipped.
-                var openEditor = openProcessWeakReferences.FirstOrDefault(reference => reference.IsAlive && !reference.Target.IsDisposed && reference.Target.ProcessDefinition.BaseProcessDefinition.Id == behavior.ProcessProperty.ProcessDefinition.Id);
+                var openEditor = openProcessWeakReferences.FirstOrDefault(reference => reference.IsAlive && !reference.Target.IsDisposed && reference.Target.ProcessDefinition.BaseProcessDefinition != null && reference.Target.ProcessDefinition.BaseProcessDefinition.Id == behavior.ProcessProperty.ProcessDefinition.Id);
 
                 // When no matching editor is open, processId stays null and the process editor is
                 // opened for a new process on this model.
