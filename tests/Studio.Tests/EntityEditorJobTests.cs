@@ -169,6 +169,24 @@ namespace Studio.Tests
         }
 
         [Fact]
+        public void CategoryIconEditorDeletesTheIcon()
+        {
+            using (var studio = new HeadlessStudio())
+            {
+                var library = studio.OpenProject().Libraries.Single();
+                var picked = Path.Combine(studio.Root, "icon.png");
+                File.WriteAllBytes(picked, new byte[] { 0x89, 0x50, 0x4E, 0x47 });
+                NavigationService.Current.NavigateTo<CategoryIconEditorNavigationParameters, ICategoryIconEditorViewModel>(RegionNames.HiddenRegion, new CategoryIconEditorNavigationParameters(picked, "Billing", library.Id, false, false));
+
+                // As the tag editor's OK does when an icon was picked and then deleted.
+                NavigationService.Current.NavigateTo<CategoryIconEditorNavigationParameters, ICategoryIconEditorViewModel>(RegionNames.HiddenRegion, new CategoryIconEditorNavigationParameters(picked, "Billing", library.Id, false, true));
+
+                var icon = new CategoryIcon(new Tag("Billing", TagType.Category), library.LibraryDco, false);
+                Assert.False(File.Exists(icon.PersistencePathDetails.GetPersistencePath()));
+            }
+        }
+
+        [Fact]
         public void EntityEditorAddsProcessTemplate()
         {
             using (var studio = new HeadlessStudio())

@@ -53,8 +53,8 @@ namespace Renravel.UI.View.EntityEditor
 
         /// <summary>
         /// Does all the work here. It updates an existing icon, deletes one on request, or creates
-        /// a new one. The Delete flag is only checked when the icon is not being updated and is not
-        /// pending delete.
+        /// a new one. A Delete request takes precedence over an update, but not over a pending
+        /// delete.
         /// </summary>
         public override void InitializeModel(NavigationContext navigationContext)
         {
@@ -70,9 +70,9 @@ namespace Renravel.UI.View.EntityEditor
             CategoryIcon = new CategoryIcon(tag, library, navParams.IsHover);
             var persistencePath = CategoryIcon.PersistencePathDetails.GetPersistencePath();
             // An existing file at the persistence path that differs from the chosen source file
-            // counts as an update. A pending delete is reverted first, so the icon can be checked
+            // counts as an update unless a delete is requested. A pending delete is reverted first, so the icon can be checked
             // out and saved again.
-            if (IsUpdate(persistencePath) || VersionControlStatusInfo.IsDelete)
+            if ((!navParams.Delete && IsUpdate(persistencePath)) || VersionControlStatusInfo.IsDelete)
             {
                 if (VersionControlStatusInfo.IsDelete)
                 {
