@@ -92,6 +92,8 @@ namespace Renravel.UI.View.EntityEditor
 		private void EntityDetailDiagramViewControl_DataContextChanged(object sender, 
 			DependencyPropertyChangedEventArgs e)
 		{
+			if (ViewModel == null) return;
+
 			ViewModel.ArrangeDiagramCommand =
 				new Prism.Commands.DelegateCommand(ArrangeDiagramCommand_ExecuteHandler);
 
