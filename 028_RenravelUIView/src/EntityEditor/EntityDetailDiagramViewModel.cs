@@ -182,6 +182,7 @@ namespace Renravel.UI.View.EntityEditor
 		protected override void SynchronizeData()
 		{
 			DiagramModel.Nodes.Clear();
+			DiagramModel.Connections.Clear();
 			entityNodeDictionary.Clear();
 
 			if (diagramWidth > 0 && diagramHeight > 0 && ModelDefinition != null)
