@@ -163,11 +163,6 @@ namespace Renravel.UI.View.EntityEditor
                         }
                     }
 
-                    // The value and the property id are stripped from every entry of this model
-                    // before checkout. This happens even if the checkout below leaves the editor
-                    // locked.
-                    dataEntry.DataValues.Remove(dataEntry.DataValues[property.Id]);
-                    dataEntry.RemovePropertyId(property.Id);
                 }
 
                 SourceEditor.CheckOut();
@@ -175,6 +170,14 @@ namespace Renravel.UI.View.EntityEditor
                 // published only when checkout released the lock.
                 if (!SourceEditor.IsLocked)
                 {
+                    // The value and the property id are stripped from every entry of this model
+                    // after checkout released the lock.
+                    foreach (var dataEntry in ModelDefinition.DataEntries)
+                    {
+                        dataEntry.DataValues.Remove(dataEntry.DataValues[property.Id]);
+                        dataEntry.RemovePropertyId(property.Id);
+                    }
+
                     ModelDefinition.Properties.RemoveManagedProperty(property);
 
                     SynchronizeData();
@@ -204,7 +207,8 @@ namespace Renravel.UI.View.EntityEditor
                 // display confirmation dialog only in case of data entry exists and property has value
                 if (ModelDefinition.DataEntries.IsNotEmpty() &&
                     ModelDefinition.DataEntries.Any(
-                        dataEntry => dataEntry.DataValues[definitionProperty.Id].Value != null))
+                        dataEntry => dataEntry.DataValues[definitionProperty.Id] != null &&
+                                     dataEntry.DataValues[definitionProperty.Id].Value != null))
                 {
                     ConfirmationDialogService.Current.Show(
                         ConfirmationType.YesNo,
