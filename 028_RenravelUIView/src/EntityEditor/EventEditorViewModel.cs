@@ -386,6 +386,10 @@ namespace Renravel.UI.View.EntityEditor
             {
                 this.processProperties = new ObservableCollection<ProcessEntityDefinitionProperty>();
             }
+            else
+            {
+                this.processProperties.Clear();
+            }
 
             var whitelist = new List<ProcessEntityDefinitionProperty>();
 
