@@ -352,6 +352,8 @@ namespace Renravel.UI.View.EntityEditor
         {
             // A rename is done by replacing the tag: the old one is removed and a new one with the
             // new name is added, so the tag object differs after a rename.
+            var defaultDrawingFilePath = _defaultDrawingFilePath;
+            var hoverDrawingFilePath = _hoverDrawingFilePath;
             if (Tag == null || Tag.TagName != TagName)
             {
                 if (Tag != null) Tags.Remove(Tag);
@@ -363,8 +365,8 @@ namespace Renravel.UI.View.EntityEditor
             // name.
             if (!AllowIcon) return; 
 
-            LoadIcon(_defaultDrawingFilePath, false);
-            LoadIcon(_hoverDrawingFilePath, true);
+            LoadIcon(defaultDrawingFilePath, false);
+            LoadIcon(hoverDrawingFilePath, true);
         }
         #endregion Overridden Methods
 
@@ -447,9 +449,10 @@ namespace Renravel.UI.View.EntityEditor
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void PerformBrowseDefaultIconCommand()
         {
-            // The path is overwritten even when the dialog is cancelled, and is then left null.
-            var defaultIcon = GetIcon(out _defaultDrawingFilePath);
+            // The path is kept only when an image was actually picked.
+            var defaultIcon = GetIcon(out var selectedFilePath);
             if (defaultIcon is null) return;
+            _defaultDrawingFilePath = selectedFilePath;
             DefaultIcon = defaultIcon;
             // Picking a new image cancels an earlier delete.
             _defaultIconDeleted = false;
@@ -458,8 +461,9 @@ namespace Renravel.UI.View.EntityEditor
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void PerformBrowseHoverIconCommand()
         {
-            var icon = GetIcon(out _hoverDrawingFilePath);
+            var icon = GetIcon(out var selectedFilePath);
             if (icon is null) return;
+            _hoverDrawingFilePath = selectedFilePath;
             HoverIcon = icon;
             // Like the default-icon browse, this also clears the deleted flag.
             _defaultIconDeleted = false;
