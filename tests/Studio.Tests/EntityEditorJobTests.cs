@@ -206,6 +206,21 @@ namespace Studio.Tests
         }
 
         [Fact]
+        public void EnumerationEditorSavesOnDiagramTab()
+        {
+            using (var studio = new HeadlessStudio())
+            {
+                var library = studio.OpenProject().Libraries.Single();
+                NavigationService.Current.NavigateTo<EnumerationEntityEditorNavigationParameters, IEnumerationEntityEditorViewModel>(RegionNames.PrimaryWorkSpace, new EnumerationEntityEditorNavigationParameters(library.Id) { Name = "Level", CategoryName = "Sales" });
+                var editor = Settled(studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IEnumerationEntityEditorViewModel>().Single());
+                editor.HandleTabControlOnSelectionChanged(new ModelEditorTabItem(ModelEditorTabItemType.Diagram));
+                editor.SaveCommand.Execute();
+
+                Assert.Equal("Level", EntityDefinitionService.Current.FindById(((EnumerationEntityEditorViewModel)editor).EnumerationEntityDefinition.Id).Name);
+            }
+        }
+
+        [Fact]
         public void EnumerationEditorAddsEntryAndSavesIt()
         {
             using (var studio = new HeadlessStudio())
@@ -223,6 +238,31 @@ namespace Studio.Tests
                 editor.SaveCommand.Execute();
 
                 var saved = EntityDefinitionService.Current.FindById(((EnumerationEntityEditorViewModel)editor).EnumerationEntityDefinition.Id);
+                Assert.Contains(saved.EnumerationEntries, entry => entry.DataValues[key] == "Gold");
+            }
+        }
+
+        [Fact]
+        public void EnumerationEditorKeepsEntryThroughPropertyEdit()
+        {
+            using (var studio = new HeadlessStudio())
+            {
+                var library = studio.OpenProject().Libraries.Single();
+                NavigationService.Current.NavigateTo<EnumerationEntityEditorNavigationParameters, IEnumerationEntityEditorViewModel>(RegionNames.PrimaryWorkSpace, new EnumerationEntityEditorNavigationParameters(library.Id) { Name = "Level", CategoryName = "Sales" });
+                var editor = Settled(studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IEnumerationEntityEditorViewModel>().Single());
+                var definition = ((EnumerationEntityEditorViewModel)editor).EnumerationEntityDefinition;
+                editor.HandleTabControlOnSelectionChanged(new ModelEditorTabItem(ModelEditorTabItemType.EnumerationList));
+                var entries = (EnumerationEntryListEditorViewModel)editor.RegionManager.Regions[RegionNames.EntityEditorEnumerationListTabRegion].ActiveViews.OfType<IEnumerationEntryListEditorViewModel>().Single();
+                var row = entries.EnumerationEntryViewItems.Single(item => item.IsPlaceHolder);
+                var key = row.DataValues.Keys.First();
+                row.DataValues[key] = "Gold";
+                typeof(EnumerationEntryListEditorViewModel).GetMethod("ValidatePropertyUpdate", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(entries, new object[] { row });
+                // The property editor's OK on an edit that keeps the property's name.
+                var property = definition.Properties.SimpleProperties.Single(p => p.Name == key);
+                CompositeEventBase<PropertyUpdatedEvent, PropertyUpdatedEventData>.PublishEvent(new PropertyUpdatedEventData(definition.Id, property.Clone(), property, PropertyChangeType.Edit));
+                editor.SaveCommand.Execute();
+
+                var saved = EntityDefinitionService.Current.FindById(definition.Id);
                 Assert.Contains(saved.EnumerationEntries, entry => entry.DataValues[key] == "Gold");
             }
         }

@@ -307,12 +307,14 @@ namespace Renravel.UI.View.EnumerationEntityEditor
         private void UpdateEditors()
         {
             // For the Diagram tab or any unknown tab type, GetSelectedEditorRegionName returns
-            // null, which is then used as a region key.
+            // null, and no tab editor is refreshed here.
             if (SelectedEntityEditorTabItem != null)
             {
                 var selectedEditorRegionName = GetSelectedEditorRegionName();
-                var editor = RegionManager.Regions[selectedEditorRegionName].ActiveViews.OfType<IEntityEditorComponentViewModel>()
-                                          .FirstOrDefault();
+                var editor = selectedEditorRegionName == null
+                                 ? null
+                                 : RegionManager.Regions[selectedEditorRegionName].ActiveViews.OfType<IEntityEditorComponentViewModel>()
+                                                .FirstOrDefault();
 
                 editor?.Refresh(ModelDefinition);
             }
