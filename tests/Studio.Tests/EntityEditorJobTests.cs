@@ -8,6 +8,7 @@ using MiriRa.Process;
 using MiriRa.Project;
 using MiriRa.Taxonomy;
 using MiriRa.TypeDefinition;
+using Renravel.Common.Events;
 using Renravel.Common.Identifiers;
 using Renravel.Infrastructure;
 using Renravel.Infrastructure.Navigation;

@@ -369,10 +369,9 @@ namespace Renravel.UI.View.EnumerationEntityEditor
         {
             foreach (var entry in this.EnumerationEntryViewItems)
             {
-                // A value is carried over only when the property name changed. If the name is the
-                // same, the value is reset to empty, and placeholder and empty rows always get an
-                // empty value.
-                var value = (entry.IsPlaceHolder || entry.IsEmpty || oldProperty.Name == newProperty.Name) ? string.Empty : entry.DataValues[oldProperty.Name];
+                // The value is carried over to the edited property, and placeholder and empty rows
+                // always get an empty value.
+                var value = (entry.IsPlaceHolder || entry.IsEmpty) ? string.Empty : entry.DataValues[oldProperty.Name];
 
                 // The old key is removed before the new one is added, so an edit that keeps the
                 // name does not add the same key twice.
