@@ -63,16 +63,14 @@ namespace Renravel.UI.View.EnumerationEntityEditor
         public override string ToString()
         {
             // Values are concatenated with no separator, so {"A":"ab","B":""} and
-            // {"A":"a","B":"b"} both give "ab"; IsEmpty and HasChanges compare only this joined
-            // text.
+            // {"A":"a","B":"b"} both give "ab"; IsEmpty compares only this joined text.
             return string.Join(string.Empty, DataValues.Values);
         }
 
         public bool HasChanges()
         {
-            // Moving text between properties or reordering values can go unnoticed; an added or
-            // removed key with an empty value also leaves the result unchanged.
-            return ToString() != OriginalDataValues;
+            // Compares each property name and value against the stored snapshot.
+            return SnapshotValues() != OriginalDataValues;
         }
 
         void CreatePlaceHolderValues(IDictionary<string, string> o = null)
@@ -96,7 +94,14 @@ namespace Renravel.UI.View.EnumerationEntityEditor
 
         void StoreCurrentValuesAsOriginal()
         {
-            OriginalDataValues = ToString();
+            OriginalDataValues = SnapshotValues();
+        }
+
+        private string SnapshotValues()
+        {
+            return string.Join(string.Empty, DataValues
+                .OrderBy(kv => kv.Key, System.StringComparer.Ordinal)
+                .Select(kv => kv.Key.Length + ":" + kv.Key + (kv.Value == null ? -1 : kv.Value.Length) + ":" + kv.Value));
         }
     }
 }
