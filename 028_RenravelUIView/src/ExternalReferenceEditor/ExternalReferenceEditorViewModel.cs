@@ -651,8 +651,20 @@ namespace Renravel.UI.View.ExternalReferenceEditor
         private void RefreshEditableComponent()
         {
             // The clone keeps the editor's model separate from the service's stored copy.
+            OnPropertyChanging(nameof(EditableComponent));
+            OnPropertyChanging(nameof(Title));
+            OnPropertyChanging(nameof(Name));
+            OnPropertyChanging(nameof(Namespace));
+            OnPropertyChanging(nameof(Description));
+            OnPropertyChanging(nameof(ModelDefinition));
             InternalSetModelDefinition((IExternalReferenceDefinition)m_sourceModel.Clone());
             UpdateNamespaceEditorComponents();
+            OnPropertyChanged(nameof(EditableComponent));
+            OnPropertyChanged(nameof(Title));
+            OnPropertyChanged(nameof(Name));
+            OnPropertyChanged(nameof(Namespace));
+            OnPropertyChanged(nameof(Description));
+            OnPropertyChanged(nameof(ModelDefinition));
         }
 
         private void UpdateNamespaceEditorComponents()
