@@ -436,6 +436,7 @@ namespace Renravel.UI.View.ExternalReferenceEditor.ReferenceDetailEditor
 
                   AddReferenceCommand.RaiseCanExecuteChanged();
                   DeleteReferenceCommand.RaiseCanExecuteChanged();
+                  EditReferenceCommand.RaiseCanExecuteChanged();
                });
          }
 
@@ -654,6 +655,7 @@ namespace Renravel.UI.View.ExternalReferenceEditor.ReferenceDetailEditor
 
                    AddReferenceCommand.RaiseCanExecuteChanged();
                    DeleteReferenceCommand.RaiseCanExecuteChanged();
+                   EditReferenceCommand.RaiseCanExecuteChanged();
                 });
          }
       }
@@ -690,6 +692,7 @@ namespace Renravel.UI.View.ExternalReferenceEditor.ReferenceDetailEditor
                       // must re-query their can-execute state after the swap.
                       AddReferenceCommand.RaiseCanExecuteChanged();
                       DeleteReferenceCommand.RaiseCanExecuteChanged();
+                      EditReferenceCommand.RaiseCanExecuteChanged();
                    });
             }
          }
@@ -762,9 +765,9 @@ namespace Renravel.UI.View.ExternalReferenceEditor.ReferenceDetailEditor
             Dispatcher.QueueAction(
                 () =>
                 {
-                   // Added straight to the model; the displayed list refreshes only through change
-                   // monitoring or a later SynchronizeData.
+                   // Added straight to the model; SynchronizeData then rebuilds the displayed list.
                    ModelDefinition.Dependencies.Add(dependency);
+                   SynchronizeData();
 
                    AddReferenceCommand.RaiseCanExecuteChanged();
                    DeleteReferenceCommand.RaiseCanExecuteChanged();
@@ -830,6 +833,7 @@ namespace Renravel.UI.View.ExternalReferenceEditor.ReferenceDetailEditor
 
                       AddReferenceCommand.RaiseCanExecuteChanged();
                       DeleteReferenceCommand.RaiseCanExecuteChanged();
+                      EditReferenceCommand.RaiseCanExecuteChanged();
                    });
             }
          }
