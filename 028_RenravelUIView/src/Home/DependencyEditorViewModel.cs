@@ -34,6 +34,7 @@ namespace Renravel.UI.View.Home
 				OnPropertyChanging(nameof(OperatingContext));
 				OnPropertyChanging(nameof(LibraryDefinition));
 				_libraryDefinition = value;
+				_operatingContext = null;
 				OnPropertyChanged(nameof(OperatingContext));
 				OnPropertyChanged(nameof(LibraryDefinition));
 			}
@@ -172,12 +173,19 @@ namespace Renravel.UI.View.Home
 		{
 			// A library that some locked library depends on is locked too, because removing it
 			// would break that locked dependency.
-			foreach (var consumer in AvailableDependencies.Where(library => !library.IsLocked))
+			bool changed;
+			do
 			{
-				var consumerList = new List<DependencyLibrary> { consumer };
-				var lockedLibraryDependencies = AvailableDependencies.Except(consumerList).Where(library => library.IsLocked).Select(library => library.LibraryDco);
-				consumer.IsLocked = lockedLibraryDependencies.Any(library => library.DependentUponLibraryIds.Contains(consumer.LibraryDco.Id));
+				changed = false;
+				foreach (var consumer in AvailableDependencies.Where(library => !library.IsLocked).ToList())
+				{
+					var consumerList = new List<DependencyLibrary> { consumer };
+					var lockedLibraryDependencies = AvailableDependencies.Except(consumerList).Where(library => library.IsLocked).Select(library => library.LibraryDco);
+					consumer.IsLocked = lockedLibraryDependencies.Any(library => library.DependentUponLibraryIds.Contains(consumer.LibraryDco.Id));
+					changed |= consumer.IsLocked;
+				}
 			}
+			while (changed);
 		}
 
 		private bool HasReferences(ILibraryDefinition libraryDefinition)
