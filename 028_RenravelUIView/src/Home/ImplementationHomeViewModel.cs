@@ -1410,6 +1410,15 @@ namespace Renravel.UI.View.Home
             }
 
             RefreshModelCounts();
+
+            // The add and edit states are computed from the refilled list, so they are announced
+            // again now that it holds the selected category's models.
+            OnPropertyChanged(nameof(CanAddEntities));
+            OnPropertyChanged(nameof(CanAddEnumerations));
+            OnPropertyChanged(nameof(CanAddViews));
+            OnPropertyChanged(nameof(CanAddViewElementPacks));
+            OnPropertyChanged(nameof(CanEditLocales));
+            OnPropertyChanged(nameof(CanEditResources));
         }
 
         private void RefreshModelCounts()
