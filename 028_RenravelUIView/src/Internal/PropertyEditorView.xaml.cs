@@ -8,7 +8,7 @@ namespace Renravel.UI.View.Internal
     /// </summary>
     internal abstract class PropertiesProviderPropertyEditorViewModelBase : PropertyEditorViewModel<IPropertiesProviderModelDefinition>
     {
-        private PropertiesProviderPropertyEditorViewModelBase(IPropertyEditorView view) : base(view)
+        protected PropertiesProviderPropertyEditorViewModelBase(IPropertyEditorView view) : base(view)
         {
         }
     }
