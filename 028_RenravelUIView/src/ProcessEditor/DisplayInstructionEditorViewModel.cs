@@ -218,9 +218,10 @@ namespace Renravel.UI.View.ProcessEditor
             PageInstructionNode.Action = SelectedAction == null ? null : SelectedAction.ActionName;
             PageInstructionNode.Instruction = InstructionText;
             
-            // Opacity is kept as text and parsed only here; an empty or null string stores no
-            // opacity, while any other text is parsed with the current culture's number format.
-            PageInstructionNode.Opacity = !string.IsNullOrEmpty(Opacity) ? double.Parse(Opacity) : (double?)null;
+            // Opacity is kept as text and parsed only here with the current culture's number
+            // format; an empty, null or unparseable string stores no opacity.
+            double parsedOpacity;
+            PageInstructionNode.Opacity = double.TryParse(Opacity, out parsedOpacity) ? parsedOpacity : (double?)null;
 
             // Order of the saved ids follows the order the elements were added.
             PageInstructionNode.TargetElementIds = SelectedTargetElements.Select(node => node.Id).ToList();
