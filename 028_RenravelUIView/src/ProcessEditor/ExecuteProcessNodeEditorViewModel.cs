@@ -298,10 +298,15 @@ namespace Renravel.UI.View.ProcessEditor
           return true;
         }
 
-        // A non-blank expression only passes if it parses and the model is an entity or
-        // data-transfer definition. Other model types with an expression fall through to false.
+        // A non-blank expression only passes if it parses and the model is an entity,
+        // data-transfer or state-machine definition. Other model types with an expression fall
+        // through to false.
         if (DiagramContext.ParseExpression(ModelVariableExpression) is IExpression expression)
         {
+          if (ModelDefinition.ModelType == ModelType.StateMachineDefinition)
+          {
+            return true;
+          }
           if (ModelDefinition is IEntityDefinition entityModelDefinition)
           {
             return IsInstanceExpressionValidEntity(entityModelDefinition, expression);
