@@ -406,7 +406,10 @@ namespace Renravel.UI.View.ProcessEditor
 			if (e.PropertyName == this.GetPropertyName(viewModel => viewModel.CurrentViewElementContainer))
 			{
 				// Passes a context change on to the live sub-editor.
-				pageInstructionModel.CurrentViewElementContainer = CurrentViewElementContainer;
+				if (pageInstructionModel != null)
+				{
+					pageInstructionModel.CurrentViewElementContainer = CurrentViewElementContainer;
+				}
 			}
 		}
 
