@@ -206,14 +206,14 @@ namespace Renravel.UI.View.ProcessEditor
                     return;
                 }
 
-                // A reattach that keeps the recorded target or source is treated as a move of the
-                // same connection and is not reported; the captured state is cleared so it cannot
+                // A reattach that keeps both the recorded target and source is treated as a move of
+                // the same connection and is not reported; the captured state is cleared so it cannot
                 // match a later change.
                 if (connection == _connection &&
-                    (connection.ToConnectionPoint == _oldTarget ||
+                    (connection.ToConnectionPoint == _oldTarget &&
                     connection.FromConnectionPoint == _oldSource))
                 {
-                    // the connection still has an endpoint it had before the change
+                    // the connection still has both endpoints it had before the change
                     ConnectionPendingChange();
                     return;
                 }
