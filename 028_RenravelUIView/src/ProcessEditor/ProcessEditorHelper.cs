@@ -90,7 +90,7 @@ namespace Renravel.UI.View.ProcessEditor
 					// Remember the availability after the first check for future-performance reasons.
 					mCanDetermineRenameProcess = true;
 					// Rename depends on whether a process graph is available
-					return mIsAvailability;
+					return mIsAvailability && CanSaveProcess();
 				}
 
 				// If everything else succeeded, also confirm that the process can be saved
