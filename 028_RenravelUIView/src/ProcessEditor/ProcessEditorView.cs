@@ -143,10 +143,9 @@ namespace Renravel.UI.View.ProcessEditor
                     // The start node is scrolled only by half its Y; other nodes are centred
                     // vertically. Example: bounds.Y 800, viewport Y 0 and height 400 give a shift
                     // of 400 for the start node and 600 for any other.
-                    if( node.IsStart )
+                    if( node.IsStart && this.DiagramSurface.ScrollViewer != null )
                     {
-                        // Unlike the other branch, this one does not check ScrollViewer for null
-                        // first.
+                        // Like the other branch, this one checks ScrollViewer for null first.
                         Rect viewPort = this.DiagramSurface.GetViewport();
                         Rect bounds = ( (IDiagramPositionable)node ).Bounds;
 
