@@ -296,8 +296,9 @@ namespace Renravel.UI.View.ProcessEditor
                 OnPropertyChanging(nameof(ProcessDescription));
                 OnPropertyChanging();
                 // The changing notifications are raised even when the same definition is assigned
-                // again; the changed notifications only follow a real swap.
-                if (Equals(_processDefinition, value))
+                // again; the changed notifications only follow a real swap, including a swap for a
+                // clone, which equals the definition it was cloned from.
+                if (ReferenceEquals(_processDefinition, value))
                 {
                     return;
                 }
@@ -1219,7 +1220,7 @@ namespace Renravel.UI.View.ProcessEditor
             // The owner is set before the definition is replaced because IsEditDisabledByDefault
             // and later timestamp lookups read OwnerModel.
             OwnerModel = _serialisedProcess.Owner;
-            SetProcessDefinition((IProcessDefinition) _serialisedProcess.Clone());
+            ProcessDefinition = (IProcessDefinition) _serialisedProcess.Clone();
             UpdateInputOutputVariables();
             // These commands are bound from the view; they can be null before the view has wired
             // them, so they are run only when present and executable.
