@@ -92,8 +92,8 @@ namespace Renravel.UI.View.ProcessEditor
 			node.Bounds = new Rect(location: new Point(x: bounds.X + PositionOffset.X, y: bounds.Y + PositionOffset.Y), size: new Size(width: DesiredSize.Width, height: DesiredSize.Height));
 			node.Data = text;
 			node.ZOrder = DefaultZorder;
-			// New nodes start hidden.
-			node.IsVisible = false;
+			// New nodes start visible.
+			node.IsVisible = true;
 			return node;
 		}
 	}
