@@ -561,8 +561,7 @@ namespace Renravel.UI.View.ProcessEditor {
 						return true;
 					}
 
-					intersectingNode = null;
-					return false;
+					continue;
 				}
 
 				// Between two orphans or two non-orphans, any touch or overlap of the full bounds
