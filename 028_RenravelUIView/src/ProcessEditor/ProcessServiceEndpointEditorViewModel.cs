@@ -377,8 +377,8 @@ namespace Renravel.UI.View.ProcessEditor
                 restEndpointDefinition.UriTemplate = UriTemplate;
                 // Only the variable Ids are persisted. Order follows the current
                 // HeaderInputVariables collection.
-                restEndpointDefinition.HeaderInputVariables = new RestServiceEndpointInputVariableDefinitionCollection(HeaderInputVariables.Select(x => x.Id));
-                restEndpointDefinition.QueryInputVariables = new RestServiceEndpointInputVariableDefinitionCollection(QueryInputVariables.Select(x => x.Id));
+                restEndpointDefinition.HeaderInputVariables = new RestServiceEndpointInputVariableDefinitionCollection(HeaderInputVariables.Where(x => x != null).Select(x => x.Id));
+                restEndpointDefinition.QueryInputVariables = new RestServiceEndpointInputVariableDefinitionCollection(QueryInputVariables.Where(x => x != null).Select(x => x.Id));
             }
             else ProcessDefinition.RestServiceEndpointDefinition = null;
             ChangeMonitor.Resume();
