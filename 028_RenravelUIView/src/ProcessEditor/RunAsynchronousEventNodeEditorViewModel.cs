@@ -289,8 +289,10 @@ namespace Renravel.UI.View.ProcessEditor
 
             // The existing collection is refilled rather than replaced, so bindings to
             // InputVariables keep the same instance.
+            OnPropertyChanging(nameof(AreInputVariablesAvailable));
             InputVariables.Clear();
             InputVariables.AddRange(variableList);
+            OnPropertyChanged(nameof(AreInputVariablesAvailable));
         }
 
         private void InputVariableAssignmentViewModel_PropertyChanged (object sender, PropertyChangedEventArgs e)
