@@ -495,13 +495,13 @@ namespace VelroLor.Grammar.Process.CSharp.Writer {
 						// Read-only entities always use the generic single-node loader; listType
 						// is not used on this path.
 						if ( methodContext.EntityClassification.ReadOnlyEntities.Exists( readOnlyEntity => readOnlyEntity.Name == variableType ) ) {
-							outputFile.WriteLine( string.Empty.PadLeft( methodContext.CurrentIndentationAmount ) + @"processInputCollection.Add( ""{0}"", ReadOnlyEntity.LoadFromXmlNode<{1}>( root.SelectSingleNode( ""{0}"" ) ) );", inputValue, variableType );
+							outputFile.WriteLine( string.Empty.PadLeft( methodContext.CurrentIndentationAmount ) + @"processInputCollection.Add( ""{0}"", ReadOnlyEntity.LoadFromXmlNode<{1}>( root == null ? null : root.SelectSingleNode( ""{0}"" ) ) );", inputValue, variableType );
 						}
 						else {
 							// Other types load through a static method on the type, for example
 							// Order.LoadFromXmlNode or Order.LoadListFromXmlNode for
 							// "List<Order>".
-							outputFile.WriteLine( string.Empty.PadLeft( methodContext.CurrentIndentationAmount ) + @"processInputCollection.Add( ""{0}"", {1}.Load{2}FromXmlNode( root.SelectSingleNode( ""{0}"" ) ) );", inputValue, variableType, listType );
+							outputFile.WriteLine( string.Empty.PadLeft( methodContext.CurrentIndentationAmount ) + @"processInputCollection.Add( ""{0}"", {1}.Load{2}FromXmlNode( root == null ? null : root.SelectSingleNode( ""{0}"" ) ) );", inputValue, variableType, listType );
 						}
 						break;
 				}
