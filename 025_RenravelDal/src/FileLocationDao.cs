@@ -122,8 +122,8 @@ namespace Renravel.Dal
         /// <param name="persistencePathDetailsDco"></param>
         protected void GuardAgainstEditingReferencedLibraries( PersistencePathDetailsDco persistencePathDetailsDco )
         {
-            // Guard.State fails unless the library's id is in the project's referenced library
-            // list. This is the reverse of what the message text suggests.
+            // Guard.State fails if the library's id is in the project's referenced library
+            // list, as the message says.
             Guard.State( persistencePathDetailsDco.ProjectDco.ReferencedLibraryIds.Contains( persistencePathDetailsDco.LibraryDco.Id ), "Cannot modify referenced libraries" );
         }
 
