@@ -106,8 +106,9 @@ namespace Renravel.UI.View.ProcessEditor
                 viewDefinition = value;
                 OnPropertyChanged(nameof(ViewDefinition));
                 // The list of process properties depends on the chosen screen, so it is rebuilt
-                // whenever the screen changes.
+                // whenever the screen changes and the old selection is cleared.
                 RefreshAvailableProperties();
+                SelectedProcessProperty = null;
             }
         }
         private IViewDefinition viewDefinition;
@@ -452,8 +453,10 @@ namespace Renravel.UI.View.ProcessEditor
 
             // The same collection instance is kept and refilled, so bindings to InputVariables
             // stay attached.
+            OnPropertyChanging(nameof(AreInputVariablesAvailable));
             InputVariables.Clear();
             InputVariables.AddRange(variableAssignmentData);
+            OnPropertyChanged(nameof(AreInputVariablesAvailable));
         }
 
         private void OnInputVariablePropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -518,7 +521,7 @@ namespace Renravel.UI.View.ProcessEditor
         {
             // Only fields that affect validity or the saved node re-check OK and mark the editor
             // dirty; list and expansion changes do not.
-            if (e.WasRaisedForProperty(nameof(RunEventType), nameof(EventSourceId), 
+            if (e.WasRaisedForProperty(nameof(RunEventType), nameof(EventSourceId), nameof(ViewDefinition),
                 nameof(SelectedProcessProperty), nameof(EffectiveDate), nameof(Description), 
                 nameof(UserVariable), nameof(TargetVariable)))
             {
