@@ -77,11 +77,12 @@ namespace Renravel.UI.View.ProcessEditor
 				// The list element type comes from parsing the expression, so it is recomputed on
 				// every text change. It becomes null when the text is blank, does not parse to a
 				// list type, or has a non-complex element type.
+				var previousSourceListDataType = SourceListDataType;
 				UpdateSourceListDataType();
 
-				// Only in list mode does a new list change EffectiveDataType, so only then are the
-				// value properties, criteria and sort rows reset.
-				if (IsListSource) OnDataTypeChanged();
+				// Only in list mode, and only when the element type differs, does a new list change
+				// EffectiveDataType, so only then are the value properties, criteria and sort rows reset.
+				if (IsListSource && !Equals(previousSourceListDataType, SourceListDataType)) OnDataTypeChanged();
 			}
 		}
 
@@ -208,11 +209,13 @@ namespace Renravel.UI.View.ProcessEditor
 				OnPropertyChanging(() => EffectiveDataType);
 				OnPropertyChanging(() => IsAddCriteriaAvailable);
 				OnPropertyChanging(() => IsAddSortDataAvailable);
+				OnPropertyChanging(() => LookupMemberProviderTypeDefinition);
 				OnPropertyChanging(() => SourceListDataType);
 				sourceListDataType = value;
 				OnPropertyChanged(() => EffectiveDataType);
 				OnPropertyChanged(() => IsAddCriteriaAvailable);
 				OnPropertyChanged(() => IsAddSortDataAvailable);
+				OnPropertyChanged(() => LookupMemberProviderTypeDefinition);
 				OnPropertyChanged(() => SourceListDataType);
 			}
 		}
@@ -248,11 +251,11 @@ namespace Renravel.UI.View.ProcessEditor
 		}
 
 		/// <summary>
-		/// Member lookups for criteria use only the chosen queryable type, even in list mode.
+		/// Member lookups for criteria use the effective type, which is the list element type in list mode.
 		/// </summary>
 		protected override ITypeDefinition LookupMemberProviderTypeDefinition
 		{
-			get { return SelectedDataType; }
+			get { return EffectiveDataType; }
 		}
 
 		public SelectOptionsNodeEditorViewModel(ISelectOptionsNodeEditorView view, ITypeDefinitionService typeDefinitionService)
@@ -503,7 +506,7 @@ namespace Renravel.UI.View.ProcessEditor
 			// editor dirty. The names are literal strings and must match the property names
 			// exactly.
 			if (propertyChangedEventArgs.WasRaisedForProperty("TargetVariable", "SelectedDataType", "ResultType", "MaximumResults",
-				"Description", "DisplayProperty", "ValueProperty", "SelectFieldVariable"))
+				"Description", "DisplayProperty", "ValueProperty", "SelectFieldVariable", "IsListSource", "SourceList"))
 			{
 				OkButtonCommand.RaiseCanExecuteChanged();
 				MarkDirty();
