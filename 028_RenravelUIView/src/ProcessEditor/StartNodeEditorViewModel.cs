@@ -125,6 +125,7 @@ namespace Renravel.UI.View.ProcessEditor {
                 _inAddMode = value;
                 OnPropertyChanged();
                 AddFormCommand.RaiseCanExecuteChanged();
+                AddUpdateVariableDataCommand?.RaiseCanExecuteChanged();
             }
         }
 
@@ -138,6 +139,7 @@ namespace Renravel.UI.View.ProcessEditor {
                 _inEditMode = value;
                 OnPropertyChanged();
                 AddFormCommand.RaiseCanExecuteChanged();
+                AddUpdateVariableDataCommand?.RaiseCanExecuteChanged();
             }
         }
 
@@ -155,6 +157,7 @@ namespace Renravel.UI.View.ProcessEditor {
                 OnPropertyChanged(() => IsAddEnabled);
                 OnPropertyChanged();
                 AddFormCommand.RaiseCanExecuteChanged();
+                AddUpdateVariableDataCommand?.RaiseCanExecuteChanged();
             }
         }
 
@@ -226,6 +229,7 @@ namespace Renravel.UI.View.ProcessEditor {
                 OnPropertyChanging();
                 _selectedForm = value;
                 OnPropertyChanged();
+                AddUpdateVariableDataCommand?.RaiseCanExecuteChanged();
             }
         }
 
