@@ -671,7 +671,7 @@ namespace Renravel.UI.View.ProcessEditor
                 // DisplayItem nodes that are not lists. Every other instruction offers all
                 // available elements.
                 return SelectedAction != null && SelectedInstruction != null && SelectedInstruction.InstructionName == "Colors"
-                    ? SelectedElement.NestedNodes.OfType<ViewElementDiagramNode>().Where(o => o.ViewElement.IsAny(GetViewElementBasedOnName("DisplayItem")) && !o.IsList).OfType<ViewDiagramNode>().ToList()
+                    ? SelectedElement?.NestedNodes.OfType<ViewElementDiagramNode>().Where(o => o.ViewElement.IsAny(GetViewElementBasedOnName("DisplayItem")) && !o.IsList).OfType<ViewDiagramNode>().ToList() ?? new List<ViewDiagramNode>()
                     : AllAvailableElements.ToList();
             }
         }
