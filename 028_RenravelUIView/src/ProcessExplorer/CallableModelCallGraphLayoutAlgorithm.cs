@@ -70,7 +70,7 @@ namespace Renravel.UI.View.ProcessExplorer
         // children occupy rows 0 and 1, and a child with three rows pushes the next sibling down
         // three rows.
         top += depth * verticalDelta;
-        i = Math.Max(i + 1, depth);
+        i += depth;
       }
 
       // Never returns zero, so a node without ancestors still reserves its own row.
@@ -91,7 +91,7 @@ namespace Renravel.UI.View.ProcessExplorer
         child.Bounds = new Rect(o.Bounds.Left + horizontalDelta, top, NodeWidth, NodeHeight);
         var depth = LayoutForLeft(child);
         top += depth * verticalDelta;
-        i = Math.Max(i + 1, depth);
+        i += depth;
       }
 
       return i == 0 ? 1 : i;
