@@ -29,7 +29,7 @@ namespace Renravel.UI.View.ProjectChooser
             // Views that are not active are removed immediately, and the journal is cleared so
             // back navigation cannot reach the old project.
             var primaryWorkSpaceRegion = regionManager.Regions[RegionNames.PrimaryWorkSpace];
-            foreach (var view in primaryWorkSpaceRegion.Views)
+            foreach (var view in primaryWorkSpaceRegion.Views.ToList())
             {
                 if (!primaryWorkSpaceRegion.ActiveViews.Contains(view))
                 {
