@@ -1036,6 +1036,8 @@ namespace Renravel.UI.View.ProjectEditor
                   {
                      throw;
                   }
+
+                  BatchChangeManagementService.Current.Discard();
                }
             }
             catch (Exception)
@@ -1128,10 +1130,19 @@ namespace Renravel.UI.View.ProjectEditor
 
                using (WaitCursor.StartWait())
                {
-                  // The transaction is opened before CreateProject, but failures inside
-                  // CreateProject are not covered by the try below.
+                  // The transaction is opened before CreateProject, and failures inside
+                  // CreateProject are handled separately from the try below.
                   ProjectLocationService.Current.BeginTransaction(newProjectDefinition);
-                  ProjectLocationService.Current.CreateProject(ProjectLocation, newProjectDefinition, CreateLibrary(), allImports);
+                  try
+                  {
+                     ProjectLocationService.Current.CreateProject(ProjectLocation, newProjectDefinition, CreateLibrary(), allImports);
+                  }
+                  catch (Exception)
+                  {
+                     ProjectLocationService.Current.RollbackTransaction();
+                     _isCreated = false;
+                     throw;
+                  }
                   try
                   {
                      if (ProjectType == ProjectType.Implementation)
