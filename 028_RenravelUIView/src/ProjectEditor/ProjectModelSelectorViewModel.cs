@@ -453,6 +453,17 @@ namespace Renravel.UI.View.ProjectEditor
         {
             using (WaitCursor.StartWait())
             {
+                //Determine the validity of project editing via extended entities and element packs.
+                if (ProjectEditorMode == ProjectEditorMode.Modify)
+                {
+                    ProjectEditabilityStatus status = GetProjectEditabilityStatus();
+                    if (!status.IsProjectEditable)
+                    {
+                        ConfirmationDialogService.Current.Show(ConfirmationType.Ok, status.ErrorMessage, status.ErrorDescription);
+                        return;
+                    }
+                }
+
                 try
                 {
                     // Commands are disabled before any work starts. On failure they stay disabled,
@@ -501,15 +512,6 @@ namespace Renravel.UI.View.ProjectEditor
         [MethodImpl(methodImplOptions: MethodImplOptions.NoInlining)]
         private void UpdateProject()
         {
-            //Determine the validity of project editing via extended entities and element packs.
-            ProjectEditabilityStatus status = GetProjectEditabilityStatus();
-
-            if (!status.IsProjectEditable)
-            {
-                ConfirmationDialogService.Current.Show(ConfirmationType.Ok, status.ErrorMessage, status.ErrorDescription);
-                return;
-            }
-
             var selectedEntityDefinitionsToBeTagged =
                 CategoryTags.SelectMany(selector: o => o.SelectedEntities).ToList();
 
