@@ -30,6 +30,9 @@ namespace Renravel.UI.View.ResourceEditor
     public class ResourceEditorViewModel : ViewModelBase, IResourceEditorViewModel
     {
         private bool isSaving;
+        private int updateVersion;
+        private ILibraryDefinition savingLibraryDefinition;
+        private string savingThemeName;
         private bool isCompiling;
         private SelectableTheme selectedTheme;
         private DelegateCommand addResourceCommand;
@@ -252,9 +255,9 @@ namespace Renravel.UI.View.ResourceEditor
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void UpdateResourceList()
         {
-            // isSaving guards the queued thumbnail build, so a refresh asked while one is pending
-            // is dropped rather than run twice.
-            if (this.isSaving)
+            // isSaving guards the queued thumbnail build, so a refresh asked for the same selection
+            // while one is pending is dropped rather than run twice.
+            if (this.isSaving && Equals(this.savingLibraryDefinition, this.SelectedLibraryDefinition) && string.Equals(this.savingThemeName, this.SelectedThemeName))
             {
                 return;
             }
@@ -264,17 +267,35 @@ namespace Renravel.UI.View.ResourceEditor
             this.Thumbnails.Clear();
 
             var resources = ThemeResourceService.Current.RetrieveThemeResources(this.SelectedLibraryDefinition, this.SelectedThemeName).ToList();
+            var version = ++this.updateVersion;
+            this.isSaving = false;
             if (resources.Any())
             {
                 this.isSaving = true;
+                this.savingLibraryDefinition = this.SelectedLibraryDefinition;
+                this.savingThemeName = this.SelectedThemeName;
                 // Thumbnails are built at background priority, so decoding images does not block
                 // the current binding pass.
                 this.Dispatcher.QueueAction(DispatcherPriority.Background, () =>
                 {
-                    var thumbnails = resources.Select(this.CreateThumbnail).ToList();
-                    this.Thumbnails.AddRange(thumbnails);
-                    // Reset only after the add, so the guard covers the whole queued build.
-                    this.isSaving = false;
+                    try
+                    {
+                        if (version != this.updateVersion)
+                        {
+                            return;
+                        }
+
+                        var thumbnails = resources.Select(this.CreateThumbnail).ToList();
+                        this.Thumbnails.AddRange(thumbnails);
+                    }
+                    finally
+                    {
+                        // Reset only after the add, so the guard covers the whole queued build.
+                        if (version == this.updateVersion)
+                        {
+                            this.isSaving = false;
+                        }
+                    }
                 });
             }
         }
