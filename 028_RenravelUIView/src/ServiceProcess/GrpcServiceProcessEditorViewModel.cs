@@ -1262,8 +1262,8 @@ namespace Renravel.UI.View.ServiceProcess
         private GrpcMethod DetermineSelectedMethodInformation()
         {
             // This returns null when no service information is loaded. It also returns null when
-            // the first service does not contain the method name.
-            return GrpcServiceInformation?.Services.Select(grpcService => grpcService.Methods.FirstOrDefault(method => method.Name == ModelDefinition.Method)).FirstOrDefault();
+            // no service contains the method name.
+            return GrpcServiceInformation?.Services.SelectMany(grpcService => grpcService.Methods).FirstOrDefault(method => method.Name == ModelDefinition.Method);
         }
 
         [DebuggerStepThrough]
