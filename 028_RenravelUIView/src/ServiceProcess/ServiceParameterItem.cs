@@ -167,8 +167,8 @@ namespace Renravel.UI.View.ServiceProcess
 
 		public bool CanNavigate
 		{
-			// Throws if ParameterTypeItem is null, as the first call on it is not guarded.
-			get { return ParameterTypeItem.IsParameterDataTypeDefined && !ParameterTypeItem.IsPrimitive; }
+			// False when ParameterTypeItem is null.
+			get { return ParameterTypeItem != null && ParameterTypeItem.IsParameterDataTypeDefined && !ParameterTypeItem.IsPrimitive; }
 		}
 
 		/// <summary>
