@@ -101,7 +101,7 @@ namespace Renravel.UI.View.ServiceProcess
                 // The changing notifications above fire even when the value turns out to be equal
                 // and no changed notification follows. Listeners must not count on changing and
                 // changed events arriving in pairs.
-                if (Equals(_ModelDefinition, value)) { return; }
+                if (ReferenceEquals(_ModelDefinition, value)) { return; }
 
                 _ModelDefinition = value;
 
@@ -822,7 +822,7 @@ namespace Renravel.UI.View.ServiceProcess
         {
             // The editor works on a clone, so edits do not touch the instance returned by the
             // service until they are saved.
-            SetModelDefinition(modelDefinition.Clone() as IGrpcServiceProcessDefinition);
+            ModelDefinition = modelDefinition.Clone() as IGrpcServiceProcessDefinition;
             RefreshDependentProperties();
         }
 

@@ -267,7 +267,7 @@ namespace Renravel.UI.View.ServiceProcess
 
                 // The equality check comes after the changing notices, so an unchanged assignment
                 // still raises those notices but no changed notices.
-                if (Equals(_modelDefinition, value))
+                if (ReferenceEquals(_modelDefinition, value))
                 {
                     return;
                 }
@@ -1229,7 +1229,7 @@ namespace Renravel.UI.View.ServiceProcess
 
         private void RefreshUiCollections()
         {
-            BindModelDefinition((IRestServiceProcessDefinition)((ICloneable)_sourceDefinition).Clone());
+            ModelDefinition = (IRestServiceProcessDefinition)((ICloneable)_sourceDefinition).Clone();
             PerformGeneralUiUpdatesBasedOnChanges();
         }
 

@@ -135,7 +135,7 @@ namespace Renravel.UI.View.ServiceProcess
                 OnPropertyChanging(nameof(ModelDefinition));
                 // Every wrapper property below reads through modelDefinition. Their change
                 // notifications are therefore raised together whenever the model is swapped.
-                if (Equals(modelDefinition, value)) { return; }
+                if (ReferenceEquals(modelDefinition, value)) { return; }
                 LoadModel(value);
                 OnPropertyChanged(nameof(Title));
                 OnPropertyChanged(nameof(EditableComponent));
@@ -743,7 +743,7 @@ namespace Renravel.UI.View.ServiceProcess
 
         private void RepopulateView()
         {
-            LoadModel((ISoapServiceProcessDefinition)loadedModelDefinition.Clone());
+            ModelDefinition = (ISoapServiceProcessDefinition)loadedModelDefinition.Clone();
             RefreshDataTypes();
         }
 
