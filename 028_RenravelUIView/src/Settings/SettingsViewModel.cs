@@ -2505,7 +2505,7 @@ namespace Renravel.UI.View.Settings
                 Type = Convert.ToString(SelectedIdentityType),
                 IsDefaultUser =
                     EntityDefinitionService.Current.FindByName("User", OperatingContext)
-                                                   .Id == SelectedIdentityModelIdentifierPropertyOption.Id
+                                                   .Id == SelectedIdentityModel.Id
             };
 
             return result;
