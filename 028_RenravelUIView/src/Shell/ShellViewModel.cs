@@ -899,12 +899,16 @@ namespace Renravel.UI.View.Shell
             // The setter already raises this when the flag changes. This call raises it even when
             // the flag was already set.
             OnPropertyChanged("IsNavigationEnabled");
+            // Build events arrive on the build's background thread, so the re-query is queued to
+            // the UI thread.
+            Dispatcher.QueueAction(NavigateToProjectChooserCommand.RaiseCanExecuteChanged);
         }
 
         private void HandleBuildEndEvent(BuildEventData buildEventData)
         {
             IsNavigationTemporarilyDisabled = false;
             OnPropertyChanged("IsNavigationEnabled");
+            Dispatcher.QueueAction(NavigateToProjectChooserCommand.RaiseCanExecuteChanged);
         }
 
         private bool ConfirmProtocolForExit()
