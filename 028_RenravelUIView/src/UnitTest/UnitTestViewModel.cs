@@ -723,6 +723,7 @@ namespace Renravel.UI.View.UnitTest
             }
             finally
             {
+                IsExecutingProcess = false;
                 WaitCursor.EndWait();
             }
         }
@@ -803,6 +804,8 @@ namespace Renravel.UI.View.UnitTest
         {
             ActiveTestProcessName = TestProcessDefinition.Name;
             _processResultDoc = null;
+            _testResults = new ObservableCollection<UnitTestResult>();
+            _testValidationResult = new ObservableCollection<UnitTestValidationResult>();
             IsResultAvailable = false;
             IsExecutingProcess = true;
             // Results from the previous run are removed from both tabs before the new run, so
