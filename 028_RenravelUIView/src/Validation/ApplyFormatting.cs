@@ -35,8 +35,8 @@ namespace Renravel.UI.View.Validation
                 // Clears the earlier text before the inlines are added.
                 AssociatedObject.Text = null;
                 // A leading quote makes Split return an empty first piece. That empty piece is
-                // coloured, and the toggle then makes the second piece plain.
-                bool isBold = message.StartsWith("'");
+                // plain, and the toggle then makes the second piece coloured.
+                bool isBold = false;
                 // Splitting on quotes makes the pieces alternate between plain and quoted text.
                 // For "Field 'Name' is empty", the pieces are "Field ", "Name" and " is empty",
                 // and only "Name" is coloured.
