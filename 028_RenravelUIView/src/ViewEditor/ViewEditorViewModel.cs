@@ -115,8 +115,8 @@ namespace Renravel.UI.View.ViewEditor
             set
             {
                 // Changing notifications are raised before the equality check, so an unchanged
-                // assignment sends changing events with no matching changed events. Initialisation
-                // does not clear the cached RegionDiagramModels.
+                // assignment sends changing events with no matching changed events. The cached
+                // RegionDiagramModels are cleared after initialisation.
                 OnPropertyChanging(nameof(ViewDefinition));
                 OnPropertyChanging(nameof(EditableComponent));
                 OnPropertyChanging(nameof(RegionDiagramModels));
@@ -128,8 +128,11 @@ namespace Renravel.UI.View.ViewEditor
                 }
 
                 InitializeViewDefinition(value);
+                regionDiagramModels = null;
 
                 OnPropertyChanged(nameof(ViewDefinition));
+                OnPropertyChanged(nameof(RegionDiagramModels));
+                OnPropertyChanged(nameof(AllDiagramNodes));
                 OnPropertyChanged(nameof(EditableComponent));
                 OnPropertyChanged();
             }
@@ -155,8 +158,11 @@ namespace Renravel.UI.View.ViewEditor
                 }
 
                 InitializeViewDefinition(value);
+                regionDiagramModels = null;
 
                 OnPropertyChanged(nameof(EditableComponent));
+                OnPropertyChanged(nameof(RegionDiagramModels));
+                OnPropertyChanged(nameof(AllDiagramNodes));
                 OnPropertyChanged(nameof(ModelDefinition));
                 OnPropertyChanged();
             }
