@@ -173,10 +173,13 @@ namespace Renravel.UI.View.ViewEditorCommon
                 if (behaviorParameterField != null)
                 {
                     // If no "Text" entry exists, FirstOrDefault yields a default pair and the name
-                    // comes back null, not the default value.
+                    // falls back to the default value below.
                     var behaviorParameterName = behaviorParameterField.FirstOrDefault(entry => entry.Key == "Text").Value;
 
-                    return (string) behaviorParameterName;
+                    if (behaviorParameterName != null)
+                    {
+                        return (string) behaviorParameterName;
+                    }
                 }
 
                 // If not found above then look to the defaults
