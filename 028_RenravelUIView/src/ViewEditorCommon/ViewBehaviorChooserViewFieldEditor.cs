@@ -170,9 +170,13 @@ namespace Renravel.UI.View.ViewEditorCommon
         private void NavigateToBehaviorProcess(IViewElementPropertiesEditorViewModel propertiesEditorViewModel,
             IProcessDefinition processDefinition)
         {
-            // First throws when no process property of the screen refers to the given process.
+            // Nothing happens when no process property of the screen refers to the given process.
             var processProperties = ((IViewElementContainerDefinition)propertiesEditorViewModel.ViewEditorViewModel.EditableComponent).ProcessProperties;
-            var behaviorProcessProperty = processProperties.First(processProperty => object.Equals(processProperty.ProcessDefinition, processDefinition));
+            var behaviorProcessProperty = processProperties.FirstOrDefault(processProperty => object.Equals(processProperty.ProcessDefinition, processDefinition));
+            if (behaviorProcessProperty == null)
+            {
+                return;
+            }
             propertiesEditorViewModel.ViewEditorViewModel.EditBehaviorCommand.Execute(behaviorProcessProperty);
         }
 
