@@ -3,6 +3,7 @@ namespace MiriRa.Localization
     using System;
     using System.IO;
 
+    using Newtonsoft.Json;
     using Renravel.Common;
     using Renravel.Common.Utility;
     using BoundedContext;
@@ -88,9 +89,9 @@ namespace MiriRa.Localization
         {
             try
             {
-                // Key and value are written as given; a quote inside the value is not escaped by
-                // this method.
-                this.WriteLine("{0} = \"{1}\"", translationKey, translatedValue);
+                // The value is written as a quoted string literal with quotes, backslashes and
+                // line breaks escaped.
+                this.WriteLine("{0} = {1}", translationKey, JsonConvert.ToString(translatedValue));
             }
             catch (Exception exception)
             {

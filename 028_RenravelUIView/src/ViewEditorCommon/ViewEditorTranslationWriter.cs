@@ -2,6 +2,7 @@ using System;
 using System.IO;
 
 using System.Linq;
+using System.Web;
 
 using Renravel.Common;
 using MiriRa.BoundedContext;
@@ -121,9 +122,8 @@ namespace Renravel.UI.View.ViewEditorCommon
 
                 foreach (var item in localeEntries)
                 {
-                    // Keys and values are written unescaped, so a quote or backslash in them
-                    // yields invalid JSON.
-                    var itemLine = "\"" + item.Key + "\": \"" + item.Value.Value + "\"";
+                    // Keys and values are escaped as JSON string content.
+                    var itemLine = "\"" + HttpUtility.JavaScriptStringEncode(item.Key) + "\": \"" + HttpUtility.JavaScriptStringEncode(item.Value.Value) + "\"";
 
                     // Equals, not position, finds the last entry, so a duplicate of it earlier in
                     // the list also loses its comma.
