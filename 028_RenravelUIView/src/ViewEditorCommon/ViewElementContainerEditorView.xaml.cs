@@ -228,7 +228,7 @@ namespace Renravel.UI.View.ViewEditorCommon
             Image regularImage = LivePreviewThumbnailViewbox.Child as Image;
             Image newImage = new Image()
                                  {
-                                     Source = LivePreview.ImageBuffer.Source.Clone()
+                                     Source = LivePreview.ImageBuffer.Source?.Clone()
                                  };
             RenderOptions.SetBitmapScalingMode(newImage, BitmapScalingMode.HighQuality);
 
