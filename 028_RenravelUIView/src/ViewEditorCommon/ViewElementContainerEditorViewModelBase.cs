@@ -1562,9 +1562,9 @@ namespace Renravel.UI.View.ViewEditorCommon
                         // id.
                         if (property.IsLocalImplementation == false)
                         {
-                            var identifier = this.activeEditors.FirstOrDefault(viewModel =>
-                                viewModel.Target.ProcessDefinition.Id == property.ProcessDefinition.Id)
-                                .IfNotNull(viewModel => viewModel.Target.ProcessDefinition.Id);
+                            var identifier = this.activeEditors.Select(reference => reference.Target).FirstOrDefault(viewModel =>
+                                viewModel != null && viewModel.ProcessDefinition.Id == property.ProcessDefinition.Id)
+                                .IfNotNull(viewModel => viewModel.ProcessDefinition.Id);
                             NavigationService.Current.NavigateTo<ProcessEditorNavigationParameters, IProcessEditorViewModel>(
                                 RegionNames.PrimaryWorkSpace,
                                 new ProcessEditorNavigationParameters(this.Id, identifier),
