@@ -371,6 +371,7 @@ namespace Renravel.UI.View.ViewElementCompatibilityEditor
 
       private void Initialize()
       {
+         _elementDerivedViewElements.Clear();
          InitializeContainerViewElementItems();
       }
 
@@ -531,8 +532,7 @@ namespace Renravel.UI.View.ViewElementCompatibilityEditor
       private IList<IViewElementDefinition> GetCandidateDerivedViewElements(IViewElementDefinition viewElementDefinition, IViewElementDefinition containingViewElementDefinition)
       {
          // Derived-element lists are cached per containing definition and reused for every
-         // container and property during this view model's lifetime. Definitions added after the
-         // first lookup are not picked up, because reloading does not clear the cache.
+         // container and property until the items are next rebuilt, which clears the cache.
          if (!_elementDerivedViewElements.TryGetValue(containingViewElementDefinition, out var compatibleViewElements))
          {
             // The candidates are the containing definition itself plus every definition derived
