@@ -184,6 +184,7 @@ namespace Renravel.UI.View.ViewElementEditor
         /// </summary>
         protected override void SynchronizeData()
         {
+            DiagramModel.Connections.Clear();
             DiagramModel.Nodes.Clear();
             _nodeDictionary.Clear();
             if (DiagramWidth > 0 && DiagramHeight > 0 && ModelDefinition != null)
