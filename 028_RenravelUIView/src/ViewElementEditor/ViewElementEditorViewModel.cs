@@ -664,6 +664,10 @@ namespace Renravel.UI.View.ViewElementEditor
     public void RefreshModel()
     {
       _originalViewElementDefinition = _viewElementDefinitionService.FindById(ModelDefinition.Id);
+      if (_originalViewElementDefinition == null)
+      {
+        return;
+      }
 
       ResetToOriginalSource();
       UpdateViewElementTabDisplayedData();
@@ -1100,10 +1104,10 @@ namespace Renravel.UI.View.ViewElementEditor
     private void HandleProcessBehaviorChanged(IProcessDefinition process)
     {
       var modelDefinition = process.Owner;
-      // SelectedViewEditorEditorTabItem is dereferenced here. Before a tab has been selected it is
-      // null.
+      // Before a tab has been selected SelectedViewEditorEditorTabItem is null, and nothing is
+      // refreshed.
       if (modelDefinition.ModelType != ModelDefinition.ModelType || !Equals(modelDefinition, ModelDefinition) ||
-        SelectedViewEditorEditorTabItem.TabItemType != ModelEditorTabItemType.BehaviorList)
+        SelectedViewEditorEditorTabItem?.TabItemType != ModelEditorTabItemType.BehaviorList)
         return;
 
       UpdateViewElementTabDisplayedData();
