@@ -57,12 +57,14 @@ namespace Renravel.UI.View.ViewElementEditor {
             get => this.operatingContext;
             set {
                 // A new operating context changes which definitions are visible, so listeners are
-                // told both connection lists changed. The cached lists are not cleared here.
+                // told both connection lists changed. The cached lists are cleared so they resolve again.
                 if (Equals(this.operatingContext, value)) {
                     return;
                 }
 
                 this.operatingContext = value;
+                this.inboundConnections = null;
+                this.outboundConnections = null;
                 this.OnPropertyChanged(nameof(OutboundConnections));
                 this.OnPropertyChanged(nameof(InboundConnections));
                 this.OnPropertyChanged(nameof(OperatingContext));
