@@ -270,7 +270,9 @@ namespace Renravel.UI.View.ViewEditor
         /// <inheritdoc />
         public void RefreshModel()
         {
-            viewDefinition = ViewDefinitionService.Current.FindById(ModelDefinition.Id);
+            TryRefresh();
+            OnPropertyChanged(nameof(ModelDefinition));
+            OnPropertyChanged(nameof(ViewDefinition));
         }
 
         /// <inheritdoc />

@@ -318,7 +318,9 @@ namespace Renravel.UI.View.ViewElementPackEditor
         public void RefreshModel()
         {
             //Get the element at the global level so that changes by others to the cached level are not reflected (in case the user knows they've changed).
-            _viewElementPackDefinition = ViewElementPackDefinitionService.Current.FindById(ModelDefinition.Id);
+            TryRefresh();
+            OnPropertyChanged("ModelDefinition");
+            OnPropertyChanged("ViewElementPackDefinition");
         }
         #region INavigable
 
