@@ -66,7 +66,7 @@ namespace AesCryptography
     public CryptoStream CreateDecryptingStream(Stream source)
     {
       var bitsCrossing = new byte[signature.Length];
-      source.Read(bitsCrossing, 0, signature.Length);
+      ReadFully(source, bitsCrossing);
 
       if (!bitsCrossing.SequenceEqual(signature))
       {
@@ -74,11 +74,11 @@ namespace AesCryptography
       }
 
       var iVector = new byte[16];
-      source.Read(iVector, 0, iVector.Length);
+      ReadFully(source, iVector);
       algorithm.IV = iVector;
 
       var salt = new byte[1024];
-      source.Read(salt, 0, salt.Length);
+      ReadFully(source, salt);
       algorithm.Key = DeriveKey(salt);
 
       return new CryptoStream(source, Decryptor, CryptoStreamMode.Read);
@@ -95,6 +95,21 @@ namespace AesCryptography
     private byte[] DeriveKey(byte[] salt)
     {
       return new Rfc2898DeriveBytes(password, salt).GetBytes(16);
+    }
+
+    private static void ReadFully(Stream source, byte[] buffer)
+    {
+      var offset = 0;
+      while (offset < buffer.Length)
+      {
+        var read = source.Read(buffer, offset, buffer.Length - offset);
+        if (read == 0)
+        {
+          break;
+        }
+
+        offset += read;
+      }
     }
   }
 }
