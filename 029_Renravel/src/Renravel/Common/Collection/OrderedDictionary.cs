@@ -105,7 +105,8 @@ namespace Renravel.Common.Collection
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void CopyTo(KeyValuePair<TKey, TValue>[] array, int arrayIndex)
 		{
-			((IDictionary<TKey, TValue>) this.dictionary).CopyTo(array, arrayIndex);
+			this.keys.Select(key => new KeyValuePair<TKey, TValue>(key, this.dictionary[key]))
+				.ToList().CopyTo(array, arrayIndex);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
