@@ -14,6 +14,7 @@ namespace Renravel.Common.Collection
 	{
 		private readonly IDictionary<TItem, LinkedListNode<TItem>> nodes;
 		private readonly LinkedList<TItem>                         items;
+		private readonly IEqualityComparer<TItem>                  comparer;
 
 		public bool IsReadOnly
 		{
@@ -35,7 +36,8 @@ namespace Renravel.Common.Collection
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public OrderedHashSet(IEqualityComparer<TItem> comparer)
 		{
-			// The comparer given here decides item equality for the dictionary only.
+			// The comparer given here decides item equality for the whole set.
+			this.comparer = comparer;
 			this.nodes = new Dictionary<TItem, LinkedListNode<TItem>>(comparer);
 			this.items = new LinkedList<TItem>();
 		}
@@ -170,9 +172,9 @@ namespace Renravel.Common.Collection
 		{
 			Guard.NullArgument(other, nameof(other));
 
-			// A repeated item in the other sequence toggles again. For example, other = {x, x}
-			// with x absent adds x and then removes it.
-			foreach (var item in other)
+			// A repeated item in the other sequence is counted once. For example, other = {x, x}
+			// with x absent adds x.
+			foreach (var item in new HashSet<TItem>(other, this.comparer))
 			{
 				if (this.Contains(item))
 				{
@@ -192,7 +194,7 @@ namespace Renravel.Common.Collection
 
 			// The other sequence is first turned into a HashSet so that repeated items in it do
 			// not change the result.
-			return new HashSet<TItem>(other).IsSupersetOf(this);
+			return new HashSet<TItem>(other, this.comparer).IsSupersetOf(this);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -208,7 +210,7 @@ namespace Renravel.Common.Collection
 		{
 			Guard.NullArgument(other, nameof(other));
 
-			return new HashSet<TItem>(other).IsProperSubsetOf(this);
+			return new HashSet<TItem>(other, this.comparer).IsProperSubsetOf(this);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -216,7 +218,7 @@ namespace Renravel.Common.Collection
 		{
 			Guard.NullArgument(other, nameof(other));
 
-			return new HashSet<TItem>(other).IsProperSupersetOf(this);
+			return new HashSet<TItem>(other, this.comparer).IsProperSupersetOf(this);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -238,7 +240,7 @@ namespace Renravel.Common.Collection
 		{
 			Guard.NullArgument(other, nameof(other));
 
-			var otherSet = new HashSet<TItem>(other);
+			var otherSet = new HashSet<TItem>(other, this.comparer);
 			// The comparison ignores order and duplicates in the other sequence. For example, {a,
 			// b} equals [b, a, a].
 			return otherSet.SetEquals(this);
