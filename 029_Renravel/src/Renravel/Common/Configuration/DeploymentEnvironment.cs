@@ -58,39 +58,39 @@ namespace Renravel.Common.Configuration
 
             // Each setting is cloned one by one so that edits on the clone's items do not reach
             // the original's items.
-            if (CustomSettings.IsNotEmpty())
+            if (CustomSettings != null)
             {
                 clone.CustomSettings = CustomSettings.Select(environmentSetting => environmentSetting.Clone() as DeploymentEnvironmentSetting).ToObservable();
             }
 
-            if (CorsOrigins.IsNotEmpty())
+            if (CorsOrigins != null)
             {
                 // Strings are immutable, so string.Clone returns the same instance and sharing it
                 // is harmless. It is the new collection that keeps the two origin lists apart.
                 clone.CorsOrigins = CorsOrigins.Select(origin => origin.Clone() as string).ToObservable();
             }
 
-            if (RestServiceEndpoints.IsNotEmpty())
+            if (RestServiceEndpoints != null)
             {
                 clone.RestServiceEndpoints = RestServiceEndpoints.Select(endpoint => endpoint.Clone() as ServiceEndpointSetting).ToObservable();
             }
 
-            if (SoapServiceEndpoints.IsNotEmpty())
+            if (SoapServiceEndpoints != null)
             {
                 clone.SoapServiceEndpoints = SoapServiceEndpoints.Select(endpoint => endpoint.Clone() as ServiceEndpointSetting).ToObservable();
             }
 
-            if (GrpcServiceEndpoints.IsNotEmpty())
+            if (GrpcServiceEndpoints != null)
             {
                 clone.GrpcServiceEndpoints = GrpcServiceEndpoints.Select(endpoint => endpoint.Clone() as ServiceEndpointSetting).ToObservable();
             }
 
-            if (ViewElementWebConfigParameters.IsNotEmpty())
+            if (ViewElementWebConfigParameters != null)
             {
                 clone.ViewElementWebConfigParameters = ViewElementWebConfigParameters.Select(configParameter => configParameter.Clone() as EnvironmentWebConfigParameter).ToList();
             }
 
-            if (ViewElementWebConfigMimeMaps.IsNotEmpty())
+            if (ViewElementWebConfigMimeMaps != null)
             {
                 clone.ViewElementWebConfigMimeMaps = ViewElementWebConfigMimeMaps.Select(mimeMap => mimeMap.Clone() as EnvironmentWebConfigMimeMap).ToList();
             }
