@@ -20,9 +20,13 @@ namespace Renravel.Common.Configuration
 
         public RemoteDeploymentEnvironment(Identifier identifier)
             : base(identifier)
-        {}
+        {
+            DeploymentType = DeploymentType.Remote;
+        }
 
         public RemoteDeploymentEnvironment()
-        {}
+        {
+            DeploymentType = DeploymentType.Remote;
+        }
     }
 }
