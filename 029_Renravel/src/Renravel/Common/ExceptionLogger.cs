@@ -142,7 +142,8 @@ namespace Renravel.Common
                 Clear();
 
                 // 102400 KB is passed, so the byte limit is 102400 * 1024 = 104,857,600.
-                TrimLog(LogPath, 102400);
+                lock (LogCriticalSection)
+                    TrimLog(LogPath, 102400);
                 isNewPeriod = true;
             }
 
@@ -171,9 +172,10 @@ namespace Renravel.Common
                 currentDetail.LoggerDataProvider = LoggerDataProvider;
             }
 
-            // The list is a plain List with no lock here, while the timer thread may be iterating
-            // it in a flush.
-            Exceptions.Add(currentDetail);
+            // The list is a plain List, so the add takes the lock the timer thread holds while
+            // iterating it in a flush.
+            lock (LogCriticalSection)
+                Exceptions.Add(currentDetail);
 
             //reset Log Append Time;
             // ReSharper disable once RedundantAssignment
@@ -387,14 +389,18 @@ namespace Renravel.Common
                 string tmpPath = Path.Combine(Path.GetTempPath(), log + ".log");
 
                 // The details go to a separate log named after the archive, not the shared log,
-                // but any detail already marked logged is skipped.
-                LogToFile(tmpPath, exceptionDetails);
+                // including any detail already marked logged.
+                lock (LogCriticalSection)
+                    using (StreamWriter writer = new StreamWriter(tmpPath, true))
+                        foreach (ExceptionDetail detail in exceptionDetails)
+                            WriteLogData(writer, detail);
 
                 ZipFile zipFile = new ZipFile(loggerdataprovider.ArchiveFilePath);
                 zipFile.BeginUpdate();
                 // The entry takes the file name only, so it sits at the archive root.
                 zipFile.Add(tmpPath, Path.GetFileName(tmpPath));
                 zipFile.CommitUpdate();
+                zipFile.Close();
 
                 if (File.Exists(tmpPath))
                 {
