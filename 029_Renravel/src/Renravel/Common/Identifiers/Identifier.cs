@@ -62,7 +62,7 @@ namespace Renravel.Common.Identifiers
     {
       Guard.EmptyArgument(identifier, nameof(identifier));
 
-      if (Guid.TryParse(identifier, out var guid))
+      if (Guid.TryParse(identifier, out var guid) && guid != Guid.Empty)
         return new GuidIdentifier(guid);
 
       if (identifier == Renravel.Common.Identifiers.NullIdentifier.Empty.ToString())
