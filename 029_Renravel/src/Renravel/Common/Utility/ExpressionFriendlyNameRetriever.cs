@@ -60,7 +60,7 @@ namespace Renravel.Common.Utility
 			// gives "City in Customer Address" with spacing and "City in Customer/Address"
 			// without.
 			String property = expression.Split('.').Last().Replace(" ", String.Empty).Replace(")", String.Empty);
-			var remainder = Regex.Replace(expression, @"\." + property + @"$", String.Empty);
+			var remainder = Regex.Replace(expression, @"\." + Regex.Escape(property) + @"$", String.Empty);
 			remainder = spaceBeforeUppercase 
 				? StringUtil.AddSpaceBeforeUppercase(remainder.Replace(".", String.Empty))
 				: remainder;
