@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Renravel.Common;
@@ -93,6 +95,27 @@ service Orders { rpc GetOrder (OrderRequest) returns (OrderReply); }";
 
             Assert.False(succeeded);
             Assert.Equal("load failed", reported.Message);
+        }
+
+        [Fact]
+        public void SynchronizingDeletesAFileNamedLikeADeletedFolder()
+        {
+            var root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            var source = Directory.CreateDirectory(Path.Combine(root, "source")).FullName;
+            var destination = Directory.CreateDirectory(Path.Combine(root, "destination", "Parts")).Parent.FullName;
+            File.WriteAllText(Path.Combine(destination, "Parts.xml"), "<Parts />");
+            var deleted = new List<string>();
+
+            try
+            {
+                FileSystemAccessServiceUtil.SynchronizeFolders(source, destination, (from, to) => { }, deleted.Add, (to, from) => { }, null);
+            }
+            finally
+            {
+                Directory.Delete(root, true);
+            }
+
+            Assert.Equal(new[] { "Parts", "Parts.xml" }, deleted.Select(Path.GetFileName));
         }
     }
 }

@@ -385,9 +385,9 @@ namespace Renravel.Common.Utility
         {
             try
             {
-                // This returns local time, not UTC. For a path that does not exist, it returns a
+                // This returns UTC time. For a path that does not exist, it returns a
                 // fixed default time instead of throwing.
-                return File.GetLastWriteTime(path);
+                return File.GetLastWriteTimeUtc(path);
             }
             catch (Exception ex)
             {
@@ -1451,7 +1451,7 @@ namespace Renravel.Common.Utility
                                 return subtotal;
                             }
 
-                            return 0;
+                            return subtotal;
                         }, directorySize => Interlocked.Add(ref fileSizeSum, directorySize));
                     }
                 }
@@ -1751,7 +1751,7 @@ namespace Renravel.Common.Utility
                 foreach (var deletedFile in dotNetLocalRelativePaths.OrderBy(filePath => filePath))
                 {
                     // Only delete if it's not a child item that is already going to be removed.
-                    if (deletedFiles.All(deletedFile2 => !deletedFile.StartsWith(deletedFile2, StringComparison.InvariantCultureIgnoreCase)))
+                    if (deletedFiles.All(deletedFile2 => !deletedFile.StartsWith(deletedFile2 + Path.DirectorySeparatorChar, StringComparison.InvariantCultureIgnoreCase)))
                     {
                         fileDeleted(deletedFile);
                         deletedFiles.Add(deletedFile);
