@@ -87,10 +87,16 @@ namespace Renravel.Common.Utility
                 var errors = string.Join(System.Environment.NewLine, powerShell.Streams.Error.Select(message => message.Exception.Message));
                 ExceptionLogger.LogException(new System.Exception(errors), "Error occurred while creating Azure resources");
                 // An unavailable app name yields an empty string so callers can ask for another
-                // name; other errors are logged and fall through to the last result.
+                // name; other errors are logged and fall through to the last result, or give null
+                // when the script wrote no output.
                 if (errors.Contains("Website name '" + appName + "' is not available.  Please try a different name."))
                 {
                     return string.Empty;
+                }
+
+                if (resultCollection.Count == 0)
+                {
+                    return null;
                 }
             }
 
