@@ -46,6 +46,14 @@ namespace Renravel.Common.Utility
 				}
 			}
 
+			foreach (IPEndPoint listenerEndPoint in ipGlobalProperties.GetActiveTcpListeners())
+			{
+				if (listenerEndPoint.Port == port)
+				{
+					return false;
+				}
+			}
+
 			return true;
 		}
 
