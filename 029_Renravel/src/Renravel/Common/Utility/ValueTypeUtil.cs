@@ -16,7 +16,7 @@ namespace Renravel.Common.Utility
             {
                 // Casting through dynamic binds the conversion to the runtime type of value, e.g.
                 // a boxed long to int, and throws OverflowException when it does not fit.
-                convertedValue = (TTarget)(dynamic)value;
+                convertedValue = checked((TTarget)(dynamic)value);
                 return true;
             }
             catch (RuntimeBinderException)
