@@ -181,7 +181,7 @@ namespace System
 			{
 				// A null is written as an element named after the declared type, holding an empty
 				// Null element.
-				return new XElement(typeof(TType).Name, new XElement("Null"));
+				return new XElement(GetFriendlyTypeName(typeof(TType)), new XElement("Null"));
 			}
 			// IConvertible values such as strings and numbers are written as text; this check
 			// comes first so strings are not treated as character enumerations.
@@ -247,6 +247,7 @@ namespace System
 			// Generic names drop the arity suffix and append argument names, e.g.
 			// Dictionary<String, Int32> becomes Dictionary_String_Int32_, which is a valid XML
 			// element name.
+			if (type.IsArray) return GetFriendlyTypeName(type.GetElementType()) + "_Array";
 			if (!type.IsGenericType) return type.Name;
 			var name = new System.Text.StringBuilder();
 			name.Append(type.Name.Substring(0, type.Name.LastIndexOf("`")));
