@@ -44,14 +44,17 @@ internal class SynchronousCommandSender
 	{
 		// Only a ResponseCommand answering the command now pending is accepted, so late or
 		// unrelated responses are rejected instead of being handed to the wrong caller.
-		if (!IsMatchingResponse(responseCommand))
+		lock (_syncRoot)
 		{
-			throw new ArgumentException("Invalid response command", "responseCommand");
+			if (!IsMatchingResponse(responseCommand))
+			{
+				throw new ArgumentException("Invalid response command", "responseCommand");
+			}
+			_response = (ResponseCommand)responseCommand;
+			// Wakes the thread blocked in SendSynchronous. The event auto-resets, so each Set releases
+			// a single wait.
+			_responseReceivedEvent.Set();
 		}
-		_response = (ResponseCommand)responseCommand;
-		// Wakes the thread blocked in SendSynchronous. The event auto-resets, so each Set releases
-		// a single wait.
-		_responseReceivedEvent.Set();
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -86,6 +89,7 @@ internal class SynchronousCommandSender
 			// Clearing the pending command makes any response that arrives after the timeout fail
 			// the match in ReceiveResponse.
 			_pendingCommand = null;
+			_responseReceivedEvent.Reset();
 		}
 		ResponseCommand response = _response;
 		_response = null;
