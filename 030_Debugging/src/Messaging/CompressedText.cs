@@ -30,9 +30,27 @@ namespace Messaging
 			{
 				var length = reader.ReadInt32();
 				version = (TextStorageFlags)reader.ReadByte();
-				buffer = reader.ReadBytes(length);
+				buffer = ReadFrame(reader, length);
 			}
 			return new CompressedText(Decode(buffer, version));
+		}
+		private static byte[] ReadFrame(BinaryReader reader, int length)
+		{
+			using (var result = new MemoryStream())
+			{
+				var chunk = new byte[4096];
+				while (result.Length < length)
+				{
+					var count = length - (int)result.Length;
+					if (count > chunk.Length)
+						count = chunk.Length;
+					var read = reader.Read(chunk, 0, count);
+					if (read == 0)
+						break;
+					result.Write(chunk, 0, read);
+				}
+				return result.ToArray();
+			}
 		}
 		public void Write(Stream stream)
 		{
