@@ -186,7 +186,7 @@ namespace VelroLor.Data
         {
             if (!HasWhereClause)
             {
-                if (ExistQueries.Count > 0 || NotExistQueries.Count > 0 || CrossQueryCriteriaExpressions.Count > 0)
+                if (ExistQueries.Count > 0 || NotExistQueries.Count > 0 || CrossQueryCriteriaExpressions.Any(criteriaExpression => criteriaExpression != string.Empty))
                 {
                     HasWhereClause = true;
                     queryText = $"{queryText} WHERE";
