@@ -413,8 +413,8 @@ namespace Debugging {
             if (this.isPaused) {
                 // The event is signaled only when paused, so a resume while running never leaves a
                 // stale signal that skips the next pause.
-                this.resumeExecution.Set();
                 this.isPaused = false;
+                this.resumeExecution.Set();
             }
         }
 
