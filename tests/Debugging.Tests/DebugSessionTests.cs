@@ -115,6 +115,35 @@ namespace Debugging.Tests
         }
 
         [Fact]
+        public void VariableSetInsideABlockIsGoneAfterTheBlockEnds()
+        {
+            DebugWorker.InitializeServer(port, "runtime-1");
+            Assert.True(Attach());
+            var process = new Thread(() =>
+            {
+                var worker = DebugWorker.Current;
+                worker.BeginProcess();
+                worker.SetVariableValue("count", 3);
+                worker.BeginBlockScope();
+                worker.SetVariableValue("line", 1);
+                worker.SetVariableValue("count", 4);
+                worker.EndBlockScope();
+                worker.BeginInstruction("p1", "i2");
+                worker.EndProcess();
+            }) { IsBackground = true };
+            process.Start();
+            Assert.True(stopped.WaitOne(Wait));
+
+            Variable[] variables = null;
+            controller.GetAvailableVariables(v => variables = v.ToArray(), true);
+            Assert.Equal(new[] { "count" }, variables.Select(v => v.Name));
+            Assert.Equal(4, Convert.ToInt32(variables[0].Value));
+
+            controller.Continue();
+            Assert.True(process.Join(Wait));
+        }
+
+        [Fact]
         public void SecondServerOnTakenPortAsksOldOneToShutDown()
         {
             var old = AppDomain.CreateDomain("old app", null, AppDomain.CurrentDomain.SetupInformation);

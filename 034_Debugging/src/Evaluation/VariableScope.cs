@@ -54,11 +54,15 @@ namespace Evaluation
 
         public void SetVariable(string name, object value)
         {
-            // Each pass calls the direct parent, which recurses up itself, so a parent at depth n
-            // is written n times. Each ancestor ends up holding its own copy of the variable.
-            for (var stack = GetParent(); stack != null; stack = stack.GetParent())
+            // The nearest scope that already holds the name is updated; otherwise the variable is
+            // created in this scope only.
+            for (var stack = this; stack != null; stack = stack.GetParent())
             {
-                GetParent().SetVariable(name, value);
+                if (stack._variables.ContainsKey(name))
+                {
+                    stack._variables[name] = new Variable(name, value);
+                    return;
+                }
             }
 
             _variables[name] = new Variable(name, value);
