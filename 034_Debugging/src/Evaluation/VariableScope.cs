@@ -169,11 +169,11 @@ namespace Evaluation
             }
 
             // With an index, the value of the bare member name replaces the lookup of the whole
-            // "items[3]" text, and the element at that index is returned.
+            // "items[3]" text, and the element at that index is returned; a null value stays null.
             if (index >= 0)
             {
                 result = GetVariable(propertyName).Value;
-                if (index > -1)
+                if (index > -1 && result != null)
                 {
                     result = PropertyPathExtensions.GetIndexedValue(result, index);
                 }

@@ -28,11 +28,16 @@ namespace ObjectPaths
         }
 
         /// <summary>
-        /// Uses the first public indexed property and passes the index as an int, so an indexer
-        /// keyed by another type fails inside GetValue.
+        /// Reads an array by position; other types use the first public indexed property with the
+        /// index passed as an int, so an indexer keyed by another type fails inside GetValue.
         /// </summary>
         public static object GetIndexedValue(this object obj, int index)
         {
+            var array = obj as Array;
+            if (array != null)
+            {
+                return array.GetValue(index);
+            }
             var indexer = obj.GetType().GetProperties().FirstOrDefault(propertyInfo => propertyInfo.GetIndexParameters().Length != 0);
             if (indexer != null)
             {
@@ -75,7 +80,7 @@ namespace ObjectPaths
                     current = property.GetValue(current, null);
 
                     // -1 marks "no index", since the regex admits no negative number.
-                    if (index > -1)
+                    if (index > -1 && current != null)
                     {
                         current = current.GetIndexedValue(index);
                     }
