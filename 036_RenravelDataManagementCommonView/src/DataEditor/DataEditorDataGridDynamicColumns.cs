@@ -697,9 +697,11 @@ namespace Renravel.DataManagement.Common.View.DataEditor
             }
 
             AddNewEntryColumn(dataGrid);
-            // These handlers are attached each time the collection changes and are never detached,
-            // so a grid whose columns are rebuilt several times runs each handler once per
-            // rebuild.
+            // These handlers are detached and attached again each time the collection changes,
+            // so a grid whose columns are rebuilt several times runs each handler once.
+            dataGrid.PreparingCellForEdit -= OnPreparingCellForEdit;
+            dataGrid.PreviewKeyDown -= OnPreviewKeyDown;
+            dataGrid.PreviewMouseDown -= OnPreviewMouseDown;
             dataGrid.PreparingCellForEdit += OnPreparingCellForEdit;
             dataGrid.PreviewKeyDown += OnPreviewKeyDown;
             dataGrid.PreviewMouseDown += OnPreviewMouseDown;
