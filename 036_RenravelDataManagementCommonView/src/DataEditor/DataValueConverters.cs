@@ -25,9 +25,9 @@ namespace Renravel.DataManagement.Common.View.DataEditor
             // gives null instead of an error.
             string str = (string)value;
             decimal result;
-            // TryParse here uses the current thread culture, not the culture argument, so "1,5"
-            // depends on machine settings.
-            if (!str.IsNullOrEmpty() && decimal.TryParse(str, out result))
+            // TryParse here uses the culture argument, so "1,5" is read with the same
+            // separator as the shown value.
+            if (!str.IsNullOrEmpty() && decimal.TryParse(str, NumberStyles.Number, culture, out result))
             {
                 return result;
             }
