@@ -186,9 +186,9 @@ namespace Renravel.DataManagement.Common.View.DatabaseSettingsView
 
         void UpdateDatabase()
         {
-            // A build that has already succeeded is not rerun; IsDatabaseBuildSuccessful is reset
-            // to false when a build fails or a design run throws.
-            if (!IsUpdatingDatabase && !IsDatabaseBuildSuccessful)
+            // An update already in progress is not restarted; OnBuildDesign resets
+            // IsDatabaseBuildSuccessful before each build.
+            if (!IsUpdatingDatabase)
             {
                 BackgroundTaskUtil.ExecuteAsync(OnBuildDesign, OnDatabaseBuildFinished, OnBuildRunException);
             }
