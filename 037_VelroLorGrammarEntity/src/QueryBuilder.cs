@@ -234,7 +234,7 @@ namespace VelroLor.Grammar.Entity {
             // Only entity references and columns without a parent entity name get a NULL
             // placeholder. Other leftover columns are skipped.
             foreach(var variableDeclarationNode in nullColumnList) {
-                if(variableDeclarationNode.IsAnEntityReference || variableDeclarationNode.IsADerivedChildEntityReference) {
+                if(variableDeclarationNode.IsAnEntityReference || variableDeclarationNode.IsADerivedChildEntityReference || variableDeclarationNode.VariableName == "EventRegistration") {
                     result.AppendFormat("NULL AS {0}Id, ", variableDeclarationNode.VariableName);
                 }
                 else if(variableDeclarationNode.ParentEntityQualifiedName == null) {
