@@ -1056,7 +1056,7 @@ namespace VelroLor.Grammar.Entity
                 {
                     changeTypeVariableDeclarationNode.IsAChildEntityReference = true;
                 }
-                else if (DerivedEntityDetail.IsADerivedChildEntity(changeTypeVariableDeclarationNode.VariableDataTypeQualifiedNameNode.Name))
+                else if (DerivedEntityDetail.IsADerivedChildEntity(changeTypeVariableDeclarationNode.VariableDataTypeQualifiedNameNode.FullyQualifiedName))
                 {
                     changeTypeVariableDeclarationNode.IsADerivedChildEntityReference = true;
                 }
