@@ -405,9 +405,9 @@ namespace VelroLor.DataMaintenance.Database
                     writer.BeginRepeat(", ");
                     for (int i = 0; i < dataRow.ItemArray.Length; i++)
                     {
-                        // Every value is inserted as a quoted string and left to SQL Server's
-                        // implicit conversion. DBNull renders as '' rather than NULL.
-                        writer.WriteSeparated("'{0}'", EscapeText(dataRow[i].ToString()));
+                        // Every non-null value is inserted as a quoted string and left to SQL
+                        // Server's implicit conversion. DBNull renders as NULL.
+                        writer.WriteSeparated("{0}", dataRow.IsNull(i) ? "NULL" : "'" + EscapeText(dataRow[i].ToString()) + "'");
                     }
                     writer.EndRepeat();
                     writer.WriteLine(")");
