@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using VelroLor.DataMaintenance;
@@ -62,6 +63,29 @@ namespace Runtime.Tests
             Assert.Contains("[ShopSales].[Order]", script);
             Assert.Contains("N'Ada'", script);
             Assert.True(File.Exists(Path.Combine(folder, "Data", "Identifier.map")));
+        }
+
+        [Fact]
+        public void SeedScriptWritesADecimalWithAPointUnderACommaCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var folder = CreateFolder();
+                var migration = new Migration(new FolderFileControl(folder)) { ProjectName = "Shop", EntityIl = "Entity Shop.Sales.Product\nDecimal             Price\nEndEntity\n", ProvidedQualifiedNames = new Collection<string> { "Renravel.Security.User" } };
+                var row = migration.CreateEntityTable("ShopSales", "Product").NewRow("product-1");
+                row["Price"] = 1.5m;
+                row.Operation = RowOperation.Insert;
+                migration.AddEntityUpdate(row);
+                migration.GenerateUpdateDatabaseSeedScript(3);
+
+                Assert.Contains("1.5", File.ReadAllText(Directory.GetFiles(Path.Combine(folder, "Scripts"), "*.dcx").Single()));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

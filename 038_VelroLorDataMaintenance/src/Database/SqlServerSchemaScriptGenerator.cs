@@ -405,9 +405,9 @@ namespace VelroLor.DataMaintenance.Database
                     writer.BeginRepeat(", ");
                     for (int i = 0; i < dataRow.ItemArray.Length; i++)
                     {
-                        // Every non-null value is inserted as a quoted string and left to SQL
-                        // Server's implicit conversion. DBNull renders as NULL.
-                        writer.WriteSeparated("{0}", dataRow.IsNull(i) ? "NULL" : "'" + EscapeText(dataRow[i].ToString()) + "'");
+                        // Every non-null value is inserted as a quoted string, a date in ISO 8601
+                        // form, and left to SQL Server's implicit conversion. DBNull renders as NULL.
+                        writer.WriteSeparated("{0}", dataRow.IsNull(i) ? "NULL" : dataRow[i] is DateTime ? AdornValue(DatabaseValueType.Date, dataRow[i]) : "'" + EscapeText(dataRow[i].ToString()) + "'");
                     }
                     writer.EndRepeat();
                     writer.WriteLine(")");

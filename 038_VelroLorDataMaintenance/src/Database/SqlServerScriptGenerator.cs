@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlTypes;
+using System.Globalization;
 using VelroLor.DataMaintenance.Interface;
 using VelroLor.Framework.CodeWriters;
 using VelroLor.Framework.Text;
@@ -94,7 +95,7 @@ namespace VelroLor.DataMaintenance.Database
             var stringValue = columnValue as string;
             // Strings starting with @ are treated as variables and left unquoted. All other values
             // are quoted or formatted by their type.
-            if (stringValue == null || !stringValue.StartsWith(DATABASE_VARIABLE_NAME_CHAR))
+            if (columnType == DatabaseValueType.Text || stringValue == null || !stringValue.StartsWith(DATABASE_VARIABLE_NAME_CHAR))
             {
                 stringValue = AdornValue(columnType, columnValue);
             }
@@ -154,8 +155,8 @@ namespace VelroLor.DataMaintenance.Database
         }
 
         /// <summary>
-        /// Only text is escaped. Date is quoted using the value's ToString. Numeric values use
-        /// ToString, so their format depends on the current culture.
+        /// Only text is escaped. Date is quoted, in ISO 8601 form when it is a DateTime. Numeric values
+        /// are formatted with the invariant culture.
         /// </summary>
         protected static string AdornValue(DatabaseValueType dataType, object dataValue)
         {
@@ -164,9 +165,9 @@ namespace VelroLor.DataMaintenance.Database
                 case DatabaseValueType.Text:
                     return String.Format("N'{0}'", EscapeText((string)dataValue));
                 case DatabaseValueType.Date:
-                    return String.Format("'{0}'", dataValue);
+                    return String.Format("'{0}'", dataValue is DateTime ? ((DateTime)dataValue).ToString("yyyy-MM-dd'T'HH:mm:ss.fff", CultureInfo.InvariantCulture) : Convert.ToString(dataValue, CultureInfo.InvariantCulture));
                 default:
-                    return dataValue.ToString();
+                    return Convert.ToString(dataValue, CultureInfo.InvariantCulture);
             }
         }
 
