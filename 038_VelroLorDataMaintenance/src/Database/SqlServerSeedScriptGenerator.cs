@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using Renravel.Common.Exception;
@@ -1235,7 +1236,7 @@ namespace VelroLor.DataMaintenance.Database
 
                   var currencyDefinitionTableName = systemTableNames[EntityTable.CurrencyDefinitionTableName];
                   var currency = (Currency) currencyValue;
-                  var amountValue = currency.Amount == null ? DatabaseValue.NullExpression : currency.Amount.ToString();
+                  var amountValue = currency.Amount == null ? DatabaseValue.NullExpression : Convert.ToString(currency.Amount, CultureInfo.InvariantCulture);
                   columnValueBuilder.AppendFormat("{0}, {1}, ", amountValue, BuildObjectIdToIdColumn(currencyDefinitionTableName.ToBracketedString(), IdentifierMapService.Current.GetObjectId(currency.DefinitionClientId)));
                   break;
                case ColumnDataType.Sequence:
@@ -1358,8 +1359,8 @@ namespace VelroLor.DataMaintenance.Database
       private static IDictionary<string, List<EntityRow>> CreateRowDbDependencyTable(EntityRowCollection modifiedEntityRows)
       {
          var rowDbDependencyTable = new ConcurrentDictionary<string, List<EntityRow>>();
-         // Dependencies for all rows are gathered in parallel into a concurrent dictionary.
-         modifiedEntityRows.AsParallel().ForAll(modifiedEntityRow => CreateRowDbDependencyTable(modifiedEntityRow, modifiedEntityRows, rowDbDependencyTable));
+         // Dependencies for all rows are gathered into a concurrent dictionary.
+         foreach (var modifiedEntityRow in modifiedEntityRows) CreateRowDbDependencyTable(modifiedEntityRow, modifiedEntityRows, rowDbDependencyTable);
          return rowDbDependencyTable;
       }
 
