@@ -189,13 +189,13 @@ namespace VelroLor.DataMaintenance.Database
                 // Square brackets are trimmed from the ends of the name, so "[Id]" and "Id" both
                 // become "@Id".
                 var name = string.Format("@{0}", parameter.Name.Trim('[', ']'));
-                // Binary values get an explicit VarBinary type. Unlike the branch below, a null
-                // value here is not swapped for DBNull.
+                // Binary values get an explicit VarBinary type. As in the branch below, a null
+                // value is sent as DBNull.
                 if (parameter.DataType == DatabaseValueType.Binary)
                 {
                     var param = new SqlParameter(name, SqlDbType.VarBinary)
                                     {
-                                        Value = parameter.Value
+                                        Value = parameter.Value ?? DBNull.Value
                                     };
                     command.Parameters.Add(param);
                 }
