@@ -150,6 +150,7 @@ namespace VelroLor.DataMaintenance
                 EntityIl = ((byte[])dataRow[3]).ToText(),
                 HasSecurity = (bool)dataRow[4],
                 ProvidedQualifiedNames = SerializationHelper.XmlDeserialize<List<string>>((string)dataRow[5]),
+                TargetDatabaseName = dataRow[6] as string,
                 DeploymentDate = (DateTime)dataRow[7]
             };
 
