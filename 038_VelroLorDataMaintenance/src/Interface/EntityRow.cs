@@ -23,7 +23,7 @@ namespace VelroLor.DataMaintenance.Interface
       // A missing or null ObjectId is acquired from the map on first read and cached in the row.
       get
       {
-        if (!_data.TryGetValue("ObjectId", out object value) || value == null)
+        if ((!_data.TryGetValue("ObjectId", out object value) || value == null) && ClientId != null)
         {
           value = IdentifierMapService.Current.AcquireObjectId(ClientId);
           _data["ObjectId"] = value;
@@ -104,7 +104,7 @@ namespace VelroLor.DataMaintenance.Interface
       }
 
       // Runs after all columns are filled, because ObjectId is read from the loaded data.
-      ClientId = IdentifierMapService.Current.GetClientId(ObjectId);
+      ClientId = ObjectId == null ? null : IdentifierMapService.Current.GetClientId(ObjectId);
     }
 
     /// <summary>
