@@ -356,7 +356,7 @@ namespace VelroLor.DataMaintenance
       }
       catch ( Exception )
       {
-        _fileControl.Undo( IDENTIFIER_MAP_FILE_NAME );
+        _fileControl.Undo( Path.Combine( _fileControl.GetDataFolderPath(), IDENTIFIER_MAP_FILE_NAME ) );
         throw;
       }
       finally
@@ -374,7 +374,7 @@ namespace VelroLor.DataMaintenance
       string tempFolderPath = Path.Combine( Path.Combine( Environment.GetFolderPath( Environment.SpecialFolder.LocalApplicationData ), "Temp" ), Path.GetFileNameWithoutExtension( filePath ) );
       string outFilePath = Path.ChangeExtension( tempFolderPath, "out" );
       string errFilePath = Path.ChangeExtension( tempFolderPath, "err" );
-      Process process = Process.Start( new ProcessStartInfo( filePath ) { Arguments = string.Format( "> {0} 2> {1}", outFilePath, errFilePath ), WindowStyle = ProcessWindowStyle.Hidden, UseShellExecute = true, WorkingDirectory = Path.GetDirectoryName( filePath ) } );
+      Process process = Process.Start( new ProcessStartInfo( filePath ) { Arguments = string.Format( "> \"{0}\" 2> \"{1}\"", outFilePath, errFilePath ), WindowStyle = ProcessWindowStyle.Hidden, UseShellExecute = true, WorkingDirectory = Path.GetDirectoryName( filePath ) } );
       process.WaitForExit();
       int exitCode = process.ExitCode;
       // A non-zero exit code fails the run, and so does a zero exit code with anything written to
@@ -713,12 +713,12 @@ namespace VelroLor.DataMaintenance
     private static Assembly AppDomainAssemblyResolve( object sender, ResolveEventArgs args )
     {
       // Assemblies are resolved from the folder of the domain's configuration file. Without a
-      // configuration file there is no folder, and resolution is left to fail. The name is used as
-      // it arrives with ".dll" appended.
+      // configuration file there is no folder, and resolution is left to fail. The simple assembly
+      // name is used with ".dll" appended.
       string curPath = Path.GetDirectoryName( ( (AppDomain)sender ).SetupInformation.ConfigurationFile );
       if ( curPath == null )
         return null;
-      return Assembly.LoadFrom( Path.Combine( curPath, args.Name + ".dll" ) );
+      return Assembly.LoadFrom( Path.Combine( curPath, new AssemblyName( args.Name ).Name + ".dll" ) );
     }
 
     #region GenerateSchemaScript
