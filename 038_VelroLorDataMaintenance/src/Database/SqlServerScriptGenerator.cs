@@ -93,8 +93,8 @@ namespace VelroLor.DataMaintenance.Database
             }
 
             var stringValue = columnValue as string;
-            // Strings starting with @ are treated as variables and left unquoted. All other values
-            // are quoted or formatted by their type.
+            // Strings starting with @ outside text columns are treated as variables and left unquoted.
+            // All other values are quoted or formatted by their type.
             if (columnType == DatabaseValueType.Text || stringValue == null || !stringValue.StartsWith(DATABASE_VARIABLE_NAME_CHAR))
             {
                 stringValue = AdornValue(columnType, columnValue);

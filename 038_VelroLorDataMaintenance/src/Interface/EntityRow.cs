@@ -20,7 +20,8 @@ namespace VelroLor.DataMaintenance.Interface
 
     internal string ObjectId
     {
-      // A missing or null ObjectId is acquired from the map on first read and cached in the row.
+      // A missing or null ObjectId is acquired from the map on first read, when the row has a client
+      // id, and cached in the row.
       get
       {
         if ((!_data.TryGetValue("ObjectId", out object value) || value == null) && ClientId != null)
