@@ -8,15 +8,4 @@ namespace Renravel.UI.Common.UserControls
 		Vertical,
 		Horizontal
 	}
-
-	/// <summary>
-	/// Display state of a build stage.
-	/// </summary>
-	public enum BuildStageState
-	{
-		Default,
-		Active,
-		Complete,
-		Error
-	}
 }

@@ -1,0 +1,8 @@
+namespace EvneVex.UI.Controls
+{
+    public enum IconAlignment
+    {
+        Left,
+        Right
+    }
+}

@@ -1,0 +1,13 @@
+namespace Renravel.UI.Common.UserControls
+{
+	/// <summary>
+	/// Display state of a build stage.
+	/// </summary>
+	public enum BuildStageState
+	{
+		Default,
+		Active,
+		Complete,
+		Error
+	}
+}
