@@ -23,8 +23,8 @@ namespace VelroLor.Grammar.Process.CSharp.Node
             var FirstParameter = base.FirstParameterString as Common.Node.AstNodeBase<SourceCodeContext>;
             var SecondParameter = base.SecondParameterString as Common.Node.AstNodeBase<SourceCodeContext>;
 
-            var FirstOperandString = (string)FirstParameter.GenerateSource(sourceCodeContext);
-            var SecondOperandString = (string)SecondParameter.GenerateSource(sourceCodeContext);
+            var FirstOperandString = FirstParameter.GenerateSource(sourceCodeContext);
+            var SecondOperandString = SecondParameter.GenerateSource(sourceCodeContext);
 
             switch (TextCompareOperation)
             {

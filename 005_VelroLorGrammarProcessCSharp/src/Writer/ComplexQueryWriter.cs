@@ -27,7 +27,7 @@ namespace VelroLor.Grammar.Process.CSharp.Writer
 
             string dataUnitName = complexDataLookupMethodCallNode.SearchCriteriaExpressionsNode.SearchCriteriaExpressionNodes[0].VariableValueNode.GenerateSource(context).RemoveQuotes();
             context.IncreaseTab();
-            returnWriter.WriteLine("".PadLeft((int)context.CurrentIndentationAmount) + "new ComplexQuery {");
+            returnWriter.WriteLine("".PadLeft(context.CurrentIndentationAmount) + "new ComplexQuery {");
             context.IncreaseTab();
 
             string queryableQuery;
@@ -36,12 +36,12 @@ namespace VelroLor.Grammar.Process.CSharp.Writer
             // becomes "Detail = Orders.QueryAllOpen()".
             if (!dataUnitName.Contains("."))
             {
-                returnWriter.WriteLine("".PadLeft((int)context.CurrentIndentationAmount) + "Detail = new ComplexQueryDetail {");
+                returnWriter.WriteLine("".PadLeft(context.CurrentIndentationAmount) + "Detail = new ComplexQueryDetail {");
                 context.IncreaseTab();
                 queryableQuery = GenerateQueryableQuery(context, complexDataLookupMethodCallNode, true);
-                returnWriter.WriteLine("".PadLeft((int)context.CurrentIndentationAmount) + "Queryable = {0}", queryableQuery);
+                returnWriter.WriteLine("".PadLeft(context.CurrentIndentationAmount) + "Queryable = {0}", queryableQuery);
                 context.DecreaseTab();
-                returnWriter.Write("".PadLeft((int)context.CurrentIndentationAmount) + "}");
+                returnWriter.Write("".PadLeft(context.CurrentIndentationAmount) + "}");
             }
             else
             {
@@ -54,7 +54,7 @@ namespace VelroLor.Grammar.Process.CSharp.Writer
                 }
 
                 queryableQuery = string.Format("Detail = {0}.QueryAll{1}()", complexDataGroupName[0], complexDataGroupName[1]);
-                returnWriter.Write("".PadLeft((int)context.CurrentIndentationAmount) + queryableQuery);
+                returnWriter.Write("".PadLeft(context.CurrentIndentationAmount) + queryableQuery);
             }
 
             // The "," is written first because the Detail line above ends without a line break or
@@ -62,7 +62,7 @@ namespace VelroLor.Grammar.Process.CSharp.Writer
             if (complexDataLookupMethodCallNode.SearchCriteriaExpressionsNode.SearchCriteriaExpressionNodes.Count > 0)
             {
                 returnWriter.WriteLine(",");
-                returnWriter.WriteLine("".PadLeft((int)context.CurrentIndentationAmount) + "CrossQueryCriteriaExpressions = {");
+                returnWriter.WriteLine("".PadLeft(context.CurrentIndentationAmount) + "CrossQueryCriteriaExpressions = {");
                 context.IncreaseTab();
                 
                 var multipleStatements = false;
@@ -195,7 +195,7 @@ namespace VelroLor.Grammar.Process.CSharp.Writer
                         // gives for example "Name IS NULL". The extra format argument is ignored.
                         if (rightOperand.IsEmpty())
                         {
-                            returnWriter.Write("".PadLeft((int)context.CurrentIndentationAmount) + " \"{0} {1}\" ", leftOperand, operatorToUse, rightOperand);
+                            returnWriter.Write("".PadLeft(context.CurrentIndentationAmount) + " \"{0} {1}\" ", leftOperand, operatorToUse, rightOperand);
                         }
                         else
                         {
@@ -207,16 +207,16 @@ namespace VelroLor.Grammar.Process.CSharp.Writer
                                         // The doubled braces leave "{0}" in the generated
                                         // string.Format. For example, Name LIKE '%{0}%' is filled
                                         // at runtime with the escaped value.
-                                        returnWriter.Write("".PadLeft((int)context.CurrentIndentationAmount) + "string.Format( \"{0} {1} '%{{0}}%'\", {2} )", leftOperand, operatorToUse, EscapeQuotes(rightOperand));
+                                        returnWriter.Write("".PadLeft(context.CurrentIndentationAmount) + "string.Format( \"{0} {1} '%{{0}}%'\", {2} )", leftOperand, operatorToUse, EscapeQuotes(rightOperand));
                                         break;
                                     case "StartsWith":
-                                        returnWriter.Write("".PadLeft((int)context.CurrentIndentationAmount) + "string.Format( \"{0} LIKE '{{0}}%'\", {1} )", leftOperand, EscapeQuotes(rightOperand));
+                                        returnWriter.Write("".PadLeft(context.CurrentIndentationAmount) + "string.Format( \"{0} LIKE '{{0}}%'\", {1} )", leftOperand, EscapeQuotes(rightOperand));
                                         break;
                                     case "EndsWith":
-                                        returnWriter.Write("".PadLeft((int)context.CurrentIndentationAmount) + "string.Format( \"{0} LIKE '%{{0}}'\", {1} )", leftOperand, EscapeQuotes(rightOperand));
+                                        returnWriter.Write("".PadLeft(context.CurrentIndentationAmount) + "string.Format( \"{0} LIKE '%{{0}}'\", {1} )", leftOperand, EscapeQuotes(rightOperand));
                                         break;
                                     default:
-                                        returnWriter.Write("".PadLeft((int)context.CurrentIndentationAmount) + "string.Format( \"{0} {1} '{{0}}'\", {2} )", leftOperand, operatorToUse, EscapeQuotes(rightOperand));
+                                        returnWriter.Write("".PadLeft(context.CurrentIndentationAmount) + "string.Format( \"{0} {1} '{{0}}'\", {2} )", leftOperand, operatorToUse, EscapeQuotes(rightOperand));
                                         break;
                                 }
                             }
@@ -231,16 +231,16 @@ namespace VelroLor.Grammar.Process.CSharp.Writer
                                 switch (operatorToUse)
                                 {
                                     case "LIKE":
-                                        returnWriter.Write("".PadLeft((int)context.CurrentIndentationAmount) + "string.Format( \"{{0}}\", {0} == null ? string.Empty : \"{1} LIKE \" + \"'%\" + {2} + \"%'\" )", rightOperandSubstring, leftOperand, EscapeQuotes(rightOperand));
+                                        returnWriter.Write("".PadLeft(context.CurrentIndentationAmount) + "string.Format( \"{{0}}\", {0} == null ? string.Empty : \"{1} LIKE \" + \"'%\" + {2} + \"%'\" )", rightOperandSubstring, leftOperand, EscapeQuotes(rightOperand));
                                         break;
                                     case "StartsWith":
-                                        returnWriter.Write("".PadLeft((int)context.CurrentIndentationAmount) + "string.Format( \"{{0}}\", {0} == null ? string.Empty : \"{1} LIKE \" + \"'\" + {2} + \"%'\" )", rightOperandSubstring, leftOperand, EscapeQuotes(rightOperand));
+                                        returnWriter.Write("".PadLeft(context.CurrentIndentationAmount) + "string.Format( \"{{0}}\", {0} == null ? string.Empty : \"{1} LIKE \" + \"'\" + {2} + \"%'\" )", rightOperandSubstring, leftOperand, EscapeQuotes(rightOperand));
                                         break;
                                     case "EndsWith":
-                                        returnWriter.Write("".PadLeft((int)context.CurrentIndentationAmount) + "string.Format( \"{{0}}\", {0} == null ? string.Empty : \"{1} LIKE \" + \"'%\" + {2} + \"'\" )", rightOperandSubstring, leftOperand, EscapeQuotes(rightOperand));
+                                        returnWriter.Write("".PadLeft(context.CurrentIndentationAmount) + "string.Format( \"{{0}}\", {0} == null ? string.Empty : \"{1} LIKE \" + \"'%\" + {2} + \"'\" )", rightOperandSubstring, leftOperand, EscapeQuotes(rightOperand));
                                         break;
                                     default:
-                                        returnWriter.Write("".PadLeft((int)context.CurrentIndentationAmount) + "string.Format( \"{{0}}\", {0} == null ? string.Empty : \"{1} {2} \" + \"'\" + {3} + \"'\" )", rightOperandSubstring, leftOperand, operatorToUse, EscapeQuotes(rightOperand));
+                                        returnWriter.Write("".PadLeft(context.CurrentIndentationAmount) + "string.Format( \"{{0}}\", {0} == null ? string.Empty : \"{1} {2} \" + \"'\" + {3} + \"'\" )", rightOperandSubstring, leftOperand, operatorToUse, EscapeQuotes(rightOperand));
                                         break;
                                 }
                             }
@@ -251,13 +251,13 @@ namespace VelroLor.Grammar.Process.CSharp.Writer
                                     case "LIKE":
                                         // A null operand gives an empty criterion string instead
                                         // of a comparison against null.
-                                        returnWriter.Write("".PadLeft((int)context.CurrentIndentationAmount) + "string.Format( \"{{0}}\", {0} == null ? string.Empty : \"{1} LIKE \" + \"'%\" + {2} + \"%'\" )", rightOperand, leftOperand, EscapeQuotes(rightOperand));
+                                        returnWriter.Write("".PadLeft(context.CurrentIndentationAmount) + "string.Format( \"{{0}}\", {0} == null ? string.Empty : \"{1} LIKE \" + \"'%\" + {2} + \"%'\" )", rightOperand, leftOperand, EscapeQuotes(rightOperand));
                                         break;
                                     case "StartsWith":
-                                        returnWriter.Write("".PadLeft((int)context.CurrentIndentationAmount) + "string.Format( \"{{0}}\", {0} == null ? string.Empty : \"{1} LIKE \" + \"'\" + {2} + \"%'\" )", rightOperand, leftOperand, EscapeQuotes(rightOperand));
+                                        returnWriter.Write("".PadLeft(context.CurrentIndentationAmount) + "string.Format( \"{{0}}\", {0} == null ? string.Empty : \"{1} LIKE \" + \"'\" + {2} + \"%'\" )", rightOperand, leftOperand, EscapeQuotes(rightOperand));
                                         break;
                                     case "EndsWith":
-                                        returnWriter.Write("".PadLeft((int)context.CurrentIndentationAmount) + "string.Format( \"{{0}}\", {0} == null ? string.Empty : \"{1} LIKE \" + \"'%\" + {2} + \"'\" )", rightOperand, leftOperand, EscapeQuotes(rightOperand));
+                                        returnWriter.Write("".PadLeft(context.CurrentIndentationAmount) + "string.Format( \"{{0}}\", {0} == null ? string.Empty : \"{1} LIKE \" + \"'%\" + {2} + \"'\" )", rightOperand, leftOperand, EscapeQuotes(rightOperand));
                                         break;
                                     default:
                                         if (isValueComparison)
@@ -266,11 +266,11 @@ namespace VelroLor.Grammar.Process.CSharp.Writer
                                             // Raw accessor, for example
                                             // "Inputs.Amount.RawDecimal".
                                             var doubleAccessor = $"{rightOperand}.Raw{valueType}";
-                                            returnWriter.Write("".PadLeft((int)context.CurrentIndentationAmount) + "string.Format( \"{{0}}\", {0} == null ? string.Empty : \"{1} {2} \" + \"'\" + {3} + \"'\" )", rightOperand, leftOperand, operatorToUse, EscapeQuotes(doubleAccessor));
+                                            returnWriter.Write("".PadLeft(context.CurrentIndentationAmount) + "string.Format( \"{{0}}\", {0} == null ? string.Empty : \"{1} {2} \" + \"'\" + {3} + \"'\" )", rightOperand, leftOperand, operatorToUse, EscapeQuotes(doubleAccessor));
                                         }
                                         else
                                         {
-                                            returnWriter.Write("".PadLeft((int)context.CurrentIndentationAmount) + "string.Format( \"{{0}}\", {0} == null ? string.Empty : \"{1} {2} \" + \"'\" + {3} + \"'\" )", rightOperand, leftOperand, operatorToUse, EscapeQuotes(rightOperand));
+                                            returnWriter.Write("".PadLeft(context.CurrentIndentationAmount) + "string.Format( \"{{0}}\", {0} == null ? string.Empty : \"{1} {2} \" + \"'\" + {3} + \"'\" )", rightOperand, leftOperand, operatorToUse, EscapeQuotes(rightOperand));
                                         }
                                         break;
                                 }
@@ -279,7 +279,7 @@ namespace VelroLor.Grammar.Process.CSharp.Writer
                             {
                                 // Non-text values are put in unquoted and unescaped, so this path
                                 // relies on numeric or similar non-text operands.
-                                returnWriter.Write("".PadLeft((int)context.CurrentIndentationAmount) + "string.Format( \"{0} {1} {{0}}\", {2} )", leftOperand, operatorToUse, rightOperand);
+                                returnWriter.Write("".PadLeft(context.CurrentIndentationAmount) + "string.Format( \"{0} {1} {{0}}\", {2} )", leftOperand, operatorToUse, rightOperand);
                             }
                         }
                     }
@@ -303,29 +303,29 @@ namespace VelroLor.Grammar.Process.CSharp.Writer
                             switch (operatorToUse)
                             {
                                 case "LIKE":
-                                    returnWriter.Write("".PadLeft((int)context.CurrentIndentationAmount) + "\"{0} LIKE '%{1}%'\"", leftOperand, rightOperand);
+                                    returnWriter.Write("".PadLeft(context.CurrentIndentationAmount) + "\"{0} LIKE '%{1}%'\"", leftOperand, rightOperand);
                                     break;
                                 case "StartsWith":
-                                    returnWriter.Write("".PadLeft((int)context.CurrentIndentationAmount) + "\"{0} LIKE '{1}%'\"", leftOperand, rightOperand);
+                                    returnWriter.Write("".PadLeft(context.CurrentIndentationAmount) + "\"{0} LIKE '{1}%'\"", leftOperand, rightOperand);
                                     break;
                                 case "EndsWith":
-                                    returnWriter.Write("".PadLeft((int)context.CurrentIndentationAmount) + "\"{0} LIKE '%{1}'\"", leftOperand, rightOperand);
+                                    returnWriter.Write("".PadLeft(context.CurrentIndentationAmount) + "\"{0} LIKE '%{1}'\"", leftOperand, rightOperand);
                                     break;
                                 default:
-                                    returnWriter.Write("".PadLeft((int)context.CurrentIndentationAmount) + "\"{0} {1} '{2}'\"", leftOperand, operatorToUse, rightOperand);
+                                    returnWriter.Write("".PadLeft(context.CurrentIndentationAmount) + "\"{0} {1} '{2}'\"", leftOperand, operatorToUse, rightOperand);
                                     break;
                             }
                         }
                         else
                         {
-                            returnWriter.Write("".PadLeft((int)context.CurrentIndentationAmount) + "\"{0} {1} {2}\"", leftOperand, operatorToUse, rightOperand);
+                            returnWriter.Write("".PadLeft(context.CurrentIndentationAmount) + "\"{0} {1} {2}\"", leftOperand, operatorToUse, rightOperand);
                         }
                     }
                 }
 
                 returnWriter.WriteLine();
                 context.DecreaseTab();
-                returnWriter.Write("".PadLeft((int)context.CurrentIndentationAmount) + "}");
+                returnWriter.Write("".PadLeft(context.CurrentIndentationAmount) + "}");
             }
             else
             {
@@ -356,7 +356,7 @@ namespace VelroLor.Grammar.Process.CSharp.Writer
             }
 
             context.DecreaseTab();
-            returnWriter.Write("".PadLeft((int)context.CurrentIndentationAmount) + "}");
+            returnWriter.Write("".PadLeft(context.CurrentIndentationAmount) + "}");
 
             return returnWriter.ToString();
         }
@@ -393,7 +393,7 @@ namespace VelroLor.Grammar.Process.CSharp.Writer
                 returnWriter.Write(complexDataLookupMethodCallNode.SearchCriteriaExpressionsNode.GenerateSource(context));
             }
 
-            returnWriter.Write("".PadLeft((int)context.CurrentIndentationAmount) + "select {0} )", selectString);
+            returnWriter.Write("".PadLeft(context.CurrentIndentationAmount) + "select {0} )", selectString);
 
             sourceCodeContext.IsDataLookup = false;
             return returnWriter.ToString();
