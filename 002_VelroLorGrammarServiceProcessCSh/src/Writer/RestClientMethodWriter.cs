@@ -59,9 +59,7 @@ namespace VelroLor.Grammar.ServiceProcess.CSharp.Writer
 			var restServiceReferencePath = string.Format( "{0}\\RestServiceReference", ownerPath );
 			var clientPath = string.Format( "{0}\\{1}", restServiceReferencePath, restServiceProcessDeclarationNode.QualifiedNameNode.OwnerName );
 
-			var outputFilePath = string.Format( "{0}\\Client\\{1}Client.cs", clientPath, restServiceProcessDeclarationNode.QualifiedNameNode.Name );
-			
-			return outputFilePath;
+			return string.Format( "{0}\\Client\\{1}Client.cs", clientPath, restServiceProcessDeclarationNode.QualifiedNameNode.Name );
 		}
 
 		static void WriteUsingStatements( SourceCodeContext sourceCodeContext, StringWriter stringWriter )
