@@ -38,14 +38,12 @@ namespace VelroLor.Grammar.Process.CSharp.Node
 
             // Emits a comparison that is true when the second value is null, so a missing filter
             // value matches every item.
-            string source = string.Format( "( {0} == null || ( {0} != null && {1}{2} {3} {4} ) )",
-                                           secondParameter,
-                                           itemText,
-                                           firstParameter,
-                                           this.NullableCompareOperation,
-                                           this.SecondParameterString.GenerateSource( sourceCodeContext ) );
-
-            return source;
+            return string.Format( "( {0} == null || ( {0} != null && {1}{2} {3} {4} ) )",
+                                  secondParameter,
+                                  itemText,
+                                  firstParameter,
+                                  this.NullableCompareOperation,
+                                  this.SecondParameterString.GenerateSource( sourceCodeContext ) );
         }
 
         public override string RetreiveIl( SourceCodeContext sourceCodeContext )

@@ -43,8 +43,7 @@ namespace VelroLor.Grammar.Process.CSharp.Writer
             outputFilePath = $@"{outputFilePath}\Process";
             outputFilePath = $@"{outputFilePath}\{derivedProcessDeclarationNode.ProcessQualifiedNameNode.OwnerName}";
 
-            string codeFilePath = $@"{outputFilePath}\{sourceCodeContext.ProcessName}.cs";
-            return codeFilePath;
+            return $@"{outputFilePath}\{sourceCodeContext.ProcessName}.cs";
         }
     }
 }

@@ -36,9 +36,7 @@ namespace VelroLor.Grammar.Process.CSharp.Writer
             // Path is OutputPath\Library\<library>\Process\<owner>\<ProcessName>.cs with
             // hard-coded backslashes. The file name comes from sourceCodeContext.ProcessName, not
             // from the declaration node.
-            var processOutputPath = fullOutputPath + "\\" + currentProjectName + "\\Process" + "\\" + processDeclarationNode.ProcessQualifiedNameNode.OwnerName + "\\" + sourceCodeContext.ProcessName + ".cs";
-
-            return processOutputPath;
+            return fullOutputPath + "\\" + currentProjectName + "\\Process" + "\\" + processDeclarationNode.ProcessQualifiedNameNode.OwnerName + "\\" + sourceCodeContext.ProcessName + ".cs";
         }
     }
 }
