@@ -13,8 +13,7 @@ namespace VelroLor.Grammar.Process.Node
         public override void Init(AstContext context, ParseTreeNode treeNode)
         {
             base.Init(context, treeNode);
-            var childNodes = treeNode.ChildNodes;
-            foreach (var node in childNodes)
+            foreach (var node in treeNode.ChildNodes)
             {
                 // Each annotation's text is read here and then discarded.
                 var text = node.FindTokenAndGetText();
