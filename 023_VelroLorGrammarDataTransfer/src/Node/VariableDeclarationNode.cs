@@ -95,11 +95,9 @@ namespace VelroLor.Grammar.DataTransfer.Node
         /// <returns></returns>
         private bool DetermineIsNullableType()
         {
-            string declarationVariableType = VariableType;
-
             // Only these three types count as nullable. "Text?" and "YesNoQuestion?" return false
             // here even though they carry "?".
-            switch (declarationVariableType)
+            switch (VariableType)
             {
                 case "Integer?":
                 case "Decimal?":
@@ -119,11 +117,9 @@ namespace VelroLor.Grammar.DataTransfer.Node
         /// <returns></returns>
         private bool DetermineIsReferenceType()
         {
-            string declarationVariableType = VariableType;
-
             // Every built-in name, with or without "?", counts as a value type here, including
             // Text. Any other name, for example a user type, returns true.
-            switch (declarationVariableType)
+            switch (VariableType)
             {
                 case "Integer":
                 case "Integer?":
