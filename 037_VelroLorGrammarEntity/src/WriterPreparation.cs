@@ -1154,8 +1154,7 @@ namespace VelroLor.Grammar.Entity
                 masterVariableDeclarationNodeList.AddRange(variableDeclarationNodeList);
             }
 
-            var derivedEntityDeclarationNodes = entityDeclarationNode.EntityDeclarationBodyNode.DerivedEntityDeclarationNodes;
-            foreach (var derivedEntityDeclarationNode in derivedEntityDeclarationNodes)
+            foreach (var derivedEntityDeclarationNode in entityDeclarationNode.EntityDeclarationBodyNode.DerivedEntityDeclarationNodes)
             {
                 masterVariableDeclarationNodeList.AddRange(CreateMasterVariableDeclarationNodeList(derivedEntityDeclarationNode));
             }
