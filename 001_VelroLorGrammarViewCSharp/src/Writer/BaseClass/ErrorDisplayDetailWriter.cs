@@ -21,8 +21,8 @@ namespace VelroLor.Grammar.View.CSharp.Writer.BaseClass
             // The path is built with a backslash separator, so the file lands in Web\Utility under
             // the output path wherever a backslash is taken as a directory separator.
             string filename = $@"{sourceCodeContext.OutputPath}\Web\Utility\ErrorDisplayDetail.cs";
-            string str2 = GenerateSource(sourceCodeContext);
-            FileWriter.Write(filename, str2);
+            string source = GenerateSource(sourceCodeContext);
+            FileWriter.Write(filename, source);
         }
 
         private static string GenerateSource(SourceCodeContext sourceCodeContext)
