@@ -561,16 +561,16 @@ namespace VelroLor.Grammar.Process.CSharp.Writer
             outputFile.WriteLine( "".PadLeft( sourceCodeContextCopy.CurrentIndentationAmount ) + "else {" );
             sourceCodeContextCopy.IncreaseTab();
 
-            var variableName2 = sourceCodeContextCopy.ProcessName.ToCamelCase();
+            var processVariableName = sourceCodeContextCopy.ProcessName.ToCamelCase();
 
-            outputFile.WriteLine( "".PadLeft( sourceCodeContextCopy.CurrentIndentationAmount ) + "var {0} = new {1} {{", variableName2, sourceCodeContextCopy.ProcessName );
+            outputFile.WriteLine( "".PadLeft( sourceCodeContextCopy.CurrentIndentationAmount ) + "var {0} = new {1} {{", processVariableName, sourceCodeContextCopy.ProcessName );
             sourceCodeContextCopy.IncreaseTab();
             outputFile.WriteLine( "".PadLeft( sourceCodeContextCopy.CurrentIndentationAmount ) + "Inputs = inputs" );
             sourceCodeContextCopy.DecreaseTab();
             outputFile.WriteLine( "".PadLeft( sourceCodeContextCopy.CurrentIndentationAmount ) + "};" );
-            outputFile.WriteLine( "".PadLeft( sourceCodeContextCopy.CurrentIndentationAmount ) + "{0}.StartProcessing();", variableName2 );
+            outputFile.WriteLine( "".PadLeft( sourceCodeContextCopy.CurrentIndentationAmount ) + "{0}.StartProcessing();", processVariableName );
             outputFile.WriteLine( "".PadLeft( sourceCodeContextCopy.CurrentIndentationAmount ) + "RepositoryStatus.SetToQueriesNotAllowed();" );
-            outputFile.WriteLine( "".PadLeft( sourceCodeContextCopy.CurrentIndentationAmount ) + "Outputs = new {0}ServiceOutputs( {1}.Outputs );", viewProcessDeclarationNode.ProcessQualifiedNameNode.Name, variableName2 );
+            outputFile.WriteLine( "".PadLeft( sourceCodeContextCopy.CurrentIndentationAmount ) + "Outputs = new {0}ServiceOutputs( {1}.Outputs );", viewProcessDeclarationNode.ProcessQualifiedNameNode.Name, processVariableName );
             sourceCodeContextCopy.DecreaseTab();
             outputFile.WriteLine( "".PadLeft( sourceCodeContextCopy.CurrentIndentationAmount ) + "}" );
             outputFile.WriteLine();
