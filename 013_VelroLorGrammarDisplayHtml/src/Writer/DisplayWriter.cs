@@ -68,9 +68,9 @@ namespace VelroLor.Grammar.Display.Html.Writer
             // Print-theme styles are emitted only when a print theme is set on the display.
             if (sourceCodeContext.PrintTheme.IsNotEmpty())
             {
-                foreach (StyleBlockNode styleBlockNode2 in displayBodyNode.StylesBlockNode.StylesBodyNode.StyleBlockNodes)
+                foreach (StyleBlockNode styleBlockNode in displayBodyNode.StylesBlockNode.StylesBodyNode.StyleBlockNodes)
                 {
-                    stringWriter.Write(styleBlockNode2.GeneratePrintThemeHtml(source));
+                    stringWriter.Write(styleBlockNode.GeneratePrintThemeHtml(source));
                 }
             }
             // Preview pages and the start display skip the runtime theme switch, so they always
