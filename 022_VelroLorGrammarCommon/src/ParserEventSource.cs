@@ -32,17 +32,14 @@ namespace VelroLor.Grammar.Common
         {
             if (ErrorRaised != null)
             {
-                var buildName1 = buildName;
                 var message = string.Empty;
                 var file = fileName;
-                var lineNumber1 = lineNumber;
-                var columnNumber1 = columnNumber;
                 var endLineNumber = 0;
                 var endColumnNumber = 0;
                 var text = errorMessage;
                 var helpKeyword = string.Empty;
                 var senderName = libraryName;
-                var args = new BuildErrorEventArgs(buildName1, message, file, lineNumber1, columnNumber1, endLineNumber, endColumnNumber, text, helpKeyword, senderName);
+                var args = new BuildErrorEventArgs(buildName, message, file, lineNumber, columnNumber, endLineNumber, endColumnNumber, text, helpKeyword, senderName);
                 ErrorRaised(null, args);
             }
         }
