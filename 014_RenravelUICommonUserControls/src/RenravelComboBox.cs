@@ -23,19 +23,19 @@ namespace Renravel.UI.Common.UserControls
         public static readonly DependencyProperty ArrowDisabledForegroundProperty = DependencyProperty.Register("ArrowDisabledForeground", typeof(Brush), typeof(RenravelComboBox), new PropertyMetadata((object)null));
         public static readonly DependencyProperty ArrowForegroundProperty = DependencyProperty.Register("ArrowForeground", typeof(Brush), typeof(RenravelComboBox), new PropertyMetadata((object)null));
         public static readonly DependencyProperty ArrowGeometryProperty = DependencyProperty.Register("ArrowGeometry", typeof(Geometry), typeof(RenravelComboBox), new PropertyMetadata((object)null));
-        public static readonly DependencyProperty ArrowPaddingProperty = DependencyProperty.Register("ArrowPadding", typeof(Thickness), typeof(RenravelComboBox), new PropertyMetadata((object)new Thickness()));
+        public static readonly DependencyProperty ArrowPaddingProperty = DependencyProperty.Register("ArrowPadding", typeof(Thickness), typeof(RenravelComboBox), new PropertyMetadata(new Thickness()));
         public static readonly DependencyProperty EmptySelectionTemplateProperty = DependencyProperty.Register("EmptySelectionTemplate", typeof(DataTemplate), typeof(RenravelComboBox), new PropertyMetadata((object)null));
         public static readonly DependencyProperty HighlightBackgroundProperty = DependencyProperty.Register("HighlightBackground", typeof(Brush), typeof(RenravelComboBox), new PropertyMetadata((object)null));
-        public static readonly DependencyProperty IsWatermarkVisibleProperty = DependencyProperty.Register("IsWatermarkVisible", typeof(bool), typeof(RenravelComboBox), new PropertyMetadata((object)true));
+        public static readonly DependencyProperty IsWatermarkVisibleProperty = DependencyProperty.Register("IsWatermarkVisible", typeof(bool), typeof(RenravelComboBox), new PropertyMetadata(true));
         public static readonly DependencyProperty ItemBorderBrushProperty = DependencyProperty.Register("ItemBorderBrush", typeof(Brush), typeof(RenravelComboBox), new PropertyMetadata((object)null));
-        public static readonly DependencyProperty ItemBorderThicknessProperty = DependencyProperty.Register("ItemBorderThickness", typeof(Thickness), typeof(RenravelComboBox), new PropertyMetadata((object)new Thickness()));
+        public static readonly DependencyProperty ItemBorderThicknessProperty = DependencyProperty.Register("ItemBorderThickness", typeof(Thickness), typeof(RenravelComboBox), new PropertyMetadata(new Thickness()));
         public static readonly DependencyProperty ItemDefaultBackgroundBrushProperty = DependencyProperty.Register("ItemDefaultBackgroundBrush", typeof(Brush), typeof(RenravelComboBox), new PropertyMetadata((object)null));
         public static readonly DependencyProperty ItemDefaultForegroundBrushProperty = DependencyProperty.Register("ItemDefaultForegroundBrush", typeof(Brush), typeof(RenravelComboBox), new PropertyMetadata((object)null));
         /// <summary>
         /// NaN is the default and stands for automatic height. AffectsMeasure makes a new value
         /// trigger a new layout pass.
         /// </summary>
-        public static readonly DependencyProperty ItemHeightProperty = DependencyProperty.Register("ItemHeight", typeof(double), typeof(RenravelComboBox), new FrameworkPropertyMetadata((object)double.NaN, FrameworkPropertyMetadataOptions.AffectsMeasure));
+        public static readonly DependencyProperty ItemHeightProperty = DependencyProperty.Register("ItemHeight", typeof(double), typeof(RenravelComboBox), new FrameworkPropertyMetadata(double.NaN, FrameworkPropertyMetadataOptions.AffectsMeasure));
         public static readonly DependencyProperty ItemHighlightBackgroundBrushProperty = DependencyProperty.Register("ItemHighlightBackgroundBrush", typeof(Brush), typeof(RenravelComboBox), new PropertyMetadata((object)null));
         public static readonly DependencyProperty ItemHighlightForegroundBrushProperty = DependencyProperty.Register("ItemHighlightForegroundBrush", typeof(Brush), typeof(RenravelComboBox), new PropertyMetadata((object)null));
         public static readonly DependencyProperty SelectedItemTemplateProperty = DependencyProperty.Register("SelectedItemTemplate", typeof(DataTemplate), typeof(RenravelComboBox), new PropertyMetadata((object)null));
@@ -43,18 +43,18 @@ namespace Renravel.UI.Common.UserControls
         /// This is read only when ItemsSource changes. Changing it later does not add or remove
         /// sorting on the current view.
         /// </summary>
-        public static readonly DependencyProperty SortItemsProperty = DependencyProperty.Register("SortItems", typeof(bool), typeof(RenravelComboBox), new PropertyMetadata((object)true));
+        public static readonly DependencyProperty SortItemsProperty = DependencyProperty.Register("SortItems", typeof(bool), typeof(RenravelComboBox), new PropertyMetadata(true));
         /// <summary>
         /// A comma-separated list of property names, for example "Name, Category". Each name
         /// becomes an ascending sort key, in the order given. The value must not be null, because
         /// UpdateCollectionView splits it without a null check.
         /// </summary>
-        public static readonly DependencyProperty SortMemberProperty = DependencyProperty.Register("SortMember", typeof(string), typeof(RenravelComboBox), new PropertyMetadata((object)"Name", new PropertyChangedCallback(OnSortMemberChanged)));
+        public static readonly DependencyProperty SortMemberProperty = DependencyProperty.Register("SortMember", typeof(string), typeof(RenravelComboBox), new PropertyMetadata("Name", new PropertyChangedCallback(OnSortMemberChanged)));
         /// <summary>
         /// Swapping the value replaces ItemsPanel with a newly built template. This discards any
         /// ItemsPanel set earlier in markup or a style.
         /// </summary>
-        public static readonly DependencyProperty VirtualizeItemsProperty = DependencyProperty.Register("VirtualizeItems", typeof(bool), typeof(RenravelComboBox), new PropertyMetadata((object)false, new PropertyChangedCallback(OnVirtualizeItemsChanged)));
+        public static readonly DependencyProperty VirtualizeItemsProperty = DependencyProperty.Register("VirtualizeItems", typeof(bool), typeof(RenravelComboBox), new PropertyMetadata(false, new PropertyChangedCallback(OnVirtualizeItemsChanged)));
         public static readonly DependencyProperty WatermarkForegroundProperty = DependencyProperty.Register("WatermarkForeground", typeof(Brush), typeof(RenravelComboBox), new PropertyMetadata((object)null));
         public static readonly DependencyProperty WatermarkHighlightForegroundProperty = DependencyProperty.Register("WatermarkHighlightForeground", typeof(Brush), typeof(RenravelComboBox), new PropertyMetadata((object)null));
         public static readonly DependencyProperty WatermarkTextProperty = DependencyProperty.Register("WatermarkText", typeof(string), typeof(RenravelComboBox), new PropertyMetadata((object)null));
@@ -70,7 +70,7 @@ namespace Renravel.UI.Common.UserControls
             [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
-                SetValue(VirtualizeItemsProperty, (object) value);
+                SetValue(VirtualizeItemsProperty, value);
             }
         }
 
@@ -85,7 +85,7 @@ namespace Renravel.UI.Common.UserControls
             [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
-                SetValue(SortMemberProperty, (object) value);
+                SetValue(SortMemberProperty, value);
             }
         }
 
@@ -100,7 +100,7 @@ namespace Renravel.UI.Common.UserControls
             [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
-                SetValue(SortItemsProperty, (object) value);
+                SetValue(SortItemsProperty, value);
             }
         }
 
@@ -115,7 +115,7 @@ namespace Renravel.UI.Common.UserControls
             [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
-                SetValue(WatermarkHighlightForegroundProperty, (object) value);
+                SetValue(WatermarkHighlightForegroundProperty, value);
             }
         }
 
@@ -130,7 +130,7 @@ namespace Renravel.UI.Common.UserControls
             [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
-                SetValue(WatermarkForegroundProperty, (object) value);
+                SetValue(WatermarkForegroundProperty, value);
             }
         }
 
@@ -145,7 +145,7 @@ namespace Renravel.UI.Common.UserControls
             [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
-                SetValue(IsWatermarkVisibleProperty, (object) value);
+                SetValue(IsWatermarkVisibleProperty, value);
             }
         }
 
@@ -160,7 +160,7 @@ namespace Renravel.UI.Common.UserControls
             [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
-                SetValue(SelectedItemTemplateProperty, (object) value);
+                SetValue(SelectedItemTemplateProperty, value);
             }
         }
 
@@ -175,7 +175,7 @@ namespace Renravel.UI.Common.UserControls
             [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
-                SetValue(ItemHighlightBackgroundBrushProperty, (object) value);
+                SetValue(ItemHighlightBackgroundBrushProperty, value);
             }
         }
 
@@ -190,7 +190,7 @@ namespace Renravel.UI.Common.UserControls
             [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
-                SetValue(ItemHighlightForegroundBrushProperty, (object) value);
+                SetValue(ItemHighlightForegroundBrushProperty, value);
             }
         }
 
@@ -205,7 +205,7 @@ namespace Renravel.UI.Common.UserControls
             [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
-                SetValue(ItemDefaultBackgroundBrushProperty, (object) value);
+                SetValue(ItemDefaultBackgroundBrushProperty, value);
             }
         }
 
@@ -220,7 +220,7 @@ namespace Renravel.UI.Common.UserControls
             [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
-                SetValue(ItemDefaultForegroundBrushProperty, (object) value);
+                SetValue(ItemDefaultForegroundBrushProperty, value);
             }
         }
 
@@ -235,7 +235,7 @@ namespace Renravel.UI.Common.UserControls
             [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
-                SetValue(ItemBorderThicknessProperty, (object) value);
+                SetValue(ItemBorderThicknessProperty, value);
             }
         }
 
@@ -250,7 +250,7 @@ namespace Renravel.UI.Common.UserControls
             [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
-                SetValue(ItemBorderBrushProperty, (object) value);
+                SetValue(ItemBorderBrushProperty, value);
             }
         }
 
@@ -266,7 +266,7 @@ namespace Renravel.UI.Common.UserControls
             [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
-                SetValue(ItemHeightProperty, (object) value);
+                SetValue(ItemHeightProperty, value);
             }
         }
 
@@ -281,7 +281,7 @@ namespace Renravel.UI.Common.UserControls
             [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
-                SetValue(EmptySelectionTemplateProperty, (object) value);
+                SetValue(EmptySelectionTemplateProperty, value);
             }
         }
 
@@ -296,7 +296,7 @@ namespace Renravel.UI.Common.UserControls
             [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
-                SetValue(WatermarkTextProperty, (object) value);
+                SetValue(WatermarkTextProperty, value);
             }
         }
 
@@ -311,7 +311,7 @@ namespace Renravel.UI.Common.UserControls
             [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
-                SetValue(ArrowPaddingProperty, (object) value);
+                SetValue(ArrowPaddingProperty, value);
             }
         }
 
@@ -326,7 +326,7 @@ namespace Renravel.UI.Common.UserControls
             [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
-                SetValue(ArrowDisabledForegroundProperty, (object) value);
+                SetValue(ArrowDisabledForegroundProperty, value);
             }
         }
 
@@ -341,7 +341,7 @@ namespace Renravel.UI.Common.UserControls
             [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
-                SetValue(ArrowForegroundProperty, (object) value);
+                SetValue(ArrowForegroundProperty, value);
             }
         }
 
@@ -356,7 +356,7 @@ namespace Renravel.UI.Common.UserControls
             [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
-                SetValue(ArrowGeometryProperty, (object) value);
+                SetValue(ArrowGeometryProperty, value);
             }
         }
 
@@ -371,7 +371,7 @@ namespace Renravel.UI.Common.UserControls
             [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
-                SetValue(HighlightBackgroundProperty, (object) value);
+                SetValue(HighlightBackgroundProperty, value);
             }
         }
 
@@ -387,7 +387,7 @@ namespace Renravel.UI.Common.UserControls
             // Overriding the SelectedItem metadata for this type is what keeps the watermark in
             // step with every selection change. This includes changes that come from bindings or
             // code rather than the UI.
-            Selector.SelectedItemProperty.OverrideMetadata(typeof(RenravelComboBox), (PropertyMetadata) new FrameworkPropertyMetadata()
+            Selector.SelectedItemProperty.OverrideMetadata(typeof(RenravelComboBox), new FrameworkPropertyMetadata()
             {
                 PropertyChangedCallback = new PropertyChangedCallback(OnSelectedItemChanged)
             });
@@ -440,7 +440,7 @@ namespace Renravel.UI.Common.UserControls
                         }
                     }
 
-                    IEnumerable<PropertyInfo> propertyInfos = ((IEnumerable<PropertyInfo>) type1.GetProperties(BindingFlags.FlattenHierarchy | BindingFlags.Instance | BindingFlags.Public)).Where((Func<PropertyInfo, bool>) (typeProperty => !propertyInfoList.Contains(typeProperty)));
+                    IEnumerable<PropertyInfo> propertyInfos = type1.GetProperties(BindingFlags.FlattenHierarchy | BindingFlags.Instance | BindingFlags.Public).Where(typeProperty => !propertyInfoList.Contains(typeProperty));
                     // Each batch is inserted at the front, so properties from more distant base
                     // interfaces come before those of the interface itself. The Where filter also
                     // skips any PropertyInfo already collected.
@@ -452,7 +452,7 @@ namespace Renravel.UI.Common.UserControls
 
             Type type = o;
             BindingFlags bindingFlags = BindingFlags.FlattenHierarchy | BindingFlags.Instance | BindingFlags.Public;
-            return ((IEnumerable<PropertyInfo>) type.GetProperties(bindingFlags)).ToList<PropertyInfo>();
+            return type.GetProperties(bindingFlags).ToList<PropertyInfo>();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
@@ -471,7 +471,7 @@ namespace Renravel.UI.Common.UserControls
             else
             {
                 FrameworkElementFactory elementFactory = new FrameworkElementFactory(typeof(StackPanel));
-                elementFactory.SetValue(Panel.IsItemsHostProperty, (object) true);
+                elementFactory.SetValue(Panel.IsItemsHostProperty, true);
                 ((RenravelComboBox) o).ItemsPanel = new ItemsPanelTemplate()
                 {
                     VisualTree = elementFactory
@@ -485,9 +485,9 @@ namespace Renravel.UI.Common.UserControls
             // Only null shows the watermark again. A selected item whose value is an empty string
             // or zero still hides it.
             if (e.NewValue != null)
-                o.SetValue(IsWatermarkVisibleProperty, (object) false);
+                o.SetValue(IsWatermarkVisibleProperty, false);
             else
-                o.SetValue(IsWatermarkVisibleProperty, (object) true);
+                o.SetValue(IsWatermarkVisibleProperty, true);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
@@ -537,7 +537,7 @@ namespace Renravel.UI.Common.UserControls
                     // Names are compared exactly, with case mattering. A name with no matching
                     // property is dropped without any error, so a misspelled SortMember simply
                     // leaves that key out.
-                    if (genericArguments.IsNotEmpty() && GetTypeProperties(genericArguments[0]).Any((Func<PropertyInfo, bool>) (property => object.Equals((object) property.Name, (object) sortMemberProperty.Trim()))))
+                    if (genericArguments.IsNotEmpty() && GetTypeProperties(genericArguments[0]).Any(property => object.Equals(property.Name, sortMemberProperty.Trim())))
                         o.SortDescriptions.Add(new SortDescription(sortMemberProperty.Trim(), ListSortDirection.Ascending));
                 }
             }

@@ -25,7 +25,7 @@ namespace Renravel.UI.Common.UserControls
         /// The default is zero on every side. It is a value type, so a template binding to it
         /// always has a defined value, even if nothing sets it.
         /// </summary>
-        public static readonly DependencyProperty ArrowPaddingProperty = DependencyProperty.Register("ArrowPadding", typeof(Thickness), typeof(RenravelComboBoxToggleButton), new PropertyMetadata((object)new Thickness()));
+        public static readonly DependencyProperty ArrowPaddingProperty = DependencyProperty.Register("ArrowPadding", typeof(Thickness), typeof(RenravelComboBoxToggleButton), new PropertyMetadata(new Thickness()));
         /// <summary>
         /// Background shown while the button is highlighted. The default is null.
         /// </summary>
@@ -42,7 +42,7 @@ namespace Renravel.UI.Common.UserControls
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set
             {
-                SetValue(ArrowPaddingProperty, (object) value);
+                SetValue(ArrowPaddingProperty, value);
             }
         }
 
@@ -57,7 +57,7 @@ namespace Renravel.UI.Common.UserControls
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set
             {
-                SetValue(ArrowDisabledForegroundProperty, (object) value);
+                SetValue(ArrowDisabledForegroundProperty, value);
             }
         }
 
@@ -72,7 +72,7 @@ namespace Renravel.UI.Common.UserControls
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set
             {
-                SetValue(ArrowForegroundProperty, (object) value);
+                SetValue(ArrowForegroundProperty, value);
             }
         }
 
@@ -87,7 +87,7 @@ namespace Renravel.UI.Common.UserControls
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set
             {
-                SetValue(ArrowGeometryProperty, (object) value);
+                SetValue(ArrowGeometryProperty, value);
             }
         }
 
@@ -102,7 +102,7 @@ namespace Renravel.UI.Common.UserControls
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set
             {
-                SetValue(HighlightBackgroundProperty, (object) value);
+                SetValue(HighlightBackgroundProperty, value);
             }
         }
 

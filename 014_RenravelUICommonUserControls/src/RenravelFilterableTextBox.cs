@@ -69,7 +69,7 @@ namespace Renravel.UI.Common.UserControls
 			var syntaxTextBox = sender as ActiproSoftware.Windows.Controls.SyntaxEditor.SyntaxEditor;
 			if (textBox != null)
 			{
-				var renravelTextBox =(RenravelFilterableTextBox) textBox.FindParentOfType<RenravelFilterableTextBox>();
+				var renravelTextBox = textBox.FindParentOfType<RenravelFilterableTextBox>();
 				// The candidate text is the current text with a space inserted at the caret, and
 				// the whole result must match, so "ab" with the caret at 1 is tested as "a b". The
 				// selected text is not removed from the candidate.
@@ -77,7 +77,7 @@ namespace Renravel.UI.Common.UserControls
 			}
 			else if (syntaxTextBox != null)
 			{
-				var renravelTextBox = (RenravelFilterableTextBox)syntaxTextBox.FindParentOfType<RenravelFilterableTextBox>();
+				var renravelTextBox = syntaxTextBox.FindParentOfType<RenravelFilterableTextBox>();
 
 				// A null Text is normalized to empty so that Insert can run.
 				if (syntaxTextBox.Text == null) syntaxTextBox.Text = string.Empty;
@@ -100,14 +100,14 @@ namespace Renravel.UI.Common.UserControls
 			var syntaxTextBox = sender as ActiproSoftware.Windows.Controls.SyntaxEditor.SyntaxEditor;
 			if (textBox != null)
 			{
-				var renravelTextBox = (RenravelFilterableTextBox)textBox.FindParentOfType<RenravelFilterableTextBox>();
+				var renravelTextBox = textBox.FindParentOfType<RenravelFilterableTextBox>();
 				// Typed text is accepted only if the whole resulting string still matches. With
 				// the alphanumeric filter, typing "1" into an empty box is rejected.
 				eventArgs.Handled = !renravelTextBox.AllowedCharactersRegex.IsMatch(textBox.Text.Insert(textBox.SelectionStart, eventArgs.Text));
 			}
 			else if (syntaxTextBox != null)
 			{
-				var renravelTextBox = (RenravelFilterableTextBox)syntaxTextBox.FindParentOfType<RenravelFilterableTextBox>();
+				var renravelTextBox = syntaxTextBox.FindParentOfType<RenravelFilterableTextBox>();
 				
 				if (syntaxTextBox.Text == null) syntaxTextBox.Text = string.Empty;
 

@@ -142,7 +142,7 @@ namespace Renravel.UI.Common.UserControls
                     // Matching is a case-insensitive substring test, e.g. filter "lab" matches
                     // "Label"; an empty filter shows everything.
                     if (o.NodeFilter.IsNotEmpty() &&
-                        !((INamespaceProvider)viewElement).DisplayName.ToLower().Contains(o.NodeFilter.ToLower()))
+                        !viewElement.DisplayName.ToLower().Contains(o.NodeFilter.ToLower()))
                     {
                         return false;
                     }
@@ -168,7 +168,7 @@ namespace Renravel.UI.Common.UserControls
             }
 
             // Sorted by display name so the list order does not depend on hash set order.
-            return nonSystemCompatibleNodes.OrderBy(viewElement => ((INamespaceProvider)viewElement).DisplayName).ToList();
+            return nonSystemCompatibleNodes.OrderBy(viewElement => viewElement.DisplayName).ToList();
         }
     }
 }

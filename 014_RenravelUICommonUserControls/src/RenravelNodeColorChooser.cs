@@ -100,7 +100,7 @@ namespace Renravel.UI.Common.UserControls
                         _showingDialog = true;
                         vm.ColorSelected += OnColorSelected;
 
-                        ((IViewModel)vm).CleanupActions.Add(() =>
+                        vm.CleanupActions.Add(() =>
                                                   {
                                                       vm.ColorSelected -= OnColorSelected;
                                                       _showingDialog = false;

@@ -81,7 +81,7 @@ namespace Renravel.UI.Common.UserControls
             m_IconChooserAlreadyOpen = true;
             viewModel.SelectedIconId = SelectedIconId;
             viewModel.IconSelected += Icon_Selected;
-            ((IViewModel)viewModel).CleanupActions.Add(() =>
+            viewModel.CleanupActions.Add(() =>
             {
                 viewModel.IconSelected -= Icon_Selected;
                 m_IconChooserAlreadyOpen = false;

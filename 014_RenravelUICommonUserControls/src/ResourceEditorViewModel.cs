@@ -145,7 +145,7 @@ namespace Renravel.UI.Common.UserControls
         /// Read-only libraries count as locked whatever the version-control state is. This throws
         /// if ModelDefinition is null.
         /// </summary>
-        public virtual bool IsLocked => ((IEditableComponent)this.ModelDefinition).LibraryDefinition.IsReadOnly || this.VersionControlStatusInfo.IsLocked;
+        public virtual bool IsLocked => this.ModelDefinition.LibraryDefinition.IsReadOnly || this.VersionControlStatusInfo.IsLocked;
 
         protected ChangeMonitor ChangeMonitor
         {

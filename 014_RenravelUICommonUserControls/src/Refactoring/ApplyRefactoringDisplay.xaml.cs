@@ -324,7 +324,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
       if (restServiceProcessParameter != null)
       {
         // Die RestServiceProcessParameter sind nicht direkt identifizierbar
-        retval = $"{((IWebServiceProcessDefinition)restServiceProcessParameter.Owner).ServiceReference.DisplayName} > {usageLocation.DisplayName}";
+        retval = $"{restServiceProcessParameter.Owner.ServiceReference.DisplayName} > {usageLocation.DisplayName}";
       }
       else
       {
