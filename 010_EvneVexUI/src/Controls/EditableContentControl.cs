@@ -76,7 +76,7 @@ namespace EvneVex.UI.Controls
                     typeof(bool),
                     typeof(EditableContentControl),
                     new FrameworkPropertyMetadata(
-                        (bool)false,
+                        false,
                         FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
                         EditableContentControl.OnIsInEditModeChanged,
                         EditableContentControl.CoerceIsInEditMode));
@@ -99,7 +99,7 @@ namespace EvneVex.UI.Controls
                     typeof(bool),
                     typeof(EditableContentControl),
                     new FrameworkPropertyMetadata(
-                        (bool) true,
+                        true,
                         OnIsEditingEnabledChanged));
             }
 
@@ -110,7 +110,7 @@ namespace EvneVex.UI.Controls
                     typeof(bool),
                     typeof(EditableContentControl),
                     new FrameworkPropertyMetadata(
-                        (bool) true));
+                        true));
             }
 
             // The default style supplies the template that must contain the ContentPresenter named
@@ -124,7 +124,7 @@ namespace EvneVex.UI.Controls
             // template and IsKeyboardFocusWithin tracks the editor.
             UIElement.FocusableProperty.OverrideMetadata(
                 typeof(EditableContentControl),
-                new FrameworkPropertyMetadata((bool)false));
+                new FrameworkPropertyMetadata(false));
         }
 
         /// <summary>
@@ -335,7 +335,7 @@ namespace EvneVex.UI.Controls
             // SetCurrentValue keeps any binding on IsInEditMode alive; the value is re-read
             // afterwards because coercion may have refused the change, in which case the click
             // stays unhandled.
-            this.SetCurrentValue(EditableContentControl.IsInEditModeProperty, (bool)true);
+            this.SetCurrentValue(EditableContentControl.IsInEditModeProperty, true);
 
             if (this.IsInEditMode == true)
             {
@@ -613,7 +613,7 @@ namespace EvneVex.UI.Controls
                 bindingRoot.ClearValue(ContentPresenter.ContentTemplateProperty);
             }
 
-            this.SetCurrentValue(EditableContentControl.IsInEditModeProperty, (bool)false);
+            this.SetCurrentValue(EditableContentControl.IsInEditModeProperty, false);
 
             if (hitEditingModeCommitFailureBranch)
             {

@@ -113,7 +113,7 @@ namespace EvneVex.UI.Controls
         {
             // The view wraps this object, not the inner collection, so it observes the re-raised
             // CollectionChanged events.
-            return this.ViewCreator((IList)this);
+            return this.ViewCreator(this);
         }
         IEnumerator IEnumerable.GetEnumerator()
         {

@@ -186,7 +186,7 @@ namespace EvneVex.UI.Controls
         /// </summary>
         ITreeNodeViewModel ITreeNodeViewModel.Parent
         {
-            get { return (ITreeNodeViewModel)this.Parent; }
+            get { return this.Parent; }
             set { this.Parent = (TNode) value; }
         }
 

@@ -27,7 +27,7 @@ namespace EvneVex.UI.Converters
                 }
             }
             
-            return hasUnsetValues ? DependencyProperty.UnsetValue : (object)false;
+            return hasUnsetValues ? DependencyProperty.UnsetValue : false;
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)
