@@ -62,7 +62,7 @@ namespace Renravel.Infrastructure.Behavior
         /// Gets or sets the window that owns this Window. </returns>
         public object Owner
         {
-            get { return _window.Owner as System.Windows.Window; }
+            get { return _window.Owner; }
             // Owner is typed object for the interface. Any value that is not a Window, including
             // null, clears the owner.
             set { _window.Owner = value as Window; }

@@ -42,7 +42,7 @@ namespace Renravel.Infrastructure.Composition
                         {
                             regionTarget.RemoveView(viewModelToRemove.View);
 
-                            ((IDisposable)viewModelToRemove).Dispose();
+                            viewModelToRemove.Dispose();
                         }
                     }
                 };
