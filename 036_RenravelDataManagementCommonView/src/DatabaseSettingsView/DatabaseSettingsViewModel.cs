@@ -145,7 +145,7 @@ namespace Renravel.DataManagement.Common.View.DatabaseSettingsView
 
             // Null last id means nothing was generated yet. A null current environment with a
             // stored id does not force regeneration.
-            return lastRowID == null || _currentDeploymentEnvironment != null && !Equals(_currentDeploymentEnvironment.Id, (Identifier)lastRowID);
+            return lastRowID == null || _currentDeploymentEnvironment != null && !Equals(_currentDeploymentEnvironment.Id, lastRowID);
         }
 
         void OnConfirmRegenerateDatabaseResult(ConfirmationResult result)
