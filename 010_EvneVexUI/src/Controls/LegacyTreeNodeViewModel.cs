@@ -623,9 +623,7 @@ namespace EvneVex.UI.Controls
                 {
                     // Every read member goes through the same mode check, so Count, the indexer
                     // and the enumerator always describe the same list.
-                    var activeList = (!IsInDummyMode) ? this?.InnerCollection : DummyNode.DummyNodeCollection;
-
-                    return activeList;
+                    return (!IsInDummyMode) ? this?.InnerCollection : DummyNode.DummyNodeCollection;
                 }
             }
 

@@ -166,8 +166,7 @@ namespace EvneVex.UI.Controls
 
             // The typed result is kept as is so that SetModelValue can cast it back and hand it to
             // the typed setter.
-            ITextValidationResult result = Validator(text);
-            return result;
+            return Validator(text);
         }
 
 

@@ -31,9 +31,7 @@ namespace EvneVex.UI.Controls
         {
             // A null or empty error produces a result whose IsValid is true, so this is not a
             // guaranteed failure.
-            var result = new TextValidationResult(error);
-
-            return result;
+            return new TextValidationResult(error);
         }
     }
 }

@@ -67,9 +67,7 @@ namespace EvneVex.UI.Controls
         /// </summary>
         public static TResult Failure(ITextValidationResult otherResult)
         {
-            var result = Failure(otherResult.Error);
-
-            return result;
+            return Failure(otherResult.Error);
         }
     }
 }
