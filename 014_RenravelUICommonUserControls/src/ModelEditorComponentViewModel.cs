@@ -237,9 +237,7 @@ namespace Renravel.UI.Common.UserControls
 
             try
             {
-                var result = ProjectLocationService.Current.GetVersionControlStatusInfo(ProjectDefinition.Current, editableComponent);
-
-                return result;
+                return ProjectLocationService.Current.GetVersionControlStatusInfo(ProjectDefinition.Current, editableComponent);
             }
             finally
             {

@@ -208,14 +208,12 @@ namespace Renravel.UI.Common.UserControls.AttachedProperties
                 columnBinding.ValidationRules.Add(new AlphaNumericInlineValidationRule());
             }
 
-            DataGridColumn dataGridColumn = new DataGridTextColumn
+            return new DataGridTextColumn
             {
                 Header = column.PropertyName,
                 Binding = columnBinding,
                 Width = new DataGridLength (1, DataGridLengthUnitType.Star)
             };
-
-            return dataGridColumn;
         }
     }
 

@@ -128,8 +128,7 @@ namespace Renravel.UI.Common.UserControls.ViewEditor
 
         public ViewDiagramNode CreateNodeForProperty(IDiagramModel diagram, ViewElementDiagramNode node, IViewElementDefinition viewElement, MiriRa.Entity.EntityDefinitionProperty ownerProperty)
         {
-            var childNode = CreateNodeInstance((ViewDiagramModel)diagram, node, new ViewElementItemContainer(viewElement), ownerProperty, node.Bounds);
-            return childNode;
+            return CreateNodeInstance((ViewDiagramModel)diagram, node, new ViewElementItemContainer(viewElement), ownerProperty, node.Bounds);
         }
 
         /// <summary>

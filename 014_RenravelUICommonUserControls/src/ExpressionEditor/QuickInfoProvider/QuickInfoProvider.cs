@@ -30,9 +30,7 @@ namespace Renravel.UI.Common.UserControls.ExpressionEditor.QuickInfoProvider
 
             // The offset is wrapped with the view's current snapshot; ContextFactory maps it onto
             // the parsed snapshot.
-            var context = factory?.CreateContext(snapshotOffset: new TextSnapshotOffset(snapshot: view.CurrentSnapshot, offset: offset), includeArgumentInfo: false);
-
-            return context;
+            return factory?.CreateContext(snapshotOffset: new TextSnapshotOffset(snapshot: view.CurrentSnapshot, offset: offset), includeArgumentInfo: false);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
