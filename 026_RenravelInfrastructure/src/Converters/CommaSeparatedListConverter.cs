@@ -64,9 +64,7 @@ namespace Renravel.Infrastructure.Converters
                 // Splits on the comma alone, so spaces are kept: "a, b" gives "a" and " b".
                 // Converting back is not an exact inverse of Convert. The resulting string array
                 // satisfies both accepted target types.
-                IEnumerable<string> list = text.Split(',');
-
-                return list;
+                return text.Split(',');
             }
             else
             {

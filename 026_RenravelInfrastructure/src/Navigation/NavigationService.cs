@@ -554,15 +554,13 @@ namespace Renravel.Infrastructure.Navigation
         private DoubleAnimation CreateDoubleAnimation(int from, int to, int duration)
         {
             // The animation runs once and holds at To, because AutoReverse is false.
-            var doubleAnimation = new DoubleAnimation
-                                      {
-                                          From = from,
-                                          To = to,
-                                          Duration = new Duration(TimeSpan.FromMilliseconds(duration)),
-                                          AutoReverse = false
-                                      };
-
-            return doubleAnimation;
+            return new DoubleAnimation
+            {
+                From = from,
+                To = to,
+                Duration = new Duration(TimeSpan.FromMilliseconds(duration)),
+                AutoReverse = false
+            };
         }
 
 

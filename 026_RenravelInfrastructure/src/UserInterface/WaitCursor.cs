@@ -63,9 +63,7 @@ namespace Renravel.Infrastructure.UserInterface
 		{
 			try
 			{
-				WaitCursor waitCursor = new();
-
-				return waitCursor;
+				return new WaitCursor();
 			}
 			catch (Exception ex)
 			{
