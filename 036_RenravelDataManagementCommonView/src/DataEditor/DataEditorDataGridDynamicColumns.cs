@@ -907,7 +907,7 @@ namespace Renravel.DataManagement.Common.View.DataEditor
         /// </summary>
         private static DataGridTextColumn GetDataGridDecimalTextColumn(DataGrid dataGrid, StackPanel columnHeader, Binding propertyBinding)
         {
-            var textColumn = new DataGridTextColumn
+            return new DataGridTextColumn
             {
                 Header = columnHeader,
                 Binding = propertyBinding,
@@ -915,8 +915,6 @@ namespace Renravel.DataManagement.Common.View.DataEditor
                 EditingElementStyle = GetDecimalColumnEditingElementStyle(dataGrid),
                 IsReadOnly = IsReadOnly(dataGrid)
             };
-
-            return textColumn;
         }
 
         /// <summary>
@@ -924,7 +922,7 @@ namespace Renravel.DataManagement.Common.View.DataEditor
         /// </summary>
         private static DataGridTextColumn GetTextColumn(DataGrid dataGrid, StackPanel columnHeader, Binding propertyBinding)
         {
-            var textColumn = new DataGridTextColumn
+            return new DataGridTextColumn
             {
                 Header = columnHeader,
                 Binding = propertyBinding,
@@ -932,8 +930,6 @@ namespace Renravel.DataManagement.Common.View.DataEditor
                 EditingElementStyle = GetTextColumnEditingElementStyle(dataGrid),
                 IsReadOnly = IsReadOnly(dataGrid)
             };
-
-            return textColumn;
         }
 
         /// <summary>
@@ -941,7 +937,7 @@ namespace Renravel.DataManagement.Common.View.DataEditor
         /// </summary>
         private static DataGridTextColumn GetDataGridIntegerTextColumn(DataGrid dataGrid, StackPanel columnHeader, Binding propertyBinding)
         {
-            var textColumn = new DataGridTextColumn
+            return new DataGridTextColumn
             {
                 Header = columnHeader,
                 Binding = propertyBinding,
@@ -949,8 +945,6 @@ namespace Renravel.DataManagement.Common.View.DataEditor
                 EditingElementStyle = GetIntegerColumnEditingElementStyle(dataGrid),
                 IsReadOnly = IsReadOnly(dataGrid)
             };
-
-            return textColumn;
         }
 
         /// <summary>
@@ -977,7 +971,7 @@ namespace Renravel.DataManagement.Common.View.DataEditor
         /// </summary>
         private static DataGridTextColumn GetSingleCurrencyDataGridTextColumn(DataGrid dataGrid, StackPanel columnHeader, Binding propertyBinding)
         {
-            var textColumn = new DataGridTextColumn
+            return new DataGridTextColumn
             {
                 Header = columnHeader,
                 Binding = propertyBinding,
@@ -985,8 +979,6 @@ namespace Renravel.DataManagement.Common.View.DataEditor
                 EditingElementStyle = GetSingleCurrencyColumnEditingElementStyle(dataGrid),
                 IsReadOnly = IsReadOnly(dataGrid)
             };
-
-            return textColumn;
         }
 
         /// <summary>
@@ -1004,7 +996,7 @@ namespace Renravel.DataManagement.Common.View.DataEditor
         /// </summary>
         private static DataGridTextColumn GetDateColumn(DataGrid dataGrid, StackPanel columnHeader, Binding propertyBinding)
         {
-            var dateColumn = new DataGridTextColumn
+            return new DataGridTextColumn
             {
                 Header = columnHeader,
                 Binding = propertyBinding,
@@ -1012,8 +1004,6 @@ namespace Renravel.DataManagement.Common.View.DataEditor
                 EditingElementStyle = GetDateColumnEditingElementStyle(dataGrid),
                 IsReadOnly = IsReadOnly(dataGrid),
             };
-
-            return dateColumn;
         }
 
         /// <summary>
@@ -1105,9 +1095,7 @@ namespace Renravel.DataManagement.Common.View.DataEditor
             parserContext.XmlnsDictionary.Add("scm", "clr-namespace:System.ComponentModel;assembly=WindowsBase");
             parserContext.XmlnsDictionary.Add("Composition", "clr-namespace:Renravel.Infrastructure.Composition;assembly=Renravel.Infrastructure");
 
-            var template = (DataTemplate)System.Windows.Markup.XamlReader.Load(stream, parserContext);
-
-            return template;
+            return (DataTemplate)System.Windows.Markup.XamlReader.Load(stream, parserContext);
         }
 
         /// <summary>
@@ -1123,9 +1111,7 @@ namespace Renravel.DataManagement.Common.View.DataEditor
             bool isReadOnly = IsReadOnly(dataGrid);
             DataTemplate editingTemplate = GetEnumerationDataTemplate(property, dataGrid, propertyBinding, isReadOnly);
 
-            var enumerationColumn = new DataGridTemplateColumn { Header = columnHeader, CellTemplate = nonEditingTemplate, CellEditingTemplate = editingTemplate, IsReadOnly = isReadOnly };
-
-            return enumerationColumn;
+            return new DataGridTemplateColumn { Header = columnHeader, CellTemplate = nonEditingTemplate, CellEditingTemplate = editingTemplate, IsReadOnly = isReadOnly };
         }
 
         /// <summary>
