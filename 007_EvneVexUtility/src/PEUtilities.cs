@@ -194,8 +194,7 @@ namespace EvneVex.Utility
 
                     // Each name is padded to a four-byte boundary; a name ending at offset 13
                     // continues at 16.
-                    long remainderOfFourByteAlignment = Align(binaryReader.BaseStream.Position, 4);
-                    binaryReader.BaseStream.Position = remainderOfFourByteAlignment;
+                    binaryReader.BaseStream.Position = Align(binaryReader.BaseStream.Position, 4);
 
                     switch (streamNameBuilder.ToString())
                     {
@@ -280,7 +279,7 @@ namespace EvneVex.Utility
                 ushort numberOfLineNumbers = reader.ReadUInt16();
                 uint characteristics = reader.ReadUInt32();
 
-                var result = new SectionHeader()
+                return new SectionHeader()
                 {
                     Name = Encoding.ASCII.GetString(name),
                     VirtualSize = virtualSize,
@@ -293,8 +292,6 @@ namespace EvneVex.Utility
                     NumberOfLineNumbers = numberOfLineNumbers,
                     Characteristics = characteristics,
                 };
-
-                return result;
             }
 
             internal string Name { get; private set; }

@@ -303,8 +303,7 @@ namespace EvneVex.Utility
 
 			StringBuilder sb = new StringBuilder();
 			sb.Append('\t', count);
-			string str = sb.ToString();
-			return str;
+			return sb.ToString();
 		}
 
 		/// <summary>

@@ -80,7 +80,7 @@ namespace EvneVex.Utility
 				pattern.AppendFormat("(\\$(?<{0}>{0})\\$)", tag);
 			}
 
-			string result = Regex.Replace(inputText, pattern.ToString(), (match) =>
+			return Regex.Replace(inputText, pattern.ToString(), (match) =>
 			{
 				// The first tag whose group succeeded wins; because of IgnoreCase, "$name$" also
 				// expands the tag "Name".
@@ -97,8 +97,6 @@ namespace EvneVex.Utility
 
 				return match.Value;
 			}, RegexOptions.IgnoreCase | RegexOptions.Multiline);
-
-			return result;
 		}
 
 		private class ExpansionHandler
