@@ -63,13 +63,13 @@ namespace EvneVex.UI.Behaviors
         /// </summary>
         private static void OnTextChanged(object sender, TextChangedEventArgs e)
         {
-            var obj = (FrameworkElement)sender;
+            var element = (FrameworkElement)sender;
             DependencyProperty property;
-            if (obj is TextBox)
+            if (element is TextBox)
             {
                 property = TextBox.TextProperty;
             }
-            else if (obj is ComboBox)
+            else if (element is ComboBox)
             {
                 property = ComboBox.TextProperty;
             }
@@ -79,7 +79,7 @@ namespace EvneVex.UI.Behaviors
                 throw new InvalidOperationException("The ClearErrorOnTextInputProperty only supports TextBox and ComboBox.");
             }
 
-            BindingExpression expression = obj.GetBindingExpression(property);
+            BindingExpression expression = element.GetBindingExpression(property);
             if (expression != null && expression.HasError)
             {
                 // ClearInvalid removes the error without updating the source, so the next
