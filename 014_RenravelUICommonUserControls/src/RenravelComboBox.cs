@@ -416,9 +416,9 @@ namespace Renravel.UI.Common.UserControls
         /// are walked separately.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static List<PropertyInfo> GetTypeProperties(Type o)
+        private static List<PropertyInfo> GetTypeProperties(Type type)
         {
-            if (o.IsInterface)
+            if (type.IsInterface)
             {
                 List<PropertyInfo> propertyInfoList = new List<PropertyInfo>();
                 List<Type> typeList = new List<Type>();
@@ -426,21 +426,21 @@ namespace Renravel.UI.Common.UserControls
                 // already queued, so an interface reached along two paths, as in a diamond, is
                 // visited only once.
                 Queue<Type> typeQueue = new Queue<Type>();
-                typeList.Add(o);
-                typeQueue.Enqueue(o);
+                typeList.Add(type);
+                typeQueue.Enqueue(type);
                 while (typeQueue.Count > 0)
                 {
-                    Type type1 = typeQueue.Dequeue();
-                    foreach (Type type2 in type1.GetInterfaces())
+                    Type interfaceType = typeQueue.Dequeue();
+                    foreach (Type baseInterface in interfaceType.GetInterfaces())
                     {
-                        if (!typeList.Contains(type2))
+                        if (!typeList.Contains(baseInterface))
                         {
-                            typeList.Add(type2);
-                            typeQueue.Enqueue(type2);
+                            typeList.Add(baseInterface);
+                            typeQueue.Enqueue(baseInterface);
                         }
                     }
 
-                    IEnumerable<PropertyInfo> propertyInfos = type1.GetProperties(BindingFlags.FlattenHierarchy | BindingFlags.Instance | BindingFlags.Public).Where(typeProperty => !propertyInfoList.Contains(typeProperty));
+                    IEnumerable<PropertyInfo> propertyInfos = interfaceType.GetProperties(BindingFlags.FlattenHierarchy | BindingFlags.Instance | BindingFlags.Public).Where(typeProperty => !propertyInfoList.Contains(typeProperty));
                     // Each batch is inserted at the front, so properties from more distant base
                     // interfaces come before those of the interface itself. The Where filter also
                     // skips any PropertyInfo already collected.
@@ -450,7 +450,6 @@ namespace Renravel.UI.Common.UserControls
                 return propertyInfoList;
             }
 
-            Type type = o;
             BindingFlags bindingFlags = BindingFlags.FlattenHierarchy | BindingFlags.Instance | BindingFlags.Public;
             return type.GetProperties(bindingFlags).ToList<PropertyInfo>();
         }
@@ -511,22 +510,22 @@ namespace Renravel.UI.Common.UserControls
         /// name removed from SortMember stops affecting the order.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static void UpdateCollectionView(ICollectionView o, Type type, string sortMember)
+        private static void UpdateCollectionView(ICollectionView collectionView, Type type, string sortMember)
         {
-            if (o == null)
+            if (collectionView == null)
                 return;
 
             // Views that cannot sort are left exactly as they are. Refresh is not called on them.
-            if (!o.CanSort)
+            if (!collectionView.CanSort)
                 return;
 
-            o.SortDescriptions.Clear();
+            collectionView.SortDescriptions.Clear();
             // For example, " Name , ,Size" splits into " Name ", " " and "Size". The blank entry
             // is skipped, and the others are trimmed to "Name" and "Size".
-            string[] strArray = sortMember.Split(new char[1] { ',' });
-            for (int index = 0; index < strArray.Length; ++index)
+            string[] sortMemberNames = sortMember.Split(new char[1] { ',' });
+            for (int index = 0; index < sortMemberNames.Length; ++index)
             {
-                string sortMemberProperty = strArray[index];
+                string sortMemberProperty = sortMemberNames[index];
                 if (!string.IsNullOrWhiteSpace(sortMemberProperty))
                 {
                     // The element type is taken from the first generic argument of the source's
@@ -538,13 +537,13 @@ namespace Renravel.UI.Common.UserControls
                     // property is dropped without any error, so a misspelled SortMember simply
                     // leaves that key out.
                     if (genericArguments.IsNotEmpty() && GetTypeProperties(genericArguments[0]).Any(property => object.Equals(property.Name, sortMemberProperty.Trim())))
-                        o.SortDescriptions.Add(new SortDescription(sortMemberProperty.Trim(), ListSortDirection.Ascending));
+                        collectionView.SortDescriptions.Add(new SortDescription(sortMemberProperty.Trim(), ListSortDirection.Ascending));
                 }
             }
 
             // Refresh reorders the items right away, even when every name was dropped and the sort
             // list ended up empty.
-            o.Refresh();
+            collectionView.Refresh();
         }
     }
 }

@@ -44,9 +44,9 @@ namespace Renravel.UI.Common.UserControls.Refactoring
             /* PropertyName */
             List<PropertyChange> processedNameChangesUsingDifferentSubTaks =
                 change.GetPropertyNameUpdateChanges().ToList();
-            foreach (var change1 in processedNameChangesUsingDifferentSubTaks)
+            foreach (var propertyNameChange in processedNameChangesUsingDifferentSubTaks)
             {
-                var attributeChange = change1.GetAttributeChange(AttributeChangeIdType.Name);
+                var attributeChange = propertyNameChange.GetAttributeChange(AttributeChangeIdType.Name);
                 if (attributeChange is not null)
                 {
                     var previousName = (string) attributeChange.FromValue;

@@ -27,10 +27,10 @@ namespace Renravel.UI.Common.UserControls.Refactoring
             
             /* PropertyName */
             List<ExternalProcessParameterChange> changesProcessedUsingDifferentSubTasks = change.GetParameterNameUpdateChanges().ToList();
-            foreach (var change1 in changesProcessedUsingDifferentSubTasks)
+            foreach (var parameterNameChange in changesProcessedUsingDifferentSubTasks)
             {
                 var attributeChange =
-                    change1.GetAttributeChange(ExternalProcessParameterAttributeChangeIdType
+                    parameterNameChange.GetAttributeChange(ExternalProcessParameterAttributeChangeIdType
                         .Name);
                 if (attributeChange is not null)
                 {
