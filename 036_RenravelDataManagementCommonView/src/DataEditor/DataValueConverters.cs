@@ -23,11 +23,11 @@ namespace Renravel.DataManagement.Common.View.DataEditor
         {
             // Throws if the bound value is not a string; text that is empty or does not parse
             // gives null instead of an error.
-            string str = (string)value;
+            string text = (string)value;
             decimal result;
             // TryParse here uses the culture argument, so "1,5" is read with the same
             // separator as the shown value.
-            if (!str.IsNullOrEmpty() && decimal.TryParse(str, NumberStyles.Number, culture, out result))
+            if (!text.IsNullOrEmpty() && decimal.TryParse(text, NumberStyles.Number, culture, out result))
             {
                 return result;
             }
@@ -48,10 +48,10 @@ namespace Renravel.DataManagement.Common.View.DataEditor
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            string str = (string)value;
+            string text = (string)value;
             int result;
             // Text outside the int range, such as "3000000000", fails TryParse and gives null.
-            if (!str.IsNullOrEmpty() && int.TryParse(str, out result))
+            if (!text.IsNullOrEmpty() && int.TryParse(text, out result))
             {
                 return result;
             }

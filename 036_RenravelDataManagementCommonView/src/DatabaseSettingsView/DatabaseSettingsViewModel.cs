@@ -141,11 +141,11 @@ namespace Renravel.DataManagement.Common.View.DatabaseSettingsView
 
         bool ShouldForceRegenerateDbCheckbox()
         {
-            var lastRowID = Settings.Current.UserSettings.LastGeneratedDatabaseEnvironmentId;
+            var lastGeneratedEnvironmentId = Settings.Current.UserSettings.LastGeneratedDatabaseEnvironmentId;
 
             // Null last id means nothing was generated yet. A null current environment with a
             // stored id does not force regeneration.
-            return lastRowID == null || _currentDeploymentEnvironment != null && !Equals(_currentDeploymentEnvironment.Id, lastRowID);
+            return lastGeneratedEnvironmentId == null || _currentDeploymentEnvironment != null && !Equals(_currentDeploymentEnvironment.Id, lastGeneratedEnvironmentId);
         }
 
         void OnConfirmRegenerateDatabaseResult(ConfirmationResult result)
