@@ -45,7 +45,7 @@ namespace EvneVex.BundleApplicationFramework
 
             if (!BundleUILoader.TryLoadBundleUI(this._fgba, out this._bundleUI))
             {
-                this.Engine.Quit(0);
+                this.Engine.Quit(Errors.ERROR_SUCCESS);
                 return;
             }
 
@@ -95,7 +95,7 @@ namespace EvneVex.BundleApplicationFramework
 
         protected override void OnDetectBegin(DetectBeginEventArgs args)
         {
-            var e = 0;
+            var e = Errors.S_OK;
 
             this._fgba.PlanAction = Command.Action.ToBundleAction();
 
@@ -223,7 +223,7 @@ namespace EvneVex.BundleApplicationFramework
 
         protected override void OnDetectRelatedBundle(DetectRelatedBundleEventArgs args)
         {
-            var e = 0;
+            var e = Errors.S_OK;
 
             args.Result = Result.None;
 
@@ -841,7 +841,7 @@ namespace EvneVex.BundleApplicationFramework
             {
                 e = Errors.ERROR_SUCCESS_REBOOT_REQUIRED;
             }
-            else if (0 == e && this._fgba.CheckCanceled())
+            else if (Errors.ERROR_SUCCESS == e && this._fgba.CheckCanceled())
             {
                 e = Errors.ERROR_INSTALL_USEREXIT;
             }
