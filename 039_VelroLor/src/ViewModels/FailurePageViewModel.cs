@@ -43,7 +43,7 @@ namespace VelroLor.ViewModels
             {
                 // Code 1638 is the Windows Installer error for another version already being
                 // installed.
-                case 1638:
+                case ErrorCodes.ERROR_PRODUCT_VERSION:
                     // Another version is already installed. See whether it's the same or a later version.
                 {
                     // A value of 1 means the same version; any other value is treated as a later
