@@ -292,13 +292,13 @@ namespace Renravel.UI.Common.UserControls.ProcessInputOutputVariablesEditor
         }
 
 
-        private void ReBuildVariableCollection(VariableType o)
+        private void ReBuildVariableCollection(VariableType variableType)
         {
             // Only Input, Output and InputOutput are handled. InputOutput is split into a rebuild
             // of each single list.
-            Guard.State(o != VariableType.Input && o != VariableType.Output && o != VariableType.InputOutput, "invalid variable type");
+            Guard.State(variableType != VariableType.Input && variableType != VariableType.Output && variableType != VariableType.InputOutput, "invalid variable type");
 
-            if (o == VariableType.InputOutput)
+            if (variableType == VariableType.InputOutput)
             {
                 ReBuildVariableCollection(VariableType.Input);
                 ReBuildVariableCollection(VariableType.Output);
@@ -306,7 +306,7 @@ namespace Renravel.UI.Common.UserControls.ProcessInputOutputVariablesEditor
             }
 
             // Any type other than Input fills OutputVariables.
-            var target = o == VariableType.Input
+            var target = variableType == VariableType.Input
                        ? InputVariables
                        : OutputVariables;
 
@@ -315,7 +315,7 @@ namespace Renravel.UI.Common.UserControls.ProcessInputOutputVariablesEditor
             // Variables flagged InputOutput match both Input and Output, so they appear in both
             // lists. Each list is sorted by VariableName. For example, variables "b" (Input), "a"
             // (InputOutput) and "c" (Output) give inputs [a, b] and outputs [a, c].
-            target.AddRange(ProcessInputOutputVariables.Where(variable => variable.VariableType.HasAnyFlag(o, VariableType.InputOutput)).OrderBy(variable => variable.VariableName));
+            target.AddRange(ProcessInputOutputVariables.Where(variable => variable.VariableType.HasAnyFlag(variableType, VariableType.InputOutput)).OrderBy(variable => variable.VariableName));
         }
 
         private void BuildVariableTypeDescriptions()

@@ -88,11 +88,11 @@ namespace Renravel.UI.Common.UserControls.Refactoring
       refactorDisplay.DisplayItems.AddRange(DisplayItemOrderByServices(rawTree));
     }
 
-    private static List<RefactoringRequestDisplayItem> GetRefactoringRequestDisplayItemsBeforeOrderBy(ApplyRefactoringDisplay o)
+    private static List<RefactoringRequestDisplayItem> GetRefactoringRequestDisplayItemsBeforeOrderBy(ApplyRefactoringDisplay display)
     {
       var request2DisplayItem = new List<RefactoringRequestDisplayItem>();
       // Returns an empty list when RefactoringRequests is empty or null.
-      foreach (var request in o.RefactoringRequests ?? Enumerable.Empty<IRefactoringRequest>())
+      foreach (var request in display.RefactoringRequests ?? Enumerable.Empty<IRefactoringRequest>())
       {
         var requestDisplayItem =  new RefactoringRequestDisplayItem(request);
         request2DisplayItem.Add(requestDisplayItem);
@@ -107,66 +107,66 @@ namespace Renravel.UI.Common.UserControls.Refactoring
             var modelDefinition = target.Usage.UsageLocation.ModelDefinition;
             // Documents are matched by Id, not by reference, so two different instances of the
             // same document fall into one group; the null check skips groups built for resources.
-            var target2ModelDisplayItem = requestDisplayItem.TargetModelItems.FirstOrDefault(item => item.ModelDefinition != null && Equals(item.ModelDefinition.Id, modelDefinition.Id));
-            if (target2ModelDisplayItem == null)
+            var targetModelDisplayItem = requestDisplayItem.TargetModelItems.FirstOrDefault(item => item.ModelDefinition != null && Equals(item.ModelDefinition.Id, modelDefinition.Id));
+            if (targetModelDisplayItem == null)
             {
               // The group's Display is computed from the first target seen for this document, so
               // for WebTask, WebForm or EntityDefinition it carries that first target's location
               // suffix, not a neutral document name.
-              target2ModelDisplayItem = new RefactoringTargetModelDisplayItem
+              targetModelDisplayItem = new RefactoringTargetModelDisplayItem
               {
                 ModelDefinition = modelDefinition, // richtiges ModelDefinition im Moment unabhaengig von der Location da nur das RefactoringTargetLocationDisplayItem die Location richtig abbilden kann
                 VersionControlStatusInfo = modelDefinitionUsageVersionControlStatuses[modelDefinition],
                 Display = GetLocationDisplayName(modelDefinition, target.Usage.UsageLocation)
               };
-              requestDisplayItem.TargetModelItems.Add(target2ModelDisplayItem);
+              requestDisplayItem.TargetModelItems.Add(targetModelDisplayItem);
             }
 
             // Locations are matched with ==, which is reference equality unless the location type
             // overloads it; two equal but separate location objects give two rows.
-            var target2LocationDisplayItem = target2ModelDisplayItem.TargetLocationItems.FirstOrDefault(item => item.UsageLocation.Location == target.Usage.UsageLocation.Location);
-            if (target2LocationDisplayItem == null)
+            var targetLocationDisplayItem = targetModelDisplayItem.TargetLocationItems.FirstOrDefault(item => item.UsageLocation.Location == target.Usage.UsageLocation.Location);
+            if (targetLocationDisplayItem == null)
             {
               // The location item gets a reference to its parent group so it can reach the
               // document from the location row.
-              target2LocationDisplayItem = new RefactoringTargetLocationDisplayItem(target2ModelDisplayItem)
+              targetLocationDisplayItem = new RefactoringTargetLocationDisplayItem(targetModelDisplayItem)
               {
                 UsageLocation = target.Usage.UsageLocation,
                 Display = GetLocationDisplayName(modelDefinition, target.Usage.UsageLocation)
               };
-              target2ModelDisplayItem.TargetLocationItems.Add(target2LocationDisplayItem);
+              targetModelDisplayItem.TargetLocationItems.Add(targetLocationDisplayItem);
             }
             // Targets are collected unsorted here; DisplayItemOrderByServices sorts them
             // afterwards.
-            target2LocationDisplayItem.RefactoringTargets.Add(target);
+            targetLocationDisplayItem.RefactoringTargets.Add(target);
           }
           // Check for usages in ModelDefinitionResources ============
           else if (target.Usage.UsageLocation.ModelDefinitionResource != null)
           {
             var modelDefinitionResource = target.Usage.UsageLocation.ModelDefinitionResource;
-            var target2ModelDisplayItem = requestDisplayItem.TargetModelItems.FirstOrDefault(item => item.ModelDefinitionResource != null && Equals(item.ModelDefinitionResource.Id, modelDefinitionResource.Id));
-            if (target2ModelDisplayItem == null)
+            var targetModelDisplayItem = requestDisplayItem.TargetModelItems.FirstOrDefault(item => item.ModelDefinitionResource != null && Equals(item.ModelDefinitionResource.Id, modelDefinitionResource.Id));
+            if (targetModelDisplayItem == null)
             {
-              target2ModelDisplayItem = new RefactoringTargetModelDisplayItem
+              targetModelDisplayItem = new RefactoringTargetModelDisplayItem
               {
                 ModelDefinitionResource = modelDefinitionResource, // richtiges ModelDefinition im Moment unabhaengig von der Location da nur das RefactoringTargetLocationDisplayItem die Location richtig abbilden kann
                 VersionControlStatusInfo = modelDefinitionUsageVersionControlStatuses[modelDefinitionResource],
                 Display = GetLocationDisplayName(modelDefinitionResource)
               };
-              requestDisplayItem.TargetModelItems.Add(target2ModelDisplayItem);
+              requestDisplayItem.TargetModelItems.Add(targetModelDisplayItem);
             }
 
-            var target2LocationDisplayItem = target2ModelDisplayItem.TargetLocationItems.FirstOrDefault(item => item.UsageLocation.Location == target.Usage.UsageLocation.Location);
-            if (target2LocationDisplayItem == null)
+            var targetLocationDisplayItem = targetModelDisplayItem.TargetLocationItems.FirstOrDefault(item => item.UsageLocation.Location == target.Usage.UsageLocation.Location);
+            if (targetLocationDisplayItem == null)
             {
-              target2LocationDisplayItem = new RefactoringTargetLocationDisplayItem(target2ModelDisplayItem)
+              targetLocationDisplayItem = new RefactoringTargetLocationDisplayItem(targetModelDisplayItem)
               {
                 UsageLocation = target.Usage.UsageLocation,
                 Display = GetLocationDisplayName(modelDefinitionResource)
               };
-              target2ModelDisplayItem.TargetLocationItems.Add(target2LocationDisplayItem);
+              targetModelDisplayItem.TargetLocationItems.Add(targetLocationDisplayItem);
             }
-            target2LocationDisplayItem.RefactoringTargets.Add(target);
+            targetLocationDisplayItem.RefactoringTargets.Add(target);
           }
         }
       }
@@ -179,27 +179,27 @@ namespace Renravel.UI.Common.UserControls.Refactoring
     /// must follow the property change, since the old collection instances are dropped. OrderBy is
     /// stable, so equal names keep their insertion order.
     /// </summary>
-    private static ObservableCollection<RefactoringRequestDisplayItem> DisplayItemOrderByServices(List<RefactoringRequestDisplayItem> o)
+    private static ObservableCollection<RefactoringRequestDisplayItem> DisplayItemOrderByServices(List<RefactoringRequestDisplayItem> requestDisplayItems)
     {
-      foreach (var requestDisplayItem in o)
+      foreach (var requestDisplayItem in requestDisplayItems)
       {
         // Order TargetModelItems by model display name
-        foreach (var target2ModelDisplayItem in requestDisplayItem.TargetModelItems)
+        foreach (var targetModelDisplayItem in requestDisplayItem.TargetModelItems)
         {
           // Order TargetLocationItems by location display name (i.e. ElementName)
-          foreach (var target2LocationDisplayItem in target2ModelDisplayItem.TargetLocationItems)
+          foreach (var targetLocationDisplayItem in targetModelDisplayItem.TargetLocationItems)
           {
             // Order RefactoringTargets by model display name
             var orderedRows =
-              target2LocationDisplayItem.RefactoringTargets.OrderBy(usage =>
+              targetLocationDisplayItem.RefactoringTargets.OrderBy(usage =>
                 usage.Usage.DisplayName);
-            target2LocationDisplayItem.RefactoringTargets = new ObservableCollection<IRefactoringTargetUsage>(orderedRows);
+            targetLocationDisplayItem.RefactoringTargets = new ObservableCollection<IRefactoringTargetUsage>(orderedRows);
           }
 
           var orderedLocations =
-            target2ModelDisplayItem.TargetLocationItems.OrderBy(location =>
+            targetModelDisplayItem.TargetLocationItems.OrderBy(location =>
               location.UsageLocation.DisplayName);
-          target2ModelDisplayItem.TargetLocationItems = new ObservableCollection<RefactoringTargetLocationDisplayItem>(orderedLocations);
+          targetModelDisplayItem.TargetLocationItems = new ObservableCollection<RefactoringTargetLocationDisplayItem>(orderedLocations);
         }
 
         var orderedModels =
@@ -207,7 +207,7 @@ namespace Renravel.UI.Common.UserControls.Refactoring
             model.Display);
         requestDisplayItem.TargetModelItems = new ObservableCollection<RefactoringTargetModelDisplayItem>(orderedModels);
       }
-      return new ObservableCollection<RefactoringRequestDisplayItem>(o.OrderBy(request => request.Description));
+      return new ObservableCollection<RefactoringRequestDisplayItem>(requestDisplayItems.OrderBy(request => request.Description));
     }
 
     #region GetLocationDisplayName :
