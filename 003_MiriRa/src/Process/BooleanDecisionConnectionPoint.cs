@@ -37,7 +37,7 @@ namespace MiriRa.Process
       {
         // Every connection made from this point is a boolean branch; its constructor assigns the
         // branch type from the source node.
-        return (IDiagramConnection) new BooleanDecisionProcessNodeConnection((DiagramConnectionPoint) this, (DiagramConnectionPoint) (object) toConnectionPoint);
+        return new BooleanDecisionProcessNodeConnection(this, (DiagramConnectionPoint) (object) toConnectionPoint);
       }
       catch (Exception ex)
       {
@@ -46,7 +46,7 @@ namespace MiriRa.Process
         IProcessNode processNode = ExceptionLogger.Try<IProcessNode>(() => toConnectionPoint.Connectable as IProcessNode);
         ExceptionLogger.LogException(ex, "creating boolean decision connection to node [{0}]", new object[1]
         {
-          (object) processNode
+          processNode
         });
         // Rethrown after logging so the caller still sees the original failure.
         throw;
@@ -59,7 +59,7 @@ namespace MiriRa.Process
       // Only connections leaving this point are initialized; inbound ones and other connection
       // types pass straight to the base handler.
       if (connectionChangedEventArgs.DiagramConnection.FromConnectionPoint == this && connectionChangedEventArgs.DiagramConnection is BooleanDecisionProcessNodeConnection connection)
-        connection.Initialize((IDiagramConnectionPoint) connectionChangedEventArgs.DiagramConnection.FromConnectionPoint);
+        connection.Initialize(connectionChangedEventArgs.DiagramConnection.FromConnectionPoint);
       base.OnConnectionAdded(connectionChangedEventArgs);
     }
   }

@@ -38,18 +38,18 @@ namespace MiriRa.Process
     public BooleanDecisionProcessNodeConnection(DiagramConnectionPoint fromConnectionPoint, DiagramConnectionPoint toConnectionPoint)
       : base(fromConnectionPoint, toConnectionPoint)
     {
-      this.Initialize((IDiagramConnectionPoint) fromConnectionPoint);
+      this.Initialize(fromConnectionPoint);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public BooleanDecisionProcessNodeConnection(DiagramConnectionPoint fromConnectionPoint, DiagramConnectionPoint toConnectionPoint, IList<DiagramConnectionSegment> segments)
       : base(fromConnectionPoint, toConnectionPoint, segments)
     {
-      this.Initialize((IDiagramConnectionPoint) fromConnectionPoint);
+      this.Initialize(fromConnectionPoint);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public override string ToString() => string.Format("{0}, BranchType: {1}", (object) base.ToString(), (object) this.BranchType);
+    public override string ToString() => string.Format("{0}, BranchType: {1}", base.ToString(), this.BranchType);
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override IProcessNodeConnection CloneConnection()
@@ -58,7 +58,7 @@ namespace MiriRa.Process
       {
         // The constructor runs Initialize first, and the initializer values then overwrite its
         // result, so the clone keeps the original's branch type.
-        return (IProcessNodeConnection) new BooleanDecisionProcessNodeConnection(this.FromConnectionPoint, this.ToConnectionPoint)
+        return new BooleanDecisionProcessNodeConnection(this.FromConnectionPoint, this.ToConnectionPoint)
         {
           PreviousFromConnectionPoint = this.PreviousFromConnectionPoint,
           PreviousToConnectionPoint = this.PreviousToConnectionPoint,
@@ -70,7 +70,7 @@ namespace MiriRa.Process
       {
         ExceptionLogger.LogException(ex, "cloning connection [{0}]", new object[1]
         {
-          (object) this
+          this
         });
         throw;
       }
@@ -91,13 +91,13 @@ namespace MiriRa.Process
         this._branchType = BooleanDecisionBranchType.IfBranch;
         // If another branch on the node already holds IfBranch, this one becomes ElseBranch; with
         // two branches, one "Yes" and one "No".
-        if (Enumerable.OfType<BooleanDecisionProcessNodeConnection>((IEnumerable) this._decisionNode.OutboundConnections).FirstOrDefault<BooleanDecisionProcessNodeConnection>((Func<BooleanDecisionProcessNodeConnection, bool>) (connection => connection.BranchType == BooleanDecisionBranchType.IfBranch && connection != this)) != null)
+        if (Enumerable.OfType<BooleanDecisionProcessNodeConnection>(this._decisionNode.OutboundConnections).FirstOrDefault<BooleanDecisionProcessNodeConnection>(connection => connection.BranchType == BooleanDecisionBranchType.IfBranch && connection != this) != null)
           this._branchType = BooleanDecisionBranchType.ElseBranch;
       }
       this.SetBooleanData();
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    private void SetBooleanData() => this.Data = this._branchType == BooleanDecisionBranchType.IfBranch ? (object) "Yes" : (object) "No";
+    private void SetBooleanData() => this.Data = this._branchType == BooleanDecisionBranchType.IfBranch ? "Yes" : "No";
   }
 }

@@ -19,11 +19,11 @@ namespace MiriRa.Process
         // Compared against the enum's ToString text, matching how Serialize writes the attribute;
         // any other value, including an unknown one, loads as ElseBranch. A missing attribute
         // fails in RequiredAttribute.
-        if (serializedElement.RequiredAttribute<string>((XName) "BranchType") == Convert.ToString((object) BooleanDecisionBranchType.IfBranch))
+        if (serializedElement.RequiredAttribute<string>((XName) "BranchType") == Convert.ToString(BooleanDecisionBranchType.IfBranch))
           processNodeConnection.BranchType = BooleanDecisionBranchType.IfBranch;
         else
           processNodeConnection.BranchType = BooleanDecisionBranchType.ElseBranch;
-        return (IProcessNodeConnection) processNodeConnection;
+        return processNodeConnection;
       }
       catch (Exception ex)
       {
@@ -33,8 +33,8 @@ namespace MiriRa.Process
         IProcessNode node2 = ExceptionLogger.Try<IProcessNode>(() => destination.Connectable as IProcessNode);
         ExceptionLogger.LogException(ex, "deserializing boolean decision connection between source node [{0}] and destination node [{1}]", new object[2]
         {
-          (object) node1,
-          (object) node2
+          node1,
+          node2
         });
         throw;
       }
@@ -49,14 +49,14 @@ namespace MiriRa.Process
         BooleanDecisionProcessNodeConnection processNodeConnection1 = (BooleanDecisionProcessNodeConnection) processNodeConnection;
         XElement xelement = new XElement((XName) processNodeConnection.Name);
         // The enum is written as its name, the form Deserialize compares against.
-        xelement.SetAttributeValue((XName) "BranchType", (object) processNodeConnection1.BranchType);
+        xelement.SetAttributeValue((XName) "BranchType", processNodeConnection1.BranchType);
         return xelement;
       }
       catch (Exception ex)
       {
         ExceptionLogger.LogException(ex, "serializing connection [{0}]", new object[1]
         {
-          (object) processNodeConnection
+          processNodeConnection
         });
         throw;
       }
