@@ -291,13 +291,13 @@ namespace MiriRa.Process
                 // Properties are matched by the expression's string form, so a dotted owner text
                 // never matches a single property name.
                 var targetCriterionName = Convert.ToString(targetForMemberEntity);
-                var targetProperty = ((IPropertiesProviderModelDefinition)lookupEntityDefinition).Properties.FirstOrDefault(
+                var targetProperty = lookupEntityDefinition.Properties.FirstOrDefault(
                     property => property.Name == targetCriterionName);
 
                 // if the expected criteria[member] property exists on this entity then don't look for an
                 // inherited entity by that name
                 if (targetProperty != null &&
-                    ((IPropertiesProviderModelDefinition)rootLookupEntity).Properties.FirstOrDefault(property => Equals(property.Id, targetProperty.Id)) == null)
+                    rootLookupEntity.Properties.FirstOrDefault(property => Equals(property.Id, targetProperty.Id)) == null)
                 {
                     // This is reached only when the lookup entity has the property but the root
                     // entity does not, meaning the property comes from a type below the root.

@@ -103,7 +103,7 @@ namespace MiriRa.Process
 				if (createNode.IsDynamic)
 				{
 					xmlNode.SetAttributeValue("IsDynamic", true);
-					xmlNode.SetAttributeValue("DynamicTypeProvider", (IExpression)createNode.DynamicTypeProvider);
+					xmlNode.SetAttributeValue("DynamicTypeProvider", createNode.DynamicTypeProvider);
 				}
 
 				var properties = new XElement("Properties");

@@ -31,7 +31,7 @@ namespace MiriRa.Process
 		/// An Array result yields a list of event details; any other result type yields a single
 		/// event detail.
 		/// </summary>
-		public override ITypeDefinition EffectiveDataType => ResultType == ResultType.Array ? new ListTypeDefinition(new EventDetailTypeDefinition()) : (ITypeDefinition)new EventDetailTypeDefinition();
+		public override ITypeDefinition EffectiveDataType => ResultType == ResultType.Array ? new ListTypeDefinition(new EventDetailTypeDefinition()) : new EventDetailTypeDefinition();
 
 		public IExpression Source
 		{

@@ -48,7 +48,7 @@ namespace MiriRa.Process
             {
                 // The process definition is fetched through a guarded call, so a failure to read
                 // it does not hide the original exception, which is rethrown unchanged.
-                var definition = Renravel.Common.ExceptionLogger.Try<IProcessDefinition>(() => ((IProcessDiagramContextProvider)diagramModel).DiagramContext.ProcessDefinition);
+                var definition = Renravel.Common.ExceptionLogger.Try<IProcessDefinition>(() => diagramModel.DiagramContext.ProcessDefinition);
                 Renravel.Common.ExceptionLogger.LogException(ex, "translating diagram for process [{0}]", definition);
                 throw;
             }
@@ -104,7 +104,7 @@ namespace MiriRa.Process
             }
             catch (Exception ex)
             {
-                var processDescription = Renravel.Common.ExceptionLogger.Try<IProcessDefinition>(() => ((IProcessDiagramContextProvider)diagramModel).DiagramContext.ProcessDefinition);
+                var processDescription = Renravel.Common.ExceptionLogger.Try<IProcessDefinition>(() => diagramModel.DiagramContext.ProcessDefinition);
                 var message = $"translating diagram for process [{processDescription}] starting with node [{startNode}] [flags: {generationFlags}].";
                 Renravel.Common.ExceptionLogger.LogException(ex, message);
                 throw;

@@ -131,7 +131,7 @@ namespace MiriRa.Process
                         {
                             // Matches by MemberName on the parent entity, which can differ from
                             // the lookup entity when a type is joined to itself.
-                            var lookupMember = ((IPropertiesProviderModelDefinition)parentLookupEntity).Properties.FirstOrDefault(
+                            var lookupMember = parentLookupEntity.Properties.FirstOrDefault(
                                 o => o.Name == MemberName);
                             if (lookupMember != null)
                             {

@@ -95,7 +95,7 @@ namespace MiriRa.Process
           var innerExpressions = ExtractExpressions(parsedBooleanExpression);
           // The placeholder's own identifier is skipped, so only variables outside the lookup item
           // are recorded as read.
-          ReadVariables.AddRange(innerExpressions.OfType<IIdentifierExpression>().Where(identifierExpression => identifierExpression.VariableDefinition != null).Where(identifierExpression => ((IBasicVariableDefinition)identifierExpression.VariableDefinition).MemberName != placeholderVariableName).Select(identifierExpression => identifierExpression.VariableDefinition));
+          ReadVariables.AddRange(innerExpressions.OfType<IIdentifierExpression>().Where(identifierExpression => identifierExpression.VariableDefinition != null).Where(identifierExpression => identifierExpression.VariableDefinition.MemberName != placeholderVariableName).Select(identifierExpression => identifierExpression.VariableDefinition));
 
           //If any data type errors exist, then only return the first error
           if (parsedBooleanExpression.DataTypeErrors.Any())

@@ -181,16 +181,16 @@ namespace MiriRa.Process
             childNode.SetParent(parentNode);
             if (childNode.Parent == parentNode)
             {
-                var newZOrder = ((IDiagramZOrderable)parentNode).ZOrder + 10;
+                var newZOrder = parentNode.ZOrder + 10;
                 // The tolerance compares double z values; on a match one more is added so the
                 // change still shows.
-                if (Math.Abs(((IDiagramZOrderable)childNode).ZOrder - newZOrder) < 0.1)
+                if (Math.Abs(childNode.ZOrder - newZOrder) < 0.1)
                 {
-                    ((IDiagramZOrderable)childNode).ZOrder = newZOrder + 1;
+                    childNode.ZOrder = newZOrder + 1;
                 }
                 else
                 {
-                    ((IDiagramZOrderable)childNode).ZOrder = newZOrder;
+                    childNode.ZOrder = newZOrder;
                 }
 
                 var childPositionX = parentNode.Bounds.Width/2 - childNode.Bounds.Width/2;

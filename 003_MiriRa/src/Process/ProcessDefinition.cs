@@ -813,7 +813,7 @@ namespace MiriRa.Process
                             variableDefinition.ApplyOverride(overrideMapping);
                         }
 
-                        AddInputOutput((IVariableDefinition)variableDefinition);
+                        AddInputOutput(variableDefinition);
                     }
                 }
             }
@@ -850,7 +850,7 @@ namespace MiriRa.Process
                             else
                             {
                                 deserializedProcessModel = ServiceFactory.Current.Create<IProcessDiagramModel>();
-                                ((IProcessDiagramContextProvider)deserializedProcessModel).DiagramContext.ProcessDefinition = this;
+                                deserializedProcessModel.DiagramContext.ProcessDefinition = this;
                             }
                         }
                     }

@@ -186,8 +186,8 @@ public class ProcessDefinitionService : ModelDefinitionServiceBase<IProcessDefin
                                              ProcessClassificationType.ViewElement | ProcessClassificationType.EventHandler,
                                              ProcessClassificationType.ViewElementPack | ProcessClassificationType.EventHandler))
                 .SelectMany(processDefinition => processDefinition.RetrieveInputVariables())
-                .Where(variable => ((IBasicVariableDefinition)variable).DataType.Classification.HasAnyFlag(TypeDefinitionClassification.List | TypeDefinitionClassification.Entity, TypeDefinitionClassification.List | TypeDefinitionClassification.QueryService) || variable.SendUiParameters)
-                .Select(variable => ((IBasicVariableDefinition)variable).DataType.InnerTypeDefinition));
+                .Where(variable => variable.DataType.Classification.HasAnyFlag(TypeDefinitionClassification.List | TypeDefinitionClassification.Entity, TypeDefinitionClassification.List | TypeDefinitionClassification.QueryService) || variable.SendUiParameters)
+                .Select(variable => variable.DataType.InnerTypeDefinition));
 
             // The set is copied first, because adding to a HashSet while enumerating it would
             // throw. Every ancestor type is added so that a view taking a derived type also
@@ -513,7 +513,7 @@ public class ProcessDefinitionService : ModelDefinitionServiceBase<IProcessDefin
                 var redoProcess = GetCurrentCorrectionProcess(modelDefinition, operatingContext);
 
                 if (redoProcess != null)
-                    descendants.Add((IProcessDefinition)redoProcess);
+                    descendants.Add(redoProcess);
 
                 processesToSave.AddRange(descendants.Select(descendant => (IProcessDefinition)descendant.Clone()));
 

@@ -34,7 +34,7 @@ namespace MiriRa.Process
 			{
 				// Reading the definition for the log is itself guarded so a failure there cannot
 				// hide the original exception, which is rethrown.
-				var definition = ExceptionLogger.Try( () => ( (IProcessDiagramContextProvider)diagramModel ).DiagramContext.ProcessDefinition );
+				var definition = ExceptionLogger.Try( () => diagramModel.DiagramContext.ProcessDefinition );
 				ExceptionLogger.LogException( e, "walking diagram model for [{0}]", definition );
 				throw;
 			}
@@ -69,7 +69,7 @@ namespace MiriRa.Process
 				return;
 			}
 
-			foreach ( var connectionPoint in ( (IDiagramNode)node ).ConnectionPoints )
+			foreach ( var connectionPoint in node.ConnectionPoints )
 			{
 				// Connection points also list inbound connections; only those leaving this node
 				// are followed.

@@ -126,7 +126,7 @@ namespace MiriRa.Process
             var diagramModel = ServiceFactory.Current.Create<IProcessDiagramModel>();
             // The created model's context is kept so CreateNode can pass it to node serializers
             // and read its operating context.
-            context__ = ((IProcessDiagramContextProvider) diagramModel).DiagramContext;
+            context__ = diagramModel.DiagramContext;
 
             if (InitializeContext != null && context__ != null)
             {

@@ -190,7 +190,7 @@ namespace MiriRa.Process
                     element.Remove();
 			}
 
-		    return Convert.ToString((object)processOutputDoc);
+		    return Convert.ToString(processOutputDoc);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

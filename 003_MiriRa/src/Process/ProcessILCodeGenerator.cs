@@ -44,7 +44,7 @@ namespace MiriRa.Process {
                 if ( processDefinition.RetrieveInputOutputVariables().Any( variable => variable.DataType.Id != variable.DataType.FindReplacementType( operatingContext ).Id ) ) {
                     processDefinition = (IProcessDefinition) processDefinition.Clone();
                     foreach ( IVariableDefinition variable in processDefinition.RetrieveInputOutputVariables() ) {
-                        IBasicVariableDefinition basicVariable = (IBasicVariableDefinition) variable;
+                        IBasicVariableDefinition basicVariable = variable;
 
                         basicVariable.DataType = basicVariable.DataType.FindReplacementType( operatingContext );
                     }

@@ -32,7 +32,7 @@ namespace MiriRa.Process
 
         public MiriRa.Common.IModelDefinition ProcessOwner
         {
-            get { return ((IProcessDiagramContextProvider)context.DiagramModel).DiagramContext.ProcessDefinition.Owner; }
+            get { return context.DiagramModel.DiagramContext.ProcessDefinition.Owner; }
         }
 
         private IInstructionNodeFactory InstructionNodeFactory

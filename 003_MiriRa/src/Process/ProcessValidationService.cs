@@ -105,7 +105,7 @@ catch (Exception exception)
             {
                 yield return ValidationResult.CreateMissingItemError(
                     processDefinition,
-                    $"The owner '{processDefinition.Owner.Name}' of behavior '{(processDefinition as INamespaceProvider).Name}' is missing.'");
+                    $"The owner '{processDefinition.Owner.Name}' of behavior '{processDefinition.Name}' is missing.'");
             }
 
             if (processDefinition.IsMissingModel)
@@ -293,7 +293,7 @@ catch (Exception exception)
         {
             if (variableDefinition.DataType is InvalidTypeDefinition || variableDefinition.DataType is MissingTypeDefinition)
             {
-                var description = $"The {variableDefinition.VariableType} '{variableDefinition.MemberName}' on '{(processDefinition as INamespaceProvider).Name}' has a missing type.";
+                var description = $"The {variableDefinition.VariableType} '{variableDefinition.MemberName}' on '{processDefinition.Name}' has a missing type.";
                 return ValidationResult.CreateError(processDefinition, description);
             }
             return null;

@@ -176,7 +176,7 @@ namespace MiriRa.Process
             try
             {
                 // Remove assignment origin
-                ((IVariableContext)this.DiagramContext).RemoveVariableAssignmentOrigin(this, this.TargetVariable);
+                this.DiagramContext.RemoveVariableAssignmentOrigin(this, this.TargetVariable);
                 base.Dispose();
             }
             catch (Exception ex)

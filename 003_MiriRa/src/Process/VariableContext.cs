@@ -145,8 +145,8 @@ namespace MiriRa.Process
             {
                 // ToDictionary throws if two entity-typed variables share a member name.
                 return VariableDefinitions
-                    .Where(variableDefinition => ((IBasicVariableDefinition)variableDefinition).DataType.IsEntity())
-                    .ToDictionary(variableDefinition => ((IBasicVariableDefinition)variableDefinition).MemberName);
+                    .Where(variableDefinition => variableDefinition.DataType.IsEntity())
+                    .ToDictionary(variableDefinition => variableDefinition.MemberName);
             }
             catch (Exception exception)
             {
@@ -309,13 +309,13 @@ namespace MiriRa.Process
                 // element pack is used as the root. Any further view outputs get no shortcuts.
                 var outputVariable = RetrieveInputOutputVariables()
                     .Where(variable => variable.VariableType == VariableDefinition.VariableType.Output || variable.VariableType == VariableDefinition.VariableType.InputOutput)
-                    .FirstOrDefault(variable => ((IBasicVariableDefinition)variable).DataType.Classification.HasAnyFlag(TypeDefinitionClassification.View, TypeDefinitionClassification.ViewElementPack));
+                    .FirstOrDefault(variable => variable.DataType.Classification.HasAnyFlag(TypeDefinitionClassification.View, TypeDefinitionClassification.ViewElementPack));
 
                 if (outputVariable == null) return;
 
                 var stack = new Stack<IVariableDefinition>();
                 stack.Push(outputVariable);
-                CreateAndRegisterVariable(((IBasicVariableDefinition)outputVariable).DataType, stack);
+                CreateAndRegisterVariable(outputVariable.DataType, stack);
             }
             catch (Exception exception)
             {
@@ -360,7 +360,7 @@ namespace MiriRa.Process
 
                         // Elements excluded from IntelliSense still get a shortcut themselves, but
                         // the walk does not descend into their members.
-                        if (!((Enum)member.DataType.Classification).HasFlag(TypeDefinitionClassification.ExcludedFromIntelliSense))
+                        if (!member.DataType.Classification.HasFlag(TypeDefinitionClassification.ExcludedFromIntelliSense))
                         {
                             // Push and Pop must stay paired around the recursive call, or sibling
                             // shortcuts would get the wrong path.
