@@ -136,7 +136,7 @@ namespace MiriRa.Refactoring
         /// to 0.
         /// </summary>
         public override int GetHashCode() =>
-            ((object) this.Expression != null ? this.Expression.GetHashCode() : 0) * 397;
+            (this.Expression != null ? this.Expression.GetHashCode() : 0) * 397;
 
         /// <summary>
         /// Returns a <see cref="System.String" /> that represents this instance.

@@ -53,7 +53,7 @@ namespace MiriRa.Refactoring
 		/// Gets types that inherit the type being searched.
 		/// </summary>
 		/// <value>My descendant types.</value>
-		protected HashSet<ITypeDefinition> DescendantTypes { get { return descendantTypes ?? (descendantTypes = ((IInheritanceService<ITypeDefinition>)TypeDefinitionService.Current).FindDescendants(OwnerType, operatingContext).ToHashSet()); } }
+		protected HashSet<ITypeDefinition> DescendantTypes { get { return descendantTypes ?? (descendantTypes = TypeDefinitionService.Current.FindDescendants(OwnerType, operatingContext).ToHashSet()); } }
 
 		#endregion
 

@@ -78,7 +78,7 @@ namespace MiriRa.Refactoring
         if (!refactorInModels.TryGetValue(modelDefinition.Id, out workingModel))
         {
           // We clone the model to simply editing in refactoring scenario.
-          workingModel = (IModelDefinition)((ICloneable)modelDefinition).Clone();
+          workingModel = (IModelDefinition)modelDefinition.Clone();
           refactorInModels.Add(modelDefinition.Id, workingModel);
         }
 
@@ -103,7 +103,7 @@ namespace MiriRa.Refactoring
         if (!refactorInResources.TryGetValue(modelDefinitionResource.Id, out workingModelResource))
         {
           // We clone the model to simply editing in refactoring scenario.
-          workingModelResource = (IModelDefinitionResource)((ICloneable)modelDefinitionResource).Clone();
+          workingModelResource = (IModelDefinitionResource)modelDefinitionResource.Clone();
           refactorInResources.Add(modelDefinitionResource.Id, workingModelResource);
         }
 

@@ -42,7 +42,7 @@ namespace MiriRa.Refactoring
                 }
 
                 // Copied to a new list so the caller owns the result.
-                return (from u in usageVisitor.FoundUsages select (IFoundUsage)u).ToList();
+                return (from u in usageVisitor.FoundUsages select u).ToList();
             }
             catch (Exception exception)
             {

@@ -163,7 +163,7 @@ namespace MiriRa.Refactoring {
 					UsageType usageType;
 
 					if (serviceProcessDefinition != null
-					    && this.searchCriterion.IsMatch((IServiceProcessDefinition) serviceProcessDefinition, UsageLocationType.ProcessNode, out usageType)) {
+					    && this.searchCriterion.IsMatch(serviceProcessDefinition, UsageLocationType.ProcessNode, out usageType)) {
 						// One usage is recorded per matching node, located at that node.
 						this.serviceProcessUsages.Add(new ServiceProcessUsage(serviceProcessDefinition, new ProcessNodeUsageLocation(node), usageType));
 					}

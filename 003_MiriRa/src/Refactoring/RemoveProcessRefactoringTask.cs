@@ -103,7 +103,7 @@ namespace MiriRa.Refactoring
             // Process-node usages that sit inside the ancestor property's own process are set
             // aside, so the process being removed is not listed as using itself.
             var foundServiceProcessUsages = foundUsages.Where(currentUsage => currentUsage.UsageLocation.LocationType == UsageLocationType.ProcessNode
-                                                                              && ((IIdentifierProvider)currentUsage.UsageLocation.ModelDefinition).Equals(ancestorProperty.ProcessDefinition));
+                                                                              && currentUsage.UsageLocation.ModelDefinition.Equals(ancestorProperty.ProcessDefinition));
             // Except compares usages by their own equality, so only usages equal to a set-aside
             // one are dropped.
             var filteredUsages = foundUsages.Except(foundServiceProcessUsages).ToList();
@@ -136,7 +136,7 @@ namespace MiriRa.Refactoring
       private void Process(List<IRefactoringTargetUsage> foundUsages, IOperatingContext operatingContext, ModelDefinitionRefactoringSession refactoringSession)
       {
          // Collected into a set so the per-target Contains check below is a hash lookup.
-         var allDescendants = ((IInheritanceService<IProcessDefinition>)ProcessDefinitionService.Current).FindDescendants(ProcessDefinition, operatingContext, true).ToHashSet();
+         var allDescendants = ProcessDefinitionService.Current.FindDescendants(ProcessDefinition, operatingContext, true).ToHashSet();
 
          foreach (var targetUsage in foundUsages.Where(currentUsage => currentUsage.IsActionable()))
          {

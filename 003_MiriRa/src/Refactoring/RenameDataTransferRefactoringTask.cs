@@ -118,7 +118,7 @@ namespace MiriRa.Refactoring
 				// Every found usage is wrapped in a DefaultRefactoringTargetUsage; an empty search
 				// result gives an empty target list, and PerformRefactoring then has nothing to
 				// visit.
-				return CreateRefactoringTargets(foundUsages, foundUsage => (IRefactoringTargetUsage) new DefaultRefactoringTargetUsage(foundUsage));
+				return CreateRefactoringTargets(foundUsages, foundUsage => new DefaultRefactoringTargetUsage(foundUsage));
 			}
 			catch (Exception exception)
 			{

@@ -108,7 +108,7 @@ namespace MiriRa.Refactoring
 				// The targets found here are the whole rename: the definition is itself among
 				// these usages, so leaving it out of the search would leave the pack with its old
 				// name.
-				return CreateRefactoringTargets(foundUsages, foundUsage => (IRefactoringTargetUsage) new DefaultRefactoringTargetUsage(foundUsage));
+				return CreateRefactoringTargets(foundUsages, foundUsage => new DefaultRefactoringTargetUsage(foundUsage));
 			}
 			catch (Exception exception)
 			{

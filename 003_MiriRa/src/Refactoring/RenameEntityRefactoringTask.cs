@@ -112,7 +112,7 @@ namespace MiriRa.Refactoring
 					operatingContext,
 					refactoringSession);
 
-				return CreateRefactoringTargets(foundUsages, foundUsage => (IRefactoringTargetUsage) new DefaultRefactoringTargetUsage(foundUsage));
+				return CreateRefactoringTargets(foundUsages, foundUsage => new DefaultRefactoringTargetUsage(foundUsage));
 			}
 			catch (Exception exception)
 			{

@@ -164,7 +164,7 @@ namespace MiriRa.Refactoring
                 }
                 else if (processParameterUsage.Parameter != null)
                 {
-                    ((IBasicVariableDefinition)processParameterUsage.Parameter).MemberName = _newParameterName;
+                    processParameterUsage.Parameter.MemberName = _newParameterName;
 
                     _refactoringSession.AddUpdateModelTarget(processParameterUsage.UsageLocation.ModelDefinition);
                 }
@@ -198,7 +198,7 @@ namespace MiriRa.Refactoring
                 }
                 else if (serviceProcessParameterUsage.Parameter != null)
                 {
-                    ((IBasicVariableDefinition)serviceProcessParameterUsage.Parameter).MemberName = _newParameterName;
+                    serviceProcessParameterUsage.Parameter.MemberName = _newParameterName;
 
                     _refactoringSession.AddUpdateModelTarget(serviceProcessParameterUsage.UsageLocation.ModelDefinition);
                 }
@@ -232,7 +232,7 @@ namespace MiriRa.Refactoring
                 }
                 else if (externalProcessParameterUsage.Parameter != null)
                 {
-                    ((IBasicVariableDefinition)externalProcessParameterUsage.Parameter).MemberName = _newParameterName;
+                    externalProcessParameterUsage.Parameter.MemberName = _newParameterName;
 
                     _refactoringSession.AddUpdateModelTarget(externalProcessParameterUsage.UsageLocation.ModelDefinition);
                 }

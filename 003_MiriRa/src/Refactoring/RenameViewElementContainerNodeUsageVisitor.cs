@@ -117,7 +117,7 @@ namespace MiriRa.Refactoring
                 }
                 else if (processParameterUsage.Parameter != null)
                 {
-                    ((IBasicVariableDefinition)processParameterUsage.Parameter).MemberName = newName;
+                    processParameterUsage.Parameter.MemberName = newName;
                     refactoringSession.AddUpdateModelTarget(processParameterUsage.UsageLocation.ModelDefinition);
                 }
             }

@@ -239,7 +239,7 @@ namespace MiriRa.Refactoring
 			try
 			{
 				if (visitor != null)
-					((IParameterUsageVisitor)visitor).Visit(this);
+					visitor.Visit(this);
 			}
 			catch (Exception exception)
 			{
