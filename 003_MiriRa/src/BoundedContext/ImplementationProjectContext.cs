@@ -138,7 +138,7 @@ namespace MiriRa.BoundedContext
 					return false;
 				}				
 				// Dynamic types are never included, whatever their model definition.
-				if(((TypeDefinitionClassification)typeDefinition.Classification).HasFlag(TypeDefinitionClassification.Dynamic))
+				if(typeDefinition.Classification.HasFlag(TypeDefinitionClassification.Dynamic))
 				{
 					return false;
 				}

@@ -580,12 +580,12 @@ namespace MiriRa.Common
 
                 // The library is set before the name and other properties, so listeners of
                 // PersistencePathDetails see the new library by the time the name changes.
-                LibraryDefinition = ((IEditableComponent)sourceModelDefinition).LibraryDefinition;
+                LibraryDefinition = sourceModelDefinition.LibraryDefinition;
 
                 // Update the base properties of the model
-                Name = ((INamespaceProvider)sourceModelDefinition).Name;
+                Name = sourceModelDefinition.Name;
                 Description = sourceModelDefinition.Description;
-                Namespace = ((INamespaceProvider)sourceModelDefinition).Namespace;
+                Namespace = sourceModelDefinition.Namespace;
                 // The tags are cloned so that this definition and the source never share one
                 // collection. Otherwise freezing or editing one would affect the other. If Clone
                 // returns something other than a TagCollection, the result is null.

@@ -43,7 +43,7 @@ namespace MiriRa.DataTransfer
         /// </summary>
         public ProcessPropertyCollection ProcessProperties => ((IPropertiesProviderModelDefinition)this.InnerEntityDefinition).ProcessProperties;
 
-        public EntityDefinitionPropertyCollection Properties => ((IPropertiesProviderModelDefinition)this.InnerEntityDefinition).Properties;
+        public EntityDefinitionPropertyCollection Properties => this.InnerEntityDefinition.Properties;
 
         /// <summary>
         /// A new namespace object is built from Id on every read.
@@ -284,7 +284,7 @@ namespace MiriRa.DataTransfer
         {
             try
             {
-                return ((IInheritanceService<IDataTransferDefinition>)DataTransferDefinitionService.Current).FindDescendants(this, operatingContext, true);
+                return DataTransferDefinitionService.Current.FindDescendants(this, operatingContext, true);
             }
             catch (Exception ex)
             {
@@ -348,7 +348,7 @@ namespace MiriRa.DataTransfer
             this.Originator = sourceModelDefinition.Originator;
             this.OriginatorModelType = sourceModelDefinition.OriginatorModelType;
 
-            ((IModelDefinition)this.InnerEntityDefinition).UpdateFrom(((DataTransferDefinition)sourceModelDefinition).InnerEntityDefinition, operatingContext);
+            this.InnerEntityDefinition.UpdateFrom(((DataTransferDefinition)sourceModelDefinition).InnerEntityDefinition, operatingContext);
         }
 
         private string GetCannotModifyImmutableObjectText()
