@@ -254,9 +254,8 @@ namespace MiriRa.Process
             // than the current root.
             if (descendantEntity != null)
             {
-                var descendantCriterion = FindOrCreateDescendantCriterion(descendantEntity, lookupCriteria, criteriaMember,
+                return FindOrCreateDescendantCriterion(descendantEntity, lookupCriteria, criteriaMember,
                     operatingContext, expression, outerCriterion);
-                return descendantCriterion;
             }
 
             return null;

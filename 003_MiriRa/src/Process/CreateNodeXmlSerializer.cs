@@ -65,8 +65,7 @@ namespace MiriRa.Process
 					else
 					{
 						TypeDefinitionService.CreateMissingType(typeDefinitionId);
-						var missingType = TypeDefinitionService.CreateMissingType(typeDefinitionId);
-						createNode.TypeDefinition = missingType;
+						createNode.TypeDefinition = TypeDefinitionService.CreateMissingType(typeDefinitionId);
 					}
 				}
 

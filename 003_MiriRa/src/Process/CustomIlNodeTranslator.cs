@@ -30,8 +30,7 @@ namespace MiriRa.Process
                 // A null reference list throws here. Select is deferred, so a failure inside the
                 // projection happens when ReferencedModels is enumerated later, outside this try
                 // block, and is not wrapped.
-                var refs = node.ReferencedModelDefinitions.Select(definition => definition.ModelDefinition);
-                node2.ReferencedModels = refs;
+                node2.ReferencedModels = node.ReferencedModelDefinitions.Select(definition => definition.ModelDefinition);
 
                 return node2;
             }

@@ -17,8 +17,7 @@ namespace MiriRa.Process
 		{
 			try
 			{
-				var returnInstruction = InstructionNodeFactory.CreateNode<IEndInstructionNode>(sourceNode, processNodePath, context.ScopeRegistry);
-				return returnInstruction;
+				return InstructionNodeFactory.CreateNode<IEndInstructionNode>(sourceNode, processNodePath, context.ScopeRegistry);
 			}
 			catch (Exception e)
 			{

@@ -25,8 +25,7 @@ namespace MiriRa.Process
             {
                 // Every attribute and child of the element is ignored; a fresh node is built from
                 // the diagram context only.
-                var node = ProcessNodeFactory.CreateNode<EndNode>(ProcessDiagramContext);
-                return node;
+                return ProcessNodeFactory.CreateNode<EndNode>(ProcessDiagramContext);
             }
             catch (Exception ex)
             {

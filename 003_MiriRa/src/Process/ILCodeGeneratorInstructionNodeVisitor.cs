@@ -1764,10 +1764,9 @@ namespace MiriRa.Process
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private String translateExpression(Expression.IExpression expression, IVariableDefinition destinationVariable)
 		{
-			var translatedExpression = this.expressionILTranslator.TranslateExpression(expression, this.translateProperty,
+			var translatedText = this.expressionILTranslator.TranslateExpression(expression, this.translateProperty,
 				this.variableContext.VariableDefinitions, this.operatingContext, this.processDefinition.Classification);
 
-			var translatedText = translatedExpression;
 			if (destinationVariable != null)
 			{
 				var destinationType = destinationVariable.DataType;

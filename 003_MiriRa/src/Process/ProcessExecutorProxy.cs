@@ -322,8 +322,7 @@ namespace MiriRa.Process
 			// syntax.
 			var pattern = string.Format("\\s{0}\\s", expression);
 			var replacement = $" {expression.SplitCamelCase().ToLower()} ";
-			var result = System.Text.RegularExpressions.Regex.Replace(targetString, pattern, replacement);
-			return result;
+			return System.Text.RegularExpressions.Regex.Replace(targetString, pattern, replacement);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -242,12 +242,11 @@ namespace MiriRa.Process
             {
                 // The clone shares the same slot objects as the original and takes a new id. The
                 // previous ends are copied across, not reset.
-                var retVal = new ProcessNodeConnection(FromConnectionPoint, ToConnectionPoint)
+                return new ProcessNodeConnection(FromConnectionPoint, ToConnectionPoint)
                 {
                     PreviousFromConnectionPoint = PreviousFromConnectionPoint,
                     PreviousToConnectionPoint = PreviousToConnectionPoint
                 };
-                return retVal;
             }
             catch (Exception ex)
             {

@@ -38,8 +38,7 @@ namespace MiriRa.Process
 
 				#region Create run instruction
 
-				var definition = node.ExternalProcessDefinition;
-				nextInstruction.ExternalProcessDefinition = definition;
+				nextInstruction.ExternalProcessDefinition = node.ExternalProcessDefinition;
 				nextInstruction.ResultVariable = context.VariableContext.FindVariable(node.TargetVariable);
 				nextInstruction.InputVariableAssignments = node.InputVariableAssignments;
 

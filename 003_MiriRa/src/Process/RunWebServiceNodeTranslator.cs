@@ -69,8 +69,7 @@ namespace MiriRa.Process
 
                         var outputAssignment = this.InstructionNodeFactory.CreateNode<IVariableAssignmentInstructionNode>(sourceNode, processNodePath, context.ScopeRegistry);
                         var targetVariableSpecifier = Convert.ToString(assignment.Value);
-                        var targetVariable = context.VariableContext.FindVariable(targetVariableSpecifier);
-                        outputAssignment.VariableDefinition = targetVariable;
+                        outputAssignment.VariableDefinition = context.VariableContext.FindVariable(targetVariableSpecifier);
                         outputAssignment.Expression = expression;
                         // Every assignment is appended to the same run instruction, in dictionary
                         // enumeration order, after the result assignment.

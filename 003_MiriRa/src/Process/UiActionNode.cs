@@ -850,8 +850,7 @@ namespace MiriRa.Process
 			// Invariant culture keeps the diagram text the same on every machine. For example,
 			// description "Set Value", element node "txtName" and the parent context give "Set
 			// Value (txtName) - in Parent".
-			var @out = string.Format(CultureInfo.InvariantCulture, "{0}{1}", ulElementName, Note);
-			return @out;
+			return string.Format(CultureInfo.InvariantCulture, "{0}{1}", ulElementName, Note);
 		}
 	}
 }

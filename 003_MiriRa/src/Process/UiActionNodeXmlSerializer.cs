@@ -402,8 +402,7 @@ namespace MiriRa.Process
                         // editor type.
                         if (editorType.Equals(UiActionNodeStaticUiParameterFieldNameExpressionType.IconChooser.ToString()))
                         {
-                            var additionalValueText = element1.OptionalAttribute("AdditionalValueText");
-                            staticUiParameterFieldNameExpression.AdditionalValueText = additionalValueText;
+                            staticUiParameterFieldNameExpression.AdditionalValueText = element1.OptionalAttribute("AdditionalValueText");
                         }
                         else if (editorType.Equals(UiActionNodeStaticUiParameterFieldNameExpressionType.ViewChooser.ToString()))
                         {
@@ -423,8 +422,7 @@ namespace MiriRa.Process
                         }
                         else if (editorType.Equals(UiActionNodeStaticUiParameterFieldNameExpressionType.SelectBox.ToString()))
                         {
-                            var selectBoxText = element1.OptionalAttribute("Text");
-                            staticUiParameterFieldNameExpression.Text = selectBoxText;
+                            staticUiParameterFieldNameExpression.Text = element1.OptionalAttribute("Text");
                         }
                     }
 
