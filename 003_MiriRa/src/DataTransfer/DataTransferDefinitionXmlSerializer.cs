@@ -160,9 +160,7 @@ namespace MiriRa.DataTransfer
 
 				SerializeTags(dataTransferDefinition, element);
 
-				var document = new XDocument(element);
-
-				return document;
+				return new XDocument(element);
 			}
 			catch (Exception ex)
 			{

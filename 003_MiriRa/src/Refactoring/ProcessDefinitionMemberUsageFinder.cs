@@ -64,9 +64,8 @@ namespace MiriRa.Refactoring
                 contextTypeDefinition = selectOptionsNode.SourceTypeDefinition;
             }
 
-            var visitor = new MemberUsageExpressionVisitor(expression, m_MemberUsageSearchCriterion, usageLocation,
+            return new MemberUsageExpressionVisitor(expression, m_MemberUsageSearchCriterion, usageLocation,
                 contextTypeDefinition);
-            return visitor;
         }
     }
 }
