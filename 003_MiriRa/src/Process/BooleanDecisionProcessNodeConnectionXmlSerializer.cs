@@ -29,12 +29,12 @@ namespace MiriRa.Process
       {
         // Both node lookups go through Try so the log keeps the original exception even when a
         // connection point is broken.
-        IProcessNode node1 = ExceptionLogger.Try<IProcessNode>(() => source.Connectable as IProcessNode);
-        IProcessNode node2 = ExceptionLogger.Try<IProcessNode>(() => destination.Connectable as IProcessNode);
+        IProcessNode sourceNode = ExceptionLogger.Try<IProcessNode>(() => source.Connectable as IProcessNode);
+        IProcessNode destinationNode = ExceptionLogger.Try<IProcessNode>(() => destination.Connectable as IProcessNode);
         ExceptionLogger.LogException(ex, "deserializing boolean decision connection between source node [{0}] and destination node [{1}]", new object[2]
         {
-          node1,
-          node2
+          sourceNode,
+          destinationNode
         });
         throw;
       }
@@ -46,11 +46,11 @@ namespace MiriRa.Process
       try
       {
         // The cast throws for any other connection type; that failure is logged and rethrown.
-        BooleanDecisionProcessNodeConnection processNodeConnection1 = (BooleanDecisionProcessNodeConnection) processNodeConnection;
-        XElement xelement = new XElement((XName) processNodeConnection.Name);
+        BooleanDecisionProcessNodeConnection booleanDecisionConnection = (BooleanDecisionProcessNodeConnection) processNodeConnection;
+        XElement connectionElement = new XElement((XName) processNodeConnection.Name);
         // The enum is written as its name, the form Deserialize compares against.
-        xelement.SetAttributeValue((XName) "BranchType", processNodeConnection1.BranchType);
-        return xelement;
+        connectionElement.SetAttributeValue((XName) "BranchType", booleanDecisionConnection.BranchType);
+        return connectionElement;
       }
       catch (Exception ex)
       {

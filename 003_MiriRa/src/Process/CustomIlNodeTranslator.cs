@@ -24,15 +24,15 @@ namespace MiriRa.Process
                 // IlTranslationException.
                 var node = (CustomIlNode)sourceNode;
 
-                var node2 = InstructionNodeFactory.CreateNode<ICustomIlInstructionNode>(sourceNode, processNodePath, context.ScopeRegistry);
+                var instructionNode = InstructionNodeFactory.CreateNode<ICustomIlInstructionNode>(sourceNode, processNodePath, context.ScopeRegistry);
 
-                node2.IlText = node.IlText;
+                instructionNode.IlText = node.IlText;
                 // A null reference list throws here. Select is deferred, so a failure inside the
                 // projection happens when ReferencedModels is enumerated later, outside this try
                 // block, and is not wrapped.
-                node2.ReferencedModels = node.ReferencedModelDefinitions.Select(definition => definition.ModelDefinition);
+                instructionNode.ReferencedModels = node.ReferencedModelDefinitions.Select(definition => definition.ModelDefinition);
 
-                return node2;
+                return instructionNode;
             }
             catch (Exception ex)
             {

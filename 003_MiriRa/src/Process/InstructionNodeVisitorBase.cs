@@ -31,11 +31,11 @@ namespace MiriRa.Process
                 do
                 {
                     original = mCompletedEvent;
-                    var value2 = (EventHandler)Delegate.Combine(original, value);
+                    var newHandler = (EventHandler)Delegate.Combine(original, value);
                     comparand = original;
                     // CompareExchange returns the value it found. When that differs from the
                     // comparand, another thread won, and the loop retries.
-                    original = System.Threading.Interlocked.CompareExchange(ref mCompletedEvent, value2, comparand);
+                    original = System.Threading.Interlocked.CompareExchange(ref mCompletedEvent, newHandler, comparand);
                 } while (!ReferenceEquals(original, comparand));
             }
             remove
@@ -47,9 +47,9 @@ namespace MiriRa.Process
                     original = mCompletedEvent;
                     // Removing a handler that is not subscribed leaves the list unchanged.
                     // Removing the last handler leaves the field null.
-                    var value2 = (EventHandler)Delegate.Remove(original, value);
+                    var newHandler = (EventHandler)Delegate.Remove(original, value);
                     comparand = original;
-                    original = System.Threading.Interlocked.CompareExchange(ref mCompletedEvent, value2, comparand);
+                    original = System.Threading.Interlocked.CompareExchange(ref mCompletedEvent, newHandler, comparand);
                 } while (!ReferenceEquals(original, comparand));
             }
         }
@@ -93,9 +93,9 @@ namespace MiriRa.Process
                 do
                 {
                     original = mNodeFinishedEvent;
-                    var value2 = (EventHandler<InstructionNodeEventArgs>)Delegate.Combine(original, value);
+                    var newHandler = (EventHandler<InstructionNodeEventArgs>)Delegate.Combine(original, value);
                     comparand = original;
-                    original = System.Threading.Interlocked.CompareExchange(ref mNodeFinishedEvent, value2, comparand);
+                    original = System.Threading.Interlocked.CompareExchange(ref mNodeFinishedEvent, newHandler, comparand);
                 } while (!ReferenceEquals(original, comparand));
             }
             remove
@@ -105,9 +105,9 @@ namespace MiriRa.Process
                 do
                 {
                     original = mNodeFinishedEvent;
-                    var value2 = (EventHandler<InstructionNodeEventArgs>)Delegate.Remove(original, value);
+                    var newHandler = (EventHandler<InstructionNodeEventArgs>)Delegate.Remove(original, value);
                     comparand = original;
-                    original = System.Threading.Interlocked.CompareExchange(ref mNodeFinishedEvent, value2, comparand);
+                    original = System.Threading.Interlocked.CompareExchange(ref mNodeFinishedEvent, newHandler, comparand);
                 } while (!ReferenceEquals(original, comparand));
             }
         }
@@ -153,9 +153,9 @@ namespace MiriRa.Process
                 do
                 {
                     original = mStartedEvent;
-                    var value2 = (EventHandler)Delegate.Combine(original, value);
+                    var newHandler = (EventHandler)Delegate.Combine(original, value);
                     comparand = original;
-                    original = System.Threading.Interlocked.CompareExchange(ref mStartedEvent, value2, comparand);
+                    original = System.Threading.Interlocked.CompareExchange(ref mStartedEvent, newHandler, comparand);
                 } while (!ReferenceEquals(original, comparand));
             }
             remove
@@ -165,9 +165,9 @@ namespace MiriRa.Process
                 do
                 {
                     original = mStartedEvent;
-                    var value2 = (EventHandler)Delegate.Remove(original, value);
+                    var newHandler = (EventHandler)Delegate.Remove(original, value);
                     comparand = original;
-                    original = System.Threading.Interlocked.CompareExchange(ref mStartedEvent, value2, comparand);
+                    original = System.Threading.Interlocked.CompareExchange(ref mStartedEvent, newHandler, comparand);
                 } while (!ReferenceEquals(original, comparand));
             }
         }

@@ -379,12 +379,12 @@ namespace MiriRa.Process
                 // The dictionary is replaced only when StaticUiParameters is present. Otherwise
                 // the node keeps the value it was created with.
                 uiActionNode.StaticUiParameters = new Dictionary<string, UiActionNodeStaticUiParameterFieldNameExpression>();
-                foreach (var element1 in staticUiParamatersElements.Elements("StaticUiParameter"))
+                foreach (var staticUiParameterElement in staticUiParamatersElements.Elements("StaticUiParameter"))
                 {
-                    var fieldName = element1.RequiredAttribute("FieldName");
-                    var editorType = element1.RequiredAttribute("EditorType");
-                    var text = element1.OptionalAttribute("ValueExpressionText");
-                    var expressionText = element1.OptionalAttribute("ValueExpression");
+                    var fieldName = staticUiParameterElement.RequiredAttribute("FieldName");
+                    var editorType = staticUiParameterElement.RequiredAttribute("EditorType");
+                    var text = staticUiParameterElement.OptionalAttribute("ValueExpressionText");
+                    var expressionText = staticUiParameterElement.OptionalAttribute("ValueExpression");
 
                     IExpression valueExpression = null;
                     if (expressionText.IsNotEmpty())
@@ -402,11 +402,11 @@ namespace MiriRa.Process
                         // editor type.
                         if (editorType.Equals(UiActionNodeStaticUiParameterFieldNameExpressionType.IconChooser.ToString()))
                         {
-                            staticUiParameterFieldNameExpression.AdditionalValueText = element1.OptionalAttribute("AdditionalValueText");
+                            staticUiParameterFieldNameExpression.AdditionalValueText = staticUiParameterElement.OptionalAttribute("AdditionalValueText");
                         }
                         else if (editorType.Equals(UiActionNodeStaticUiParameterFieldNameExpressionType.ViewChooser.ToString()))
                         {
-                            var viewIdText = element1.OptionalAttribute("ViewId");
+                            var viewIdText = staticUiParameterElement.OptionalAttribute("ViewId");
                             if (viewIdText.IsNotEmpty())
                             {
                                 staticUiParameterFieldNameExpression.ViewId = Identifier.Parse(viewIdText);
@@ -414,7 +414,7 @@ namespace MiriRa.Process
                         }
                         else if (editorType.Equals(UiActionNodeStaticUiParameterFieldNameExpressionType.ResourceChooser.ToString()))
                         {
-                            var selectedResourceIdText = element1.OptionalAttribute("SelectedResource");
+                            var selectedResourceIdText = staticUiParameterElement.OptionalAttribute("SelectedResource");
                             if (selectedResourceIdText.IsNotEmpty())
                             {
                                 staticUiParameterFieldNameExpression.SelectedResource = Identifier.Parse(selectedResourceIdText);
@@ -422,7 +422,7 @@ namespace MiriRa.Process
                         }
                         else if (editorType.Equals(UiActionNodeStaticUiParameterFieldNameExpressionType.SelectBox.ToString()))
                         {
-                            staticUiParameterFieldNameExpression.Text = element1.OptionalAttribute("Text");
+                            staticUiParameterFieldNameExpression.Text = staticUiParameterElement.OptionalAttribute("Text");
                         }
                     }
 
@@ -441,10 +441,10 @@ namespace MiriRa.Process
                 // TargetId is required on every entry; a missing or empty Value leaves the value
                 // expression unset. An entry without TargetId fails the node, which is then logged
                 // and rethrown by Deserialize.
-                uiActionNode.DynamicUiParametersBuilderCollection = dynamicUiParamatersElements.Elements("DynamicUiParameter").Select(element1 => new UiActionNodeElementExpression
+                uiActionNode.DynamicUiParametersBuilderCollection = dynamicUiParamatersElements.Elements("DynamicUiParameter").Select(dynamicUiParameterElement => new UiActionNodeElementExpression
                 {
-                    TargetElementId = Identifier.Parse(element1.RequiredAttribute("TargetId")),
-                    ValueExpression = element1.OptionalAttribute("Value").IsNotEmpty() ? ProcessDiagramContext.ParseExpression(element1.OptionalAttribute("Value")) : null
+                    TargetElementId = Identifier.Parse(dynamicUiParameterElement.RequiredAttribute("TargetId")),
+                    ValueExpression = dynamicUiParameterElement.OptionalAttribute("Value").IsNotEmpty() ? ProcessDiagramContext.ParseExpression(dynamicUiParameterElement.OptionalAttribute("Value")) : null
                 }).ToList();
             }
         }
