@@ -282,15 +282,15 @@ namespace MiriRa.DataTransfer
 				// Throws on a null argument before the chain is walked.
 				Guard.NullArgument(dataTransfer);
 				var result = new List<IDataTransferDefinition>();
-				var tmp = dataTransfer;
+				var currentDefinition = dataTransfer;
 				// The result starts with the definition itself and then follows BasedOn toward the
 				// root, so it runs from the child to the root. A BasedOn cycle would make this
 				// loop endless.
-				result.Add(tmp);
-				while (tmp.BasedOn != null)
+				result.Add(currentDefinition);
+				while (currentDefinition.BasedOn != null)
 				{
-					tmp = tmp.BasedOn;
-					result.Add(tmp);
+					currentDefinition = currentDefinition.BasedOn;
+					result.Add(currentDefinition);
 				}
 
 				return result;
