@@ -373,13 +373,13 @@ namespace MiriRa.Process
         /// </summary>
         private void BuildStaticUiParameters(XElement element, UiActionNode uiActionNode)
         {
-            var staticUiParamatersElements = element.Element("StaticUiParameters");
-            if (staticUiParamatersElements != null)
+            var staticUiParametersElements = element.Element("StaticUiParameters");
+            if (staticUiParametersElements != null)
             {
                 // The dictionary is replaced only when StaticUiParameters is present. Otherwise
                 // the node keeps the value it was created with.
                 uiActionNode.StaticUiParameters = new Dictionary<string, UiActionNodeStaticUiParameterFieldNameExpression>();
-                foreach (var staticUiParameterElement in staticUiParamatersElements.Elements("StaticUiParameter"))
+                foreach (var staticUiParameterElement in staticUiParametersElements.Elements("StaticUiParameter"))
                 {
                     var fieldName = staticUiParameterElement.RequiredAttribute("FieldName");
                     var editorType = staticUiParameterElement.RequiredAttribute("EditorType");
@@ -435,13 +435,13 @@ namespace MiriRa.Process
 
         private void BuildDynamicUiParameters(XElement element, UiActionNode uiActionNode)
         {
-            var dynamicUiParamatersElements = element.Element("DynamicUiParameters");
-            if (dynamicUiParamatersElements != null)
+            var dynamicUiParametersElements = element.Element("DynamicUiParameters");
+            if (dynamicUiParametersElements != null)
             {
                 // TargetId is required on every entry; a missing or empty Value leaves the value
                 // expression unset. An entry without TargetId fails the node, which is then logged
                 // and rethrown by Deserialize.
-                uiActionNode.DynamicUiParametersBuilderCollection = dynamicUiParamatersElements.Elements("DynamicUiParameter").Select(dynamicUiParameterElement => new UiActionNodeElementExpression
+                uiActionNode.DynamicUiParametersBuilderCollection = dynamicUiParametersElements.Elements("DynamicUiParameter").Select(dynamicUiParameterElement => new UiActionNodeElementExpression
                 {
                     TargetElementId = Identifier.Parse(dynamicUiParameterElement.RequiredAttribute("TargetId")),
                     ValueExpression = dynamicUiParameterElement.OptionalAttribute("Value").IsNotEmpty() ? ProcessDiagramContext.ParseExpression(dynamicUiParameterElement.OptionalAttribute("Value")) : null
