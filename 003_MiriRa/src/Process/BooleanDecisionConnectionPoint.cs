@@ -37,7 +37,7 @@ namespace MiriRa.Process
       {
         // Every connection made from this point is a boolean branch; its constructor assigns the
         // branch type from the source node.
-        return new BooleanDecisionProcessNodeConnection(this, (DiagramConnectionPoint) (object) toConnectionPoint);
+        return new BooleanDecisionProcessNodeConnection(this, (DiagramConnectionPoint) toConnectionPoint);
       }
       catch (Exception ex)
       {
