@@ -49,10 +49,10 @@ try
     // context, validation runs on a clone with the types substituted. This leaves the caller's
     // definition unchanged.
     var differentTypes = false;
-    foreach (var defintion in variableDefinitions)
+    foreach (var variableDefinition in variableDefinitions)
     {
-        if (!Equals(defintion.DataType,
-            defintion.DataType.FindReplacementType(operatingContext)))
+        if (!Equals(variableDefinition.DataType,
+            variableDefinition.DataType.FindReplacementType(operatingContext)))
         {
             differentTypes = true;
             break;
@@ -63,9 +63,9 @@ try
     if (differentTypes == false)
         return
             Validate(processDefinition)
-                .Union(Validate4(processDefinition))
-                .Union(Validate2(processDefinition))
-                .Union(Validate3(processDefinition));
+                .Union(ValidateVariableTypes(processDefinition))
+                .Union(ValidateDiagramStructure(processDefinition))
+                .Union(ValidateNodesAndVariableUsage(processDefinition));
 
 
     // Only the clone's variable types are rewritten. The results therefore refer to the clone
@@ -78,9 +78,9 @@ try
     }
     return
         Validate(updated)
-            .Union(Validate4(updated))
-            .Union(Validate2(updated))
-            .Union(Validate3(updated));
+            .Union(ValidateVariableTypes(updated))
+            .Union(ValidateDiagramStructure(updated))
+            .Union(ValidateNodesAndVariableUsage(updated));
 }
 catch (Exception exception)
 {
@@ -139,7 +139,7 @@ catch (Exception exception)
         /// </summary>
         /// <param name="processDefinition">The definition to validate.</param>
         /// <returns>A list of validations.</returns>
-        private IEnumerable<ValidationResult> Validate2(IProcessDefinition processDefinition)
+        private IEnumerable<ValidationResult> ValidateDiagramStructure(IProcessDefinition processDefinition)
         {
             var processDiagramModel = processDefinition.RetrieveProcessModel() as ProcessDiagramModel;
             if (processDiagramModel == null)
@@ -183,7 +183,7 @@ catch (Exception exception)
         /// </summary>
         /// <param name="processDefinition">The definition to validate.</param>
         /// <returns>A list of validations.</returns>
-        private IEnumerable<ValidationResult> Validate3(IProcessDefinition processDefinition)
+        private IEnumerable<ValidationResult> ValidateNodesAndVariableUsage(IProcessDefinition processDefinition)
         {
             var result = new List<ValidationResult>();
 
@@ -251,14 +251,14 @@ catch (Exception exception)
                 result.Add(ValidationResult.CreateWarning(node.DiagramContext.ProcessDefinition, unsetVariableDescription));
             }
             
-            // Despite its name, this is true when any CustomIlNode exists. The output and
+            // This is true when any CustomIlNode exists. The output and
             // unused-variable checks are skipped in that case, since reads and writes made inside
             // such a node are not tracked here.
-            var firstDelegateNode = processDiagram.Nodes.OfType<CustomIlNode>().Any();
+            var hasCustomIlNode = processDiagram.Nodes.OfType<CustomIlNode>().Any();
 
             // Diagrams with two nodes or fewer are skipped. A bare start/end diagram would
             // otherwise report every output as never assigned.
-            if (HasLotsOfNodes(processDiagram) && !firstDelegateNode)
+            if (HasLotsOfNodes(processDiagram) && !hasCustomIlNode)
             {
 
                 HandleProcessInputCase(processDefinition, variableDefinitions, seenWrites, result);
@@ -275,7 +275,7 @@ catch (Exception exception)
         /// </summary>
         /// <param name="processDefinition">The definition to validate.</param>
         /// <returns>A list of validations.</returns>
-        private IEnumerable<ValidationResult> Validate4(IProcessDefinition processDefinition)
+        private IEnumerable<ValidationResult> ValidateVariableTypes(IProcessDefinition processDefinition)
         {
             var result = new List<ValidationResult>();
             foreach (var variableDefinition in processDefinition.RetrieveInputOutputVariables())
