@@ -26,8 +26,8 @@ namespace MiriRa.Process
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ProcessDiagramXmlSerializer(IProcessNodeXmlSerializerFactory nodeSerializerFactory, IProcessNodeConnectionXmlSerializerFactory connectionSerializerFactory)
         {
-            nodeSerializerFactory__ = nodeSerializerFactory;
-            connectionSerializerFactory__ = connectionSerializerFactory;
+            _nodeSerializerFactory = nodeSerializerFactory;
+            _connectionSerializerFactory = connectionSerializerFactory;
 
             // The parent/child maps are created here and recreated at the start of each read, so
             // entries from an earlier read do not carry into a later read on the same instance.
@@ -126,11 +126,11 @@ namespace MiriRa.Process
             var diagramModel = ServiceFactory.Current.Create<IProcessDiagramModel>();
             // The created model's context is kept so CreateNode can pass it to node serializers
             // and read its operating context.
-            context__ = diagramModel.DiagramContext;
+            _context = diagramModel.DiagramContext;
 
-            if (InitializeContext != null && context__ != null)
+            if (InitializeContext != null && _context != null)
             {
-                InitializeContext(context__);
+                InitializeContext(_context);
             }
 
             return (Diagram) diagramModel;
@@ -141,7 +141,7 @@ namespace MiriRa.Process
         {
             if (connection is IProcessNodeConnection processConnection)
             {
-                var serializer = connectionSerializerFactory__.CreateSerializer(processConnection.Name);
+                var serializer = _connectionSerializerFactory.CreateSerializer(processConnection.Name);
                 return serializer.Serialize(processConnection);
             }
 
@@ -152,7 +152,7 @@ namespace MiriRa.Process
         protected override DiagramConnection CreateConnection(XElement serializedElement, DiagramConnectionPoint source, DiagramConnectionPoint destination,
                                                               IList<DiagramConnectionSegment> segments)
         {
-            var serializer = connectionSerializerFactory__.CreateSerializer(serializedElement.Name.LocalName);
+            var serializer = _connectionSerializerFactory.CreateSerializer(serializedElement.Name.LocalName);
             if (serializer != null)
             {
                 var processNodeConnection = serializer.Deserialize(serializedElement, source, destination, segments);
@@ -175,11 +175,11 @@ namespace MiriRa.Process
         {
             try
             {
-                var serializer = nodeSerializerFactory__.CreateSerializer(serializedElement.Name.LocalName, context__);
+                var serializer = _nodeSerializerFactory.CreateSerializer(serializedElement.Name.LocalName, _context);
                 // Guard.State is given the failing condition: it fires when no serializer is found
                 // for the element name.
                 Guard.State(serializer == null, "Cannot locate serializer for node " + serializedElement);
-                var node = serializer.Deserialize(serializedElement, context__.OperatingContext);
+                var node = serializer.Deserialize(serializedElement, _context.OperatingContext);
 
                 node.Id = Identifier.Parse(serializedElement.RequiredAttribute("ID"));
                 node.Description = serializedElement.OptionalAttribute("Description");
@@ -233,7 +233,7 @@ namespace MiriRa.Process
                 {
                     // Serializers are looked up by the node's runtime class name, while on read
                     // they are looked up by the element name.
-                    var serializer = nodeSerializerFactory__.CreateSerializer(processNode.GetType().Name, processNode.DiagramContext);
+                    var serializer = _nodeSerializerFactory.CreateSerializer(processNode.GetType().Name, processNode.DiagramContext);
                     var serializedNode = serializer.Serialize(processNode);
                     serializedNode.SetAttributeValue("Description", processNode.Description);
 
@@ -353,11 +353,11 @@ namespace MiriRa.Process
             }
         }
 
-        private readonly IProcessNodeConnectionXmlSerializerFactory connectionSerializerFactory__;
-        private readonly IProcessNodeXmlSerializerFactory nodeSerializerFactory__;
+        private readonly IProcessNodeConnectionXmlSerializerFactory _connectionSerializerFactory;
+        private readonly IProcessNodeXmlSerializerFactory _nodeSerializerFactory;
 
 
-        private IProcessDiagramContext context__;
+        private IProcessDiagramContext _context;
 
         private Dictionary<Identifier, List<INestableNode>> _parentChildrenMap;
         private Dictionary<Identifier, IParentNode> _nodeMap;
