@@ -203,7 +203,7 @@ namespace MiriRa.Process
             {
                 // The serializer is chosen by the runtime type name, so each subclass gets its own
                 // serializer.
-                var retVal = ServiceFactory.Current.Create<IProcessNodeConnectionXmlSerializerFactory>()
+                var connectionElement = ServiceFactory.Current.Create<IProcessNodeConnectionXmlSerializerFactory>()
                     .CreateSerializer(Name)
                     .Serialize(this);
 
@@ -211,23 +211,23 @@ namespace MiriRa.Process
                 // that side.
                 if (FromConnectionPoint.Connectable is ProcessNodeBase fromNode)
                 {
-                    retVal.SetAttributeValue("From", fromNode.Id);
+                    connectionElement.SetAttributeValue("From", fromNode.Id);
                     // The modulo folds the slot position into 0 to 3, so a step holding more than
                     // four slots writes the same index for slots four apart. For example, position
                     // 6 is saved as 2. A slot that is not in the list gives IndexOf -1, and -1 % 4
                     // stays -1.
                     var fromIndex = fromNode.ConnectionPoints.IndexOf(FromConnectionPoint) % 4;
-                    retVal.SetAttributeValue("FromIndex", fromIndex);
+                    connectionElement.SetAttributeValue("FromIndex", fromIndex);
                 }
 
                 if (ToConnectionPoint.Connectable is ProcessNodeBase toNode)
                 {
-                    retVal.SetAttributeValue("To", toNode.Id);
+                    connectionElement.SetAttributeValue("To", toNode.Id);
                     var toIndex = toNode.ConnectionPoints.IndexOf(ToConnectionPoint) % 4;
-                    retVal.SetAttributeValue("ToIndex", toIndex);
+                    connectionElement.SetAttributeValue("ToIndex", toIndex);
                 }
 
-                return retVal;
+                return connectionElement;
             }
             catch (Exception ex)
             {

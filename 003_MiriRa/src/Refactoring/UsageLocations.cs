@@ -439,8 +439,8 @@ namespace MiriRa.Refactoring
 				// A parameter flagged as Input is labelled Input, even if Output is set too; every
 				// other case is labelled Output. For example, Input|Output gives "Input Parameter
 				// Id on GetCustomer".
-				var x = RestProcessParameter.ParameterType.HasFlag(RestProcessParameterType.Input) ? RestProcessParameterType.Input : RestProcessParameterType.Output;
-				return x + " Parameter " + RestProcessParameter.Name + " on " + ModelDefinition.DisplayName;
+				var parameterDirection = RestProcessParameter.ParameterType.HasFlag(RestProcessParameterType.Input) ? RestProcessParameterType.Input : RestProcessParameterType.Output;
+				return parameterDirection + " Parameter " + RestProcessParameter.Name + " on " + ModelDefinition.DisplayName;
 		    }
 	    }
 
