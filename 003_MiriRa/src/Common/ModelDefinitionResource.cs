@@ -576,8 +576,8 @@ namespace MiriRa.Common
             {
                 // The handler is copied to a local so that a concurrent remove between the null
                 // check and the call cannot cause a null invocation.
-                var temp = this.propertyChangedEventHandler;
-                temp?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+                var handler = this.propertyChangedEventHandler;
+                handler?.Invoke(this, new PropertyChangedEventArgs(propertyName));
             }
             catch (Exception exception)
             {
