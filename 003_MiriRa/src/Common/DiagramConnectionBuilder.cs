@@ -21,10 +21,10 @@ namespace MiriRa.Common
 
                 // Only points that can build their own connection are used; any other source point
                 // is ignored without raising an event.
-                var pct = fromConnectionPoint as IConnectionPointConnectionBuilder;
-                if (pct != null)
+                var connectionBuilder = fromConnectionPoint as IConnectionPointConnectionBuilder;
+                if (connectionBuilder != null)
                 {
-                    IDiagramConnection newDiagramConnection = pct.CreateConnectionTo(toConnectionPoint);
+                    IDiagramConnection newDiagramConnection = connectionBuilder.CreateConnectionTo(toConnectionPoint);
                     // Raised z-order so the new connection draws above nodes.
                     newDiagramConnection.ZOrder = 100;
                     diagram.Connections.Add(newDiagramConnection);
