@@ -347,8 +347,8 @@ namespace MiriRa.Process
 		{
 			// Only the exact text "1" is true. A missing element, "0", "true" and any other value
 			// give false.
-			var c = element.Element(attributeName);
-			return c != null && c.Value == "1";
+			var valueElement = element.Element(attributeName);
+			return valueElement != null && valueElement.Value == "1";
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
