@@ -46,11 +46,9 @@ namespace Renravel.Common.Configuration
             /// </summary>
             public static string BuildMethodCall(AppSettingMethodType type)
             {
-                var method = string.Format(MethodTemplate,
-                                           AccessorName,
-                                           type.GetTitle());
-
-                return method;
+                return string.Format(MethodTemplate,
+                                     AccessorName,
+                                     type.GetTitle());
             }
         }
     }

@@ -971,9 +971,8 @@ namespace Renravel.Common.Utility
                 Guard.State(!IsDirectory(sourceDirectory), "The source path must be a directory.");
 
                 var exceptionDirMap = new Dictionary<string, Exception>();
-                var allDirs = Directory.EnumerateDirectories(sourceDirectory, "*", SearchOption.TopDirectoryOnly);
 
-                foreach (var dir in allDirs)
+                foreach (var dir in Directory.EnumerateDirectories(sourceDirectory, "*", SearchOption.TopDirectoryOnly))
                 {
                     try
                     {

@@ -91,9 +91,8 @@ namespace Renravel.Common.Utility
 		public static IEnumerable<String> GetPropertyNames(Type ownerType)
 		{
 			var names = new List<String>();
-			PropertyInfo[] properties = ownerType.GetProperties();
 
-			foreach (PropertyInfo property in properties)
+			foreach (PropertyInfo property in ownerType.GetProperties())
 			{
 				names.Add(property.Name);
 			}

@@ -98,9 +98,7 @@ namespace Renravel.Common.Utility
 		{
 			var matchList = new List<String>();
 			// Keys come in order of appearance, and repeats are kept.
-			MatchCollection matchCollection = Regex.Matches(template, BuildTemplatePattern(leftDelimiter, rightDelimiter));
-
-			foreach (Match element in matchCollection)
+			foreach (Match element in Regex.Matches(template, BuildTemplatePattern(leftDelimiter, rightDelimiter)))
 			{
 				matchList.Add(element.Groups[1].Value);
 			}

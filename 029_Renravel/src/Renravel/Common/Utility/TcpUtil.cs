@@ -36,9 +36,8 @@ namespace Renravel.Common.Utility
 		public static Boolean IsPortFree(Int32 port)
 		{
 			IPGlobalProperties ipGlobalProperties = IPGlobalProperties.GetIPGlobalProperties();
-			TcpConnectionInformation[] tcpConnectionInformations = ipGlobalProperties.GetActiveTcpConnections();
 
-			foreach (TcpConnectionInformation portConnection in tcpConnectionInformations)
+			foreach (TcpConnectionInformation portConnection in ipGlobalProperties.GetActiveTcpConnections())
 			{
 				if (portConnection.LocalEndPoint.Port == port)
 				{

@@ -76,9 +76,7 @@ namespace Renravel.Common.Utility.ExternalBehavior.ExternalReference
 			List<ExternalProperty> externalProperties = new List<ExternalProperty>();
 			// DeclaredOnly keeps inherited properties on the parent entity, so each appears once
 			// in the hierarchy.
-			PropertyInfo[] properties = type.GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
-
-			foreach (PropertyInfo propertyInfo in properties)
+			foreach (PropertyInfo propertyInfo in type.GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
 			{
 				ExternalProperty externalProperty = new ExternalProperty()
 				{
@@ -141,9 +139,7 @@ namespace Renravel.Common.Utility.ExternalBehavior.ExternalReference
 			List<ExternalMethod> externalMethods = new List<ExternalMethod>();
 			// Only public static methods declared on the class itself are listed; instance methods
 			// are ignored.
-			MethodInfo[] methods = type.GetMethods(BindingFlags.Public | BindingFlags.Static | BindingFlags.DeclaredOnly);
-
-			foreach (MethodInfo methodInfo in methods)
+			foreach (MethodInfo methodInfo in type.GetMethods(BindingFlags.Public | BindingFlags.Static | BindingFlags.DeclaredOnly))
 			{
 				ExternalMethod tableMethod = new ExternalMethod() { Name = methodInfo.Name };
 				string returnType = ParseUnwantedTypeExpressions(Convert.ToString(methodInfo.ReturnType), out bool isListType, out bool isNullable);
@@ -165,9 +161,8 @@ namespace Renravel.Common.Utility.ExternalBehavior.ExternalReference
 		private static List<ExternalProperty> GetMethodInputParameters(MethodInfo methodInfo)
 		{
 			List<ExternalProperty> externalProperties = new List<ExternalProperty>();
-			ParameterInfo[] parameterInfos = methodInfo.GetParameters();
 
-			foreach (ParameterInfo parameterInfo in parameterInfos)
+			foreach (ParameterInfo parameterInfo in methodInfo.GetParameters())
 			{
 				ExternalProperty externalProperty = new ExternalProperty()
 				{

@@ -85,7 +85,7 @@ namespace Renravel.Common.Utility.ExternalBehavior.GrpcService
             // names containing "Nullable".
             string typeName = GrpcTypeResolver.Resolve(field.TypeName, (int)field.type, ref isNullable);
 
-            GrpcProperty grpcProperty = new GrpcProperty
+            return new GrpcProperty
             {
                 Name = field.Name,
                 VariableName = NamingHelper.ToVariableName(field.Name),
@@ -99,8 +99,6 @@ namespace Renravel.Common.Utility.ExternalBehavior.GrpcService
                 Type = typeName,
                 IsNullable = isNullable,
             };
-
-            return grpcProperty;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -310,36 +308,30 @@ namespace Renravel.Common.Utility.ExternalBehavior.GrpcService
         private static GrpcOneOfDeclaration ReadOneOfDeclaration(OneofDescriptorProto oneofDescriptorProto)
         {
 
-            GrpcOneOfDeclaration grpcOneOfDeclaration = new GrpcOneOfDeclaration
+            return new GrpcOneOfDeclaration
             {
                 Name = oneofDescriptorProto.Name
             };
-
-            return grpcOneOfDeclaration;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static GrpcReservedRange ReadReservedName(DescriptorProto.ReservedRange reservedRange)
         {
-            GrpcReservedRange grpcReservedRange = new GrpcReservedRange
+            return new GrpcReservedRange
             {
                 Start = reservedRange.Start,
                 End = reservedRange.End
             };
-
-            return grpcReservedRange;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static GrpcExtensionRange ReadExtensionRange(DescriptorProto.ExtensionRange extensionRange)
         {
-            GrpcExtensionRange grpcExtensionRange = new GrpcExtensionRange
+            return new GrpcExtensionRange
             {
                 Start = extensionRange.Start,
                 End = extensionRange.End
             };
-
-            return grpcExtensionRange;
         }
 
         /// <summary>

@@ -38,7 +38,7 @@ namespace Renravel.Common.Utility.ExternalBehavior.RestService
             var restMethods = GetRestMethods(clientGenerator, allSecurityDefinitions);
             var restEntities = GetRestEntities(clientGenerator);
             var restEnumerations = GetRestEnumerations(clientGenerator);
-            var restServiceInformation = new RestServiceInformation
+            return new RestServiceInformation
             {
                 Title = clientGenerator.OpenApiDocument.Info.Title,
                 BaseUrl = clientGenerator.OpenApiDocument.BaseUrl,
@@ -48,7 +48,6 @@ namespace Renravel.Common.Utility.ExternalBehavior.RestService
                 RestBasicSecurityDefinitions = restBasicSecurityDefinitions,
                 RestApiKeySecurityDefinitions = restApiKeySecurityDefinitions
             };
-            return restServiceInformation;
         }
 
         public static OpenApiDocument Read(string openApiContent)
@@ -331,14 +330,12 @@ namespace Renravel.Common.Utility.ExternalBehavior.RestService
         /// </summary>
         private static async Task<OpenApiDocument> ReadUrlAsync(string urlText)
         {
-            OpenApiDocument openApiDocument = await OpenApiDocument.FromUrlAsync(urlText);
-            return openApiDocument;
+            return await OpenApiDocument.FromUrlAsync(urlText);
         }
 
         private static async Task<OpenApiDocument> ReadAsync(string openApiContent)
         {
-            OpenApiDocument openApiDocument = await OpenApiDocument.FromJsonAsync(openApiContent);
-            return openApiDocument;
+            return await OpenApiDocument.FromJsonAsync(openApiContent);
         }
     }
 }
