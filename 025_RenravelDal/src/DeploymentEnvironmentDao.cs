@@ -124,7 +124,7 @@ namespace Renravel.Dal
 			// requires.
 			var environmentElement = new XElement(
 				"Environment",
-				new XAttribute("Id", ((IdentifierProvider)environment).Id.Value),
+				new XAttribute("Id", environment.Id.Value),
 				new XAttribute("Name", environment.Name),
 				new XAttribute("Type", environment.DeploymentType));
 			environmentElement.Add(new XElement("Description", new XCData(environment.Description ?? string.Empty)));
@@ -455,8 +455,8 @@ namespace Renravel.Dal
 				// than Local and Azure must be a RemoteDeploymentEnvironment, or this cast throws.
 				default:
 					var remote = (RemoteDeploymentEnvironment)environment;
-					environmentElement.Add(new XElement("WebSite", ((LocalDeploymentEnvironment)remote).WebSite));
-					environmentElement.Add(new XElement("WebServer", ((LocalDeploymentEnvironment)remote).WebServer));
+					environmentElement.Add(new XElement("WebSite", remote.WebSite));
+					environmentElement.Add(new XElement("WebServer", remote.WebServer));
 					environmentElement.Add(new XElement("RemotePortNumber", remote.RemotePortNumber));
 					environmentElement.Add(new XElement("RemoteUserName", remote.RemoteUserName));
 					environmentElement.Add(new XElement("RemotePassword", new XCData(remote.EncryptedRemotePassword ?? string.Empty)));

@@ -102,7 +102,7 @@ namespace Renravel.Dal
 				XElement project = new XElement("Project",
 					new XAttribute("ProjectType", projectDco.ProjectType),
 					new XAttribute("Name", projectDco.Name),
-					new XAttribute("ProjectId", ((IdentifierProvider)projectDco).Id),
+					new XAttribute("ProjectId", projectDco.Id),
 					new XAttribute("Group", projectDco.Group));
 
 				// A null description is stored as empty CDATA. The reader requires the Description
