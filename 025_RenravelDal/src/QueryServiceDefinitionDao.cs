@@ -49,9 +49,7 @@ namespace Renravel.Dal
                 var namespaceExtension = rootElement.OptionalAttribute("NamespaceExtension");
                 var modelId = Identifier.Parse(rootElement.RequiredAttribute("QueryServiceId"));
 
-                var dataCarrier = new ModelDefinitionDco(ModelType.QueryService, modelId, queryName, namespaceExtension, projectDco, libraryDco, document);
-
-                return dataCarrier;
+                return new ModelDefinitionDco(ModelType.QueryService, modelId, queryName, namespaceExtension, projectDco, libraryDco, document);
             }
             catch (Exception exception)
             {

@@ -47,9 +47,7 @@ namespace Renravel.Dal
                 // and is logged with the file name.
                 var modelId = Identifier.Parse(rootElement.RequiredAttribute("RestProcessId"));
 
-                var dataCarrier = new ModelDefinitionDco(ModelType.RestServiceProcess, modelId, name, null, projectDco, libraryDco, document);
-
-                return dataCarrier;
+                return new ModelDefinitionDco(ModelType.RestServiceProcess, modelId, name, null, projectDco, libraryDco, document);
             }
             catch (Exception exception)
             {

@@ -47,9 +47,7 @@ namespace Renravel.Dal
             // The model identifier is taken from the Id attribute, and a missing attribute throws.
             var modelId = Identifier.Parse(rootElement.RequiredAttribute("Id"));
 
-            var dataCarrier = new ModelDefinitionDco(ModelType.RestServiceReference, modelId, name, extension, projectDco, libraryDco, document);
-
-            return dataCarrier;
+            return new ModelDefinitionDco(ModelType.RestServiceReference, modelId, name, extension, projectDco, libraryDco, document);
         }
     }
 }
