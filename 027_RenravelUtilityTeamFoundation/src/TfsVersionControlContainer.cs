@@ -97,7 +97,7 @@ namespace Renravel.Utility.TeamFoundation
             // using the server as the provider.
             var itemSet = TfsUtil.Try(() => GetVersionControlServer().GetItems(string.IsNullOrEmpty(searchPattern) ? ServerItem : TfsPathUtil.BuildAbsoluteServerPath(ServerItem, searchPattern),
                 recurse ? RecursionType.Full : RecursionType.None),
-                $"finding items for download in the project {ServerItem} matching the search pattern {searchPattern}", (ITfsServerProvider)_server);
+                $"finding items for download in the project {ServerItem} matching the search pattern {searchPattern}", _server);
 
             // Lazy Select: every enumeration builds new TfsItem wrappers, so the loop inside the
             // download callback and any enumeration of the returned value each get fresh instances
@@ -158,7 +158,7 @@ namespace Renravel.Utility.TeamFoundation
             // Same query as in SynchronizeWithServer: an empty pattern means ServerItem itself.
             var itemSet = TfsUtil.Try(() => GetVersionControlServer().GetItems(string.IsNullOrEmpty(searchPattern) ? ServerItem : TfsPathUtil.BuildAbsoluteServerPath(ServerItem, searchPattern),
                 recurse ? RecursionType.Full : RecursionType.None),
-                $"finding items for download in the project {ServerItem} matching the search pattern {searchPattern}", (ITfsServerProvider)_server);
+                $"finding items for download in the project {ServerItem} matching the search pattern {searchPattern}", _server);
 
             IEnumerable<TfsItem> collection = itemSet.Items.Select(item => new TfsItem(item, _server));
 
