@@ -35,8 +35,7 @@ namespace Renravel.Utility.TeamFoundation.Utility
                 basePath = "$/";
             }
 
-            string absoluteServerCollectionRootPath = VersionControlPath.Combine(basePath, relativePath.TrimStart('/', '\\'));
-            return absoluteServerCollectionRootPath;
+            return VersionControlPath.Combine(basePath, relativePath.TrimStart('/', '\\'));
         }
         /// <summary>
         /// Returns the local path for the first working folder whose server item is a prefix, or
@@ -56,8 +55,7 @@ namespace Renravel.Utility.TeamFoundation.Utility
 
                     // The server separator '/' is replaced with the local separator before
                     // combining, e.g. "a/b.cs" under "C:\ws" gives "C:\ws\a\b.cs".
-                    string localItem = Path.Combine(workingFolder.LocalItem, relativeServerPath.Replace('/', Path.DirectorySeparatorChar));
-                    return localItem;
+                    return Path.Combine(workingFolder.LocalItem, relativeServerPath.Replace('/', Path.DirectorySeparatorChar));
                 }
             }
 
@@ -67,9 +65,7 @@ namespace Renravel.Utility.TeamFoundation.Utility
         public static string TranslateServerPath(string serverItem, string serverBasePath, string localPath)
         {
             string relativeServerPath = VersionControlPath.MakeRelative(serverItem, serverBasePath);
-            string localItem = Path.Combine(localPath, relativeServerPath.Replace('/', Path.DirectorySeparatorChar));
-
-            return localItem;
+            return Path.Combine(localPath, relativeServerPath.Replace('/', Path.DirectorySeparatorChar));
         }
 
         /// <summary>
