@@ -47,12 +47,12 @@ namespace FileErrorReporting
 
 		protected override void HandleErrorRaisedEvent(object sender, Microsoft.Build.Framework.BuildErrorEventArgs e)
         {
-            var moreDetail = IlErrorMessageDetail.BuildErrorMessageDetail(e);
+            var errorMessageDetail = IlErrorMessageDetail.BuildErrorMessageDetail(e);
 			// Unlike the C# parser, the reported file path is used as given, without joining it to
 			// the project directory.
 			var diagramPath = FindErrorDiagram(e.File, e.LineNumber, out var identifier);
-            var newArgs = new RenravelCompilationErrorEventArgs(moreDetail.SubCategory, e.ColumnNumber,
-                moreDetail.ComponentDisplay, moreDetail.Library, e.LineNumber, e.Message, diagramPath);
+            var newArgs = new RenravelCompilationErrorEventArgs(errorMessageDetail.SubCategory, e.ColumnNumber,
+                errorMessageDetail.ComponentDisplay, errorMessageDetail.Library, e.LineNumber, e.Message, diagramPath);
 
 			if (identifier != null)
 			{
@@ -62,14 +62,14 @@ namespace FileErrorReporting
 			}
 			else
 			{
-				newArgs.ModelDefinition = moreDetail.AssociatedModelDefinition;
+				newArgs.ModelDefinition = errorMessageDetail.AssociatedModelDefinition;
 			}
 
 			// The local copy keeps the null check and the invocation on the same delegate.
-			var errorWasHandled = ErrorRaised;
-			if (errorWasHandled != null)
+			var errorRaised = ErrorRaised;
+			if (errorRaised != null)
 			{
-				errorWasHandled(sender, newArgs);
+				errorRaised(sender, newArgs);
 			}
         }
 	}

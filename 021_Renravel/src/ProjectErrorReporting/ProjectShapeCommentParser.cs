@@ -44,12 +44,12 @@ namespace ProjectErrorReporting
 
         protected override void HandleErrorRaisedEvent(object sender, Microsoft.Build.Framework.BuildErrorEventArgs e)
         {
-            var moreDetail = CSharpErrorMessageDetail.BuildErrorMessageDetail(e);
+            var errorMessageDetail = CSharpErrorMessageDetail.BuildErrorMessageDetail(e);
 			// The compiler reports the file relative to the project, so it is joined to the
 			// project's directory before searching for markers.
 			var diagramPath = FindErrorDiagram(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(e.ProjectFile), e.File), e.LineNumber, out var identifier);
-			var newArgs = new RenravelCompilationErrorEventArgs(moreDetail.SubCategory, e.ColumnNumber,
-                moreDetail.ComponentDisplay, moreDetail.Library, e.LineNumber, e.Message, diagramPath);
+			var newArgs = new RenravelCompilationErrorEventArgs(errorMessageDetail.SubCategory, e.ColumnNumber,
+                errorMessageDetail.ComponentDisplay, errorMessageDetail.Library, e.LineNumber, e.Message, diagramPath);
 
 			// A marker id takes precedence; only when no id was found does the detail's own
 			// associated definition apply.
@@ -61,15 +61,15 @@ namespace ProjectErrorReporting
 			}
 			else
 			{
-				newArgs.ModelDefinition = moreDetail.AssociatedModelDefinition;
+				newArgs.ModelDefinition = errorMessageDetail.AssociatedModelDefinition;
 			}
 
 			// Copying the delegate first means a handler removed on another thread between the
 			// check and the call cannot leave a null invocation.
-			var errorWasHandled = ErrorRaised;
-			if (errorWasHandled != null)
+			var errorRaised = ErrorRaised;
+			if (errorRaised != null)
 			{
-				errorWasHandled(sender, newArgs);
+				errorRaised(sender, newArgs);
 			}
         }
 	}

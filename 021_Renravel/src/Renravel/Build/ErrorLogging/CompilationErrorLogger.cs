@@ -20,32 +20,32 @@ namespace Renravel.Build.ErrorLogging
 
     public void AttachErrorHandler(EventHandler value)
     {
-      EventHandler handler2;
-      EventHandler renravelCompilationErrorRaised = compilationErrorRaised;
+      EventHandler previousHandler;
+      EventHandler currentHandler = compilationErrorRaised;
       do
       {
-        handler2 = renravelCompilationErrorRaised;
-        EventHandler handler3 = (EventHandler)Delegate.Combine(handler2, value);
+        previousHandler = currentHandler;
+        EventHandler combinedHandler = (EventHandler)Delegate.Combine(previousHandler, value);
         // Retries until no other thread swapped the delegate between the read and the exchange, so
         // concurrent attach and detach calls never lose a handler.
-        renravelCompilationErrorRaised = Interlocked.CompareExchange<EventHandler>(ref compilationErrorRaised, handler3, handler2);
+        currentHandler = Interlocked.CompareExchange<EventHandler>(ref compilationErrorRaised, combinedHandler, previousHandler);
       }
-      while (renravelCompilationErrorRaised != handler2);
+      while (currentHandler != previousHandler);
     }
 
     public void DetachErrorHandler(EventHandler value)
     {
-      EventHandler handler2;
-      EventHandler renravelCompilationErrorRaised = compilationErrorRaised;
+      EventHandler previousHandler;
+      EventHandler currentHandler = compilationErrorRaised;
       do
       {
-        handler2 = renravelCompilationErrorRaised;
-        EventHandler handler3 = (EventHandler)Delegate.Remove(handler2, value);
+        previousHandler = currentHandler;
+        EventHandler remainingHandler = (EventHandler)Delegate.Remove(previousHandler, value);
         // Same lock-free retry as attaching; removing a handler that was never attached leaves the
         // list unchanged.
-        renravelCompilationErrorRaised = Interlocked.CompareExchange<EventHandler>(ref compilationErrorRaised, handler3, handler2);
+        currentHandler = Interlocked.CompareExchange<EventHandler>(ref compilationErrorRaised, remainingHandler, previousHandler);
       }
-      while (renravelCompilationErrorRaised != handler2);
+      while (currentHandler != previousHandler);
     }
 
     #endregion Internal Logger Handler Registration
@@ -70,22 +70,22 @@ namespace Renravel.Build.ErrorLogging
     {
       IlErrorMessageDetail detail = IlErrorMessageDetail.BuildErrorMessageDetail(e);
       Identifier identifier;
-      string str = ExtractShapeComment(e.File, e.LineNumber, out identifier);
-      RenravelCompilationErrorEventArgs e2 = new RenravelCompilationErrorEventArgs(detail.SubCategory, e.ColumnNumber, detail.ComponentDisplay, detail.Library, e.LineNumber, e.Message, str);
+      string shapeComment = ExtractShapeComment(e.File, e.LineNumber, out identifier);
+      RenravelCompilationErrorEventArgs compilationErrorArgs = new RenravelCompilationErrorEventArgs(detail.SubCategory, e.ColumnNumber, detail.ComponentDisplay, detail.Library, e.LineNumber, e.Message, shapeComment);
       if (identifier != null)
       {
         // A process id found in the source wins over the definition guessed from the error detail.
-        e2.ModelDefinition = ProcessDefinitionService.Current.FindById(identifier);
+        compilationErrorArgs.ModelDefinition = ProcessDefinitionService.Current.FindById(identifier);
       }
       else
       {
-        e2.ModelDefinition = detail.AssociatedModelDefinition;
+        compilationErrorArgs.ModelDefinition = detail.AssociatedModelDefinition;
       }
       // Copy to a local first if handlers may detach on another thread; this check and the call
       // read the field twice.
       if (compilationErrorRaised != null)
       {
-        compilationErrorRaised(sender, e2);
+        compilationErrorRaised(sender, compilationErrorArgs);
       }
     }
   }

@@ -70,17 +70,17 @@ namespace Renravel.Build.Logging
 
     protected string ExtractShapeComment(string filePath, int lineNumber, out Identifier identifier)
     {
-      string str = string.Empty;
+      string shapeComment = string.Empty;
       identifier = null;
       // Shape comments are only looked up in Debug builds; otherwise the result is always empty
       // with a null identifier.
       if (UserSettings.Current.BuildMode == Renravel.Common.Configuration.ProjectBuildMode.Debug)
       {
-        Regex regex = new Regex(ShapeCommentPattern, RegexOptions.IgnoreCase);
-        Regex regex2 = null;
+        Regex shapeCommentRegex = new Regex(ShapeCommentPattern, RegexOptions.IgnoreCase);
+        Regex endShapeCommentRegex = null;
         if (EndShapeCommentLimiterPattern.IsNotEmpty())
         {
-          regex2 = new Regex(EndShapeCommentLimiterPattern);
+          endShapeCommentRegex = new Regex(EndShapeCommentLimiterPattern);
         }
         if (File.Exists(filePath))
         {
@@ -92,23 +92,23 @@ namespace Renravel.Build.Logging
             {
               // ReadLine returns null past the end of the file, which the regex match below does
               // not accept.
-              string str2 = reader.ReadLine();
-              Match match = regex.Match(str2);
+              string line = reader.ReadLine();
+              Match match = shapeCommentRegex.Match(line);
               if (match.Value.IsNotEmpty())
               {
-                str = match.Groups[ShapeCommentMatchGroup].Value;
+                shapeComment = match.Groups[ShapeCommentMatchGroup].Value;
                 identifier = Identifier.Parse(match.Groups[IdentifierMatchGroup].Value);
               }
-              if ((regex2 != null) && (str2.IsNotEmpty() && regex2.IsMatch(str2)))
+              if ((endShapeCommentRegex != null) && (line.IsNotEmpty() && endShapeCommentRegex.IsMatch(line)))
               {
                 // Clears only the description; the identifier from the closed shape is kept.
-                str = string.Empty;
+                shapeComment = string.Empty;
               }
             }
           }
         }
       }
-      return str;
+      return shapeComment;
     }
   }
 }
