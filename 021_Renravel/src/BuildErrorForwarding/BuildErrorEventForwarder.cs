@@ -82,9 +82,7 @@ namespace BuildErrorForwarding
             // file path.
             if (methodIdentifier != null)
             {
-                var model = ProcessDefinitionService.Current.FindById(methodIdentifier);
-
-                renravelBuildErrorEventArgs.ModelDefinition = model;
+                renravelBuildErrorEventArgs.ModelDefinition = ProcessDefinitionService.Current.FindById(methodIdentifier);
             }
             else
             {

@@ -56,9 +56,7 @@ namespace FileErrorReporting
 
 			if (identifier != null)
 			{
-				var modelDefinition = MiriRa.Process.ProcessDefinitionService.Current.FindById(identifier);
-
-				newArgs.ModelDefinition = modelDefinition;
+				newArgs.ModelDefinition = MiriRa.Process.ProcessDefinitionService.Current.FindById(identifier);
 			}
 			else
 			{

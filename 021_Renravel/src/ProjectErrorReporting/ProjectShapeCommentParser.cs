@@ -55,9 +55,7 @@ namespace ProjectErrorReporting
 			// associated definition apply.
 			if (identifier != null)
 			{
-				var modelDefinition = MiriRa.Process.ProcessDefinitionService.Current.FindById(identifier);
-
-				newArgs.ModelDefinition = modelDefinition;
+				newArgs.ModelDefinition = MiriRa.Process.ProcessDefinitionService.Current.FindById(identifier);
 			}
 			else
 			{

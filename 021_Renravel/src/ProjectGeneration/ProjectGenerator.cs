@@ -338,9 +338,7 @@ namespace ProjectGeneration
                 buildTokenValues.Add("WebPublishProperties", localWebPublishProperties);
             }
 
-            string projectXml = StringUtil.ReplaceTemplatePlaceholders(projectTemplate, buildTokenValues);
-
-            return projectXml;
+            return StringUtil.ReplaceTemplatePlaceholders(projectTemplate, buildTokenValues);
         }
 
         private static void OverrideStartupDirectory(string workingDirectory)

@@ -662,7 +662,7 @@ namespace Renravel.Build
 
             var projectBuildContext = MiriRa.Project.ProjectDefinition.Current.RetrievePreviewBuildContext(viewElementContainer);
 
-            var renravelBuild = new RenravelBuild
+            return new RenravelBuild
             {
                 BuildFolder = buildFolder,
                 CSharpFolder = Path.Combine(buildFolder),
@@ -672,8 +672,6 @@ namespace Renravel.Build
                 BuildOption = buildOption,
                 ProjectBuildContext = projectBuildContext
             };
-
-            return renravelBuild;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
