@@ -22,48 +22,48 @@ namespace Renravel.Common.Extension
         {
             // The scanned assembly is the one whose code called this method directly. Calling it
             // through a helper in another assembly scans that helper's assembly instead.
-            var s = Assembly.GetCallingAssembly();
+            var callingAssembly = Assembly.GetCallingAssembly();
 
-            foreach (var bk in s.GetInterfaces())
+            foreach (var interfaceType in callingAssembly.GetInterfaces())
             {
                 // Interfaces with no implementation or several are skipped and must be registered
                 // explicitly.
-                var bl = s.GetImplementationsOfInterface(bk).ToList();
+                var implementationTypes = callingAssembly.GetImplementationsOfInterface(interfaceType).ToList();
 
                 // only auto map if one solid instance of a type is found
-                if (bl.Count == 1)
+                if (implementationTypes.Count == 1)
                 {
                     // Mappings registered before this call are kept, so explicit registrations
                     // must precede the auto-mapping to take effect.
-                    foreach (var bm in bl)
+                    foreach (var implementationType in implementationTypes)
                     {
                         // only auto map if the interface is not yet registered
-                        if (!container.IsRegistered(bk))
+                        if (!container.IsRegistered(interfaceType))
                         {
                             // if the type should be registered as a singleton
-                            if (bm.GetCustomAttributes(typeof(SingletonAttribute), true).Any())
+                            if (implementationType.GetCustomAttributes(typeof(SingletonAttribute), true).Any())
                             {
                                 // The singleton attribute is checked first, so a type carrying
                                 // both attributes becomes a singleton that is not created at
                                 // startup.
-                                container.RegisterType(bk, bm, new ContainerControlledLifetimeManager());
+                                container.RegisterType(interfaceType, implementationType, new ContainerControlledLifetimeManager());
                             }
                             else
                             {
                                 // if the type should created when registered
-                                if (bm.GetCustomAttributes(typeof(AutoLoadedServiceAttribute), true).Any())
+                                if (implementationType.GetCustomAttributes(typeof(AutoLoadedServiceAttribute), true).Any())
                                 {
-                                    container.RegisterType(bk, bm, new ContainerControlledLifetimeManager());
+                                    container.RegisterType(interfaceType, implementationType, new ContainerControlledLifetimeManager());
 
                                     // The startup registry resolves the interface at
                                     // PreInitializeShell, so the single instance is created then
                                     // rather than on first use.
-                                    ApplicationStartupActionRegistry.RegisterInitAction(InitializationPoint.PreInitializeShell, () => container.Resolve(bk));
+                                    ApplicationStartupActionRegistry.RegisterInitAction(InitializationPoint.PreInitializeShell, () => container.Resolve(interfaceType));
                                 }
                                 else
                                 {
                                     // if the type is not a singleton
-                                    container.RegisterType(bk, bm);
+                                    container.RegisterType(interfaceType, implementationType);
                                 }
                             }
                         }
