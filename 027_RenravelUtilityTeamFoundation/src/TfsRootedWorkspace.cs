@@ -380,11 +380,11 @@ namespace Renravel.Utility.TeamFoundation
             foreach (var pendingSet in pendingSets)
             {
                 //get the owner
-                var currentUser = pendingSet.OwnerDisplayName;
+                var ownerDisplayName = pendingSet.OwnerDisplayName;
                 foreach (var pendingChange in pendingSet.PendingChanges)
                 {
-                    var boja = new KeyValuePair<string, string>(pendingChange.LocalItem, currentUser);
-                    pendingchanges.Add(boja);
+                    var localItemAndOwner = new KeyValuePair<string, string>(pendingChange.LocalItem, ownerDisplayName);
+                    pendingchanges.Add(localItemAndOwner);
                 }
             }
 
