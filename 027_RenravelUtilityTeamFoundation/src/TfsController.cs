@@ -177,21 +177,21 @@ namespace Renravel.Utility.TeamFoundation
                 // Longer paths come first so entries inside a folder are deleted before the folder
                 // itself. Directory.Delete without recursion throws while the folder still holds
                 // anything.
-                var list = treeSynchronize.OnlyLocalNonPending
+                var localOnlyPaths = treeSynchronize.OnlyLocalNonPending
                     .OrderByDescending(item => item.Length)
                     .ToList();
                 // Only non-folder entries are reported. The Where query is deferred, so
                 // Directory.Exists runs whenever the callback enumerates it, which may be after
                 // deletions.
-                updateFilesToDelete?.Invoke(list.Where(item => !Directory.Exists(item)));
-                foreach (var tracker in list)
+                updateFilesToDelete?.Invoke(localOnlyPaths.Where(item => !Directory.Exists(item)));
+                foreach (var localPath in localOnlyPaths)
                 {
                     var deletedFiles = deletedFilesList.ToList();
                     // Entries named in deletedFilesList are left alone. The match is exact and
                     // case-sensitive.
-                    if (!deletedFiles.All(file => file != tracker))
+                    if (!deletedFiles.All(file => file != localPath))
                         continue;
-                    if (Directory.Exists(tracker))
+                    if (Directory.Exists(localPath))
                     {
                         var enumerateFiles = treeSynchronize.OnlyLocal;
                         var valid = true;
@@ -199,28 +199,28 @@ namespace Renravel.Utility.TeamFoundation
                         // Full paths are upper-cased so the prefix test ignores case.
                         foreach (var item in enumerateFiles)
                             if (File.Exists(item) && (File.GetAttributes(item) & FileAttributes.Directory) != FileAttributes.Directory
-                                && Path.GetFullPath(item).ToUpperInvariant().StartsWith(Path.GetFullPath(tracker).ToUpperInvariant()))
+                                && Path.GetFullPath(item).ToUpperInvariant().StartsWith(Path.GetFullPath(localPath).ToUpperInvariant()))
                             {
                                 valid = false;
                                 break;
                             }
 
-                        if (valid && !Directory.EnumerateFileSystemEntries(tracker).Any())
+                        if (valid && !Directory.EnumerateFileSystemEntries(localPath).Any())
                         {
-                            Directory.Delete(tracker);
-                            _tfsServer.RaiseItemDeleted(new TfsDeletedItemEventArgs(tracker));
+                            Directory.Delete(localPath);
+                            _tfsServer.RaiseItemDeleted(new TfsDeletedItemEventArgs(localPath));
                         }
                     }
 
                     // A folder path fails File.Exists, so folders stop here whether or not they
                     // were deleted above.
-                    if (!File.Exists(tracker))
+                    if (!File.Exists(localPath))
                         continue;
                     // Attributes are reset to Normal because File.Delete fails on a read-only
                     // file.
-                    File.SetAttributes(tracker, FileAttributes.Normal);
-                    File.Delete(tracker);
-                    _tfsServer.RaiseItemDeleted(new TfsDeletedItemEventArgs(tracker));
+                    File.SetAttributes(localPath, FileAttributes.Normal);
+                    File.Delete(localPath);
+                    _tfsServer.RaiseItemDeleted(new TfsDeletedItemEventArgs(localPath));
                 }
 
                 // The caller's action runs only after every deletion succeeded.
