@@ -144,8 +144,7 @@ namespace VelroLor.Framework.DataStructures
 						throw new ApplicationException("Integrity check failed.");
 					}
 					var node = GetTreeNode(item, nodes);
-					var parentNode = GetTreeNode(target, nodes);
-					node.Parent = parentNode;
+					node.Parent = GetTreeNode(target, nodes);
 					node.Parent._children.Add(node);
 				}
 			}
