@@ -220,14 +220,14 @@ namespace VelroLor.Framework.CodeWriters
 			{
 				_separatorStack = new Stack<Separator>();
 			}
-			var obj = new Separator { Text = separator, Position = position, Index = Length };
+			var repeatSeparator = new Separator { Text = separator, Position = position, Index = Length };
 			if(position == SeparatorPosition.Before)
 			{
 				// Records where the first separator will be written, so EndRepeat can remove the
 				// separator written before the first item.
-				obj.Index = _writingLine ? Length : Length + (LeadingText + IndentSpace).Length;
+				repeatSeparator.Index = _writingLine ? Length : Length + (LeadingText + IndentSpace).Length;
 			}            
-			_separatorStack.Push(obj);
+			_separatorStack.Push(repeatSeparator);
 		}
 
 		public void EndRepeat()
