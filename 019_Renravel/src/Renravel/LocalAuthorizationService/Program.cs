@@ -73,12 +73,12 @@ namespace Renravel.LocalAuthorizationService
         {
             var serviceExecutablePath = Assembly.GetExecutingAssembly().Location;
             var escapedServiceName = (serviceName ?? string.Empty).Replace("\\", "\\\\").Replace("'", "\\'");
-            using (var mo = new System.Management.ManagementObjectSearcher("SELECT PathName FROM Win32_Service WHERE Name = '" + escapedServiceName + "'"))
+            using (var serviceSearcher = new System.Management.ManagementObjectSearcher("SELECT PathName FROM Win32_Service WHERE Name = '" + escapedServiceName + "'"))
             {
-                foreach (var o in mo.Get())
+                foreach (var queryResult in serviceSearcher.Get())
                 {
-                    var mo1 = (System.Management.ManagementObject)o;
-                    serviceExecutablePath = mo1["PathName"].ToString().Replace("\"", string.Empty);
+                    var service = (System.Management.ManagementObject)queryResult;
+                    serviceExecutablePath = service["PathName"].ToString().Replace("\"", string.Empty);
                 }
             }
 
