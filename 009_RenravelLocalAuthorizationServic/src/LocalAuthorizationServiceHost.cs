@@ -252,13 +252,11 @@ namespace ServiceHosting
         /// </summary>
         private static Binding CreateBinding()
         {
-            var result = new NetNamedPipeBinding
+            return new NetNamedPipeBinding
             {
                 OpenTimeout = TimeSpan.FromSeconds(5),
                 SendTimeout = TimeSpan.FromMinutes(5),
             };
-
-            return result;
         }
 
         #endregion
