@@ -292,8 +292,7 @@ namespace VelroLor.Core.Configuration
         public RestServiceConfiguration GetRestService(string serviceName)
         {
             // SingleOrDefault throws if two rest services share the name; no match returns null.
-            var restService = this.restServiceDefinition.RestServices.SingleOrDefault(restServices => restServices.Name.Equals(serviceName));
-            return restService;
+            return this.restServiceDefinition.RestServices.SingleOrDefault(restServices => restServices.Name.Equals(serviceName));
         }
 
         /// <summary>

@@ -63,8 +63,7 @@ namespace VelroLor.Core.Repository
         {
             // Session is null in handlers that do not use session state. Those requests fall back
             // to the thread key.
-            bool isInWebContext = HttpContext.Current != null && HttpContext.Current.Session != null;
-            return isInWebContext;
+            return HttpContext.Current != null && HttpContext.Current.Session != null;
         }
 
         #endregion

@@ -130,8 +130,7 @@ namespace VelroLor.Core.Utility
             if (nullableIntegerValue.rawInteger == null) return 0;
             // This cast cannot throw, because the null case returned above. The int then widens to
             // long without loss; for example, -5 becomes -5L.
-            var integer = (int)nullableIntegerValue.rawInteger;
-            return integer;
+            return (int)nullableIntegerValue.rawInteger;
         }
 
         /// <summary>

@@ -22,14 +22,12 @@ namespace VelroLor.Core.Utility
             // The identifier is 5 random digits, then the ticks with their last three digits
             // removed, then 3 random letters or digits. GenerateInteger drops leading zeros, so
             // the first part can be shorter than 5 characters, and the total length varies.
-            string outgoingUniqueIdentifier = string.Format(
+            return string.Format(
                 /*provider: */ CultureInfo.InvariantCulture, 
                 /*format: */ "{0}{1}{2}", 
                 /*arg0: */ RandomGenerator.GenerateInteger(5), 
                 /*arg1: */ Regex.Replace(DateTime.Now.Ticks.ToString(CultureInfo.InvariantCulture), "[0-9][0-9][0-9]$", string.Empty), 
                 /*arg2: */ RandomGenerator.GenerateString(3));
-
-            return outgoingUniqueIdentifier;
         }
         #endregion
     }
