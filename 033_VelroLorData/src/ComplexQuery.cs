@@ -85,8 +85,7 @@ namespace VelroLor.Data
 
             var orderByString = BuildOrderByString();
 
-            var queryText = $@"SELECT * FROM ( SELECT ROW_NUMBER() OVER({orderByString}) AS ROW, MainQuery.* FROM ( {innerQuery} ) {PrincipleTableAlias} ) PageSourceQuery WHERE ROW BETWEEN {firstRow} AND {lastRow}";
-            return queryText;
+            return $@"SELECT * FROM ( SELECT ROW_NUMBER() OVER({orderByString}) AS ROW, MainQuery.* FROM ( {innerQuery} ) {PrincipleTableAlias} ) PageSourceQuery WHERE ROW BETWEEN {firstRow} AND {lastRow}";
         }
 
         private string BuildOrderByString()
