@@ -142,7 +142,7 @@ namespace VelroLor.DataMaintenance
         /// </summary>
         private static DbDeployment PopulateFields(DataRow dataRow)
         {
-            var dbDeployment = new DbDeployment
+            return new DbDeployment
             {
                 DataChangeId = (string)dataRow[0],
                 Version = (int)dataRow[1],
@@ -153,8 +153,6 @@ namespace VelroLor.DataMaintenance
                 TargetDatabaseName = dataRow[6] as string,
                 DeploymentDate = (DateTime)dataRow[7]
             };
-
-            return dbDeployment;
         }
         #endregion
     }

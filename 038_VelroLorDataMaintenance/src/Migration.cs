@@ -452,8 +452,7 @@ namespace VelroLor.DataMaintenance
 
     private static void DeleteDmuBatchFiles( string databaseFolderPath )
     {
-      string[] files = Directory.GetFiles( databaseFolderPath, "*Dmu.bat", SearchOption.TopDirectoryOnly );
-      foreach ( string file in files )
+      foreach ( string file in Directory.GetFiles( databaseFolderPath, "*Dmu.bat", SearchOption.TopDirectoryOnly ) )
         File.Delete( file );
     }
 
