@@ -52,8 +52,7 @@ namespace Debugging
             if (instruction != null)
             {
                 var localInstruction = (string)instruction.Attribute("InstructionId");
-                var info = new Instruction((string)instruction.Attribute("ProcessId"), localInstruction);
-                return info;
+                return new Instruction((string)instruction.Attribute("ProcessId"), localInstruction);
             }
 
             return Empty;

@@ -23,9 +23,7 @@ namespace Debugging
                 return defaultValue;
             }
 
-            var result = (TResult)Convert.ChangeType(attribute.Value, typeof(TResult));
-
-            return result;
+            return (TResult)Convert.ChangeType(attribute.Value, typeof(TResult));
         }
 
         public static string RequiredAttribute(this XElement element, XName attributeName)
@@ -52,9 +50,7 @@ namespace Debugging
                 throw new ArgumentException("Required attribute " + attributeName + " not found", nameof(attributeName));
             }
 
-            var result = (TResult)Convert.ChangeType(attribute.Value, typeof(TResult));
-
-            return result;
+            return (TResult)Convert.ChangeType(attribute.Value, typeof(TResult));
         }
 
         public static XElement RequiredElement(this XContainer source, XName elementName)

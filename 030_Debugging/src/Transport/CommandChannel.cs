@@ -188,8 +188,7 @@ namespace Transport
                     command.Serialize().WriteTo(xmlWriter);
                 }
 
-                var serializedCommand = Convert.ToString(writer);
-                return serializedCommand;
+                return Convert.ToString(writer);
             }
         }
 
