@@ -86,8 +86,7 @@ namespace Evaluation
                     var memberProperty = properties.FirstOrDefault(info => info.Name == targetMemberName);
                     if (memberProperty != null)
                     {
-                        var memberValue = memberProperty.GetValue(self, null);
-                        variables[targetMemberName] = memberValue;
+                        variables[targetMemberName] = memberProperty.GetValue(self, null);
                     }
                 }
             }
