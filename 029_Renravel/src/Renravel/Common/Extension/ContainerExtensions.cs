@@ -78,36 +78,36 @@ namespace Renravel.Common.Extension
         /// </summary>
         public static void AutoMapUnregisteredTypes(this IUnityContainer container, Assembly interfaceAssembly, Assembly implementationAssembly)
         {
-            foreach (var bk in interfaceAssembly.GetInterfaces())
+            foreach (var interfaceType in interfaceAssembly.GetInterfaces())
             {
-                var bl = implementationAssembly.GetImplementationsOfInterface(bk).ToList();
+                var implementationTypes = implementationAssembly.GetImplementationsOfInterface(interfaceType).ToList();
 
                 // only auto map if one solid instance of a type is found
-                if (bl.Count == 1)
+                if (implementationTypes.Count == 1)
                 {
-                    foreach (var bm in bl)
+                    foreach (var implementationType in implementationTypes)
                     {
                         // only auto map if the interface is not yet registered
-                        if (!container.IsRegistered(bk))
+                        if (!container.IsRegistered(interfaceType))
                         {
                             // if the type should be registered as a singleton
-                            if (bm.GetCustomAttributes(typeof(SingletonAttribute), true).Any())
+                            if (implementationType.GetCustomAttributes(typeof(SingletonAttribute), true).Any())
                             {
-                                container.RegisterType(bk, bm, new ContainerControlledLifetimeManager());
+                                container.RegisterType(interfaceType, implementationType, new ContainerControlledLifetimeManager());
                             }
                             else
                             {
                                 // if the type should created when registered
-                                if (bm.GetCustomAttributes(typeof(AutoLoadedServiceAttribute), true).Any())
+                                if (implementationType.GetCustomAttributes(typeof(AutoLoadedServiceAttribute), true).Any())
                                 {
-                                    container.RegisterType(bk, bm, new ContainerControlledLifetimeManager());
+                                    container.RegisterType(interfaceType, implementationType, new ContainerControlledLifetimeManager());
 
-                                    ApplicationStartupActionRegistry.RegisterInitAction(InitializationPoint.PreInitializeShell, () => container.Resolve(bk));
+                                    ApplicationStartupActionRegistry.RegisterInitAction(InitializationPoint.PreInitializeShell, () => container.Resolve(interfaceType));
                                 }
                                 else
                                 {
                                     // if the type is not a singleton
-                                    container.RegisterType(bk, bm);
+                                    container.RegisterType(interfaceType, implementationType);
                                 }
                             }
                         }
