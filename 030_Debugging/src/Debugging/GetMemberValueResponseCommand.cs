@@ -56,6 +56,6 @@ internal class GetMemberValueResponseCommand : ResponseCommand
 	{
 		// Writes at most 25 children, starting at _startIndex. For example, a start of 50 covers
 		// children 50 to 74.
-		commandElement.Add(MemberValue.ToXml(_startIndex, 25));
+		commandElement.Add(MemberValue.ToXml(_startIndex, ValueSerializer.DEFAULT_ENUMERABLE_COUNT));
 	}
 }

@@ -69,7 +69,7 @@ internal class GetScopeVariablesResponseCommand : ResponseCommand
 		{
 			// Each variable is paged from offset 0. Further children must be fetched with
 			// GetMemberValueCommand.
-			variablesElement.Add(variable.ToXml(0, 25));
+			variablesElement.Add(variable.ToXml(0, ValueSerializer.DEFAULT_ENUMERABLE_COUNT));
 		}
 		commandElement.Add(variablesElement);
 	}

@@ -34,7 +34,7 @@ namespace Debugging
 		{
 			var valuesElement = new XElement(ELEMENT_PROPERTIES);
 			foreach (var propertyValue in PropertyValues)
-				valuesElement.Add(propertyValue.ToXml(0, 25));
+				valuesElement.Add(propertyValue.ToXml(0, ValueSerializer.DEFAULT_ENUMERABLE_COUNT));
 			commandElement.Add(valuesElement);
 		}
 	}

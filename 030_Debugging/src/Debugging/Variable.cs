@@ -104,7 +104,7 @@ namespace Debugging
         /// Depth and maxDepth are handed to the value serializer to limit how deep nested values
         /// are written.
         /// </summary>
-        internal XElement ToXml(int depth = 0, int maxDepth = 25)
+        internal XElement ToXml(int depth = 0, int maxDepth = ValueSerializer.DEFAULT_ENUMERABLE_COUNT)
         {
             XElement variableElement = new XElement("Variable", new XAttribute("Path", VariablePath));
             XElement valueElement = ValueSerializer.Serialize(Value, depth, maxDepth);
