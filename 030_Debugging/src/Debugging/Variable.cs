@@ -101,13 +101,13 @@ namespace Debugging
         }
 
         /// <summary>
-        /// Depth and maxDepth are handed to the value serializer to limit how deep nested values
-        /// are written.
+        /// startIndex and count are handed to the value serializer to pick which items of a
+        /// collection value are written.
         /// </summary>
-        internal XElement ToXml(int depth = 0, int maxDepth = ValueSerializer.DEFAULT_ENUMERABLE_COUNT)
+        internal XElement ToXml(int startIndex = 0, int count = ValueSerializer.DEFAULT_ENUMERABLE_COUNT)
         {
             XElement variableElement = new XElement("Variable", new XAttribute("Path", VariablePath));
-            XElement valueElement = ValueSerializer.Serialize(Value, depth, maxDepth);
+            XElement valueElement = ValueSerializer.Serialize(Value, startIndex, count);
             variableElement.Add(valueElement);
             return variableElement;
         }
