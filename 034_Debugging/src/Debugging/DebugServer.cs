@@ -243,13 +243,13 @@ namespace Debugging
                     // Maybe we're in a crash loop. Try to connect to the port and say shut down.
                     try
                     {
-                        using (var c = new TcpClient())
+                        using (var tcpClient = new TcpClient())
                         {
                             // Whatever holds the port is assumed to be an older instance of this
                             // server, which stops itself on a ShutdownCommand.
-                            c.Connect("localhost", _port);
+                            tcpClient.Connect("localhost", _port);
 
-                            using (var client = MessageChannel.Create(c))
+                            using (var client = MessageChannel.Create(tcpClient))
                             {
                                 client.SendCommand(new ShutdownCommand());
                             }
@@ -275,9 +275,9 @@ namespace Debugging
         /// Runs on its own thread per accepted connection; assigning Client closes any earlier
         /// client first.
         /// </summary>
-        private void OnClientConnected(object a)
+        private void OnClientConnected(object tcpClient)
         {
-            this.Client = MessageChannel.Create((TcpClient)a);
+            this.Client = MessageChannel.Create((TcpClient)tcpClient);
             this.Client.CommandReceived += this.OnClientCommandReceived;
             this.Client.ListenDetached();
         }
