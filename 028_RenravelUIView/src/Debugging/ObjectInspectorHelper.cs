@@ -125,10 +125,10 @@ namespace Renravel.UI.View.Debugging
                     item = new EnumEntryComplexObjectPropertyInspectorItem(item.Parent, item.Variable, item.FetchChildrenAction);
                     // Only the enumeration's value property is requested; the display value is
                     // filled in later when the session calls back.
-                    _debuggerControl.Session.InspectObject(item.Variable.VariablePath, (IEnumerable<string>)new string[]
+                    _debuggerControl.Session.InspectObject(item.Variable.VariablePath, new string[]
                     {
                         enumerationDefinition.EnumerationProperty.Name
-                    }, (Action<IEnumerable<Variable>>)delegate (IEnumerable<Variable> objectProperties)
+                    }, delegate (IEnumerable<Variable> objectProperties)
                     {
                         // Relies on the session returning the requested property; an empty result
                         // would leave this null.
@@ -350,7 +350,7 @@ namespace Renravel.UI.View.Debugging
                 if (loadMoreInspectorItem != null)
                 {
                     int index = children.IndexOf(loadMoreInspectorItem);
-                    children[index] = (ObjectInspectorItem)new LoadingPlaceholderInspectorItem(parent);
+                    children[index] = new LoadingPlaceholderInspectorItem(parent);
                 }
             });
         }
@@ -370,7 +370,7 @@ namespace Renravel.UI.View.Debugging
                     LoadingPlaceholderInspectorItem loadingPlaceholderInspectorItem = children.OfType<LoadingPlaceholderInspectorItem>().FirstOrDefault<LoadingPlaceholderInspectorItem>();
                     if (loadingPlaceholderInspectorItem != null)
                     {
-                        children.Remove((ObjectInspectorItem)loadingPlaceholderInspectorItem);
+                        children.Remove(loadingPlaceholderInspectorItem);
                     }
                     CreateMultipleChildNodes(parent, memberValue, children, expandedVariablePaths);
                 });

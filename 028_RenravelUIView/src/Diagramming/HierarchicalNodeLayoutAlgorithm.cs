@@ -58,7 +58,7 @@ namespace Renravel.UI.View.Diagramming
 
             // SortNodesFunction, when set, decides the order of roots and children, and so which
             // group slot each one takes.
-            foreach (var node in this.SortNodesFunction != null ? (IEnumerable<TNodeType>)this.SortNodesFunction(nodes) : nodes)
+            foreach (var node in this.SortNodesFunction != null ? this.SortNodesFunction(nodes) : nodes)
             {
                 ArrangeNode(node, 0, node.IsCollapsed);
                 GroupOffset = IncrementGroupOffset(GroupOffset);
@@ -85,7 +85,7 @@ namespace Renravel.UI.View.Diagramming
                 // "from" point.
                 var childNodes = GetFromConnectionPoint(node).Connections.Select(connection => connection.ToConnectionPoint.Connectable as TNodeType);
 
-                foreach (var childNode in this.SortNodesFunction != null ? (IEnumerable<TNodeType>)this.SortNodesFunction(childNodes) : childNodes)
+                foreach (var childNode in this.SortNodesFunction != null ? this.SortNodesFunction(childNodes) : childNodes)
                 {
                     // The first child shares its parent's group offset; each later sibling moves
                     // one group step further along.

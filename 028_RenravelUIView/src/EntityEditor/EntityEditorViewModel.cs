@@ -257,7 +257,7 @@ namespace Renravel.UI.View.EntityEditor
                 if (!this.isDerived)
                 {
                     // The entity no longer derives, so inherited properties and the base entity are removed.
-                    ((IPropertiesProviderModelDefinition)this.ModelDefinition).Properties.RemoveInheritedProperties();
+                    this.ModelDefinition.Properties.RemoveInheritedProperties();
                     this.BaseEntity = null;
                 }
             }
@@ -1121,7 +1121,7 @@ namespace Renravel.UI.View.EntityEditor
             {
                 // The editor works on a clone, so the service's copy stays as the baseline for
                 // change checks until a save replaces it.
-                this.UpdateProperties((IEntityDefinition)((ICloneable)this.cachedEntityDefinition).Clone());
+                this.UpdateProperties((IEntityDefinition)this.cachedEntityDefinition.Clone());
                 return;
             }
 
@@ -1174,7 +1174,7 @@ namespace Renravel.UI.View.EntityEditor
         {
             // The editor again works on a clone rather than the cached instance, for the same
             // reason.
-            this.UpdateProperties((IEntityDefinition)((ICloneable)this.cachedEntityDefinition).Clone());
+            this.UpdateProperties((IEntityDefinition)this.cachedEntityDefinition.Clone());
         }
 
         private void UpdateNamespaceRoot()
@@ -1187,7 +1187,7 @@ namespace Renravel.UI.View.EntityEditor
         {
             // The saved copy is preferred over the edited one, because the question is which
             // existing local behaviours would be affected by a rename.
-            var localProcessDefinitions = ((IPropertiesProviderModelDefinition)(this.cachedEntityDefinition ?? this.ModelDefinition)).ProcessProperties
+            var localProcessDefinitions = (this.cachedEntityDefinition ?? this.ModelDefinition).ProcessProperties
                 .Where(property => property.IsLocalImplementation)
                 .Select(property => property.ProcessDefinition)
                 .ToList();

@@ -39,7 +39,7 @@ namespace Renravel.UI.View.EntityEditor
     private EntityGraphNode(IEntityDefinition entityDefinition, Dictionary<IEntityDefinition, EntityGraphNode> entityGraphNodes, IOperatingContext operatingContext)
     {
       OperatingContext = operatingContext;
-      this.entityDefinition = entityDefinition as IEntityDefinition;
+      this.entityDefinition = entityDefinition;
       this.entityGraphNodes = entityGraphNodes;
       // Fixed starting size of 250 by 50; layout may move it but the size stays until changed
       // elsewhere.

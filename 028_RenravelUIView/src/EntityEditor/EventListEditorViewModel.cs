@@ -590,8 +590,8 @@ namespace Renravel.UI.View.EntityEditor
 			viewModel.AdditionalInitializationAction = delegate
 			{
 				this.AutoCleanupAction(
-					() => ((IEditorViewModel)viewModel).OnSaveModel += this.Event_SaveModel,
-					() => ((IEditorViewModel)viewModel).OnSaveModel -= this.Event_SaveModel);
+					() => viewModel.OnSaveModel += this.Event_SaveModel,
+					() => viewModel.OnSaveModel -= this.Event_SaveModel);
 				EventHandler<ProcessAddedEventArgs> processAddedEventHandler =
 					(sender, eventArgs) =>
 					{

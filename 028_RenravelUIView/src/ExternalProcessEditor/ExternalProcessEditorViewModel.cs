@@ -922,7 +922,7 @@ namespace Renravel.UI.View.ExternalProcessEditor
         
         // The editor works on a clone, so unsaved edits never touch the instance held by the
         // service.
-        InternalSetModelDefinition((IExternalProcessDefinition) ((ICloneable)_storedModelDefinitionField).Clone());
+        InternalSetModelDefinition((IExternalProcessDefinition) _storedModelDefinitionField.Clone());
         
         UpdateAvailableParameters();
       }
@@ -949,7 +949,7 @@ namespace Renravel.UI.View.ExternalProcessEditor
     /// </summary>
     private void UpdateEditorWithFreshModel()
     {
-      InternalSetModelDefinition( (IExternalProcessDefinition)((ICloneable)_storedModelDefinitionField).Clone());
+      InternalSetModelDefinition( (IExternalProcessDefinition)_storedModelDefinitionField.Clone());
 
       UpdateEditorModelComponents();
     }

@@ -1121,7 +1121,7 @@ namespace Renravel.UI.View.Home
             // Extended entities and extended element packs cannot be removed here. Only models
             // owned by the project's implementation library can be removed. The cast throws if a
             // model does not implement IEditableComponent.
-            return !(model is IExtendedEntityDefinition) && !(model is IExtendedViewElementPackDefinition) && Equals(((IEditableComponent)model).LibraryDefinition, ProjectDefinition.ImplementationLibrary);
+            return !(model is IExtendedEntityDefinition) && !(model is IExtendedViewElementPackDefinition) && Equals(model.LibraryDefinition, ProjectDefinition.ImplementationLibrary);
         }        
 
         #endregion
@@ -1279,7 +1279,7 @@ namespace Renravel.UI.View.Home
         {
             // The handler is kept in a local so the cleanup removes the same delegate it added.
             EventHandler<DataEditorEventArgs> action = OnModelSaved;
-            AutoCleanupAction(() => ((IDataEditorViewModel)viewModel).ChangesCommitted += action, () => ((IDataEditorViewModel)viewModel).ChangesCommitted -= action);
+            AutoCleanupAction(() => viewModel.ChangesCommitted += action, () => viewModel.ChangesCommitted -= action);
         }
 
         #endregion
@@ -1402,11 +1402,11 @@ namespace Renravel.UI.View.Home
             // The service reference tab shows all three reference kinds together.
             if (FilteredModelType == ModelType.ServiceReference)
             {
-                _CategorizedModelDefinitions.AddRange( TagAggregationService.Current.FindModelsWithTag(SelectedCategory.Tag).Where(model => !model.IsMissingModel && (model.ModelType == ModelType.RestServiceReference || model.ModelType == ModelType.SoapServiceReference || model.ModelType == ModelType.GrpcServiceReference)).OrderBy(model => ((INamespaceProvider) model).DisplayName));
+                _CategorizedModelDefinitions.AddRange( TagAggregationService.Current.FindModelsWithTag(SelectedCategory.Tag).Where(model => !model.IsMissingModel && (model.ModelType == ModelType.RestServiceReference || model.ModelType == ModelType.SoapServiceReference || model.ModelType == ModelType.GrpcServiceReference)).OrderBy(model => model.DisplayName));
             }
             else
             {
-                _CategorizedModelDefinitions.AddRange(TagAggregationService.Current.FindModelsWithTag(SelectedCategory.Tag).Where(model => !model.IsMissingModel && model.ModelType == FilteredModelType).OrderBy(model => ((INamespaceProvider) model).DisplayName));
+                _CategorizedModelDefinitions.AddRange(TagAggregationService.Current.FindModelsWithTag(SelectedCategory.Tag).Where(model => !model.IsMissingModel && model.ModelType == FilteredModelType).OrderBy(model => model.DisplayName));
             }
 
             RefreshModelCounts();

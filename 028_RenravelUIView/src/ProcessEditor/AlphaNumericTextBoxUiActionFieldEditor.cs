@@ -16,8 +16,8 @@ namespace Renravel.UI.View.ProcessEditor
             var uiElement = new RenravelNodeAlphaNumericTextBox
             {
                 HorizontalAlignment = HorizontalAlignment.Stretch,
-                OperatingContext = ((IProcessNodeViewModel)viewModel).DiagramContext.OperatingContext as Context,
-                ContextData = ((IProcessNodeViewModel)viewModel).AvailableVariables
+                OperatingContext = viewModel.DiagramContext.OperatingContext as Context,
+                ContextData = viewModel.AvailableVariables
             };
 
             // The base helper sets the watermark and binds the text to the field's

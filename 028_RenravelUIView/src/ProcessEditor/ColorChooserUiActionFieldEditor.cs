@@ -18,8 +18,8 @@ namespace Renravel.UI.View.ProcessEditor
             var uiElement = new RenravelNodeColorChooser
             {
                 HorizontalAlignment = HorizontalAlignment.Stretch,
-                OperatingContext = ((IProcessNodeViewModel)viewModel).DiagramContext.OperatingContext as Context,
-                ContextData = ((IProcessNodeViewModel)viewModel).AvailableVariables
+                OperatingContext = viewModel.DiagramContext.OperatingContext as Context,
+                ContextData = viewModel.AvailableVariables
             };
 
             // No Mode is set, so the binding uses the default mode of SelectedColorProperty. The

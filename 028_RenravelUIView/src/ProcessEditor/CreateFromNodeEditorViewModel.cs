@@ -198,7 +198,7 @@ namespace Renravel.UI.View.ProcessEditor
             {
                // Only declarable descendants of the expression's type are offered, so the created
                // value can hold the expression's result.
-               return ((IInheritanceService<ITypeDefinition>)TypeDefinitionService.Current).FindDescendants(this.FromExpression.DataType, this.OperatingContext)
+               return TypeDefinitionService.Current.FindDescendants(this.FromExpression.DataType, this.OperatingContext)
                   .Where(type => type.IsDeclarable)
                   .ToObservable();
             }

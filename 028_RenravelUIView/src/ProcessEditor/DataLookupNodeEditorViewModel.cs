@@ -138,7 +138,7 @@ namespace Renravel.UI.View.ProcessEditor {
 			// The field is set directly so the setter does not clear the criteria and sort data
 			// that are loaded next.
 			if (SourceNode.SourceTypeDefinition != null) {
-				selectedDataType = (IComplexTypeDefinition)SourceNode.SourceTypeDefinition;
+				selectedDataType = SourceNode.SourceTypeDefinition;
 			}
 			if (!SourceNode.TargetVariable.IsNullOrEmpty()) {
 				TargetVariable = Convert.ToString(SourceNode.TargetVariable);

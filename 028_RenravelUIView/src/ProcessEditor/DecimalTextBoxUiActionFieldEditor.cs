@@ -14,8 +14,8 @@ namespace Renravel.UI.View.ProcessEditor
             var uiElement = new RenravelNodeDecimalTextBox
             {
                 HorizontalAlignment = HorizontalAlignment.Stretch,
-                OperatingContext = ((IProcessNodeViewModel)viewModel).DiagramContext.OperatingContext as Context,
-                ContextData = ((IProcessNodeViewModel)viewModel).AvailableVariables
+                OperatingContext = viewModel.DiagramContext.OperatingContext as Context,
+                ContextData = viewModel.AvailableVariables
             };
             
             // The decimal text still goes into ValueExpressionText, so the stored value is text.

@@ -221,7 +221,7 @@ namespace Renravel.UI.View.ProcessEditor
             // Opacity is kept as text and parsed only here with the current culture's number
             // format; an empty, null or unparseable string stores no opacity.
             double parsedOpacity;
-            PageInstructionNode.Opacity = double.TryParse(Opacity, out parsedOpacity) ? parsedOpacity : (double?)null;
+            PageInstructionNode.Opacity = double.TryParse(Opacity, out parsedOpacity) ? parsedOpacity : null;
 
             // Order of the saved ids follows the order the elements were added.
             PageInstructionNode.TargetElementIds = SelectedTargetElements.Select(node => node.Id).ToList();

@@ -339,7 +339,7 @@ namespace Renravel.UI.View.ProcessEditor
         }
 
         // The match uses InnerTypeDefinition, not the expression's own type.
-        return allEntityDefinitions.Any(matchingDefinition => matchingDefinition.Equals((IIdentifierProvider) expressionReturnType.InnerTypeDefinition));
+        return allEntityDefinitions.Any(matchingDefinition => matchingDefinition.Equals(expressionReturnType.InnerTypeDefinition));
       }
 
       return false;
@@ -353,7 +353,7 @@ namespace Renravel.UI.View.ProcessEditor
 
         // Data-transfer models accept descendants only. Extensions are not considered here, unlike
         // entities.
-        return allDataTransferDefinitions.Any(matchingDefinition => matchingDefinition.Equals((IIdentifierProvider) expressionReturnType.InnerTypeDefinition));
+        return allDataTransferDefinitions.Any(matchingDefinition => matchingDefinition.Equals(expressionReturnType.InnerTypeDefinition));
       }
 
       return false;

@@ -17,8 +17,8 @@ namespace Renravel.UI.View.ProcessEditor
             var textEditor = new RenravelExpressionTextBox
             {
                 HorizontalAlignment = HorizontalAlignment.Stretch,
-                OperatingContext = ((IProcessNodeViewModel)viewModel).DiagramContext.OperatingContext as Context,
-                ContextData = ((IProcessNodeViewModel)viewModel).AvailableVariables,
+                OperatingContext = viewModel.DiagramContext.OperatingContext as Context,
+                ContextData = viewModel.AvailableVariables,
                 WatermarkText = uiActionDisplayField.Description
             };
 

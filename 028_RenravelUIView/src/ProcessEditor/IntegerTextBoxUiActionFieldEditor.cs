@@ -14,8 +14,8 @@ namespace Renravel.UI.View.ProcessEditor
             var uiElement = new RenravelNodeIntegerTextBox
             {
                 HorizontalAlignment = HorizontalAlignment.Stretch,
-                OperatingContext = ((IProcessNodeViewModel)viewModel).DiagramContext.OperatingContext as Context,
-                ContextData = ((IProcessNodeViewModel)viewModel).AvailableVariables
+                OperatingContext = viewModel.DiagramContext.OperatingContext as Context,
+                ContextData = viewModel.AvailableVariables
             };
             
             // The integer text is stored in ValueExpressionText, not as a number.

@@ -347,14 +347,14 @@ namespace Renravel.UI.View.ProcessEditor
             {
                 // Throws when PageInstructionNode is null or not a ProcessNodeBase;
                 // OperatingContext depends on this too.
-                return ((ProcessNodeBase)PageInstructionNode).DiagramContext;
+                return PageInstructionNode.DiagramContext;
             }
         }
         public IVariableDefinitionCollection AvailableVariables
         {
             get
             {
-                return ((ProcessNodeBase)PageInstructionNode).DiagramContextVariableDefinitions;
+                return PageInstructionNode.DiagramContextVariableDefinitions;
             }
         }
         public IEnumerable<ViewDiagramNode> AllAvailableElements

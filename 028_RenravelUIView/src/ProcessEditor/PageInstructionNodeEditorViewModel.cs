@@ -295,7 +295,7 @@ namespace Renravel.UI.View.ProcessEditor
 
 			// Subscribed only after the initial values are set, so loading them neither marks the
 			// node dirty nor reaches a sub-editor that may not exist yet.
-			AutoCleanupAction((System.Action) SubscribeToPropertyChanged, (System.Action) UnsubscribeFromPropertyChanged);
+			AutoCleanupAction(SubscribeToPropertyChanged, UnsubscribeFromPropertyChanged);
 		}
 
 		protected override void UpdateNode()

@@ -87,8 +87,8 @@ namespace Renravel.UI.View.ProcessEditor
                             // Endpoints are looked up among the pasted nodes while they still
                             // carry their copied ids, so this must run before the ids are replaced
                             // below; links whose source or target was not copied are dropped.
-                            ProcessNodeBase fromNode = newNodes.FirstOrDefault(node => node.Id == element.OptionalAttribute<string>("From").IfNotNull(Identifier.Parse, (Identifier)null));
-                            ProcessNodeBase toNode = newNodes.FirstOrDefault(node => node.Id == element.OptionalAttribute<string>("To").IfNotNull(Identifier.Parse, (Identifier)null));
+                            ProcessNodeBase fromNode = newNodes.FirstOrDefault(node => node.Id == element.OptionalAttribute<string>("From").IfNotNull(Identifier.Parse, null));
+                            ProcessNodeBase toNode = newNodes.FirstOrDefault(node => node.Id == element.OptionalAttribute<string>("To").IfNotNull(Identifier.Parse, null));
                             if ((fromNode != null) && (toNode != null))
                             {
                                 // Connection indexes wrap modulo 4, so any stored index lands on
@@ -113,7 +113,7 @@ namespace Renravel.UI.View.ProcessEditor
                             // only a parent that was copied too is restored; otherwise the pasted
                             // node keeps no parent link.
                             string parentId = clipboardData.ProcessNodeXmlList.Select(XElement.Parse).Where(element => element.OptionalAttribute("Id") == newNode.Id.Value)
-                                .Select(element => (string)element.OptionalAttribute("Parent")).FirstOrDefault();
+                                .Select(element => element.OptionalAttribute("Parent")).FirstOrDefault();
                             if (parentId.IsNotEmpty())
                             {
                                 Identifier parentIdentifier = Identifier.Parse(parentId);

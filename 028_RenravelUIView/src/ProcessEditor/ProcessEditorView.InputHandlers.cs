@@ -77,14 +77,14 @@ namespace Renravel.UI.View.ProcessEditor
 
             // Nested nodes are never box-selected; only top-level nodes are, so a parent is moved
             // as a whole.
-            foreach( DiagramNodeElement node in this.DiagramSurface.NodeElements.Where( (Func<DiagramNodeElement, bool>)Test ).Where( node => node.Node.Parent != null ) )
+            foreach( DiagramNodeElement node in this.DiagramSurface.NodeElements.Where( Test ).Where( node => node.Node.Parent != null ) )
             {
                 node.IsSelected = false;
             }
 
             bool SecondTest( DiagramNodeElement node ) => node.Node.Bounds.IntersectsWith( e.Marquee );
 
-            foreach( DiagramNodeElement node in this.DiagramSurface.NodeElements.Where( (Func<DiagramNodeElement, bool>)SecondTest ).Where( node => node.Node.Parent == null ) )
+            foreach( DiagramNodeElement node in this.DiagramSurface.NodeElements.Where( SecondTest ).Where( node => node.Node.Parent == null ) )
             {
                 node.IsSelected = true;
             }
@@ -143,7 +143,7 @@ namespace Renravel.UI.View.ProcessEditor
                 node.IsSelected = true;
             }
 
-            foreach( DiagramNodeElement node in this.DiagramSurface.NodeElements.Where( (Func<DiagramNodeElement, bool>)ContainsTest ) )
+            foreach( DiagramNodeElement node in this.DiagramSurface.NodeElements.Where( ContainsTest ) )
             {
                 node.IsSelected = false;
             }

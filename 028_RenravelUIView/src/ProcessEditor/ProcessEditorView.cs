@@ -147,7 +147,7 @@ namespace Renravel.UI.View.ProcessEditor
                     {
                         // Like the other branch, this one checks ScrollViewer for null first.
                         Rect viewPort = this.DiagramSurface.GetViewport();
-                        Rect bounds = ( (IDiagramPositionable)node ).Bounds;
+                        Rect bounds = node.Bounds;
 
                         // A node already fully in view causes no scroll.
                         if( !viewPort.Contains( bounds ) )
@@ -158,7 +158,7 @@ namespace Renravel.UI.View.ProcessEditor
                     else if( this.DiagramSurface.ScrollViewer != null )
                     {
                         Rect viewPort = this.DiagramSurface.GetViewport();
-                        Rect bounds = ( (IDiagramPositionable)node ).Bounds;
+                        Rect bounds = node.Bounds;
 
                         if( !viewPort.Contains( bounds ) )
                         {
@@ -282,7 +282,7 @@ namespace Renravel.UI.View.ProcessEditor
             // The snapshot is taken after layout so it records the arranged positions.
             this.DiagramSurface.TakeSnapshot();
             this.DiagramSurface.SetDirty();
-            ((IEditorViewModel)this.ViewModel).IsDirty = true;
+            this.ViewModel.IsDirty = true;
         }
 
         /// <summary>

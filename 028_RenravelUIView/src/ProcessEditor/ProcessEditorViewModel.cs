@@ -1726,7 +1726,7 @@ namespace Renravel.UI.View.ProcessEditor
             // The cast to EntityDefinitionProperty assumes every process property passed in is
             // one, and throws if it is not.
             return behavior.ProcessDefinition.Equals(processDefinition) && !behavior.IsSignatureProvider
-                                                                        && ((EntityDefinitionProperty) behavior).IsLocalImplementation;
+                                                                        && behavior.IsLocalImplementation;
         }
 
         /// <summary>

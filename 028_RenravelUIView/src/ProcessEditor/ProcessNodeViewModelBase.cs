@@ -124,7 +124,7 @@ namespace Renravel.UI.View.ProcessEditor
         /// Assumes the owner also implements IEditableComponent; otherwise the cast throws
         /// InvalidCastException.
         /// </summary>
-        public ModelType ProcessOwnerModelType => ((IEditableComponent)ProcessOwner).ModelType;
+        public ModelType ProcessOwnerModelType => ProcessOwner.ModelType;
         #endregion
 
         #region Constructors

@@ -427,7 +427,7 @@ namespace Renravel.UI.View.ProcessEditor
                 Category = ProcessDefinition.Owner.Category.TagName;
                 // The title is derived from the process name, e.g. a name "CreateOrder" becomes
                 // "Create Order".
-                RestTitle = ((INamespaceProvider)ProcessDefinition).Name.AddSpaceBeforeUppercase();
+                RestTitle = ProcessDefinition.Name.AddSpaceBeforeUppercase();
                 RestDescription = ProcessDefinition.Description;
             }
         }

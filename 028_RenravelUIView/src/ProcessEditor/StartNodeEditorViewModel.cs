@@ -317,7 +317,7 @@ namespace Renravel.UI.View.ProcessEditor {
 					// If the name is not overridable in the base, control falls through and the
 					// method returns null for this entry.
 					if(overridableVariables[o.VariableName] != null) {
-						((IBasicVariableDefinition) overridableVariables[o.VariableName]).DataType = dataType;
+						overridableVariables[o.VariableName].DataType = dataType;
 						return overridableVariables[o.VariableName];
 					}
 				} else {

@@ -80,7 +80,7 @@ namespace Renravel.UI.View.ProcessEditor
             // Sorts by Name, or by Label where Name is null, with WindowsFileNameCompare; the
             // later sort by Label replaces this as the primary order.
             var arrangedDisplayFieldDefinitions = uiActionui.OrderBy(field => field.Name ?? field.Label, new NaturalStringComparer());
-            AddSortedFieldEditors(StaticUiParametersFieldSet as ItemsControl, arrangedDisplayFieldDefinitions);
+            AddSortedFieldEditors(StaticUiParametersFieldSet, arrangedDisplayFieldDefinitions);
         }
 
         private void ClearParametersControls()

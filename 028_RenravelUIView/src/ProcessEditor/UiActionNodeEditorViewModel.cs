@@ -1145,7 +1145,7 @@ namespace Renravel.UI.View.ProcessEditor
             {
                 if (SelectedBehaviorViewElementContainer != null)
                 {
-                    return ((IPropertiesProviderModelDefinition)SelectedBehaviorViewElementContainer).ProcessProperties
+                    return SelectedBehaviorViewElementContainer.ProcessProperties
                         .Where(property => property.ProcessDefinition.Classification.HasAnyFlag(
                             ProcessClassificationType.View, ProcessClassificationType.ViewElement))
                         .OrderBy(processProperty => processProperty.Name)
@@ -2192,12 +2192,12 @@ namespace Renravel.UI.View.ProcessEditor
                             // other ParameterAssignmentItem type would throw here.
                             var parameterAssignmentItem =
                                 parameters.FirstOrDefault(parameter =>
-                                    System.Convert.ToString(((VariableAssignmentItem)parameter).Name) ==
+                                    System.Convert.ToString(parameter.Name) ==
                                     inputVariable.MemberName);
 
                             if (parameterAssignmentItem != null)
                                 initialValue =
-                                    System.Convert.ToString(((VariableAssignmentItem)parameterAssignmentItem).Value);
+                                    System.Convert.ToString(parameterAssignmentItem.Value);
                         }
 
                         VariableAssignmentData itemData = new VariableAssignmentData(inputVariable, initialValue);

@@ -325,7 +325,7 @@ namespace Renravel.UI.View.ProcessExplorer
             // Framework projects show the process's own namespace, while other project types show
             // the owner's display name. Both paths cast to INamespaceProvider and throw
             // InvalidCastException if it is not implemented.
-            return ProjectDefinition.Current.ProjectType == ProjectType.Framework ? Convert.ToString(((INamespaceProvider)o).Namespace) : ((INamespaceProvider)o.Owner).DisplayName;
+            return ProjectDefinition.Current.ProjectType == ProjectType.Framework ? Convert.ToString(o.Namespace) : o.Owner.DisplayName;
         }
     }
 }

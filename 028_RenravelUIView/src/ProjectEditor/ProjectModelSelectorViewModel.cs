@@ -944,9 +944,9 @@ namespace Renravel.UI.View.ProjectEditor
             // The cast picks the RetrieveDefinitions overload for IEntityDefinition. The index
             // covers every entity and element pack definition visible in the operating context,
             // not only the tagged ones.
-            allModelDefinitions.AddRange(collection: ((IModelDefinitionServiceBase<IEntityDefinition>)EntityDefinitionService.Current).RetrieveDefinitions(OperatingContext));
+            allModelDefinitions.AddRange(collection: EntityDefinitionService.Current.RetrieveDefinitions(OperatingContext));
             allModelDefinitions.AddRange(collection:
-                                         ((IModelDefinitionServiceBase<IViewElementPackDefinition>)ViewElementPackDefinitionService.Current).RetrieveDefinitions(OperatingContext));
+                                         ViewElementPackDefinitionService.Current.RetrieveDefinitions(OperatingContext));
 
             ModelDefinitionSearchService.Current.CreateIndex(allModelDefinitions);
         }

@@ -66,7 +66,7 @@ namespace Renravel.UI.View.QueryServiceEditor
 
 		public override string Title => ModelDefinition.Name;
 
-		public override IEditableComponent EditableComponent => ((IEditableComponent)ModelDefinition);
+		public override IEditableComponent EditableComponent => ModelDefinition;
 
 		public ChangeMonitor ChangeMonitor
 		{

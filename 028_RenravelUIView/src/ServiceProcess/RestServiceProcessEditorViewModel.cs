@@ -1028,7 +1028,7 @@ namespace Renravel.UI.View.ServiceProcess
                 IsEditMode = false;
                 // A clone is edited instead of the stored definition, so unsaved changes never
                 // touch the loaded copy.
-                BindModelDefinition((IRestServiceProcessDefinition)((ICloneable)_sourceDefinition).Clone());
+                BindModelDefinition((IRestServiceProcessDefinition)_sourceDefinition.Clone());
 
                 PopulateDeclaredDataTypes();
                 PopulateAvailableTypes();
@@ -1229,7 +1229,7 @@ namespace Renravel.UI.View.ServiceProcess
 
         private void RefreshUiCollections()
         {
-            ModelDefinition = (IRestServiceProcessDefinition)((ICloneable)_sourceDefinition).Clone();
+            ModelDefinition = (IRestServiceProcessDefinition)_sourceDefinition.Clone();
             PerformGeneralUiUpdatesBasedOnChanges();
         }
 

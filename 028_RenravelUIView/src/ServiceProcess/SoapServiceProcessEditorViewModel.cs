@@ -400,12 +400,12 @@ namespace Renravel.UI.View.ServiceProcess
         /// </summary>
         public IServiceAddress SelectedServiceAddress
         {
-            get { return ((IWebServiceProcessDefinition)ModelDefinition).ServiceAddressProcessReference.ServiceAddress; }
+            get { return ModelDefinition.ServiceAddressProcessReference.ServiceAddress; }
             set
             {
                 OnPropertyChanging(nameof(SelectedServiceAddress));
                 if (Equals(SelectedServiceAddress, value)) { return; }
-                ((IWebServiceProcessDefinition)ModelDefinition).ServiceAddressProcessReference.ServiceAddress = value;
+                ModelDefinition.ServiceAddressProcessReference.ServiceAddress = value;
                 // Clearing the address does not fetch anything. A non-null address starts a
                 // background fetch of the service description.
                 if (value != null)
@@ -518,12 +518,12 @@ namespace Renravel.UI.View.ServiceProcess
         /// </summary>
         public ISoapServiceReferenceDefinition ServiceReference
         {
-            get { return ((IWebServiceProcessDefinition)ModelDefinition).ServiceReference as ISoapServiceReferenceDefinition; }
+            get { return ModelDefinition.ServiceReference as ISoapServiceReferenceDefinition; }
             set
             {
                 OnPropertyChanging(nameof(ServiceReference));
                 if (Equals(ServiceReference, value)) { return; }
-                ((IWebServiceProcessDefinition)ModelDefinition).ServiceReference = value;
+                ModelDefinition.ServiceReference = value;
                 RefreshAvailableServiceAddresses();
                 OnPropertyChanged(nameof(ServiceReference));
             }
@@ -759,8 +759,8 @@ namespace Renravel.UI.View.ServiceProcess
             var regionName = RegionNames.ServiceParameterRegion;
             foreach (var editor in RegionManager.Regions[regionName].Views.OfType<ISoapParameterListEditorViewModel>())
             {
-                ((IParameterListEditorViewModel<ISoapServiceProcessDefinition>)editor).AvailableTypes = AvailableTypes;
-                ((IModelEditorComponentViewModel<ISoapServiceProcessDefinition>)editor).Refresh(ModelDefinition);
+                editor.AvailableTypes = AvailableTypes;
+                editor.Refresh(ModelDefinition);
             }
         }
 
@@ -1162,7 +1162,7 @@ namespace Renravel.UI.View.ServiceProcess
 
         private void NavigateToOwnerModel()
         {
-            ModelNavigationService.Current.Navigate(((IWebServiceProcessDefinition)ModelDefinition).ServiceReference,this.OperatingContext);
+            ModelNavigationService.Current.Navigate(ModelDefinition.ServiceReference,this.OperatingContext);
         }
 
         /// <summary>

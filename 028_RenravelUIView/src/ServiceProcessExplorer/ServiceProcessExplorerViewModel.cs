@@ -166,7 +166,7 @@ namespace Renravel.UI.View.ServiceProcessExplorer
 
 			// The root model is assumed to implement IEditableComponent; otherwise this cast
 			// throws.
-			LibraryDefinition = ( (IEditableComponent)serviceProcessHierarchicalNode.CurrentModelDefinition ).LibraryDefinition;
+			LibraryDefinition = serviceProcessHierarchicalNode.CurrentModelDefinition.LibraryDefinition;
 
 			DiagramModel.Nodes.Add( serviceProcessHierarchicalNode );
 			// Distinct keeps a process that calls the service several times from getting duplicate

@@ -884,7 +884,7 @@ namespace Renravel.UI.View.Shell
                 .Regions[RegionNames.PrimaryWorkSpace]
                 .ActiveViews
                 .OfType<EditorViewModelBase>()
-                .Any(v => v.Id == ((IIdentifierProvider)obj.Breakpoint.ProcessNode.DiagramContext.ProcessDefinition).Id))
+                .Any(v => v.Id == obj.Breakpoint.ProcessNode.DiagramContext.ProcessDefinition.Id))
             {
                 ModelNavigationService.Current.Navigate(obj.Breakpoint.ProcessNode.DiagramContext.ProcessDefinition, OperatingContext);
             }

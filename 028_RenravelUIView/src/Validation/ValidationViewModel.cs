@@ -393,7 +393,7 @@ namespace Renravel.UI.View.Validation
                 // Severity is tested as flags. A result whose severity combines several flags is
                 // counted under each of those flags, so option counts can add up to more than the
                 // total.
-                var count = ValidationResults.Count(result => ((ValidationSeverity) result.Severity).HasFlag((ValidationSeverity) validationSeverity));
+                var count = ValidationResults.Count(result => result.Severity.HasFlag((ValidationSeverity) validationSeverity));
                 var isNoneEntry = (ValidationSeverity) validationSeverity == ValidationSeverity.AllItems;
 
                 // Options with no results are skipped, but "None" is always listed. It serves as
@@ -601,7 +601,7 @@ namespace Renravel.UI.View.Validation
         /// </summary>
         private bool FilterFunction(ValidationResult o)
         {
-            return (SeverityFilterOption == null) || (SeverityFilterOption.Severity == ValidationSeverity.AllItems) || ((ValidationSeverity) o.Severity).HasFlag((ValidationSeverity) SeverityFilterOption.Severity);
+            return (SeverityFilterOption == null) || (SeverityFilterOption.Severity == ValidationSeverity.AllItems) || o.Severity.HasFlag(SeverityFilterOption.Severity);
         }
         #endregion
     }

@@ -130,7 +130,7 @@ namespace Renravel.UI.View.ViewEditorCommon
 				// cannot be placed in itself; any other container lists all definitions.
 				var viewElementPackEditorViewModel = ViewElementContainerViewModel as IViewElementPackEditorViewModel;
 
-				return ((IModelDefinitionServiceBase<IViewElementPackDefinition>)ViewElementPackDefinitionService.Current)
+				return ViewElementPackDefinitionService.Current
 					.RetrieveDefinitions(OperatingContext)
 					.Where(elementPackDefinition =>
 						viewElementPackEditorViewModel == null ||

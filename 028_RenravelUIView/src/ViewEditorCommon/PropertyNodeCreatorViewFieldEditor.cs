@@ -153,7 +153,7 @@ namespace Renravel.UI.View.ViewEditorCommon
             if (SelectedViewElementDefinition != null)
             {
                 var diagramViewModel = viewModel.ViewElementFieldValueProvider as ViewElementDiagramNode;
-                var viewElementDiagramNode = (ViewElementDiagramNode)diagramViewModel;
+                var viewElementDiagramNode = diagramViewModel;
                 var property = GetPropertyToEdit(viewElementDiagramNode, viewElementDisplayField);
                 // Nodes are only created for properties whose data type carries the Enumeration
                 // classification flag; for any other property the add command does nothing.
@@ -165,14 +165,14 @@ namespace Renravel.UI.View.ViewEditorCommon
                     // Order matters: the new node's own property children are added before the
                     // node is attached to its owner, so the owner receives the whole subtree at
                     // once.
-                    var newNode = viewElementNodeBuilder.CreateNodeForProperty((IDiagramModel)diagramViewModel.DiagramModel, viewElementDiagramNode,
+                    var newNode = viewElementNodeBuilder.CreateNodeForProperty(diagramViewModel.DiagramModel, viewElementDiagramNode,
                         SelectedViewElementDefinition, property);
 
                     //  Add child modes created by the target element definition
-                    viewElementNodeBuilder.AddNodesForProperties((IDiagramModel)diagramViewModel.DiagramModel, newNode);
+                    viewElementNodeBuilder.AddNodesForProperties(diagramViewModel.DiagramModel, newNode);
 
                     //  Add our new child node and all its children to the list of if child node definitions in our owner view element
-                    viewElementNodeBuilder.AddChildToNode((IDiagramModel)diagramViewModel.DiagramModel, viewElementDiagramNode, newNode);
+                    viewElementNodeBuilder.AddChildToNode(diagramViewModel.DiagramModel, viewElementDiagramNode, newNode);
 
 
                     // Selecting the new node moves the editor to it; the preview is then refreshed

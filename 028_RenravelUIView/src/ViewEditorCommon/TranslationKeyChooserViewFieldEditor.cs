@@ -28,7 +28,7 @@ namespace Renravel.UI.View.ViewEditorCommon
                 HorizontalAlignment = HorizontalAlignment.Stretch,
                 FilterRegex = "^[A-Za-z]+[A-Za-z0-9]*$"
             };
-            ((AutoCompleteBox) textBox).ItemsSource = translationKeys;
+            textBox.ItemsSource = translationKeys;
             
             // LostFocus pushes the key to the view model only when editing ends, not on every
             // keystroke.

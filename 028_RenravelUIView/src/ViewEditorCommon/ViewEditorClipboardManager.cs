@@ -65,7 +65,7 @@ namespace Renravel.UI.View.ViewEditorCommon
             // connections and, recursively, the nodes they lead to. The ordered set keeps the
             // first insertion position and ignores repeats.
             foreach(ViewDiagramNode node in from node in selectedNodes
-                                            orderby ((DiagramNode)node).Bounds.Y
+                                            orderby node.Bounds.Y
                                             select node)
             {
                 selectedDiagramElements.Add(node);

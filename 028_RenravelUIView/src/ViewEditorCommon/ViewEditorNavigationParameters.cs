@@ -20,7 +20,7 @@ namespace Renravel.UI.View.ViewEditorCommon
         /// Passing null as the view id makes the next constructor generate a new one.
         /// </summary>
         public ViewEditorNavigationParameters(Identifier libraryId) :
-            this(libraryId, (Identifier)null)
+            this(libraryId, null)
         {
         }
 

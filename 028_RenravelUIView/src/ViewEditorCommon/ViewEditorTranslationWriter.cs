@@ -37,7 +37,7 @@ namespace Renravel.UI.View.ViewEditorCommon
             {
                 // Falls back to the library owning the definition; the cast throws if the
                 // definition does not implement IEditableComponent.
-                implementationLibrary = ((IEditableComponent)previewDefinition).LibraryDefinition;
+                implementationLibrary = previewDefinition.LibraryDefinition;
             }
 
             if (implementationLibrary == null)

@@ -137,7 +137,7 @@ namespace Renravel.UI.View.ViewEditorCommon
         /// <returns>The output file path as a string.</returns>
         private string RetrieveViewOutputFile(IProjectDefinition projectDefinition, IViewDefinition viewDefinition, string previewIdentityToken, bool asJavascriptVariable)
         {
-            var viewDefinitionName = ((INamespaceProvider)viewDefinition).Name;
+            var viewDefinitionName = viewDefinition.Name;
             if (!string.IsNullOrEmpty(viewDefinition.GroupName))
             {
                 viewDefinitionName = viewDefinition.GroupName + viewDefinitionName;
@@ -157,7 +157,7 @@ namespace Renravel.UI.View.ViewEditorCommon
         /// <returns>The output file path as a string.</returns>
         private string RetrieveViewElementPackOutputFile(IProjectDefinition projectDefinition, IViewElementPackDefinition viewDefinition, string previewIdentityToken, bool asJavascriptVariable)
         {
-            var viewDefinitionName = ((INamespaceProvider)viewDefinition).Name;
+            var viewDefinitionName = viewDefinition.Name;
             if (!string.IsNullOrEmpty(viewDefinition.GroupName))
             {
                 viewDefinitionName = viewDefinition.GroupName + viewDefinitionName;

@@ -177,7 +177,7 @@ namespace Renravel.UI.View.ViewEditorCommon
                 LivePreview.PageLoaded -= PageLoadedHandler;
                 LivePreview.ImageBufferUpdated -= ImageBufferUpdatedHandler;
 
-                ((UIElement)LivePreviewFullScreen).Visibility = Visibility.Collapsed;
+                LivePreviewFullScreen.Visibility = Visibility.Collapsed;
 
                 var imageControl = LivePreviewThumbnailViewbox.Child as Image;
                 // Releases the snapshot bitmap before the live preview is moved back into the
@@ -209,7 +209,7 @@ namespace Renravel.UI.View.ViewEditorCommon
             // rather than a second one.
             LivePreviewFullScreenViewbox.Child = LivePreview;
 
-            ((UIElement)LivePreviewFullScreen).Visibility = Visibility.Visible;
+            LivePreviewFullScreen.Visibility = Visibility.Visible;
             // A new command is assigned on each entry so the close button calls the exit function
             // of the current session.
             LivePreviewFullScreen.CloseButtonCommand = new DelegateCommand(ExitFullScreen);

@@ -506,7 +506,7 @@ namespace Renravel.UI.View.ViewEditorCommon
         /// bindings fetch the current list.
         /// </summary>
         public ObservableCollection<ProcessEntityDefinitionProperty> Behaviors =>
-            ((IPropertiesProviderModelDefinition)this.ViewElementContainerDefinition).ProcessProperties
+            this.ViewElementContainerDefinition.ProcessProperties
                 .OrderBy(property => property.Name)
                 .ToObservable();
 
@@ -2181,9 +2181,9 @@ namespace Renravel.UI.View.ViewEditorCommon
 
             ViewDiagramNode newNode = ViewDiagramNodeBuilder.CreateNodeInstance(
                 this.CurrentDiagramModel,
-                (ViewElementDiagramNode)null,
+                null,
                 viewElementItemContainer,
-                (EntityDefinitionProperty)null);
+                null);
 
             ServiceFactory.Current.Create<IViewElementNodeBuilder>().AddNodesForProperties(
                 this.CurrentDiagramModel,

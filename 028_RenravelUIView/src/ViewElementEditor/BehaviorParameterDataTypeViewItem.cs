@@ -88,7 +88,7 @@ namespace Renravel.UI.View.ViewElementEditor
       set
       {
         // Reference or Equals comparison, so an equal definition raises no change notification.
-        if (object.Equals((object) this.typeDefinition, (object) value))
+        if (object.Equals(this.typeDefinition, value))
           return;
         this.typeDefinition = value;
         this.OnPropertyChanged(new PropertyChangedEventArgs(nameof (TypeDefinition)));
@@ -111,7 +111,7 @@ namespace Renravel.UI.View.ViewElementEditor
       PropertyChangedEventHandler changedEventHandler = this.PropertyChanged;
       if (changedEventHandler == null)
         return;
-      changedEventHandler((object) this, eventArgs);
+      changedEventHandler(this, eventArgs);
     }
 
     /// <summary>

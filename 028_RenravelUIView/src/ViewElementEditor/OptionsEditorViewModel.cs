@@ -890,15 +890,15 @@ namespace Renravel.UI.View.ViewElementEditor
         {
             // The Ids are captured before the lists are cleared. Afterwards the old instances may
             // no longer be in any list.
-            var fileNamesPropertyId = FileNamesProperty == null ? (Renravel.Common.Identifiers.Identifier)null : FileNamesProperty.Id;
-            var fileFilterPropertyId = FileFilterProperty == null ? (Renravel.Common.Identifiers.Identifier)null : FileFilterProperty.Id;
-            var fileDirectoryPropertyId = FileDirectoryProperty == null ? (Renravel.Common.Identifiers.Identifier)null : FileDirectoryProperty.Id;
+            var fileNamesPropertyId = FileNamesProperty == null ? null : FileNamesProperty.Id;
+            var fileFilterPropertyId = FileFilterProperty == null ? null : FileFilterProperty.Id;
+            var fileDirectoryPropertyId = FileDirectoryProperty == null ? null : FileDirectoryProperty.Id;
 
             TextListProperties.Clear();
             // Property types are matched by Id against a freshly built "list of text" definition.
             // Only properties whose PropertyTypeId equals that Id are eligible for file names and
             // filters.
-            TextListProperties.AddRange(((IPropertiesProviderModelDefinition)ModelDefinition).Properties.Where(property => property.PropertyTypeId == new ListTypeDefinition(new TextTypeDefinition())
+            TextListProperties.AddRange(ModelDefinition.Properties.Where(property => property.PropertyTypeId == new ListTypeDefinition(new TextTypeDefinition())
                                                                                                                                                            .Id));
 
             // A null Id means nothing was chosen, and the property is left untouched. If the Id no
@@ -915,7 +915,7 @@ namespace Renravel.UI.View.ViewElementEditor
 
             TextProperties.Clear();
             // The directory picker offers plain text properties only, not text lists.
-            TextProperties.AddRange(((IPropertiesProviderModelDefinition)ModelDefinition).Properties.Where(property => property.PropertyTypeId == new TextTypeDefinition()
+            TextProperties.AddRange(ModelDefinition.Properties.Where(property => property.PropertyTypeId == new TextTypeDefinition()
                                                                                                                                                         .Id));
             if (fileDirectoryPropertyId != null)
             {

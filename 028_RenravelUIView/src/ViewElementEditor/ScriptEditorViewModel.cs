@@ -19,7 +19,7 @@ namespace Renravel.UI.View.ViewElementEditor
       }
       set
       {
-        if (object.Equals((object) this.viewElementDefinition, (object) value))
+        if (object.Equals(this.viewElementDefinition, value))
           return;
         this.OnPropertyChanging("ViewElementDefinition");
         this.viewElementDefinition = value;
@@ -76,7 +76,7 @@ namespace Renravel.UI.View.ViewElementEditor
     }
 
     public ScriptEditorViewModel(IScriptEditorView view)
-      : base((IView) view)
+      : base(view)
     {
     }
 
@@ -97,7 +97,7 @@ namespace Renravel.UI.View.ViewElementEditor
     /// </summary>
     protected override void PerformCommitChanges()
     {
-      this.ViewElementDefinition.ReferencedResources.AddScriptResource(this.Script, this.IsComponent ? (string) null : this.Group, this.IsComponent, this.IsComponent ? this.Group : (string) null, ((IEditableComponent) this.ViewElementDefinition).LibraryDefinition.LibraryDco);
+      this.ViewElementDefinition.ReferencedResources.AddScriptResource(this.Script, this.IsComponent ? null : this.Group, this.IsComponent, this.IsComponent ? this.Group : null, this.ViewElementDefinition.LibraryDefinition.LibraryDco);
     }
   }
 }

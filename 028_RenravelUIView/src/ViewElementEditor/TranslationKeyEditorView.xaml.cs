@@ -20,7 +20,7 @@ namespace Renravel.UI.View.ViewElementEditor
       {
         // Skips reassigning the same view model, which would otherwise make WPF re-evaluate every
         // binding.
-        if (object.Equals((object) this.ViewModel, (object) value))
+        if (object.Equals(this.ViewModel, value))
           return;
         this.DataContext = (object) value;
       }

@@ -17,7 +17,7 @@ namespace Renravel.UI.View.ViewElementEditor
       }
       set
       {
-        if (object.Equals((object) this.viewElementDefinition, (object) value))
+        if (object.Equals(this.viewElementDefinition, value))
           return;
         this.OnPropertyChanging("ViewElementDefinition");
         this.viewElementDefinition = value;
@@ -43,7 +43,7 @@ namespace Renravel.UI.View.ViewElementEditor
     }
 
     public TranslationKeyEditorViewModel(ITranslationKeyEditorView view)
-      : base((IView) view)
+      : base(view)
     {
     }
 

@@ -182,7 +182,7 @@ namespace Renravel.UI.View.ViewElementEditor {
 
                 if (property is SimpleEntityDefinitionProperty simpleProperty) {
                     // The owner must implement IIdentifierProvider, otherwise the cast throws.
-                    var viewElementDefinitionId = ((IIdentifierProvider)simpleProperty.Owner).Id;
+                    var viewElementDefinitionId = simpleProperty.Owner.Id;
                     var isList = simpleProperty.DataType.IsList();
 
                     var inboundComponentDefinition = ViewElementDefinitionService.Current.FindById(viewElementDefinitionId);

@@ -384,7 +384,7 @@ namespace Renravel.UI.View.ViewElementPackEditor
             // The stored definition is cloned so that edits in the editor do not change the
             // service's instance until saved. The cast to the concrete ViewElementPackDefinition
             // throws InvalidCastException for any other implementation.
-            SetDefinition((ViewElementPackDefinition)((ICloneable)ExistingModelDefinition).Clone());
+            SetDefinition((ViewElementPackDefinition)ExistingModelDefinition.Clone());
             UpdateViewWithLatestDefinition();
             ChangeMonitor.Resume();
             return true;
@@ -595,7 +595,7 @@ namespace Renravel.UI.View.ViewElementPackEditor
                 LibraryDefinition = ExistingModelDefinition.LibraryDefinition;
                 // The loaded pack is edited as a clone, as in TryRefresh, and gets the system tag
                 // if it lacks one.
-                SetDefinition((IViewElementPackDefinition)((ICloneable)ExistingModelDefinition).Clone());
+                SetDefinition((IViewElementPackDefinition)ExistingModelDefinition.Clone());
                 if (ViewElementPackDefinition.Tags.All(o => o.TagName != "Element Pack"))
                 {
                     ViewElementPackDefinition.Tags.Add(new Tag("Element Pack", TagType.Category));

@@ -36,7 +36,7 @@ namespace Renravel.UI.View.ExternalReferenceEditor.ReferenceDetailEditor
                 // The (object) cast makes this call object.Equals, so identity or the view model's
                 // own Equals decides. Assigning the same instance returns early without touching
                 // DataContext or raising ViewModel change notification.
-                if (Equals((object)ViewModel, value))
+                if (Equals(ViewModel, value))
                 {
                     return;
                 }

@@ -676,7 +676,7 @@ namespace Renravel.UI.View.ExternalReferenceEditor.ReferenceDetailEditor
 
                // The clone is what gets the new file path; the checked-out original is left
                // unmodified until the clone is assigned on the dispatcher.
-               var newExternalReferenceResource = (IExternalReferenceResource)((ICloneable)newReference).Clone();
+               var newExternalReferenceResource = (IExternalReferenceResource)newReference.Clone();
                newExternalReferenceResource.UpdateReferenceResource(filePath);
 
                Dispatcher.QueueAction(
@@ -914,7 +914,7 @@ namespace Renravel.UI.View.ExternalReferenceEditor.ReferenceDetailEditor
                   ProjectDefinition.Current,
                   dependency.Reference);
 
-               var newExternalReferenceResource = (IExternalReferenceResource)((ICloneable)dependency.Reference).Clone();
+               var newExternalReferenceResource = (IExternalReferenceResource)dependency.Reference.Clone();
                newExternalReferenceResource.UpdateReferenceResource(filePath);
 
                // The dependency object is mutated here, off the dispatcher queue, while the

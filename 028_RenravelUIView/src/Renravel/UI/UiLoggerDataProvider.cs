@@ -101,8 +101,8 @@ namespace Renravel.UI
                 .Where(component =>
                     component.EditableComponent.ComponentType != ComponentType.Generic ||
                     !component.EditableComponent.ModelType.IsModelHiddenFromUser())
-                .OrderBy(component => (string) component.EditableComponent.DisplayName)
-                .Select(component => (string) component.EditableComponent.Name)
+                .OrderBy(component => component.EditableComponent.DisplayName)
+                .Select(component => component.EditableComponent.Name)
             : null;
 
 
