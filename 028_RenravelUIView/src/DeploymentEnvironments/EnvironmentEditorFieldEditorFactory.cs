@@ -47,8 +47,7 @@ namespace Renravel.UI.View.DeploymentEnvironments
                 {
                     // The cast also applies to matching types that do not derive from
                     // EnvironmentEditorFieldEditorBase, which then throw InvalidCastException.
-                    var instance = (EnvironmentEditorFieldEditorBase)Activator.CreateInstance(type);
-                    return instance;
+                    return (EnvironmentEditorFieldEditorBase)Activator.CreateInstance(type);
                 }
                 return null;
             }

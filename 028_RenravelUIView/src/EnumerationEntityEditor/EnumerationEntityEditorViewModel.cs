@@ -438,8 +438,7 @@ namespace Renravel.UI.View.EnumerationEntityEditor
         private void InternalSetNamespaceRoot(string namespaceExtension)
         {
             var namespaceInfo      = new NamespaceInfo(namespaceExtension, this.LibraryDefinition, ModelType.EnumerationEntity);
-            var namespaceRoot      = namespaceInfo.NamespaceRoot;
-            this.NamespaceRoot = namespaceRoot;
+            this.NamespaceRoot = namespaceInfo.NamespaceRoot;
             // A dot is put in front of a non-empty extension for display. For example, with root
             // Lib and extension Core, the fields show "Lib" and ".Core". An empty extension shows
             // as "".

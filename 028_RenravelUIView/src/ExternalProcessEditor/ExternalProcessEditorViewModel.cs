@@ -1267,7 +1267,7 @@ namespace Renravel.UI.View.ExternalProcessEditor
       bool isList = property.IsList;
       ParameterTypeItem parameterTypeItem = GetAvailableDataType(property);
 
-      var parameter = new ExternalProcessParameter(ModelDefinition)
+      return new ExternalProcessParameter(ModelDefinition)
       {
         Name = property.VariableName,
         ContractName = property.PropertyName,
@@ -1275,7 +1275,6 @@ namespace Renravel.UI.View.ExternalProcessEditor
         ParameterTypeItem = parameterTypeItem,
         DataType = parameterTypeItem.DetermineSanitizedDataType(isList, isNullable)
       };
-      return parameter;
     }
 
     private void UpdateExternalProcessDefinition()

@@ -366,16 +366,14 @@ namespace Renravel.UI.View.ProcessEditor
             {
                 if (SelectedStaticViewElement != null && IsDynamicViewElement == false)
                 {
-                    var viewElementUiActionDefinitions = SelectedStaticViewElement.ViewElementDefinition.UiActions
+                    return SelectedStaticViewElement.ViewElementDefinition.UiActions
                         .ToList().OrderBy(element => element.Description);
-                    return viewElementUiActionDefinitions;
                 }
 
                 if (IsDynamicViewElement && SelectedDynamicViewElement != null)
                 {
-                    var actions = SelectedDynamicViewElement.ViewElementDefinition.UiActions.ToList()
+                    return SelectedDynamicViewElement.ViewElementDefinition.UiActions.ToList()
                         .OrderBy(element => element.Description);
-                    return actions;
                 }
 
                 return null;

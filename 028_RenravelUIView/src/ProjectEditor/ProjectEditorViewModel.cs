@@ -962,8 +962,7 @@ namespace Renravel.UI.View.ProjectEditor
             .BatchChanges
             .Where(batch => batch.BatchType == BatchType.LibrarySynchronization || batch.BatchType == BatchType.Patch)
             .SelectMany(batch => batch.Files.Select(file => file.FilePath));
-         ProjectEditabilityStatus userEditabilityStatus = ProjectEditabilityStatusAssistant.GenerateFrom(ProjectDefinition, batchChangesFilePaths);
-         return userEditabilityStatus;
+         return ProjectEditabilityStatusAssistant.GenerateFrom(ProjectDefinition, batchChangesFilePaths);
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]

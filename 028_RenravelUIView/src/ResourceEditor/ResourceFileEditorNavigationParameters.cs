@@ -23,8 +23,7 @@ namespace Renravel.UI.View.ResourceEditor
             // non-empty is parsed.
             Guard.NullArgument(navigationUriQueryParameters, nameof (navigationUriQueryParameters));
             string resourceIdStr = navigationUriQueryParameters.GetValue<string>("ResourceId");
-            string resourceName = navigationUriQueryParameters.GetValue<string>("ThemeName");
-            ThemeName = resourceName;
+            ThemeName = navigationUriQueryParameters.GetValue<string>("ThemeName");
             if (resourceIdStr.IsNotEmpty())
                 ResourceId = Identifier.Parse(resourceIdStr);
         }

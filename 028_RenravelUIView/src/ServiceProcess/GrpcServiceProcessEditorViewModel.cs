@@ -981,11 +981,9 @@ namespace Renravel.UI.View.ServiceProcess
             // The lookup tries a matching data contract first, then a matching data type name.
             // Last, it falls back to the invalid-type entry, so an unknown type shows as invalid
             // instead of null.
-            var result = _AvailableTypes.FirstOrDefault(parameterItem => parameterItem.IsMatchingDataTransfer(parameterType)) ??
+            return _AvailableTypes.FirstOrDefault(parameterItem => parameterItem.IsMatchingDataTransfer(parameterType)) ??
                 _AvailableTypes.FirstOrDefault(parameterItem => parameterItem.IsMatchingDataTypeName(parameterType)) ??
                 _AvailableTypes.FirstOrDefault(parameterItem => parameterItem.ParameterType is InvalidTypeDefinition);
-
-            return result;
         }
 
         [DebuggerStepThrough]

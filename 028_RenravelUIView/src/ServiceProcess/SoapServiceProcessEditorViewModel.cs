@@ -966,14 +966,13 @@ namespace Renravel.UI.View.ServiceProcess
             var isList = SoapServiceProcessDefinitionService.Current.IsListProperty(input, SoapServiceInformation);
             var matchingType = FindAvailableDataType(input.Type);
 
-            var result = new SoapServiceProcessParameter(ModelDefinition, input.VariableName)
+            return new SoapServiceProcessParameter(ModelDefinition, input.VariableName)
             {
                 ContractName = input.Name,
                 ContractType = isList ? SoapServiceProcessDefinitionService.Current.FindInnerPropertyTypeName(input.Type, SoapServiceInformation, ModelDefinition.IsRenravelWebService) : input.Type,
                 ParameterTypeItem = matchingType,
                 DataType = matchingType.DetermineSanitizedDataType(isList, nullable),
             };
-            return result;
         }
         /// <summary>
         /// Resolves a SOAP type name to a parameter type. The steps are: derived inner type, then

@@ -1866,8 +1866,7 @@ namespace Renravel.UI.View.Settings
             get
             {
                 // Any location other than a local drive counts as version control.
-                var result = !(ProjectDefinition.Current.ProjectDco.LocationDco.LocationType == LocationType.LocalFileSystem);
-                return result;
+                return !(ProjectDefinition.Current.ProjectDco.LocationDco.LocationType == LocationType.LocalFileSystem);
             }
         }
 
@@ -3294,8 +3293,7 @@ namespace Renravel.UI.View.Settings
                                         Settings.Current.DefaultKey,
                                         ProjectDefinition.Current.Id.Value);
 
-                    var result = EncryptionUtil.Encrypt(secureKey.ConvertToUnsecureString(), projectEncryptionKey);
-                    return result;
+                    return EncryptionUtil.Encrypt(secureKey.ConvertToUnsecureString(), projectEncryptionKey);
                 }
 
                 return secureKey.ConvertToUnsecureString();

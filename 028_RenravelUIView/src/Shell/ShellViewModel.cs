@@ -216,8 +216,7 @@ namespace Renravel.UI.View.Shell
                 // snapshot, so reopening it always queries the region again.
                 if (m_ViewNavigationDisplayVisible)
                 {
-                    var views = ServiceFactory.Current.Create<IRegionManager>().Regions[RegionNames.PrimaryWorkSpace].Views.OfType<IViewModel>().Distinct().ToList();
-                    AvailableViews = views;
+                    AvailableViews = ServiceFactory.Current.Create<IRegionManager>().Regions[RegionNames.PrimaryWorkSpace].Views.OfType<IViewModel>().Distinct().ToList();
                 }
                 else
                 {

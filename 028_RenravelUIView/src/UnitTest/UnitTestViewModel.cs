@@ -594,8 +594,7 @@ namespace Renravel.UI.View.UnitTest
         /// </summary>
         private void InitializeLibraries()
         {
-            var libraries = ProjectDefinition.Libraries.ToList().Where(libraryDefinition => LibraryDefinitionService.Current.ContainsTestCaseDefinitions(libraryDefinition)).ToObservable();
-            _libraries = libraries;
+            _libraries = ProjectDefinition.Libraries.ToList().Where(libraryDefinition => LibraryDefinitionService.Current.ContainsTestCaseDefinitions(libraryDefinition)).ToObservable();
         }
 
         /// <summary>

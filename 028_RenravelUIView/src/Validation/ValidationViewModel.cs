@@ -299,9 +299,7 @@ namespace Renravel.UI.View.Validation
                 return;
             }
 
-            var option = SeverityFilterOptions.FirstOrDefault(o => o.Severity == validationSeverity) ?? SeverityFilterOptions.FirstOrDefault(o => o.Severity == ValidationSeverity.AllItems);
-
-            SeverityFilterOption = option;
+            SeverityFilterOption = SeverityFilterOptions.FirstOrDefault(o => o.Severity == validationSeverity) ?? SeverityFilterOptions.FirstOrDefault(o => o.Severity == ValidationSeverity.AllItems);
         }
 
         protected override void Initialize()

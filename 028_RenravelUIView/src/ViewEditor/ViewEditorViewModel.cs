@@ -434,8 +434,7 @@ namespace Renravel.UI.View.ViewEditor
 
         private void InitializeViewDefinition(IViewElementContainerDefinition value)
         {
-            var modelDefinition = (IViewDefinition)value;
-            viewDefinition = modelDefinition;
+            viewDefinition = (IViewDefinition)value;
             // Called before the null check below, so a null definition throws here. The guard that
             // follows covers only the event subscription.
             ChangeMonitor.MonitorCollection(ViewDefinition.Properties);

@@ -141,8 +141,7 @@ namespace Renravel.UI.View.ViewElementEditor
     public ViewElementEditorNavigationParameters(Identifier libraryId, Identifier viewElementId)
     {
       this.LibraryId = libraryId;
-      Identifier identifier = viewElementId ?? GuidIdentifier.NewGuid;
-      this.ViewElementId = identifier;
+      this.ViewElementId = viewElementId ?? GuidIdentifier.NewGuid;
     }
 
     /// <summary>

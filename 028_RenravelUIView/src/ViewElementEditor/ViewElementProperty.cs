@@ -97,12 +97,10 @@ namespace Renravel.UI.View.ViewElementEditor
 
             // Single types come first, grouped by classification then name, followed by list types
             // sorted by name; Union drops duplicates.
-            var result = temporary
+            return temporary
                 .OrderBy(type => type.Classification)
                 .ThenBy(type => type.QualifiedName)
                 .Union(listTypes.OrderBy(type => type.QualifiedName));
-
-            return result;
         }
 
         #endregion
