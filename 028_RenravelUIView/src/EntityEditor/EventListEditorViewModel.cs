@@ -297,34 +297,34 @@ namespace Renravel.UI.View.EntityEditor
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void DeleteProperty()
 		{
-			var s = this.SourceEditor.SelectedProperty as EventDefinition;
+			var eventToDelete = this.SourceEditor.SelectedProperty as EventDefinition;
 
-			if (s != null)
+			if (eventToDelete != null)
 			{
 				var viewModel = ConfirmationDialogService.Current;
 
 				var isPendingRedoOrReversalDelete = false;
 
-				if (s.HasReversal)
+				if (eventToDelete.HasReversal)
 				{
 					// VersionControlStatus is a flag set, so Pending is tested with a mask; other
 					// flags set alongside it do not hide it.
 					isPendingRedoOrReversalDelete = (
 														ProjectLocationService.Current.GetVersionControlStatusInfo(
 															ProjectDefinition.Current,
-															s.ReversalProcessDefinition).VersionControlStatus &
+															eventToDelete.ReversalProcessDefinition).VersionControlStatus &
 														VersionControlStatus.Pending) ==
 													VersionControlStatus.Pending;
 				}
 
-				if (s.HasRedo)
+				if (eventToDelete.HasRedo)
 				{
 					// The OR keeps a pending reversal result, so a pending state on either
 					// correction process triggers the warning.
 					isPendingRedoOrReversalDelete |= (
 														ProjectLocationService.Current.GetVersionControlStatusInfo(
 															ProjectDefinition.Current,
-															s.RedoProcessDefinition).VersionControlStatus &
+															eventToDelete.RedoProcessDefinition).VersionControlStatus &
 														VersionControlStatus.Pending) ==
 													VersionControlStatus.Pending;
 				}
@@ -348,7 +348,7 @@ namespace Renravel.UI.View.EntityEditor
 								if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Confirm)
 								{
 									// The selection is re-read when the user answers rather than
-									// reusing s, so the event deleted is whatever is selected at
+									// reusing eventToDelete, so the event deleted is whatever is selected at
 									// that moment; nothing is deleted if the selection has been
 									// cleared by then.
 									var selectedEvent = this.SourceEditor.SelectedProperty as EventDefinition;
@@ -364,7 +364,7 @@ namespace Renravel.UI.View.EntityEditor
 				}
 				else
 				{
-					this.DeleteEvent(s);
+					this.DeleteEvent(eventToDelete);
 
 					this.SynchronizeData();
 				}
@@ -372,14 +372,14 @@ namespace Renravel.UI.View.EntityEditor
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private void OnDeleteProcess(EventDefinition o, CorrectionType CorrectionType)
+		private void OnDeleteProcess(EventDefinition eventDefinition, CorrectionType correctionType)
 		{
-			Guard.State(CorrectionType == CorrectionType.None, "Correction type cannot be None.");
+			Guard.State(correctionType == CorrectionType.None, "Correction type cannot be None.");
 
 			// Any type other than Redo selects the reversal process.
-			var correctionProcess = CorrectionType == CorrectionType.Redo
-				? o.RedoProcessDefinition
-				: o.ReversalProcessDefinition;
+			var correctionProcess = correctionType == CorrectionType.Redo
+				? eventDefinition.RedoProcessDefinition
+				: eventDefinition.ReversalProcessDefinition;
 
 			var isPendingRedoOrReversalDelete = (ProjectLocationService.Current
 													 .GetVersionControlStatusInfo(ProjectDefinition.Current, correctionProcess)
@@ -393,14 +393,14 @@ namespace Renravel.UI.View.EntityEditor
 			{
 				var viewModel = ConfirmationDialogService.Current;
 
-				viewModel.Show(ConfirmationType.YesNo, $"Are you sure you want to delete this {CorrectionType} process?",
+				viewModel.Show(ConfirmationType.YesNo, $"Are you sure you want to delete this {correctionType} process?",
 					isPendingRedoOrReversalDelete
 						? "This process has pending changes which will be lost."
 						: "Deleting a process in a local project cannot be undone.", confirmationResult =>
 						{
 							if (confirmationResult.ConfirmationResultType == ConfirmationResultType.Confirm)
 							{
-								DeleteProcess(o, CorrectionType);
+								DeleteProcess(eventDefinition, correctionType);
 
 								this.SynchronizeData();
 							}
@@ -408,18 +408,18 @@ namespace Renravel.UI.View.EntityEditor
 			}
 			else
 			{
-				DeleteProcess(o, CorrectionType);
+				DeleteProcess(eventDefinition, correctionType);
 
 				this.SynchronizeData();
 			}
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private void DeleteProcess(EventDefinition o, CorrectionType s)
+		private void DeleteProcess(EventDefinition eventDefinition, CorrectionType correctionType)
 		{
 			// Same success and failure handling as DeleteEvent, applied to a single correction
 			// process.
-			var success = EntityDefinitionService.Current.ApplyRemoveCorrectionProcessRefactoring(o, s, this.OperatingContext, ProjectDefinition.Current);
+			var success = EntityDefinitionService.Current.ApplyRemoveCorrectionProcessRefactoring(eventDefinition, correctionType, this.OperatingContext, ProjectDefinition.Current);
 
 			if (success)
 			{
@@ -430,7 +430,7 @@ namespace Renravel.UI.View.EntityEditor
 			{
 				var dialogViewModelHelper = ConfirmationDialogService.Current;
 
-				dialogViewModelHelper.Show(ConfirmationType.Ok, $"The {s} process could not be deleted.",
+				dialogViewModelHelper.Show(ConfirmationType.Ok, $"The {correctionType} process could not be deleted.",
 					"Sync this project and try again.");
 			}
 		}

@@ -220,9 +220,9 @@ namespace Renravel.UI.View.Home
 			{
 				// The top of the path is the library that leads straight back to the repeated id,
 				// so the message names the two ends of the closing edge.
-				var identifier1 = visitedIds.Peek();
-				var identifier2 = libraryDco.Id;
-				errorMessage = GetErrorMessage(identifier1, identifier2);
+				var lastVisitedId = visitedIds.Peek();
+				var repeatedId = libraryDco.Id;
+				errorMessage = GetErrorMessage(lastVisitedId, repeatedId);
 				return false;
 			}
 
@@ -242,9 +242,9 @@ namespace Renravel.UI.View.Home
 
 		private string GetErrorMessage(Identifier firstId, Identifier secondId)
 		{
-			var str1 = ProjectDefinition.Current.Libraries.First(library => library.Id == firstId).Name;
-			var str2 = ProjectDefinition.Current.Libraries.First(library => library.Id == secondId).Name;
-			return $"A cyclical dependency was detected between {str1} and {str2}.";
+			var firstLibraryName = ProjectDefinition.Current.Libraries.First(library => library.Id == firstId).Name;
+			var secondLibraryName = ProjectDefinition.Current.Libraries.First(library => library.Id == secondId).Name;
+			return $"A cyclical dependency was detected between {firstLibraryName} and {secondLibraryName}.";
 		}
 
 		private LibraryDco GetDto(Identifier libraryId)

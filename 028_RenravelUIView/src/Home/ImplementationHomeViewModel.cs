@@ -1362,7 +1362,7 @@ namespace Renravel.UI.View.Home
 
             foreach (var type in Enum.GetValues(typeof (ModelType)))
             {
-                var type1 = (ModelType) type;
+                var modelType = (ModelType) type;
 
                 // Count for the type the filter currently holds. ServiceReference stands for all
                 // three service reference kinds together, so their combined total is used.
@@ -1372,16 +1372,16 @@ namespace Renravel.UI.View.Home
 
                 // Count for the candidate type. The ServiceReference candidate also counts REST,
                 // SOAP and gRPC references together, the same way the list shows them.
-                var externalServiceModelsCount = type1 == ModelType.ServiceReference ?
+                var externalServiceModelsCount = modelType == ModelType.ServiceReference ?
                                                 TagAggregationService.Current.FindModelsWithTag(SelectedCategory.Tag).Where(model => !model.IsMissingModel && (model.ModelType == ModelType.RestServiceReference || model.ModelType == ModelType.SoapServiceReference || model.ModelType == ModelType.GrpcServiceReference)).Count() :
-                                                TagAggregationService.Current.FindModelsWithTag(SelectedCategory.Tag).Where(model => !model.IsMissingModel).Count(model => type1 == model.ModelType);
+                                                TagAggregationService.Current.FindModelsWithTag(SelectedCategory.Tag).Where(model => !model.IsMissingModel).Count(model => modelType == model.ModelType);
 
                 if (externalServiceModelsCount > filterOnEntityTypesCount)
                 {
                     // Assigning one of the three concrete service reference types stores
                     // ServiceReference instead. The later iterations compare against the combined
                     // total.
-                    this.FilteredModelType = type1;
+                    this.FilteredModelType = modelType;
                 }
             }
             RefreshCategoryModelDefinitions();

@@ -367,9 +367,9 @@ namespace Renravel.UI.View.ProcessEditor
 			// type yields that complex type, and a list of strings yields null.
 			if (sourceListExpression != null && sourceListExpression.DataType != null && sourceListExpression.DataType.IsList())
 			{
-				var complexTypeDefinition1 = sourceListExpression.DataType.InnerTypeDefinition as IComplexTypeDefinition;
-				if (complexTypeDefinition1 != null)
-					complexTypeDefinition = complexTypeDefinition1;
+				var innerComplexTypeDefinition = sourceListExpression.DataType.InnerTypeDefinition as IComplexTypeDefinition;
+				if (innerComplexTypeDefinition != null)
+					complexTypeDefinition = innerComplexTypeDefinition;
 			}
 			SourceListDataType = complexTypeDefinition;
 		}

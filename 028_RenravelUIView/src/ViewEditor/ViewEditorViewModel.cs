@@ -231,33 +231,33 @@ namespace Renravel.UI.View.ViewEditor
         {
             add
             {
-                var handler2 = onPreSaveEventHandler;
-                EventHandler handler3;
+                var currentHandler = onPreSaveEventHandler;
+                EventHandler snapshotHandler;
                 // Lock-free add: build the combined delegate from the snapshot, then swap it in
                 // only if the field still holds that snapshot. If another thread changed the field
                 // in between, CompareExchange returns the newer value and the loop retries, so no
                 // concurrent subscription is lost.
                 do
                 {
-                    handler3 = handler2;
-                    var handler4 = (EventHandler)Delegate.Combine(handler3, value);
-                    handler2 = Interlocked.CompareExchange(ref onPreSaveEventHandler, handler4, handler3);
+                    snapshotHandler = currentHandler;
+                    var updatedHandler = (EventHandler)Delegate.Combine(snapshotHandler, value);
+                    currentHandler = Interlocked.CompareExchange(ref onPreSaveEventHandler, updatedHandler, snapshotHandler);
                 }
-                while (handler2 != handler3);
+                while (currentHandler != snapshotHandler);
             }
             remove
             {
-                var handler2 = onPreSaveEventHandler;
-                EventHandler handler3;
+                var currentHandler = onPreSaveEventHandler;
+                EventHandler snapshotHandler;
                 do
                 {
                     // Same compare-and-swap retry as in add. Removing a handler that was never
                     // added leaves the delegate unchanged and the loop ends after one pass.
-                    handler3 = handler2;
-                    var handler4 = (EventHandler)Delegate.Remove(handler3, value);
-                    handler2 = Interlocked.CompareExchange(ref onPreSaveEventHandler, handler4, handler3);
+                    snapshotHandler = currentHandler;
+                    var updatedHandler = (EventHandler)Delegate.Remove(snapshotHandler, value);
+                    currentHandler = Interlocked.CompareExchange(ref onPreSaveEventHandler, updatedHandler, snapshotHandler);
                 }
-                while (handler2 != handler3);
+                while (currentHandler != snapshotHandler);
             } 
         }
 

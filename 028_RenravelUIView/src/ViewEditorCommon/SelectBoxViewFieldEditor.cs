@@ -28,7 +28,7 @@ namespace Renravel.UI.View.ViewEditorCommon
             // Wraps the combo box so a "(none)" entry can be offered, but only when the field has
             // no default values. This adapter's sorted ItemsSource is the list shown, which
             // replaces the editor's alphabetical ordering.
-            var container2 = new NullItemSelectorAdapter()
+            var nullItemAdapter = new NullItemSelectorAdapter()
             {
                 ShowNullItem = !viewElementDisplayField.DefaultValues.Any(),
                 ItemsSource = viewElementDisplayField.ViewElementDisplayFieldOptions.OrderBy(option => SortByIntegerPadded(option.DisplayName)),
@@ -46,8 +46,8 @@ namespace Renravel.UI.View.ViewEditorCommon
 
             // The adapter, not the bare combo box, is what gets added and returned, so callers see
             // the wrapper.
-            container.Children.Add(container2);
-            return container2;
+            container.Children.Add(nullItemAdapter);
+            return nullItemAdapter;
         }
 
         /// <summary>

@@ -62,7 +62,7 @@ namespace Renravel.UI.View.ViewElementEditor
         [NotNull]
         private IEnumerable<ITypeDefinition> DetermineDataTypes()
         {
-            var temporary = Enumerable.Empty<ITypeDefinition>();
+            var singleTypes = Enumerable.Empty<ITypeDefinition>();
             var listTypes = Enumerable.Empty<ITypeDefinition>();
 
             // Inherited properties offer only types suitable for the base property, wrapped as
@@ -78,26 +78,26 @@ namespace Renravel.UI.View.ViewElementEditor
                 }
                 else
                 {
-                    temporary = CurrentProperty.DetermineSuitableDataTypes(GlobalContext.Current);
+                    singleTypes = CurrentProperty.DetermineSuitableDataTypes(GlobalContext.Current);
                 }
             }
             else
             {
                 // Materialized once so the list types below reuse the same filtered entity and
                 // built-in types.
-                temporary = TypeDefinitionService.Current
+                singleTypes = TypeDefinitionService.Current
                     .RetrieveDeclarableDataTypes(GlobalContext.Current)
                     .Where(type => type.Classification.HasFlag(TypeDefinitionClassification.Entity) || type.IsBuiltIn())
                     .ToList();
 
-                listTypes = temporary.Select(
+                listTypes = singleTypes.Select(
                         listItemTypeDefinition => new ListTypeDefinition(listItemTypeDefinition))
                     .OrderBy(type => type.QualifiedName);
             }
 
             // Single types come first, grouped by classification then name, followed by list types
             // sorted by name; Union drops duplicates.
-            return temporary
+            return singleTypes
                 .OrderBy(type => type.Classification)
                 .ThenBy(type => type.QualifiedName)
                 .Union(listTypes.OrderBy(type => type.QualifiedName));
