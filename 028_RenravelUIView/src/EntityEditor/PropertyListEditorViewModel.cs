@@ -166,7 +166,7 @@ namespace Renravel.UI.View.EntityEditor
 			ownedProperties.AddRange(ModelDefinition.Properties.ManagedProperties.Where(x => !x.IsInherited && !x.IsMerged && Properties.All(oldProperty => !oldProperty.Equals(x))));
 
 			List<EntityDefinitionProperty> overriddenProperties = new List<EntityDefinitionProperty>();
-			overriddenProperties.AddRange(ModelDefinition.Properties.ManagedProperties.Where(o1 => (o1.IsInherited || o1.IsMerged) && Properties.All(oldProperty => !oldProperty.Equals(o1))));
+			overriddenProperties.AddRange(ModelDefinition.Properties.ManagedProperties.Where(x => (x.IsInherited || x.IsMerged) && Properties.All(oldProperty => !oldProperty.Equals(x))));
 
 			// Inherited or merged properties are listed first, then owned ones, each group sorted
 			// by name. For example, an inherited "Id" and owned "Age" and "Name" give Id, Age,

@@ -1715,7 +1715,7 @@ namespace Renravel.UI.View.ProcessEditor
                 if (entity != null)
                 {
                     var behavior = entity.ProcessProperties
-                        .First(behavior1 => IsLocalImplementationOf(childProcess, behavior1));
+                        .First(processProperty => IsLocalImplementationOf(childProcess, processProperty));
                     ProcessNavigationList.Add(behavior.ProcessDefinition);
                 }
             }

@@ -300,7 +300,7 @@ namespace Renravel.UI.View.ProcessExplorer
          {
             // The first incoming connection is taken as the caller; a node with none is always
             // shown.
-            var connection = hierarchicalNode.ConnectionPoints.SelectMany(point => point.Connections).FirstOrDefault(connection1 => connection1.ToConnectionPoint.Connectable == hierarchicalNode);
+            var connection = hierarchicalNode.ConnectionPoints.SelectMany(point => point.Connections).FirstOrDefault(incomingConnection => incomingConnection.ToConnectionPoint.Connectable == hierarchicalNode);
 
             if (connection != null)
             {

@@ -16,7 +16,7 @@ namespace Renravel.UI.View.ViewElementEditor
 		private BitmapImage _hoverIcon;
 		private IOptionsEditorViewModel _optionsEditorViewModel;
 		private DelegateCommand _browseDefaultIconCommand;
-		private DelegateCommand _broswHoverIconCommand;
+		private DelegateCommand _browseHoverIconCommand;
 
 		public DelegateCommand BrowseDefaultIconCommand
 		{
@@ -35,15 +35,15 @@ namespace Renravel.UI.View.ViewElementEditor
 
 		public DelegateCommand BrowseHoverIconCommand
 		{
-			get { return _broswHoverIconCommand; }
+			get { return _browseHoverIconCommand; }
 			private set
 			{
-				if (Equals (_broswHoverIconCommand, value))
+				if (Equals (_browseHoverIconCommand, value))
 				{
 					return;
 				}
 				OnPropertyChanging ("BrowseHoverIconCommand");
-				_broswHoverIconCommand = value;
+				_browseHoverIconCommand = value;
 				OnPropertyChanged ("BrowseHoverIconCommand");
 			}
 		}
