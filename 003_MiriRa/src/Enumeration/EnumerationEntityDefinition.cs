@@ -64,8 +64,8 @@ namespace MiriRa.Enumeration
 				// BasedOn. Otherwise it differs only if it holds an entry it did not merge in. For
 				// example, three merged entries plus one added locally gives true; a null
 				// collection gives false.
-				if (!this.Properties.Any<EntityDefinitionProperty>((System.Func<EntityDefinitionProperty, bool>) (property => property.IsLocalImplementation)) && !(this.Name != this.BasedOn.Name))
-					return this.EnumerationEntries != null && this.EnumerationEntries.Any<EnumerationEntry>((System.Func<EnumerationEntry, bool>) (enumerationEntry => !enumerationEntry.IsMerged));
+				if (!this.Properties.Any<EntityDefinitionProperty>(property => property.IsLocalImplementation) && !(this.Name != this.BasedOn.Name))
+					return this.EnumerationEntries != null && this.EnumerationEntries.Any<EnumerationEntry>(enumerationEntry => !enumerationEntry.IsMerged);
 				return true;
 			}
 		}
@@ -86,7 +86,7 @@ namespace MiriRa.Enumeration
 			{
 				// This takes the first simple property typed as an enumeration indicator and
 				// returns null if none exists.
-				return this.Properties.SimpleProperties.FirstOrDefault<SimpleEntityDefinitionProperty>((System.Func<SimpleEntityDefinitionProperty, bool>) (property => property.DataType is EnumerationIndicatorTypeDefinition));
+				return this.Properties.SimpleProperties.FirstOrDefault<SimpleEntityDefinitionProperty>(property => property.DataType is EnumerationIndicatorTypeDefinition);
 			}
 		}
 
@@ -98,13 +98,13 @@ namespace MiriRa.Enumeration
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public EnumerationEntityDefinition(Identifier identifier, LibraryDco libraryDco)
-			: this((string) null, identifier, libraryDco)
+			: this(null, identifier, libraryDco)
 		{
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public EnumerationEntityDefinition(string name, Identifier identifier, LibraryDco libraryDco)
-			: this(name, identifier, libraryDco, (NamespaceInfo) null)
+			: this(name, identifier, libraryDco, null)
 		{
 		}
 
@@ -121,11 +121,11 @@ namespace MiriRa.Enumeration
 			{
 				Renravel.Common.Utility.Guard.State(this.IsImmutable, () => "Cannot modify an immutable entity: " + this?.ToString());
 				// Going through the setter raises PropertyChanged for the cleared collection.
-				this.EnumerationEntries = (EnumerationEntryCollection) null;
+				this.EnumerationEntries = null;
 			}
 			catch (System.Exception ex)
 			{
-				Renravel.Common.ExceptionLogger.LogException(ex, "clearing enumeration entries on entity [{0}]", (object) this);
+				Renravel.Common.ExceptionLogger.LogException(ex, "clearing enumeration entries on entity [{0}]", this);
 				throw;
 			}
 		}
@@ -140,12 +140,12 @@ namespace MiriRa.Enumeration
 				Renravel.Common.Utility.Guard.EmptyArgument(key, nameof(key));
 				// This writes the field directly, so unlike the setter it raises no
 				// PropertyChanged notification.
-				this.m_enumerationEntries = new EnumerationEntryCollection((IEntityDefinition) this, key);
+				this.m_enumerationEntries = new EnumerationEntryCollection(this, key);
 				return this.m_enumerationEntries;
 			}
 			catch (System.Exception ex)
 			{
-				Renravel.Common.ExceptionLogger.LogException(ex, "creating enumeration entry collection for property [{0}] on entity [{1}]", (object) key, (object) this);
+				Renravel.Common.ExceptionLogger.LogException(ex, "creating enumeration entry collection for property [{0}] on entity [{1}]", key, this);
 				throw;
 			}
 		}
@@ -166,7 +166,7 @@ namespace MiriRa.Enumeration
 			}
 			catch (System.Exception ex)
 			{
-				Renravel.Common.ExceptionLogger.LogException(ex, "updating entity [{0}] from entity [{1}]", (object) this, (object) sourceModelDefinition);
+				Renravel.Common.ExceptionLogger.LogException(ex, "updating entity [{0}] from entity [{1}]", this, sourceModelDefinition);
 				throw;
 			}
 		}
@@ -180,12 +180,12 @@ namespace MiriRa.Enumeration
 			{
 				// A fresh collection reuses the source key and is owned by this definition, so the
 				// source collection is never shared.
-				this.EnumerationEntries = new EnumerationEntryCollection((IEntityDefinition) this, sourceEntityDefinition.EnumerationEntries.Key);
+				this.EnumerationEntries = new EnumerationEntryCollection(this, sourceEntityDefinition.EnumerationEntries.Key);
 				foreach (EnumerationEntry enumerationEntry in sourceEntityDefinition.EnumerationEntries)
-					this.EnumerationEntries.Add(enumerationEntry.CopyTo((IEntityDefinition) this));
+					this.EnumerationEntries.Add(enumerationEntry.CopyTo(this));
 			}
 			else
-				this.EnumerationEntries = (EnumerationEntryCollection) null;
+				this.EnumerationEntries = null;
 		}
 	}
 }

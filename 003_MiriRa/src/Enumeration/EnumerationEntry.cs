@@ -70,7 +70,7 @@ namespace MiriRa.Enumeration
 			set
 			{
 				EnumerationEntry variable = this;
-				if (Equals((object) this.m_owner, (object) value))
+				if (Equals(this.m_owner, value))
 					return;
 				Renravel.Common.Utility.Guard.State(this.IsImmutable, "Cannot modify an immutable entity entry.");
 				this.m_owner = value;
@@ -89,7 +89,7 @@ namespace MiriRa.Enumeration
 			set
 			{
 				EnumerationEntry variable = this;
-				if (Equals((object) this.m_dataValues, (object) value))
+				if (Equals(this.m_dataValues, value))
 					return;
 				Renravel.Common.Utility.Guard.State(this.IsImmutable, "Cannot modify an immutable enumeration entry.");
 				// The values of a merged entry are fixed; only entries created locally can have
@@ -111,7 +111,7 @@ namespace MiriRa.Enumeration
 			set
 			{
 				EnumerationEntry variable = this;
-				if (Equals((object) this.m_mergedFrom, (object) value))
+				if (Equals(this.m_mergedFrom, value))
 					return;
 				Renravel.Common.Utility.Guard.State(this.IsImmutable, "Cannot modify an immutable entity entry.");
 				this.m_mergedFrom = value;
@@ -139,7 +139,7 @@ namespace MiriRa.Enumeration
 			Renravel.Common.Utility.Guard.NullArgument<IEntityDefinition>(owner);
 			// Every new entry gets a fresh GUID identifier; CopyTo overwrites it afterwards to
 			// keep the original's identity.
-			this.Id = (Identifier) new GuidIdentifier(System.Guid.NewGuid());
+			this.Id = new GuidIdentifier(System.Guid.NewGuid());
 			this.Owner = owner;
 			this.DataValues = dataValues;
 		}
@@ -166,7 +166,7 @@ namespace MiriRa.Enumeration
 			}
 			catch (System.Exception ex)
 			{
-				Renravel.Common.ExceptionLogger.LogException(ex, "copying enumeration into entity [{0}]", (object) newOwner);
+				Renravel.Common.ExceptionLogger.LogException(ex, "copying enumeration into entity [{0}]", newOwner);
 				throw;
 			}
 		}

@@ -457,7 +457,7 @@ namespace MiriRa.Enumeration
                 // EnumerationEntries still returns the old collection at this point. It is
                 // non-null here, because any non-merged entries in the snapshot came from it.
                 // Without local entries the result is null instead of an empty collection.
-                _enumerationEntries = mergedEnumerationEntries.Any(entry => !entry.IsMerged) ? new EnumerationEntryCollection(this, EnumerationEntries.Key) : (EnumerationEntryCollection) null;
+                _enumerationEntries = mergedEnumerationEntries.Any(entry => !entry.IsMerged) ? new EnumerationEntryCollection(this, EnumerationEntries.Key) : null;
             }
 
             if (_enumerationEntries != null)
