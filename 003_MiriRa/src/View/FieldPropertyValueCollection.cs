@@ -40,7 +40,7 @@ namespace MiriRa.View
         do
         {
           comparand = eventHandler;
-          NotifyCollectionChangedEventHandler value1 = (NotifyCollectionChangedEventHandler) Delegate.Combine((Delegate) comparand, (Delegate) value);
+          NotifyCollectionChangedEventHandler value1 = (NotifyCollectionChangedEventHandler) Delegate.Combine(comparand, value);
           eventHandler = System.Threading.Interlocked.CompareExchange<NotifyCollectionChangedEventHandler>(ref this.CollectionChangedEvent, value1, comparand);
         }
         while (eventHandler != comparand);
@@ -52,7 +52,7 @@ namespace MiriRa.View
         do
         {
           comparand = eventHandler;
-          NotifyCollectionChangedEventHandler value1 = (NotifyCollectionChangedEventHandler) Delegate.Remove((Delegate) comparand, (Delegate) value);
+          NotifyCollectionChangedEventHandler value1 = (NotifyCollectionChangedEventHandler) Delegate.Remove(comparand, value);
           eventHandler = System.Threading.Interlocked.CompareExchange<NotifyCollectionChangedEventHandler>(ref this.CollectionChangedEvent, value1, comparand);
         }
         while (eventHandler != comparand);

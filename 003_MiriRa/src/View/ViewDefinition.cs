@@ -97,7 +97,7 @@ namespace MiriRa.View
 
             // For example, a node in the "Content" region whose own qualified name is "Grid1"
             // gives "Content.Grid1".
-            return currentRegion != null ? $"{currentRegion.RegionName}.{node.GetQualifiedName()}" : (string)null;
+            return currentRegion != null ? $"{currentRegion.RegionName}.{node.GetQualifiedName()}" : null;
          }
          catch (Exception e)
          {

@@ -21,7 +21,7 @@ namespace MiriRa.View
             // DisplayFieldValues; the exception is logged and rethrown unchanged.
             try
             {
-                return node.DisplayFieldDetails.ToDictionary<ViewElementDisplayField, ViewElementDisplayField, FieldPropertyValueCollection>((Func<ViewElementDisplayField, ViewElementDisplayField>)(displayField => displayField), (Func<ViewElementDisplayField, FieldPropertyValueCollection>)(displayField => node.DisplayFieldValues[displayField.FieldName]));
+                return node.DisplayFieldDetails.ToDictionary<ViewElementDisplayField, ViewElementDisplayField, FieldPropertyValueCollection>(displayField => displayField, displayField => node.DisplayFieldValues[displayField.FieldName]);
             }
             catch (Exception ex)
             {
@@ -38,7 +38,7 @@ namespace MiriRa.View
             {
                 // Keyed by field name, so two display fields sharing a name make ToDictionary
                 // throw rather than keep either value.
-                return node.DisplayFieldDetails.ToDictionary<ViewElementDisplayField, string, FieldPropertyValueCollection>((Func<ViewElementDisplayField, string>)(displayField => displayField.FieldName), (Func<ViewElementDisplayField, FieldPropertyValueCollection>)(displayField => node.DisplayFieldValues[displayField.FieldName]));
+                return node.DisplayFieldDetails.ToDictionary<ViewElementDisplayField, string, FieldPropertyValueCollection>(displayField => displayField.FieldName, displayField => node.DisplayFieldValues[displayField.FieldName]);
             }
             catch (Exception ex)
             {
@@ -54,36 +54,33 @@ namespace MiriRa.View
         {
             try
             {
-                ITypeDefinition typeDefinition = (ITypeDefinition)null;
+                ITypeDefinition typeDefinition = null;
                 IViewElementDefinition viewElement = diagramNode.ViewElement;
                 // A type taken from a related entity comes from the first DataSource editor
                 // field's EntityId value; if any of these is absent the result stays null.
                 if (viewElement.ParameterDataTypeFromRelatedEntity)
                 {
-                    FieldPropertyValueCollection propertyValueCollection = diagramNode.DisplayFieldValues.FirstOrDefault<FieldPropertyValueCollection>((Func<FieldPropertyValueCollection, bool>)(entry => entry.DisplayFieldDetail != null && entry.DisplayFieldDetail.EditorType == "DataSource"));
+                    FieldPropertyValueCollection propertyValueCollection = diagramNode.DisplayFieldValues.FirstOrDefault<FieldPropertyValueCollection>(entry => entry.DisplayFieldDetail != null && entry.DisplayFieldDetail.EditorType == "DataSource");
                     if (propertyValueCollection != null)
                     {
                         // FirstOrDefault on key-value pairs returns a default pair with a null
                         // Value when no EntityId key exists, which the next check catches.
-                        KeyValuePair<string, object> keyValuePair = propertyValueCollection.FirstOrDefault<KeyValuePair<string, object>>((Func<KeyValuePair<string, object>, bool>)(entry => entry.Key == "EntityId"));
+                        KeyValuePair<string, object> keyValuePair = propertyValueCollection.FirstOrDefault<KeyValuePair<string, object>>(entry => entry.Key == "EntityId");
                         if (keyValuePair.Value != null)
                             typeDefinition = TypeDefinitionService.Current.FindById(((IIdentifierProvider)keyValuePair.Value).Id);
                     }
                 }
                 else
-                    typeDefinition = !isOptional || !viewElement.BehaviorParameterDataType.SupportsNullableWrapper ? viewElement.BehaviorParameterDataType : (ITypeDefinition)new NullableTypeDefinition((INullableTypeWrappable)viewElement.BehaviorParameterDataType);
+                    typeDefinition = !isOptional || !viewElement.BehaviorParameterDataType.SupportsNullableWrapper ? viewElement.BehaviorParameterDataType : new NullableTypeDefinition((INullableTypeWrappable)viewElement.BehaviorParameterDataType);
                 // List wrapping goes outside any nullable wrapping, so an optional list parameter
                 // becomes a list of a nullable type; a null type stays null.
                 if (typeDefinition != null && viewElement.IsListTypeBehaviorParameter)
-                    typeDefinition = (ITypeDefinition)new ListTypeDefinition(typeDefinition);
+                    typeDefinition = new ListTypeDefinition(typeDefinition);
                 return typeDefinition;
             }
             catch (Exception ex)
             {
-                ExceptionLogger.LogException(ex, "determining parameter data type for node [{0}]", new object[1]
-                {
-          (object) diagramNode
-                });
+                ExceptionLogger.LogException(ex, "determining parameter data type for node [{0}]", diagramNode);
                 throw;
             }
         }

@@ -16,7 +16,7 @@ namespace MiriRa.View
         private IViewElementPackDefinition elementPackDefinition;
         private string name;
         private Identifier viewElementPackId;
-        public IViewElementDefinition ViewElement => (IViewElementDefinition)ViewElementDefinitionService.Current.ElementPackViewElementDefinition;
+        public IViewElementDefinition ViewElement => ViewElementDefinitionService.Current.ElementPackViewElementDefinition;
 
         public override string DefaultNodeText => this.Name;
 
@@ -47,7 +47,7 @@ namespace MiriRa.View
         {
             get
             {
-                return this.ElementPackDefinition == null ? (IComplexTypeDefinition)null : (IComplexTypeDefinition)TypeDefinitionService.Current.FindById(this.elementPackDefinition.Id);
+                return this.ElementPackDefinition == null ? null : (IComplexTypeDefinition)TypeDefinitionService.Current.FindById(this.elementPackDefinition.Id);
             }
         }
 
@@ -60,21 +60,21 @@ namespace MiriRa.View
             {
                 // The definition is looked up on first read when only the identifier is known;
                 // going through the setter raises the change notifications.
-                if (this.elementPackDefinition == null && this.viewElementPackId != (Identifier)null)
+                if (this.elementPackDefinition == null && this.viewElementPackId != null)
                     this.ElementPackDefinition = ViewElementPackDefinitionService.Current.FindById(this.viewElementPackId);
                 return this.elementPackDefinition;
             }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
-                if (object.Equals((object)this.elementPackDefinition, (object)value))
+                if (object.Equals(this.elementPackDefinition, value))
                     return;
                 this.elementPackDefinition = value;
                 this.RaisePropertyChanged("CorrespondingTypeDefinition");
                 this.RaisePropertyChanged("ElementPackDefinition");
                 // The identifier follows the definition, so setting null clears it and stops later
                 // lookups.
-                this.viewElementPackId = this.elementPackDefinition != null ? this.elementPackDefinition.Id : (Identifier)null;
+                this.viewElementPackId = this.elementPackDefinition != null ? this.elementPackDefinition.Id : null;
                 this.RaisePropertyChanged(nameof(Name));
                 this.RaisePropertyChanged("BehaviorAccessElementName");
             }
@@ -123,14 +123,14 @@ namespace MiriRa.View
             int num = 0;
             // Other element pack nodes whose names start with ElementPack decide the next number;
             // this node is excluded so its own name cannot count.
-            if (this.DiagramModel.Nodes.OfType<ViewElementPackDiagramNode>().Where<ViewElementPackDiagramNode>((Func<ViewElementPackDiagramNode, bool>)(o => (object)o != (object)this)).Any<ViewElementPackDiagramNode>((Func<ViewElementPackDiagramNode, bool>)(node => node.Name.StartsWith("ElementPack"))))
-                num = ((IEnumerable<string>)this.DiagramModel.Nodes.OfType<ViewElementPackDiagramNode>().Where<ViewElementPackDiagramNode>((Func<ViewElementPackDiagramNode, bool>)(o => (object)o != (object)this)).Where<ViewElementPackDiagramNode>((Func<ViewElementPackDiagramNode, bool>)(node => node.Name.StartsWith("ElementPack"))).Select<ViewElementPackDiagramNode, string>((Func<ViewElementPackDiagramNode, string>)(node => node.Name.RemoveAll("ElementPack")))).Max<string>((Func<string, int>)(nodeNameIndex =>
+            if (this.DiagramModel.Nodes.OfType<ViewElementPackDiagramNode>().Where<ViewElementPackDiagramNode>(o => o != this).Any<ViewElementPackDiagramNode>(node => node.Name.StartsWith("ElementPack")))
+                num = this.DiagramModel.Nodes.OfType<ViewElementPackDiagramNode>().Where<ViewElementPackDiagramNode>(o => o != this).Where<ViewElementPackDiagramNode>(node => node.Name.StartsWith("ElementPack")).Select<ViewElementPackDiagramNode, string>(node => node.Name.RemoveAll("ElementPack")).Max<string>(nodeNameIndex =>
               {
                   int result;
                   // Suffixes that are not whole numbers count as 0, so with ElementPack2 and
                   // ElementPackX the new name is ElementPack3.
                   return int.TryParse(nodeNameIndex, out result) ? result : 0;
-              }));
+              });
             // With no matching nodes num stays 0, giving ElementPack1.
             this.Name = "ElementPack" + (num + 1).ToString();
         }
