@@ -751,7 +751,7 @@ namespace MiriRa.Change
             // Both sides are compared as strings, so an Identifier and a plain string ToValue with
             // the same text match.
             Func<AttributeChange, bool> isRenamedToProperty =
-                attributeChange => Convert.ToString(attributeChange.ToValue) == Convert.ToString((object)dataValue.PropertyId);
+                attributeChange => Convert.ToString(attributeChange.ToValue) == Convert.ToString(dataValue.PropertyId);
 
             var propertyChange = changes.PropertyChanges.FirstOrDefault(
                 change => change.ChangeType == ChangeType.Update && change.AttributeChanges.Any(isRenamedToProperty));
@@ -833,9 +833,9 @@ namespace MiriRa.Change
                 // update. If an earlier pass left "to" values on the change, those become the new
                 // "from" side, so the change runs from the last recorded state to the current one.
                 // Otherwise the "from" side is taken from the saved entry.
-                if (dataValueChange.FromDataTypeId == (Identifier)null && dataEntryChange.ChangeType == ChangeType.Update)
+                if (dataValueChange.FromDataTypeId == null && dataEntryChange.ChangeType == ChangeType.Update)
                 {
-                    if (dataValueChange.ToDataTypeId != (Identifier)null)
+                    if (dataValueChange.ToDataTypeId != null)
                     {
                         dataValueChange.FromValue = dataValueChange.ToValue;
                         dataValueChange.FromCurrencyId = dataValueChange.ToCurrencyId;
@@ -886,9 +886,9 @@ namespace MiriRa.Change
 
                 // This uses the same carry-over rule as for updates. An existing "to" side becomes
                 // the "from" side. Otherwise the removed value itself supplies the "from" side.
-                if (dataValueChange.FromDataTypeId == (Identifier)null)
+                if (dataValueChange.FromDataTypeId == null)
                 {
-                    if (dataValueChange.ToDataTypeId != (Identifier)null)
+                    if (dataValueChange.ToDataTypeId != null)
                     {
                         dataValueChange.FromValue = dataValueChange.ToValue;
                         dataValueChange.FromCurrencyId = dataValueChange.ToCurrencyId;

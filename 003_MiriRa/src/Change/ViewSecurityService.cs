@@ -1501,7 +1501,7 @@ namespace MiriRa.Change
 			var views = ViewDefinitionService.Current.RetrieveDefinitions(ProjectDefinition.Current.Context).Where(view => view.ViewDefinitionProperties.IsSecurityDisabled == false).Select(view => (IViewDefinition)view.Clone()).ToList();
 
 			// add view placeholder
-			views.Add(new ViewDefinition("(All)", SystemIdentifiers.ViewAuthorizationAllViewPlaceholderId, new EntityDefinition((string)null, SystemIdentifiers.ViewAuthorizationAllViewPlaceholderId, ProjectDefinition.Current.ImplementationLibrary.LibraryDco, (NamespaceInfo)null), ProjectDefinition.Current.ImplementationLibrary.LibraryDco, null));
+			views.Add(new ViewDefinition("(All)", SystemIdentifiers.ViewAuthorizationAllViewPlaceholderId, new EntityDefinition(null, SystemIdentifiers.ViewAuthorizationAllViewPlaceholderId, ProjectDefinition.Current.ImplementationLibrary.LibraryDco, null), ProjectDefinition.Current.ImplementationLibrary.LibraryDco, null));
 
 			return views;
 		}
