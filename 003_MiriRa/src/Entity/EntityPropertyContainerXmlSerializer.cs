@@ -44,7 +44,7 @@ namespace MiriRa.Entity
 						"Property", 
 						new object[]
 						{
-							new XAttribute("Type", ((object)entityDefinitionProperty).GetType().Name),
+							new XAttribute("Type", entityDefinitionProperty.GetType().Name),
 							new XAttribute("PropertyName", entityDefinitionProperty.Name)
 						});
 					bool flag2 = entityDefinitionProperty.Id != null;

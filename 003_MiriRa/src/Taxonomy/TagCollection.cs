@@ -264,7 +264,7 @@ namespace MiriRa.Taxonomy
 
                 this._tags.RemoveAt(index);
                 // The event's changed item is the boxed index, not the removed tag.
-                this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, (object)index));
+                this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, index));
             }
             catch (Exception ex)
             {

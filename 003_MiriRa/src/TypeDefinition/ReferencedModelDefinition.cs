@@ -28,7 +28,7 @@ namespace MiriRa.TypeDefinition {
                 if (this.ModelDefinition != null) {
                     // The cast assumes every model also implements INamespaceProvider; a model
                     // that does not will throw here.
-                    return Convert.ToString((object)((INamespaceProvider)this.ModelDefinition).Namespace);
+                    return Convert.ToString(((INamespaceProvider)this.ModelDefinition).Namespace);
                 }
                 return string.Empty;
             }
