@@ -160,7 +160,7 @@ namespace MiriRa.Entity
 		}
 
 		/// <summary>
-		/// ALDENOR-3036: Allows us to substitute missing entities with a light-weight model during system-wide library deserialization. Most other model deserialization methods,
+		/// Allows us to substitute missing entities with a light-weight model during system-wide library deserialization. Most other model deserialization methods,
 		/// such as library-based, or group container-based, deserialization methods assume that missing dependencies were saved in their developed state.
 		/// </summary>
 		protected override bool IsMissingModel ( Identifier modelId )
@@ -246,7 +246,7 @@ namespace MiriRa.Entity
 		}
 
 		/// <summary>
-		/// ALDENOR-3036: This method is used to create a missing entity context for the library-independent deserialization method.
+		/// This method is used to create a missing entity context for the library-independent deserialization method.
 		/// In this context, we only pass the ID and the library DCO--we don't have access to data adapters or other library data.
 		/// Others might be able to use this constructor in other contexts as well.
 		/// </summary>
@@ -457,7 +457,7 @@ namespace MiriRa.Entity
 				var allProperties = returnValue.Properties.SimpleProperties.Union<EntityDefinitionProperty> ( returnValue.Properties.ChildEntityProperties );
 				var returnEntry = new DataEntry ( DataEntryType.DataEntry, id, allProperties.Select ( p => p.Id ), returnValue );
 
-				// Only in Localization Context [ALDENOR-3265]
+				// Only in Localization Context
 				var originatingViewIdValue = serializedDataEntry.OptionalAttribute ( "OriginatingViewId" );
 				// OptionalAttribute returns null when absent, so only present attributes are
 				// parsed.
@@ -645,7 +645,7 @@ namespace MiriRa.Entity
 			try
 			{
 				var entityElement = new XElement("EntityDefinition");
-				// Extension / Namespace serialization [ALDENOR-2146 / ALDENOR-2147]
+				// Extension / Namespace serialization
 				var mergedEntity = entity as IExtendedEntityDefinition;
 				// An extended entity whose MergedFrom is null is written as a local entity under
 				// its own Name.
@@ -705,10 +705,10 @@ namespace MiriRa.Entity
 			{
 				var dataEntryElement = new XElement ( "DataEntry", new XAttribute ( "DataEntryId", dataEntry.Id ) );
 
-				if (dataEntry.OriginatingViewId != null)		// Only in Localization Context [ALDENOR-3265]
+				if (dataEntry.OriginatingViewId != null)		// Only in Localization Context
 					dataEntryElement.Add ( new XAttribute ( "OriginatingViewId", dataEntry.OriginatingViewId ) );
 
-				if (dataEntry.OriginatingElementPackId != null)	// Only in Localization Context [ALDENOR-3265]
+				if (dataEntry.OriginatingElementPackId != null)	// Only in Localization Context
 					dataEntryElement.Add ( new XAttribute ( "OriginatingElementPackId", dataEntry.OriginatingElementPackId ) );
 
 				foreach (var property in allProperties)
