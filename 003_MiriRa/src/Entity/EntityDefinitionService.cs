@@ -2585,9 +2585,7 @@ namespace MiriRa.Entity
                 versionControlStatusCollection.Add(eventDefinition.RedoProcessDefinition);
             }
 
-            var versionControlStatuses = ProjectLocationService.Current.GetVersionControlStatuses(projectDefinition, versionControlStatusCollection);
-
-            return versionControlStatuses;
+            return ProjectLocationService.Current.GetVersionControlStatuses(projectDefinition, versionControlStatusCollection);
         }
 
         /// <summary>

@@ -35,8 +35,7 @@ namespace MiriRa.Entity
 			{
 				// Properties without a name are skipped entirely, since PropertyName is required
 				// when reading back.
-				bool flag = entityDefinitionProperty.Name != null;
-				if (flag)
+				if (entityDefinitionProperty.Name != null)
 				{
 					// The Type attribute holds the runtime class name, which deserialization
 					// compares against typeof(...).Name to choose the property kind.
@@ -47,26 +46,21 @@ namespace MiriRa.Entity
 							new XAttribute("Type", entityDefinitionProperty.GetType().Name),
 							new XAttribute("PropertyName", entityDefinitionProperty.Name)
 						});
-					bool flag2 = entityDefinitionProperty.Id != null;
-					if (flag2)
+					if (entityDefinitionProperty.Id != null)
 					{
-						XAttribute item = new XAttribute("PropertyId", entityDefinitionProperty.Id);
-						entityDefinitionPropertyVisitorImplementation.SerializedProperty.Add(item);
+						entityDefinitionPropertyVisitorImplementation.SerializedProperty.Add(new XAttribute("PropertyId", entityDefinitionProperty.Id));
 					}
 					SimpleEntityDefinitionProperty simpleEntityDefinitionProperty = entityDefinitionProperty as SimpleEntityDefinitionProperty;
-					bool flag3 = simpleEntityDefinitionProperty != null;
-					if (flag3)
+					if (simpleEntityDefinitionProperty != null)
 					{
 						entityDefinitionPropertyVisitorImplementation.SerializedProperty.Add(new XAttribute("IsOptional", simpleEntityDefinitionProperty.IsOptional));
 					}
 					// IsOverride follows the effective mapping, but the Mapping and
 					// ReplacementMapping elements are written only when their own mapping is set.
-					bool flag4 = entityDefinitionProperty.EffectiveMapping != OverrideMapping.Empty;
-					if (flag4)
+					if (entityDefinitionProperty.EffectiveMapping != OverrideMapping.Empty)
 					{
 						entityDefinitionPropertyVisitorImplementation.SerializedProperty.Add(new XAttribute("IsOverride", true));
-						bool flag5 = entityDefinitionProperty.OverrideMapping != OverrideMapping.Empty;
-						if (flag5)
+						if (entityDefinitionProperty.OverrideMapping != OverrideMapping.Empty)
 						{
 							entityDefinitionPropertyVisitorImplementation.SerializedProperty.Add(new XElement("Mapping", new object[]
 							{
@@ -74,8 +68,7 @@ namespace MiriRa.Entity
 								new XAttribute("To", entityDefinitionProperty.OverrideMapping.ToId)
 							}));
 						}
-						bool flag6 = entityDefinitionProperty.ReplacementMapping != OverrideMapping.Empty;
-						if (flag6)
+						if (entityDefinitionProperty.ReplacementMapping != OverrideMapping.Empty)
 						{
 							entityDefinitionPropertyVisitorImplementation.SerializedProperty.Add(new XElement("ReplacementMapping", new object[]
 							{
@@ -98,8 +91,7 @@ namespace MiriRa.Entity
 			// Reading stops at the first property that cannot be resolved yet; successful stays
 			// false so the caller can retry once the dependency is processed.
 			successful = true;
-			IEnumerable<XElement> enumerable = serializedEntity.Elements("Property");
-			foreach (XElement current in enumerable)
+			foreach (XElement current in serializedEntity.Elements("Property"))
 			{
 				string text = current.RequiredAttribute("Type");
 				string text2 = current.RequiredAttribute("PropertyName");
@@ -108,22 +100,19 @@ namespace MiriRa.Entity
 				// failure.
 				Identifier identifier = current.OptionalAttribute("PropertyId").IsNotEmpty() ? Identifier.Parse(current.OptionalAttribute("PropertyId")) : null;
 				OverrideMapping empty = OverrideMapping.Empty;
-				bool flag = isOverride;
-				if (flag)
+				if (isOverride)
 				{
 					// When both elements are present, Mapping wins and ReplacementMapping is
 					// ignored.
 					XElement xElement = current.Element("Mapping");
-					bool flag2 = xElement != null;
-					if (flag2)
+					if (xElement != null)
 					{
 						empty = new OverrideMapping(Identifier.Parse(xElement.RequiredAttribute("From")), Identifier.Parse(xElement.RequiredAttribute("To")));
 					}
 					else
 					{
 						xElement = current.Element("ReplacementMapping");
-						bool flag3 = xElement != null;
-						if (flag3)
+						if (xElement != null)
 						{
 							empty = new OverrideMapping(Identifier.Parse(xElement.RequiredAttribute("From")), Identifier.Parse(xElement.RequiredAttribute("To")));
 						}
@@ -131,8 +120,7 @@ namespace MiriRa.Entity
 				}
 				// Types that match none of the known names, including process properties, are
 				// skipped and keep successful unchanged.
-				bool flag4 = text == typeof(SimpleEntityDefinitionProperty).Name;
-				if (flag4)
+				if (text == typeof(SimpleEntityDefinitionProperty).Name)
 				{
 					Identifier value = Identifier.Parse(current.RequiredAttribute("DataType"));
 					// IsOptional is required for simple properties, while for data-transfer
@@ -140,15 +128,13 @@ namespace MiriRa.Entity
 					bool isOptional = current.RequiredAttribute<bool>("IsOptional");
 					successful = this.DeserializeSimpleProperty(currentEntityDefinition, text2, identifier, value, isOptional, isOverride, empty);
 				}
-				bool flag15 = text == typeof(ChildEntityDefinitionProperty).Name;
-				if (flag15)
+				if (text == typeof(ChildEntityDefinitionProperty).Name)
 				{
 					string id = current.RequiredAttribute("EntityDefinition");
 					bool isList = current.OptionalAttribute<bool>("IsList");
 					successful = this.AddChildEntityProperty(currentEntityDefinition, text2, identifier, Identifier.Parse(id), isList, isOverride, empty);
 				}
-				bool flag16 = text == typeof(DataTransferEntityDefinitionProperty).Name;
-				if (flag16)
+				if (text == typeof(DataTransferEntityDefinitionProperty).Name)
 				{
 					Identifier value2 = Identifier.Parse(current.RequiredAttribute("DataType"));
 					bool isOptional2 = current.OptionalAttribute<bool>("IsOptional", false);
@@ -158,8 +144,7 @@ namespace MiriRa.Entity
 					bool isPinned = current.OptionalAttribute<bool>("IsPinned", false);
 					successful = this.DeserializeDataTransferProperty(currentEntityDefinition, text2, identifier, value2, isOptional2, contractName, contractType, isOverride, empty, number, isPinned);
 				}
-				bool flag27 = !successful;
-				if (flag27)
+				if (!successful)
 				{
 					break;
 				}
@@ -398,23 +383,19 @@ namespace MiriRa.Entity
 					this.SerializedProperty.Add(new XAttribute("IsOptional", property.IsOptional));
 					// Optional attributes are written only when they differ from the defaults used
 					// when reading: empty names, zero number, not pinned.
-					bool isNotEmpty = property.ContractName.IsNotEmpty();
-					if (isNotEmpty)
+					if (property.ContractName.IsNotEmpty())
 					{
 						this.SerializedProperty.Add(new XAttribute("ContractName", property.ContractName));
 					}
-					bool isNotEmpty2 = property.ContractType.IsNotEmpty();
-					if (isNotEmpty2)
+					if (property.ContractType.IsNotEmpty())
 					{
 						this.SerializedProperty.Add(new XAttribute("ContractType", property.ContractType));
 					}
-					bool flag = property.Number != 0;
-					if (flag)
+					if (property.Number != 0)
 					{
 						this.SerializedProperty.Add(new XAttribute("Number", property.Number));
 					}
-					bool isPinned = property.IsPinned;
-					if (isPinned)
+					if (property.IsPinned)
 					{
 						this.SerializedProperty.Add(new XAttribute("IsPinned", property.IsPinned));
 					}

@@ -199,8 +199,7 @@ namespace MiriRa.Entity
                 {
                     nameSpaceExtension = Namespace.NamespaceExtension + "." + Name;
                 }
-                var namespaceInfo = new NamespaceInfo(nameSpaceExtension, LibraryDefinition, ModelType);
-                return namespaceInfo;
+                return new NamespaceInfo(nameSpaceExtension, LibraryDefinition, ModelType);
             }
         }
 
