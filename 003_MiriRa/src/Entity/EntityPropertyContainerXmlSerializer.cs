@@ -91,58 +91,58 @@ namespace MiriRa.Entity
 			// Reading stops at the first property that cannot be resolved yet; successful stays
 			// false so the caller can retry once the dependency is processed.
 			successful = true;
-			foreach (XElement current in serializedEntity.Elements("Property"))
+			foreach (XElement propertyElement in serializedEntity.Elements("Property"))
 			{
-				string text = current.RequiredAttribute("Type");
-				string text2 = current.RequiredAttribute("PropertyName");
-				bool isOverride = current.OptionalAttribute<bool>("IsOverride", false);
+				string typeName = propertyElement.RequiredAttribute("Type");
+				string propertyName = propertyElement.RequiredAttribute("PropertyName");
+				bool isOverride = propertyElement.OptionalAttribute<bool>("IsOverride", false);
 				// A missing or empty PropertyId gives a null identifier instead of a parse
 				// failure.
-				Identifier identifier = current.OptionalAttribute("PropertyId").IsNotEmpty() ? Identifier.Parse(current.OptionalAttribute("PropertyId")) : null;
-				OverrideMapping empty = OverrideMapping.Empty;
+				Identifier propertyId = propertyElement.OptionalAttribute("PropertyId").IsNotEmpty() ? Identifier.Parse(propertyElement.OptionalAttribute("PropertyId")) : null;
+				OverrideMapping overrideMapping = OverrideMapping.Empty;
 				if (isOverride)
 				{
 					// When both elements are present, Mapping wins and ReplacementMapping is
 					// ignored.
-					XElement xElement = current.Element("Mapping");
-					if (xElement != null)
+					XElement mappingElement = propertyElement.Element("Mapping");
+					if (mappingElement != null)
 					{
-						empty = new OverrideMapping(Identifier.Parse(xElement.RequiredAttribute("From")), Identifier.Parse(xElement.RequiredAttribute("To")));
+						overrideMapping = new OverrideMapping(Identifier.Parse(mappingElement.RequiredAttribute("From")), Identifier.Parse(mappingElement.RequiredAttribute("To")));
 					}
 					else
 					{
-						xElement = current.Element("ReplacementMapping");
-						if (xElement != null)
+						mappingElement = propertyElement.Element("ReplacementMapping");
+						if (mappingElement != null)
 						{
-							empty = new OverrideMapping(Identifier.Parse(xElement.RequiredAttribute("From")), Identifier.Parse(xElement.RequiredAttribute("To")));
+							overrideMapping = new OverrideMapping(Identifier.Parse(mappingElement.RequiredAttribute("From")), Identifier.Parse(mappingElement.RequiredAttribute("To")));
 						}
 					}
 				}
 				// Types that match none of the known names, including process properties, are
 				// skipped and keep successful unchanged.
-				if (text == typeof(SimpleEntityDefinitionProperty).Name)
+				if (typeName == typeof(SimpleEntityDefinitionProperty).Name)
 				{
-					Identifier value = Identifier.Parse(current.RequiredAttribute("DataType"));
+					Identifier dataTypeId = Identifier.Parse(propertyElement.RequiredAttribute("DataType"));
 					// IsOptional is required for simple properties, while for data-transfer
 					// properties it falls back to false.
-					bool isOptional = current.RequiredAttribute<bool>("IsOptional");
-					successful = this.DeserializeSimpleProperty(currentEntityDefinition, text2, identifier, value, isOptional, isOverride, empty);
+					bool isOptional = propertyElement.RequiredAttribute<bool>("IsOptional");
+					successful = this.DeserializeSimpleProperty(currentEntityDefinition, propertyName, propertyId, dataTypeId, isOptional, isOverride, overrideMapping);
 				}
-				if (text == typeof(ChildEntityDefinitionProperty).Name)
+				if (typeName == typeof(ChildEntityDefinitionProperty).Name)
 				{
-					string id = current.RequiredAttribute("EntityDefinition");
-					bool isList = current.OptionalAttribute<bool>("IsList");
-					successful = this.AddChildEntityProperty(currentEntityDefinition, text2, identifier, Identifier.Parse(id), isList, isOverride, empty);
+					string id = propertyElement.RequiredAttribute("EntityDefinition");
+					bool isList = propertyElement.OptionalAttribute<bool>("IsList");
+					successful = this.AddChildEntityProperty(currentEntityDefinition, propertyName, propertyId, Identifier.Parse(id), isList, isOverride, overrideMapping);
 				}
-				if (text == typeof(DataTransferEntityDefinitionProperty).Name)
+				if (typeName == typeof(DataTransferEntityDefinitionProperty).Name)
 				{
-					Identifier value2 = Identifier.Parse(current.RequiredAttribute("DataType"));
-					bool isOptional2 = current.OptionalAttribute<bool>("IsOptional", false);
-					string contractName = current.OptionalAttribute("ContractName");
-					string contractType = current.OptionalAttribute("ContractType");
-					int number = current.OptionalAttribute<int>("Number", 0);
-					bool isPinned = current.OptionalAttribute<bool>("IsPinned", false);
-					successful = this.DeserializeDataTransferProperty(currentEntityDefinition, text2, identifier, value2, isOptional2, contractName, contractType, isOverride, empty, number, isPinned);
+					Identifier dataTypeId = Identifier.Parse(propertyElement.RequiredAttribute("DataType"));
+					bool isOptional = propertyElement.OptionalAttribute<bool>("IsOptional", false);
+					string contractName = propertyElement.OptionalAttribute("ContractName");
+					string contractType = propertyElement.OptionalAttribute("ContractType");
+					int number = propertyElement.OptionalAttribute<int>("Number", 0);
+					bool isPinned = propertyElement.OptionalAttribute<bool>("IsPinned", false);
+					successful = this.DeserializeDataTransferProperty(currentEntityDefinition, propertyName, propertyId, dataTypeId, isOptional, contractName, contractType, isOverride, overrideMapping, number, isPinned);
 				}
 				if (!successful)
 				{
