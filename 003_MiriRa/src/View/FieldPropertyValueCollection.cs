@@ -40,8 +40,8 @@ namespace MiriRa.View
         do
         {
           comparand = eventHandler;
-          NotifyCollectionChangedEventHandler value1 = (NotifyCollectionChangedEventHandler) Delegate.Combine(comparand, value);
-          eventHandler = System.Threading.Interlocked.CompareExchange<NotifyCollectionChangedEventHandler>(ref this.CollectionChangedEvent, value1, comparand);
+          NotifyCollectionChangedEventHandler newHandler = (NotifyCollectionChangedEventHandler) Delegate.Combine(comparand, value);
+          eventHandler = System.Threading.Interlocked.CompareExchange<NotifyCollectionChangedEventHandler>(ref this.CollectionChangedEvent, newHandler, comparand);
         }
         while (eventHandler != comparand);
       }
@@ -52,8 +52,8 @@ namespace MiriRa.View
         do
         {
           comparand = eventHandler;
-          NotifyCollectionChangedEventHandler value1 = (NotifyCollectionChangedEventHandler) Delegate.Remove(comparand, value);
-          eventHandler = System.Threading.Interlocked.CompareExchange<NotifyCollectionChangedEventHandler>(ref this.CollectionChangedEvent, value1, comparand);
+          NotifyCollectionChangedEventHandler newHandler = (NotifyCollectionChangedEventHandler) Delegate.Remove(comparand, value);
+          eventHandler = System.Threading.Interlocked.CompareExchange<NotifyCollectionChangedEventHandler>(ref this.CollectionChangedEvent, newHandler, comparand);
         }
         while (eventHandler != comparand);
       }

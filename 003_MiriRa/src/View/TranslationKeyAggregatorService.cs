@@ -83,17 +83,17 @@ namespace MiriRa.View
                                           {
                                               // Copied so that locale keys added for one library
                                               // never enter the shared cache.
-                                              HashSet<string> temp = new HashSet<string>(cachedKeys);
+                                              HashSet<string> combinedKeys = new HashSet<string>(cachedKeys);
 
                                               if (libraryDefinition != null)
                                               {
                                                   // Locale keys are taken for the project's default
                                                   // locale only and are recomputed on each call rather
                                                   // than cached.
-                                                  temp.AddRange(LocaleDefinitionService.Current.FindAggregateLocaleEntries(libraryDefinition, ProjectDefinition.Current.DisplaySettings.DefaultLocale, operatingContext).Keys);
+                                                  combinedKeys.AddRange(LocaleDefinitionService.Current.FindAggregateLocaleEntries(libraryDefinition, ProjectDefinition.Current.DisplaySettings.DefaultLocale, operatingContext).Keys);
                                               }
 
-                                              List<string> aggregateKeys = temp.ToList();
+                                              List<string> aggregateKeys = combinedKeys.ToList();
                                               // Sorted ordinally by the default string comparer
                                               // before handing over, so the collection fills in a
                                               // stable order.

@@ -943,28 +943,28 @@ namespace MiriRa.View
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static bool IsViewElementType(ITypeDefinition o)
+        private static bool IsViewElementType(ITypeDefinition typeDefinition)
         {
             // An element is a view element type when it is the base view element itself or when
             // any type along its BaseTypeDefinition chain is. For example, with A based on B and B
             // based on the view element, A gives true.
-            var flag = false;
+            var isViewElementType = false;
             var viewElement = ViewElementDefinitionService.Current.ViewElement;
-            if (viewElement.Id == o.Id)
+            if (viewElement.Id == typeDefinition.Id)
             {
-                flag = true;
+                isViewElementType = true;
             }
-            else if (o.BaseTypeDefinition != null && viewElement.Id == o.BaseTypeDefinition.Id)
+            else if (typeDefinition.BaseTypeDefinition != null && viewElement.Id == typeDefinition.BaseTypeDefinition.Id)
             {
-                flag = true;
+                isViewElementType = true;
             }
-            else if (o.BaseTypeDefinition != null)
+            else if (typeDefinition.BaseTypeDefinition != null)
             {
                 // This recurses once per level of the base type chain, so a very deep chain means
                 // an equally deep call stack.
-                flag = IsViewElementType(o.BaseTypeDefinition);
+                isViewElementType = IsViewElementType(typeDefinition.BaseTypeDefinition);
             }
-            return flag;
+            return isViewElementType;
         }
     }
 }

@@ -120,19 +120,19 @@ namespace MiriRa.View
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void AssignDefaultName()
         {
-            int num = 0;
+            int highestElementPackNumber = 0;
             // Other element pack nodes whose names start with ElementPack decide the next number;
             // this node is excluded so its own name cannot count.
-            if (this.DiagramModel.Nodes.OfType<ViewElementPackDiagramNode>().Where<ViewElementPackDiagramNode>(o => o != this).Any<ViewElementPackDiagramNode>(node => node.Name.StartsWith("ElementPack")))
-                num = this.DiagramModel.Nodes.OfType<ViewElementPackDiagramNode>().Where<ViewElementPackDiagramNode>(o => o != this).Where<ViewElementPackDiagramNode>(node => node.Name.StartsWith("ElementPack")).Select<ViewElementPackDiagramNode, string>(node => node.Name.RemoveAll("ElementPack")).Max<string>(nodeNameIndex =>
+            if (this.DiagramModel.Nodes.OfType<ViewElementPackDiagramNode>().Where<ViewElementPackDiagramNode>(node => node != this).Any<ViewElementPackDiagramNode>(node => node.Name.StartsWith("ElementPack")))
+                highestElementPackNumber = this.DiagramModel.Nodes.OfType<ViewElementPackDiagramNode>().Where<ViewElementPackDiagramNode>(node => node != this).Where<ViewElementPackDiagramNode>(node => node.Name.StartsWith("ElementPack")).Select<ViewElementPackDiagramNode, string>(node => node.Name.RemoveAll("ElementPack")).Max<string>(nodeNameIndex =>
               {
                   int result;
                   // Suffixes that are not whole numbers count as 0, so with ElementPack2 and
                   // ElementPackX the new name is ElementPack3.
                   return int.TryParse(nodeNameIndex, out result) ? result : 0;
               });
-            // With no matching nodes num stays 0, giving ElementPack1.
-            this.Name = "ElementPack" + (num + 1).ToString();
+            // With no matching nodes highestElementPackNumber stays 0, giving ElementPack1.
+            this.Name = "ElementPack" + (highestElementPackNumber + 1).ToString();
         }
     }
 }

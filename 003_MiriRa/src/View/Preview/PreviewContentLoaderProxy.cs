@@ -55,10 +55,10 @@ namespace MiriRa.View.Preview
             }
 
             // Requires a public parameterless constructor; otherwise CreateInstance throws.
-            var obj = Activator.CreateInstance(type);
-            var content = JsonUtil.SerializeToJson(obj);
+            var contentInstance = Activator.CreateInstance(type);
+            var content = JsonUtil.SerializeToJson(contentInstance);
 
-            var parentType = obj.GetType().BaseType;
+            var parentType = contentInstance.GetType().BaseType;
             // Element pack classes are wrapped as {"Content": ...} so their JSON has the same
             // outer shape as other content.
             if (parentType != null && parentType.Name.Contains("ElementPack"))
