@@ -130,9 +130,9 @@ namespace MiriRa.Utility
         IEnumerable<NamespaceFragment> fragments = m_FragmentAggregator.RootFragments;
         // An empty Components array skips the loop, leaves lastMatch null and returns nothing
         // rather than the root fragments.
-        foreach (var str in parentNamespace.Components)
+        foreach (var namespaceComponent in parentNamespace.Components)
         {
-          var nsString = str;
+          var nsString = namespaceComponent;
           lastMatch = fragments.FirstOrDefault(match => match.Fragment == nsString);
 
           if (lastMatch == null)
