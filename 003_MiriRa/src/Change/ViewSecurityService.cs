@@ -1488,7 +1488,7 @@ namespace MiriRa.Change
 #pragma warning disable 618
 			var projectChangeHistory = ChangeHistoryService.Current.FindByChangeHistoryType(ChangeLogType.Project, ProjectDefinition.Current.Context, ProjectDefinition.Current.ImplementationLibrary.LibraryDco);
 #pragma warning restore 618
-			var changeHistories = new List<IEditableComponent>() { (IEditableComponent)projectChangeHistory };
+			var changeHistories = new List<IEditableComponent>() { projectChangeHistory };
 			var comment = enabled ? "View element security has been enabled." : "View element security has been disabled.";
 
 			ProjectDefinitionService.Current.CheckIn(changeHistories, ProjectDefinition.Current, comment);
