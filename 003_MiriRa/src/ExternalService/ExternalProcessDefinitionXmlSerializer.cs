@@ -105,9 +105,7 @@ namespace MiriRa.ExternalService
                 }
 				AddParameterElements(externalProcessDefinition.InputParameters, "Inputs", externalProcessDefinitionElement);
 				AddParameterElements(externalProcessDefinition.OutputParameters, "Outputs", externalProcessDefinitionElement);
-                var document = new XDocument(externalProcessDefinitionElement);
-
-				return document;
+				return new XDocument(externalProcessDefinitionElement);
 			}
 			catch (Exception ex)
 			{

@@ -171,10 +171,8 @@ namespace MiriRa.QueryService
         // (Optional) tags
         SerializeTags(queryServiceDefinition, rootElement);
 
-        var xDocument=new XDocument(
+        return new XDocument(
             rootElement);
-
-        return xDocument;
       }
       catch (Exception e)
       {

@@ -22,11 +22,9 @@ namespace MiriRa.View
             {
                 // A null segment list means the two-point constructor is used, so the connection
                 // starts with no segments.
-                var connection = segments == null
+                return segments == null
                                      ? new ViewDiagramNodeConnection(source, destination)
                                      : new ViewDiagramNodeConnection(source, destination, segments);
-
-                return connection;
             }
             catch (Exception e)
             {
@@ -44,9 +42,7 @@ namespace MiriRa.View
             {
                 // The element name is the connection's type name, which is
                 // "ViewDiagramNodeConnection" for this sealed class.
-                var result = new XElement(viewDiagramNodeConnection.Name);
-
-                return result;
+                return new XElement(viewDiagramNodeConnection.Name);
             }
             catch (Exception e)
             {

@@ -99,9 +99,7 @@ namespace MiriRa.WebService
                 // Addresses are written last, after the attributes, Description and tags.
                 SerializeServiceAddresses(grpcServiceReferenceDefinition, grpcServiceReferenceDefinitionElement);
 
-                var grpcServiceReferenceDefinitionDocument = new XDocument(grpcServiceReferenceDefinitionElement);
-
-                return grpcServiceReferenceDefinitionDocument;
+                return new XDocument(grpcServiceReferenceDefinitionElement);
             }
             catch (System.Exception exception)
             {

@@ -99,8 +99,7 @@ namespace MiriRa.WebService
                 // The copy carries only the id, library and missing-model index; description,
                 // tags, addresses and security collections set on this instance are not carried
                 // over, so the copy starts with them unset.
-                var copyOfReference = new MissingRestServiceReferenceDefinition(Id, _libraryDco, MissingModelIndex) { IsClone = true };
-                return copyOfReference;
+                return new MissingRestServiceReferenceDefinition(Id, _libraryDco, MissingModelIndex) { IsClone = true };
             }
             catch (Exception exception)
             {

@@ -42,10 +42,8 @@ namespace MiriRa.WebService
                 // Names are compared with the string == operator, so the match is ordinal and
                 // case-sensitive. Skipping the address whose Id equals id lets an address keep its
                 // own name without counting as a duplicate. An empty collection gives false.
-                bool result = serviceAddressCollection.Exists(serviceAddress => serviceAddress.Name == name &&
+                return serviceAddressCollection.Exists(serviceAddress => serviceAddress.Name == name &&
                                                             serviceAddress.Id != id);
-
-                return result;
             }
             catch (Exception exception)
             {
@@ -76,12 +74,10 @@ namespace MiriRa.WebService
             {
                 // Passing null as the id checks the name against every address in the collection.
                 // This suits a name that does not yet belong to any address.
-                bool result = IsDuplicateServiceAddressName(
+                return IsDuplicateServiceAddressName(
                     serviceAddressCollection,
                     name,
                     null);
-
-                return result;
             }
             catch (Exception exception)
             {
