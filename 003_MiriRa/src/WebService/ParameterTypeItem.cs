@@ -203,9 +203,9 @@ namespace MiriRa.WebService
                     ParameterType as datatran.IDataTransferDefinition;
                 if (dataTransferDef == null)
                 {
-                    var defnType = ParameterType as ITypeDefinition;
-                    if (defnType != null)
-                        dataTransferDef = defnType.ModelDefinition as datatran.IDataTransferDefinition;
+                    var typeDefinition = ParameterType as ITypeDefinition;
+                    if (typeDefinition != null)
+                        dataTransferDef = typeDefinition.ModelDefinition as datatran.IDataTransferDefinition;
                 }
                 if (dataTransferDef != null)
                 {

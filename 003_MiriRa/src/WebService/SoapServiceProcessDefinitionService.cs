@@ -36,7 +36,7 @@ namespace MiriRa.WebService
 		private readonly ConcurrentDictionary<Identifier, ISoapServiceProcessDefinition> idToSoapServiceProcessMap;
 		private readonly Dictionary<string, string>  simpleTypeNameToRenravelSimpleTypeNameMap;
 		private readonly ISoapServiceProcessDefinitionXmlSerializer soapServiceProcessDefinitionXmlSerializer;
-		private          int                                         couponMissingSoapServiceProcessPID;
+		private          int                                         nextMissingSoapServiceProcessId;
 
 		#endregion
 
@@ -178,7 +178,7 @@ namespace MiriRa.WebService
 			{
 				return idToSoapServiceProcessMap.GetOrAdd(missingModelId, currentModelId =>
 				                                                          {
-					                                                          var missingSoapServiceProcess = new MissingSoapServiceProcessDefinition(currentModelId, libraryDco, CouponMissingSoapServiceProcessPID());
+					                                                          var missingSoapServiceProcess = new MissingSoapServiceProcessDefinition(currentModelId, libraryDco, GetNextMissingSoapServiceProcessId());
 
 					                                                          ModelDefinitions.Add(currentModelId, missingSoapServiceProcess, ProjectDefinition.Current.Context);
 
@@ -478,11 +478,11 @@ namespace MiriRa.WebService
 		/// Hands out increasing numbers under the lock. The counter goes back to zero when a
 		/// project begins to load.
 		/// </summary>
-		private int CouponMissingSoapServiceProcessPID()
+		private int GetNextMissingSoapServiceProcessId()
 		{
 			lock (generationLock)
 			{
-				return couponMissingSoapServiceProcessPID++;
+				return nextMissingSoapServiceProcessId++;
 			}
 		}
 
@@ -505,7 +505,7 @@ namespace MiriRa.WebService
 		{
 			lock (generationLock)
 			{
-				couponMissingSoapServiceProcessPID = 0;
+				nextMissingSoapServiceProcessId = 0;
 			}
 		}
 
