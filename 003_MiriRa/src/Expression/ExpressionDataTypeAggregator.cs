@@ -199,9 +199,9 @@ namespace MiriRa.Expression
         /// whole result invalid; dates and timespans only mix with each other under + or -;
         /// otherwise the widest numeric type wins, currency over decimal over integer.
         /// </summary>
-        private ITypeDefinition ArithmeticExpressionDataType(OperatorType o, List<IExpression> s)
+        private ITypeDefinition ArithmeticExpressionDataType(OperatorType operatorType, List<IExpression> expressions)
         {
-            var invalids = s.FindAll(expr =>
+            var invalids = expressions.FindAll(expr =>
                 LiftTypeFromNullableWrapperIfNecessary(expr.DataType).IsNotInstanceOf<IntegerTypeDefinition>() &&
                 LiftTypeFromNullableWrapperIfNecessary(expr.DataType).IsNotInstanceOf<DecimalTypeDefinition>() &&
                 LiftTypeFromNullableWrapperIfNecessary(expr.DataType).IsNotInstanceOf<CurrencyTypeDefinition>() &&
@@ -219,7 +219,7 @@ namespace MiriRa.Expression
 
 
             // Timespans are counted together with dates here.
-            var dates = s.FindAll(expr =>
+            var dates = expressions.FindAll(expr =>
                 LiftTypeFromNullableWrapperIfNecessary(expr.DataType) is DateTypeDefinition ||
                 LiftTypeFromNullableWrapperIfNecessary(expr.DataType) is TimespanTypeDefinition);
             var dateNum = dates.Count;
@@ -227,7 +227,7 @@ namespace MiriRa.Expression
             {
                 // A date mixed with a number, e.g. date + 1, or a date under * or /, marks only
                 // the date and timespan operands, not the numbers.
-                if (s.Count != dateNum || (o != OperatorType.Addition && o != OperatorType.Subtraction))
+                if (expressions.Count != dateNum || (operatorType != OperatorType.Addition && operatorType != OperatorType.Subtraction))
                 {
                     foreach (var expr in dates)
                     {
@@ -239,11 +239,11 @@ namespace MiriRa.Expression
 
                 // Always true at this point, since the check above has already returned for mixed
                 // lists. Date - date and timespan +/- timespan give a timespan; otherwise a date.
-                if (dateNum == s.Count)
+                if (dateNum == expressions.Count)
                 {
                     var realDateNum = dates.Count(expr =>
                         LiftTypeFromNullableWrapperIfNecessary(expr.DataType) is DateTypeDefinition);
-                    if (realDateNum == 0 || (o == OperatorType.Subtraction && realDateNum == 2))
+                    if (realDateNum == 0 || (operatorType == OperatorType.Subtraction && realDateNum == 2))
                     {
                         return new TimespanTypeDefinition();
                     }
@@ -253,17 +253,17 @@ namespace MiriRa.Expression
             }
 
 
-            if (s.Any(expr => LiftTypeFromNullableWrapperIfNecessary(expr.DataType) is CurrencyTypeDefinition))
+            if (expressions.Any(expr => LiftTypeFromNullableWrapperIfNecessary(expr.DataType) is CurrencyTypeDefinition))
             {
                 return new CurrencyTypeDefinition();
             }
 
-            if (s.Any(expr => LiftTypeFromNullableWrapperIfNecessary(expr.DataType) is DecimalTypeDefinition))
+            if (expressions.Any(expr => LiftTypeFromNullableWrapperIfNecessary(expr.DataType) is DecimalTypeDefinition))
             {
                 return new DecimalTypeDefinition();
             }
 
-            if (s.Any(expr => LiftTypeFromNullableWrapperIfNecessary(expr.DataType) is IntegerTypeDefinition))
+            if (expressions.Any(expr => LiftTypeFromNullableWrapperIfNecessary(expr.DataType) is IntegerTypeDefinition))
             {
                 return new IntegerTypeDefinition();
             }
@@ -276,18 +276,18 @@ namespace MiriRa.Expression
         /// <summary>
         /// Comparisons and text matches give a boolean, or invalid if any operand was flagged.
         /// </summary>
-        private ITypeDefinition LogicalExpressionDataType(OperatorType o, List<IExpression> s,
+        private ITypeDefinition LogicalExpressionDataType(OperatorType operatorType, List<IExpression> expressions,
             IOperatingContext operatingContext)
         {
             var isInvalid = false;
-            switch (o)
+            switch (operatorType)
             {
                 case OperatorType.StartsWith:
                 case OperatorType.EndsWith:
                 case OperatorType.Contains:
                     // Text matches accept only text or enumeration-indicator operands, compared by
                     // Equals, so a nullable-wrapped text counts as invalid.
-                    var invalids = s.FindAll(expr =>
+                    var invalids = expressions.FindAll(expr =>
                         !expr.DataType.Equals(new TextTypeDefinition()) &&
                         !expr.DataType.Equals(new EnumerationIndicatorTypeDefinition()));
                     foreach (var expr in invalids)
@@ -299,9 +299,9 @@ namespace MiriRa.Expression
                     break;
                 default:
                     // The first operand is the reference type, so the list must not be empty.
-                    var dataType = s[0].DataType;
+                    var dataType = expressions[0].DataType;
 
-                    foreach (var expr in s.FindAll(expr =>
+                    foreach (var expr in expressions.FindAll(expr =>
                         !TypeDefinitionService.Current.AreDataTypesCompatible(expr.DataType, dataType, operatingContext,
                             ProcessClassificationType.Unknown)))
                     {
@@ -327,8 +327,8 @@ namespace MiriRa.Expression
                                 var message = string.Format(
                                     "'{0}' of type '{1}' is not compatible with '{2}' of type '{3}'",
                                     expr, exprDataType.QualifiedName,
-                                    s[0],
-                                    s[0].DataType.QualifiedName);
+                                    expressions[0],
+                                    expressions[0].DataType.QualifiedName);
                                 expr.ErrorMessage = message;
                                 ErrorMessages.Add(message);
                                 isInvalid = true;
@@ -339,8 +339,8 @@ namespace MiriRa.Expression
                             var message = string.Format(
                                 "'{0}' of type '{1}' is not compatible with '{2}' of type '{3}'",
                                 expr, exprDataType.QualifiedName,
-                                s[0],
-                                s[0].DataType.QualifiedName);
+                                expressions[0],
+                                expressions[0].DataType.QualifiedName);
                             expr.ErrorMessage = message;
                             ErrorMessages.Add(message);
                             isInvalid = true;
