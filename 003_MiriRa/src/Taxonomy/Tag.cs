@@ -60,8 +60,8 @@ namespace MiriRa.Taxonomy
             }
 
             // Subclasses of Tag also pass this cast, so equality only looks at name and kind.
-            var castedOther = other as Tag;
-            return castedOther != null && this.Equals(castedOther);
+            var otherTag = other as Tag;
+            return otherTag != null && this.Equals(otherTag);
 
         }
 

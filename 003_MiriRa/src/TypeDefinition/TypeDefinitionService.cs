@@ -279,8 +279,8 @@ namespace MiriRa.TypeDefinition
                 // found. A model that extends an entity therefore resolves to the extension.
                 if (typeDefinition != null && typeDefinition.IsEntity())
                 {
-                    var mostEntity = EntityDefinitionService.Current.FindMostDerivedEntity(name, operatingContext);
-                    return FindById(mostEntity.Id);
+                    var mostDerivedEntity = EntityDefinitionService.Current.FindMostDerivedEntity(name, operatingContext);
+                    return FindById(mostDerivedEntity.Id);
                 }
 
                 return typeDefinition;
