@@ -22,7 +22,7 @@ namespace Renravel.UI.View.ViewElementEditor
         // binding.
         if (object.Equals(this.ViewModel, value))
           return;
-        this.DataContext = (object) value;
+        this.DataContext = value;
       }
     }
 
