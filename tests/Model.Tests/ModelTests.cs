@@ -273,6 +273,22 @@ namespace Model.Tests
         }
 
         [Fact]
+        public void ConnectionChangeInAProcessWithALoopEnds()
+        {
+            var process = CreateProcess("Amount * 2", out var assignNode);
+            var diagram = process.RetrieveProcessModel();
+            var start = (ProcessNodeBase)diagram.RetrieveStartNode();
+            new MiriRa.Common.DiagramConnectionBuilder().CreateConnection(diagram, assignNode.ConnectionPoints[2], start.ConnectionPoints[0]);
+            var loop = (ProcessNodeConnection)diagram.Connections.Last();
+            var raised = 0;
+            assignNode.PropertyChanged += (sender, e) => { if (e.PropertyName == nameof(IProcessNode.IsOrphan) && ++raised > 100) throw new InvalidOperationException("IsOrphan raised without end"); };
+
+            loop.FromConnectionPoint = assignNode.ConnectionPoints[1];
+
+            Assert.False(assignNode.IsOrphan);
+        }
+
+        [Fact]
         public void ProcessDiagramWithNewCustomIlNodeIsSerialized()
         {
             var process = CreateProcess("Amount * 2", out _);

@@ -320,12 +320,15 @@ namespace MiriRa.Process
 				// Reachability is judged only from the inbound neighbours' current IsOrphan flags,
 				// not by walking back to the start node. A node fed only by an orphaned neighbour
 				// becomes orphaned itself.
+				var wasOrphan = IsOrphan;
 				IsOrphan = !CanTraceIncomingConnectionsToStartNode(this);
 				OnPropertyChanged(PropertyUtil.GetNameFor<ProcessNodeBase>(processNode => processNode.IsOrphan));
 
-				// The change is pushed downstream so each successor re-checks against the new
-				// value. In a cycle this recursion has no visited set and keeps going while nodes
-				// keep calling back into each other.
+				// A change is pushed downstream so each successor re-checks against the new
+				// value. An unchanged value stops the push, which also ends it in a loop.
+				if (IsOrphan == wasOrphan)
+					return;
+
 				foreach (var node in OutboundConnectedNodes.OfType<IProcessNode>())
 				{
 					node.RaiseIsOrphanChanged();
