@@ -139,6 +139,18 @@ namespace Studio.Tests
             }
         }
 
+        [Fact]
+        public void ProcessOfAnEntityMissingFromTheImplementationLibraryIsKept()
+        {
+            using (var studio = new HeadlessStudio())
+            {
+                var library = OpenLibraryProject(studio, "Sales").Libraries.Single();
+                var process = new MiriRa.Process.ProcessDefinition("Calculate", GuidIdentifier.NewGuid, library.LibraryDco, new EntityDefinition("Partner", library.LibraryDco));
+
+                Assert.Same(process, MiriRa.Analysis.ImplementationManagementService.Current.GetImplementationVersionOfProcess(library, process));
+            }
+        }
+
         /// <summary>
         /// An implementation project Acme/Shop (its implementation library "Shop", as the project editor creates it, and the
         /// core library), written through the Dal in a location the studio's settings list; not opened.

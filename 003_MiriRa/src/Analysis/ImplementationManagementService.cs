@@ -521,9 +521,8 @@ namespace MiriRa.Analysis
                 {
                     var implementationEntityDefinition = GetImplementationVersionOfEntity(implementationLibrary, entityDefinition);
 
-                    // This dereferences the implementation entity, so it assumes
-                    // GetImplementationVersionOfEntity found one.
-                    var tempResult = implementationEntityDefinition.ProcessProperties.FirstOrDefault(property => property.Name == processDefinition.Name).IfNotNull(property => property.ProcessDefinition);
+                    // With no implementation entity there is no implementation process either.
+                    var tempResult = implementationEntityDefinition?.ProcessProperties.FirstOrDefault(property => property.Name == processDefinition.Name).IfNotNull(property => property.ProcessDefinition);
 
                     if (tempResult != null)
                     {
