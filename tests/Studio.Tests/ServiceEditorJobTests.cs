@@ -70,6 +70,7 @@ namespace Studio.Tests
                 var saved = SoapServiceReferenceDefinitionService.Current.FindById(((SoapServiceReferenceEditorViewModel)editor).ModelDefinition.Id);
                 Assert.Equal("Billing", saved.Name);
                 Assert.Contains("wsdl", saved.ServiceAddresses.Single().Content);
+                Assert.Equal(new[] { saved.Id }, library.SoapServiceReferenceDefinitions.Select(definition => definition.Id));
             }
         }
 
@@ -134,6 +135,7 @@ namespace Studio.Tests
 
                 var saved = GrpcServiceReferenceDefinitionService.Current.FindById(((GrpcServiceReferenceEditorViewModel)editor).ModelDefinition.Id);
                 Assert.Contains("service Stock", saved.ServiceAddresses.Single().Content);
+                Assert.Equal(new[] { saved.Id }, library.GrpcServiceReferenceDefinitions.Select(definition => definition.Id));
             }
         }
 

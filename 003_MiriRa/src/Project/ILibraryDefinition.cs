@@ -124,7 +124,7 @@ namespace MiriRa.Project
 		/// <summary>
 		/// Gets the SOAP service reference definitions defined in this library.
 		/// </summary>
-		IEnumerable<ISoapServiceProcessDefinition> SoapServiceReferenceDefinitions { get; }
+		IEnumerable<ISoapServiceReferenceDefinition> SoapServiceReferenceDefinitions { get; }
 
 		/// <summary>
 		/// Gets the SOAP service process definitions defined in this library.
@@ -134,7 +134,7 @@ namespace MiriRa.Project
 		/// <summary>
 		/// Gets the gRPC service reference definitions defined in this library.
 		/// </summary>
-		IEnumerable<IGrpcServiceProcessDefinition> GrpcServiceReferenceDefinitions { get; }
+		IEnumerable<IGrpcServiceReferenceDefinition> GrpcServiceReferenceDefinitions { get; }
 
 		/// <summary>
 		/// Gets the gRPC service process definitions defined in this library.

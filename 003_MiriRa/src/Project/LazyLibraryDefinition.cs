@@ -57,9 +57,9 @@ namespace MiriRa.Project
 		public bool ProvidesLocalizedModels => Inner.ProvidesLocalizedModels;
 		public IEnumerable<IRestServiceReferenceDefinition> RestServiceReferenceDefinitions => Inner.RestServiceReferenceDefinitions;
 		public IEnumerable<IRestServiceProcessDefinition> RestServiceProcessDefinitions => Inner.RestServiceProcessDefinitions;
-		public IEnumerable<ISoapServiceProcessDefinition> SoapServiceReferenceDefinitions => Inner.SoapServiceReferenceDefinitions;
+		public IEnumerable<ISoapServiceReferenceDefinition> SoapServiceReferenceDefinitions => Inner.SoapServiceReferenceDefinitions;
 		public IEnumerable<ISoapServiceProcessDefinition> SoapServiceProcessDefinitions => Inner.SoapServiceProcessDefinitions;
-		public IEnumerable<IGrpcServiceProcessDefinition> GrpcServiceReferenceDefinitions => Inner.GrpcServiceReferenceDefinitions;
+		public IEnumerable<IGrpcServiceReferenceDefinition> GrpcServiceReferenceDefinitions => Inner.GrpcServiceReferenceDefinitions;
 		public IEnumerable<IGrpcServiceProcessDefinition> GrpcServiceProcessDefinitions => Inner.GrpcServiceProcessDefinitions;
 		public IEnumerable<IViewElementDefinition> ViewElementDefinitions => Inner.ViewElementDefinitions;
 		public IEnumerable<IViewElementPackDefinition> ViewElementPackDefinitions => Inner.ViewElementPackDefinitions;

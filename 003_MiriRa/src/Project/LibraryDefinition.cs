@@ -72,11 +72,11 @@ namespace MiriRa.Project
             }
         }
 
-        public IEnumerable<ISoapServiceProcessDefinition> SoapServiceReferenceDefinitions
+        public IEnumerable<ISoapServiceReferenceDefinition> SoapServiceReferenceDefinitions
         {
             get
             {
-                return SoapServiceProcessDefinitionService.Current.RetrieveDefinitions(GlobalContext.Current)
+                return SoapServiceReferenceDefinitionService.Current.RetrieveDefinitions(GlobalContext.Current)
                     .Where(definition => ((IEditableComponent)definition).LibraryDefinition.Id == Id);
             }
         }
@@ -90,11 +90,11 @@ namespace MiriRa.Project
             }
         }
 
-        public IEnumerable<IGrpcServiceProcessDefinition> GrpcServiceReferenceDefinitions
+        public IEnumerable<IGrpcServiceReferenceDefinition> GrpcServiceReferenceDefinitions
         {
             get
             {
-                return GrpcServiceProcessDefinitionService.Current.RetrieveDefinitions(GlobalContext.Current)
+                return GrpcServiceReferenceDefinitionService.Current.RetrieveDefinitions(GlobalContext.Current)
                     .Where(definition => ((IEditableComponent)definition).LibraryDefinition.Id == Id);
             }
         }
