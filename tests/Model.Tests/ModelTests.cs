@@ -289,6 +289,18 @@ namespace Model.Tests
         }
 
         [Fact]
+        public void TextWithQuotesBecomesOneStringLiteral()
+        {
+            var process = CreateProcess("Amount * 2", out var assignNode);
+            var helper = new ProcessNodeTranslationHelper<AssignNode>(assignNode, new MiriRa.Translation.TranslationContext(GlobalContext.Current) { VariableContext = process.RetrieveProcessModel().DiagramContext }, null);
+
+            var literal = helper.CreateStringLiteralExpression("Say \"hi\" now");
+
+            Assert.IsAssignableFrom<ILiteralExpression>(literal);
+            Assert.Equal("\"Say \\\"hi\\\" now\"", literal.ToString());
+        }
+
+        [Fact]
         public void ProcessDiagramWithNewCustomIlNodeIsSerialized()
         {
             var process = CreateProcess("Amount * 2", out _);

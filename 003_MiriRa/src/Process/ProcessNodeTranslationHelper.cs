@@ -209,11 +209,11 @@ namespace MiriRa.Process
             try
             {
                 // Text already wrapped in one pair of double quotes with none inside is kept as
-                // is; anything else gets quotes added. For example abc becomes "abc", while "abc"
-                // is unchanged.
+                // is; anything else gets its quotes escaped and quotes added. For example abc
+                // becomes "abc" and a"b becomes "a\"b", while "abc" is unchanged.
                 if (!Regex.IsMatch(stringLiteral, @"^\""[^\""]*\""$"))
                 {
-                    stringLiteral = "\"" + stringLiteral + "\"";
+                    stringLiteral = "\"" + stringLiteral.Replace("\"", "\\\"") + "\"";
                 }
                 return ExpressionParser.Current.Parse(stringLiteral, context.VariableContext.VariableDefinitions, context.OperatingContext);
             }
