@@ -301,6 +301,21 @@ namespace Model.Tests
         }
 
         [Fact]
+        public void NewEvaluationTextIsSeenByItsListeners()
+        {
+            var process = CreateProcess("Amount * 2", out _);
+            var node = new EvaluationNode(process.RetrieveProcessModel().DiagramContext) { FormattedExpression = "Amount + 1" };
+            Assert.Equal("Amount + 1", Convert.ToString(node.EvaluationExpression));
+            var seen = new List<string>();
+            node.PropertyChanged += (sender, e) => { if (e.PropertyName == "EvaluationExpression") seen.Add(Convert.ToString(node.EvaluationExpression)); };
+
+            node.FormattedExpression = "Amount * 3";
+
+            Assert.Equal(new[] { "Amount * 3" }, seen);
+            Assert.Equal("Amount * 3", node.FormattedExpression);
+        }
+
+        [Fact]
         public void ProcessDiagramWithNewCustomIlNodeIsSerialized()
         {
             var process = CreateProcess("Amount * 2", out _);

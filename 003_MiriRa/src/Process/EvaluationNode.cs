@@ -48,13 +48,13 @@ namespace MiriRa.Process
 
 				m_FormattedExpression = value;
 
+				// Clearing the cache makes EvaluationExpression parse the new text again the next
+				// time it is read, so the listeners told below already see the new expression.
+				m_EvaluationExpression = null;
+
 				OnPropertyChanged("EvaluationExpression");
 				OnPropertyChanged("DefaultNodeText");
 				OnPropertyChanged("FormattedExpression");
-
-				// Clearing the cache makes EvaluationExpression parse the new text again the next
-				// time it is read.
-				m_EvaluationExpression = null;
 
 				// The data type depends on the expression, so it has to be worked out again after
 				// the text changes.
