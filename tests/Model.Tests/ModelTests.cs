@@ -316,6 +316,15 @@ namespace Model.Tests
         }
 
         [Fact]
+        public void DebuggingHostIsReadFromTheBuildConfiguration()
+        {
+            var build = System.Xml.Linq.XElement.Parse("<Build><Diagnostics><Debugging Host=\"buildserver\" /></Diagnostics></Build>");
+            var settings = Activator.CreateInstance(typeof(MiriRa.Configuration.Settings).Assembly.GetType("MiriRa.Configuration.DiagnosticsSettings"), new object[] { (Func<System.Xml.Linq.XElement>)(() => build), (Action)(() => { }) });
+
+            Assert.Equal("buildserver", settings.GetType().GetProperty("DebuggingHost").GetValue(settings));
+        }
+
+        [Fact]
         public void ProcessDiagramWithNewCustomIlNodeIsSerialized()
         {
             var process = CreateProcess("Amount * 2", out _);

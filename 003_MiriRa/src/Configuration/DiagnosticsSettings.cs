@@ -32,7 +32,7 @@ namespace MiriRa.Configuration
 		private const string TraceProcessesElement = "TraceProcesses";
 		private const string DebugProcessesElement = "DebugProcesses";
 		private const string DebuggingPortAttribute = "Port";
-		private const string DebuggingHostAttribute = "localhost";
+		private const string DebuggingHostAttribute = "Host";
 		private const string DefaultLocalHostName = "localhost";
 
 		#endregion
