@@ -128,7 +128,7 @@ namespace MiriRa.ExternalService
         }
 
         /// <summary>Creates a copy of the instance.</summary>
-        /// <remarks>The result should basically be an immutable version of the current instance.</remarks>
+        /// <remarks>The result is a mutable copy of the current instance, so an editor can change it.</remarks>
         /// <returns>Copy of the instance.</returns>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override object Clone()
