@@ -218,10 +218,9 @@ namespace Renravel.UI.Common.UserControls
                     ProjectDefinition.Current,
                     modelsToCheckout);
 
-                // Non-short-circuit &: a status fails the check only when it is unavailable and is
-                // not locked by another user. Items locked by another user therefore do not block
-                // the result.
-                if (statusFlags.Any(status => !status.Value.IsAvailable() & !status.Value.HasFlag(VersionControlStatus.Unavailable)))
+                // A status fails the check when it is not available or is locked by another user,
+                // so one locked item blocks the result.
+                if (statusFlags.Any(status => !status.Value.IsAvailable() | status.Value.HasFlag(VersionControlStatus.Unavailable)))
                 {
                     return false;
                 }
