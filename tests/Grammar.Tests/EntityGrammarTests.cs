@@ -80,6 +80,19 @@ namespace Grammar.Tests
         }
 
         [Fact]
+        public void EventInputsXmlEscapesTextValues()
+        {
+            using (var harness = new GrammarBuildHarness())
+            {
+                new EntityParserGateway().WriteBaseClasses(harness.Settings);
+
+                // A text input such as "a < b & c" must read back from the inputs XML as written.
+                Assert.Contains("String.Format( \"{0}{1}{2}{3}\", inputsXml, openingTag, variableValue is string ? System.Security.SecurityElement.Escape( ( string ) variableValue ) : variableValue, closingTag );",
+                    harness.Output("/Model/EventProcess.cs"));
+            }
+        }
+
+        [Fact]
         public void ReadOnlyEntitySelectsTheColumnsItsMaterializerReads()
         {
             using (var harness = new GrammarBuildHarness())

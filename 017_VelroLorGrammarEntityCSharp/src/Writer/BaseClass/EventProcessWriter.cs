@@ -598,7 +598,8 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
 			
 			// Null or empty input yields null rather than "<Inputs></Inputs>". For example, {A: 5,
 			// B: [x, y]} gives "<Inputs><A>5</A><B>xy</B></Inputs>". List items are written with
-			// no tag of their own, and values are written through their ToString.
+			// no tag of their own, and values are written through their ToString, text values with
+			// their markup characters escaped.
 			Line( "public static string BuildInputsXml( NameValuePairInputCollection inputCollection ) {" );
 			Indent();
 			Line( "if ( inputCollection == null || inputCollection.Count <= 0 ) {" );
@@ -675,7 +676,7 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
 			Line( "}" );
 			Line( "else {" );
 			Indent();
-			Line( "inputsXml = String.Format( \"{0}{1}{2}{3}\", inputsXml, openingTag, variableValue, closingTag );" );
+			Line( "inputsXml = String.Format( \"{0}{1}{2}{3}\", inputsXml, openingTag, variableValue is string ? System.Security.SecurityElement.Escape( ( string ) variableValue ) : variableValue, closingTag );" );
 			Outdent();
 			Line( "}" );
 			Outdent();
