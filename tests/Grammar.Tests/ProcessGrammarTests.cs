@@ -40,6 +40,7 @@ namespace Grammar.Tests
         [InlineData("Outputs.Total = 1 DecimalDividedBy 2", "Outputs.Total = 1.0M * 1 / 2;")]
         [InlineData("Outputs.Total = Date.MinutesBetween( Inputs.Since, Inputs.Until )", "Outputs.Total = (int)( Inputs.Since - Inputs.Until ).TotalMinutes;")]
         [InlineData("Test.Add( \"x\", \"y\", Test.IsTrue( Check ) )", "StringValue = \"Test.IsTrue( Check )\",")]
+        [InlineData("Test.Add( \"x\", \"y\", Test.IsTrue( Check ) )", "Expression = \"Test.IsTrue( Check )\",")]
         [InlineData("Test.Add( \"x\", \"y\", Text.NullableCaseInsensitiveEquals( Inputs.Since, \"a\" ) )", "string.Equals( Inputs.Since, \"a\", System.StringComparison.OrdinalIgnoreCase )")]
         [InlineData("Outputs.Total = ComplexQuery.LookupArray { DataGroup IsEqualTo \"Shop.Sales.Order\" JoinQuery { Join { DataGroup IsEqualTo \"Shop.Sales.Line\" Name TextIsEqualTo \"a.b\" } Columns { Name } } }", "\"Line.Name = 'a.b'\"")]
         [InlineData("Outputs.Total = ComplexQuery.LookupArray { DataGroup IsEqualTo \"Shop.Sales.Order\" JoinQuery { Join { DataGroup IsEqualTo \"Shop.Sales.Line\" Text.CaseInsensitiveStartsWith( Name, \"a\" ) } Columns { Name } } }", "\"Line.Name LIKE '{0}%'\"")]

@@ -34,8 +34,7 @@ namespace VelroLor.Grammar.Process.CSharp.Node
         }
 
         /// <summary>
-        /// TestMethodCallNode is not consulted here, so an expression holding only a test call
-        /// renders as empty.
+        /// A test call renders as its own IL text, the same text its string value quotes.
         /// </summary>
         public override string RetreiveIl(SourceCodeContext sourceCodeContext)
         {
@@ -43,6 +42,10 @@ namespace VelroLor.Grammar.Process.CSharp.Node
             if (BooleanExpressionNode != null)
             {
                 Source.Write(BooleanExpressionNode.RetreiveIl(sourceCodeContext));
+            }
+            else if (TestMethodCallNode != null)
+            {
+                Source.Write("{0}.{1}( {2} )", TestMethodCallNode.TestVariableName, TestMethodCallNode.TestMethod, TestMethodCallNode.ExpressionName);
             }
             else if (BooleanMethodCallNode != null)
             {
