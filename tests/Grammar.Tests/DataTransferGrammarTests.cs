@@ -33,6 +33,26 @@ namespace Grammar.Tests
             }
         }
 
+        [Theory]
+        [InlineData("SoapServiceDataTransfer", "Soap")]
+        [InlineData("GrpcServiceDataTransfer", "Grpc")]
+        public void YesNoListKeepsTheDomainListItSerializes(string keyword, string service)
+        {
+            using (var harness = new GrammarBuildHarness())
+            {
+                harness.WriteIl("Billing_AnswersDto_9.dtil",
+                    keyword + " Sales.Billing.AnswersDto MapsTo Answers\r\n" +
+                    "    List<YesNoQuestion> Answers MapsTo List<Boolean> answers At 1\r\n" +
+                    "End" + keyword);
+
+                Assert.True(Run(harness));
+                var source = harness.Output("/" + service + "ServiceReference/Billing/DataTransfer/AnswersDto.cs");
+                // Items added through Answers must reach the serialized ExternalAnswers.
+                Assert.Contains("public List<YesNoQuestion> Answers { get; set; }", source);
+                Assert.Contains("get { return Answers == null ? null : Answers.Select( yesNoQuesion => ( bool )yesNoQuesion ).ToArray(); }", source);
+            }
+        }
+
         [Fact]
         public void SyntaxErrorIsLoggedAndTheOtherFilesStillBuild()
         {

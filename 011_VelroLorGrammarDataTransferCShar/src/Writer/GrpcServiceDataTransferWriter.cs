@@ -315,15 +315,9 @@ namespace VelroLor.Grammar.DataTransfer.CSharp.Writer
           stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "/// {0} Auto-Property", genericListDeclarationNode.VariableName );
           stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "///" );
           stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "/// </summary>" );
-          stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "public List<{0}> {1} {{", SyntaxReplacer.PerformKeywordReplacements( genericListDeclarationNode.GenericListTypeNode.VariableType.Name ), genericListDeclarationNode.VariableName );
-          sourceCodeContext.IncreaseTab();
-          // The public list exposes YesNoQuestion while the serialized External list holds bool;
-          // each direction converts element by element and passes null through unchanged, so the
-          // two properties never share one list instance.
-          stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "get {{ return External{0} == null ? null : External{0}.Select( boolean => ( YesNoQuestion ) boolean ).ToList(); }}", genericListDeclarationNode.VariableName );
-          stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "set {{ External{0} = value == null ? null : value.Select( yesNoQuesion => ( bool )yesNoQuesion ).ToList(); }}", genericListDeclarationNode.VariableName );
-          sourceCodeContext.DecreaseTab();
-          stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "}" );
+          // The domain list is the one kept, so items added to or removed from it are the ones
+          // serialized.
+          stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "public List<{0}> {1} {{ get; set; }}", SyntaxReplacer.PerformKeywordReplacements( genericListDeclarationNode.GenericListTypeNode.VariableType.Name ), genericListDeclarationNode.VariableName );
           stringWriter.WriteLine();
 
           stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "/// <summary>" );
@@ -332,7 +326,15 @@ namespace VelroLor.Grammar.DataTransfer.CSharp.Writer
           stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "///" );
           stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "/// </summary>" );
           WriteDataMember( sourceCodeContext, stringWriter, genericListDeclarationNode.MapToVariableName, genericListDeclarationNode.Number, genericListDeclarationNode.GenericListTypeNode.VariableType.Name );
-          stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "public List<{0}> External{1} {{ get; set; }}", GetServiceVariableType( genericListDeclarationNode.GenericListTypeNode.VariableType.Name ), genericListDeclarationNode.VariableName );
+          // The serialized bool array is built from the domain list and read back into a new
+          // one; each direction converts element by element and passes null through unchanged.
+          // An array, not a list, so a serializer hands what it reads to the setter.
+          stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "public {0}[] External{1} {{", GetServiceVariableType( genericListDeclarationNode.GenericListTypeNode.VariableType.Name ), genericListDeclarationNode.VariableName );
+          sourceCodeContext.IncreaseTab();
+          stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "get {{ return {0} == null ? null : {0}.Select( yesNoQuesion => ( bool )yesNoQuesion ).ToArray(); }}", genericListDeclarationNode.VariableName );
+          stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "set {{ {0} = value == null ? null : value.Select( boolean => ( YesNoQuestion ) boolean ).ToList(); }}", genericListDeclarationNode.VariableName );
+          sourceCodeContext.DecreaseTab();
+          stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "}" );
           stringWriter.WriteLine();
           break;
 

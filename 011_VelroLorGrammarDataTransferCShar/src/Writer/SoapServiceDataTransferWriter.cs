@@ -242,15 +242,9 @@ namespace VelroLor.Grammar.DataTransfer.CSharp.Writer
                     stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "///" );
                     stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "/// </summary>" );
                     stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "[XmlIgnore]" );
-                    stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "public List<{0}> {1} {{", SyntaxReplacer.PerformKeywordReplacements( genericListDeclarationNode.GenericListTypeNode.VariableType.Name ), genericListDeclarationNode.VariableName );
-                    sourceCodeContext.IncreaseTab();
-                    // Each element is cast separately because a list of one type cannot be cast to
-                    // a list of the other as a whole. A null list maps to null rather than to an
-                    // empty list, so both directions keep absent and empty apart.
-                    stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "get {{ return External{0} == null ? null : External{0}.Select( boolean => ( YesNoQuestion ) boolean ).ToList(); }}", genericListDeclarationNode.VariableName );
-                    stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "set {{ External{0} = value == null ? null : value.Select( yesNoQuesion => ( bool )yesNoQuesion ).ToList(); }}", genericListDeclarationNode.VariableName );
-                    sourceCodeContext.DecreaseTab();
-                    stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "}" );
+                    // The domain list is the one kept, so items added to or removed from it are
+                    // the ones serialized.
+                    stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "public List<{0}> {1} {{ get; set; }}", SyntaxReplacer.PerformKeywordReplacements( genericListDeclarationNode.GenericListTypeNode.VariableType.Name ), genericListDeclarationNode.VariableName );
                     stringWriter.WriteLine();
 
                     stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "/// <summary>" );
@@ -259,9 +253,19 @@ namespace VelroLor.Grammar.DataTransfer.CSharp.Writer
                     stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "///" );
                     stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "/// </summary>" );
                     // XmlArray names the wrapping element of the list; the item element names
-                    // follow the serializer's defaults for the element type.
+                    // follow the serializer's defaults for the element type. The service side is
+                    // an array because the serializer hands a read array to the setter, where it
+                    // would add the items of a list to the copy the getter returns.
                     stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "[XmlArray( ElementName = \"{0}\" )]", genericListDeclarationNode.MapToVariableName );
-                    stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "public List<{0}> External{1} {{ get; set; }}", GetServiceVariableType( genericListDeclarationNode.GenericListTypeNode.VariableType.Name ), genericListDeclarationNode.VariableName );
+                    stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "public {0}[] External{1} {{", GetServiceVariableType( genericListDeclarationNode.GenericListTypeNode.VariableType.Name ), genericListDeclarationNode.VariableName );
+                    sourceCodeContext.IncreaseTab();
+                    // Each element is cast separately because a list of one type cannot be cast to
+                    // a list of the other as a whole. A null list maps to null rather than to an
+                    // empty list, so both directions keep absent and empty apart.
+                    stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "get {{ return {0} == null ? null : {0}.Select( yesNoQuesion => ( bool )yesNoQuesion ).ToArray(); }}", genericListDeclarationNode.VariableName );
+                    stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "set {{ {0} = value == null ? null : value.Select( boolean => ( YesNoQuestion ) boolean ).ToList(); }}", genericListDeclarationNode.VariableName );
+                    sourceCodeContext.DecreaseTab();
+                    stringWriter.WriteLine( "".PadLeft( sourceCodeContext.CurrentIndentationAmount ) + "}" );
                     break;
 
                 default:
