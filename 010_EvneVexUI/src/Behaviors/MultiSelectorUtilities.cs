@@ -42,10 +42,10 @@ namespace EvneVex.UI.Behaviors
             {
                 connector.SetExecuteHandler(args =>
                 {
-                    multiSelector.SelectedItems.Clear();
                     // Items are copied first so the incoming collection is not enumerated while
                     // the selection is being rebuilt.
                     var items = args.Items.Cast<object>().ToList();
+                    multiSelector.SelectedItems.Clear();
                     foreach (var item in items)
                     {
                         multiSelector.SelectedItems.Add(item);
