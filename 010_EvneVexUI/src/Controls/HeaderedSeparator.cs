@@ -32,20 +32,15 @@ namespace EvneVex.UI.Controls
             set { SetValue(HeaderProperty, value); }
         }
 
-        /// <summary>
-        /// Registered with type Style while this wrapper casts to String, so getting or setting a
-        /// Style through it throws; XAML that sets the dependency property directly is not
-        /// affected.
-        /// </summary>
-        public String HeaderStyle
+        public Style HeaderStyle
         {
-            get { return (String)GetValue(HeaderStyleProperty); }
+            get { return (Style)GetValue(HeaderStyleProperty); }
             set { SetValue(HeaderStyleProperty, value); }
         }
 
-        public String LineStyle
+        public Style LineStyle
         {
-            get { return (String)GetValue(LineStyleProperty); }
+            get { return (Style)GetValue(LineStyleProperty); }
             set { SetValue(LineStyleProperty, value); }
         }
     }
