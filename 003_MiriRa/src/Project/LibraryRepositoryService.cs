@@ -118,9 +118,9 @@ namespace MiriRa.Project
                     {
                         LocalLocationDao.PublishLibrary(projectDefinition.ProjectDco, localizationLibrary.LibraryDco);
                     }
-
-                    LocalLocationDao.PublishLibrary(projectDefinition.ProjectDco, libraryToPublish.LibraryDco);
                 }
+
+                LocalLocationDao.PublishLibrary(projectDefinition.ProjectDco, libraryToPublish.LibraryDco);
             }
             catch (System.Exception exception)
             {
