@@ -39,6 +39,23 @@ namespace Studio.Tests
             }
         }
 
+        [Fact]
+        public void RunWebServiceNodeIsAReferenceToTheAddressItCalls()
+        {
+            using (new HeadlessStudio())
+            {
+                var address = Fake<IServiceAddress>(("get_Id", GuidIdentifier.NewGuid));
+                var reference = Fake<IServiceReferenceDefinition>(("get_Id", GuidIdentifier.NewGuid));
+                var service = Fake<IWebServiceProcessDefinition>(("get_ServiceReference", reference), ("get_ServiceAddressProcessReference", Fake<IServiceAddressProcessReference>(("get_ServiceAddress", address))));
+                var node = new RunWebServiceNode(Fake<IProcessDiagramContext>()) { ServiceProcessDefinition = service };
+                var visitor = new ServiceAddressUsageProcessNodeVisitor(new ServiceAddressUsageSearchCriterion(address, reference));
+
+                node.Accept(visitor);
+
+                Assert.Equal(UsageType.Reference, visitor.FoundUsages.Single().UsageType);
+            }
+        }
+
         private static T Fake<T>(params (string, object)[] values) => (T)Proxies.CreateInterfaceProxyWithoutTarget(typeof(T), new Returns(values));
 
         /// <summary>Answers the named members with the given values; the rest go to the target, or give their type's default.</summary>

@@ -176,10 +176,9 @@ namespace MiriRa.Refactoring
         }
 
         /// <summary>
-        /// The match uses the ServiceAddressDefinition location type, not ServiceProcessDefinition
-        /// as the process definition finder does, so the criterion sees node usages the same way as
-        /// the address definition itself. The usage location is the node, so each calling node
-        /// gives its own usage.
+        /// The match uses the ProcessNode location type, so a calling node is recorded as a
+        /// reference to the address, not as its definition. The usage location is the node, so
+        /// each calling node gives its own usage.
         /// </summary>
         private void ProcessNodeWithServiceProcessReference_Visit([NotNull] IWebServiceProcessDefinition serviceProcessDefinition, [NotNull] IProcessNode executeProcessNode)
         {
@@ -192,7 +191,7 @@ namespace MiriRa.Refactoring
             if (serviceAddress != null
                 && serviceReferenceDefinition != null
                 && serviceAddressUsageSearchCriterion.IsMatch(serviceReferenceDefinition, serviceAddress,
-                                                              UsageLocationType.ServiceAddressDefinition,
+                                                              UsageLocationType.ProcessNode,
                                                               out usageType))
             {
                 foundUsages.Add(new ServiceAddressUsage(serviceAddress, new ProcessNodeUsageLocation(executeProcessNode), usageType));
