@@ -174,10 +174,8 @@ namespace MiriRa.Taxonomy
         {
             try
             {
-                // Copying leaves this collection unchanged, yet an Add event carrying the target
-                // array is still raised.
+                // Copying leaves this collection unchanged, so no event is raised.
                 this._tags.CopyTo(array, arrayIndex);
-                this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, array));
             }
             catch (Exception ex)
             {
