@@ -56,6 +56,20 @@ namespace Studio.Tests
             }
         }
 
+        [Fact]
+        public void TransientViewTypeOfAViewIdHasThatView()
+        {
+            using (var studio = new HeadlessStudio())
+            {
+                var view = Fake<IViewDefinition>();
+                studio.Container.RegisterInstance<IViewDefinitionService>(Fake<IViewDefinitionService>(("FindById", view)));
+
+                var type = new TransientViewTypeDefinitionAdapter(GuidIdentifier.NewGuid, Fake<IOperatingContext>());
+
+                Assert.Same(view, type.ModelDefinition);
+            }
+        }
+
         private static T Fake<T>(params (string, object)[] values) => (T)Proxies.CreateInterfaceProxyWithoutTarget(typeof(T), new Returns(values));
 
         /// <summary>Answers the named members with the given values; the rest go to the target, or give their type's default.</summary>

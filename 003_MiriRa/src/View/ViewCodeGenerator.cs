@@ -164,6 +164,7 @@ namespace MiriRa.View
 
         public TransientViewTypeDefinitionAdapter(Identifier modelId, IOperatingContext operatingContext) : base(modelId, operatingContext)
         {
+            _model = ViewDefinitionService.Current.FindById(modelId);
         }
 
         /// <summary>
