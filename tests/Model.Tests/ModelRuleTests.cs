@@ -7,17 +7,21 @@ namespace Model.Tests
     public class ModelRuleTests
     {
         [Fact]
-        public void CopyingTagsLeavesListenersUntold()
+        public void TagListenersAreToldOnlyOfTagsThatChanged()
         {
-            var tags = new TagCollection { new Tag("Sales", TagType.Category) };
+            var tags = new TagCollection { new Tag("Sales", TagType.Category), new Tag("Old", TagType.Category) };
             var changes = 0;
-            tags.CollectionChanged += (sender, args) => changes++;
+            object removed = null;
+            tags.CollectionChanged += (sender, args) => { changes++; removed = args.OldItems?[0]; };
 
             // List's constructor copies a collection through its CopyTo.
             var copy = tags.ToList();
 
-            Assert.Equal("Sales", copy.Single().TagName);
+            Assert.Equal(2, copy.Count);
             Assert.Equal(0, changes);
+
+            tags.RemoveAt(1);
+            Assert.Equal("Old", ((Tag)removed).TagName);
         }
     }
 }

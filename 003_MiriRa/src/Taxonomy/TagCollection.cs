@@ -260,9 +260,9 @@ namespace MiriRa.Taxonomy
             {
                 Guard.State(IsImmutable, "Cannot update an immutable collection.");
 
+                var item = this._tags[index];
                 this._tags.RemoveAt(index);
-                // The event's changed item is the boxed index, not the removed tag.
-                this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, index));
+                this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item));
             }
             catch (Exception ex)
             {
