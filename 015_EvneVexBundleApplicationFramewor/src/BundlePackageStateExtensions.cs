@@ -4,7 +4,7 @@ using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 namespace EvneVex.BundleApplicationFramework
 {
     /// <summary>
-    /// Maps engine package states to the framework enum; unknown values throw.
+    /// Maps engine package states to the framework enum; values outside the engine's enum throw.
     /// </summary>
     static class BundlePackageStateExtensions
     {
@@ -17,6 +17,7 @@ namespace EvneVex.BundleApplicationFramework
                 case PackageState.Obsolete: return BundlePackageState.Obsolete;
                 case PackageState.Present: return BundlePackageState.Present;
                 case PackageState.Superseded: return BundlePackageState.Superseded;
+                case PackageState.Unknown: return BundlePackageState.Unknown;
                 default: throw new ArgumentOutOfRangeException("state", state, "Unknown package state.");
             }
         }

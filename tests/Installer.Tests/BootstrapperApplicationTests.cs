@@ -97,6 +97,16 @@ namespace Installer.Tests
             Assert.Equal(RequestState.Absent, state);
         }
 
+        [Fact]
+        public void DetectPackageComplete_FailedDetection_KeepsTheStatusAndUnknownState()
+        {
+            var ba = Start(LaunchAction.Install);
+            ba.OnDetectPackageComplete("StudioMsi", unchecked((int)0x80070002), PackageState.Unknown);
+
+            Assert.Equal(unchecked((int)0x80070002), _fgba.GetPackage("StudioMsi").DetectResult);
+            Assert.Equal(BundlePackageState.Unknown, _fgba.GetPackage("StudioMsi").State);
+        }
+
         private class RecordingUI : UILessBundleUIBase
         {
             public int? FailureCode;
