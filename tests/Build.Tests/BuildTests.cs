@@ -163,6 +163,32 @@ namespace Build.Tests
         }
 
         [Fact]
+        public void IdentityEntityThatCannotBeFoundLeavesTheIdentitySettingsEmpty()
+        {
+            var project = WriteProject(out _, out _);
+            project.IdentityTokenSetting.IdentityTokenDco.ModelId = Identifier.Parse(Guid.NewGuid().ToString());
+
+            var renravelProject = NewRenravelProject(project);
+
+            Assert.False(renravelProject.IsDefaultUser);
+            Assert.Null(renravelProject.IdentityModel);
+        }
+
+        [Fact]
+        public void IdentityEntityOtherThanUserInAProjectWithoutUserIsNoDefaultUser()
+        {
+            var project = WriteProject(out _, out var user);
+            var renamed = (EntityDefinition)user.Clone();
+            renamed.Name = "Customer";
+            LibraryDefinitionService.Current.SaveModel(renamed, project.Context, project);
+
+            var renravelProject = NewRenravelProject(project);
+
+            Assert.False(renravelProject.IsDefaultUser);
+            Assert.EndsWith("Customer", renravelProject.IdentityModel);
+        }
+
+        [Fact]
         public void LibraryProjectGoesThroughEveryStageToMSBuild()
         {
             var project = WriteProject(out _, out _, withBehavior: false);

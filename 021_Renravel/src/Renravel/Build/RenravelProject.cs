@@ -113,11 +113,11 @@ namespace Renravel.Build
             IdentityModelType = Convert.ToString(ProjectDefinition.Current.IdentityTokenSetting.Type);
             IPropertiesProviderModelDefinition modelDefinition;
             // For entity identity models the project records whether the chosen model is the
-            // built-in "User" entity. FindByName returning null would throw here.
+            // built-in "User" entity; a model or "User" entity that cannot be found gives false.
             if (ProjectDefinition.Current.IdentityTokenSetting.Type == MiriRa.Project.IdentityType.Entity)
             {
                 modelDefinition = EntityDefinitionService.Current.FindById(ProjectDefinition.Current.IdentityTokenSetting.ModelDefinitionId);
-                IsDefaultUser = EntityDefinitionService.Current.FindByName("User", ProjectContext).Id == modelDefinition.Id;
+                IsDefaultUser = modelDefinition != null && EntityDefinitionService.Current.FindByName("User", ProjectContext)?.Id == modelDefinition.Id;
             }
             else
             {
