@@ -375,7 +375,7 @@ namespace Renravel.Utility.TeamFoundation
             var modifiedFilesList = new List<string>();
 
             TfsUtil.Try(() => m_workspace.Get(new[] { getRequest },
-                                              forceRedownload ? GetOptions.GetAll | GetOptions.Overwrite | GetOptions.Preview : GetOptions.None,
+                                              forceRedownload ? GetOptions.GetAll | GetOptions.Overwrite : GetOptions.None,
                                               (workspace, operations, data) =>
                                               {
                                                   // Deletes are skipped. An operation with no source

@@ -218,6 +218,24 @@ namespace Storage.Tests
         }
 
         [Fact]
+        public void ForcedGetWithOutputDownloadsTheFilesItReports()
+        {
+            var locationDao = TeamDao();
+            var model = CreateProject(locationDao, _team);
+            locationDao.CheckIn(new[] { _team.LocalProjectPath }, "Created");
+
+            var otherPath = Path.Combine(_root, "other");
+            Directory.CreateDirectory(otherPath);
+            new TfsServer(_team.ServerUri).GetCollection("Collection", "$/Base").TryCreateWorkspace("Other", out var workspace);
+            workspace.CreateMapping("$/Base", otherPath);
+            workspace.GetLatestWithOutput(otherPath, out var newFiles, out _, true);
+
+            var otherModel = model.GetPersistencePath().Replace(_team.LocalProjectPath, otherPath);
+            Assert.Contains(otherModel, newFiles);
+            Assert.True(File.Exists(otherModel));
+        }
+
+        [Fact]
         public void DeletingModelNeverCheckedInRemovesItsFile()
         {
             var locationDao = TeamDao();
