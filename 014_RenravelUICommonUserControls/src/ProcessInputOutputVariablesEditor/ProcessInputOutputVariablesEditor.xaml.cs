@@ -485,9 +485,9 @@ namespace Renravel.UI.Common.UserControls.ProcessInputOutputVariablesEditor
             if (!IsAddEnabled && InAddMode)
                 return false;
 
-            // With an empty or null list there can be no duplicate, so the duplicate check is
-            // skipped.
-            return HasMinimumDataForAdd()
+            // With no list there is nothing to add to. With an empty list there can be no
+            // duplicate, so the duplicate check is skipped.
+            return HasMinimumDataForAdd() && ProcessInputOutputVariables != null
                     && (ProcessInputOutputVariables.IsNullOrEmpty() || CanAddUpdateVariableWhileSaved());
         }
 
