@@ -467,11 +467,7 @@ namespace Debugging
                 // delivered twice.
                 return;
             }
-            // The callback is stored only after sending, so a very fast reply can reach
-            // HandleCommand before its callback exists and be dropped.
-            PostCommandAction(command, checkAttachedToWorker);
-
-            // register command callback
+            // register command callback before sending, so a very fast reply finds it
             _responseCommandsCallbacks[command.CommandInstanceId] = (responseCommand) =>
             {
                 // A reply of another response type is ignored, but it still removes the callback
@@ -482,6 +478,8 @@ namespace Debugging
                     callbackAction(sessionStateCommand);
                 }
             };
+
+            PostCommandAction(command, checkAttachedToWorker);
         }
 
         /// <summary>
