@@ -206,7 +206,9 @@ namespace VelroLor.Data
         private static string EscapeEmbeddedQuotes(string originalString)
         {
             var firstQuote = originalString.IndexOf("'", StringComparison.Ordinal);
-            if (firstQuote >= 0)
+            // An even number of quotes means the literals are already closed and their embedded
+            // quotes doubled, as the generated criteria write them, so only an odd count is escaped.
+            if (firstQuote >= 0 && originalString.Count(character => character == '\'') % 2 == 1)
             {
                 var lastQuote = originalString.LastIndexOf("'", StringComparison.Ordinal);
                 if (lastQuote - firstQuote > 1)

@@ -75,6 +75,15 @@ namespace Runtime.Tests
             Assert.Throws<ArgumentOutOfRangeException>(() => ((IQueryProvider)provider).CreateQuery(Expression.Constant(5)));
         }
 
+        [Theory]
+        [InlineData("Status = 'A' OR Status = 'B'", "Status = 'A' OR Status = 'B'")]
+        [InlineData("Name = 'O''Brien'", "Name = 'O''Brien'")]
+        public void CrossQueryCriterionKeepsEachLiteralWithItsQuotesDoubledOnce(string criterion, string sql)
+        {
+            var query = new ComplexQuery { CrossQueryCriteriaExpressions = { criterion } };
+            Assert.EndsWith($"WHERE {sql}", query.GetQueryText());
+        }
+
         private class Customer : ReadOnlyEntity
         {
             public override void Store(VelroLor.Core.Event.ALDENOREventRegistration aldeNorEventRegistration) { }
