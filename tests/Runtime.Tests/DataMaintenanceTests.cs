@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Data;
 using System.Data.SqlClient;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using VelroLor.DataMaintenance;
 using VelroLor.DataMaintenance.Database;
 using VelroLor.DataMaintenance.Interface;
@@ -86,6 +88,25 @@ namespace Runtime.Tests
             {
                 CultureInfo.CurrentCulture = culture;
             }
+        }
+
+        [Fact]
+        public void LoadedRowHoldsAnEntityRelationAsARowOfTheReferencedTable()
+        {
+            var migration = new Migration(new FolderFileControl(CreateFolder())) { ProjectName = "Shop", EntityIl = "Entity Shop.Sales.Customer\nText Name\nEndEntity\nEntity Shop.Sales.Order\nShop.Sales.Customer Customer\nEndEntity\n", ProvidedQualifiedNames = new Collection<string> { "Renravel.Security.User" } };
+            var orderTable = migration.CreateEntityTable("ShopSales", "Order");
+            var data = new DataTable();
+            data.Columns.Add("Id", typeof(int));
+            data.Columns.Add("ObjectId");
+            data.Columns.Add("EventRegistration");
+            data.Columns.Add("TimeStamp");
+            data.Columns.Add("CustomerId", typeof(int));
+            data.Rows.Add(1, null, null, null, 7);
+            var loadRow = typeof(EntityRow).GetConstructor(BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(DataRow), typeof(EntityTable) }, null);
+
+            var customer = (EntityRow)((EntityRow)loadRow.Invoke(new object[] { data.Rows[0], orderTable }))["Customer"];
+
+            Assert.Equal(7, customer["Id"]);
         }
 
         [Fact]

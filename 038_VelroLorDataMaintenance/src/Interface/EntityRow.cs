@@ -92,7 +92,7 @@ namespace VelroLor.DataMaintenance.Interface
 
             case ColumnDataType.Relation:
               // Entity relations become stub rows holding only the referenced id.
-              value = entityColumn.RelationType == RelationType.Entity ? new EntityRow((int)data) : data;
+              value = entityColumn.RelationType == RelationType.Entity ? new EntityRow((int)data, entityTable.FindEntityTable(entityColumn.RelatedTableName)) : data;
               break;
 
             default:
@@ -109,11 +109,11 @@ namespace VelroLor.DataMaintenance.Interface
     }
 
     /// <summary>
-    /// Stub row for a referenced entity. EntityTable is never set, so reading EntityTable.IdName
-    /// here throws.
+    /// Stub row for a referenced entity, holding only its id under the referenced table's key name.
     /// </summary>
-    private EntityRow(int id) 
+    private EntityRow(int id, EntityTable entityTable) 
     {
+      EntityTable = entityTable;
       _data = new Dictionary<string, object>(1)
       {
         { EntityTable.IdName, id }
