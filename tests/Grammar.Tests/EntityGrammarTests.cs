@@ -39,6 +39,20 @@ namespace Grammar.Tests
         }
 
         [Fact]
+        public void DeletedRecordIsRestoredFromItsHistoryRow()
+        {
+            using (var harness = new GrammarBuildHarness())
+            {
+                harness.WriteIl("Shop_Entity.eil", OrderIl);
+
+                Assert.True(Run(harness));
+                var history = harness.Output("/Model/OrderHistory.cs");
+                Assert.Contains("var restoredOrder = CreateOrderFromHistory( entityHistory );", history);
+                Assert.Contains("restoredOrder.InMemoryState = InMemoryState.Added;", history);
+            }
+        }
+
+        [Fact]
         public void MapsEntityListsAndDefaultsBecomeMembers()
         {
             using (var harness = new GrammarBuildHarness())

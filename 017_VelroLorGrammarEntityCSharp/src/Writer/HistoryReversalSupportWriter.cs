@@ -193,7 +193,7 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer
 
             cSharpOutput.WriteLine("".PadLeft(entityMethodCodeContext.CurrentIndentationAmount) + "// Restore the version created by the passed-in event");
             // The deleted version number is passed as the version of RestoreDeletedVersion, which
-            // loads that history row and looks up the record by its id.
+            // loads that history row and rebuilds the record from it.
             cSharpOutput.WriteLine("".PadLeft(entityMethodCodeContext.CurrentIndentationAmount) + "return RestoreDeletedVersion( deletedHistoryId, deletedHistoryVersion );");
 
             entityMethodCodeContext.DecreaseTab();
@@ -209,16 +209,16 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer
             entityMethodCodeContext.IncreaseTab();
 
             cSharpOutput.WriteLine("".PadLeft(entityMethodCodeContext.CurrentIndentationAmount) + "// Load History version");
-            // The loaded history row supplies the Id used to find the current record below.
+            // The loaded history row supplies the values of the record rebuilt below.
             cSharpOutput.WriteLine("".PadLeft(entityMethodCodeContext.CurrentIndentationAmount) + "var entityHistory = LoadVersion(entityId, version);");
             cSharpOutput.WriteLine();
             cSharpOutput.WriteLine();
-            // The current record is looked up through the repository with the history row's Id
-            // matched against the entity's id property; Single throws if no record or more than
-            // one record matches.
-            cSharpOutput.WriteLine("".PadLeft(entityMethodCodeContext.CurrentIndentationAmount) + $"var restored{entityName} = {entityName}Repository.QueryAll().Single( entity => entity.{nameOfIdProperty} == entityHistory.Id );");
-            // The flag is set on the returned instance only; no history values are copied onto it
-            // here, unlike RestoreVersion.
+            // The current table no longer holds the deleted record, so it is rebuilt from the history
+            // row as a live instance; marked Added, the store finds no record with its id and
+            // inserts it.
+            cSharpOutput.WriteLine("".PadLeft(entityMethodCodeContext.CurrentIndentationAmount) + $"var restored{entityName} = Create{entityName}FromHistory( entityHistory );");
+            cSharpOutput.WriteLine("".PadLeft(entityMethodCodeContext.CurrentIndentationAmount) + $"restored{entityName}.InHistoryMode = false;");
+            cSharpOutput.WriteLine("".PadLeft(entityMethodCodeContext.CurrentIndentationAmount) + $"restored{entityName}.InMemoryState = InMemoryState.Added;");
             cSharpOutput.WriteLine("".PadLeft(entityMethodCodeContext.CurrentIndentationAmount) + $"restored{entityName}.HasBeenRestoredFromDelete = true;");
             cSharpOutput.WriteLine("".PadLeft(entityMethodCodeContext.CurrentIndentationAmount) + $"return restored{entityName};");
 
