@@ -593,6 +593,43 @@ namespace ActiproSoftware.Text.Parsing.LLParser.Implementation
         }
     }
 
+    internal class AstLeftAssociativityBuilder<TBase, TBinary> : IAstNodeBuilder where TBinary : class, TBase
+    {
+        private readonly IAstNodeBuilder _builder;
+        private readonly PropertyInfo _left;
+        private readonly PropertyInfo _right;
+        private readonly Func<TBinary, TBinary, bool> _canRotate;
+
+        public AstLeftAssociativityBuilder(IAstNodeBuilder builder, Expression<Func<TBinary, TBase>> left, Expression<Func<TBinary, TBase>> right, Func<TBinary, TBinary, bool> canRotate)
+        {
+            _builder = builder;
+            _left = (PropertyInfo)((MemberExpression)left.Body).Member;
+            _right = (PropertyInfo)((MemberExpression)right.Body).Member;
+            _canRotate = canRotate;
+        }
+
+        public object Build(AstBuildContext context)
+        {
+            var result = _builder.Build(context);
+            // The right operand was built by the same production, so it is already grouped to the left: the new
+            // node takes the place of its leftmost operand, e.g. a - ((b - c) - d) becomes ((a - b) - c) - d.
+            if (!(result is TBinary node) || !(_right.GetValue(node, null) is TBinary top) || !_canRotate(node, top))
+                return result;
+            var innermost = top;
+            while (_left.GetValue(innermost, null) is TBinary next && _canRotate(node, next))
+                innermost = next;
+            var operand = _left.GetValue(innermost, null);
+            _right.SetValue(node, operand, null);
+            _left.SetValue(innermost, node, null);
+            if (node is IAstNode nodeSpan && operand is IAstNode operandSpan)
+                nodeSpan.EndOffset = operandSpan.EndOffset;
+            for (var spine = top; spine != node; spine = (TBinary)_left.GetValue(spine, null))
+                if (spine is IAstNode spineSpan && node is IAstNode startSpan)
+                    spineSpan.StartOffset = startSpan.StartOffset;
+            return top;
+        }
+    }
+
     /// <summary>A grammar: terminals, non-terminals and their productions, from the Root non-terminal.</summary>
     public class Grammar
     {
@@ -616,6 +653,16 @@ namespace ActiproSoftware.Text.Parsing.LLParser.Implementation
         protected IAstNodeBuilder AstChildrenFrom(string label) => new AstChildrenFromBuilder(label);
 
         protected AstNodeBuilder<T> AstConditional<T>(params IAstNodeBuilder[] builders) => new AstNodeBuilder<T>(null, builders);
+
+        /// <summary>
+        /// Regroups what a right-recursive binary production builds to the left: a node whose right operand is a node
+        /// the callback allows (same precedence) becomes that operand's leftmost such node's left operand.
+        /// </summary>
+        protected IAstNodeBuilder AstLeftAssociativity<TBase, TBinary>(IAstNodeBuilder builder, Expression<Func<TBinary, TBase>> leftProperty, Expression<Func<TBinary, TBase>> rightProperty, Func<TBinary, TBinary, bool> canRotate)
+            where TBinary : class, TBase
+        {
+            return new AstLeftAssociativityBuilder<TBase, TBinary>(builder, leftProperty, rightProperty, canRotate);
+        }
 
         /// <summary>Parses the whole token stream from the Root non-terminal.</summary>
         internal LLParseData Parse(ITokenReader tokenReader)

@@ -104,6 +104,20 @@ namespace Model.Tests
         }
 
         [Fact]
+        public void SuccessiveSubtractionsAndDivisionsGroupFromTheLeft()
+        {
+            var variables = new VariableDefinitionCollection(new[] { new VariableDefinition("Start", new DateTypeDefinition(), VariableType.Input) });
+
+            var difference = (IBinaryOperatorExpression)ExpressionParser.Current.Parse("10 - 3 - 2", variables, GlobalContext.Current);
+            var quotient = (IBinaryOperatorExpression)ExpressionParser.Current.Parse("8 / 4 / 2", variables, GlobalContext.Current);
+            var date = ExpressionParser.Current.Parse("Start - 1 Days - 1 Days", variables, GlobalContext.Current);
+
+            Assert.Equal("10 - 3", Convert.ToString(difference.LeftExpression));
+            Assert.Equal("8 / 4", Convert.ToString(quotient.LeftExpression));
+            Assert.Equal("Start SubtractDays 1 SubtractDays 1", new MiriRa.Translation.ExpressionIlTranslator().TranslateExpression(date, name => name, variables, GlobalContext.Current, ProcessClassificationType.Unknown));
+        }
+
+        [Fact]
         public void ExpressionTypingOfDatesAndMembers()
         {
             var variables = new VariableDefinitionCollection(new[] { new VariableDefinition("Start", new DateTypeDefinition(), VariableType.Input), new VariableDefinition("Price", new CurrencyTypeDefinition(), VariableType.Input) });
