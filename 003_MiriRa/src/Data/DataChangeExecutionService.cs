@@ -77,12 +77,12 @@ namespace MiriRa.Data
                // add the new table structures defined by the user, to the database
                _migration.UpdateDatabase(_migration.GetCurrentDeploymentVersion() + 1, GetLastBuildPath(), optimizeDatabase);
 
-               Dictionary<int, List<EntityRow>> upgradeOperationsBySetIndex = GetUpdateRows(operatingContext, publishChangeLog);
+               Dictionary<int, List<EntityRow>> upgradeOperationsBySetIndex = GetUpdateRows(operatingContext, publishChangeLog, out Dictionary<int, PublishChangeLog> publishChangeLogsBySetIndex);
                if (upgradeOperationsBySetIndex.IsNotEmpty())
                {
-                  // Each change set is applied as its own deployment version and the log is saved
-                  // after each one, so a failure part way leaves the earlier sets recorded as
-                  // published.
+                  // Each change set is applied as its own deployment version and the log as it
+                  // stood after that set is saved after each one, so a failure part way leaves
+                  // only the earlier sets recorded as published.
                   foreach (KeyValuePair<int, List<EntityRow>> changeSetData in upgradeOperationsBySetIndex)
                   {
                      // add data as necessary
@@ -90,8 +90,11 @@ namespace MiriRa.Data
                      // Only the row data is passed here; the structure was already brought up to
                      // date by the call before the loop.
                      _migration.UpdateDatabase(_migration.GetCurrentDeploymentVersion() + 1);
-                     ChangeHistoryService.Current.Persist(publishChangeLog);
+                     ChangeHistoryService.Current.Persist(publishChangeLogsBySetIndex[changeSetData.Key]);
                   }
+
+                  // With every set applied, the whole log is saved, including sets that gave no rows.
+                  ChangeHistoryService.Current.Persist(publishChangeLog);
                }
             }
 
@@ -389,9 +392,10 @@ namespace MiriRa.Data
          return entityRows;
       }
 
-      private Dictionary<int, List<EntityRow>> GetUpdateRows(IOperatingContext operatingContext, PublishChangeLog publishChangeLog)
+      private Dictionary<int, List<EntityRow>> GetUpdateRows(IOperatingContext operatingContext, PublishChangeLog publishChangeLog, out Dictionary<int, PublishChangeLog> publishChangeLogsBySetIndex)
       {
          Dictionary<int, List<EntityRow>> entityRowsByChangeSetIndex = new Dictionary<int, List<EntityRow>>();
+         publishChangeLogsBySetIndex = new Dictionary<int, PublishChangeLog>();
 
          IChangeLog changeLog = ChangeHistoryService.Current.FindByChangeHistoryType(
             ChangeLogType.Local,
@@ -491,10 +495,11 @@ namespace MiriRa.Data
             entityRows.AddRange(entityRowsMarkedForDeletion);
 
             // Change sets that produce no rows get no entry, so the dictionary keys can skip
-            // indexes.
+            // indexes. Each entry keeps a copy of the log as it stands after its set.
             if (entityRows.IsNotEmpty())
             {
                entityRowsByChangeSetIndex.Add(modelChangeSet.ChangeSetIndex, entityRows);
+               publishChangeLogsBySetIndex.Add(modelChangeSet.ChangeSetIndex, new PublishChangeLog(publishChangeLog.Id, publishChangeLog.PersistencePath) { PublishedEntities = new Dictionary<Identifier, Identifier>(publishChangeLog.PublishedEntities) });
             }
          }
 
