@@ -140,6 +140,24 @@ namespace Studio.Tests
         }
 
         [Fact]
+        public void EntityCreatorTakesTheProjectContextWhileTheWorkspaceLibraryIsNotSet()
+        {
+            using (var studio = new HeadlessStudio())
+            {
+                var project = studio.OpenProject();
+                // A namespace explorer in the workspace before it is navigated to: it has no library yet.
+                var explorer = studio.Container.Resolve<INamespaceExplorerViewModel>();
+                studio.Region(RegionNames.PrimaryWorkSpace).Add(explorer);
+                studio.Region(RegionNames.PrimaryWorkSpace).Activate(explorer);
+
+                NavigationService.Current.NavigateTo<Renravel.UI.View.EntityCreator.EntityCreatorNavigationParameters, Renravel.UI.View.EntityCreator.IEntityCreatorViewModel>(RegionNames.DialogRegion, new Renravel.UI.View.EntityCreator.EntityCreatorNavigationParameters(project.Libraries.Single().Id, "Orders") { CategoryName = "Orders" });
+                var creator = studio.Region(RegionNames.DialogRegion).ActiveViews.OfType<Renravel.UI.View.EntityCreator.IEntityCreatorViewModel>().Single();
+
+                Assert.Equal(project.Context, creator.OperatingContext);
+            }
+        }
+
+        [Fact]
         public void ProcessOfAnEntityMissingFromTheImplementationLibraryIsKept()
         {
             using (var studio = new HeadlessStudio())

@@ -88,9 +88,9 @@ namespace Renravel.Infrastructure.Composition
         public virtual bool IsNavigationEnabled => true;
 
         /// <summary>
-        /// In a Project, the active library provider in the primary workspace supplies the context;
-        /// otherwise the current project's context is used, falling back to GlobalContext when no
-        /// project is open.
+        /// In a Library project, the active library provider in the primary workspace supplies the
+        /// context once its library is set; otherwise the current project's context is used,
+        /// falling back to GlobalContext when no project is open.
         /// </summary>
         public virtual IOperatingContext OperatingContext
         {
@@ -99,7 +99,7 @@ namespace Renravel.Infrastructure.Composition
                 if (ProjectDefinition.Current != null)
                 {
                     var activeViewModel = PrimaryWorkspaceRegion.ActiveViews.OfType<ILibraryProviderViewModel>().FirstOrDefault();
-                    if (activeViewModel != null && ProjectDefinition.Current.ProjectType == ProjectType.Library)
+                    if (activeViewModel?.LibraryDefinition != null && ProjectDefinition.Current.ProjectType == ProjectType.Library)
                         return activeViewModel.LibraryDefinition.Context;
                 }
 
