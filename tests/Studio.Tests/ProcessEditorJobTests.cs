@@ -49,6 +49,28 @@ namespace Studio.Tests
         }
 
         [Fact]
+        public void EventLookupNodeEditorTypesItsSourceByResultType()
+        {
+            using (var studio = new HeadlessStudio())
+            {
+                var entity = SavedEntity(studio, "Customer");
+                var behaviors = HeadlessStudio.Tab<IEntityBehaviorListEditorViewModel>(entity, ModelEditorTabItemType.BehaviorList, RegionNames.ModelEditorBehaviorListTabRegion);
+                behaviors.AddCommand.Execute();
+                var editor = studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IProcessEditorViewModel>().Single();
+                // An Event Lookup added at the create node's bottom connection point, then double clicked.
+                editor.CreateNodeFromCreatePointCommand.Execute(new CreateNodeRequest(typeof(EventLookupNode), Mindscape.WpfDiagramming.Edge.Bottom, editor.DiagramModel.Nodes.OfType<CreateNode>().Single()));
+                editor.SelectedElements = editor.DiagramModel.Nodes.OfType<EventLookupNode>().ToList();
+                editor.EditNodeCommand.Execute();
+                var node = (Renravel.UI.View.ProcessEditor.EventLookup.EventLookupNodeEditorViewModel)editor.RegionManager.Regions[RegionNames.ViewBoundModalWindow].ActiveViews.OfType<Renravel.UI.View.ProcessEditor.EventLookup.IEventLookupNodeEditorViewModel>().Single();
+
+                node.ResultType = ResultType.Single;
+                Assert.IsType<MiriRa.TypeDefinition.EventDetailTypeDefinition>(node.SourceTypeDefinition);
+                node.ResultType = ResultType.Array;
+                Assert.IsType<MiriRa.TypeDefinition.ListTypeDefinition>(node.SourceTypeDefinition);
+            }
+        }
+
+        [Fact]
         public void ProcessExplorerShowsBehaviorDiagram()
         {
             using (var studio = new HeadlessStudio())

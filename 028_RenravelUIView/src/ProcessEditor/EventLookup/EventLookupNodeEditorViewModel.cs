@@ -100,9 +100,9 @@ namespace Renravel.UI.View.ProcessEditor.EventLookup
         {
             get
             {
-                // A single-result lookup is given a list of event details. Every other result type
-                // gets a single event detail.
-                if (ResultType == ResultType.Single)
+                // A list lookup is given a list of event details, as the node types its result.
+                // Every other result type gets a single event detail.
+                if (ResultType == ResultType.Array)
                 {
                     return new ListTypeDefinition(new EventDetailTypeDefinition());
                 }
