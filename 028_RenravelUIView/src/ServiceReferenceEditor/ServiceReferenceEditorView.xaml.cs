@@ -41,12 +41,10 @@ namespace Renravel.UI.View.ServiceReferenceEditor
                     ServiceReferenceEditorTabControl.SelectedIndex = 0;
                     break;
                 case ModelEditorTabItemType.DataTransfer:
-                    // DataTransfer selects index 1, which in the XAML is the process list tab, and
-                    // BehaviorList selects index 2, the data transfer tab.
-                    ServiceReferenceEditorTabControl.SelectedIndex = 1;
+                    ServiceReferenceEditorTabControl.SelectedIndex = 2;
                     break;
                 case ModelEditorTabItemType.BehaviorList:
-                    ServiceReferenceEditorTabControl.SelectedIndex = 2;
+                    ServiceReferenceEditorTabControl.SelectedIndex = 1;
                     break;
                 case ModelEditorTabItemType.Security:
                     ServiceReferenceEditorTabControl.SelectedIndex = 3;
