@@ -244,6 +244,28 @@ namespace Studio.Tests
         }
 
         [Fact]
+        public void EnumerationEditorReportsADuplicateKey()
+        {
+            using (var studio = new HeadlessStudio())
+            {
+                var library = studio.OpenProject().Libraries.Single();
+                NavigationService.Current.NavigateTo<EnumerationEntityEditorNavigationParameters, IEnumerationEntityEditorViewModel>(RegionNames.PrimaryWorkSpace, new EnumerationEntityEditorNavigationParameters(library.Id) { Name = "Level", CategoryName = "Sales" });
+                var editor = Settled(studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IEnumerationEntityEditorViewModel>().Single());
+                editor.HandleTabControlOnSelectionChanged(new ModelEditorTabItem(ModelEditorTabItemType.EnumerationList));
+                var entries = (EnumerationEntryListEditorViewModel)editor.RegionManager.Regions[RegionNames.EntityEditorEnumerationListTabRegion].ActiveViews.OfType<IEnumerationEntryListEditorViewModel>().Single();
+                // The user types the same key into two rows of the grid.
+                foreach (var attempt in new[] { 1, 2 })
+                {
+                    var row = entries.EnumerationEntryViewItems.Single(item => item.IsPlaceHolder);
+                    row.DataValues[entries.ModelDefinition.EnumerationEntries.Key] = "Gold";
+                    typeof(EnumerationEntryListEditorViewModel).GetMethod("ValidatePropertyUpdate", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(entries, new object[] { row });
+                }
+
+                Assert.Single(studio.Region(RegionNames.MessageRegion).ActiveViews.OfType<IConfirmationMessageBoxViewModel>());
+            }
+        }
+
+        [Fact]
         public void EnumerationEditorKeepsEntryThroughPropertyEdit()
         {
             using (var studio = new HeadlessStudio())

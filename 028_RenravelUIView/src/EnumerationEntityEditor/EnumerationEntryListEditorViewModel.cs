@@ -2,6 +2,8 @@ namespace Renravel.UI.View.EnumerationEntityEditor
 {
     using Renravel.Common.Events;
     using Renravel.Common.Identifiers;
+    using Renravel.Infrastructure.Navigation;
+    using Renravel.Infrastructure.UserInterface;
     using MiriRa.Entity;
     using MiriRa.Enumeration;
     using MiriRa.TypeDefinition;
@@ -293,7 +295,8 @@ namespace Renravel.UI.View.EnumerationEntityEditor
 
         private bool HasDuplicateEnumEntryValues()
         {
-            var duplicates = this.EnumerationEntryViewItems.Select(enumerationEntryViewItem => enumerationEntryViewItem.DataValues[this.ModelDefinition.EnumerationEntries.Key])
+            // Only rows that are saved count, so a blank row never duplicates another.
+            var duplicates = this.EnumerationEntryViewItems.Where(enumerationEntryViewItem => !enumerationEntryViewItem.IsPlaceHolder && !enumerationEntryViewItem.IsEmpty).Select(enumerationEntryViewItem => enumerationEntryViewItem.DataValues[this.ModelDefinition.EnumerationEntries.Key])
                                  .ToList().GroupBy(propertyName => propertyName).Where(propertyNameGroup => propertyNameGroup.Count() > 1);
 
             return duplicates.Any();
@@ -425,7 +428,11 @@ namespace Renravel.UI.View.EnumerationEntityEditor
 
             if (o.HasChanges())
             {
-                this.HasDuplicateEnumEntryValues();
+                if (this.HasDuplicateEnumEntryValues())
+                {
+                    ConfirmationDialogService.Current.Show(ConfirmationType.Warning, "Duplicate value.", "Review and update the duplicate value.");
+                }
+
                 this.SourceEditor.ChangeMonitor.RaiseChangeDetectedEvent();
             }
 
