@@ -208,6 +208,19 @@ namespace Build.Tests
         }
 
         [Fact]
+        public void UiEntityWithNoLibraryEntityOfItsNameKeepsItsName()
+        {
+            var project = WriteProject(out _, out _, withBehavior: false);
+            var renravelProject = NewRenravelProject(project);
+            renravelProject.UiEntities = new List<string> { "Acme.Shop.Billing.Invoice" };
+
+            Assert.False(renravelProject.Build());
+
+            Assert.Equal(new[] { "Acme.Shop.Billing.Invoice" }, renravelProject.UiEntities);
+            Assert.IsType<PlatformNotSupportedException>(Assert.Single(_errors).Exception);
+        }
+
+        [Fact]
         public void ModelErrorEndsInTheStudiosErrorList()
         {
             var project = WriteProject(out var register, out _);

@@ -521,10 +521,10 @@ namespace Renravel.Build
                 // Only the last dot-separated segment is matched. For "A.B.Customer" the standard
                 // library entity named "Customer" is looked up.
                 var shortEntityName = sourceEntity.Split('.').Last();
-                // FirstOrDefault yields null when the standard library has no entity with that
-                // short name. The result is dereferenced without a check.
-                var xvCoreEntity = xVCoreLibrary.EntityDefinitions.FirstOrDefault(entity => entity.Name == shortEntityName).FindReplacementEntity(projectContext);
-                filteredEntities.Add(xvCoreEntity.LocalizedQualifiedName);
+                // When the standard library has no entity with that short name, the name passes
+                // through unchanged.
+                var xvCoreEntity = xVCoreLibrary.EntityDefinitions.FirstOrDefault(entity => entity.Name == shortEntityName)?.FindReplacementEntity(projectContext);
+                filteredEntities.Add(xvCoreEntity?.LocalizedQualifiedName ?? sourceEntity);
             }
 
             return filteredEntities;
