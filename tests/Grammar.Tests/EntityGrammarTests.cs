@@ -107,6 +107,19 @@ namespace Grammar.Tests
         }
 
         [Fact]
+        public void ChangedBinaryValueIsDetectedByItsBytes()
+        {
+            using (var harness = new GrammarBuildHarness())
+            {
+                new EntityParserGateway().WriteBaseClasses(harness.Settings);
+
+                // A picture column changed from { 1 } to { 2 } is a change, so the entity is saved as Modified.
+                Assert.Contains("? !( ( byte[] )originalValue.Value ).SequenceEqual( ( byte[] )currrentValues[originalValue.Key] ) :",
+                    harness.Output("/Repository/EntityDbContext.cs"));
+            }
+        }
+
+        [Fact]
         public void ReadOnlyEntitySelectsTheColumnsItsMaterializerReads()
         {
             using (var harness = new GrammarBuildHarness())

@@ -574,11 +574,12 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
 			sw.WriteLine( "".PadLeft( localContext.CurrentIndentationAmount ) + "else {" );
 			localContext.IncreaseTab();
 
-			// Values are compared as strings, so null and an empty string count as equal, and a
-			// byte array always becomes "System.Byte[]", so two different arrays never count as a
-			// change. A decimal read as 1.0 and later set to 1.00 gives "1.0" against "1.00",
-			// which counts as a change. The strings depend on the current culture.
-			sw.WriteLine( "".PadLeft( localContext.CurrentIndentationAmount ) + "changeDetected = Convert.ToString( currrentValues[originalValue.Key] ) != Convert.ToString( originalValue.Value );" );
+			// Two byte arrays are compared byte by byte. Other values, and the TimeStamp row
+			// version, which the database and not the entity changes, are compared as strings, so
+			// null and an empty string count as equal and two TimeStamp arrays always match. A
+			// decimal read as 1.0 and later set to 1.00 gives "1.0" against "1.00", which counts
+			// as a change. The strings depend on the current culture.
+			sw.WriteLine( "".PadLeft( localContext.CurrentIndentationAmount ) + "changeDetected = originalValue.Key != \"TimeStamp\" && originalValue.Value is byte[] && currrentValues[originalValue.Key] is byte[] ? !( ( byte[] )originalValue.Value ).SequenceEqual( ( byte[] )currrentValues[originalValue.Key] ) : Convert.ToString( currrentValues[originalValue.Key] ) != Convert.ToString( originalValue.Value );" );
 
 			localContext.DecreaseTab();
 			sw.WriteLine( "".PadLeft( localContext.CurrentIndentationAmount ) + "}" );
