@@ -120,6 +120,18 @@ namespace Grammar.Tests
         }
 
         [Fact]
+        public void StoredRegistrationCopyReplacesTheTrackedOne()
+        {
+            using (var harness = new GrammarBuildHarness())
+            {
+                new EntityParserGateway().WriteBaseClasses(harness.Settings);
+
+                // A registration loaded again and then stored as a changed copy is saved, not skipped.
+                Assert.Contains("dbContext.Entry( trackedEventRegistration ).State = EntityState.Detached;", harness.Output("/Repository/EventRegistrationRepository.cs"));
+            }
+        }
+
+        [Fact]
         public void ReadOnlyEntitySelectsTheColumnsItsMaterializerReads()
         {
             using (var harness = new GrammarBuildHarness())
