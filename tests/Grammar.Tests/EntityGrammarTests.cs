@@ -132,6 +132,18 @@ namespace Grammar.Tests
         }
 
         [Fact]
+        public void EmptyNullableDecimalConvertsToAnEmptyNullableCurrency()
+        {
+            using (var harness = new GrammarBuildHarness())
+            {
+                new EntityParserGateway().WriteBaseClasses(harness.Settings);
+
+                // A discount with no value assigned to a nullable amount stays empty rather than becoming 0.
+                Assert.Matches(@"operator NullableCurrency\( NullableDecimal decimalValue \) \{\s*return new NullableCurrency\( decimalValue\.RawDecimal \);", harness.Output("/Model/NullableCurrency.cs"));
+            }
+        }
+
+        [Fact]
         public void ReadOnlyEntitySelectsTheColumnsItsMaterializerReads()
         {
             using (var harness = new GrammarBuildHarness())

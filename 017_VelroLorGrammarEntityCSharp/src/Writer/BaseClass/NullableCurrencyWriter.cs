@@ -173,9 +173,8 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
             contents.WriteLine();
             contents.WriteLine( "".PadLeft( tempContext.CurrentIndentationAmount ) + "public static implicit operator NullableCurrency( NullableDecimal decimalValue ) {" );
             tempContext.IncreaseTab();
-            // An empty NullableDecimal becomes a NullableCurrency holding 0, not an empty one; the
-            // null is lost here.
-            contents.WriteLine( "".PadLeft( tempContext.CurrentIndentationAmount ) + "return new NullableCurrency( decimalValue.RawDecimal.GetValueOrDefault() );" );
+            // An empty NullableDecimal becomes an empty NullableCurrency.
+            contents.WriteLine( "".PadLeft( tempContext.CurrentIndentationAmount ) + "return new NullableCurrency( decimalValue.RawDecimal );" );
             tempContext.DecreaseTab();
             contents.WriteLine( "".PadLeft( tempContext.CurrentIndentationAmount ) + "}" );
             contents.WriteLine();
@@ -188,9 +187,9 @@ namespace VelroLor.Grammar.Entity.CSharp.Writer.BaseClass {
             contents.WriteLine();
             contents.WriteLine( "".PadLeft( tempContext.CurrentIndentationAmount ) + "public static implicit operator NullableCurrency( NullableInteger integerValue ) {" );
             tempContext.IncreaseTab();
-            // An empty NullableInteger becomes 0, not an empty amount. A null reference passed in
-            // throws at the RawInteger access.
-            contents.WriteLine( "".PadLeft( tempContext.CurrentIndentationAmount ) + "return new NullableCurrency( integerValue.RawInteger.GetValueOrDefault() );" );
+            // An empty NullableInteger becomes an empty amount. A null reference passed in throws
+            // at the RawInteger access.
+            contents.WriteLine( "".PadLeft( tempContext.CurrentIndentationAmount ) + "return new NullableCurrency( integerValue.RawInteger );" );
             tempContext.DecreaseTab();
             contents.WriteLine( "".PadLeft( tempContext.CurrentIndentationAmount ) + "}" );
             contents.WriteLine();
