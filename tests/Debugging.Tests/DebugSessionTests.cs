@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using Debugging;
 using Xunit;
@@ -141,6 +142,24 @@ namespace Debugging.Tests
 
             controller.Continue();
             Assert.True(process.Join(Wait));
+        }
+
+        [Fact]
+        public void CommandWithMissingPartsEndsOnlyItsConnection()
+        {
+            DebugWorker.InitializeServer(port, "runtime-1");
+            using (var peer = new TcpClient("127.0.0.1", port))
+            {
+                var stream = peer.GetStream();
+                var frame = Encoding.UTF8.GetBytes("<Command Name=\"AttachCommand\" Id=\"1\" />");
+                stream.Write(BitConverter.GetBytes(frame.Length), 0, 4);
+                stream.WriteByte(0);
+                stream.Write(frame, 0, frame.Length);
+                stream.ReadTimeout = (int)Wait.TotalMilliseconds;
+                Assert.Equal(0, stream.Read(new byte[64], 0, 64));
+            }
+
+            Assert.True(Attach());
         }
 
         [Fact]

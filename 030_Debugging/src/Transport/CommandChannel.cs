@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Xml;
@@ -296,7 +297,7 @@ namespace Transport
             {
                 NotifyClientDisconnected();
             }
-            catch (Exception e) when (e is XmlException || e is ArgumentException || e is FormatException || e is InvalidCastException)
+            catch (Exception e) when (e is XmlException || e is ArgumentException || e is FormatException || e is InvalidCastException || e is InvalidDataException || e is TargetInvocationException)
             {
                 // the remote end sent a frame that is no command: the stream can't be followed any further
                 ProtocolError?.Invoke(this, EventArgs.Empty);
