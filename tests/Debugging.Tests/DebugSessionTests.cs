@@ -58,6 +58,7 @@ namespace Debugging.Tests
                     worker.BeginProcess();
                     worker.SetVariableValue("count", 3);
                     worker.SetVariableValue("note", "rush order #5");
+                    worker.SetVariableValue("weight", 2.5f);
                     worker.BeginInstruction("p1", "i1");
                     worker.BeginInstruction("p1", "i2");
                     worker.EndProcess();
@@ -87,6 +88,7 @@ namespace Debugging.Tests
             controller.GetAvailableVariables(v => variables = v.ToArray(), true);
             Assert.Equal(3, Convert.ToInt32(variables.Single(v => v.Name == "count").Value));
             Assert.Equal("rush order #5", variables.Single(v => v.Name == "note").Value);
+            Assert.Equal(2.5m, Convert.ToDecimal(variables.Single(v => v.Name == "weight").Value));
 
             controller.Continue();
             Assert.True(process.Join(Wait));

@@ -287,7 +287,7 @@ namespace Debugging
             }
 
             // Money
-            if (new[] { "currency", "decimal", "double" }.Any(name => typeName.IndexOf(name, StringComparison.CurrentCultureIgnoreCase) >= 0))
+            if (new[] { "currency", "decimal", "double", "single" }.Any(name => typeName.IndexOf(name, StringComparison.CurrentCultureIgnoreCase) >= 0))
             {
                 if (TryConvert<decimal>(value, out convertedValue))
                     return true;
