@@ -331,21 +331,14 @@ namespace Renravel.Utility.TeamFoundation
                 return false;
             }
 
-            TfsUtil.Try(() =>
-                        {
-                            try
-                            {
-                                var folder = new WorkingFolder(serverPath, localPath);
-                                m_workspace.CreateMapping(folder);
-                            }
-                            catch (SystemException)
-                            {
-                            }
-                        },
-                        "creating a mapping from " + localPath + " to " + serverPath,
-                        this);
-
-            return true;
+            return TfsUtil.Try(() =>
+                               {
+                                   var folder = new WorkingFolder(serverPath, localPath);
+                                   m_workspace.CreateMapping(folder);
+                                   return true;
+                               },
+                               "creating a mapping from " + localPath + " to " + serverPath,
+                               this);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -236,6 +236,19 @@ namespace Storage.Tests
         }
 
         [Fact]
+        public void MappingAFolderMappedByAnotherWorkspaceFails()
+        {
+            var otherPath = Path.Combine(_root, "other");
+            Directory.CreateDirectory(otherPath);
+            var collection = new TfsServer(_team.ServerUri).GetCollection("Collection", "$/Base");
+            collection.TryCreateWorkspace("Other", out var workspace);
+            workspace.CreateMapping("$/Base", otherPath);
+            collection.TryCreateWorkspace("Third", out var third);
+
+            Assert.Throws<TfsException>(() => third.CreateMapping("$/Base", otherPath));
+        }
+
+        [Fact]
         public void DeletingModelNeverCheckedInRemovesItsFile()
         {
             var locationDao = TeamDao();
