@@ -460,7 +460,10 @@ namespace Renravel.Utility.TeamFoundation
                 localFullPath = TfsPathUtil.TranslateServerPath(path, GetWorkspaceFolders());
             }
 
-            return WorkspaceHelper.CreateTreeDifferenceFromPending(GetPendingChanges(path), m_workspace.GetServerItemForLocalItem(localFullPath), searchPattern, localFullPath, true);
+            var differences = WorkspaceHelper.CreateTreeDifferenceFromPending(GetPendingChanges(path), m_workspace.GetServerItemForLocalItem(localFullPath), searchPattern, localFullPath, true);
+            // Excluded files are left out of the local-only lists, so they are neither deleted nor
+            // reported for deletion.
+            return new TreeDifferenceResult(differences.OnlyServer, differences.OnlyLocal.Except(excludedFiles), differences.OnlyLocalNonPending.Except(excludedFiles), differences.Both);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -249,6 +249,23 @@ namespace Storage.Tests
         }
 
         [Fact]
+        public void SynchronizingReportsNoExcludedFileForDeletion()
+        {
+            var otherPath = Path.Combine(_root, "other");
+            Directory.CreateDirectory(otherPath);
+            new TfsServer(_team.ServerUri).GetCollection("Collection", "$/Base").TryCreateWorkspace("Other", out var workspace);
+            workspace.CreateMapping("$/Base", otherPath);
+            var marker = Path.Combine(otherPath, "Order.emx.deleted");
+            File.WriteAllText(marker, string.Empty);
+            List<string> toDelete = null;
+
+            workspace.CreateRootedWorkspace(otherPath).SynchronizeWithServer(new[] { marker }, files => toDelete = files.ToList(), out _, out _);
+
+            Assert.DoesNotContain(marker, toDelete);
+            Assert.True(File.Exists(marker));
+        }
+
+        [Fact]
         public void DeletingModelNeverCheckedInRemovesItsFile()
         {
             var locationDao = TeamDao();
