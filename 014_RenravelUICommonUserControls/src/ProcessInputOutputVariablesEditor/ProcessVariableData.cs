@@ -227,15 +227,16 @@ namespace Renravel.UI.Common.UserControls.ProcessInputOutputVariablesEditor
                     return;
                 }
 
+                // Switching between dynamic and static drops both providers, so they never carry
+                // over from the other mode. They are dropped before the flip, while a dynamic
+                // variable still accepts provider changes.
+                this.VariableNameProvider = null;
+                this.DataTypeProvider = null;
                 this.dynamic = value;
                 // The getter above depends on IsDynamic, so bindings must re-read
                 // CompatibleDataTypes whenever it flips.
                 this.OnPropertyChanged(nameof(this.CompatibleDataTypes));
                 this.OnPropertyChanged(nameof(this.IsDynamic));
-                // Switching between dynamic and static drops both providers, so they never carry
-                // over from the other mode.
-                this.VariableNameProvider = null;
-                this.DataTypeProvider = null;
             }
         }
 
@@ -550,8 +551,9 @@ namespace Renravel.UI.Common.UserControls.ProcessInputOutputVariablesEditor
         public void UpdateFrom(ProcessVariableData other)
         {
             // dataType and isList are written as fields so the copied EffectiveDataType and
-            // IsOptional are not recomputed. Because these writes raise no events, DataType,
-            // IsList and Id are announced explicitly at the end.
+            // IsOptional are not recomputed, and variableName so a dynamic variable takes the name
+            // too. Because these writes raise no events, DataType, IsList, VariableName and Id are
+            // announced explicitly at the end.
             this.dataType = other.DataType;
             this.Id = other.Id;
             this.IsDataTypeLocked = other.IsDataTypeLocked;
@@ -562,7 +564,7 @@ namespace Renravel.UI.Common.UserControls.ProcessInputOutputVariablesEditor
             this.CompatibleDataTypes = other.CompatibleDataTypes;
             this.EffectiveDataType = other.EffectiveDataType;
             this.IsOptional = other.IsOptional;
-            this.VariableName = other.VariableName;
+            this.variableName = other.VariableName;
             this.VariableType = other.VariableType;
             // IsDynamic is applied before the providers, because changing it clears them.
             this.IsDynamic = other.IsDynamic;
@@ -571,6 +573,7 @@ namespace Renravel.UI.Common.UserControls.ProcessInputOutputVariablesEditor
             this.SendUiParameters = other.SendUiParameters;
             this.OnPropertyChanged(nameof(this.DataType));
             this.OnPropertyChanged(nameof(this.IsList));
+            this.OnPropertyChanged(nameof(this.VariableName));
             this.OnPropertyChanged(nameof(this.Id));
         }
 
