@@ -96,7 +96,7 @@ namespace EvneVex.UI.Behaviors
             return (PasswordChangedEventConnector)target.GetValue(PasswordChangedConnectorProperty);
         }
 
-        public static void SetPasswordChangedConnector(DependencyObject target, TextChangedEventConnector value)
+        public static void SetPasswordChangedConnector(DependencyObject target, PasswordChangedEventConnector value)
         {
             target.SetValue(PasswordChangedConnectorProperty, value);
         }
