@@ -54,6 +54,24 @@ namespace Studio.Tests
             }
         }
 
+        [Fact]
+        public void RemovingABehaviorRemovesItsProcess()
+        {
+            using (var studio = new HeadlessStudio())
+            {
+                var (customer, process) = EntityWithBehavior(studio);
+                var behaviors = customer.RegionManager.Regions[RegionNames.ModelEditorBehaviorListTabRegion].ActiveViews.OfType<IEntityBehaviorListEditorViewModel>().Single();
+                // The behavior's row as the list builds it from the entity's behavior property.
+                behaviors.DeleteCommand.Execute(new BehaviorViewItem(customer.EntityDefinition.ProcessProperties.Single(), Renravel.Dal.Interface.VersionControlStatus.Added));
+                // A local project asks before the behavior is deleted, then opens the refactoring dialog.
+                studio.Region(RegionNames.MessageRegion).ActiveViews.OfType<IConfirmationMessageBoxViewModel>().Single().ConfirmCommand.Execute();
+                var dialog = customer.RegionManager.Regions[RegionNames.ViewBoundModalWindow].ActiveViews.OfType<IApplyRefactoringViewModel>().Single();
+                ((DataEditorViewModel)dialog).OkButtonCommand.Execute();
+
+                Assert.Null(ProcessDefinitionService.Current.FindById(process.Id));
+            }
+        }
+
         /// <summary>
         /// Entity Customer saved through its editor with behavior Validate added from its behavior list and saved from the
         /// process editor, which is then closed: the entity editor is the open view.

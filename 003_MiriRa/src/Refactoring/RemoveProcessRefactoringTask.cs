@@ -21,7 +21,7 @@ namespace MiriRa.Refactoring
    {
       /// <summary>
       /// Property slot on the owner that holds this process; stays null when the process has no
-      /// owner, and then Process skips every entity-definition target.
+      /// owner, and then Process skips every process-definition target.
       /// </summary>
       private readonly ProcessEntityDefinitionProperty ancestorProperty;
 
@@ -140,11 +140,11 @@ namespace MiriRa.Refactoring
 
          foreach (var targetUsage in foundUsages.Where(currentUsage => currentUsage.IsActionable()))
          {
-            if (targetUsage.TargetModelDefinition.ModelType == ModelType.Entity)
+            if (targetUsage.TargetModelDefinition.ModelType == ModelType.Process)
             {
                if (ancestorProperty != null)
                {
-                  // Only process definitions can be re-based or removed, so other entity-level
+                  // Only process definitions can be re-based or removed, so other process-level
                   // targets are skipped.
                   if (!(targetUsage.TargetModelDefinition is IProcessDefinition candidateProcessDefinition))
                   {
