@@ -167,8 +167,8 @@ namespace MiriRa.Refactoring
                                             ?? FindFirstAncestorForSameLibraryType(ancestorGraph, candidateProcessDefinition, LibraryType.Library);
                         if (foundAncestor != null)
                         {
-                           // First throws if the found ancestor has no property equal to the
-                           // ancestor property.
+                           // Only an ancestor with a property equal to the ancestor property is
+                           // found, so First finds it.
                            candidateProcessDefinition.BaseProcessDefinition = foundAncestor.ProcessProperties.First(property => property.Equals(ancestorProperty)).ProcessDefinition;
                            isRebased = true;
                         }
@@ -231,14 +231,14 @@ namespace MiriRa.Refactoring
 
       /// <summary>
       /// Skips the removed process's owner and the candidate's owner, so a process is never
-      /// re-based onto itself or its removed base.
+      /// re-based onto itself or its removed base, and skips an ancestor without the property.
       /// </summary>
       [MethodImpl(MethodImplOptions.NoInlining)]
       private IEntityDefinition FindFirstAncestorForSameLibraryType(IEnumerable<IEntityDefinition> graph, IProcessDefinition candidateProcessDefinition, LibraryType currentLibraryType)
          => graph.Where(ancestor => ancestor.LibraryDefinition.LibraryType == currentLibraryType)
                  .FirstOrDefault(ancestor => !ancestor.Equals(ProcessDefinition.Owner)
                                              && !ancestor.Equals(candidateProcessDefinition.Owner)
-                                             && ancestor.ProcessProperties.First(property => property.Equals(ancestorProperty)).IsLocallyOverridden);
+                                             && ancestor.ProcessProperties.FirstOrDefault(property => property.Equals(ancestorProperty))?.IsLocallyOverridden == true);
 
       #endregion
    }
