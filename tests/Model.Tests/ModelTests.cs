@@ -315,6 +315,16 @@ namespace Model.Tests
         }
 
         [Fact]
+        public void ViewTextPropertyWithQuotesIsOneStringLiteral()
+        {
+            var il = new System.IO.StringWriter();
+
+            new MiriRa.View.ViewElementPackILTextWriter(il, GlobalContext.Current).WritePropertyValue("Caption", "Say \"hi\" now", new TextTypeDefinition());
+
+            Assert.Equal("Caption = \"Say \\\"hi\\\" now\"", il.ToString().Trim());
+        }
+
+        [Fact]
         public void NewEvaluationTextIsSeenByItsListeners()
         {
             var process = CreateProcess("Amount * 2", out _);

@@ -116,8 +116,8 @@ namespace MiriRa.View {
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void WritePropertyValue([NotNull] String propertyName, [NotNull] String propertyValue,
                 [NotNull] ITypeDefinition valueType) {
-            // Text values are wrapped in double quotes here but not escaped, so a value that
-            // already contains a quote produces IL that closes the string early.
+            // Text values are wrapped in double quotes here, and a quote inside the value is
+            // escaped, so the string does not close early.
             try {
                 //check properties
                 Guard.EmptyArgument(propertyName, "propertyName");
@@ -129,7 +129,7 @@ namespace MiriRa.View {
                 //if the property is text
                 if (valueType is TextTypeDefinition) {
                     //write the quotes too
-                    WriteLine("{0} = \"{1}\"", propertyName, propertyValue);
+                    WriteLine("{0} = \"{1}\"", propertyName, propertyValue.Replace("\"", "\\\""));
                 }
                 else {
                     //otherwise, write it like a normal property
