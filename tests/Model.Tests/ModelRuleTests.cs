@@ -23,5 +23,17 @@ namespace Model.Tests
             tags.RemoveAt(1);
             Assert.Equal("Old", ((Tag)removed).TagName);
         }
+
+        [Fact]
+        public void TagListenersAreToldOfAReplacedTag()
+        {
+            var tags = new TagCollection { new Tag("Sales", TagType.Category) };
+            object added = null;
+            tags.CollectionChanged += (sender, args) => added = args.NewItems?[0];
+
+            tags[0] = new Tag("Orders", TagType.Category);
+
+            Assert.Equal("Orders", ((Tag)added).TagName);
+        }
     }
 }

@@ -76,11 +76,11 @@ namespace MiriRa.Taxonomy
             get { return _tags[index]; }
             set
             {
-                // The indexer setter raises no CollectionChanged event, unlike the other mutating
-                // members.
                 Guard.State(IsImmutable, "Cannot update an immutable collection.");
 
+                var oldItem = _tags[index];
                 _tags[index] = value;
+                this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, value, oldItem, index));
             }
         }
 
