@@ -1,7 +1,13 @@
+using System.Collections.Generic;
 using System.Linq;
+using MiriRa.Common;
 using MiriRa.Entity;
 using MiriRa.Process;
+using MiriRa.Project;
 using MiriRa.Refactoring;
+using MiriRa.TypeDefinition;
+using MiriRa.WebService;
+using Renravel.Common.Identifiers;
 using Renravel.Infrastructure;
 using Renravel.Infrastructure.Navigation;
 using Renravel.Infrastructure.UserInterface;
@@ -69,6 +75,21 @@ namespace Studio.Tests
                 ((DataEditorViewModel)dialog).OkButtonCommand.Execute();
 
                 Assert.Null(ProcessDefinitionService.Current.FindById(process.Id));
+            }
+        }
+
+        [Fact]
+        public void ServiceReferenceUsagesIncludeAnOpenServiceProcessThatCallsIt()
+        {
+            using (var studio = new HeadlessStudio())
+            {
+                var library = studio.OpenProject().Libraries.Single().LibraryDco;
+                var reference = new RestServiceReferenceDefinition("Billing", GuidIdentifier.NewGuid, library, NamespaceInfo.Global);
+                var process = new RestServiceProcessDefinition("Invoice", GuidIdentifier.NewGuid, library) { ServiceReference = reference };
+
+                var usages = UsageFinderService.Current.FindServiceReferenceUsages(new ServiceReferenceUsageSearchCriterion(reference), new List<IModelDefinition> { process }, ProjectDefinition.Current.Context, null);
+
+                Assert.Same(process, Assert.Single(usages.Select(usage => usage.UsageLocation).OfType<ServiceProcessDefinitionUsageLocation>()).Location);
             }
         }
 

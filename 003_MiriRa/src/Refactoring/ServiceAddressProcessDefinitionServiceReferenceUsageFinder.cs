@@ -9,7 +9,7 @@ namespace MiriRa.Refactoring
 {
     /// <summary>
     /// Reports a service process definition as a usage when its own service reference and address
-    /// match the criterion. Applies to process definitions, scheduled events and timed events.
+    /// match the criterion. Applies to SOAP, REST and gRPC service processes.
     /// </summary>
     public class ServiceAddressProcessDefinitionServiceReferenceUsageFinder : ModelDefinitionUsageFinder<IWebServiceProcessDefinition>
     {
@@ -17,7 +17,7 @@ namespace MiriRa.Refactoring
 
         public override ModelType[] ModelTypes
         {
-            get { return new[] { ModelType.Process, ModelType.ScheduledEvent, ModelType.TimedEvent }; }
+            get { return new[] { ModelType.SoapServiceProcess, ModelType.RestServiceProcess, ModelType.GrpcServiceProcess }; }
         }
 
         public ServiceAddressProcessDefinitionServiceReferenceUsageFinder(

@@ -23,7 +23,7 @@ namespace MiriRa.Refactoring
         public override ModelType[] ModelTypes
         {
             // These model types are returned by this finder in place of the inherited ones.
-            get { return new[] { ModelType.Connection, ModelType.Security, ModelType.ServerType }; }
+            get { return new[] { ModelType.SoapServiceProcess, ModelType.RestServiceProcess, ModelType.GrpcServiceProcess }; }
         }
 
         /// <summary>

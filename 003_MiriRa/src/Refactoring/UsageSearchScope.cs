@@ -61,7 +61,7 @@ namespace MiriRa.Refactoring
                     return InScope((IProcessDefinition)modelDefinition);
                 case ModelType.Entity:
                     return InScope((IEntityDefinition)modelDefinition);
-                case ModelType.ServiceModel:
+                case ModelType.SoapServiceProcess:
                     return InScope((ISoapServiceProcessDefinition)modelDefinition);
                 // ServiceReferenceModel is cast to the REST reference interface, and the call
                 // binds to the most specific InScope overload for that type.
@@ -69,11 +69,11 @@ namespace MiriRa.Refactoring
                     return InScope((IRestServiceReferenceDefinition)modelDefinition);
                 case ModelType.SoapServiceReference:
                     return InScope((ISoapServiceReferenceDefinition)modelDefinition);
-                case ModelType.RestServiceModel:
+                case ModelType.RestServiceProcess:
                     return InScope((IRestServiceProcessDefinition)modelDefinition);
                 case ModelType.GrpcServiceReference:
                     return InScope((IGrpcServiceReferenceDefinition)modelDefinition);
-                case ModelType.GrpcServiceModel:
+                case ModelType.GrpcServiceProcess:
                     return InScope((IGrpcServiceProcessDefinition)modelDefinition);
                 case ModelType.ExternalServiceModel:
                     return InScope((IExternalProcessDefinition)modelDefinition);
