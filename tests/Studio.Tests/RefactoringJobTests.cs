@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using MiriRa.Common;
 using MiriRa.Entity;
+using MiriRa.ExternalService;
 using MiriRa.Process;
 using MiriRa.Project;
 using MiriRa.Refactoring;
@@ -90,6 +91,22 @@ namespace Studio.Tests
                 var usages = UsageFinderService.Current.FindServiceReferenceUsages(new ServiceReferenceUsageSearchCriterion(reference), new List<IModelDefinition> { process }, ProjectDefinition.Current.Context, null);
 
                 Assert.Same(process, Assert.Single(usages.Select(usage => usage.UsageLocation).OfType<ServiceProcessDefinitionUsageLocation>()).Location);
+            }
+        }
+
+        [Fact]
+        public void EntityUsagesIncludeAnOpenExternalProcessParameterOfTheEntity()
+        {
+            using (var studio = new HeadlessStudio())
+            {
+                var library = studio.OpenProject().Libraries.Single();
+                var customer = studio.SaveEntity(library, "Customer").EntityDefinition;
+                var lookup = new ExternalProcessDefinition("Lookup", GuidIdentifier.NewGuid, library.LibraryDco);
+                lookup.InputParameters.Add(new ExternalProcessParameter(lookup, "Customer", "Customer", "Customer", TypeDefinitionService.Current.FindById(customer.Id)));
+
+                var usages = UsageFinderService.Current.FindEntityUsages(new EntityUsageSearchCriterion(customer, ProjectDefinition.Current.Context), new List<IModelDefinition> { lookup }, ProjectDefinition.Current.Context, null);
+
+                Assert.Single(usages.Select(usage => usage.UsageLocation).OfType<ExternalProcessParameterUsageLocation>());
             }
         }
 

@@ -75,7 +75,7 @@ namespace MiriRa.Refactoring
                     return InScope((IGrpcServiceReferenceDefinition)modelDefinition);
                 case ModelType.GrpcServiceProcess:
                     return InScope((IGrpcServiceProcessDefinition)modelDefinition);
-                case ModelType.ExternalServiceModel:
+                case ModelType.ExternalProcess:
                     return InScope((IExternalProcessDefinition)modelDefinition);
                 case ModelType.ExternalReference:
                     return InScope((IExternalReferenceDefinition)modelDefinition);
