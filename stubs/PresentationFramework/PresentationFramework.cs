@@ -131,7 +131,10 @@ namespace System.Windows.Controls
 
     public class StyleSelector { }
 
-    public class ValidationRule { }
+    public abstract class ValidationRule
+    {
+        public abstract ValidationResult Validate(object value, Globalization.CultureInfo cultureInfo);
+    }
 
     public enum SelectionMode { Single, Multiple, Extended }
 

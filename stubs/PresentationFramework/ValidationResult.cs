@@ -15,6 +15,8 @@ namespace System.Windows.Controls
             ErrorContent = errorContent;
         }
 
+        public static ValidationResult ValidResult { get; } = new ValidationResult(true, null);
+
         public bool IsValid { get; }
 
         public object ErrorContent { get; }

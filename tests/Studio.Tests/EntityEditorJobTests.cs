@@ -87,6 +87,24 @@ namespace Studio.Tests
         }
 
         [Fact]
+        public void EntityEditorIsNoLongerSavingOnceItsDataIsRefused()
+        {
+            using (var studio = new HeadlessStudio())
+            {
+                var editor = SavedEntity(studio);
+                var age = editor.EntityDefinition.Properties.AddSimpleProperty("Age", new IntegerTypeDefinition(), false);
+                // A row of the data tab whose age is not a number.
+                var entry = new MiriRa.Data.DataEntry(MiriRa.Data.DataEntryType.DataEntry, GuidIdentifier.NewGuid, new[] { age.Id }, editor.EntityDefinition);
+                entry.DataValues[age.Id].Value = "many";
+                editor.EntityDefinition.DataEntries.Add(entry);
+                editor.SaveCommand.Execute();
+
+                Assert.Single(studio.Region(RegionNames.MessageRegion).ActiveViews.OfType<IConfirmationMessageBoxViewModel>());
+                Assert.False(((Renravel.Infrastructure.Composition.EditorViewModelBase)editor).IsSaving);
+            }
+        }
+
+        [Fact]
         public void EntityEditorAddsTagAndSavesIt()
         {
             using (var studio = new HeadlessStudio())

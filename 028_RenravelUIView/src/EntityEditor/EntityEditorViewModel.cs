@@ -666,6 +666,7 @@ namespace Renravel.UI.View.EntityEditor
                     // gives an empty string for null content.
                     var errorMessages = validationResults.Select(result => Convert.ToString(result.ErrorContent)).ToList();
                     ConfirmationDialogService.Current.Show(ConfirmationType.Ok, "Changes cannot be saved.", errorMessages, null, false);
+                    this.IsSaving = false;
                     return;
                 }
 
