@@ -74,6 +74,19 @@ namespace Studio.Tests
             }
         }
         [Fact]
+        public void DisplayFieldEditorAddsANewElementChooserBeforeAnElementIsChosen()
+        {
+            using (var studio = new HeadlessStudio())
+            {
+                var field = NewDisplayField(studio, studio.OpenProject().Libraries.Single());
+                field.EditorType = field.EditorTypes.Single(type => type.Name == "ViewElementChooser");
+                field.OkButtonCommand.Execute();
+
+                Assert.Equal("ViewElementChooser", field.ViewElementDefinition.LocalDisplayFieldDetails.Single(added => added.FieldName == "Size").EditorType);
+            }
+        }
+
+        [Fact]
         public void ElementPackEditorSavesANewPack()
         {
             using (var studio = new HeadlessStudio())
@@ -136,6 +149,19 @@ namespace Studio.Tests
                 // The first save gives the view its load behaviour.
                 Assert.Contains(ProcessDefinitionService.Current.RetrieveDefinitions(library.Context), process => process.Name == "OnLoadView");
             }
+        }
+
+        /// <summary>The element editor's display field tab: its Add opens the field dialog, where the user names the field Size.</summary>
+        private static DisplayFieldEditorViewModel NewDisplayField(HeadlessStudio studio, ILibraryDefinition library)
+        {
+            NavigationService.Current.NavigateTo<ViewElementEditorNavigationParameters, IViewElementEditorViewModel>(RegionNames.PrimaryWorkSpace, new ViewElementEditorNavigationParameters(library.Id) { Name = "Rating", LibraryId = library.Id });
+            var editor = studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IViewElementEditorViewModel>().Single();
+            ((ViewElementEditorViewModel)editor).HandleTabControlOnSelectionChanged(new ModelEditorTabItem(ModelEditorTabItemType.DisplayFieldList));
+            editor.RegionManager.Regions[RegionNames.ViewElementEditorDisplayFieldListTabRegion].ActiveViews.OfType<IDisplayFieldListEditorViewModel>().Single().AddDisplayFieldCommand.Execute();
+            var field = (DisplayFieldEditorViewModel)studio.Region(RegionNames.DialogRegion).ActiveViews.OfType<IDisplayFieldEditorViewModel>().Single();
+            field.FieldName = "Size";
+            field.Label = "Size";
+            return field;
         }
 
         /// <summary>An implementation project (its implementation library "Sales", as the project editor creates it), written through the Dal and opened as the studio does.</summary>

@@ -1039,7 +1039,7 @@ namespace Renravel.UI.View.ViewElementEditor
                     field.AddDefaultPropertyValue(FieldName, DefaultValue, IsExplicit);
                 }
 
-                if (IsViewElementChooser)
+                if (IsViewElementChooser && ViewElement != null)
                 {
                     field.AddEditorParameter(new ViewElementDisplayFieldEditorParameter("ViewElementType", ViewElement.Name));
                 }
