@@ -74,6 +74,20 @@ namespace Studio.Tests
             }
         }
         [Fact]
+        public void DisplayFieldEditorAddsANewFieldInItsTrimmedGroups()
+        {
+            using (var studio = new HeadlessStudio())
+            {
+                var field = NewDisplayField(studio, studio.OpenProject().Libraries.Single());
+                field.EditorType = field.EditorTypes.Single(type => type.Name == "TextBox");
+                field.Grouping = "Layout, Size";
+                field.OkButtonCommand.Execute();
+
+                Assert.Equal(new[] { "Layout", "Size" }, field.ViewElementDefinition.LocalDisplayFieldDetails.Single().Grouping);
+            }
+        }
+
+        [Fact]
         public void DisplayFieldEditorAddsANewElementChooserBeforeAnElementIsChosen()
         {
             using (var studio = new HeadlessStudio())

@@ -1026,9 +1026,9 @@ namespace Renravel.UI.View.ViewElementEditor
                 // This is a new instance of a view element display field.
                 var field = new ViewElementDisplayField(ViewElementDefinition, FieldName, EditorType.Name, Label, AffectsRender,
                     Localize);
-                if (Grouping != null)
+                if (!string.IsNullOrEmpty(Grouping))
                 {
-                    field.Grouping = Grouping.Split(',');
+                    field.Grouping = Grouping.Split(',').Select((group) => group.Trim()).ToArray();
                 }
                 field.LocalDescription = Description;
                 field.LocalDescriptionOptions = DescriptionOptions;
