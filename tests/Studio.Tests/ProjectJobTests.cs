@@ -140,6 +140,20 @@ namespace Studio.Tests
         }
 
         [Fact]
+        public void NamespaceExplorerOpensTheServiceReferenceCreatorWithNoNamespaceSelected()
+        {
+            using (var studio = new HeadlessStudio())
+            {
+                var explorer = OpenNamespaceExplorerOnRoot(studio, OpenLibraryProject(studio, "Sales").Libraries.Single());
+                explorer.HideEntityPanelCommand.Execute();
+
+                explorer.AddServiceReferenceCommand.Execute();
+
+                Assert.Single(studio.Region(RegionNames.DialogRegion).ActiveViews.OfType<Renravel.UI.View.ServiceReferenceCreator.IServiceReferenceCreatorViewModel>());
+            }
+        }
+
+        [Fact]
         public void EntityCreatorTakesTheProjectContextWhileTheWorkspaceLibraryIsNotSet()
         {
             using (var studio = new HeadlessStudio())

@@ -1473,7 +1473,7 @@ namespace Renravel.UI.View.NamespaceExplorer
         {
             var parameters = new ServiceReferenceCreatorNavigationParameters(LibraryDefinition.Id)
             {
-                CategoryName = SelectedNamespace.Name.Substring(SelectedNamespace.Name.LastIndexOf('.') + 1),
+                CategoryName = SelectedNamespace?.Name.Substring(SelectedNamespace.Name.LastIndexOf('.') + 1),
                 NamespaceExtension = SelectedNamespace?.NamespaceExtension
             };
 
