@@ -101,6 +101,21 @@ namespace Studio.Tests
         }
 
         [Fact]
+        public void UiActionEditorKeepsAStaticParameterEditOfACancelledDialogOutOfTheAction()
+        {
+            using (var studio = new HeadlessStudio())
+            {
+                var dialog = EditedUiAction(studio, studio.OpenProject().Libraries.Single());
+                dialog.EditStaticUiParameterCommand.Execute(dialog.StaticUiParameters.Single());
+                dialog.NewStaticUiParameterLabel = "Width";
+                dialog.OkButtonCommand.Execute();
+                dialog.CancelButtonCommand.Execute();
+
+                Assert.Equal("Size", dialog.ViewElementDefinition.UiActions.Single().StaticUiParameterListInput.StaticUiParameters.Single().Label);
+            }
+        }
+
+        [Fact]
         public void ElementPackEditorSavesANewPack()
         {
             using (var studio = new HeadlessStudio())
@@ -176,6 +191,30 @@ namespace Studio.Tests
             field.FieldName = "Size";
             field.Label = "Size";
             return field;
+        }
+
+        /// <summary>
+        /// The element editor's options tab: a UI action Check with static parameter Size, added through its dialog, and
+        /// the dialog its Edit opens.
+        /// </summary>
+        private static UiActionEditorViewModel EditedUiAction(HeadlessStudio studio, ILibraryDefinition library)
+        {
+            NavigationService.Current.NavigateTo<ViewElementEditorNavigationParameters, IViewElementEditorViewModel>(RegionNames.PrimaryWorkSpace, new ViewElementEditorNavigationParameters(library.Id) { Name = "Rating", LibraryId = library.Id });
+            var editor = studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IViewElementEditorViewModel>().Single();
+            ((ViewElementEditorViewModel)editor).HandleTabControlOnSelectionChanged(new ModelEditorTabItem(ModelEditorTabItemType.OptionList));
+            var options = editor.RegionManager.Regions[RegionNames.ViewElementEditorOptionsTabRegion].ActiveViews.OfType<IOptionsEditorViewModel>().Single();
+            options.AddUiActionCommand.Execute();
+            var added = (UiActionEditorViewModel)studio.Region(RegionNames.DialogRegion).ActiveViews.OfType<IUiActionEditorViewModel>().Single();
+            added.Instruction = "Check";
+            added.AddStaticUiParameterCommand.Execute();
+            added.NewStaticUiParameterName = "Size";
+            added.NewStaticUiParameterLabel = "Size";
+            added.NewStaticUiParameterEditorType = added.EditorTypes.Single(type => type.Name == "TextBox");
+            // The first OK adds the parameter to the dialog's list, the second adds the action.
+            added.OkButtonCommand.Execute();
+            added.OkButtonCommand.Execute();
+            options.EditUiActionCommand.Execute(added.ViewElementDefinition.UiActions.Single());
+            return (UiActionEditorViewModel)studio.Region(RegionNames.DialogRegion).ActiveViews.OfType<IUiActionEditorViewModel>().Single();
         }
 
         /// <summary>An implementation project (its implementation library "Sales", as the project editor creates it), written through the Dal and opened as the studio does.</summary>

@@ -1063,10 +1063,10 @@ namespace Renravel.UI.View.ViewElementEditor
 			//load static ui param wizard list
 			if (m_UiActionDefinition.StaticUiParameterListInput != null && m_UiActionDefinition.StaticUiParameterListInput.StaticUiParameters != null)
 			{
-				// The parameters are copied into the dialog's own collection, so adding or
-				// deleting in the dialog does not touch the definition until commit.
+				// Copies of the parameters go into the dialog's own collection, so adding, editing
+				// or deleting in the dialog does not touch the definition until commit.
 				StaticUiParameters.Clear();
-				StaticUiParameters.AddRange(m_UiActionDefinition.StaticUiParameterListInput.StaticUiParameters);
+				StaticUiParameters.AddRange(m_UiActionDefinition.StaticUiParameterListInput.StaticUiParameters.Select(parameter => (ViewElementUiActionStaticUiParameterInputDefinition)parameter.Clone()));
 			}
 		}
 
