@@ -116,6 +116,19 @@ namespace Studio.Tests
         }
 
         [Fact]
+        public void UiActionEditorRelabelsTheDynamicParameterInputOfAnEditedActionWhenItBecomesAnElementChooser()
+        {
+            using (var studio = new HeadlessStudio())
+            {
+                var dialog = EditedUiAction(studio, studio.OpenProject().Libraries.Single());
+                // The "Element chooser list" check box.
+                dialog.DynamicUiParameterListInput.IsUiParameterBuilderList = true;
+
+                Assert.Equal("Element Label", dialog.DynamicUiParameterLabelFieldLabel);
+            }
+        }
+
+        [Fact]
         public void ElementPackEditorSavesANewPack()
         {
             using (var studio = new HeadlessStudio())
@@ -193,27 +206,25 @@ namespace Studio.Tests
             return field;
         }
 
-        /// <summary>
-        /// The element editor's options tab: a UI action Check with static parameter Size, added through its dialog, and
-        /// the dialog its Edit opens.
-        /// </summary>
+        /// <summary>View element Rating with UI action Check (its static parameter Size), saved, opened in its editor, and the dialog the options tab's Edit opens for the action.</summary>
         private static UiActionEditorViewModel EditedUiAction(HeadlessStudio studio, ILibraryDefinition library)
         {
-            NavigationService.Current.NavigateTo<ViewElementEditorNavigationParameters, IViewElementEditorViewModel>(RegionNames.PrimaryWorkSpace, new ViewElementEditorNavigationParameters(library.Id) { Name = "Rating", LibraryId = library.Id });
+            var id = GuidIdentifier.NewGuid;
+            var element = new ViewElementDefinition("Rating", id, library.LibraryDco, new NamespaceInfo(null, library, ModelType.ViewElement), new ViewElementEntityDefinition(string.Empty, id, library.LibraryDco))
+            {
+                LocalDisplayFieldDetails = new ObservableCollection<ViewElementDisplayField>(),
+                PropertyDefaultValues = new EntityDefinitionPropertyDefaultValueCollection(),
+            };
+            var action = new ViewElementUiActionDefinition(library.LibraryDco) { Instruction = "Check", Description = "Checks the rating", StaticUiParameterListInput = new ViewElementUiActionInputDefinition(ViewElementUiActionInputType.StaticUiParameterList), DynamicUiParameterListInput = new ViewElementUiActionInputDefinition(ViewElementUiActionInputType.DynamicUiParameterList) };
+            action.StaticUiParameterListInput.AddStaticUiParameter(new ViewElementUiActionStaticUiParameterInputDefinition("Size", "Size", null, "TextBox"));
+            element.UiActions.Add(action);
+            LibraryDefinitionService.Current.SaveModel(element, library.Context, ProjectDefinition.Current);
+
+            NavigationService.Current.NavigateTo<ViewElementEditorNavigationParameters, IViewElementEditorViewModel>(RegionNames.PrimaryWorkSpace, new ViewElementEditorNavigationParameters(library.Id, id));
             var editor = studio.Region(RegionNames.PrimaryWorkSpace).ActiveViews.OfType<IViewElementEditorViewModel>().Single();
             ((ViewElementEditorViewModel)editor).HandleTabControlOnSelectionChanged(new ModelEditorTabItem(ModelEditorTabItemType.OptionList));
             var options = editor.RegionManager.Regions[RegionNames.ViewElementEditorOptionsTabRegion].ActiveViews.OfType<IOptionsEditorViewModel>().Single();
-            options.AddUiActionCommand.Execute();
-            var added = (UiActionEditorViewModel)studio.Region(RegionNames.DialogRegion).ActiveViews.OfType<IUiActionEditorViewModel>().Single();
-            added.Instruction = "Check";
-            added.AddStaticUiParameterCommand.Execute();
-            added.NewStaticUiParameterName = "Size";
-            added.NewStaticUiParameterLabel = "Size";
-            added.NewStaticUiParameterEditorType = added.EditorTypes.Single(type => type.Name == "TextBox");
-            // The first OK adds the parameter to the dialog's list, the second adds the action.
-            added.OkButtonCommand.Execute();
-            added.OkButtonCommand.Execute();
-            options.EditUiActionCommand.Execute(added.ViewElementDefinition.UiActions.Single());
+            options.EditUiActionCommand.Execute(options.UiActions.Single());
             return (UiActionEditorViewModel)studio.Region(RegionNames.DialogRegion).ActiveViews.OfType<IUiActionEditorViewModel>().Single();
         }
 

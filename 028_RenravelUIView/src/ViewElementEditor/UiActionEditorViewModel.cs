@@ -301,7 +301,11 @@ namespace Renravel.UI.View.ViewElementEditor
 				if (Equals(m_DynamicUiParameterListInput, value)) return;
 
 				OnPropertyChanging("DynamicUiParameterListInput");
+				// The handler moves to the new input, so its IsUiParameterBuilderList still updates
+				// the labels and the cleanup unsubscribes from the input it is on.
+				DynamicUiParameterListInput.PropertyChanged -= ViewModel_OnPropertyChanged;
 				m_DynamicUiParameterListInput = value;
+				DynamicUiParameterListInput.PropertyChanged += ViewModel_OnPropertyChanged;
 				OnPropertyChanged("DynamicUiParameterListInput");
 			}
 		}
