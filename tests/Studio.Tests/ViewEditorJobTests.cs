@@ -88,6 +88,20 @@ namespace Studio.Tests
         }
 
         [Fact]
+        public void DisplayFieldEditorAddsANewResourceChooserWithItsExtensions()
+        {
+            using (var studio = new HeadlessStudio())
+            {
+                var field = NewDisplayField(studio, studio.OpenProject().Libraries.Single());
+                field.EditorType = field.EditorTypes.Single(type => type.Name == "ResourceChooser");
+                field.Extensions = "png";
+                field.OkButtonCommand.Execute();
+
+                Assert.Equal("png", field.ViewElementDefinition.LocalDisplayFieldDetails.Single().LocalViewElementDisplayFieldEditorParameters.Single(parameter => parameter.Key == "Extensions").Value);
+            }
+        }
+
+        [Fact]
         public void DisplayFieldEditorAddsANewElementChooserBeforeAnElementIsChosen()
         {
             using (var studio = new HeadlessStudio())

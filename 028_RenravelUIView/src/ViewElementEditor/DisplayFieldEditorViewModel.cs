@@ -1025,7 +1025,7 @@ namespace Renravel.UI.View.ViewElementEditor
             {
                 // This is a new instance of a view element display field.
                 var field = new ViewElementDisplayField(ViewElementDefinition, FieldName, EditorType.Name, Label, AffectsRender,
-                    Localize);
+                    Localize) { SerializedFieldContainerProvider = SerializedFieldContainerProvider };
                 if (!string.IsNullOrEmpty(Grouping))
                 {
                     field.Grouping = Grouping.Split(',').Select((group) => group.Trim()).ToArray();
@@ -1042,6 +1042,21 @@ namespace Renravel.UI.View.ViewElementEditor
                 if (IsViewElementChooser && ViewElement != null)
                 {
                     field.AddEditorParameter(new ViewElementDisplayFieldEditorParameter("ViewElementType", ViewElement.Name));
+                }
+                if (!string.IsNullOrEmpty(Extensions))
+                {
+                    field.AddEditorParameter(new ViewElementDisplayFieldEditorParameter("Extensions", Extensions));
+                }
+                foreach (var data in InputOutputVariables)
+                {
+                    if (data.IsDynamic)
+                    {
+                        field.AddDynamicBehaviorParameter(data.VariableNameProvider.Id, data.DataTypeProvider.Id, data.VariableType, data.IsList, data.IsOptional, data.SendUiParameters);
+                    }
+                    else
+                    {
+                        field.AddBehaviorParameter(data.VariableName, data.EffectiveDataType, data.VariableType, data.IsOptional, data.SendUiParameters);
+                    }
                 }
                 field.LocalFieldDetailValueBindings.AddRange(Mappings);
                 if (IsSelectBox)
