@@ -143,6 +143,22 @@ namespace Studio.Tests
         }
 
         [Fact]
+        public void UiActionEditorDisablesOkWhenTheStaticParameterBuilderOpensWithoutAnEditorType()
+        {
+            using (var studio = new HeadlessStudio())
+            {
+                var dialog = EditedUiAction(studio, studio.OpenProject().Libraries.Single());
+                // A button bound to OK asks the command again when it raises CanExecuteChanged.
+                bool? okEnabled = null;
+                dialog.OkButtonCommand.CanExecuteChanged += (sender, args) => okEnabled = dialog.OkButtonCommand.CanExecute();
+                // The static parameter list's Add.
+                dialog.AddStaticUiParameterCommand.Execute();
+
+                Assert.False(okEnabled);
+            }
+        }
+
+        [Fact]
         public void ElementPackEditorSavesANewPack()
         {
             using (var studio = new HeadlessStudio())

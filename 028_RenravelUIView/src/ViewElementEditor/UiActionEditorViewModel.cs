@@ -1002,6 +1002,10 @@ namespace Renravel.UI.View.ViewElementEditor
 				// false.
 				HideStaticUiParameterDescription = (NewStaticUiParameterEditorType != null && NewStaticUiParameterEditorType.DisplayDescription);
 			}
+
+			// CanExecuteOkCommand reads the modes and the builder and option inputs, so OK is
+			// re-queried on every property change.
+			OkButtonCommand.RaiseCanExecuteChanged();
 		}
 
 		private void SetStaticUiParameterBuilderTitle()
