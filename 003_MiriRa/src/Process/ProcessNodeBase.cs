@@ -202,9 +202,7 @@ namespace MiriRa.Process
 				List<IDiagramConnection> inboundConnections = new List<IDiagramConnection>();
 				foreach (var connectionPoint in ConnectionPoints)
 				{
-					// Unlike the other three lists, this one does not check FromConnectionPoint
-					// for null.
-					inboundConnections.AddRange(connectionPoint.Connections.Where(o => o.FromConnectionPoint.Connectable == this));
+					inboundConnections.AddRange(connectionPoint.Connections.Where(o => o.FromConnectionPoint?.Connectable == this));
 				}
 
 				return inboundConnections;
