@@ -14,7 +14,6 @@ namespace MiriRa.Process
     {
         Undefined,
         IfBranch,
-        ElseBranch,
-        NotApplicable = 3
+        ElseBranch
     }
 }

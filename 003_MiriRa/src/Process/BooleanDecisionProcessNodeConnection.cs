@@ -86,7 +86,7 @@ namespace MiriRa.Process
       this._decisionNode = (DecisionNode) fromConnectionPoint.Connectable;
       // A type already set, by a clone or by loading, is kept; only an unassigned branch is given
       // a default.
-      if (this._branchType == BooleanDecisionBranchType.NotApplicable)
+      if (this._branchType == BooleanDecisionBranchType.Undefined)
       {
         this._branchType = BooleanDecisionBranchType.IfBranch;
         // If another branch on the node already holds IfBranch, this one becomes ElseBranch; with
