@@ -245,6 +245,23 @@ namespace Model.Tests
         }
 
         [Fact]
+        public void DecisionBranchesTakeTheirDefaultTypesInTurn()
+        {
+            var diagram = CreateProcess("Amount * 2", out _).RetrieveProcessModel();
+            new ProcessDiagramModelBuilder { ProcessDiagramModel = diagram }.AppendNode<DecisionNode>(false).AppendNode<TestDecisionNode>(false);
+            var decision = diagram.Nodes.OfType<DecisionNode>().Single();
+            var testDecision = diagram.Nodes.OfType<TestDecisionNode>().Single();
+            var end = diagram.Nodes.OfType<EndNode>().Single();
+            // A connection dropped on the decision whose other end is still open.
+            diagram.Connections.Add(new ProcessNodeConnection(null, decision.ConnectionPoints[0]));
+            foreach (var point in decision.ConnectionPoints.Skip(1).Take(2).Concat(testDecision.ConnectionPoints.Skip(1)))
+                new MiriRa.Common.DiagramConnectionBuilder().CreateConnection(diagram, point, end.DefaultConnectionPoint);
+
+            Assert.Equal(new[] { BooleanDecisionBranchType.IfBranch, BooleanDecisionBranchType.ElseBranch }, diagram.Connections.OfType<BooleanDecisionProcessNodeConnection>().Select(connection => connection.BranchType).ToArray());
+            Assert.Equal(new[] { TestResultType.AreAllTrue, TestResultType.AreAllFalse, TestResultType.IsInconclusive }, diagram.Connections.OfType<TestDecisionProcessNodeConnection>().Select(connection => connection.BranchType).ToArray());
+        }
+
+        [Fact]
         public void UiActionWithAnUnsetDynamicParameterLoadsBack()
         {
             var process = CreateProcess("Amount * 2", out _);

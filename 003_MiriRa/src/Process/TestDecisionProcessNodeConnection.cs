@@ -93,7 +93,7 @@ namespace MiriRa.Process {
           _testDecisionSource = (TestDecisionNode) fromConnectionPoint.Connectable;
           // A branch already set, for example from the saved file, is never replaced by the
           // default choice.
-          if (_testResultType == TestResultType.Unset) {
+          if (_testResultType == TestResultType.None) {
             // Picks the first free branch in order true, false, inconclusive. With a true branch
             // already present, a new one becomes false; with both present, inconclusive. With only
             // false present it still becomes true.

@@ -30,6 +30,5 @@ namespace MiriRa.Process
 		/// </summary>
 		[FriendlyName("Is Inconclusive")]
 		IsInconclusive = 3,
-		Unset = 4
 	}
 }
