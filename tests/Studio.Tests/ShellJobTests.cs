@@ -9,6 +9,7 @@ using Renravel.Infrastructure.Navigation;
 using Renravel.UI.Common.UserControls.SearchComboBox;
 using Renravel.UI.View.EntityEditor;
 using Renravel.UI.View.ExceptionPresenter;
+using Renravel.UI.View.Settings;
 using Renravel.UI.View.Shell;
 using Renravel.UI.View.Validation;
 using Xunit;
@@ -37,6 +38,38 @@ namespace Studio.Tests
                 Renravel.UI.ModelNavigationService.Current.Navigate((MiriRa.Common.IModelDefinition)search.SelectedItem.Result, MiriRa.Project.ProjectDefinition.Current.Context);
 
                 Assert.Equal(customer.Id, NavigationServiceActive<IEntityEditorViewModel>().Single().EntityDefinition.Id);
+            }
+        }
+
+        [Fact]
+        public void SettingsOfAProjectWithoutAnIdentityModelAreCommitted()
+        {
+            using (var studio = new HeadlessStudio())
+            {
+                studio.OpenProject();
+                // The user settings set their log file's access rights, which Mono does not support: user settings that answer with defaults instead.
+                typeof(MiriRa.Configuration.Settings).GetField("userSettings", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(MiriRa.Configuration.Settings.Current, new Castle.DynamicProxy.ProxyGenerator().CreateInterfaceProxyWithoutTarget<Renravel.Common.Configuration.IUserSettings>(new DefaultValues()));
+                // The shell's Settings button; the dialog's theme, then its OK.
+                NavigationService.Current.NavigateTo<ISettingsViewModel>(RegionNames.DialogRegion);
+                var settings = (SettingsViewModel)studio.Region(RegionNames.DialogRegion).ActiveViews.OfType<ISettingsViewModel>().Single();
+                settings.CurrentTheme = "boston";
+                settings.OkButtonCommand.Execute();
+
+                Assert.Equal("boston", MiriRa.Project.ProjectDefinition.Current.DisplaySettings.DefaultTheme);
+                Assert.Null(MiriRa.Project.ProjectDefinition.Current.IdentityTokenSetting.ModelDefinitionId);
+            }
+        }
+
+        /// <summary>Answers every call with its return type's default, or an empty sequence.</summary>
+        private class DefaultValues : Castle.DynamicProxy.IInterceptor
+        {
+            public void Intercept(Castle.DynamicProxy.IInvocation invocation)
+            {
+                var type = invocation.Method.ReturnType;
+                if (type.IsValueType && type != typeof(void))
+                    invocation.ReturnValue = Activator.CreateInstance(type);
+                else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(System.Collections.Generic.IEnumerable<>))
+                    invocation.ReturnValue = Array.CreateInstance(type.GetGenericArguments()[0], 0);
             }
         }
 

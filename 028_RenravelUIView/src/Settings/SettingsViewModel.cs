@@ -2489,10 +2489,11 @@ namespace Renravel.UI.View.Settings
                 result.ProjectLicenseContentTimestamp = ProjectLicenseTimestamp;
             }
 
-            // Every selected identity option is dereferenced here. The options are set by
-            // LoadIdentityModels, which runs in the background, so a commit expects that load to
-            // have finished.
-            result.IdentityTokenDco = new IdentityTokenDco
+            // Every selected identity option of a selected identity model is dereferenced here.
+            // The options are set by LoadIdentityModels, which runs in the background, so a commit
+            // expects that load to have finished. Without an identity model the stored identity
+            // settings are kept as they are.
+            result.IdentityTokenDco = SelectedIdentityModel == null ? ProjectDefinition.Current.IdentityTokenSetting.IdentityTokenDco : new IdentityTokenDco
             {
                 IdentifierPropertyId = SelectedIdentityModelIdentifierPropertyOption.Id,
                 LoadIdentifierBehaviorId = SelectedIdentityModelLoadIdentifierBehavior.Id,
@@ -2710,15 +2711,16 @@ namespace Renravel.UI.View.Settings
                 || IsEncryptionKeyChanged;
 
             // Identity selections are compared by Id. The empty placeholder options carry the
-            // empty id, so keeping "none" selected matches an empty stored setting.
+            // empty id, so keeping "none" selected matches an empty stored setting, and no
+            // identity model at all matches a missing one.
             result = result 
-                || SelectedIdentityModelIdentifierPropertyOption.Id != ProjectDefinition.Current.IdentityTokenSetting.IdentifierPropertyId
-                || SelectedIdentityModelLoadIdentifierBehavior.Id != ProjectDefinition.Current.IdentityTokenSetting.LoadIdentifierBehaviorId
-                || SelectedIdentityModelLoadSystemIdentifierBehavior.Id != ProjectDefinition.Current.IdentityTokenSetting.LoadSystemIdentifierBehaviorId
-                || SelectedIdentityModelLoadUsernameBehavior.Id != ProjectDefinition.Current.IdentityTokenSetting.LoadUsernameBehaviorId
-                || SelectedIdentityModelGetSecurityGroupsBehavior.Id != ProjectDefinition.Current.IdentityTokenSetting.GetSecurityGroupsBehaviorId
-                || SelectedIdentityModel.Id != ProjectDefinition.Current.IdentityTokenSetting.ModelDefinitionId
-                || SelectedIdentityModelUsernamePropertyOption.Id != ProjectDefinition.Current.IdentityTokenSetting.UsernamePropertyId;
+                || SelectedIdentityModelIdentifierPropertyOption?.Id != ProjectDefinition.Current.IdentityTokenSetting.IdentifierPropertyId
+                || SelectedIdentityModelLoadIdentifierBehavior?.Id != ProjectDefinition.Current.IdentityTokenSetting.LoadIdentifierBehaviorId
+                || SelectedIdentityModelLoadSystemIdentifierBehavior?.Id != ProjectDefinition.Current.IdentityTokenSetting.LoadSystemIdentifierBehaviorId
+                || SelectedIdentityModelLoadUsernameBehavior?.Id != ProjectDefinition.Current.IdentityTokenSetting.LoadUsernameBehaviorId
+                || SelectedIdentityModelGetSecurityGroupsBehavior?.Id != ProjectDefinition.Current.IdentityTokenSetting.GetSecurityGroupsBehaviorId
+                || SelectedIdentityModel?.Id != ProjectDefinition.Current.IdentityTokenSetting.ModelDefinitionId
+                || SelectedIdentityModelUsernamePropertyOption?.Id != ProjectDefinition.Current.IdentityTokenSetting.UsernamePropertyId;
 
             // Licence fields only count for application projects, matching what
             // GetUpdatedProjectDco writes.
@@ -2840,10 +2842,10 @@ namespace Renravel.UI.View.Settings
                                                                                                         .ToObservable();
 
             IdentityModels = collection;
-            // The stored identity model must be among the loaded models. First throws
-            // InvalidOperationException otherwise. Setting the model triggers the whole chain of
-            // option rebuilds below.
-            SelectedIdentityModel = IdentityModels.First(model => model.Id == ProjectDefinition.Current.IdentityTokenSetting.ModelDefinitionId);
+            // A project with no identity model, or whose stored model is gone, keeps the model
+            // and its options null. Setting a model triggers the whole chain of option rebuilds
+            // below.
+            SelectedIdentityModel = IdentityModels.FirstOrDefault(model => model.Id == ProjectDefinition.Current.IdentityTokenSetting.ModelDefinitionId);
         }
 
         private void HandleSelectedIdentityModelPropertyChanged()
