@@ -24,6 +24,16 @@ namespace Runtime.Tests
         }
 
         [Fact]
+        public void NullableValuesEqualNullOnlyWhenTheyAreNull()
+        {
+            NullableDate date = null;
+            NullableDecimal amount = null;
+            NullableInteger count = null;
+            Assert.True(date == null && amount == null && count == null);
+            Assert.False(new NullableDate() == null || new NullableDecimal() == null || new NullableInteger() == null);
+        }
+
+        [Fact]
         public void TimeAwareCryptographerGivesBackTheInteger()
         {
             Assert.Equal(42, TimeAwareCryptographer.DecryptInteger(TimeAwareCryptographer.Encrypt(42)));

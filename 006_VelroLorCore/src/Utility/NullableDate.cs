@@ -156,13 +156,12 @@ namespace VelroLor.Core.Utility
         [MethodImplAttribute(MethodImplOptions.NoInlining)]
         public static bool operator ==(NullableDate leftOperand, NullableDate rightOperand)
         {
-            // A null reference or a missing date on either side makes the result false. So two
-            // empty values are never equal, and an empty instance is not equal to itself. "x ==
-            // null" is always false, even when x is null, so test the reference with
-            // object.ReferenceEquals.
+            // A null reference or a missing date on either side makes the result false, unless
+            // both sides are null references. So two empty values are never equal, an empty
+            // instance is not equal to itself, and "x == null" is true only when x is null.
             if (leftOperand?.rawDate == null || rightOperand?.rawDate == null)
             {
-                return false;
+                return ReferenceEquals(leftOperand, null) && ReferenceEquals(rightOperand, null);
             }
 
             // Both dates are present here. DateTime equality compares ticks only and ignores Kind,
@@ -209,7 +208,7 @@ namespace VelroLor.Core.Utility
         public static bool operator !=(NullableDate leftOperand, NullableDate rightOperand)
         {
             // Defined as the negation of ==, so this returns true whenever either side is empty or
-            // null. Two empty values count as not equal.
+            // only one side is null. Two empty values count as not equal.
             return !(leftOperand == rightOperand);
         }
 

@@ -155,12 +155,12 @@ namespace VelroLor.Core.Utility
         [MethodImplAttribute(MethodImplOptions.NoInlining)]
         public static bool operator ==(NullableDecimal leftOperand, NullableDecimal rightOperand)
         {
-            // A null reference or an empty value on either side gives false, so two empty values
-            // are not equal. "x == null" is always false, so use object.ReferenceEquals to test
-            // the reference.
+            // A null reference or an empty value on either side gives false, unless both sides are
+            // null references. So two empty values are not equal, and "x == null" is true only
+            // when x is null.
             if (leftOperand?.rawDecimal == null || rightOperand?.rawDecimal == null)
             {
-                return false;
+                return ReferenceEquals(leftOperand, null) && ReferenceEquals(rightOperand, null);
             }
 
             // Decimal equality compares numeric value, not scale: 1.0m == 1.00m is true.
@@ -176,7 +176,8 @@ namespace VelroLor.Core.Utility
         [MethodImplAttribute(MethodImplOptions.NoInlining)]
         public static bool operator !=(NullableDecimal leftOperand, NullableDecimal rightOperand)
         {
-            // Negation of ==, so this is true whenever either side is empty or null.
+            // Negation of ==, so this is true whenever either side is empty or only one side is
+            // null.
             return !(leftOperand == rightOperand);
         }
 

@@ -183,12 +183,12 @@ namespace VelroLor.Core.Utility
         [MethodImplAttribute(MethodImplOptions.NoInlining)]
         public static bool operator ==(NullableInteger leftOperand, NullableInteger rightOperand)
         {
-            // A null reference or an empty value on either side gives false, so two empty values
-            // are unequal. "x == null" is always false, so use object.ReferenceEquals to test the
-            // reference.
+            // A null reference or an empty value on either side gives false, unless both sides are
+            // null references. So two empty values are not equal, and "x == null" is true only
+            // when x is null.
             if (leftOperand?.rawInteger == null || rightOperand?.rawInteger == null)
             {
-                return false;
+                return ReferenceEquals(leftOperand, null) && ReferenceEquals(rightOperand, null);
             }
 
             // Both values are present here, so this is a plain int comparison.
@@ -204,7 +204,8 @@ namespace VelroLor.Core.Utility
         [MethodImplAttribute(MethodImplOptions.NoInlining)]
         public static bool operator !=(NullableInteger leftOperand, NullableInteger rightOperand)
         {
-            // Negation of ==, so this is true whenever either side is empty or null.
+            // Negation of ==, so this is true whenever either side is empty or only one side is
+            // null.
             return !(leftOperand == rightOperand);
         }
 
