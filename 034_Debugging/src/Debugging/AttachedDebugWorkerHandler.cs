@@ -281,6 +281,9 @@ namespace Debugging {
                 processIdStack.Add(process.CurrentInstruction());
             }
 
+            // Set before the client is told of the pause, so a command it sends at once (continue,
+            // step or detach) already finds the runtime thread paused and resumes it.
+            this.isPaused = true;
             this.Server.SendCommand(new CurrentInstructionCommand(currentInstruction, processIdStack));
             // Blocks the runtime thread. Client commands arrive on another thread and call Resume.
             this.WaitForResume();
@@ -289,9 +292,8 @@ namespace Debugging {
         [System.Runtime.CompilerServices.MethodImpl(
             System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void WaitForResume() {
-            // Set before waiting so a client command can only resume or step while the runtime
-            // thread is actually paused here.
-            this.isPaused = true;
+            // PauseAt has set isPaused, so a client command can only resume or step while the
+            // runtime thread is paused here.
             this.resumeExecution.WaitOne();
         }
 
